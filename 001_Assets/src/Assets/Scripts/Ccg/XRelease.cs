@@ -1,0 +1,4 @@
+#pragma warning disable 66219
+
+namespace BrisaTec.Ccg {
+}

@@ -1,0 +1,11 @@
+using BrisaTec.Util;
+using UnityEngine;
+
+
+namespace BrisaTec.Ccg
+{
+  public class DeclineActionPanel : XPanel
+  {
+    public ProxyButton Button;
+  }
+}

@@ -1,0 +1,19 @@
+using BrisaTec.Util;
+using UnityEngine;
+
+namespace BrisaTec.Ccg
+{	
+	public class StandaloneSettingsHandle : MTSingleton<StandaloneSettingsHandle>,IServerSettingsHandle
+	{
+		public StandaloneSettingsHandle()
+		{
+			ServerSettings = new StandaloneServerSettings();
+		}
+
+
+		public IServerSettings ServerSettings { get; private set; }
+
+
+		public ISingleton Init() { return this; }
+	}
+}

@@ -1,0 +1,61 @@
+namespace BrisaTec.Ccg
+{
+	using System;
+	using UnityEngine;
+	using UnityEngine.UI;
+	using BrisaTec.Util;
+	
+	
+	public class CommunityBandPanel : XBandPanel<CommunityBandPanel>
+	{
+		public Transform Container;
+		public Transform SocialLogContainer;
+		public CommunityPanel CommunityPanelPrefab;
+		public SocialLogPanel SocialLogPrefab;
+		CommunityPanelParams panelParams;
+		
+		public static bool InstantiateAndShow(CommunityBandPanel prefab, Transform parent, object panelParams, bool pushed, bool immediate = false)
+		{
+			if (instance != null)
+			{
+				instance.panelParams = panelParams as CommunityPanelParams;
+				return InstantiateAndShow(EPanel.Community, prefab, parent, pushed, immediate);
+			}
+			else
+			{
+				if (InstantiateAndShow(EPanel.Community, prefab, parent, pushed, immediate))
+				{
+					instance.panelParams = panelParams as CommunityPanelParams;
+					return true;
+				}
+				return false;
+			}
+		}
+		
+		public override void Show(bool immediate = false, System.Object param = null)
+		{
+			base.Show(immediate, param);
+			if (XDebug.Verify(Container != null && CommunityPanelPrefab != null))
+			{
+				CommunityPanel.Show(CommunityPanelPrefab, Container, panelParams);
+				panelParams = null;
+			}
+			if (XDebug.Verify(SocialLogContainer != null && SocialLogPrefab != null))
+			{
+				SocialLogPanel.Show(SocialLogPrefab, SocialLogContainer);
+			}
+		}
+		
+		public override void Hide(bool immediate = false)
+		{
+			base.Hide(immediate);
+			if (XDebug.Verify(Container != null))
+			{
+				if (CommunityPanel.IsInstantiated)
+				{
+					CommunityPanel.Instance.Hide(immediate);
+				}
+			}
+		}
+	}
+}

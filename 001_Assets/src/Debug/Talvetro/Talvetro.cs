@@ -1,0 +1,6 @@
+namespace BrisaTec.Ccg {
+	internal enum TwitchOverlayGameStateScene {
+		MainMenu = 0,
+		Combat = 1
+	}
+}

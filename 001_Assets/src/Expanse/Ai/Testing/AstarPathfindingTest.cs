@@ -1,0 +1,4 @@
+namespace BrisaTec.Ex
+{
+    using BrisaTec;
+}

@@ -1,0 +1,21 @@
+namespace BrisaTec.Ccg {
+	using Newtonsoft.Json;
+	using PlayFab;
+	using PlayFab.ClientModels;
+	using PlayFab.ServerModels;
+
+	/// <summary>
+	/// The underlying type is int.
+	/// </summary>
+	public enum NonCurrencyAsset {
+		Experience,
+		Maat,
+		RP,
+		MMR,
+		Portrait,
+		Cardback,
+		PlayerModifier,
+		Card,
+		Item
+	}
+}

@@ -1,0 +1,4 @@
+namespace BrisaTec.Ccg {
+	using PlayFab.ServerModels;
+	using Newtonsoft.Json;
+}

@@ -1,0 +1,5 @@
+namespace BrisaTec.Ccg
+{
+	using Newtonsoft.Json;
+
+}

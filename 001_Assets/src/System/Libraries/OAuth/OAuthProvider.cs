@@ -1,0 +1,9 @@
+namespace BrisaTec.Ccg {
+	public enum OAuthProvider {
+		None,
+		Rhino,
+		Google,
+		Facebook,
+		Twitch,
+	}
+}

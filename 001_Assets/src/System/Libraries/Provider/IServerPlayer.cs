@@ -1,0 +1,6 @@
+namespace BrisaTec.Ccg {
+	public interface IServerPlayer {
+		void DailyMissionProgressIncrement(GUID dailyMissionGuid, long incrementAmount);
+		void AchievementProgressIncrement(GUID achievementGuid, long incrementAmount);
+	}
+}

@@ -1,0 +1,20 @@
+namespace BrisaTec.Ccg {
+	using BrisaTec.Json;
+	using Newtonsoft.Json;
+	using PlayFab.DataModels;
+	using PlayFab.ServerModels;
+	using UnityEngine.Purchasing;
+
+	/// <summary>
+	/// The underlying type is int.
+	/// </summary>
+	public enum PaymentProvider {
+		None,
+		Test = 1,
+		Xsolla = 2,
+		Steam = 3,
+		Google = 4,
+		Apple = 5,
+		UnityIapFake = 6,
+	}
+}

@@ -1,0 +1,18 @@
+namespace BrisaTec.Ccg {
+	using System.IO.Compression;
+	using BrisaTec;
+	using BrisaTec.App;
+	using BrisaTec.Ccg;
+	using BrisaTec.Ccg.Card;
+	using BrisaTec.Ccg.Client;
+	using BrisaTec.Json;
+	using BrisaTec.Util;
+	using Newtonsoft.Json;
+	using Newtonsoft.Json.Linq;
+	using UnityEngine;
+
+	public struct PlayerSurvey {
+		public bool PlayedHearthstone;
+		public bool PlayedMagicTheGathering;
+	}
+}

@@ -1,0 +1,5 @@
+namespace BrisaTec.Ccg {
+	public interface IYieldInstruction {
+		bool keepWaiting { get; }
+	}
+}

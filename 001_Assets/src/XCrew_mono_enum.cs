@@ -1,0 +1,9 @@
+namespace BrisaTec.Ccg {
+	using System;
+
+	public enum SelectionMode {
+		None,
+		Single,
+		Toggle
+	}
+}

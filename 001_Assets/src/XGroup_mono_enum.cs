@@ -1,0 +1,10 @@
+namespace BrisaTec.Ccg {
+
+	public enum Relation {
+		Invalid,
+		Owner,
+		Ally,
+		Opponent,
+		OpponentAlly
+	}
+}
