@@ -5,7 +5,7 @@ using UDebug = UnityEngine.Debug;
 using BrisaTec;
 using BrisaTec.Util.Json;
 using BrisaTec.Util;
-using XDebug = BrisaTec.Util.XDebug;
+using XDebug = BrisaTec.XDebug;
 using JsonSerialized=BrisaTec.Util.Json.Serialized;
 using LorviRix;
 using BrisaTec.Ccg.Util;

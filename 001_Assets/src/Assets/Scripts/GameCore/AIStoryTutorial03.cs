@@ -3,7 +3,7 @@ using System;
 using System.Linq;
 
 using UDebug = UnityEngine.Debug;
-using XDebug = BrisaTec.Util.XDebug;
+using XDebug = BrisaTec.XDebug;
 
 namespace BrisaTec.Ccg
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 using UDebug = UnityEngine.Debug;
-using XDebug = BrisaTec.Util.XDebug;
+using XDebug = BrisaTec.XDebug;
 
 namespace BrisaTec.Ccg
 {

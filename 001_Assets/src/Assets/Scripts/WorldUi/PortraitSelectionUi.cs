@@ -5,7 +5,7 @@ using Caldavo;
 using UnityEngine;
 using UnityEngine.Events;
 using BrisaTec.Util;
-using XDebug = BrisaTec.Util.XDebug;
+using XDebug = BrisaTec.XDebug;
 
 
 namespace BrisaTec.Ccg

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Caldavo;
 using UnityEngine;
 using BrisaTec.Util;
-using XDebug = BrisaTec.Util.XDebug;
+using XDebug = BrisaTec.XDebug;
 using UnityEngine.Events;
 using UnityEngine.UI;
 

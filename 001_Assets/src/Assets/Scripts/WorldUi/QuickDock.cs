@@ -1,7 +1,7 @@
 using Caldavo;
 using UnityEngine;
 using BrisaTec.Util;
-using XDebug = BrisaTec.Util.XDebug;
+using XDebug = BrisaTec.XDebug;
 
 
 namespace BrisaTec.Ccg

@@ -18,7 +18,7 @@ namespace BrisaTec.Ccg
 	{
 		public static string RemoveAbility(ref SActivationContext context, CardAbilityData abilityData, IID sourceIid)
 		{
-			if (!BrisaTec.Util.XDebug.Verify(context.sactor != null))
+			if (!BrisaTec.XDebug.Verify(context.sactor != null))
 			{
 				return "RemoveAbility() - null actor";
 			}
@@ -28,7 +28,7 @@ namespace BrisaTec.Ccg
 				case ActionTarget.Type.Card:
 				{
 					SCard card;
-					if (!BrisaTec.Util.XDebug.Verify((card = context.sactor as SCard) != null))
+					if (!BrisaTec.XDebug.Verify((card = context.sactor as SCard) != null))
 					{
 						return "RemoveAbility() - error casting actor as card";
 					}
@@ -38,7 +38,7 @@ namespace BrisaTec.Ccg
 				case ActionTarget.Type.Creature:
 				{
 					SCreature creature;
-					if (!BrisaTec.Util.XDebug.Verify((creature = context.sactor as SCreature) != null))
+					if (!BrisaTec.XDebug.Verify((creature = context.sactor as SCreature) != null))
 					{
 						return "RemoveAbility() - error casting actor as creature";
 					}
@@ -48,7 +48,7 @@ namespace BrisaTec.Ccg
 				case ActionTarget.Type.LaneEnchantment:
 				{
 					SLaneEnchantment enchantment;
-					if (!BrisaTec.Util.XDebug.Verify((enchantment = context.sactor as SLaneEnchantment) != null))
+					if (!BrisaTec.XDebug.Verify((enchantment = context.sactor as SLaneEnchantment) != null))
 					{
 						return "RemoveAbility() - error casting actor as enchantment";
 					}
@@ -58,7 +58,7 @@ namespace BrisaTec.Ccg
 				case ActionTarget.Type.Player:
 				{
 					SPlayer player;
-					if (!BrisaTec.Util.XDebug.Verify((player = context.sactor as SPlayer) != null))
+					if (!BrisaTec.XDebug.Verify((player = context.sactor as SPlayer) != null))
 					{
 						return "RemoveAbility() - error casting actor as player";
 					}
@@ -68,7 +68,7 @@ namespace BrisaTec.Ccg
 				case ActionTarget.Type.PlayerModifier:
 				{
 					SPlayerModifier playerModifier;
-					if (!BrisaTec.Util.XDebug.Verify((playerModifier = context.sactor as SPlayerModifier) != null))
+					if (!BrisaTec.XDebug.Verify((playerModifier = context.sactor as SPlayerModifier) != null))
 					{
 						return "RemoveAbility() - error casting actor as SPlayerModifier";
 					}
@@ -79,7 +79,7 @@ namespace BrisaTec.Ccg
 				case ActionTarget.Type.Power:
 				{
 					SRelic relic;
-					if (!BrisaTec.Util.XDebug.Verify((relic = context.sactor as SRelic) != null))
+					if (!BrisaTec.XDebug.Verify((relic = context.sactor as SRelic) != null))
 					{
 						return "RemoveAbility() - error casting actor as srelic";
 					}

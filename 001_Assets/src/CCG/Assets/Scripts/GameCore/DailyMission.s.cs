@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using BrisaTec.Util;
 using BrisaTec.Server;
 using BrisaTec.Ccg;
-using XDebug = UnityEngine.XDebug;
+using XDebug = BrisaTec.XDebug;
 
 namespace BrisaTec.Ccg
 {

@@ -1,0 +1,39 @@
+// Stand-in for Unity's UnityEngine.Debug, LogType and Application's log event: the host's console, written to standard output.
+using System;
+
+namespace UnityEngine
+{
+	public enum LogType
+	{
+		Error,
+		Assert,
+		Warning,
+		Log,
+		Exception
+	}
+
+	public static class Debug
+	{
+		public static void Log(object message)
+		{
+			Write(LogType.Log, message);
+		}
+
+		public static void LogWarning(object message)
+		{
+			Write(LogType.Warning, message);
+		}
+
+		public static void LogError(object message)
+		{
+			Write(LogType.Error, message);
+		}
+
+		private static void Write(LogType type, object message)
+		{
+			var text = message == null ? "Null" : message.ToString();
+			Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
+			Application.RaiseLogMessage(text, type == LogType.Log ? string.Empty : Environment.StackTrace, type);
+		}
+	}
+}
