@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using BrisaTec.Util;
-using BrisaTec.Util.Json;
+using static BrisaTec.Util.Json;
 using static BrisaTec.Ccg.GameSimulator;
 
 namespace BrisaTec.Ccg

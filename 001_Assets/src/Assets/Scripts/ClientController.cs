@@ -9,7 +9,7 @@ using TMPro;
 
 using System.Security.Cryptography;
 using BrisaTec.Util;
-using BrisaTec.Util.Json;
+using static BrisaTec.Util.Json;
 using BrisaTec.Ccg;
 
 namespace BrisaTec.Ccg {

@@ -1,6 +1,6 @@
 namespace BrisaTec.Ccg {
 	using BrisaTec.Util;
-	using BrisaTec.Util.Json;
+	using static BrisaTec.Util.Json;
 	using System;
 	using System.Collections;
 	using System.Collections.Generic;

@@ -5,7 +5,7 @@ namespace BrisaTec.Ccg
 	using System.ComponentModel;
 	using System.Globalization;
 	using System.Threading;
-	using BrisaTec.Util.Json;
+	using BrisaTec.Util;
 
 	/// <summary>
 	/// A database id: 8 bits of class, then either a generated part (32 bits of seconds since 2020, 8 bits of node,

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using UDebug = UnityEngine.Debug;
 using BrisaTec;
-using BrisaTec.Util.Json;
+using static BrisaTec.Util.Json;
 using BrisaTec.Util;
 using XDebug = BrisaTec.XDebug;
 using JsonSerialized=BrisaTec.Util.Json.Serialized;

@@ -5,7 +5,7 @@ using UnityEngine;
 
 using BrisaTec.Util;
 using BrisaTec.Util.Collections;
-using BrisaTec.Util.Json;
+using static BrisaTec.Util.Json;
 
 namespace BrisaTec.Ccg
 {

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Globalization;
-using BrisaTec.Util.Json;
+using BrisaTec.Util;
 
 namespace BrisaTec.Ccg
 {

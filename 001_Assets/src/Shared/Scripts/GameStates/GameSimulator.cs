@@ -11,7 +11,7 @@ using BrisaTec.Ccg.Json;
 using BrisaTec.Ccg.Cards;
 using BrisaTec.Ccg.Cards.AbilityTriggers;
 using BrisaTec.Ccg.Cards.Targeting;
-using BrisaTec.Util.Json;
+using static BrisaTec.Util.Json;
 using UnityEngine.Purchasing.Security;
 
 namespace BrisaTec.Ccg

@@ -5,7 +5,7 @@ using System.Linq;
 using BrisaTec.Util;
 using BrisaTec.Ccg;
 using BrisaTec.Ccg.Json;
-using BrisaTec.Util.Json;
+using static BrisaTec.Util.Json;
 
 namespace BrisaTec.Ccg
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BrisaTec.Util.Versioner;
-using BrisaTec.Util.XVersion;
 
 namespace BrisaTec.Ccg {
    public static class SGameVersioner {

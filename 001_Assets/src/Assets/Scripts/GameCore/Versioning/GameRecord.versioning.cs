@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BrisaTec.Util;
 using BrisaTec.Util.Versioner;
-using BrisaTec.Util.XVersion;
 
 namespace BrisaTec.Ccg {
     public static class GameRecordVersioner {

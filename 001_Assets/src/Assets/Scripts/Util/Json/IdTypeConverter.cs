@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Reflection;
 
-namespace BrisaTec.Util.Json
+namespace BrisaTec.Util
 {
     /// <summary>
     /// Turns the game's id structs (GUID, IID, DBID) into their text and back, for JSON values and dictionary keys:

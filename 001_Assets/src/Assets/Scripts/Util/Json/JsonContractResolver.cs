@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using BrisaTec.Ccg;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Serialization;
+
+namespace BrisaTec.Util
+{
+    /// <summary>
+    /// Which members the game's JSON writes, as Newtonsoft.Json contracts: fields only (public ones unless [NonSerialized],
+    /// others with [SerializeToJson] or [Json.Serialized]), less [OmitIfDefault] ones at their default, [DoNotTransmit] ones
+    /// for the network, [OmitFromChecksum] ones for a checksum. IJsonSerializeReceiver objects hear of each write and read.
+    /// </summary>
+    public class JsonContractResolver : DefaultContractResolver
+    {
+        private static readonly Dictionary<(Json.OptionFlags, bool), JsonContractResolver> resolvers = new Dictionary<(Json.OptionFlags, bool), JsonContractResolver>();
+        private static readonly StringEnumConverter enumNames = new StringEnumConverter();
+
+        private readonly Json.OptionFlags flags;
+        private readonly bool forChecksum;
+
+        private JsonContractResolver(Json.OptionFlags flags, bool forChecksum)
+        {
+            this.flags = flags;
+            this.forChecksum = forChecksum;
+        }
+
+        /// <summary>One resolver per set of flags, so that Newtonsoft.Json's contract cache is kept.</summary>
+        public static JsonContractResolver Get(Json.OptionFlags flags, bool forChecksum = false)
+        {
+            lock (resolvers)
+            {
+                if (!resolvers.TryGetValue((flags, forChecksum), out var resolver))
+                {
+                    resolver = new JsonContractResolver(flags, forChecksum);
+                    resolvers.Add((flags, forChecksum), resolver);
+                }
+                return resolver;
+            }
+        }
+
+        protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+        {
+            var members = new List<MemberInfo>();
+            var names = new HashSet<string>();
+            for (Type t = objectType; t != null && t != typeof(object); t = t.BaseType)
+            {
+                foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    bool marked = field.IsDefined(typeof(SerializeToJsonAttribute), true) || field.IsDefined(typeof(Json.Serialized), true);
+                    bool serialized = marked || (field.IsPublic && !field.IsNotSerialized);
+                    if (serialized && !field.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false) && names.Add(field.Name))
+                    {
+                        members.Add(field);
+                    }
+                }
+            }
+            return members;
+        }
+
+        protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+        {
+            JsonProperty property = base.CreateProperty(member, memberSerialization);
+            property.Readable = true;
+            property.Writable = true;
+            if (member.IsDefined(typeof(OmitIfDefaultAttribute), true))
+            {
+                property.DefaultValueHandling = DefaultValueHandling.Ignore;
+            }
+            if ((forChecksum && member.IsDefined(typeof(OmitFromChecksumAttribute), true))
+                || ((flags & Json.OptionFlags.Transmit) != 0 && member.IsDefined(typeof(DoNotTransmitAttribute), true)))
+            {
+                property.Ignored = true;
+            }
+            Type type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+            if (type.IsEnum && member.DeclaringType.IsDefined(typeof(ReadableAttribute), true))
+            {
+                property.Converter = enumNames;
+            }
+            return property;
+        }
+
+        protected override JsonContract CreateContract(Type objectType)
+        {
+            JsonContract contract = base.CreateContract(objectType);
+            if (typeof(IJsonSerializeReceiver).IsAssignableFrom(objectType))
+            {
+                contract.OnSerializingCallbacks.Add((o, context) => ((IJsonSerializeReceiver)o).OnBeforeJsonSerialize(flags));
+                contract.OnDeserializedCallbacks.Add((o, context) => ((IJsonSerializeReceiver)o).OnAfterJsonDeserialize(flags));
+            }
+            return contract;
+        }
+    }
+}
