@@ -5,7 +5,6 @@ namespace BrisaTec.Ccg {
 	using BrisaTec.Ccg;
 	using BrisaTec.Ccg.Card;
 	using BrisaTec.Ccg.Client;
-	using BrisaTec.Json;
 	using BrisaTec.Util;
 	using Newtonsoft.Json;
 	using Newtonsoft.Json.Linq;

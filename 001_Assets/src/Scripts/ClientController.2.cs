@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading;
 using BrisaTec;
 using BrisaTec.Ccg;
-using BrisaTec.Lib.Json;
 using BrisaTec.Netcode;
 using BrisaTec.Unity;
 using BrisaTec.Unity.Net;

@@ -1,5 +1,4 @@
 namespace BrisaTec.Ccg {
-	using BrisaTec.Json;
 	using BrisaTec.Ccg.Client;
 	using UnityEngine;
 

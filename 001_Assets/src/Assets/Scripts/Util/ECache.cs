@@ -1,4 +1,4 @@
-namespace BrisaTec.Util
+namespace BrisaTec.Ccg
 {
     /// <summary>The cached values of card effects, one int per cache index, starting from the given defaults.</summary>
     public class ECache

@@ -8,7 +8,6 @@ using BrisaTec.Util;
 using BrisaTec.Util.Collections;
 using BrisaTec.Game.Flow.Playable;
 using BrisaTec.Game;
-using BrisaTec.JSON;
 using BrisaTec.Game.Audio;
 using BrisaTec.Game.Runtime.Puzzle;
 using BrisaTec.Ccg.Experience;

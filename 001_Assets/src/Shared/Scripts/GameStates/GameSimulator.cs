@@ -7,7 +7,6 @@ using BrisaTec.IO;
 using BrisaTec.Util;
 
 using BrisaTec.Ccg;
-using BrisaTec.Ccg.Json;
 using BrisaTec.Ccg.Cards;
 using BrisaTec.Ccg.Cards.AbilityTriggers;
 using BrisaTec.Ccg.Cards.Targeting;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using BrisaTec.Util;
 using BrisaTec.Ccg;
-using BrisaTec.Ccg.Json;
 using static BrisaTec.Util.Json;
 
 namespace BrisaTec.Ccg

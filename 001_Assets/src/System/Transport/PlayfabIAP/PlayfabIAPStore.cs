@@ -1,5 +1,4 @@
 namespace BrisaTec.Ccg {
-	using BrisaTec.Json;
 	using Newtonsoft.Json;
 	using PlayFab.DataModels;
 	using PlayFab.ServerModels;

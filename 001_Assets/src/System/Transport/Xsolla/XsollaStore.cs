@@ -1,5 +1,4 @@
 namespace BrisaTec.Ccg {
-	using BrisaTec.Json;
 	using MiniJSON;
 	using PlayFab.ServerModels;
 	using RestSharp.Extensions;
