@@ -47,7 +47,7 @@ namespace BrisaTec.Util.Versioner
             return convertMember(dataVersion, targetVersion, data, key, convert, isOptional: true);
         }
 
-        public static bool ConvertSubobjectList(int dataVersion, int targetVersion, Dictionary<string, object> data, string key, Func<int, int, Dictionary<string, object>, bool> convert, bool isOptional)
+        public static bool ConvertSubobjectList(int dataVersion, int targetVersion, Dictionary<string, object> data, string key, Func<int, int, Dictionary<string, object>, bool> convert, bool isOptional = false)
         {
             return convertList(dataVersion, targetVersion, data, key, convert, isOptional, onError: false, retainOnce: false);
         }
