@@ -1,6 +1,5 @@
 using BrisaTec.Util.Versioner;
 using System.Collections.Generic;
-using UnityEngine.Assertions;
 
 namespace BrisaTec.Ccg
 {

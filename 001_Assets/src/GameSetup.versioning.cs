@@ -1,7 +1,6 @@
 using BrisaTec.Ccg;
 using BrisaTec.Util.Versioner;
 using System.Collections.Generic;
-using UnityEngine.Assertions;
 
 namespace BrisaTec.Ccg
 {

@@ -9,6 +9,7 @@ namespace UnityEngine
 
 		internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
 		{
+			RaiseLogMessageMainThread(condition, stackTrace, type);
 			var handler = logMessageReceivedThreaded;
 			if (handler != null)
 			{

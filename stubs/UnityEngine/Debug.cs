@@ -29,6 +29,11 @@ namespace UnityEngine
 			Write(LogType.Error, message);
 		}
 
+		public static void LogException(Exception exception)
+		{
+			Write(LogType.Exception, exception);
+		}
+
 		private static void Write(LogType type, object message)
 		{
 			var text = message == null ? "Null" : message.ToString();

@@ -14,7 +14,6 @@ using BrisaTec.Unity.Net;
 using BrisaTec.Util;
 using Stores;
 using UnityEngine;
-using UnityEngine.Analytics;
 using UnityEngine.Networking;
 
 namespace BrisaTec.Ccg

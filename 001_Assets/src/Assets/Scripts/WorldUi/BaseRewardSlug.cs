@@ -1,7 +1,6 @@
 using JetBrains.Annotations;
 using System;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using BrisaTec.Util;
 using System.Diagnostics.CodeAnalysis;

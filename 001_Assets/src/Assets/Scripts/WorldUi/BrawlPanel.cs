@@ -1,7 +1,6 @@
 using BrisaTec.Util;
 using System;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using BrisaTec.Framework;
 

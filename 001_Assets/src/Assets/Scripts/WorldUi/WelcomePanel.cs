@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using BrisaTec.Util;
 #if UNITY_EDITOR
-using UnityEditor;
 #endif // #if UNITY_EDITOR
 
 namespace BrisaTec.Ccg

@@ -12,7 +12,6 @@ using BrisaTec.Ccg.Cards;
 using BrisaTec.Ccg.Cards.AbilityTriggers;
 using BrisaTec.Ccg.Cards.Targeting;
 using BrisaTec.Util.Json;
-using UnityEngine.Purchasing.Security;
 
 namespace BrisaTec.Ccg
 {

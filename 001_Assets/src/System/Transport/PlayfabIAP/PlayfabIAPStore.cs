@@ -3,7 +3,6 @@ namespace BrisaTec.Ccg {
 	using Newtonsoft.Json;
 	using PlayFab.DataModels;
 	using PlayFab.ServerModels;
-	using UnityEngine.Purchasing;
 
 	/// <summary>
 	/// The underlying type is int.

@@ -1,0 +1,448 @@
+// Stand-in for Unity's UnityEngine.UI controls (Selectable, Button, Toggle, ToggleGroup, Slider, InputField, Dropdown): they keep their values and raise their events.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
+	{
+		[SerializeField] private bool m_Interactable = true;
+		[SerializeField] private Graphic m_TargetGraphic;
+
+		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
+		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
+		public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
+
+		// Interactable unless switched off here or by a CanvasGroup above it.
+		public virtual bool IsInteractable()
+		{
+			if (!m_Interactable)
+			{
+				return false;
+			}
+			foreach (CanvasGroup group in GetComponentsInParent<CanvasGroup>())
+			{
+				if (!group.interactable)
+				{
+					return false;
+				}
+				if (group.ignoreParentGroups)
+				{
+					break;
+				}
+			}
+			return true;
+		}
+
+		public virtual void Select()
+		{
+			if (EventSystem.current != null)
+			{
+				EventSystem.current.SetSelectedGameObject(gameObject);
+			}
+		}
+
+		public virtual void OnPointerDown(PointerEventData eventData) { }
+		public virtual void OnPointerUp(PointerEventData eventData) { }
+		public virtual void OnPointerEnter(PointerEventData eventData) { }
+		public virtual void OnPointerExit(PointerEventData eventData) { }
+	}
+
+	public class Button : Selectable, IPointerClickHandler
+	{
+		[Serializable]
+		public class ButtonClickedEvent : UnityEvent
+		{
+		}
+
+		[SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+		public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
+			{
+				m_OnClick.Invoke();
+			}
+		}
+	}
+
+	public class Toggle : Selectable, IPointerClickHandler
+	{
+		[Serializable]
+		public class ToggleEvent : UnityEvent<bool>
+		{
+		}
+
+		[SerializeField] private bool m_IsOn;
+		[SerializeField] private ToggleGroup m_Group;
+		[SerializeField] private ToggleEvent m_OnValueChanged = new ToggleEvent();
+		public Graphic graphic;
+
+		public ToggleEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+
+		public ToggleGroup group
+		{
+			get { return m_Group; }
+			set
+			{
+				if (m_Group != null)
+				{
+					m_Group.toggles.Remove(this);
+				}
+				m_Group = value;
+				if (m_Group != null && isActiveAndEnabled)
+				{
+					m_Group.Register(this);
+				}
+			}
+		}
+
+		public bool isOn
+		{
+			get { return m_IsOn; }
+			set { Set(value, true); }
+		}
+
+		public void SetIsOnWithoutNotify(bool value)
+		{
+			Set(value, false);
+		}
+
+		// A toggle of a group that may not be all off stays on; turning one on turns the group's others off.
+		private void Set(bool value, bool notify)
+		{
+			if (m_IsOn == value)
+			{
+				return;
+			}
+			if (!value && m_Group != null && m_Group.isActiveAndEnabled && !m_Group.allowSwitchOff && m_Group.toggles.Contains(this) && !m_Group.toggles.Any(t => t != this && t.m_IsOn))
+			{
+				return;
+			}
+			m_IsOn = value;
+			if (value && m_Group != null && m_Group.isActiveAndEnabled)
+			{
+				m_Group.NotifyToggleOn(this);
+			}
+			if (graphic != null)
+			{
+				graphic.CrossFadeAlpha(value ? 1f : 0f, 0f, true);
+			}
+			if (notify)
+			{
+				m_OnValueChanged.Invoke(m_IsOn);
+			}
+		}
+
+		protected override void OnEnable()
+		{
+			if (m_Group != null)
+			{
+				m_Group.Register(this);
+			}
+		}
+
+		protected override void OnDisable()
+		{
+			if (m_Group != null)
+			{
+				m_Group.toggles.Remove(this);
+			}
+		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
+			{
+				isOn = !isOn;
+			}
+		}
+	}
+
+	public class ToggleGroup : UIBehaviour
+	{
+		[SerializeField] private bool m_AllowSwitchOff;
+		[NonSerialized] internal List<Toggle> toggles = new List<Toggle>();
+
+		public bool allowSwitchOff { get { return m_AllowSwitchOff; } set { m_AllowSwitchOff = value; } }
+
+		internal void Register(Toggle toggle)
+		{
+			if (!toggles.Contains(toggle))
+			{
+				toggles.Add(toggle);
+			}
+		}
+
+		internal void NotifyToggleOn(Toggle toggle)
+		{
+			foreach (Toggle other in toggles.ToArray())
+			{
+				if (other != toggle)
+				{
+					other.isOn = false;
+				}
+			}
+		}
+
+		public bool AnyTogglesOn() { return toggles.Any(t => t.isOn); }
+		public IEnumerable<Toggle> ActiveToggles() { return toggles.Where(t => t.isOn); }
+
+		public void SetAllTogglesOff()
+		{
+			bool allow = m_AllowSwitchOff;
+			m_AllowSwitchOff = true;
+			foreach (Toggle toggle in toggles.ToArray())
+			{
+				toggle.isOn = false;
+			}
+			m_AllowSwitchOff = allow;
+		}
+	}
+
+	public class Slider : Selectable
+	{
+		[Serializable]
+		public class SliderEvent : UnityEvent<float>
+		{
+		}
+
+		[SerializeField] private float m_MinValue;
+		[SerializeField] private float m_MaxValue = 1f;
+		[SerializeField] private bool m_WholeNumbers;
+		[SerializeField] private float m_Value;
+		[SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
+
+		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, false); } }
+		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, false); } }
+		public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, false); } }
+		public float value { get { return m_Value; } set { Set(value, true); } }
+
+		public float normalizedValue
+		{
+			get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : (m_Value - m_MinValue) / (m_MaxValue - m_MinValue); }
+			set { this.value = m_MinValue + (m_MaxValue - m_MinValue) * Mathf.Clamp01(value); }
+		}
+
+		public void SetValueWithoutNotify(float input)
+		{
+			Set(input, false);
+		}
+
+		private void Set(float input, bool notify)
+		{
+			float v = Mathf.Clamp(input, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
+			if (m_WholeNumbers)
+			{
+				v = Mathf.Round(v);
+			}
+			if (v == m_Value)
+			{
+				return;
+			}
+			m_Value = v;
+			if (notify)
+			{
+				m_OnValueChanged.Invoke(v);
+			}
+		}
+	}
+
+	public class InputField : Selectable
+	{
+		[Serializable]
+		public class OnChangeEvent : UnityEvent<string>
+		{
+		}
+
+		[Serializable]
+		public class SubmitEvent : UnityEvent<string>
+		{
+		}
+
+		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
+
+		public enum ContentType
+		{
+			Standard,
+			Autocorrected,
+			IntegerNumber,
+			DecimalNumber,
+			Alphanumeric,
+			Name,
+			EmailAddress,
+			Password,
+			Pin,
+			Custom
+		}
+
+		[SerializeField] private string m_Text = string.Empty;
+		[SerializeField] private int m_CharacterLimit;
+		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+		[SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
+		[NonSerialized] private bool focused;
+
+		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
+		public ContentType contentType { get; set; }
+		public OnValidateInput onValidateInput { get; set; }
+		public Text textComponent { get; set; }
+		public Graphic placeholder { get; set; }
+		public bool readOnly { get; set; }
+		public bool isFocused { get { return focused; } }
+
+		public int characterLimit
+		{
+			get { return m_CharacterLimit; }
+			set
+			{
+				m_CharacterLimit = Math.Max(0, value);
+				Set(m_Text, true);
+			}
+		}
+
+		public string text
+		{
+			get { return m_Text; }
+			set { Set(value, true); }
+		}
+
+		public void SetTextWithoutNotify(string input)
+		{
+			Set(input, false);
+		}
+
+		private void Set(string input, bool notify)
+		{
+			string v = input ?? string.Empty;
+			if (m_CharacterLimit > 0 && v.Length > m_CharacterLimit)
+			{
+				v = v.Substring(0, m_CharacterLimit);
+			}
+			if (v == m_Text)
+			{
+				return;
+			}
+			m_Text = v;
+			if (textComponent != null)
+			{
+				textComponent.text = contentType == ContentType.Password ? new string('*', v.Length) : v;
+			}
+			if (notify)
+			{
+				m_OnValueChanged.Invoke(v);
+			}
+		}
+
+		public void ActivateInputField()
+		{
+			focused = true;
+			Select();
+		}
+
+		// Leaving the field ends the edit, as Unity raises onEndEdit when focus goes.
+		public void DeactivateInputField()
+		{
+			if (focused)
+			{
+				focused = false;
+				m_OnEndEdit.Invoke(m_Text);
+			}
+		}
+	}
+
+	public class Dropdown : Selectable
+	{
+		[Serializable]
+		public class OptionData
+		{
+			public string text;
+			public Sprite image;
+
+			public OptionData()
+			{
+			}
+
+			public OptionData(string text)
+			{
+				this.text = text;
+			}
+
+			public OptionData(string text, Sprite image)
+			{
+				this.text = text;
+				this.image = image;
+			}
+		}
+
+		[Serializable]
+		public class DropdownEvent : UnityEvent<int>
+		{
+		}
+
+		[SerializeField] private List<OptionData> m_Options = new List<OptionData>();
+		[SerializeField] private int m_Value;
+		[SerializeField] private Text m_CaptionText;
+		[SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
+
+		public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
+		public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
+		public int value { get { return m_Value; } set { Set(value, true); } }
+
+		public void SetValueWithoutNotify(int input)
+		{
+			Set(input, false);
+		}
+
+		private void Set(int input, bool notify)
+		{
+			int v = Mathf.Clamp(input, 0, m_Options.Count - 1);
+			if (m_Options.Count == 0 || v == m_Value)
+			{
+				return;
+			}
+			m_Value = v;
+			RefreshShownValue();
+			if (notify)
+			{
+				m_OnValueChanged.Invoke(v);
+			}
+		}
+
+		public void RefreshShownValue()
+		{
+			if (m_CaptionText != null)
+			{
+				m_CaptionText.text = m_Value < m_Options.Count ? m_Options[m_Value].text : string.Empty;
+			}
+		}
+
+		public void AddOptions(List<OptionData> options)
+		{
+			m_Options.AddRange(options);
+			RefreshShownValue();
+		}
+
+		public void AddOptions(List<string> options)
+		{
+			AddOptions(options.Select(o => new OptionData(o)).ToList());
+		}
+
+		public void ClearOptions()
+		{
+			m_Options.Clear();
+			m_Value = 0;
+			RefreshShownValue();
+		}
+
+		public void Show() { }
+		public void Hide() { }
+	}
+}
