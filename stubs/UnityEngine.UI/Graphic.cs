@@ -12,7 +12,6 @@ namespace UnityEngine.UI
 
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
 		public virtual Material material { get { return m_Material; } set { m_Material = value; } }
-		public virtual Texture mainTexture { get { return null; } }
 		public bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 		public RectTransform rectTransform { get { return GetComponent<RectTransform>(); } }
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
@@ -80,7 +79,6 @@ namespace UnityEngine.UI
 		public Type type { get; set; }
 		public FillMethod fillMethod { get; set; }
 		public bool preserveAspect { get; set; }
-		public override Texture mainTexture { get { return m_Sprite == null ? null : m_Sprite.texture; } }
 		public void SetNativeSize() { }
 	}
 
@@ -91,7 +89,6 @@ namespace UnityEngine.UI
 
 		public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
 		public Rect uvRect { get { return m_UVRect; } set { m_UVRect = value; } }
-		public override Texture mainTexture { get { return m_Texture; } }
 	}
 
 	public class Text : MaskableGraphic

@@ -68,14 +68,6 @@ namespace UnityEngine
 		internal Sprite()
 		{
 		}
-
-		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-		{
-			return new Sprite { texture = texture, rect = rect };
-		}
 	}
 
 	public class Shader : Object
