@@ -30,7 +30,6 @@ namespace UnityEngine.EventSystems
 	{
 		public GameObject gameObject { get; set; }
 		public float distance { get; set; }
-		public Vector2 screenPosition { get; set; }
 	}
 
 	public class PointerEventData : BaseEventData
@@ -54,9 +53,7 @@ namespace UnityEngine.EventSystems
 		public bool dragging { get; set; }
 		public GameObject pointerDrag { get; set; }
 		public GameObject pointerEnter { get; set; }
-		public GameObject pointerPress { get; set; }
 		public Vector2 scrollDelta { get; set; }
-		public RaycastResult pointerCurrentRaycast { get; set; }
 	}
 
 	// Base of the UI components: Unity calls its messages through the derived classes' overrides.
@@ -109,11 +106,6 @@ namespace UnityEngine.EventSystems
 		public void SetSelectedGameObject(GameObject selected)
 		{
 			currentSelectedGameObject = selected;
-		}
-
-		public bool IsPointerOverGameObject()
-		{
-			return false;
 		}
 
 		public void RaycastAll(PointerEventData eventDataCurrentPosition, List<RaycastResult> raycastResults)

@@ -17,38 +17,22 @@ namespace UnityEngine.UI
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 
 		public Rect GetPixelAdjustedRect() { return rectTransform.rect; }
-		public virtual void SetAllDirty() { }
-		public virtual void SetVerticesDirty() { }
-		public virtual void SetMaterialDirty() { }
 		protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
-		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { m_Color.a = alpha; }
 		public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { m_Color = targetColor; }
 	}
 
 	public abstract class MaskableGraphic : Graphic
 	{
-		public bool maskable { get; set; } = true;
 	}
 
 	public class VertexHelper
 	{
 		private readonly List<UIVertex> vertices = new List<UIVertex>();
-		private readonly List<int> indices = new List<int>();
 
 		public int currentVertCount { get { return vertices.Count; } }
-		public void Clear() { vertices.Clear(); indices.Clear(); }
-		public void AddVert(UIVertex v) { vertices.Add(v); }
-		public void AddVert(Vector3 position, Color32 color, Vector2 uv0) { vertices.Add(new UIVertex { position = position, color = color, uv0 = uv0 }); }
+		public void Clear() { vertices.Clear(); }
 		public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = vertices[i]; }
 		public void SetUIVertex(UIVertex vertex, int i) { vertices[i] = vertex; }
-		public void AddTriangle(int idx0, int idx1, int idx2) { indices.Add(idx0); indices.Add(idx1); indices.Add(idx2); }
-		public void AddUIVertexQuad(UIVertex[] verts)
-		{
-			int start = vertices.Count;
-			vertices.AddRange(verts);
-			AddTriangle(start, start + 1, start + 2);
-			AddTriangle(start + 2, start + 3, start);
-		}
 	}
 
 	public class Image : MaskableGraphic
@@ -61,25 +45,12 @@ namespace UnityEngine.UI
 			Filled
 		}
 
-		public enum FillMethod
-		{
-			Horizontal,
-			Vertical,
-			Radial90,
-			Radial180,
-			Radial360
-		}
-
 		[SerializeField] private Sprite m_Sprite;
 		[SerializeField] private float m_FillAmount = 1f;
 
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
-		public Sprite overrideSprite { get; set; }
 		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
 		public Type type { get; set; }
-		public FillMethod fillMethod { get; set; }
-		public bool preserveAspect { get; set; }
-		public void SetNativeSize() { }
 	}
 
 	public class RawImage : MaskableGraphic
@@ -98,12 +69,7 @@ namespace UnityEngine.UI
 		public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
 		public Font font { get; set; }
 		public int fontSize { get; set; } = 14;
-		public FontStyle fontStyle { get; set; }
 		public TextAnchor alignment { get; set; }
-		public bool supportRichText { get; set; } = true;
-		public bool resizeTextForBestFit { get; set; }
-		public HorizontalWrapMode horizontalOverflow { get; set; }
-		public VerticalWrapMode verticalOverflow { get; set; }
 
 		// Headless: a rough width of the text in pixels, half the font size a character.
 		public float preferredWidth { get { return m_Text.Length * fontSize * 0.5f; } }

@@ -24,8 +24,6 @@ namespace UnityEngine.UI
 		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
 		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public Vector2 velocity { get; set; }
-		public float scrollSensitivity { get; set; } = 1f;
-		public bool inertia { get; set; } = true;
 
 		private RectTransform ViewRect { get { return m_Viewport != null ? m_Viewport : (RectTransform)transform; } }
 
@@ -100,7 +98,7 @@ namespace UnityEngine.UI
 		public virtual void OnScroll(PointerEventData eventData)
 		{
 			Vector2 d = eventData.scrollDelta;
-			MoveContent(new Vector2(d.x, -d.y) * scrollSensitivity);
+			MoveContent(new Vector2(d.x, -d.y));
 		}
 
 		private void MoveContent(Vector2 delta)
@@ -116,26 +114,21 @@ namespace UnityEngine.UI
 
 	public class LayoutElement : UIBehaviour
 	{
-		public bool ignoreLayout { get; set; }
 		public float minWidth { get; set; } = -1f;
 		public float minHeight { get; set; } = -1f;
 		public float preferredWidth { get; set; } = -1f;
 		public float preferredHeight { get; set; } = -1f;
 		public float flexibleWidth { get; set; } = -1f;
-		public float flexibleHeight { get; set; } = -1f;
 	}
 
 	public abstract class LayoutGroup : UIBehaviour
 	{
 		public RectOffset padding { get; set; } = new RectOffset();
-		public TextAnchor childAlignment { get; set; }
 	}
 
 	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
 	{
 		public float spacing { get; set; }
-		public bool childForceExpandWidth { get; set; } = true;
-		public bool childForceExpandHeight { get; set; } = true;
 	}
 
 	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup

@@ -13,11 +13,10 @@ namespace UnityEngine.UI
 		[SerializeField] private Graphic m_TargetGraphic;
 
 		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
 		public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
 
 		// Interactable unless switched off here or by a CanvasGroup above it.
-		public virtual bool IsInteractable()
+		internal bool IsInteractable()
 		{
 			if (!m_Interactable)
 			{
@@ -28,10 +27,6 @@ namespace UnityEngine.UI
 				if (!group.interactable)
 				{
 					return false;
-				}
-				if (group.ignoreParentGroups)
-				{
-					break;
 				}
 			}
 			return true;
@@ -81,7 +76,6 @@ namespace UnityEngine.UI
 		[SerializeField] private bool m_IsOn;
 		[SerializeField] private ToggleGroup m_Group;
 		[SerializeField] private ToggleEvent m_OnValueChanged = new ToggleEvent();
-		public Graphic graphic;
 
 		public ToggleEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
@@ -108,19 +102,14 @@ namespace UnityEngine.UI
 			set { Set(value, true); }
 		}
 
-		public void SetIsOnWithoutNotify(bool value)
-		{
-			Set(value, false);
-		}
-
-		// A toggle of a group that may not be all off stays on; turning one on turns the group's others off.
+		// A toggle of a group (which may not be all off) stays on; turning one on turns the group's others off.
 		private void Set(bool value, bool notify)
 		{
 			if (m_IsOn == value)
 			{
 				return;
 			}
-			if (!value && m_Group != null && m_Group.isActiveAndEnabled && !m_Group.allowSwitchOff && m_Group.toggles.Contains(this) && !m_Group.toggles.Any(t => t != this && t.m_IsOn))
+			if (!value && m_Group != null && m_Group.isActiveAndEnabled && m_Group.toggles.Contains(this) && !m_Group.toggles.Any(t => t != this && t.m_IsOn))
 			{
 				return;
 			}
@@ -128,10 +117,6 @@ namespace UnityEngine.UI
 			if (value && m_Group != null && m_Group.isActiveAndEnabled)
 			{
 				m_Group.NotifyToggleOn(this);
-			}
-			if (graphic != null)
-			{
-				graphic.CrossFadeAlpha(value ? 1f : 0f, 0f, true);
 			}
 			if (notify)
 			{
@@ -166,10 +151,7 @@ namespace UnityEngine.UI
 
 	public class ToggleGroup : UIBehaviour
 	{
-		[SerializeField] private bool m_AllowSwitchOff;
 		[NonSerialized] internal List<Toggle> toggles = new List<Toggle>();
-
-		public bool allowSwitchOff { get { return m_AllowSwitchOff; } set { m_AllowSwitchOff = value; } }
 
 		internal void Register(Toggle toggle)
 		{
@@ -190,19 +172,6 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public bool AnyTogglesOn() { return toggles.Any(t => t.isOn); }
-		public IEnumerable<Toggle> ActiveToggles() { return toggles.Where(t => t.isOn); }
-
-		public void SetAllTogglesOff()
-		{
-			bool allow = m_AllowSwitchOff;
-			m_AllowSwitchOff = true;
-			foreach (Toggle toggle in toggles.ToArray())
-			{
-				toggle.isOn = false;
-			}
-			m_AllowSwitchOff = allow;
-		}
 	}
 
 	public class Slider : Selectable
@@ -212,36 +181,17 @@ namespace UnityEngine.UI
 		{
 		}
 
-		[SerializeField] private float m_MinValue;
 		[SerializeField] private float m_MaxValue = 1f;
-		[SerializeField] private bool m_WholeNumbers;
 		[SerializeField] private float m_Value;
 		[SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
 		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, false); } }
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, false); } }
-		public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, false); } }
 		public float value { get { return m_Value; } set { Set(value, true); } }
-
-		public float normalizedValue
-		{
-			get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : (m_Value - m_MinValue) / (m_MaxValue - m_MinValue); }
-			set { this.value = m_MinValue + (m_MaxValue - m_MinValue) * Mathf.Clamp01(value); }
-		}
-
-		public void SetValueWithoutNotify(float input)
-		{
-			Set(input, false);
-		}
 
 		private void Set(float input, bool notify)
 		{
-			float v = Mathf.Clamp(input, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
-			if (m_WholeNumbers)
-			{
-				v = Mathf.Round(v);
-			}
+			float v = Mathf.Clamp(input, 0f, m_MaxValue);
 			if (v == m_Value)
 			{
 				return;
@@ -286,16 +236,14 @@ namespace UnityEngine.UI
 		[SerializeField] private int m_CharacterLimit;
 		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 		[SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
-		[NonSerialized] private bool focused;
-
+		
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 		public ContentType contentType { get; set; }
 		public OnValidateInput onValidateInput { get; set; }
 		public Text textComponent { get; set; }
 		public Graphic placeholder { get; set; }
-		public bool readOnly { get; set; }
-		public bool isFocused { get { return focused; } }
+		public bool isFocused { get { return false; } }
 
 		public int characterLimit
 		{
@@ -311,11 +259,6 @@ namespace UnityEngine.UI
 		{
 			get { return m_Text; }
 			set { Set(value, true); }
-		}
-
-		public void SetTextWithoutNotify(string input)
-		{
-			Set(input, false);
 		}
 
 		private void Set(string input, bool notify)
@@ -337,22 +280,6 @@ namespace UnityEngine.UI
 			if (notify)
 			{
 				m_OnValueChanged.Invoke(v);
-			}
-		}
-
-		public void ActivateInputField()
-		{
-			focused = true;
-			Select();
-		}
-
-		// Leaving the field ends the edit, as Unity raises onEndEdit when focus goes.
-		public void DeactivateInputField()
-		{
-			if (focused)
-			{
-				focused = false;
-				m_OnEndEdit.Invoke(m_Text);
 			}
 		}
 	}
@@ -416,7 +343,7 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public void RefreshShownValue()
+		private void RefreshShownValue()
 		{
 			if (m_CaptionText != null)
 			{

@@ -52,12 +52,6 @@ namespace UnityEngine
 
 		public void SetPixel(int x, int y, Color color) { pixels[y * width + x] = color; }
 
-		public Color GetPixel(int x, int y)
-		{
-			Color c;
-			return pixels.TryGetValue(y * width + x, out c) ? c : Color.clear;
-		}
-
 		public void Apply()
 		{
 		}
@@ -127,9 +121,8 @@ namespace UnityEngine
 		}
 
 		public void SetFloat(string name, float value) { properties[name] = value; }
-		public float GetFloat(string name) { return Get(name, 0f); }
 		public void SetColor(string name, Color value) { properties[name] = value; }
-		public Color GetColor(string name) { return Get(name, Color.white); }
+		private Color GetColor(string name) { return Get(name, Color.white); }
 		public void SetTexture(string name, Texture value) { properties[name] = value; }
 		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
 		public void SetTextureOffset(string name, Vector2 value) { properties[name + "_ST.offset"] = value; }
@@ -141,7 +134,6 @@ namespace UnityEngine
 	public class Mesh : Object
 	{
 		public Vector3[] vertices { get; set; }
-		public int[] triangles { get; set; }
 	}
 
 	public class AudioClip : Object

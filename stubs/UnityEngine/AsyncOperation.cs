@@ -10,6 +10,5 @@ namespace UnityEngine
 
 		public bool isDone { get { return done || (task != null && task.IsCompleted); } }
 		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
 	}
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
 		internal override string GetName() { return owner.name; }
 		internal override void SetName(string value) { owner.name = value; }
 
-		public bool CompareTag(string value) { return owner.CompareTag(value); }
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return owner.GetComponent(type); }
 		public T[] GetComponents<T>() { return owner.GetComponents<T>(); }

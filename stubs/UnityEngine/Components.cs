@@ -3,13 +3,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum RenderMode
-	{
-		ScreenSpaceOverlay,
-		ScreenSpaceCamera,
-		WorldSpace
-	}
-
 	public class Renderer : Component
 	{
 		[SerializeField] private Material m_Material;
@@ -60,7 +53,7 @@ namespace UnityEngine
 				foreach (GameObject go in EngineLoop.Objects)
 				{
 					var camera = go.GetComponent<Camera>();
-					if (camera != null && camera.isActiveAndEnabled && go.CompareTag("MainCamera"))
+					if (camera != null && camera.isActiveAndEnabled && go.tag == "MainCamera")
 					{
 						return camera;
 					}
@@ -70,10 +63,6 @@ namespace UnityEngine
 		}
 
 		public float fieldOfView { get; set; } = 60f;
-		public float orthographicSize { get; set; } = 5f;
-		public bool orthographic { get; set; }
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
 
 		// Viewport (0..1) to a world ray through the camera's perspective frustum.
@@ -110,7 +99,6 @@ namespace UnityEngine
 	public class Canvas : Behaviour
 	{
 		public Camera worldCamera { get; set; }
-		public RenderMode renderMode { get; set; }
 		public float scaleFactor { get; set; } = 1f;
 		public int sortingOrder { get; set; }
 		public bool overrideSorting { get; set; }
@@ -125,7 +113,6 @@ namespace UnityEngine
 		public float alpha { get { return m_Alpha; } set { m_Alpha = Mathf.Clamp01(value); } }
 		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 		public bool blocksRaycasts { get { return m_BlocksRaycasts; } set { m_BlocksRaycasts = value; } }
-		public bool ignoreParentGroups { get; set; }
 	}
 
 	public class RuntimeAnimatorController : Object
@@ -159,8 +146,6 @@ namespace UnityEngine
 
 		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
 		public void SetBool(int id, bool value) { values[id] = value; }
-		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-		public bool GetBool(int id) { object v; return values.TryGetValue(id, out v) && (bool)v; }
 		public void SetInteger(string name, int value) { values[StringToHash(name)] = value; }
 		public void SetInteger(int id, int value) { values[id] = value; }
 		public void SetFloat(string name, float value) { values[StringToHash(name)] = value; }
@@ -203,7 +188,5 @@ namespace UnityEngine
 		public bool isPlaying { get { return playing; } }
 		public void Play() { playing = clip != null; }
 		public void Stop() { playing = false; }
-		public void PlayOneShot(AudioClip clip) { }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 	}
 }

@@ -53,8 +53,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool CompareTag(string value) { return tag == value; }
-
 		public void SetActive(bool value)
 		{
 			if (active == value || destroyed)

@@ -54,10 +54,6 @@ namespace UnityEngine
 
 	public class AnimationEvent
 	{
-		public string functionName { get; set; }
-		public float floatParameter { get; set; }
-		public int intParameter { get; set; }
-		public string stringParameter { get; set; }
 	}
 
 	public class MaterialPropertyBlock

@@ -1,4 +1,4 @@
-// Stand-in for Unity's text types: Font, the layout enums (TextAnchor, TextAlignment, FontStyle, wrap modes) and UIVertex.
+// Stand-in for Unity's text types: Font, the layout enums (TextAnchor, TextAlignment) and UIVertex.
 namespace UnityEngine
 {
 	public class Font : Object
@@ -23,26 +23,6 @@ namespace UnityEngine
 		Left,
 		Center,
 		Right
-	}
-
-	public enum FontStyle
-	{
-		Normal,
-		Bold,
-		Italic,
-		BoldAndItalic
-	}
-
-	public enum HorizontalWrapMode
-	{
-		Wrap,
-		Overflow
-	}
-
-	public enum VerticalWrapMode
-	{
-		Truncate,
-		Overflow
 	}
 
 	public struct UIVertex
