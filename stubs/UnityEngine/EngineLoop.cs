@@ -223,7 +223,12 @@ namespace UnityEngine
 				{
 					HierarchyActiveChanged(go, false);
 				}
-				go.transform.SetParent(null, false);
+				Transform parent = go.transform.parentTransform;
+				if (parent != null)
+				{
+					parent.children.Remove(go.transform);
+					go.transform.parentTransform = null;
+				}
 				DestroyTree(go);
 				return;
 			}
@@ -235,7 +240,7 @@ namespace UnityEngine
 			}
 			if (component != null)
 			{
-				DestroyComponent(component);
+				DestroyComponent(component, component.gameObject.activeInHierarchy);
 				return;
 			}
 			obj.destroyed = true;
@@ -249,18 +254,19 @@ namespace UnityEngine
 			}
 			foreach (Component c in go.components.ToArray())
 			{
-				DestroyComponent(c);
+				DestroyComponent(c, false);
 			}
 			go.destroyed = true;
 			Objects.Remove(go);
 		}
 
-		private static void DestroyComponent(Component component)
+		// OnDisable (if it is still active), then OnDestroy.
+		private static void DestroyComponent(Component component, bool active)
 		{
 			var b = component as MonoBehaviour;
 			if (b != null)
 			{
-				if (b.gameObject.activeInHierarchy)
+				if (active)
 				{
 					Deactivate(b);
 				}
