@@ -11,7 +11,6 @@ using BrisaTec.Ccg.Cards;
 using BrisaTec.Ccg.Cards.AbilityTriggers;
 using BrisaTec.Ccg.Cards.Targeting;
 using static BrisaTec.Util.Json;
-using UnityEngine.Purchasing.Security;
 
 namespace BrisaTec.Ccg
 {
