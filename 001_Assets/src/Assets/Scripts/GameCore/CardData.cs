@@ -1,0 +1,92 @@
+using System;
+using BrisaTec.Util;
+
+namespace BrisaTec.Ccg
+{
+	/// <summary>
+	/// The printed card: what CardDatabase reads from the card set. Cost is in gems of each mana colour (cost[(int)ManaType]);
+	/// burn is the colour of mana that burning the card gives.
+	/// </summary>
+	[Serializable]
+	public class CardData
+	{
+		/// <summary>Stands for a card whose data is unknown (a library card not revealed, or a GUID not in the database).</summary>
+		public static readonly CardData Invalid = new CardData { guid = GUID.Invalid, name = "Invalid", Hide = true };
+
+		public GUID guid;
+		public string name = "";
+		public CardType type;
+		[OmitIfDefault]
+		public CardRarity rarity;
+		[OmitIfDefault]
+		public CardSet set;
+		public ManaType burn;
+		[OmitIfDefault]
+		public int[] cost;
+		[OmitIfDefault]
+		public int attack;
+		[OmitIfDefault]
+		public int health;
+		/// <summary>The token that stands for the card on the board.</summary>
+		[OmitIfDefault]
+		public GUID token;
+		[OmitIfDefault]
+		public bool Hide;
+		[OmitIfDefault]
+		public int rating;
+
+		public int GetCost(int manaIndex)
+		{
+			return cost != null && manaIndex >= 0 && manaIndex < cost.Length ? cost[manaIndex] : 0;
+		}
+
+		/// <summary>All the gems the card costs, of every colour.</summary>
+		public int ConvertedManaCost
+		{
+			get
+			{
+				int total = 0;
+				for (int ii = 0; cost != null && ii < cost.Length; ii++)
+				{
+					total += cost[ii];
+				}
+				return total;
+			}
+		}
+
+		/// <summary>True if some gem of the cost is of a colour (not Clear).</summary>
+		public bool CostsColored
+		{
+			get
+			{
+				for (int ii = 0; cost != null && ii < cost.Length; ii++)
+				{
+					if (ii != (int)ManaType.Clear && cost[ii] > 0)
+					{
+						return true;
+					}
+				}
+				return false;
+			}
+		}
+
+		/// <summary>Path cards are shown and picked on their own (one at a time in a draft).</summary>
+		public bool UsePathCard => type == CardType.Path;
+
+		/// <summary>The order of a deck list: by converted cost, then name, then GUID.</summary>
+		public static int Sort(CardData a, CardData b)
+		{
+			int result = a.ConvertedManaCost.CompareTo(b.ConvertedManaCost);
+			if (result == 0)
+			{
+				result = string.CompareOrdinal(a.name, b.name);
+			}
+			return result != 0 ? result : a.guid.value.CompareTo(b.guid.value);
+		}
+
+		public override string ToString()
+		{
+			return string.Format("{0} [{1}]", name, guid);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace BrisaTec.Ccg
+{
+	public enum CardRarity
+	{
+		Common,
+		Uncommon,
+		Rare,
+		Epic,
+	}
+}

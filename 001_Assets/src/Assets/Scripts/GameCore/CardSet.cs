@@ -1,0 +1,8 @@
+namespace BrisaTec.Ccg
+{
+	public enum CardSet
+	{
+		Core,
+		CorePurple,
+	}
+}
