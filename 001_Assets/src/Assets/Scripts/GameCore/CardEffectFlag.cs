@@ -1,0 +1,41 @@
+namespace BrisaTec.Ccg
+{
+	/// <summary>The keyword effects that a card can have; each is one bit of a CardEffectFlagSet (at most 64).</summary>
+	public enum CardEffectFlag
+	{
+		Invulnerable,
+		Defender,
+		Backline,
+		Agile,
+		Warded,
+		Haste,
+		FirstStrike,
+		DoubleStrike,
+		Overrun,
+		DeathTouch,
+		Piercing,
+		LifeSteal,
+		LifeLink,
+		Teleport,
+		Immobile,
+		Stun,
+		Silenced,
+		Unsilenceable,
+		Pawn,
+		ZeroPower,
+		Stealth,
+		Swift,
+		TridentAttack,
+		HandRevealed,
+		StackingArtifact,
+		DefenderDoesntStrike,
+		DoubleDamageVsMinions,
+		CastingCostNoGems,
+		CastingCostNoMana,
+		BanishOnKilled,
+		CannotAttack,
+		AllowEnchantmentClobber,
+		Flare,
+		Scarred,
+	}
+}
