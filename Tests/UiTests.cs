@@ -1,4 +1,5 @@
 using BrisaTec.Ccg;
+using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -73,5 +74,41 @@ public class UiTests
 		EngineLoop.Step();
 		Assert.Equal(0f, rect.offsetMin.x);
 		Assert.Equal(-55f, rect.offsetMax.x);
+	}
+
+	[Fact]
+	public void XPanelFadesInOnShowAndOutOnHideOverFramesThenDeactivates()
+	{
+		var go = new GameObject("Panel", typeof(RectTransform));
+		var group = go.AddComponent<CanvasGroup>();
+		var panel = go.AddComponent<XPanel>();
+		var fade = go.AddComponent<XPanelFade>();
+		int fadeEnds = 0;
+		panel.OnFadeEndAction = () => fadeEnds++;
+		panel.Hide(true);
+		Assert.False(go.activeSelf);
+		Assert.Equal(0f, group.alpha);
+		Assert.False(group.interactable);
+
+		panel.Show();
+		Assert.True(go.activeSelf && panel.IsActive() && fade.FadingIn);
+		EngineLoop.Step(0.1f);
+		Assert.InRange(group.alpha, 0.2f, 0.5f);
+		Assert.False(group.interactable);
+		for (int i = 0; i < 3; i++) EngineLoop.Step(0.1f);
+		Assert.Equal(1f, group.alpha);
+		Assert.True(group.interactable);
+
+		bool hidden = false;
+		fadeEnds = 0;
+		panel.Hide(() => hidden = true);
+		Assert.False(panel.IsActive());
+		EngineLoop.Step(0.1f);
+		Assert.True(go.activeSelf);
+		Assert.InRange(group.alpha, 0.5f, 0.8f);
+		for (int i = 0; i < 3; i++) EngineLoop.Step(0.1f);
+		Assert.False(go.activeSelf);
+		Assert.True(hidden);
+		Assert.Equal(1, fadeEnds);
 	}
 }
