@@ -50,12 +50,20 @@ namespace BrisaTec.Util
 
         public static uint Add(GUID guid, uint crc) => Add(guid.value, crc);
 
-        /// <summary>Adds an object's JSON (its serialized fields) less the [OmitFromChecksum] ones.</summary>
-        public static uint AddObject(object value, uint crc = 0)
+        /// <summary>
+        /// Adds an object's JSON (its serialized fields) less the [OmitFromChecksum] ones. Like the game state's Print,
+        /// strb (if given) gets a line "label: json [crc]" of what went in.
+        /// </summary>
+        public static uint AddObject(object value, uint crc = 0, StringBuilder strb = null, string label = null)
         {
-            foreach (byte b in Encoding.UTF8.GetBytes(Json.WriteForChecksum(value)))
+            string json = Json.WriteForChecksum(value);
+            foreach (byte b in Encoding.UTF8.GetBytes(json))
             {
                 crc = Add(b, crc);
+            }
+            if (strb != null)
+            {
+                strb.AppendFormat("{0}: {1} [{2:x}]\n", label ?? (value == null ? "null" : value.GetType().Name), json, crc);
             }
             return crc;
         }

@@ -16,6 +16,29 @@ namespace BrisaTec.Util
         /// <summary>Where the game data's JSON is written back for the build (the Resources folder of the project).</summary>
         public static string WriteableGameDataJsonPath => PathCombine(AppContext.BaseDirectory, "Resources", GameDataResourcePath);
 
+        private static string resourcesPath;
+
+        /// <summary>
+        /// The project's Resources folder (001_Assets/src/Assets/Resources), found by walking up from the program's
+        /// folder; the host may set another. Unity's Resources.Load reads the same files.
+        /// </summary>
+        public static string ResourcesPath
+        {
+            get
+            {
+                for (var dir = new DirectoryInfo(AppContext.BaseDirectory); resourcesPath == null && dir != null; dir = dir.Parent)
+                {
+                    string candidate = PathCombine(dir.FullName, "001_Assets", "src", "Assets", "Resources");
+                    if (Directory.Exists(candidate))
+                    {
+                        resourcesPath = candidate;
+                    }
+                }
+                return resourcesPath;
+            }
+            set { resourcesPath = value; }
+        }
+
         /// <summary>The folder of the program, ending with a separator, for settings kept beside it.</summary>
         public static string GetExecutableSettingsPath()
         {

@@ -125,6 +125,32 @@ namespace BrisaTec.Util
             }
         }
 
+        /// <summary>
+        /// Reads the game data file Resources/GameData/&lt;filename&gt;.json into a T (null if it is missing or does not
+        /// parse). With generateBackup, the text read is also kept under the persistent data path (Backup/), so that the
+        /// data a run used can be looked at later. The one place that reads game data: it moves to Resources.Load with
+        /// the Unity host.
+        /// </summary>
+        public static T FromJsonResouceFile<T>(string filename, bool generateBackup = false, OptionFlags optionFlags = OptionFlags.None) where T : class
+        {
+            string path = FileSystem.PathCombine(FileSystem.ResourcesPath ?? "", FileSystem.GameDataResourcePath, filename + ".json");
+            if (!XDebug.Verify(FileSystem.FileExists(path), "Json.FromJsonResouceFile: {0} not found", path))
+            {
+                return null;
+            }
+            string text = FileSystem.ReadAllText(path);
+            if (generateBackup)
+            {
+                FileSystem.WriteAllTextRobust(FileSystem.PathCombine(FileSystem.PersistentDataPath, "Backup", filename + ".json"), text);
+            }
+            if (!Parse(text, out T value, out string error, optionFlags))
+            {
+                XDebug.Verify(false, "Json.FromJsonResouceFile: {0}: {1}", path, error);
+                return null;
+            }
+            return value;
+        }
+
         /// <summary>Reads an entry of a plain tree as T (numbers are converted: a long read as int, ...).</summary>
         public static bool TryGetValue<T>(Dictionary<string, object> dict, string key, out T value, out string error)
         {

@@ -1,0 +1,9 @@
+namespace BrisaTec.Util
+{
+    /// <summary>Where a singleton made from its prefab lives: with the current scene, or across scenes.</summary>
+    public enum PrefabSingletonLocation
+    {
+        SceneSingleton,
+        GlobalSingleton,
+    }
+}
