@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using BrisaTec.Util;
-using BrisaTec.Util.Collections;
 using static BrisaTec.Util.Json;
 
 namespace BrisaTec.Ccg

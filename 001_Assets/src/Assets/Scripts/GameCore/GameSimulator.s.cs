@@ -5,11 +5,9 @@ using System.Linq;
 using UnityEngine;
 using BrisaTec.Util;
 using BrisaTec.Ccg;
-using ExMath;
 using GA = BrisaTec.GameAssets;
 using Object = UnityEngine.Object;
 
-using static MathUtil;
 
 using ADD = BrisaTec.Ccg.ActionData.DatumDef;
 using ADVAL = BrisaTec.Ccg.ActionData.Value;

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using Moona;
 using BrisaTec.Util;
-using BrisaTec.Util.Collections;
 using BrisaTec.Game.Flow.Playable;
 using BrisaTec.Game;
 using BrisaTec.Game.Audio;
