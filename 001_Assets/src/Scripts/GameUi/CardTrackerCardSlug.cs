@@ -1,4 +1,3 @@
-using BrisaTec.DataStructure;
 using BrisaTec.Util;
 using Moona;
 using System;

@@ -1,7 +1,6 @@
 using BrisaTec.Api;
 using BrisaTec.Util;
 using UnityEngine;
-using XPlatform.Logging;
 
 namespace BrisaTec.Ccg
 {

@@ -6,31 +6,9 @@ using System.Collections.Generic;
 using Moona;
 using BrisaTec.Util;
 using BrisaTec.Util.Collections;
-using BrisaTec.Game.Flow.Playable;
-using BrisaTec.Game;
-using BrisaTec.Game.Audio;
-using BrisaTec.Game.Runtime.Puzzle;
-using BrisaTec.Ccg.Experience;
-using BrisaTec.Ccg.Rewards;
-using BrisaTec.Ccg.Puzzle;
-using BrisaTec.GameData;
-using BrisaTec.Game.Runtime.Combat.GameEvent.Util;
 using System.Linq;
-using BrisaTec.Game.UI;
-using BrisaTec.Game.Runtime.Combat.GameEvent;
-using BrisaTec.Game.Runtime.Combat.GameEvent.GameModal.InteractionWindow;
-using BrisaTec.Game.OfflineArena;
 using System.Security.Policy;
-using BrisaTec.Game.Runtime.Foundation.Logging;
-using BrisaTec.Game.Animations;
-using BrisaTec.Game.Runtime.Combat.GameEvent.Action;
-using BrisaTec.Util.Ccg;
-using BrisaTec.Ccg.Story;
 using static BrisaTec.Ccg.WinLoseController;
-using BrisaTec.Ccg.Sound;
-using BrisaTec.Ccg.Puzzle.Story;
-using BrisaTec.Ccg.Advertizing;
-using BrisaTec.Ccg.UI.Rewards;
 
 namespace BrisaTec.Ccg {
   public class WinLoseController : MonoBehaviour { 

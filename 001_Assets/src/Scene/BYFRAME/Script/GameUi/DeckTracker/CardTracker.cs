@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using BrisaTec.Util;
 using BrisaTec.Ui;
-using BrisaTec.Enum;
 
 namespace BrisaTec.Ccg
 {

@@ -1,0 +1,34 @@
+using UnityEngine;
+
+namespace BrisaTec.Util
+{
+	/// <summary>
+	/// Stands in a scene for a prefab of T: on Awake it puts a copy of the prefab under itself, at its own place,
+	/// and lets the derived proxy pass its settings to the copy.
+	/// </summary>
+	public abstract class ProxyPrefabBase<T> : MonoBehaviour where T : Component
+	{
+		public T Prefab;
+
+		public T Instance { get; private set; }
+
+		public bool IsInstantiated { get { return Instance != null; } }
+
+		protected virtual void Awake()
+		{
+			if (XDebug.Verify(Prefab != null, "{0}: no prefab to instantiate", name))
+			{
+				var proxyInstance = Instantiate(Prefab.gameObject, transform, false);
+				Instance = proxyInstance.GetComponent<T>();
+				InitializeInstance(proxyInstance);
+			}
+		}
+
+		protected virtual void InitializeInstance(GameObject proxyInstance)
+		{
+			proxyInstance.name = Prefab.name;
+			proxyInstance.transform.localPosition = Vector3.zero;
+			proxyInstance.transform.localRotation = Quaternion.identity;
+		}
+	}
+}
