@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace BrisaTec.Ccg
 {
-    public class GameScriptConditionAnd
+    public class GameScriptConditionAnd : IGameScriptCondition
     {
         public List<IGameScriptCondition> Subconditions;
 
