@@ -1,10 +1,7 @@
 namespace BrisaTec.Ccg {
 	using System.IO.Compression;
 	using BrisaTec;
-	using BrisaTec.App;
 	using BrisaTec.Ccg;
-	using BrisaTec.Ccg.Card;
-	using BrisaTec.Ccg.Client;
 	using BrisaTec.Util;
 	using Newtonsoft.Json;
 	using Newtonsoft.Json.Linq;

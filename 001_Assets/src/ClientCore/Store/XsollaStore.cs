@@ -1,5 +1,4 @@
 namespace BrisaTec.Ccg {
-	using BrisaTec.Ccg.Client;
 	using UnityEngine;
 
 	public enum RefundReason

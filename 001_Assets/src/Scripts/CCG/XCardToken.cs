@@ -1,8 +1,6 @@
 namespace BrisaTec.Ccg {
 	using System;
 	using System.IO;
-	using BrisaTec.Ccg.Card;
-	using BrisaTec.Ccg.Client;
 	using UnityEngine;
 
 	public enum TokenType {

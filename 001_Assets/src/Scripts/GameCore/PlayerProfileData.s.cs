@@ -1,7 +1,6 @@
 namespace BrisaTec.Ccg {
   using System;
   using System.Collections.Generic;
-  using Ex.Pb;
   using BrisaTec.Util;
   using UnityEngine;
 

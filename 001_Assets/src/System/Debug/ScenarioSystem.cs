@@ -1,7 +1,5 @@
 namespace BrisaTec.Ccg {
 	using System;
-	using BrisaTec.Ccg.Card;
-	using BrisaTec.Ccg.Client;
 	using UnityEngine;
 
 	public enum ScenarioScriptVariableType {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BrisaTec.Util;
-using BrisaTec.Ccg.ScriptEvents;
 using System;
 
 namespace BrisaTec.Ccg

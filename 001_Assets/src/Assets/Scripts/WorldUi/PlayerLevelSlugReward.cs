@@ -305,7 +305,7 @@ namespace BrisaTec.Ccg
                                 return false;
                             }
                             Texture2D tex = CardUtil.LoadTexture(cardbackData.File, ArtTextureQuality.Default);
-                            string key = (cardbackData.Type == CardbackData.CardbackType.PlayerSleeve) ? "reward_tooltip_material" : "reward_tooltip_trim";
+                            string key = (cardbackData.Type == CardbackType.Background) ? "reward_tooltip_material" : "reward_tooltip_trim";
                             return rewardTooltip.SetValues(tex, Localization.GetFormatted(key, Localization.Get(cardbackData.Name)));
                         }
                         );

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using BrisaTec.Util;
-using BrisaTec.Server;
 using BrisaTec.Ccg;
 using XDebug = BrisaTec.XDebug;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BrisaTec.Ccg;
-using BrisaTec.Server;
 using BrisaTec.Util;
 using UnityEngine;
 
