@@ -10,15 +10,15 @@ namespace BrisaTec.Ccg
 	[Serializable]
 	public class Item
 	{
-		public static readonly GUID Gold = new GUID(1UL);
-		public static readonly GUID Experience = new GUID(2UL);
-		public static readonly GUID Maat = new GUID(3UL);
-		public static readonly GUID Karma2 = new GUID(4UL);
-		public static readonly GUID Essence = new GUID(5UL);
-		public static readonly GUID Premium = new GUID(6UL);
-		public static readonly GUID CoreBoosterPack = new GUID(100UL);
+		public static readonly GUID Gold = new GUID(90001UL);
+		public static readonly GUID Experience = new GUID(90002UL);
+		public static readonly GUID Maat = new GUID(90003UL);
+		public static readonly GUID Karma2 = new GUID(90004UL);
+		public static readonly GUID Essence = new GUID(90005UL);
+		public static readonly GUID Premium = new GUID(90006UL);
+		public static readonly GUID CoreBoosterPack = new GUID(90100UL);
 		/// <summary>The booster of a card set and rarity is CardSetRarityBase + (set &lt;&lt; 4 | rarity); up to 1000 of them.</summary>
-		public static readonly GUID CardSetRarityBase = new GUID(1000UL);
+		public static readonly GUID CardSetRarityBase = new GUID(91000UL);
 
 		public GUID ItemTypeGuid;
 		public int Quantity;
