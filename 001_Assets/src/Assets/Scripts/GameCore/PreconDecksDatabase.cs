@@ -23,7 +23,7 @@ namespace BrisaTec.Ccg
 
 		public static PreconDecksDatabase LoadFromResource(WorldDatabase wdb)
 		{
-			var db = Json.FromJsonResouceFile<PreconDecksDatabase>(filename, true, Json.OptionFlags.PerformVersioning);
+			var db = Json.FromJsonResouceFile<PreconDecksDatabase>(filename, optionFlags: Json.OptionFlags.PerformVersioning);
 			db.PostSerialize();
 			return db;
 		}
