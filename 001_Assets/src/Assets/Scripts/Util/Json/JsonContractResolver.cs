@@ -85,6 +85,11 @@ namespace BrisaTec.Util
         protected override JsonContract CreateContract(Type objectType)
         {
             JsonContract contract = base.CreateContract(objectType);
+            if ((contract is JsonArrayContract || contract is JsonDictionaryContract) && objectType.Assembly == typeof(JsonContractResolver).Assembly)
+            {
+                // The game's own classes are written by their fields, even where they can also be enumerated (Deck, CardList, ...).
+                contract = CreateObjectContract(objectType);
+            }
             if (typeof(IJsonSerializeReceiver).IsAssignableFrom(objectType))
             {
                 contract.OnSerializingCallbacks.Add((o, context) => ((IJsonSerializeReceiver)o).OnBeforeJsonSerialize(flags));
