@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using BrisaTec.UX;
 using BrisaTec.Util;
 
 namespace BrisaTec.Ccg

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using BrisaTec.Ccg;
-using BrisaTec.Ui;
 using BrisaTec.Util;
-using BrisaTec.UX;
 
 namespace BrisaTec.Ccg
 {

@@ -1,6 +1,5 @@
 using System;
 using BrisaTec.Util;
-using BrisaTec.Resources;
 
 namespace BrisaTec.Ccg
 {

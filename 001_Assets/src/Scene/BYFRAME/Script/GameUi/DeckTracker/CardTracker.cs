@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using BrisaTec.Util;
-using BrisaTec.Ui;
 using BrisaTec.Enum;
 
 namespace BrisaTec.Ccg
