@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using BrisaTec.Util;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace BrisaTec.Ccg
 {
@@ -9,7 +10,8 @@ namespace BrisaTec.Ccg
 	/// A card shown outside of a game (collection, deck editor, draft, relic selection). It shows the card of its
 	/// <see cref="info"/>, forwards its pointer events to its <see cref="container"/>, and zooms to a target and back.
 	/// </summary>
-	public abstract class BaseEditorCard : MonoBehaviour
+	public abstract class BaseEditorCard : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler,
+		IPointerUpHandler, IPointerClickHandler, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
 	{
 		public enum State
 		{
@@ -24,6 +26,8 @@ namespace BrisaTec.Ccg
 		public MeshRenderer artMesh;
 		public BoxCollider Collider;
 		public Renderer InteractableHighlight;
+		/// <summary>Plate shown over a card that can't be used (not owned).</summary>
+		public GameObject LockPlate;
 		#endregion Config
 
 		/// <summary>The card shown, its count and ownership.</summary>
@@ -138,6 +142,14 @@ namespace BrisaTec.Ccg
 			}
 		}
 
+		public void ShowLockPlate(bool show)
+		{
+			if (LockPlate != null)
+			{
+				LockPlate.SetActive(show);
+			}
+		}
+
 		#region Selection
 		public void Select()
 		{
@@ -160,6 +172,12 @@ namespace BrisaTec.Ccg
 			{
 				ShowTooltipCollection(true);
 			}
+		}
+
+		/// <summary>Hides the card's tooltips.</summary>
+		public void Unfocus()
+		{
+			ShowTooltipCollection(false);
 		}
 
 		public void DisableInteractableHighlight()
@@ -296,6 +314,53 @@ namespace BrisaTec.Ccg
 			}
 		}
 		#endregion Zoom
+
+		#region Pointer events, handled by the container
+		public void OnPointerEnter(PointerEventData eventData)
+		{
+			if (container != null) container.OnPointerEnter(eventData, this);
+		}
+
+		public void OnPointerExit(PointerEventData eventData)
+		{
+			if (container != null) container.OnPointerExit(eventData, this);
+		}
+
+		public void OnPointerDown(PointerEventData eventData)
+		{
+			if (container != null) container.OnPointerDown(eventData, this);
+		}
+
+		public void OnPointerUp(PointerEventData eventData)
+		{
+			if (container != null) container.OnPointerUp(eventData, this);
+		}
+
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			if (container != null) container.OnPointerClick(eventData, this);
+		}
+
+		public void OnInitializePotentialDrag(PointerEventData eventData)
+		{
+			if (container != null) container.OnInitializePotentialDrag(eventData, this);
+		}
+
+		public void OnBeginDrag(PointerEventData eventData)
+		{
+			if (container != null) container.OnBeginDrag(eventData, this);
+		}
+
+		public void OnDrag(PointerEventData eventData)
+		{
+			if (container != null) container.OnDrag(eventData, this);
+		}
+
+		public void OnEndDrag(PointerEventData eventData)
+		{
+			if (container != null) container.OnEndDrag(eventData, this);
+		}
+		#endregion Pointer events
 
 		public override string ToString()
 		{

@@ -1,10 +1,14 @@
 using System;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace BrisaTec.Ccg
 {
-	/// <summary>The frame that holds a path or power card in a relic scroll view.</summary>
-	public class EditorPathCardGraphic : MonoBehaviour
+	/// <summary>
+	/// The frame that holds a path or power card in a relic scroll view; the pointer events on it go to the card's
+	/// container as events on the card.
+	/// </summary>
+	public class EditorPathCardGraphic : MonoBehaviour, IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler
 	{
 		/// <summary>Sides on which the selection arrow of the card is shown.</summary>
 		[Flags]
@@ -27,6 +31,30 @@ namespace BrisaTec.Ccg
 			{
 				card.transform.SetParent(transform, false);
 				card.transform.localPosition = Vector3.zero;
+			}
+		}
+
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			if (SourceCard != null && SourceCard.container != null)
+			{
+				SourceCard.container.OnPointerClick(eventData, SourceCard);
+			}
+		}
+
+		public void OnPointerEnter(PointerEventData eventData)
+		{
+			if (SourceCard != null && SourceCard.container != null)
+			{
+				SourceCard.container.OnPointerEnter(eventData, SourceCard);
+			}
+		}
+
+		public void OnPointerExit(PointerEventData eventData)
+		{
+			if (SourceCard != null && SourceCard.container != null)
+			{
+				SourceCard.container.OnPointerExit(eventData, SourceCard);
 			}
 		}
 	}

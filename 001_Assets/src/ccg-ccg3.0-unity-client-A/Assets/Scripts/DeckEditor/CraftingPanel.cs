@@ -4,7 +4,6 @@ using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using XmlGame;
 
 namespace BrisaTec.Ccg
 {
