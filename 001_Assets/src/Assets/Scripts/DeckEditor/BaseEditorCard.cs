@@ -94,8 +94,8 @@ namespace BrisaTec.Ccg
 		#endregion Properties
 
 		/// <summary>Shows the card of <see cref="info"/>.</summary>
-		/// <param name="refresh">The count or ownership changed: redraw them</param>
-		/// <param name="force">Show the card even when it was already shown</param>
+		/// <param name="refresh">Only the count or ownership changed: redraw them, shown or not</param>
+		/// <param name="force">Show the card in any case</param>
 		public virtual void Setup(bool refresh, bool force = false)
 		{
 			if (!XDebug.Verify(info != null && CardData != null))
@@ -103,7 +103,8 @@ namespace BrisaTec.Ccg
 				return;
 			}
 			name = string.Format("EditorCard({0})", CardData.name);
-			if (force || refresh || !gameObject.activeSelf)
+			ShowLockPlate(!IsOwned);
+			if (force || !refresh)
 			{
 				SetActive(true);
 			}
