@@ -128,7 +128,7 @@ public class CardCollectionUi : CardScrollUi, IEditorCardContainer, IBeginDragHa
 		this.keyboardActivated = false;
 		
 		this.Init(this, RectTransform.Axis.Vertical);
-		this.TopBar.Init("Title_Collection", true, NavButtonType.Back, new UnityEngine.Events.UnityAction(this.OnBackButtonPressed), new Action(this.EscapeKeyHandler));
+		TopBar.Init("Title_Collection", true, NavButtonType.Back, new UnityEngine.Events.UnityAction(this.OnBackButtonPressed), new Action(this.EscapeKeyHandler));
 		if (this.NoMatchText != null)
 			this.NoMatchText.Text = "";
 		

@@ -933,7 +933,7 @@ namespace BrisaTec.Ccg {
 				scrollTarget = value;
 			}
 		}
-		public void ScrollToTarget(BaseEditorCard card, bool instant) {
+		public void ScrollToTarget(BaseEditorCard card, bool instant = false) {
 			if (contentrect.width <= 0 || contentrect.height <= 0) {
 				return;
 			}
