@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using BrisaTec;
 using BrisaTec.Util;
+using BrisaTec.Ccg;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

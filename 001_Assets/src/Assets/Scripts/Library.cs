@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
 using BrisaTec.Util;
-using BrisaTec.Presentation.Animation;
 
 namespace BrisaTec.Ccg
 {

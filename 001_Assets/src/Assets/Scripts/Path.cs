@@ -1,10 +1,7 @@
 using UnityEngine;
 using BrisaTec.Util;
 using System.Linq;
-using BrisaTec.Ccg.Parsing;
 using UnityEngine.EventSystems;
-using XBox.Presentation;
-using XBox;
 
 namespace BrisaTec.Ccg
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ccg.Localization;
-using Ccg.UI;
 using BrisaTec.Util;
 using Moona;
 using UnityEngine;

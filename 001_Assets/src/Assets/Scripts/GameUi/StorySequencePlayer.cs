@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using BrisaTec.Util;
+
+namespace BrisaTec.Ccg
+{
+	/// <summary>Plays the story sequence of a mission for a trigger event, then calls back.</summary>
+	public class StorySequencePlayer : MonoBehaviour
+	{
+		public static readonly Vector2 ReferenceCanvasSize = new Vector2(1920f, 1080f);
+
+		public GUID MissionGuid { get; private set; }
+		public StoryTriggerEvent TriggerEvent { get; private set; }
+
+		public void Show(GUID missionGuid, StoryTriggerEvent triggerEvent, Action onDone)
+		{
+			MissionGuid = missionGuid;
+			TriggerEvent = triggerEvent;
+			XDebug.Log("Story {0} {1}", missionGuid, triggerEvent);
+			onDone?.Invoke();
+		}
+	}
+}
