@@ -556,7 +556,7 @@ namespace BrisaTec.Ccg
                 foreach (SLibCard slibCard in list)
                 {
                     CardData cardData = CardDatabase.Instance.GetCardData(slibCard.Guid);
-                    Card cardObj = Card.Instantiate(cardData);
+                    Card cardObj = BrisaTec.Ccg.Card.Instantiate(cardData);
                     if (XDebug.Verify(cardObj != null))
                     {
                         cardObj.transform.position = DrawTarget;
@@ -627,7 +627,7 @@ namespace BrisaTec.Ccg
             }
 
             // CardCreate is not managed by gamescene.cs, so there must be no side-effects.
-            Card cardObj = Card.Instantiate(cardData);
+            Card cardObj = BrisaTec.Ccg.Card.Instantiate(cardData);
             if (!XDebug.Verify(cardObj != null))
             {
                 return null;

@@ -23,8 +23,10 @@ namespace BrisaTec.Ccg
 			PositionType = positionType;
 		}
 
-		public void Resolve(FxRoot fxRoot, out Vector3 pos, out Quaternion rot, out Vector3 sca)
+		/// <summary>The world position, rotation (as Euler angles) and scale of the place.</summary>
+		public void Resolve(FxRoot fxRoot, out Vector3 pos, out Vector3 euler, out Vector3 sca)
 		{
+			Quaternion rot;
 			FxEntity entity = null;
 			if (fxRoot != null && fxRoot.FxParams != null)
 			{
@@ -48,15 +50,15 @@ namespace BrisaTec.Ccg
 				sca = Vector3.one;
 			}
 			pos += rot * Offset;
+			euler = rot.eulerAngles;
 		}
 
 		public void ResolveToTransform(FxRoot fxRoot, Transform target)
 		{
-			Vector3 pos, sca;
-			Quaternion rot;
-			Resolve(fxRoot, out pos, out rot, out sca);
+			Vector3 pos, euler, sca;
+			Resolve(fxRoot, out pos, out euler, out sca);
 			target.position = pos;
-			target.rotation = rot;
+			target.rotation = Quaternion.Euler(euler);
 		}
 	}
 }

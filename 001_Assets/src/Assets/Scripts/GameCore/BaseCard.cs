@@ -7,7 +7,7 @@ namespace BrisaTec.Ccg
 {
 	/// <summary>A card shown on the board (a game card or a path card): its data, owner and abilities, the containers
 	/// that hold it, where it is, and zooming it.</summary>
-	public abstract class BaseCard : MonoBehaviour, IEntity, ISelectableObject
+	public abstract class BaseCard : Entity, IEntity, ISelectableObject
 	{
 		/// <summary>How the flat picture of the card's face (its imposter) is drawn.</summary>
 		public enum ImposterRenderMode
@@ -65,8 +65,10 @@ namespace BrisaTec.Ccg
 		public ICardContainer LogicalContainer { get; private set; }
 		/// <summary>The container that shows the card now; may differ from the logical one (a card wheel, a zoom target).</summary>
 		public ICardContainer VisualContainer { get; private set; }
-		/// <summary>The object zoomed with the card (a relic, a player modifier, ...), if any.</summary>
-		public ICardContainer ZoomAwareContainer { get; private set; }
+		// The container the card goes into visually once it is no longer zoomed.
+		private ICardContainer pendingVisualContainer;
+		private int pendingVisualIndex;
+		private bool hasPendingVisualContainer;
 
 		public bool Zooming { get; protected set; }
 		public bool Unzooming { get; protected set; }
@@ -82,6 +84,7 @@ namespace BrisaTec.Ccg
 		public bool HasOrAddCustomTooltips { get { return CustomTooltips != null; } }
 
 		// IEntity
+		public override IEntity IEntity { get { return this; } }
 		public int Lane { get { return -1; } }
 		public ActionTarget.Type ActionTargetType { get { return ActionTarget.Type.Card; } }
 		public ActionTarget BuildActionTarget() { return GameController.Instance.SGame.GetEntity(iid).BuildActionTarget(); }
@@ -371,7 +374,7 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		public void SetVisualContainer(ICardContainer container, int index)
+		public void SetVisualContainer(ICardContainer container, int index = 0)
 		{
 			if (VisualContainer == container)
 			{
@@ -395,11 +398,21 @@ namespace BrisaTec.Ccg
 			SetVisualContainer(container, index);
 		}
 
-		/// <summary>Puts the card in the container, which is told when the card is zoomed and unzoomed.</summary>
-		public void SetContainerZoomAware(ICardContainer container, int index = 0)
+		/// <summary>Puts the card in the container; while the card is zoomed it only joins it logically, and goes there
+		/// visually once unzoomed. Returns true in that case.</summary>
+		public bool SetContainerZoomAware(ICardContainer container, int index = 0)
 		{
-			ZoomAwareContainer = container;
+			if (ZoomLocked)
+			{
+				SetLogicalContainer(container);
+				pendingVisualContainer = container;
+				pendingVisualIndex = index;
+				hasPendingVisualContainer = true;
+				return true;
+			}
+			hasPendingVisualContainer = false;
 			SetContainer(container, index);
+			return false;
 		}
 
 		//── Zooming ───────────────────────────────────────
@@ -470,6 +483,11 @@ namespace BrisaTec.Ccg
 			zoomed = false;
 			Zooming = false;
 			Unzooming = false;
+			if (hasPendingVisualContainer && !altZoomed)
+			{
+				hasPendingVisualContainer = false;
+				SetVisualContainer(pendingVisualContainer, pendingVisualIndex);
+			}
 		}
 
 		public void AltUnzoom()

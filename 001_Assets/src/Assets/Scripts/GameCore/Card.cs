@@ -144,10 +144,10 @@ namespace BrisaTec.Ccg
 
 		//── Values ────────────────────────────────────────
 
-		public void SetHealth(int cur, int max)
+		public void SetHealth(int cur, int max = -1)
 		{
 			curHealth = cur;
-			maxHealth = max;
+			maxHealth = max >= 0 ? max : XMath.Max(maxHealth, cur);
 		}
 
 		public void SetDurability(int cur, int max = -1)
@@ -203,7 +203,7 @@ namespace BrisaTec.Ccg
 			UpdateText();
 		}
 
-		public void RefreshCardText(SCard scard)
+		public void RefreshCardText(SCard scard = null)
 		{
 			UpdateText(scard);
 		}

@@ -14,6 +14,17 @@ namespace BrisaTec.Ccg
 		public float RaiseHeight = 0.5f;
 		[Tooltip("How much a selected card is enlarged.")]
 		public float SelectedScale = 1.25f;
+		[Tooltip("How much smaller the cards of a partner's hand are shown.")]
+		public float PartnerScale = 0.6f;
+
+		/// <summary>True for the hand of the front player's partner in a four-player game, shown at the side.</summary>
+		public bool IsPartnerHand { get; private set; }
+
+		public void Init(Player player, bool isPartnerHand)
+		{
+			Init(player);
+			IsPartnerHand = isPartnerHand;
+		}
 
 		public override void GetPositionInHand(int index, out Vector3 pos, out Quaternion rot, out Vector3 sca, bool selected, bool revealed)
 		{
@@ -27,6 +38,10 @@ namespace BrisaTec.Ccg
 			pos = transform.TransformPoint(local);
 			rot = transform.rotation * Quaternion.Euler(0f, 0f, selected ? 0f : -side * offset * FanAngle);
 			sca = selected ? CardScale * SelectedScale : CardScale;
+			if (IsPartnerHand)
+			{
+				sca *= PartnerScale;
+			}
 		}
 	}
 }

@@ -38,73 +38,73 @@ namespace BrisaTec.Ccg
 
 		public struct Node
 		{
-			public Vector3 Position;
-			public Quaternion Rotation;
-			public Vector3 Scale;
-			public Color Color;
-			public Vector2 TextureOffset;
-			public Vector2 TextureScale;
-			public Transform Follow;
+			public Vector3 position;
+			public Quaternion rotation;
+			public Vector3 scale;
+			public Color color;
+			public Vector2 textureOffset;
+			public Vector2 textureScale;
+			public Transform follow;
 			/// <summary>Seconds from the start of the path at which this node is reached.</summary>
-			public float Time;
-			public FieldFlags Fields;
+			public float time;
+			public FieldFlags fields;
 
 			public Node(Vector3 position, float time, FieldFlags fields = FieldFlags.Default)
 				: this(time, fields, FieldFlags.Position)
 			{
-				Position = position;
+				this.position = position;
 			}
 
 			public Node(Vector3 position, Quaternion rotation, float time, FieldFlags fields = FieldFlags.Default)
 				: this(time, fields, FieldFlags.Position | FieldFlags.Rotation)
 			{
-				Position = position;
-				Rotation = rotation;
+				this.position = position;
+				this.rotation = rotation;
 			}
 
 			public Node(Vector3 position, Quaternion rotation, Vector3 scale, float time, FieldFlags fields = FieldFlags.Default)
 				: this(time, fields, FieldFlags.Position | FieldFlags.Rotation | FieldFlags.Scale)
 			{
-				Position = position;
-				Rotation = rotation;
-				Scale = scale;
+				this.position = position;
+				this.rotation = rotation;
+				this.scale = scale;
 			}
 
 			public Node(Vector3 position, Quaternion rotation, Vector3 scale, Vector2 textureOffset, Vector2 textureScale, float time)
 				: this(time, FieldFlags.Default, FieldFlags.Position | FieldFlags.Rotation | FieldFlags.Scale | FieldFlags.TextureOffsetScale)
 			{
-				Position = position;
-				Rotation = rotation;
-				Scale = scale;
-				TextureOffset = textureOffset;
-				TextureScale = textureScale;
+				this.position = position;
+				this.rotation = rotation;
+				this.scale = scale;
+				this.textureOffset = textureOffset;
+				this.textureScale = textureScale;
 			}
 
 			public Node(Color color, Vector3 scale, float time)
 				: this(time, FieldFlags.Default, FieldFlags.Color | FieldFlags.Scale)
 			{
-				Color = color;
-				Scale = scale;
+				this.color = color;
+				this.scale = scale;
 			}
 
 			/// <summary>A node that goes where a transform is (read each frame).</summary>
 			public Node(Transform follow, float time, FieldFlags fields = FieldFlags.Default)
 				: this(time, fields, FieldFlags.Position | FieldFlags.Rotation | FieldFlags.Scale)
 			{
-				Follow = follow;
+				this.follow = follow;
 			}
 
 			private Node(float time, FieldFlags fields, FieldFlags given)
 			{
-				Position = Vector3.zero;
-				Rotation = Quaternion.identity;
-				Scale = Vector3.one;
-				Color = Color.white;
-				TextureOffset = Vector2.zero;
-				TextureScale = Vector2.one;
-				Follow = null;
-				Time = time;
-				Fields = fields == FieldFlags.Default ? given : fields;
+				position = Vector3.zero;
+				rotation = Quaternion.identity;
+				scale = Vector3.one;
+				color = Color.white;
+				textureOffset = Vector2.zero;
+				textureScale = Vector2.one;
+				follow = null;
+				this.time = time;
+				this.fields = fields == FieldFlags.Default ? given : fields;
 			}
 		}
 
@@ -198,7 +198,7 @@ namespace BrisaTec.Ccg
 			nodeIndex = 0;
 			startTime = Time.time;
 			segmentStart = 0f;
-			FinishTime = startTime + (nodes.Count > 0 ? nodes[nodes.Count - 1].Time : 0f);
+			FinishTime = startTime + (nodes.Count > 0 ? nodes[nodes.Count - 1].time : 0f);
 			running = true;
 			enabled = true;
 			step();
@@ -222,11 +222,11 @@ namespace BrisaTec.Ccg
 		private void step()
 		{
 			float t = Time.time - startTime;
-			while (nodeIndex < nodes.Count && t >= nodes[nodeIndex].Time)
+			while (nodeIndex < nodes.Count && t >= nodes[nodeIndex].time)
 			{
 				apply(from, nodes[nodeIndex], 1f);
 				from = capture();
-				segmentStart = nodes[nodeIndex].Time;
+				segmentStart = nodes[nodeIndex].time;
 				nodeIndex++;
 			}
 			if (nodeIndex >= nodes.Count)
@@ -237,7 +237,7 @@ namespace BrisaTec.Ccg
 				return;
 			}
 			Node to = nodes[nodeIndex];
-			float length = to.Time - segmentStart;
+			float length = to.time - segmentStart;
 			apply(from, to, length > 0f ? Mathf.Clamp01((t - segmentStart) / length) : 1f);
 		}
 
@@ -252,43 +252,43 @@ namespace BrisaTec.Ccg
 			var renderer = GetComponent<Renderer>();
 			if (graphic != null)
 			{
-				node.Color = graphic.color;
+				node.color = graphic.color;
 			}
 			else if (renderer != null && renderer.sharedMaterial != null)
 			{
-				node.Color = renderer.sharedMaterial.color;
+				node.color = renderer.sharedMaterial.color;
 			}
 			if (renderer != null && renderer.sharedMaterial != null)
 			{
-				node.TextureOffset = renderer.sharedMaterial.mainTextureOffset;
-				node.TextureScale = renderer.sharedMaterial.mainTextureScale;
+				node.textureOffset = renderer.sharedMaterial.mainTextureOffset;
+				node.textureScale = renderer.sharedMaterial.mainTextureScale;
 			}
 			return node;
 		}
 
 		private void apply(Node a, Node b, float f)
 		{
-			FieldFlags fields = b.Fields;
-			Vector3 pos = b.Follow != null ? b.Follow.position : b.Position;
-			Quaternion rot = b.Follow != null ? b.Follow.rotation : b.Rotation;
-			Vector3 sca = b.Follow != null ? b.Follow.localScale : b.Scale;
+			FieldFlags fields = b.fields;
+			Vector3 pos = b.follow != null ? b.follow.position : b.position;
+			Quaternion rot = b.follow != null ? b.follow.rotation : b.rotation;
+			Vector3 sca = b.follow != null ? b.follow.localScale : b.scale;
 			if ((fields & FieldFlags.Position) != 0)
 			{
-				Vector3 p = Vector3.Lerp(a.Position, pos, f);
+				Vector3 p = Vector3.Lerp(a.position, pos, f);
 				if ((flags & PathFlags.PositionLocal) != 0) transform.localPosition = p; else transform.position = p;
 			}
 			if ((fields & FieldFlags.Rotation) != 0)
 			{
-				Quaternion r = Quaternion.Slerp(a.Rotation, rot, f);
+				Quaternion r = Quaternion.Slerp(a.rotation, rot, f);
 				if ((flags & PathFlags.RotationLocal) != 0) transform.localRotation = r; else transform.rotation = r;
 			}
 			if ((fields & FieldFlags.Scale) != 0)
 			{
-				transform.localScale = Vector3.Lerp(a.Scale, sca, f);
+				transform.localScale = Vector3.Lerp(a.scale, sca, f);
 			}
 			if ((fields & FieldFlags.Color) != 0)
 			{
-				Color c = Color.Lerp(a.Color, b.Color, f);
+				Color c = Color.Lerp(a.color, b.color, f);
 				var graphic = GetComponent<UnityEngine.UI.Graphic>();
 				var renderer = GetComponent<Renderer>();
 				if (graphic != null) graphic.color = c;
@@ -299,8 +299,8 @@ namespace BrisaTec.Ccg
 				var renderer = GetComponent<Renderer>();
 				if (renderer != null)
 				{
-					renderer.material.mainTextureOffset = Vector2.Lerp(a.TextureOffset, b.TextureOffset, f);
-					renderer.material.mainTextureScale = Vector2.Lerp(a.TextureScale, b.TextureScale, f);
+					renderer.material.mainTextureOffset = Vector2.Lerp(a.textureOffset, b.textureOffset, f);
+					renderer.material.mainTextureScale = Vector2.Lerp(a.textureScale, b.textureScale, f);
 				}
 			}
 		}
