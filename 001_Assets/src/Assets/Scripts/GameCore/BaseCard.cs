@@ -87,7 +87,7 @@ namespace BrisaTec.Ccg
 		public override IEntity IEntity { get { return this; } }
 		public int Lane { get { return -1; } }
 		public ActionTarget.Type ActionTargetType { get { return ActionTarget.Type.Card; } }
-		public ActionTarget BuildActionTarget() { return GameController.Instance.SGame.GetEntity(iid).BuildActionTarget(); }
+		public ActionTarget BuildActionTarget() { return GameController.Instance.SGame.GetEntity<SEntity>(iid).ISEntity.BuildActionTarget(); }
 		public Transform Transform { get { return transform; } }
 
 		public static bool IsValid(BaseCard card)
@@ -273,9 +273,14 @@ namespace BrisaTec.Ccg
 			SetState(CardState.InPlay);
 		}
 
-		public void SetActive(bool active)
+		/// <summary>Shows or hides the card object; updateFace also brings the face up to date.</summary>
+		public void SetActive(bool active, bool updateFace = false)
 		{
 			gameObject.SetActive(active);
+			if (updateFace)
+			{
+				UpdateFaceActive();
+			}
 		}
 
 		public void SetPosition(Vector3 position)
@@ -435,9 +440,9 @@ namespace BrisaTec.Ccg
 			}
 			zoomed = true;
 			altZoomed = false;
-			if (GameController.IsInstantiated && GameController.Instance.ZoomTarget != null)
+			if (GameController.IsInstantiated && GameController.ZoomTarget != null)
 			{
-				GameController.Instance.ZoomTarget.SetMain(this);
+				GameController.ZoomTarget.SetMain(this);
 			}
 		}
 
@@ -472,9 +477,9 @@ namespace BrisaTec.Ccg
 		public void AltZoom()
 		{
 			altZoomed = true;
-			if (GameController.IsInstantiated && GameController.Instance.ZoomTarget != null)
+			if (GameController.IsInstantiated && GameController.ZoomTarget != null)
 			{
-				GameController.Instance.ZoomTarget.SetAlt(this);
+				GameController.ZoomTarget.SetAlt(this);
 			}
 		}
 

@@ -33,8 +33,9 @@ namespace BrisaTec.Ccg
 		private int curDurability;
 		private int maxDurability;
 		private bool ephemeral;
+		private ISEntity revealSource;
 
-		public BurnState BurnState { get; private set; }
+		public BurnState BurnState { get; set; }
 		public int Attack { get; set; }
 		public int CurHealth { get { return curHealth; } }
 		public int MaxHealth { get { return maxHealth; } }
@@ -156,12 +157,22 @@ namespace BrisaTec.Ccg
 			maxDurability = max >= 0 ? max : XMath.Max(maxDurability, cur);
 		}
 
-		public void SetReveal(uint revealed, uint revealedStealth, bool desired)
+		/// <summary>Sets who sees the card and who sees through its stealth; desired: whether the reveal is shown (null:
+		/// as it was); sentity: the simulation's entity the card is shown for, whose card's effect flags count.</summary>
+		public void SetReveal(uint revealed, uint revealedStealth, bool? desired, ISEntity sentity = null)
 		{
 			this.revealed = revealed;
 			this.revealedStealth = revealedStealth;
+			if (desired.HasValue)
+			{
+				RevealShown = desired.Value;
+			}
+			revealSource = sentity;
 			UpdateHidden();
 		}
+
+		/// <summary>True when the card shows that it was revealed.</summary>
+		public bool RevealShown { get; private set; }
 
 		/// <summary>True when the player may see the card's face.</summary>
 		public bool IsRevealed(Player player)
@@ -179,7 +190,7 @@ namespace BrisaTec.Ccg
 
 		public bool HasEffectFlag(CardEffectFlagSet flag)
 		{
-			SCard scard = SCard;
+			SCard scard = revealSource != null && revealSource.SCard != null ? revealSource.SCard : SCard;
 			return scard != null && scard.HasEffectFlag(flag);
 		}
 
@@ -188,10 +199,10 @@ namespace BrisaTec.Ccg
 			return Abilities.GetCachedValue(CardData, cacheIndex);
 		}
 
-		public void AddAbilities(SAbilities added)
+		public void AddAbilities(SCardAbility[] added)
 		{
 			AddOrRemoveAbilityContext context = new AddOrRemoveAbilityContext();
-			foreach (SCardAbility ability in added.GetAbilities(CardData))
+			foreach (SCardAbility ability in added)
 			{
 				AddAbility(ability, ref context);
 			}
@@ -595,7 +606,7 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		public void ShowTooltips(bool show, bool hint)
+		public void ShowTooltips(bool show, bool hint = false)
 		{
 			if (!show)
 			{

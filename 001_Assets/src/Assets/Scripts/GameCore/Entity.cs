@@ -11,6 +11,16 @@ namespace BrisaTec.Ccg
 		/// <summary>This object as an IEntity.</summary>
 		public abstract IEntity IEntity { get; }
 
+		/// <summary>The MonoBehaviour-level setup of an entity: ties its targetable object (if any) to it.</summary>
+		public void Init()
+		{
+			TargetableObject targetable = GetComponent<TargetableObject>();
+			if (targetable != null)
+			{
+				targetable.Init(IEntity);
+			}
+		}
+
 		/// <summary>Plays an fx from this entity at a target (this entity when none).</summary>
 		public FxRoot PlayFxFromPrefab(FxRoot fxPrefab, Entity target = null, int? intensity = null)
 		{

@@ -15,6 +15,8 @@ namespace BrisaTec.Ccg
 		public float TurnStartTime { get; private set; }
 		public float LongestTurn { get; private set; }
 		public int WinnerIndex { get; private set; } = -1;
+		public int Actions { get; private set; }
+		public int LocalActions { get; private set; }
 
 		public void BeginGame(SGame sgame)
 		{
@@ -23,6 +25,8 @@ namespace BrisaTec.Ccg
 			ResumedTurns = 0;
 			LongestTurn = 0f;
 			WinnerIndex = -1;
+			Actions = 0;
+			LocalActions = 0;
 		}
 
 		public void BeginTurn(SGame sgame, bool resumed)
@@ -32,6 +36,17 @@ namespace BrisaTec.Ccg
 			if (resumed)
 			{
 				ResumedTurns++;
+			}
+		}
+
+		/// <summary>Counts an action a player performed, and the local player's actions apart.</summary>
+		public void PerformAction(SGame sgame, SPlayer player, GameAction gameAction)
+		{
+			Actions++;
+			if (player != null && GameController.IsGameValid && GameController.GetPlayer(player.Index) != null
+				&& GameController.GetPlayer(player.Index).IsLocal)
+			{
+				LocalActions++;
 			}
 		}
 

@@ -46,7 +46,7 @@ namespace BrisaTec.Ccg
 		public CardData CardData { get { return null; } }
 		public SAbilities Abilities { get { return default(SAbilities); } }
 		public ActionTarget.Type ActionTargetType { get { return ActionTarget.Type.Lane; } }
-		public ActionTarget BuildActionTarget() { return GameController.Instance.SGame.GetEntity(iid).BuildActionTarget(); }
+		public ActionTarget BuildActionTarget() { return GameController.Instance.SGame.GetEntity<SEntity>(iid).ISEntity.BuildActionTarget(); }
 		public Transform Transform { get { return transform; } }
 
 		/// <summary>Where a creature on the given lane line stands.</summary>
@@ -57,6 +57,15 @@ namespace BrisaTec.Ccg
 			position = anchor.position;
 			rotation = anchor.rotation;
 			scale = anchor.lossyScale;
+		}
+
+		/// <summary>Where a creature on the given lane line stands.</summary>
+		public Vector3 GetCreaturePosition(int laneLine)
+		{
+			Vector3 position, scale;
+			Quaternion rotation;
+			GetCreaturePosition(out position, out rotation, out scale, laneLine);
+			return position;
 		}
 
 		public void GetEnchantmentPosition(out Vector3 position, out Quaternion rotation, out Vector3 scale)

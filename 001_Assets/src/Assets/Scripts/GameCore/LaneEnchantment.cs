@@ -75,7 +75,7 @@ namespace BrisaTec.Ccg
 		public CardData CardData { get { return card != null ? card.CardData : null; } }
 		public SAbilities Abilities { get { return card != null ? card.Abilities : default(SAbilities); } }
 		public ActionTarget.Type ActionTargetType { get { return ActionTarget.Type.LaneEnchantment; } }
-		public ActionTarget BuildActionTarget() { return GameController.Instance.SGame.GetEntity(iid).BuildActionTarget(); }
+		public ActionTarget BuildActionTarget() { return GameController.Instance.SGame.GetEntity<SEntity>(iid).ISEntity.BuildActionTarget(); }
 		public Transform Transform { get { return transform; } }
 
 		public void OverwriteAbilities(SAbilities abilities)

@@ -64,7 +64,7 @@ namespace BrisaTec.Ccg
 		public CardData CardData { get { return null; } }
 		public SAbilities Abilities { get { return default(SAbilities); } }
 		public ActionTarget.Type ActionTargetType { get { return ActionTarget.Type.PlayerModifierSlot; } }
-		public ActionTarget BuildActionTarget() { return GameController.Instance.SGame.GetEntity(iid).BuildActionTarget(); }
+		public ActionTarget BuildActionTarget() { return GameController.Instance.SGame.GetEntity<SEntity>(iid).ISEntity.BuildActionTarget(); }
 		public Transform Transform { get { return transform; } }
 	}
 }

@@ -33,6 +33,13 @@ namespace BrisaTec.Ccg
 			}
 		}
 
+		/// <summary>Forgets which hints were shown, so each shows again.</summary>
+		public void Clear()
+		{
+			shown.Clear();
+			zoomedCards.Clear();
+		}
+
 		/// <summary>The hint control of a type among this object's children (the zoom hint, ...).</summary>
 		public T GetHintControl<T>() where T : Component
 		{

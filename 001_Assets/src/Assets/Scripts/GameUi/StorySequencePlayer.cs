@@ -10,6 +10,9 @@ namespace BrisaTec.Ccg
 	{
 		public static readonly Vector2 ReferenceCanvasSize = new Vector2(1920f, 1080f);
 
+		[Tooltip("The rect the story's dialog lines are placed in.")]
+		public RectTransform SequenceContainer;
+
 		public GUID MissionGuid { get; private set; }
 		public StoryTriggerEvent TriggerEvent { get; private set; }
 
