@@ -268,9 +268,14 @@ namespace BrisaTec.Ccg
 			this.state = state;
 		}
 
-		public void GoIdleInPlay()
+		/// <summary>The card rests in play, shown by its container (a creature, a player modifier) when one is given.</summary>
+		public void GoIdleInPlay(ICardContainer container = null)
 		{
 			SetState(CardState.InPlay);
+			if (container != null)
+			{
+				SetVisualContainer(container, 0);
+			}
 		}
 
 		/// <summary>Shows or hides the card object; updateFace also brings the face up to date.</summary>
