@@ -65,6 +65,9 @@ namespace BrisaTec.Ccg
 		public ICardContainer LogicalContainer { get; private set; }
 		/// <summary>The container that shows the card now; may differ from the logical one (a card wheel, a zoom target).</summary>
 		public ICardContainer VisualContainer { get; private set; }
+		// The container that showed the card before it was zoomed, to go back to.
+		private ICardContainer preZoomContainer;
+		private int preZoomIndex;
 		// The container the card goes into visually once it is no longer zoomed.
 		private ICardContainer pendingVisualContainer;
 		private int pendingVisualIndex;
@@ -445,9 +448,11 @@ namespace BrisaTec.Ccg
 			}
 			zoomed = true;
 			altZoomed = false;
-			if (GameController.IsInstantiated && GameController.ZoomTarget != null)
+			ZoomTarget zoomTarget = GameController.IsInstantiated ? GameController.ZoomTarget : null;
+			if (zoomTarget != null)
 			{
-				GameController.ZoomTarget.SetMain(this);
+				rememberContainer(zoomTarget);
+				zoomTarget.SetMain(this);
 			}
 		}
 
@@ -459,6 +464,7 @@ namespace BrisaTec.Ccg
 		/// <summary>Takes the card back from the zoom to its container, puts it on a layer, then calls back.</summary>
 		public void Unzoom(int layer, bool instant, Action onUnzoom)
 		{
+			altZoomed = false;
 			MainUnzoom();
 			SetLayer(layer);
 			if (VisualContainer != null)
@@ -482,9 +488,11 @@ namespace BrisaTec.Ccg
 		public void AltZoom()
 		{
 			altZoomed = true;
-			if (GameController.IsInstantiated && GameController.ZoomTarget != null)
+			ZoomTarget zoomTarget = GameController.IsInstantiated ? GameController.ZoomTarget : null;
+			if (zoomTarget != null)
 			{
-				GameController.ZoomTarget.SetAlt(this);
+				rememberContainer(zoomTarget);
+				zoomTarget.SetAlt(this);
 			}
 		}
 
@@ -493,16 +501,41 @@ namespace BrisaTec.Ccg
 			zoomed = false;
 			Zooming = false;
 			Unzooming = false;
-			if (hasPendingVisualContainer && !altZoomed)
+			if (!altZoomed)
 			{
-				hasPendingVisualContainer = false;
-				SetVisualContainer(pendingVisualContainer, pendingVisualIndex);
+				restoreContainer();
 			}
 		}
 
 		public void AltUnzoom()
 		{
 			altZoomed = false;
+			if (!zoomed)
+			{
+				restoreContainer();
+			}
+		}
+
+		private void rememberContainer(ZoomTarget zoomTarget)
+		{
+			if (VisualContainer != null && VisualContainer != (ICardContainer)zoomTarget)
+			{
+				preZoomContainer = VisualContainer;
+				preZoomIndex = XMath.Max(0, VisualContainer.VisualIndex(this));
+			}
+		}
+
+		// Back from the zoom to the container that showed the card, or to the one it joined while zoomed.
+		private void restoreContainer()
+		{
+			ICardContainer target = hasPendingVisualContainer ? pendingVisualContainer : preZoomContainer;
+			int index = hasPendingVisualContainer ? pendingVisualIndex : preZoomIndex;
+			hasPendingVisualContainer = false;
+			preZoomContainer = null;
+			if (target != null && VisualContainer != target)
+			{
+				SetVisualContainer(target, index);
+			}
 		}
 
 		public void SwapToAltZoom()
