@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
 using BrisaTec.Util;
-using BrisaTec.Presentation.Animation;
 
 namespace BrisaTec.Ccg
 {
@@ -557,7 +556,7 @@ namespace BrisaTec.Ccg
                 foreach (SLibCard slibCard in list)
                 {
                     CardData cardData = CardDatabase.Instance.GetCardData(slibCard.Guid);
-                    Card cardObj = Card.Instantiate(cardData);
+                    Card cardObj = BrisaTec.Ccg.Card.Instantiate(cardData);
                     if (XDebug.Verify(cardObj != null))
                     {
                         cardObj.transform.position = DrawTarget;
@@ -628,7 +627,7 @@ namespace BrisaTec.Ccg
             }
 
             // CardCreate is not managed by gamescene.cs, so there must be no side-effects.
-            Card cardObj = Card.Instantiate(cardData);
+            Card cardObj = BrisaTec.Ccg.Card.Instantiate(cardData);
             if (!XDebug.Verify(cardObj != null))
             {
                 return null;
