@@ -3,11 +3,6 @@ using BrisaTec.Util;
 
 namespace BrisaTec.Ccg
 {
-	public interface TutorialHelper
-	{
-		GameObject gameObject { get; }
-	}
-
 	public abstract class TutorialHelperBase : MonoBehaviour, TutorialHelper
 	{
 		protected static readonly int AnimatorParamShow = Animator.StringToHash("Show");
