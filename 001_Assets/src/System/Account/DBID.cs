@@ -49,6 +49,9 @@ namespace BrisaTec.Ccg
 
 		public ulong GetIncrementor() => value & uint.MaxValue;
 
+		/// <summary>The id as a person reads it (a match id): the node that made it, then its incrementor.</summary>
+		public string GetHostAndIncrementor() => string.Format(CultureInfo.InvariantCulture, "{0}-{1}", (value >> 16) & 0xFF, GetIncrementor());
+
 		/// <summary>Sets the node (machine) part of the ids that Generate makes from now on.</summary>
 		public static void Init(uint nodeId)
 		{

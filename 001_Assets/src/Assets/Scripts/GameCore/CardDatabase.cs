@@ -34,7 +34,7 @@ namespace BrisaTec.Ccg
 		}
 
 		/// <summary>The card of that GUID, or null (with a warning naming who asked) if the set has none.</summary>
-		public CardData GetCardData(GUID guid, string debugSource)
+		public CardData GetCardData(GUID guid, string debugSource = null)
 		{
 			if (!byguid.TryGetValue(guid, out CardData cardData))
 			{

@@ -52,5 +52,7 @@ namespace BrisaTec.Ccg
         public int CompareTo(GUID other) => value.CompareTo(other.value);
         public static bool operator ==(GUID a, GUID b) => a.value == b.value;
         public static bool operator !=(GUID a, GUID b) => a.value != b.value;
+        public static explicit operator GUID(ulong value) => new GUID(value);
+        public static explicit operator ulong(GUID guid) => guid.value;
     }
 }
