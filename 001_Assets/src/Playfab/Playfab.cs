@@ -1,8 +1,5 @@
 namespace BrisaTec.Ccg {
 	using Newtonsoft.Json;
-	using PlayFab;
-	using PlayFab.ClientModels;
-	using PlayFab.ServerModels;
 
 	/// <summary>
 	/// The underlying type is int.

@@ -1,4 +1,3 @@
 namespace BrisaTec.Ccg {
-	using PlayFab.ServerModels;
 	using Newtonsoft.Json;
 }

@@ -7,11 +7,7 @@ using System.Linq;
 using System.Threading;
 using BrisaTec;
 using BrisaTec.Ccg;
-using BrisaTec.Netcode;
-using BrisaTec.Unity;
-using BrisaTec.Unity.Net;
 using BrisaTec.Util;
-using Stores;
 using UnityEngine;
 using UnityEngine.Networking;
 

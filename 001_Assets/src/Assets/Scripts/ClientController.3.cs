@@ -7,10 +7,6 @@ using System.Linq;
 using UnityEngine;
  
 using BrisaTec.Util; using XMath = BrisaTec.Util.XMath;
-using Telemetry = BrisaTec.Ccg.Telemetry;
-using TPStatus = BrisaTec.Ccg.TelemetryPerformanceUnitData.TPStatus;
-using TeleEventData = BrisaTec.Ccg.TelemetryEventData.TEData;
-using SmartFox2X = BrisaTec.Sfs.SmartFox;
 
 namespace BrisaTec.Ccg {
 	public partial class ClientController: GlobalSingleton<ClientController> {

@@ -97,7 +97,7 @@ namespace BrisaTec.Ccg
 						break;
 				}
 
-				if (result.Resolution == PurchaseResolution.Success)
+				if (result.Resolution == PurchaseResult.ResolutionT.Succeeded)
 				{
 					if (result.Rewards != null)
 					{

@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnitySceneManager = UnityEngine.SceneManagement.SceneManager;
-using BrisaTec.Ccg.Network;
 
 namespace BrisaTec.Ccg
 {

@@ -1,7 +1,5 @@
 namespace BrisaTec.Ccg {
 	using Newtonsoft.Json;
-	using PlayFab.DataModels;
-	using PlayFab.ServerModels;
 
 	/// <summary>
 	/// The underlying type is int.

@@ -1,7 +1,4 @@
 namespace BrisaTec.Ccg {
-	using MiniJSON;
-	using PlayFab.ServerModels;
-	using RestSharp.Extensions;
 	using UnityEngine;
 
 	/// <summary>

@@ -6,7 +6,6 @@ namespace BrisaTec.Ccg
 	using UnityEngine;
 	using UnityEngine.UI;
 	using BrisaTec;
-	using BrisaTec.Serialization;
 	using BrisaTec.Util;
 	
 	

@@ -3,7 +3,6 @@ namespace BrisaTec.Ccg
     using System;
     using System.Linq;
     using BrisaTec;
-    using BrisaTec.Serialization;
     using BrisaTec.Util;
     using UnityEngine;
     using UnityEngine.UI;

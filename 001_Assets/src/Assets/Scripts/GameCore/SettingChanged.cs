@@ -1,0 +1,12 @@
+using System;
+
+namespace BrisaTec.Ccg
+{
+	/// <summary>One change to the game settings: the setting's path (its field name; empty for all of them) and what happened to it.</summary>
+	[Serializable]
+	public class SettingChanged
+	{
+		public string Path;
+		public SettingChangedType ChangeType;
+	}
+}

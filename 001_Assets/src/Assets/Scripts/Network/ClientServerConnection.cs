@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using BrisaTec.Util;
+using Newtonsoft.Json.Linq;
+
+namespace BrisaTec.Ccg
+{
+	/// <summary>
+	/// The client's connection to the game server: a TCP stream (TLS when the URI's scheme ends in "secure") that carries
+	/// one JSON frame a line, {"Seq":n,"Type":"class name","Message":{...}}, Seq 0 for an unreliable message.
+	/// Connecting and reading run in the background; the main thread polls IsConnected, IsClosed and ReceiveMessage.
+	/// </summary>
+	public class ClientServerConnection
+	{
+		public enum ConnectResult
+		{
+			Pending,
+			BadURI,
+		}
+
+		/// <summary>A message received, with its sequence number (0 for an unreliable one).</summary>
+		public struct MessageDesc
+		{
+			public NetMessage Message;
+			public uint Seq;
+		}
+
+		private static readonly MethodInfo parseMethod = typeof(Json).GetMethods()
+			.First(m => m.Name == nameof(Json.Parse) && m.GetParameters().Length == 3);
+
+		private readonly Json.OptionFlags jsonFlags;
+		private readonly object sendLock = new object();
+		private readonly ConcurrentQueue<string> received = new ConcurrentQueue<string>();
+		private TcpClient tcpClient;
+		private Stream stream;
+		private volatile bool connected;
+		private volatile bool closed = true;
+
+		public AddressFamily? PreferredAddressFamily;
+		public TimeSpan ConnectTimeout = TimeSpan.FromSeconds(10);
+
+		public ClientServerConnection(Json.OptionFlags jsonFlags)
+		{
+			this.jsonFlags = jsonFlags;
+		}
+
+		/// <summary>The address family of the connection made (Unspecified before it is made).</summary>
+		public AddressFamily AddressFamily { get; private set; } = AddressFamily.Unspecified;
+
+		public bool IsConnected
+		{
+			get { return connected && !closed; }
+		}
+
+		public bool IsClosed
+		{
+			get { return closed && received.IsEmpty; }
+		}
+
+		/// <summary>Starts connecting to the server; BadURI when the uri names no host and port.</summary>
+		public ConnectResult Connect(string uri, RemoteCertificateValidationCallback validateCertificate)
+		{
+			if (!Uri.TryCreate(uri, UriKind.Absolute, out Uri parsed) || string.IsNullOrEmpty(parsed.Host) || parsed.Port <= 0)
+			{
+				return ConnectResult.BadURI;
+			}
+			Close();
+			closed = false;
+			bool secure = parsed.Scheme.EndsWith("secure", StringComparison.OrdinalIgnoreCase);
+			Task.Run(() => run(parsed.Host, parsed.Port, secure, validateCertificate));
+			return ConnectResult.Pending;
+		}
+
+		private void run(string host, int port, bool secure, RemoteCertificateValidationCallback validateCertificate)
+		{
+			try
+			{
+				var client = PreferredAddressFamily.HasValue ? new TcpClient(PreferredAddressFamily.Value) : new TcpClient();
+				tcpClient = client;
+				if (!client.ConnectAsync(host, port).Wait(ConnectTimeout))
+				{
+					throw new TimeoutException("Connect timed out");
+				}
+				Stream netStream = client.GetStream();
+				if (secure)
+				{
+					var ssl = new SslStream(netStream, false, validateCertificate);
+					ssl.AuthenticateAsClient(host);
+					netStream = ssl;
+				}
+				stream = netStream;
+				AddressFamily = client.Client.AddressFamily;
+				connected = true;
+
+				using (var reader = new StreamReader(netStream, new UTF8Encoding(false)))
+				{
+					string line;
+					while (!closed && (line = reader.ReadLine()) != null)
+					{
+						if (line.Length > 0)
+						{
+							received.Enqueue(line);
+						}
+					}
+				}
+			}
+			catch (Exception e) when (e is IOException || e is SocketException || e is TimeoutException || e is AggregateException || e is ObjectDisposedException || e is System.Security.Authentication.AuthenticationException)
+			{
+				if (!closed)
+				{
+					XDebug.Log($"ClientServerConnection: {e.GetBaseException().Message}");
+				}
+			}
+			finally
+			{
+				connected = false;
+				closed = true;
+			}
+		}
+
+		/// <summary>The next message received; a MessageDesc with no message when none is waiting.</summary>
+		public MessageDesc ReceiveMessage()
+		{
+			while (received.TryDequeue(out string line))
+			{
+				if (tryParseFrame(line, out MessageDesc desc))
+				{
+					return desc;
+				}
+			}
+			return default(MessageDesc);
+		}
+
+		private bool tryParseFrame(string line, out MessageDesc desc)
+		{
+			desc = default(MessageDesc);
+			try
+			{
+				JObject frame = JObject.Parse(line);
+				Type type = typeof(NetMessage).Assembly.GetType((string)frame["Type"] ?? "");
+				if (type == null || !typeof(NetMessage).IsAssignableFrom(type))
+				{
+					XDebug.LogWarning($"ClientServerConnection: unknown message type {frame["Type"]}");
+					return false;
+				}
+				var args = new object[] { frame["Message"]?.ToString(Newtonsoft.Json.Formatting.None), null, jsonFlags };
+				if (!(bool)parseMethod.MakeGenericMethod(type).Invoke(null, args))
+				{
+					return false;
+				}
+				desc.Message = (NetMessage)args[1];
+				desc.Seq = (uint?)frame["Seq"] ?? 0;
+				return desc.Message != null;
+			}
+			catch (Newtonsoft.Json.JsonException e)
+			{
+				XDebug.LogWarning($"ClientServerConnection: bad frame: {e.Message}");
+				return false;
+			}
+		}
+
+		/// <summary>Sends the message with its reliable sequence number (NetMessageReliableBuffer numbers them).</summary>
+		public bool Send(uint seq, NetMessage message)
+		{
+			if (!XDebug.Verify(message != null) || !IsConnected)
+			{
+				return false;
+			}
+			var frame = new JObject
+			{
+				["Seq"] = seq,
+				["Type"] = message.GetType().FullName,
+				["Message"] = JToken.Parse(Json.Write(message, jsonFlags)),
+			};
+			byte[] bytes = Encoding.UTF8.GetBytes(frame.ToString(Newtonsoft.Json.Formatting.None) + "\n");
+			try
+			{
+				lock (sendLock)
+				{
+					stream.Write(bytes, 0, bytes.Length);
+					stream.Flush();
+				}
+				return true;
+			}
+			catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+			{
+				XDebug.Log($"ClientServerConnection: send failed: {e.Message}");
+				Close();
+				return false;
+			}
+		}
+
+		public bool SendUnreliable(NetMessage message)
+		{
+			return Send(0, message);
+		}
+
+		/// <summary>Closes the connection; with dropReceived, the messages received and not yet read are dropped too.</summary>
+		public void Close(bool dropReceived = false)
+		{
+			closed = true;
+			connected = false;
+			if (dropReceived)
+			{
+				while (received.TryDequeue(out _))
+				{
+				}
+			}
+			tcpClient?.Close();
+			tcpClient = null;
+			stream = null;
+		}
+	}
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace BrisaTec.Ccg
+{
+	/// <summary>The progress of one daily mission.</summary>
+	[Serializable]
+	public class DailyMissionProgressUpdate_FeCl : NetMessage
+	{
+		public GUID DailyMissionGuid;
+		public int Progress;
+		public bool IsComplete;
+
+		public DailyMissionProgressUpdate_FeCl()
+		{
+			EMessage = EMessage.DailyMissionProgressUpdate;
+		}
+
+		public DailyMissionProgressUpdate_FeCl(GUID dailyMissionGuid, int progress, bool isComplete) : this()
+		{
+			DailyMissionGuid = dailyMissionGuid;
+			Progress = progress;
+			IsComplete = isComplete;
+		}
+	}
+}

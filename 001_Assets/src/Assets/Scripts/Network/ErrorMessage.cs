@@ -1,0 +1,16 @@
+using System;
+
+namespace BrisaTec.Ccg
+{
+	/// <summary>A request failed: the error's string table key.</summary>
+	[Serializable]
+	public class ErrorMessage : NetMessage
+	{
+		public string Error;
+
+		public ErrorMessage()
+		{
+			EMessage = EMessage.Error;
+		}
+	}
+}

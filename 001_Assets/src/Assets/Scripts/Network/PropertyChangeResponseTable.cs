@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+
+namespace BrisaTec.Ccg
+{
+	/// <summary>Handlers of changes to the player's properties (gold, essence, experience, ...), by property.</summary>
+	public class PropertyChangeResponseTable
+	{
+		private readonly Dictionary<Property, List<Action<Property, int>>> handlers = new Dictionary<Property, List<Action<Property, int>>>();
+
+		public void Register(Property property, Action<Property, int> handler)
+		{
+			if (!XDebug.Verify(handler != null))
+			{
+				return;
+			}
+			if (!handlers.TryGetValue(property, out var list))
+			{
+				list = new List<Action<Property, int>>();
+				handlers.Add(property, list);
+			}
+			list.Add(handler);
+		}
+
+		public void Unregister(Property property, Action<Property, int> handler)
+		{
+			if (handlers.TryGetValue(property, out var list))
+			{
+				list.Remove(handler);
+			}
+		}
+
+		public void Activate(Property property, int value)
+		{
+			if (handlers.TryGetValue(property, out var list))
+			{
+				foreach (var handler in list.ToArray())
+				{
+					handler(property, value);
+				}
+			}
+		}
+	}
+}
