@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net.Security;
@@ -38,7 +37,7 @@ namespace BrisaTec.Ccg
 
 		private readonly Json.OptionFlags jsonFlags;
 		private readonly object sendLock = new object();
-		private readonly ConcurrentQueue<string> received = new ConcurrentQueue<string>();
+		private readonly System.Collections.Concurrent.ConcurrentQueue<string> received = new System.Collections.Concurrent.ConcurrentQueue<string>();
 		private TcpClient tcpClient;
 		private Stream stream;
 		private volatile bool connected;
