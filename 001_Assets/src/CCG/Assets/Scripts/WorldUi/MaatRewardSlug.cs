@@ -2,6 +2,7 @@ using BrisaTec.Util;
 using BrisaTec.Ccg;
 using UnityEngine;
 using System;
+using ENetMessage = BrisaTec.Ccg.EMessage;
 
 namespace BrisaTec.Ccg
 {
