@@ -42,6 +42,8 @@ namespace BrisaTec.Ccg
 		private Stream stream;
 		private volatile bool connected;
 		private volatile bool closed = true;
+		/// <summary>Counts the connections made, so that a closed one's reader never touches the next one.</summary>
+		private volatile int generation;
 
 		public AddressFamily? PreferredAddressFamily;
 		public TimeSpan ConnectTimeout = TimeSpan.FromSeconds(10);
@@ -72,17 +74,23 @@ namespace BrisaTec.Ccg
 				return ConnectResult.BadURI;
 			}
 			Close();
+			int current = ++generation;
 			closed = false;
 			bool secure = parsed.Scheme.EndsWith("secure", StringComparison.OrdinalIgnoreCase);
-			Task.Run(() => run(parsed.Host, parsed.Port, secure, validateCertificate));
+			Task.Run(() => run(current, parsed.Host, parsed.Port, secure, validateCertificate));
 			return ConnectResult.Pending;
 		}
 
-		private void run(string host, int port, bool secure, RemoteCertificateValidationCallback validateCertificate)
+		private void run(int current, string host, int port, bool secure, RemoteCertificateValidationCallback validateCertificate)
 		{
 			try
 			{
 				var client = PreferredAddressFamily.HasValue ? new TcpClient(PreferredAddressFamily.Value) : new TcpClient();
+				if (current != generation)
+				{
+					client.Close();
+					return;
+				}
 				tcpClient = client;
 				if (!client.ConnectAsync(host, port).Wait(ConnectTimeout))
 				{
@@ -102,7 +110,7 @@ namespace BrisaTec.Ccg
 				using (var reader = new StreamReader(netStream, new UTF8Encoding(false)))
 				{
 					string line;
-					while (!closed && (line = reader.ReadLine()) != null)
+					while (!closed && current == generation && (line = reader.ReadLine()) != null)
 					{
 						if (line.Length > 0)
 						{
@@ -113,15 +121,18 @@ namespace BrisaTec.Ccg
 			}
 			catch (Exception e) when (e is IOException || e is SocketException || e is TimeoutException || e is AggregateException || e is ObjectDisposedException || e is System.Security.Authentication.AuthenticationException)
 			{
-				if (!closed)
+				if (!closed && current == generation)
 				{
 					XDebug.Log($"ClientServerConnection: {e.GetBaseException().Message}");
 				}
 			}
 			finally
 			{
-				connected = false;
-				closed = true;
+				if (current == generation)
+				{
+					connected = false;
+					closed = true;
+				}
 			}
 		}
 
@@ -184,8 +195,13 @@ namespace BrisaTec.Ccg
 			{
 				lock (sendLock)
 				{
-					stream.Write(bytes, 0, bytes.Length);
-					stream.Flush();
+					Stream s = stream;
+					if (s == null)
+					{
+						return false;
+					}
+					s.Write(bytes, 0, bytes.Length);
+					s.Flush();
 				}
 				return true;
 			}
@@ -205,6 +221,7 @@ namespace BrisaTec.Ccg
 		/// <summary>Closes the connection; with dropReceived, the messages received and not yet read are dropped too.</summary>
 		public void Close(bool dropReceived = false)
 		{
+			++generation;
 			closed = true;
 			connected = false;
 			if (dropReceived)
