@@ -1,8 +1,9 @@
 namespace BrisaTec.Ccg
 {
-	/// <summary>A new high-water mark of the memory the client uses, with where it was reached.</summary>
+	/// <summary>The memory the client uses now, and its high-water mark with where it was reached.</summary>
 	public struct MemoryStats
 	{
+		public long usedMemorySize;
 		public long usedMemoryHighwaterMark;
 		public string usedMemoryHighwaterContext;
 	}

@@ -2,7 +2,7 @@ using System;
 
 namespace BrisaTec.Ccg
 {
-	/// <summary>The ranked league the player joined.</summary>
+	/// <summary>The ranked league the player joined (DBID.Invalid while it is not yet joined).</summary>
 	[Serializable]
 	public class JoinLeague_FeCl : NetMessage
 	{
@@ -10,6 +10,8 @@ namespace BrisaTec.Ccg
 		public DBID League;
 		public string Name;
 		public int RP;
+		/// <summary>Where the player is in joining (shown while matched into the league).</summary>
+		public string Status;
 
 		public JoinLeague_FeCl()
 		{
