@@ -2,10 +2,12 @@ using System;
 
 namespace BrisaTec.Ccg
 {
-	/// <summary>The payment providers the server takes.</summary>
+	/// <summary>The payment provider the server takes real money through.</summary>
 	[Serializable]
 	public class PaymentConfig_FeCl : NetMessage
 	{
+		public PaymentProvider PaymentProvider;
+
 		public PaymentConfig_FeCl()
 		{
 			EMessage = EMessage.PaymentConfig;
