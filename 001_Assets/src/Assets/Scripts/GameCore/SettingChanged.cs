@@ -8,5 +8,7 @@ namespace BrisaTec.Ccg
 	{
 		public string Path;
 		public SettingChangedType ChangeType;
+		/// <summary>The setting's new value as JSON, for the game settings handle to apply (none for a reset).</summary>
+		public string Value;
 	}
 }
