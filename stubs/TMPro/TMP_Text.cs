@@ -10,6 +10,7 @@ namespace TMPro
 
 		public virtual string text { get { return m_text; } set { m_text = value ?? string.Empty; } }
 		public float fontSize { get; set; } = 36f;
+		public Material fontSharedMaterial { get; set; }
 	}
 
 	public class TextMeshProUGUI : TMP_Text

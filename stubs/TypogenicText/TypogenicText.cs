@@ -11,6 +11,7 @@ public enum TTextAlignment
 public class TypogenicText : MonoBehaviour
 {
 	public string Text = string.Empty;
+	public float Size = 1f;
 	public TTextAlignment Alignment = TTextAlignment.Left;
 	public Color ColorTopLeft = Color.white;
 	public Color ColorTopRight = Color.white;

@@ -47,6 +47,8 @@ namespace UnityEngine.EventSystems
 
 		public InputButton button { get; set; }
 		public Vector2 position { get; set; }
+		public Vector2 pressPosition { get; set; }
+		public Camera pressEventCamera { get; set; }
 		public Vector2 delta { get; set; }
 		public int pointerId { get; set; }
 		public int clickCount { get; set; }

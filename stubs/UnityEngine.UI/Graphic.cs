@@ -74,5 +74,13 @@ namespace UnityEngine.UI
 		// Headless: a rough width of the text in pixels, half the font size a character.
 		public float preferredWidth { get { return m_Text.Length * fontSize * 0.5f; } }
 		public float preferredHeight { get { return m_Text.Length == 0 ? 0f : m_Text.Split('\n').Length * fontSize * 1.2f; } }
+
+		// The layout of the text as it stands, in pixels of the canvas's scale.
+		public TextGenerator cachedTextGenerator { get { return new TextGenerator(m_Text, rectTransform.rect, fontSize, GetGenerationSettings(rectTransform.rect.size).scaleFactor); } }
+
+		public TextGenerationSettings GetGenerationSettings(Vector2 extents)
+		{
+			return new TextGenerationSettings { scaleFactor = canvas != null ? canvas.scaleFactor : 1f };
+		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI controls (Selectable, Button, Toggle, ToggleGroup, Slider, InputField, Dropdown): they keep their values and raise their events.
+// Stand-in for Unity's UnityEngine.UI controls (Selectable with its ColorBlock and AnimationTriggers, Button, Toggle, ToggleGroup, Slider, InputField, Dropdown): they keep their values and raise their events.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,11 +7,31 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+	[Serializable]
+	public struct ColorBlock
+	{
+		public Color normalColor { get; set; }
+		public Color disabledColor { get; set; }
+	}
+
+	[Serializable]
+	public class AnimationTriggers
+	{
+		public string normalTrigger = "Normal";
+		public string highlightedTrigger = "Highlighted";
+		public string pressedTrigger = "Pressed";
+		public string disabledTrigger = "Disabled";
+	}
+
 	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
 	{
 		[SerializeField] private bool m_Interactable = true;
 		[SerializeField] private Graphic m_TargetGraphic;
+		[SerializeField] private ColorBlock m_Colors = new ColorBlock { normalColor = Color.white, disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f) };
+		[SerializeField] private AnimationTriggers m_AnimationTriggers = new AnimationTriggers();
 
+		public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
+		public AnimationTriggers animationTriggers { get { return m_AnimationTriggers; } set { m_AnimationTriggers = value; } }
 		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 		public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
 
@@ -240,6 +260,8 @@ namespace UnityEngine.UI
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 		public ContentType contentType { get; set; }
+		public TouchScreenKeyboardType keyboardType { get; set; }
+		public Color caretColor { get; set; } = Color.white;
 		public OnValidateInput onValidateInput { get; set; }
 		public Text textComponent { get; set; }
 		public Graphic placeholder { get; set; }
@@ -316,10 +338,12 @@ namespace UnityEngine.UI
 		[SerializeField] private List<OptionData> m_Options = new List<OptionData>();
 		[SerializeField] private int m_Value;
 		[SerializeField] private Text m_CaptionText;
+		[SerializeField] private RectTransform m_Template;
 		[SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
 		public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
+		public RectTransform template { get { return m_Template; } set { m_Template = value; } }
 		public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
 		public int value { get { return m_Value; } set { Set(value, true); } }
 

@@ -9,10 +9,17 @@ namespace UnityEngine
 		RGBA32 = 4
 	}
 
+	public enum TextureWrapMode
+	{
+		Repeat,
+		Clamp
+	}
+
 	public class Texture : Object
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
+		public TextureWrapMode wrapMode { get; set; }
 	}
 
 	public class Texture2D : Texture
@@ -78,6 +85,18 @@ namespace UnityEngine
 			return id;
 		}
 
+		internal static string NameOfID(int id)
+		{
+			foreach (KeyValuePair<string, int> pair in ids)
+			{
+				if (pair.Value == id)
+				{
+					return pair.Key;
+				}
+			}
+			return string.Empty;
+		}
+
 		public static Shader Find(string name)
 		{
 			return new Shader { name = name };
@@ -125,6 +144,8 @@ namespace UnityEngine
 		private Color GetColor(string name) { return Get(name, Color.white); }
 		public void SetTexture(string name, Texture value) { properties[name] = value; }
 		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
+		public void SetTexture(int nameID, Texture value) { SetTexture(Shader.NameOfID(nameID), value); }
+		public Texture GetTexture(int nameID) { return GetTexture(Shader.NameOfID(nameID)); }
 		public void SetTextureOffset(string name, Vector2 value) { properties[name + "_ST.offset"] = value; }
 		public Vector2 GetTextureOffset(string name) { return Get(name + "_ST.offset", Vector2.zero); }
 		public void SetTextureScale(string name, Vector2 value) { properties[name + "_ST.scale"] = value; }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Color and Color32: RGBA colours as floats and as bytes.
+// Stand-in for Unity's UnityEngine.Color, Color32 and ColorUtility: RGBA colours as floats and as bytes, and their hex strings.
 using System;
 
 namespace UnityEngine
@@ -71,5 +71,20 @@ namespace UnityEngine
 		}
 
 		private static byte ToByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
+	}
+
+	public static class ColorUtility
+	{
+		public static string ToHtmlStringRGB(Color color)
+		{
+			Color32 c = color;
+			return string.Format("{0:X2}{1:X2}{2:X2}", c.r, c.g, c.b);
+		}
+
+		public static string ToHtmlStringRGBA(Color color)
+		{
+			Color32 c = color;
+			return string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
+		}
 	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Component and Behaviour: what sits on a GameObject, and what can be enabled.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -17,6 +18,13 @@ namespace UnityEngine
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return owner.GetComponent(type); }
 		public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
+
+		public void GetComponents<T>(List<T> results)
+		{
+			results.Clear();
+			results.AddRange(owner.GetComponents<T>());
+		}
+
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return owner.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }

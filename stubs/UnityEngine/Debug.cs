@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Debug, LogType and Application's log event: the host's console, written to standard output.
+// Stand-in for Unity's UnityEngine.Debug, LogType, StackTraceUtility and Application's log event: the host's console, written to standard output.
 using System;
 
 namespace UnityEngine
@@ -12,8 +12,16 @@ namespace UnityEngine
 		Exception
 	}
 
+	public static class StackTraceUtility
+	{
+		public static string ExtractStackTrace() { return Environment.StackTrace; }
+	}
+
 	public static class Debug
 	{
+		// The host runs as a release player.
+		public static bool isDebugBuild { get { return false; } }
+
 		public static void Log(object message)
 		{
 			Write(LogType.Log, message);

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Input, KeyCode, Screen and Random: headless, so no key, no pointer, a fixed screen.
+// Stand-in for Unity's UnityEngine.Input, KeyCode, Cursor, Screen, SleepTimeout, TouchScreenKeyboardType and Random: headless, so no key, no pointer, a fixed screen.
 using System;
 
 namespace UnityEngine
@@ -44,6 +44,22 @@ namespace UnityEngine
 		public static bool GetButtonDown(string buttonName) { return false; }
 		public static bool GetMouseButtonDown(int button) { return false; }
 		public static float GetAxis(string axisName) { return 0f; }
+	}
+
+	public static class Cursor
+	{
+		public static bool visible { get { return false; } }
+	}
+
+	public enum TouchScreenKeyboardType
+	{
+		Default
+	}
+
+	public static class SleepTimeout
+	{
+		public const int NeverSleep = -1;
+		public const int SystemSetting = -2;
 	}
 
 	public struct Resolution

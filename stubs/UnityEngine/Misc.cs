@@ -63,6 +63,18 @@ namespace UnityEngine
 		public void SetTexture(int nameID, Texture value) { values[nameID] = value; }
 		public void SetColor(int nameID, Color value) { values[nameID] = value; }
 		public void Clear() { values.Clear(); }
+
+		internal void CopyFrom(MaterialPropertyBlock other)
+		{
+			values.Clear();
+			if (other != null)
+			{
+				foreach (KeyValuePair<int, object> pair in other.values)
+				{
+					values[pair.Key] = pair.Value;
+				}
+			}
+		}
 	}
 
 	public class TerrainData : Object

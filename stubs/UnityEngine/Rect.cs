@@ -44,6 +44,14 @@ namespace UnityEngine
 			return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
 		}
 
+		// The edges are always taken in order here, so rects of negative size overlap as their flipped selves.
+		public bool Overlaps(Rect other, bool allowInverse) { return Overlaps(other); }
+
+		public static bool operator ==(Rect a, Rect b) { return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
+		public static bool operator !=(Rect a, Rect b) { return !(a == b); }
+		public override bool Equals(object obj) { return obj is Rect && this == (Rect)obj; }
+		public override int GetHashCode() { return HashCode.Combine(x, y, width, height); }
+
 		public override string ToString() { return string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height); }
 	}
 

@@ -78,13 +78,22 @@ namespace UnityEngine
 			}
 		}
 
-		public void GetWorldCorners(Vector3[] fourCornersArray)
+		public void GetLocalCorners(Vector3[] fourCornersArray)
 		{
 			Rect r = rect;
-			fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin));
-			fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
-			fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
-			fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
+			fourCornersArray[0] = new Vector3(r.xMin, r.yMin);
+			fourCornersArray[1] = new Vector3(r.xMin, r.yMax);
+			fourCornersArray[2] = new Vector3(r.xMax, r.yMax);
+			fourCornersArray[3] = new Vector3(r.xMax, r.yMin);
+		}
+
+		public void GetWorldCorners(Vector3[] fourCornersArray)
+		{
+			GetLocalCorners(fourCornersArray);
+			for (int i = 0; i < 4; i++)
+			{
+				fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
+			}
 		}
 	}
 }

@@ -85,6 +85,18 @@ namespace UnityEngine
 		}
 
 
+		public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+		{
+			this.position = position;
+			this.rotation = rotation;
+		}
+
+		// Turns by Euler angles about the transform's own axes.
+		public void Rotate(float xAngle, float yAngle, float zAngle)
+		{
+			m_LocalRotation = m_LocalRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
+		}
+
 		private static float Divide(float a, float b) { return b == 0f ? 0f : a / b; }
 
 		public void SetParent(Transform newParent)

@@ -37,6 +37,12 @@ namespace UnityEngine
 			return new Vector2(a.x * b.x, a.y * b.y);
 		}
 
+		public void Scale(Vector2 scale)
+		{
+			x *= scale.x;
+			y *= scale.y;
+		}
+
 		public void Set(float newX, float newY)
 		{
 			x = newX;
@@ -102,6 +108,13 @@ namespace UnityEngine
 		public void Normalize()
 		{
 			this = normalized;
+		}
+
+		public void Scale(Vector3 scale)
+		{
+			x *= scale.x;
+			y *= scale.y;
+			z *= scale.z;
 		}
 
 		public void Set(float newX, float newY, float newZ)

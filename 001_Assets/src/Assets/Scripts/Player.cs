@@ -5,6 +5,7 @@ using System.Linq;
 using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace BrisaTec.Ccg
 {

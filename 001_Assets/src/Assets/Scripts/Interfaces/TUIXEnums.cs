@@ -1,10 +1,3 @@
-public enum TTextAlignment
-{
-    Left = 0,
-    Center = 1,
-    Right = 2
-}
-
 public enum TFillMode
 {
     SingleColor = 0,
