@@ -348,9 +348,9 @@ namespace UnityEngine
 			return Play(clip.name);
 		}
 
-		public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
+		public bool Play(string animation) { return Start(animation, PlayMode.StopSameLayer); }
 
-		public bool Play(string animation, PlayMode mode)
+		private bool Start(string animation, PlayMode mode)
 		{
 			AnimationState state = this[animation];
 			if (state == null)
@@ -370,7 +370,7 @@ namespace UnityEngine
 		}
 
 		// Headless, the fade takes no time: the clip plays at once.
-		public void CrossFade(string animation, float fadeLength, PlayMode mode) { Play(animation, mode); }
+		public void CrossFade(string animation, float fadeLength, PlayMode mode) { Start(animation, mode); }
 
 		public void Blend(string animation, float targetWeight, float fadeLength)
 		{
