@@ -1,4 +1,5 @@
 using BrisaTec.Util;
+using ENetMessage = BrisaTec.Ccg.EMessage;
 using BrisaTec.Ccg;
 using UnityEngine;
 using System;
