@@ -1,12 +1,23 @@
+using System.Collections;
+using UnityEngine;
+
 namespace BrisaTec.Util
 {
 	/// <summary>
 	/// A panel of the main menu's band, one of each kind: the live one is T.Instance from its Awake to its OnDestroy.
-	/// Show takes the parameters the panel is opened with (each kind reads its own).
+	/// Show takes the parameters the panel is opened with (each kind reads its own). With EnableOffscreenMove a Hide
+	/// that is not immediate first slides the panel off the screen's side over MoveTime; PanelHidden tells that the
+	/// panel has been hidden and not shown since.
 	/// </summary>
 	public class XBandPanel<T> : XPanel where T : XBandPanel<T>
 	{
+		public float MoveTime = 0.4f;
+		public bool EnableOffscreenMove = true;
+
 		private static T instance;
+		private Vector2 shownPosition;
+		private bool hasShownPosition;
+		private Coroutine moveCoroutine;
 
 		public static T Instance
 		{
@@ -17,6 +28,8 @@ namespace BrisaTec.Util
 		{
 			get { return instance != null; }
 		}
+
+		public bool PanelHidden { get; private set; }
 
 		protected override void Awake()
 		{
@@ -41,7 +54,44 @@ namespace BrisaTec.Util
 
 		public virtual void Show(bool immediate = false, object param = null)
 		{
+			MonoBehaviourUtil.SafeStopCoroutine(this, ref moveCoroutine);
+			RectTransform rect = RectTransform;
+			if (rect != null && hasShownPosition)
+			{
+				rect.anchoredPosition = shownPosition;
+			}
+			PanelHidden = false;
 			base.Show(immediate);
+		}
+
+		public override void Hide(bool immediate = false)
+		{
+			PanelHidden = true;
+			RectTransform rect = RectTransform;
+			if (immediate || !EnableOffscreenMove || MoveTime <= 0f || rect == null || !gameObject.activeInHierarchy)
+			{
+				base.Hide(immediate);
+				return;
+			}
+			MonoBehaviourUtil.SafeStartSingleCoroutine(this, ref moveCoroutine, moveOffscreen(rect));
+		}
+
+		private IEnumerator moveOffscreen(RectTransform rect)
+		{
+			if (!hasShownPosition)
+			{
+				shownPosition = rect.anchoredPosition;
+				hasShownPosition = true;
+			}
+			Vector2 offscreen = shownPosition + new Vector2(Screen.width, 0f);
+			for (float t = 0f; t < MoveTime; t += Time.deltaTime)
+			{
+				rect.anchoredPosition = Vector2.Lerp(shownPosition, offscreen, t / MoveTime);
+				yield return null;
+			}
+			rect.anchoredPosition = offscreen;
+			moveCoroutine = null;
+			base.Hide(true);
 		}
 	}
 }

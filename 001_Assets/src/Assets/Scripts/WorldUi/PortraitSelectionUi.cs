@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 
-using Caldavo;
 using UnityEngine;
 using UnityEngine.Events;
 using BrisaTec.Util;

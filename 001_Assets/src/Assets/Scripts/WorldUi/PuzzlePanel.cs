@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using Caldavo;
 using UnityEngine;
 using BrisaTec.Util;
 using XDebug = BrisaTec.XDebug;

@@ -1,4 +1,3 @@
-using Caldavo;
 using UnityEngine;
 using BrisaTec.Util;
 using XDebug = BrisaTec.XDebug;

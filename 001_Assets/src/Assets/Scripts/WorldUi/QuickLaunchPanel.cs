@@ -1,6 +1,5 @@
 using System;
 
-using Caldavo;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
