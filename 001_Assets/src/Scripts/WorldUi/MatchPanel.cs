@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using BrisaTec.Util;
-using System.Runtime.Remoting.Messaging;
 
 
 namespace BrisaTec.Ccg

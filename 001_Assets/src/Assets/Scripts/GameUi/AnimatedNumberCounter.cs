@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -5,7 +6,8 @@ namespace BrisaTec.Ccg
 {
 	/// <summary>
 	/// A number in a Text that counts up or down to TargetValue over CountSeconds, frame by frame; setting DisplayValue
-	/// shows a number at once.
+	/// shows a number at once. While a DisableAnimation token is held (a reward flying to the counter), the shown
+	/// number waits; ReenableAnimation gives the token back.
 	/// </summary>
 	public class AnimatedNumberCounter : MonoBehaviour
 	{
@@ -16,6 +18,8 @@ namespace BrisaTec.Ccg
 		private float shown;
 		private int targetValue;
 		private float speed;
+		private readonly HashSet<int> holds = new HashSet<int>();
+		private int lastToken;
 
 		public int DisplayValue
 		{
@@ -37,9 +41,23 @@ namespace BrisaTec.Ccg
 			}
 		}
 
+		/// <summary>Holds the shown number until the returned token is given back.</summary>
+		public int DisableAnimation()
+		{
+			holds.Add(++lastToken);
+			return lastToken;
+		}
+
+		/// <summary>Gives back a token of DisableAnimation (and clears it); counting goes on when none is held.</summary>
+		public void ReenableAnimation(ref int token)
+		{
+			holds.Remove(token);
+			token = 0;
+		}
+
 		private void Update()
 		{
-			if (shown == targetValue)
+			if (shown == targetValue || holds.Count > 0)
 			{
 				return;
 			}

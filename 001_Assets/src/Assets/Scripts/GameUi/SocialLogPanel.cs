@@ -4,7 +4,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using BrisaTec.Util;
-using DbCommon;
 
 namespace BrisaTec.Ccg 
 {

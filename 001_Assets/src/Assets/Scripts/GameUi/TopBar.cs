@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
-using BrisaTec.Api;
 using BrisaTec.Util;
-using BrisaTec.Util.Attributes;
 using JetBrains.Annotations;
 using Moona;
 using UnityEngine;

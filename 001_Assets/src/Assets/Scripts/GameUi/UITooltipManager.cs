@@ -1,4 +1,3 @@
-using BrisaTec.Api;
 using BrisaTec.Util;
 using UnityEngine;
 using XPlatform.Logging;

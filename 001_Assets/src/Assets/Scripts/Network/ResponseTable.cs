@@ -35,16 +35,23 @@ namespace BrisaTec.Ccg
 		private readonly Dictionary<ulong, Entry> entries = new Dictionary<ulong, Entry>();
 		private ulong lastToken;
 
-		/// <summary>Registers a callback under a new token and returns the token.</summary>
-		public ulong Register(MonoBehaviour owner, Action<NetMessage, CallbackContext> callback)
+		/// <summary>A token that no waiting callback holds, for a request to send.</summary>
+		public ulong NewToken()
 		{
 			do
 			{
 				++lastToken;
 			}
 			while (lastToken == 0 || entries.ContainsKey(lastToken));
-			Register(owner, lastToken, callback);
 			return lastToken;
+		}
+
+		/// <summary>Registers a callback under a new token and returns the token.</summary>
+		public ulong Register(MonoBehaviour owner, Action<NetMessage, CallbackContext> callback)
+		{
+			ulong token = NewToken();
+			Register(owner, token, callback);
+			return token;
 		}
 
 		/// <summary>Registers a callback under a token the caller holds (replacing what waited under it).</summary>

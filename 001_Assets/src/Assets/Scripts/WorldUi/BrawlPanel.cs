@@ -2,7 +2,6 @@ using BrisaTec.Util;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using BrisaTec.Framework;
 
 namespace BrisaTec.Ccg
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using UXDev.ST;
 using BrisaTec.Util;
 using BrisaTec.Ccg;
 

@@ -4,7 +4,6 @@ using BrisaTec;
 using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.UI;
-using WD;
 using Localization = BrisaTec.Localization;
 
 namespace BrisaTec.Ccg

@@ -1,7 +1,6 @@
 using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.Events;
-using WD;
 
 namespace BrisaTec.Ccg
 {
