@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace BrisaTec.Util
@@ -10,7 +11,7 @@ namespace BrisaTec.Util
 	/// A panel listing items made from ListItemPrefab under Content, each with a label and a value; a click on an item
 	/// goes to OnClick. ScrollIntoView scrolls the list's ScrollRect until an item shows.
 	/// </summary>
-	public class XScrollList : XPanel
+	public class XScrollList : XPanel, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler
 	{
 		public XScrollListItem ListItemPrefab;
 		public RectTransform Content;
@@ -38,6 +39,23 @@ namespace BrisaTec.Util
 					item.Interactable = value;
 				}
 			}
+		}
+
+		// The list takes the pointer's events, so that they do not reach what is under it.
+		public virtual void OnPointerEnter(PointerEventData eventData)
+		{
+		}
+
+		public virtual void OnPointerExit(PointerEventData eventData)
+		{
+		}
+
+		public virtual void OnPointerDown(PointerEventData eventData)
+		{
+		}
+
+		public virtual void OnPointerUp(PointerEventData eventData)
+		{
 		}
 
 		public void Reserve(int count)
