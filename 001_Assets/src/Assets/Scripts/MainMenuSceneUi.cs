@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using BrisaTec.Util;
 using TMPro;
+using InputFieldDialog = BrisaTec.Ccg.TextInputDialog;
 
 namespace BrisaTec.Ccg
 {

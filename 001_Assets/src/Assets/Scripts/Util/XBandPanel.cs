@@ -1,4 +1,5 @@
 using System.Collections;
+using BrisaTec.Ccg;
 using UnityEngine;
 
 namespace BrisaTec.Util
@@ -7,14 +8,15 @@ namespace BrisaTec.Util
 	/// A panel of the main menu's band, one of each kind: the live one is T.Instance from its Awake to its OnDestroy.
 	/// Show takes the parameters the panel is opened with (each kind reads its own). With EnableOffscreenMove a Hide
 	/// that is not immediate first slides the panel off the screen's side over MoveTime; PanelHidden tells that the
-	/// panel has been hidden and not shown since.
+	/// panel has been hidden and not shown since. InstantiateAndShow makes the panel (once) and shows it as the main
+	/// menu's load-in panel, which closes it when that modal state is closed.
 	/// </summary>
 	public class XBandPanel<T> : XPanel where T : XBandPanel<T>
 	{
 		public float MoveTime = 0.4f;
 		public bool EnableOffscreenMove = true;
 
-		private static T instance;
+		protected static T instance;
 		private Vector2 shownPosition;
 		private bool hasShownPosition;
 		private Coroutine moveCoroutine;
@@ -45,6 +47,26 @@ namespace BrisaTec.Util
 				instance = null;
 			}
 			base.OnDestroy();
+		}
+
+		protected static bool InstantiateAndShow(EPanel panel, T prefab, Transform parent, bool pushed, bool immediate)
+		{
+			if (instance == null)
+			{
+				if (!XDebug.Verify(prefab != null, "XBandPanel<{0}>.InstantiateAndShow: no prefab", typeof(T).Name))
+				{
+					return false;
+				}
+				Instantiate(prefab, parent, false);
+				if (!XDebug.Verify(instance != null, "XBandPanel<{0}>.InstantiateAndShow: the copy did not wake", typeof(T).Name))
+				{
+					return false;
+				}
+			}
+			T shown = instance;
+			ClientController.SetModalStateForPanel(panel, ModalState.MainMenuLoadInPanel, shown, pushed, () => shown.Hide());
+			shown.Show(immediate);
+			return true;
 		}
 
 		public override void Show(bool immediate = false)
