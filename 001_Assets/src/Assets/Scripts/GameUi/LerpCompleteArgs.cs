@@ -1,6 +1,6 @@
 using System;
 
-namespace BrisaTec.Ccg
+namespace BrisaTec
 {
 	/// <summary>What a LerpToggleBase tells when it has reached its target: whether it ended on or off.</summary>
 	public class LerpCompleteArgs : EventArgs

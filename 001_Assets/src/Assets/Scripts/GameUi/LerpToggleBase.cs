@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace BrisaTec.Ccg
+namespace BrisaTec
 {
 	/// <summary>
 	/// A two-state (off 0, on 1) transition that moves over frames: ConversionProportion goes toward its target at the
-	/// speed of one whole transition per TransitionSec, each step shown through Apply (which the derived toggles
-	/// override: fade, move, scale, ...). When it reaches the target, OnLerpComplete is raised with the toggle as sender.
+	/// speed of one whole transition per TransitionSec, each step shown through UpdateAffected (which the derived
+	/// toggles override: fade, move, resize, ...). When it reaches the target, OnLerpComplete is raised with the toggle as sender.
 	/// </summary>
 	public class LerpToggleBase : MonoBehaviour
 	{
@@ -17,7 +17,7 @@ namespace BrisaTec.Ccg
 		public event EventHandler<LerpCompleteArgs> OnLerpComplete;
 
 		[SerializeField]
-		private float conversion;
+		protected float conversionProportion;
 		[SerializeField]
 		private float target;
 		private bool lerping;
@@ -26,7 +26,7 @@ namespace BrisaTec.Ccg
 		/// <summary>Where the transition stands (0 off .. 1 on); setting it jumps there.</summary>
 		public float ConversionProportion
 		{
-			get { return conversion; }
+			get { return conversionProportion; }
 			set { SnapTo(value); }
 		}
 
@@ -45,30 +45,30 @@ namespace BrisaTec.Ccg
 
 		public bool IsLerpComplete
 		{
-			get { return conversion == target; }
+			get { return conversionProportion == target; }
 		}
 
 		/// <summary>Starts the transition toward the value.</summary>
 		public void LerpTo(float value)
 		{
 			target = Mathf.Clamp01(value);
-			lerping = conversion != target;
+			lerping = conversionProportion != target;
 		}
 
 		/// <summary>Jumps to the value, with no transition and no completion.</summary>
 		public void SnapTo(float value)
 		{
 			target = Mathf.Clamp01(value);
-			conversion = target;
+			conversionProportion = target;
 			lerping = false;
-			Apply(conversion);
+			UpdateAffected();
 		}
 
 		/// <summary>Jumps to the target and completes.</summary>
 		public void Snap()
 		{
-			conversion = target;
-			Apply(conversion);
+			conversionProportion = target;
+			UpdateAffected();
 			complete();
 		}
 
@@ -103,8 +103,8 @@ namespace BrisaTec.Ccg
 			onceHandlers.Clear();
 		}
 
-		/// <summary>Shows the transition at the proportion (0 off .. 1 on).</summary>
-		protected virtual void Apply(float proportion)
+		/// <summary>Shows the transition at conversionProportion (0 off .. 1 on).</summary>
+		protected virtual void UpdateAffected()
 		{
 		}
 
@@ -115,9 +115,9 @@ namespace BrisaTec.Ccg
 				return;
 			}
 			float step = TransitionSec > 0f ? Time.deltaTime / TransitionSec : 1f;
-			conversion = conversion < target ? Mathf.Min(conversion + step, target) : Mathf.Max(conversion - step, target);
-			Apply(conversion);
-			if (conversion == target)
+			conversionProportion = conversionProportion < target ? Mathf.Min(conversionProportion + step, target) : Mathf.Max(conversionProportion - step, target);
+			UpdateAffected();
+			if (conversionProportion == target)
 			{
 				complete();
 			}

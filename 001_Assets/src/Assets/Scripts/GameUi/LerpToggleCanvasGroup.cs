@@ -1,13 +1,13 @@
 using UnityEngine;
 
-namespace BrisaTec.Ccg
+namespace BrisaTec
 {
 	/// <summary>A LerpToggleBase that fades its CanvasGroup: alpha follows the transition; it takes input only when on.</summary>
 	public class LerpToggleCanvasGroup : LerpToggleBase
 	{
 		public CanvasGroup CanvasGroup;
 
-		protected override void Apply(float proportion)
+		protected override void UpdateAffected()
 		{
 			if (CanvasGroup == null)
 			{
@@ -17,7 +17,7 @@ namespace BrisaTec.Ccg
 					CanvasGroup = gameObject.AddComponent<CanvasGroup>();
 				}
 			}
-			CanvasGroup.alpha = proportion;
+			CanvasGroup.alpha = conversionProportion;
 			CanvasGroup.interactable = IsOn;
 			CanvasGroup.blocksRaycasts = IsOn;
 		}
