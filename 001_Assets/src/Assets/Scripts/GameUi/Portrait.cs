@@ -23,6 +23,11 @@ namespace BrisaTec.Ccg
 		/// <summary>Whether the portrait is drawn above the game's overlay (targeting a player over it).</summary>
 		public bool IsAboveOverlay;
 
+		public PathIcon PathIcon
+		{
+			get { return pathIcon; }
+		}
+
 		public static void SetupArt(RawImage image, GUID portrait)
 		{
 			if (XDebug.Verify(image != null, "Portrait.SetupArt: no image") && portrait != GUID.Invalid)

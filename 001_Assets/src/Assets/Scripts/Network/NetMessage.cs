@@ -26,11 +26,13 @@ namespace BrisaTec.Ccg
 		public EMessage EMessage
 		{
 			get { return eMessage; }
+			protected set { eMessage = value; }
 		}
 
 		public ulong Token
 		{
 			get { return token; }
+			protected set { token = value; }
 		}
 
 		protected NetMessage()

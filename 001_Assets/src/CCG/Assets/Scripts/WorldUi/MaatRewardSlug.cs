@@ -1,5 +1,4 @@
 using BrisaTec.Util;
-using ENetMessage = BrisaTec.Ccg.EMessage;
 using BrisaTec.Ccg;
 using UnityEngine;
 using System;
