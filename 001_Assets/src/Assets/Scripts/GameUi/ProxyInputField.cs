@@ -1,3 +1,4 @@
+using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -5,23 +6,23 @@ using UnityEngine.UI;
 namespace BrisaTec.Ccg
 {
 	/// <summary>
-	/// Stands in a panel for the game's shared input field: the InputField it shows (Instance) is the one found under
+	/// Stands in a panel for the game's shared input field: the XInputField it shows (Instance) is the one found under
 	/// this object, or one added to it.
 	/// </summary>
 	public class ProxyInputField : MonoBehaviour
 	{
-		private InputField instance;
+		private XInputField instance;
 
-		public InputField Instance
+		public XInputField Instance
 		{
 			get
 			{
 				if (instance == null)
 				{
-					instance = GetComponentInChildren<InputField>(true);
+					instance = GetComponentInChildren<XInputField>(true);
 					if (instance == null)
 					{
-						instance = gameObject.AddComponent<InputField>();
+						instance = gameObject.AddComponent<XInputField>();
 					}
 				}
 				return instance;

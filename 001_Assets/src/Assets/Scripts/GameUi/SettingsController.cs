@@ -1,3 +1,4 @@
+using BrisaTec.Util;
 using UnityEngine;
 
 namespace BrisaTec.Ccg

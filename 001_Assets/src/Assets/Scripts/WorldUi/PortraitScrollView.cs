@@ -1,4 +1,5 @@
 using System.Collections;
+using BrisaTec.Util;
 using UnityEngine;
 
 namespace BrisaTec.Ccg
