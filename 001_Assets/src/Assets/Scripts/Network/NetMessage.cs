@@ -39,7 +39,7 @@ namespace BrisaTec.Ccg
 		{
 		}
 
-		public NetMessage(EMessage eMessage, ulong token = 0)
+		protected NetMessage(EMessage eMessage, ulong token = 0)
 		{
 			this.eMessage = eMessage;
 			this.token = token;

@@ -9,12 +9,14 @@ namespace BrisaTec.Ccg
 		public SocialNotify Type;
 		public ClientSocialRelation Other;
 
-		private SocialNotify_FeCl()
+		public SocialNotify_FeCl()
 		{
+			EMessage = EMessage.SocialNotify;
 		}
 
-		public SocialNotify_FeCl(ulong token, SocialNotify type, ClientSocialRelation other) : base(EMessage.SocialNotify, token)
+		public SocialNotify_FeCl(ulong token, SocialNotify type, ClientSocialRelation other) : this()
 		{
+			Token = token;
 			Type = type;
 			Other = other;
 		}
