@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using static BrisaTec.Util.XDebugExtensions;
 
 
 namespace BrisaTec.Ccg {

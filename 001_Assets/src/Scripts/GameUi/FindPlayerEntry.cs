@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using BrisaTec.Util;
+using static BrisaTec.Util.XDebugExtensions;
 
 namespace BrisaTec.Ccg {
   public class FindPlayerEntry : XPanel, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler {

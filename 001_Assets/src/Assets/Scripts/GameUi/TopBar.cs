@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using BrisaTec.Api;
 using BrisaTec.Util;
 using JetBrains.Annotations;
 using Moona;

@@ -6,10 +6,25 @@ namespace BrisaTec.Util
 {
 	/// <summary>
 	/// The checked setters of the UI controls as extension methods: each verifies that the control is there (logging
-	/// when it is not) and then sets it.
+	/// when it is not) and then sets it; VerifyId checks that objects are there.
 	/// </summary>
 	public static class XDebugExtensions
 	{
+		/// <summary>Verifies that each object is there (not null nor destroyed), logging the position of each one that is not.</summary>
+		public static bool VerifyId(params UnityEngine.Object[] objects)
+		{
+			bool ok = true;
+			for (int i = 0; i < objects.Length; ++i)
+			{
+				if (objects[i] == null)
+				{
+					XDebug.Verify(false, "VerifyId: object {0} of {1} is missing", i + 1, objects.Length);
+					ok = false;
+				}
+			}
+			return ok;
+		}
+
 		public static bool VerifySetText(this Text text, string value)
 		{
 			if (!XDebug.Verify(text != null, "VerifySetText: no Text for \"{0}\"", value))
