@@ -1,0 +1,10 @@
+namespace BrisaTec.Ccg
+{
+	/// <summary>
+	/// Which AI plays a computer player.
+	/// </summary>
+	public enum AIType
+	{
+		Default,
+	}
+}

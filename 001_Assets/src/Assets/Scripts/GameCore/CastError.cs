@@ -1,0 +1,12 @@
+namespace BrisaTec.Ccg
+{
+	/// <summary>
+	/// Why a card cannot be played (None when it can).
+	/// </summary>
+	public enum CastError
+	{
+		None,
+		OwnerCantPlay,
+		InternalError,
+	}
+}

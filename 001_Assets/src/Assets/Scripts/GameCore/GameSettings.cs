@@ -1,0 +1,59 @@
+using System;
+using BrisaTec.Util;
+
+namespace BrisaTec.Ccg
+{
+	/// <summary>
+	/// The server's game settings: starting health, the rewards of a game against a player or the AI (experience, gold,
+	/// maat and the odds of the random rewards), the daily bonuses and when they refresh, and the time for a decision out
+	/// of turn. The defaults are those of a stand-alone client.
+	/// </summary>
+	[Serializable]
+	public class GameSettings
+	{
+		public int DefaultPlayerHealth = 20;
+		public int DefaultPlayerHealth2v2 = 15;
+
+		public int VsPlayerExperience = 100;
+		public int VsAiExperience = 50;
+		public int VsPlayerWinGold = 10;
+		public int VsPlayerLossGold = 5;
+		public int VsPlayerWinBonusGold = 20;
+		public int VsPlayerLossBonusGold = 10;
+		public int VsAiWinGold = 5;
+		public int VsAiWinBonusGold = 10;
+		public int VsPlayerCasualMaat = 1;
+		public int VsPlayerRankedMaat = 2;
+		public int VsPlayer2v2Maat = 1;
+		public int VsPlayerArenaMaat = 2;
+
+		public float VsPlayerEmblemProbability = 0.25f;
+		public float VsAiEmblemProbability = 0.1f;
+		public float VsPlayerDailyWinProbability = 1f;
+		public float VsAiDailyWinProbability = 1f;
+		public float VsPlayerRelicProbability = 0.05f;
+		public float VsAiRelicProbability = 0.02f;
+		public float VsPlayerPortraitProbability = 0.05f;
+		public float VsAiPortraitProbability = 0.02f;
+		public float VsPlayerCardbackProbability = 0.05f;
+		public float VsAiCardbackProbability = 0.02f;
+
+		public int DailyWinRewards = 3;
+		public int PvpBonusPerDay = 3;
+		public int PveBonusPerDay = 3;
+		/// <summary>The hour of the day (UTC) at which the daily rewards refresh.</summary>
+		public int RewardsRefreshHourUtc = 0;
+
+		/// <summary>Seconds that a player has for a decision out of turn.</summary>
+		public int OutOfTurnDecisionSeconds = 20;
+
+		public TimeSpan OutOfTurnDecisionTimeLimit => TimeSpan.FromSeconds( OutOfTurnDecisionSeconds );
+
+		/// <summary>The last time at or before now at which the daily rewards refreshed.</summary>
+		public DateTime GetLastRewardsRefreshTime( DateTime nowUtc )
+		{
+			var refresh = nowUtc.Date.AddHours( RewardsRefreshHourUtc );
+			return refresh > nowUtc ? refresh.AddDays( -1 ) : refresh;
+		}
+	}
+}

@@ -1,0 +1,377 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using BrisaTec.Util;
+
+namespace BrisaTec.Ccg
+{
+	/// <summary>
+	/// One ability instance held by a card (or player): the ability data it plays, the card it came from, the entity that
+	/// granted it, how it expires, its values and cost, and whether it is silenced or used this turn.
+	/// </summary>
+	[Serializable]
+	public class SCardAbility
+	{
+		[Flags]
+		public enum Flags
+		{
+			None = 0,
+			ExpiresAtEndOfTurn = 1 << 0,
+			ExpiresAtBeginningOfTurn = 1 << 1,
+			ExpiresWhenSourceLeaves = 1 << 2,
+			ExpiresWhenSourceUnoccupied = 1 << 3,
+			ExpiresWhenSourceOutOfRange = 1 << 4,
+			ExpiresWhenSourceRelationChanged = 1 << 5,
+			PersistWhileEval = 1 << 6,
+			PersistOutOfPlay = 1 << 7,
+			AbilitySource = 1 << 8,
+			Unsilenceable = 1 << 9,
+			NonBaseAbility = 1 << 10,
+			IsTagRestrictedAbility = 1 << 11,
+			AbilityIid = 1 << 12,
+			Silenced = 1 << 13,
+			Suppressed = 1 << 14,
+			Expiring = ExpiresAtEndOfTurn | ExpiresAtBeginningOfTurn | ExpiresWhenSourceLeaves | ExpiresWhenSourceUnoccupied | ExpiresWhenSourceOutOfRange | ExpiresWhenSourceRelationChanged,
+		}
+
+		[SerializeToJson]
+		GUID abilityGuid;
+		public IID iid;
+		[OmitIfDefault]
+		public GUID cardGuid;
+		[OmitIfDefault]
+		public IID source;
+		[OmitIfDefault]
+		public Flags flags;
+		[OmitIfDefault]
+		public AbilityValue[] values;
+		[OmitIfDefault]
+		public SCardAbilityCost cost;
+		[OmitIfDefault]
+		public uint revealedStealth;
+		public int usedOnTurn = -1;
+
+		[NonSerialized, OmitFromChecksum]
+		CardAbilityData data;
+
+		SCardAbility()
+		{
+		}
+
+		public SCardAbility( CardAbilityData data, GUID cardGuid, Flags flags, AbilityValue[] values, uint revealedStealth )
+			: this( data, cardGuid, null, flags, values, IID.Invalid, IID.Invalid, revealedStealth )
+		{
+		}
+
+		public SCardAbility( CardAbilityData data, GUID cardGuid, SCardAbilityCost cost, Flags flags, AbilityValue[] values, IID source, IID iid, uint revealedStealth )
+		{
+			this.data = data;
+			this.abilityGuid = data != null ? data.guid : GUID.Invalid;
+			this.cardGuid = cardGuid;
+			this.cost = cost;
+			this.flags = flags;
+			this.values = values;
+			this.source = source;
+			this.iid = iid;
+			this.revealedStealth = revealedStealth;
+		}
+
+		public CardAbilityData Data
+		{
+			get
+			{
+				if ( data == null && abilityGuid != GUID.Invalid )
+				{
+					data = CardAbilityDatabase.Instance.GetCardAbilityData( abilityGuid );
+				}
+				return data;
+			}
+		}
+
+		public GUID Guid => abilityGuid;
+		public IID Iid => iid;
+		public IID Source => source;
+		public GUID CardGuid => cardGuid;
+		public CardData CardData => cardGuid != GUID.Invalid ? CardDatabase.Instance.GetCardData( cardGuid, "SCardAbility" ) : null;
+		public string Name => Data != null ? Data.name : "(null)";
+		public SCardAbilityCost Cost => cost;
+		public IEval<long> TargetsMin => Data.TargetsMin;
+		public IEval<long> TargetsMax => Data.TargetsMax;
+		public bool OncePerTurn => Data != null && Data.OncePerTurn;
+
+		/// <summary>The values of the ability: its own, else those of its first effect.</summary>
+		public AbilityValue[] Values
+		{
+			get
+			{
+				if ( values != null && values.Length > 0 )
+				{
+					return values;
+				}
+				var effect = Data != null ? Data.effects[0] : null;
+				return effect != null && effect.Values != null ? effect.Values : new AbilityValue[0];
+			}
+		}
+
+		/// <summary>A silenced or suppressed ability does nothing.</summary>
+		public bool IsAlive => (flags & (Flags.Silenced | Flags.Suppressed)) == 0;
+
+		public bool IsSilenced
+		{
+			get => (flags & Flags.Silenced) != 0;
+			set => flags = value && (flags & Flags.Unsilenceable) == 0 ? flags | Flags.Silenced : flags & ~Flags.Silenced;
+		}
+
+		public bool IsSuppressed
+		{
+			get => (flags & Flags.Suppressed) != 0;
+			set => flags = value ? flags | Flags.Suppressed : flags & ~Flags.Suppressed;
+		}
+
+		/// <summary>Abilities that execute when granted instead of waiting in the trigger queue.</summary>
+		public bool IsExecuteImmediate => Data != null && (Data.abilityFlags & CardAbilityData.Flags.ExecuteImmediately) != 0;
+
+		public bool IsTriggered( Trigger trigger )
+		{
+			return Data != null && Data.IsTriggered( trigger );
+		}
+
+		public bool IsTriggered( TriggerSet triggers )
+		{
+			return Data != null && Data.IsTriggered( triggers );
+		}
+
+		/// <summary>
+		/// True when the ability is alive, fires on the context's triggers, its conditions hold, and one of its effects can
+		/// act on the context's target.
+		/// </summary>
+		public bool IsTriggeredOnTarget( SActivationContext context )
+		{
+			if ( !IsAlive || Data == null || !Data.IsTriggered( context.triggers ) )
+			{
+				return false;
+			}
+			if ( !CardAbilityData.EvaluateConditionEval( Data.conditionEval, ref context ) )
+			{
+				return false;
+			}
+			if ( !CardAbilityData.EvaluateConditionEval( context.triggers.HasTrigger( Trigger.Activate ) ? Data.activationConditionEval : Data.triggerConditionEval, ref context ) )
+			{
+				return false;
+			}
+			for ( int i = 0; i < Data.effects.Length; i++ )
+			{
+				var effectData = Data.effects[i];
+				if ( effectData == null || effectData.Effect == null )
+				{
+					continue;
+				}
+				if ( effectData.Effect.CanTarget( context, this, i, false ) )
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Checks an effect's target against its flags, tags and range and gives the entity the effect acts on (the
+		/// target, or the one the flags redirect it to).
+		/// </summary>
+		public bool EffectCanTarget( SActivationContext context, int effectIndex, bool evaluateForTriggerScheduling, TargetFlagSet targetFlags, HashSet<string> targetTags, int maxRange, out ISEntity target )
+		{
+			target = context.STarget;
+			SGame sgame = context.sgame;
+			if ( targetFlags == TargetFlagPreset.None )
+			{
+				return true;
+			}
+			if ( targetFlags.TargetsActivator )
+			{
+				target = context.sactor;
+			}
+			else if ( targetFlags.TargetsEffectController )
+			{
+				target = sgame.GetPlayer( context.sactor.GetPlayerIdx( sgame ) );
+			}
+			else if ( targetFlags.TargetsOpposingPlayer )
+			{
+				target = sgame.GetOppositePlayer( context.sactor.GetPlayerIdx( sgame ) );
+			}
+			else if ( targetFlags.HasFlags( TargetFlag.TargetController ) )
+			{
+				target = sgame.GetPlayer( context.STarget.GetPlayerIdx( sgame ) );
+			}
+			else if ( targetFlags.HasFlags( TargetFlag.TargetOpposingController ) )
+			{
+				target = sgame.GetOppositePlayer( context.STarget.GetPlayerIdx( sgame ) );
+			}
+			if ( target == null || target == NullSEntity.Instance )
+			{
+				return false;
+			}
+			if ( !targetFlags.CanTargetType( target.ActionTargetType ) )
+			{
+				return false;
+			}
+			if ( !targetFlags.CanTargetRelation( sgame.GetRelation( context.sactor, target ) ) )
+			{
+				return false;
+			}
+			if ( !targetFlags.CanTargetSelf && target.Iid == context.sactor.Iid )
+			{
+				return false;
+			}
+			if ( targetTags != null && targetTags.Count > 0 )
+			{
+				var card = target.SCard;
+				if ( card == null || card.Tags == null || !targetTags.Overlaps( card.Tags ) )
+				{
+					return false;
+				}
+			}
+			if ( maxRange >= 0 && context.sactor.Lane >= 0 && target.Lane >= 0 && Math.Abs( context.sactor.Lane - target.Lane ) > maxRange )
+			{
+				return false;
+			}
+			return true;
+		}
+
+		/// <summary>The player the ability's targets belong to when its flags name only one relation, else -1.</summary>
+		public int GetDeducedTargetPlayer( SGame sgame, ISEntity sactor, SPlayer splayer )
+		{
+			var targetFlags = Data.targetFlags;
+			if ( targetFlags.TargetsEffectController || (targetFlags & TargetFlagPreset.AnyRelation) == TargetFlagPreset.Owner )
+			{
+				return splayer.Index;
+			}
+			if ( targetFlags.TargetsOpposingPlayer || (targetFlags & TargetFlagPreset.AnyRelation) == TargetFlagPreset.Opponent )
+			{
+				return sgame.GetOppositePlayerIndex( splayer.Index );
+			}
+			if ( (targetFlags & TargetFlagPreset.AnyRelation) == TargetFlagPreset.Ally && sgame.IsFourPlayer )
+			{
+				return sgame.GetAlliedPlayerIndex( splayer.Index );
+			}
+			return -1;
+		}
+
+		/// <summary>True (with the target) when the ability's flags leave it a single possible target.</summary>
+		public bool GetInferredTarget( SGame sgame, ISEntity sactor, SPlayer splayer, out ISEntity target )
+		{
+			target = null;
+			var targetFlags = Data.targetFlags;
+			if ( targetFlags == TargetFlagPreset.None )
+			{
+				target = NullSEntity.Instance;
+			}
+			else if ( targetFlags.TargetsActivator )
+			{
+				target = sactor;
+			}
+			else if ( targetFlags.TargetsEffectController )
+			{
+				target = splayer;
+			}
+			else if ( targetFlags.TargetsOpposingPlayer )
+			{
+				target = sgame.GetOppositePlayer( splayer.Index );
+			}
+			return target != null;
+		}
+
+		/// <summary>
+		/// Plays the ability's effects on the context. consumed tells that the ability goes away once used.
+		/// Returns an error text, or null.
+		/// </summary>
+		public string Activate( SActivationContext context, out bool consumed )
+		{
+			consumed = Data != null && (Data.abilityFlags & CardAbilityData.Flags.RemoveOnActivate) != 0;
+			if ( !XDebug.Verify( Data != null, "Ability without data: {0}", abilityGuid ) )
+			{
+				return "ability data missing";
+			}
+			usedOnTurn = context.sgame.Turn;
+			for ( int i = 0; i < Data.effects.Length; i++ )
+			{
+				if ( Data.effects[i] == null || Data.effects[i].Effect == null )
+				{
+					continue;
+				}
+				int repeat = Data.effects[i].RepeatEval != null ? (int)Data.effects[i].RepeatEval.Evaluate( ref context ) : 1;
+				for ( int n = 0; n < repeat; n++ )
+				{
+					var result = ActivateWithFx( ref context, this, i, false );
+					if ( result.Error != null )
+					{
+						return result.Error;
+					}
+					if ( !result.Success && Data.effectCascadeType == AbilityCascadeType.StopOnFailure )
+					{
+						return null;
+					}
+					if ( result.Success && Data.effectCascadeType == AbilityCascadeType.StopOnSuccess )
+					{
+						return null;
+					}
+				}
+			}
+			return null;
+		}
+
+		/// <summary>Plays one effect of the ability when its condition holds.</summary>
+		public static ActivationResult ActivateWithFx( ref SActivationContext context, SCardAbility ability, int effectIndex, bool fromSecondaryEffect )
+		{
+			var effectData = ability.Data.effects[effectIndex];
+			if ( effectData == null || effectData.Effect == null )
+			{
+				return new ActivationResult( ActivationResultType.NoTargets, null );
+			}
+			if ( !fromSecondaryEffect && !effectData.EvaluateConditionEval( ref context ) )
+			{
+				return new ActivationResult( ActivationResultType.Fizzled, null );
+			}
+			var effect = fromSecondaryEffect && effectData.SecondaryEffect != null ? effectData.SecondaryEffect : effectData.Effect;
+			var result = effect.Activate0( ref context, ability, effectIndex );
+			effectData.TryEvaluateSideEffect( ref context );
+			return result;
+		}
+
+		public SCardAbility Clone()
+		{
+			var clone = (SCardAbility)MemberwiseClone();
+			return clone;
+		}
+
+		public uint Checksum( uint crc, ChecksumFlags checksumFlags )
+		{
+			crc = CRC32.Add( abilityGuid, crc );
+			if ( (checksumFlags & ChecksumFlags.IgnoreIid) == 0 )
+			{
+				crc = CRC32.Add( iid.value, crc );
+				crc = CRC32.Add( source.value, crc );
+			}
+			crc = CRC32.Add( (uint)flags, crc );
+			crc = CRC32.Add( (uint)usedOnTurn, crc );
+			return crc;
+		}
+
+		public uint Print( StringBuilder strb, uint crc, ChecksumFlags checksumFlags )
+		{
+			strb.AppendFormat( "ability: {0} [{1:x}]\n", Name, crc = CRC32.Add( abilityGuid, crc ) );
+			if ( (checksumFlags & ChecksumFlags.IgnoreIid) == 0 )
+			{
+				strb.AppendFormat( "iid: {0} [{1:x}]\n", iid, crc = CRC32.Add( iid.value, crc ) );
+				strb.AppendFormat( "source: {0} [{1:x}]\n", source, crc = CRC32.Add( source.value, crc ) );
+			}
+			strb.AppendFormat( "flags: {0} [{1:x}]\n", flags, crc = CRC32.Add( (uint)flags, crc ) );
+			strb.AppendFormat( "usedOnTurn: {0} [{1:x}]\n", usedOnTurn, crc = CRC32.Add( (uint)usedOnTurn, crc ) );
+			return crc;
+		}
+
+		public override string ToString()
+		{
+			return string.Format( "SCardAbility({0}[{1}])@{2}", Name, abilityGuid, iid );
+		}
+	}
+}

@@ -1,0 +1,697 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using BrisaTec.Util;
+
+namespace BrisaTec.Ccg
+{
+	/// <summary>
+	/// A player of a game: its library, hand and graveyard, its player modifiers (artifacts and brands), path and power,
+	/// its lanes (when it is its team's primary player), health, mana (gems from burnt cards, refilled each turn) and the
+	/// player's own abilities and named values.
+	/// </summary>
+	[Serializable]
+	public class SPlayer : SEntity, ISEntity
+	{
+		public const int DefaultHealth = 20;
+		public const int DefaultHandCountMax = 9;
+		public const int DefaultPlayerModifiersMax = 4;
+		public const int BurnsPerTurn = 1;
+
+		[OmitFromChecksum]
+		SGame sgame;
+		public int index;
+		public IID iid;
+		public SLibrary library;
+		public List<SCard> hand = new List<SCard>();
+		public SGraveyard graveyard;
+		public List<SPlayerModifier> PlayerModifiers = new List<SPlayerModifier>();
+		public SAbilities abilities = new SAbilities();
+		[OmitIfDefault]
+		public SRelic path;
+		[OmitIfDefault]
+		public SRelic power;
+		public SLanes lanes;
+		public int health;
+		[OmitIfDefault]
+		public int damage;
+		/// <summary>Mana of each colour left this turn.</summary>
+		public int[] mana = new int[(int)ManaType.Count];
+		/// <summary>Gems of each colour (one per card burnt): the mana a turn starts with.</summary>
+		public int[] manaGems = new int[(int)ManaType.Count];
+		/// <summary>Mana of each colour that lasts until the end of the turn only (null when none).</summary>
+		[OmitIfDefault]
+		public int[] ManaTemporary;
+		[OmitIfDefault]
+		public int burnsThisTurn;
+		[OmitIfDefault]
+		public int CreaturesCreatedThisTurnCount;
+		[OmitIfDefault]
+		public bool conceded;
+		/// <summary>The player has ended its turn (in a four player game, the turn ends when both allies have).</summary>
+		[OmitIfDefault]
+		public bool EndTurnReady;
+		[OmitIfDefault]
+		public SValueStore ValueStore;
+
+		[NonSerialized, OmitFromChecksum]
+		List<SPlayerModifierSlot> playerModifierSlots;
+
+		SPlayer()
+		{
+		}
+
+		/// <summary>The player of that seat, with its library made from the setup's deck (shuffled unless the deck is ordered).</summary>
+		public SPlayer( SGame sgame, int index, PlayerSetup setup )
+		{
+			this.sgame = sgame;
+			this.index = index;
+			this.iid = sgame.CreateStaticIID( SGame.StaticIIDType.Player, index );
+			this.health = setup != null && setup.health > 0 ? setup.health : DefaultHealth;
+			library = new SLibrary( sgame, index );
+			graveyard = new SGraveyard( sgame, index );
+			for ( int i = 0; i < PlayerModifiersMax; i++ )
+			{
+				PlayerModifiers.Add( null );
+			}
+			if ( setup != null && setup.deck != null )
+			{
+				foreach ( var entry in setup.deck )
+				{
+					for ( int n = 0; n < entry.Value.count; n++ )
+					{
+						library.Add( new SLibCard( sgame.GenerateIID(), entry.Key, BurnState.Available ) );
+					}
+				}
+				if ( !setup.deckOrdered )
+				{
+					library.Shuffle( sgame.rng );
+				}
+			}
+			sgame.AddEntity( iid, this );
+			lanes.Init( this );
+		}
+
+		// .. ISEntity ..
+		public override ISEntity ISEntity => this;
+		public IID Iid => iid;
+		public string Desc => string.Format( "SPlayer [{0} (IID:{1})]", index, iid );
+		public int GetPlayerIdx( SGame sgame ) => index;
+		public int GetTeamIndex( SGame sgame ) => sgame.GetTeamIndex( index );
+		public bool HasCard => false;
+		public SCard SCard => null;
+		public GUID CardGuid => GUID.Invalid;
+		public CardData CardData => null;
+		public SAbilities Abilities => abilities;
+		public int Lane => -1;
+		public ActionTarget.Type ActionTargetType => ActionTarget.Type.Player;
+		public ActionTarget BuildActionTarget() => ActionTarget.BuildPlayer( this );
+		public void OnAddOrRemoveAbilities( ref AddOrRemoveAbilityContext context ) => SAbilities.TryScheduleOnAbilitiesChanged( ref context, this );
+
+		public SGame SGame => sgame;
+		public int Index => index;
+		public int TeamIndex => sgame.GetTeamIndex( index );
+		public STeam Team => sgame.GetTeam( TeamIndex );
+		public SLanes Lanes => Team.lanes;
+		public PlayerSetup SetupData => sgame.GameSetup.players[index];
+		public string Name => SetupData != null ? SetupData.name : Desc;
+		public bool IsAi => SetupData != null && SetupData.isAi;
+		public bool IsLocal( DBID localController ) => SetupData != null && SetupData.controller == localController;
+		public bool IsPrimaryPlayer => sgame.GetPrimaryPlayerIndex( index ) == index;
+		public int InitiativeBonus => SetupData != null ? SetupData.initiative : 0;
+		public bool IsCurrentTurn => sgame.IsPlayersTurn( index );
+		public HashSet<string> Tags => null;
+
+		public SLibrary Library => library;
+		public SGraveyard Graveyard => graveyard;
+		public List<SCard> Hand => hand;
+		public int HandCount => hand.Count;
+		public int HandCountMax => SetupData != null && SetupData.HandCountMax > 0 ? SetupData.HandCountMax : DefaultHandCountMax;
+		public int PlayerModifiersMax => SetupData != null && SetupData.PlayerModifiersMax > 0 ? SetupData.PlayerModifiersMax : DefaultPlayerModifiersMax;
+		public SRelic Path => path;
+		public SRelic Power => power;
+
+		public bool HasEffectFlag( CardEffectFlagSet flags ) => (abilities.GetEffectFlags( null ) & flags).HasAnyFlags;
+		public bool IsHandRevealed => HasEffectFlag( CardEffectFlag.HandRevealed );
+		public bool AllowEnchantmentClobber => HasEffectFlag( CardEffectFlag.AllowEnchantmentClobber );
+
+		// .. health ..
+		public int InitialHealth => health;
+		public int CurHealth => health - damage;
+		public bool IsAlive => CurHealth > 0 && !conceded;
+		public bool IsLoser => !IsAlive;
+
+		/// <summary>A player wins when alive and every player of the other team has lost.</summary>
+		public bool IsWinner
+		{
+			get
+			{
+				if ( !IsAlive )
+				{
+					return false;
+				}
+				foreach ( var other in sgame.players )
+				{
+					if ( other.TeamIndex != TeamIndex && other.IsAlive )
+					{
+						return false;
+					}
+				}
+				return true;
+			}
+		}
+
+		public int TakeDamage( int amount )
+		{
+			amount = Math.Max( 0, amount );
+			damage += amount;
+			return amount;
+		}
+
+		public void Heal( int amount )
+		{
+			damage = Math.Max( 0, damage - Math.Max( 0, amount ) );
+		}
+
+		// .. hand ..
+		public SCard GetCardInHand( int handIndex ) => handIndex >= 0 && handIndex < hand.Count ? hand[handIndex] : null;
+		public int GetIndexInHand( SCard card ) => hand.IndexOf( card );
+
+		public SCard GetCardFromIid( SGame sgame, IID cardIid )
+		{
+			return hand.Find( card => card.Iid == cardIid ) ?? graveyard.cards.Find( card => card.Iid == cardIid );
+		}
+
+		public bool TryRemoveCardFromHand( SCard card ) => hand.Remove( card );
+
+		/// <summary>Adds a card to the hand; false (and the card goes to the graveyard) when the hand is full.</summary>
+		public bool AddCardToHand( SCard card )
+		{
+			card.owner = index;
+			card.ParentEntityIid = IID.Invalid;
+			if ( hand.Count >= HandCountMax )
+			{
+				graveyard.Add( sgame, card );
+				return false;
+			}
+			card.revealed |= sgame.RevealMask( index );
+			hand.Add( card );
+			return true;
+		}
+
+		/// <summary>Draws the top card of the library into the hand; null when the library is empty.</summary>
+		public SCard DrawCard()
+		{
+			SLibCard libCard;
+			if ( !library.DrawCard( out libCard ) )
+			{
+				return null;
+			}
+			var card = new SCard( sgame, libCard.iid, libCard.Guid, index, libCard.Flags, false, true );
+			card.BurnState = libCard.BurnState;
+			card.revealed |= libCard.revealed;
+			AddCardToHand( card );
+			SAbilities.TriggerAbilities( new SActivationContext( sgame, this, Trigger.Draw, card ) );
+			return card;
+		}
+
+		public void SendCardToGraveyard( SGame sgame, SCard card )
+		{
+			hand.Remove( card );
+			graveyard.Add( sgame, card );
+			SAbilities.TriggerAbilities( new SActivationContext( sgame, card, Trigger.AddCardToGraveyard, card ) );
+		}
+
+		public void Reveal( SCard card, uint revealMask )
+		{
+			card.revealed |= revealMask;
+		}
+
+		public bool IsRevealed( SCard card, int povPlayer ) => card.IsRevealed( povPlayer );
+
+		public bool IsRevealedToOpposingTeam( SCard card )
+		{
+			return (card.revealed & ~sgame.TeamRevealMask( index ) & sgame.RevealedMask) != 0;
+		}
+
+		// .. mana ..
+		public int GetMaxMana( ManaType manaType ) => manaGems[(int)manaType];
+
+		public int TotalMana
+		{
+			get
+			{
+				int total = 0;
+				for ( int i = 0; i < mana.Length; i++ )
+				{
+					total += mana[i] + (ManaTemporary != null ? ManaTemporary[i] : 0);
+				}
+				return total;
+			}
+		}
+
+		public bool IsBurnActionAvailable => burnsThisTurn < BurnsPerTurn && hand.Count > 0;
+		public bool CanAddManaGem => true;
+		public bool CanAddManaGemOfType( ManaType manaType ) => manaType >= 0 && manaType < ManaType.Count;
+
+		/// <summary>Burns a card of the hand: it leaves the game as a gem of its colour, and that mana is there at once.</summary>
+		public bool Burn( SCard card )
+		{
+			if ( !IsBurnActionAvailable || card.BurnState != BurnState.Available || !hand.Contains( card ) )
+			{
+				return false;
+			}
+			var manaType = card.CardData.burn;
+			if ( !CanAddManaGemOfType( manaType ) )
+			{
+				return false;
+			}
+			hand.Remove( card );
+			card.BurnState = BurnState.Burned;
+			manaGems[(int)manaType]++;
+			mana[(int)manaType]++;
+			burnsThisTurn++;
+			card.RevealAll( sgame );
+			SAbilities.TriggerAbilities( new SActivationContext( sgame, card, Trigger.Burn, this ) );
+			return true;
+		}
+
+		/// <summary>
+		/// A card's cost: its gems of a colour must be there in that colour; the whole cost is paid from the mana left.
+		/// </summary>
+		public bool CanPayCastingCost( SCard card )
+		{
+			var cardData = card.CardData;
+			int clear = cardData.GetCost( (int)ManaType.Clear ) - card.GetCachedValue( CardEffect.EffectCache.ManaCastingCostClear );
+			int total = Math.Max( 0, clear );
+			for ( int i = 0; i < (int)ManaType.Count; i++ )
+			{
+				if ( i == (int)ManaType.Clear )
+				{
+					continue;
+				}
+				int cost = cardData.GetCost( i );
+				if ( cost > 0 && manaGems[i] < cost )
+				{
+					return false;
+				}
+				total += cost;
+			}
+			return TotalMana >= total;
+		}
+
+		public void PayCastingCost( SCard card, ref SActivationContext context )
+		{
+			var cardData = card.CardData;
+			int remaining = Math.Max( 0, cardData.GetCost( (int)ManaType.Clear ) - card.GetCachedValue( CardEffect.EffectCache.ManaCastingCostClear ) );
+			for ( int i = 0; i < (int)ManaType.Count; i++ )
+			{
+				if ( i != (int)ManaType.Clear )
+				{
+					remaining += payFrom( i, cardData.GetCost( i ) );
+				}
+			}
+			for ( int i = 0; i < (int)ManaType.Count && remaining > 0; i++ )
+			{
+				remaining = payFrom( i, remaining );
+			}
+			XDebug.Verify( remaining == 0, "{0} could not pay for {1}", Desc, card );
+		}
+
+		/// <summary>Pays up to amount from one colour (temporary mana first); returns what is left to pay.</summary>
+		int payFrom( int manaIndex, int amount )
+		{
+			if ( ManaTemporary != null )
+			{
+				int fromTemporary = Math.Min( amount, ManaTemporary[manaIndex] );
+				ManaTemporary[manaIndex] -= fromTemporary;
+				amount -= fromTemporary;
+			}
+			int paid = Math.Min( amount, mana[manaIndex] );
+			mana[manaIndex] -= paid;
+			return amount - paid;
+		}
+
+		/// <summary>The costs of an ability that the player pays (mana, life, energy) for an entity's ability.</summary>
+		public bool CanPayAbilityCost( ISEntity sentity, SCardAbility ability )
+		{
+			var cost = ability.Cost;
+			if ( cost == null )
+			{
+				return true;
+			}
+			if ( cost.costPlayerLife > 0 && CurHealth <= cost.costPlayerLife )
+			{
+				return false;
+			}
+			if ( cost.costDiscardCards > hand.Count )
+			{
+				return false;
+			}
+			if ( cost.costMana != null )
+			{
+				int total = 0;
+				for ( int i = 0; i < cost.costMana.Length; i++ )
+				{
+					total += cost.costMana[i];
+				}
+				if ( TotalMana < total )
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		public bool PayAbilityCost( SGame sgame, ISEntity sentity, SCardAbility ability, ref SActivationContext context )
+		{
+			if ( !CanPayAbilityCost( sentity, ability ) )
+			{
+				return false;
+			}
+			var cost = ability.Cost;
+			if ( cost != null )
+			{
+				damage += Math.Max( 0, cost.costPlayerLife );
+				if ( cost.costMana != null )
+				{
+					int remaining = 0;
+					for ( int i = 0; i < cost.costMana.Length; i++ )
+					{
+						remaining += cost.costMana[i];
+					}
+					for ( int i = 0; i < mana.Length && remaining > 0; i++ )
+					{
+						remaining = payFrom( i, remaining );
+					}
+				}
+			}
+			return true;
+		}
+
+		/// <summary>The start of the player's turn: mana back to the gems, one burn again.</summary>
+		public void BeginTurn()
+		{
+			Array.Copy( manaGems, mana, mana.Length );
+			ManaTemporary = null;
+			burnsThisTurn = 0;
+			CreaturesCreatedThisTurnCount = 0;
+			EndTurnReady = false;
+		}
+
+		// .. lanes ..
+		/// <summary>The lanes the player may summon into (all of its side, or its half in a four player game).</summary>
+		public void GetLaneIndexes( out int minLane, out int maxLane )
+		{
+			minLane = 0;
+			maxLane = sgame.LanesPerSide - 1;
+			if ( sgame.IsFourPlayer )
+			{
+				if ( IsPrimaryPlayer )
+				{
+					maxLane = 6;
+				}
+				else
+				{
+					minLane = 6;
+				}
+			}
+		}
+
+		public bool CanSummonInLane( SCard card, int lane )
+		{
+			int minLane, maxLane;
+			GetLaneIndexes( out minLane, out maxLane );
+			if ( lane < minLane || lane > maxLane || card.CardData.type != CardType.Creature )
+			{
+				return false;
+			}
+			return Team.GetCreatureFromLane( lane ) == null && CanPayCastingCost( card );
+		}
+
+		// .. player modifiers ..
+		public List<SPlayerModifierSlot> PlayerModifierSlots
+		{
+			get
+			{
+				if ( playerModifierSlots == null )
+				{
+					playerModifierSlots = new List<SPlayerModifierSlot>( PlayerModifiersMax );
+					for ( int i = 0; i < PlayerModifiersMax; i++ )
+					{
+						playerModifierSlots.Add( new SPlayerModifierSlot( sgame, index, i ) );
+					}
+				}
+				return playerModifierSlots;
+			}
+		}
+
+		public SPlayerModifierSlot GetPlayerModifierSlot( int slotIndex ) => PlayerModifierSlots[slotIndex];
+
+		public SPlayerModifier GetPlayerModifier( int slotIndex ) => slotIndex >= 0 && slotIndex < PlayerModifiers.Count ? PlayerModifiers[slotIndex] : null;
+
+		public void SetPlayerModifier( SGame sgame, SPlayerModifier playerModifier, int slotIndex )
+		{
+			if ( XDebug.Verify( slotIndex >= 0 && slotIndex < PlayerModifiers.Count, "Invalid player modifier slot {0}", slotIndex ) )
+			{
+				PlayerModifiers[slotIndex] = playerModifier;
+			}
+		}
+
+		public int GetOpenPlayerModifierSlotIndex() => PlayerModifiers.FindIndex( modifier => modifier == null );
+
+		/// <summary>The slot a modifier card goes to: a free one, or the one of a modifier of the same card it stacks on.</summary>
+		public int GetCastPlayerModifierSlotIndex( SCard card )
+		{
+			int stack = PlayerModifiers.FindIndex( modifier => modifier != null && modifier.CardGuid == card.Guid && modifier.HasEffectFlag( CardEffectFlag.StackingArtifact ) );
+			return stack >= 0 ? stack : GetOpenPlayerModifierSlotIndex();
+		}
+
+		/// <summary>Damages every artifact of the player; those that break leave play.</summary>
+		public void DealDamageToArtifacts( SGame sgame, int amount )
+		{
+			foreach ( var modifier in PlayerModifiers.ToArray() )
+			{
+				if ( modifier != null && modifier.ActionTargetType == ActionTarget.Type.PlayerModifier && modifier.DealDamage( amount ) )
+				{
+					modifier.ReturnFromPlay( new SActivationContext( sgame, modifier, Trigger.LeavePlay, modifier ) );
+					graveyard.Add( sgame, modifier.scard );
+				}
+			}
+		}
+
+		// .. abilities ..
+		public bool RemoveAbility( ref SActivationContext activationContext, CardAbilityData abilityData, IID sourceIid )
+		{
+			var context = new AddOrRemoveAbilityContext( ref activationContext, this );
+			if ( !abilities.RemoveAbility( null, abilityData, sourceIid, ref context ) )
+			{
+				return false;
+			}
+			OnAddOrRemoveAbilities( ref context );
+			return true;
+		}
+
+		public bool AddAbility( ref SActivationContext activationContext, SCardAbility ability )
+		{
+			var context = new AddOrRemoveAbilityContext( ref activationContext, this );
+			if ( !abilities.AddAbility( null, ability, ref context ) )
+			{
+				return false;
+			}
+			OnAddOrRemoveAbilities( ref context );
+			return true;
+		}
+
+		public bool RemoveExpiredAbilities( ref SActivationContext activationContext, SCardAbility.Flags mask, ISEntity source )
+		{
+			var context = new AddOrRemoveAbilityContext( ref activationContext, this );
+			if ( !abilities.RemoveExpiredAbilities( mask, source, ref context ) )
+			{
+				return false;
+			}
+			OnAddOrRemoveAbilities( ref context );
+			return true;
+		}
+
+		public void UpdateConditionalAbilities( ref SActivationContext activationContext )
+		{
+			var context = new AddOrRemoveAbilityContext( ref activationContext, this );
+			if ( abilities.UpdateConditionalAbilities( this, ref context ) )
+			{
+				OnAddOrRemoveAbilities( ref context );
+			}
+		}
+
+		public void SuppressSourcedAbilities( ref SActivationContext activationContext, IID source, HashSet<GUID> abilityGuids )
+		{
+			var context = new AddOrRemoveAbilityContext( ref activationContext, this );
+			if ( abilities.SuppressSourcedAbilities( this, source, abilityGuids, ref context ) )
+			{
+				OnAddOrRemoveAbilities( ref context );
+			}
+		}
+
+		public void UnsuppressSourcedAbilities( ref SActivationContext activationContext, IID source, HashSet<GUID> abilityGuids )
+		{
+			var context = new AddOrRemoveAbilityContext( ref activationContext, this );
+			if ( abilities.UnsuppressSourcedAbilities( this, source, abilityGuids, ref context ) )
+			{
+				OnAddOrRemoveAbilities( ref context );
+			}
+		}
+
+		public void RemoveSourcedAbilities( ref SActivationContext activationContext, IID source, HashSet<GUID> abilityGuids )
+		{
+			var context = new AddOrRemoveAbilityContext( ref activationContext, this );
+			if ( abilities.RemoveSourcedAbilities( this, source, abilityGuids, ref context ) )
+			{
+				OnAddOrRemoveAbilities( ref context );
+			}
+		}
+
+		// .. copies and saving ..
+		/// <summary>
+		/// A copy for another game state. With limited information (what povPlayer may know), cards of the hand and the
+		/// library that the player has not seen are hidden.
+		/// </summary>
+		public SPlayer Clone( SGame clone, bool limitedInformation, int povPlayer )
+		{
+			var copy = (SPlayer)MemberwiseClone();
+			copy.sgame = clone;
+			copy.playerModifierSlots = null;
+			copy.library = library.Clone( clone, limitedInformation, povPlayer );
+			copy.graveyard = graveyard.Clone( clone );
+			copy.hand = new List<SCard>( hand.Count );
+			foreach ( var card in hand )
+			{
+				copy.hand.Add( card.Clone( clone ) );
+			}
+			copy.PlayerModifiers = new List<SPlayerModifier>( PlayerModifiers.Count );
+			foreach ( var modifier in PlayerModifiers )
+			{
+				copy.PlayerModifiers.Add( modifier != null ? (SPlayerModifier)modifier.Clone( clone ) : null );
+			}
+			copy.abilities = abilities.Clone();
+			copy.path = path != null ? path.Clone( clone ) : null;
+			copy.power = power != null ? power.Clone( clone ) : null;
+			copy.lanes = lanes.Clone( clone );
+			copy.mana = (int[])mana.Clone();
+			copy.manaGems = (int[])manaGems.Clone();
+			copy.ManaTemporary = ManaTemporary != null ? (int[])ManaTemporary.Clone() : null;
+			copy.ValueStore = new SValueStore();
+			foreach ( var pair in ValueStore )
+			{
+				copy.ValueStore[pair.Key] = pair.Value;
+			}
+			clone.AddEntityClone( iid, copy );
+			return copy;
+		}
+
+		public bool OnAfterJsonDeserialize1Self( SGame sgame )
+		{
+			this.sgame = sgame;
+			playerModifierSlots = null;
+			sgame.RestoreEntity( iid, this );
+			if ( !library.OnAfterJsonDeserialize1Self( sgame, index ) || !graveyard.OnAfterJsonDeserialize1Self( sgame, index ) )
+			{
+				return false;
+			}
+			foreach ( var card in hand )
+			{
+				if ( !XDebug.Verify( card != null ) || !card.OnAfterJsonDeserialize1Self( sgame, this, sgame.RevealMask( index ), 0 ) )
+				{
+					return false;
+				}
+			}
+			foreach ( var modifier in PlayerModifiers )
+			{
+				if ( modifier != null && !modifier.OnAfterJsonDeserialize1Self( sgame, this ) )
+				{
+					return false;
+				}
+			}
+			if ( path != null && !path.OnAfterJsonDeserialize1Self( sgame, this ) )
+			{
+				return false;
+			}
+			if ( power != null && !power.OnAfterJsonDeserialize1Self( sgame, this ) )
+			{
+				return false;
+			}
+			return lanes.OnAfterJsonDeserialize1Self( this );
+		}
+
+		public bool OnAfterJsonDeserialize2Post( SGame sgame )
+		{
+			foreach ( var modifier in PlayerModifiers )
+			{
+				if ( modifier != null && !modifier.OnAfterJsonDeserialize2Post( sgame, this ) )
+				{
+					return false;
+				}
+			}
+			return lanes.OnAfterJsonDeserialize2Post( this );
+		}
+
+		public uint Checksum( uint crc, ChecksumFlags checksumFlags )
+		{
+			crc = CRC32.Add( index, crc );
+			crc = library.Checksum( crc, checksumFlags );
+			crc = CRC32.Add( hand.Count, crc );
+			foreach ( var card in hand )
+			{
+				crc = card.Checksum( crc, checksumFlags );
+			}
+			crc = graveyard.Checksum( crc, checksumFlags );
+			foreach ( var modifier in PlayerModifiers )
+			{
+				crc = modifier != null ? modifier.Checksum( crc, checksumFlags ) : CRC32.Add( 0, crc );
+			}
+			crc = abilities.Checksum( crc, checksumFlags );
+			crc = CRC32.Add( health, crc );
+			crc = CRC32.Add( damage, crc );
+			for ( int i = 0; i < mana.Length; i++ )
+			{
+				crc = CRC32.Add( mana[i], crc );
+				crc = CRC32.Add( manaGems[i], crc );
+			}
+			crc = CRC32.Add( burnsThisTurn, crc );
+			return crc;
+		}
+
+		public uint Print( StringBuilder strb, uint crc, ChecksumFlags checksumFlags )
+		{
+			strb.AppendFormat( "index: {0} [{1:x}]\n", index, crc = CRC32.Add( index, crc ) );
+			crc = library.Print( strb, crc, checksumFlags );
+			strb.AppendFormat( "hand: {0} [{1:x}]\n", hand.Count, crc = CRC32.Add( hand.Count, crc ) );
+			foreach ( var card in hand )
+			{
+				crc = card.Print( strb, crc, checksumFlags );
+			}
+			crc = graveyard.Print( strb, crc, checksumFlags );
+			foreach ( var modifier in PlayerModifiers )
+			{
+				if ( modifier != null )
+				{
+					crc = modifier.Print( strb, crc, checksumFlags );
+				}
+				else
+				{
+					strb.AppendFormat( "modifier: none [{0:x}]\n", crc = CRC32.Add( 0, crc ) );
+				}
+			}
+			crc = abilities.Print( strb, crc, checksumFlags );
+			strb.AppendFormat( "health: {0} [{1:x}]\n", health, crc = CRC32.Add( health, crc ) );
+			strb.AppendFormat( "damage: {0} [{1:x}]\n", damage, crc = CRC32.Add( damage, crc ) );
+			for ( int i = 0; i < mana.Length; i++ )
+			{
+				strb.AppendFormat( "mana[{0}]: {1}/{2} [{3:x}]\n", (ManaType)i, mana[i], manaGems[i], crc = CRC32.Add( manaGems[i], CRC32.Add( mana[i], crc ) ) );
+			}
+			strb.AppendFormat( "burnsThisTurn: {0} [{1:x}]\n", burnsThisTurn, crc = CRC32.Add( burnsThisTurn, crc ) );
+			return crc;
+		}
+
+		public override string ToString() => Desc;
+	}
+}

@@ -1,0 +1,35 @@
+namespace BrisaTec.Ccg
+{
+	/// <summary>A triggered ability waiting its turn to be activated.</summary>
+	public class TriggerQueueNodeActivateAbility : TriggerQueueNode
+	{
+		public readonly SCardAbility Ability;
+
+		public TriggerQueueNodeActivateAbility( SActivationContext context, SCardAbility ability )
+			: base( Type.ActivateAbility, context )
+		{
+			Ability = ability;
+		}
+
+		/// <summary>Activates the ability (unless it died meanwhile) and removes it when it is used up; an error text, or null.</summary>
+		public string Activate()
+		{
+			if ( !Ability.IsAlive )
+			{
+				return null;
+			}
+			bool consumed;
+			var error = Ability.Activate( context, out consumed );
+			if ( error == null && consumed )
+			{
+				error = GameSimulator.RemoveAbility( ref context, Ability.Data, Ability.Source );
+			}
+			return error;
+		}
+
+		public override string ToString()
+		{
+			return string.Format( "ActivateAbility({0} of {1})", Ability, context.sactor );
+		}
+	}
+}
