@@ -6,7 +6,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using static XDebug;
+using static BrisaTec.XDebug;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 using SystemInfo = UnityEngine.SystemInfo;

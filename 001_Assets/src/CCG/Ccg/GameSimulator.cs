@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XForge;
 using BrisaTec;
 using BrisaTec.Util;
-using BrisaTec.Xml;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Security.Policy;
-using org.mariuszgromada.math.mxparser;
 
 namespace BrisaTec.Ccg
 {

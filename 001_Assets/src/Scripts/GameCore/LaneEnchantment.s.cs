@@ -6,7 +6,7 @@ using System;
 namespace BrisaTec.Ccg
 {
 	[Serializable]
-	public class SLaneEnchantment : SEntity
+	public class SLaneEnchantment : SEntity, ISEntity
 	{
 		[OmitFromChecksum]
 		SGame			sgame;
@@ -359,7 +359,7 @@ namespace BrisaTec.Ccg
 
 		public bool CanPayAbilityCost( SCardAbility ability )
 		{
-			int abilityCost = ability.Cost;
+			var abilityCost = ability.Cost;
 
 			return true;
 		}
@@ -446,7 +446,7 @@ namespace BrisaTec.Ccg
 			if ( !XDebug.Verify( controller == sgame.GetTeamIndex( splayer.Index ), "Lane enchantment deserialization controller mismatch" ) )
 				return false;
 
-			if ( !XDebug.Verify( splayer.badbad.GetEnchantment( lane ) == this, "Lane enchantment deserialization lane mismatch" ) )
+			if ( !XDebug.Verify( splayer.Team.lanes.GetEnchantment( lane ) == this, "Lane enchantment deserialization lane mismatch" ) )
 				return false;
 
 			this.sgame = sgame;
@@ -478,7 +478,7 @@ namespace BrisaTec.Ccg
 		}
 	}
 	
-	public class SLaneEntity : SEntity
+	public class SLaneEntity : SEntity, ISEntity
 	{
 		SGame			sgame;
 		IID				iid;

@@ -7,8 +7,6 @@ using static BrisaTec.Util.Json;
 using BrisaTec.Util;
 using XDebug = BrisaTec.XDebug;
 using JsonSerialized=BrisaTec.Util.Json.Serialized;
-using LorviRix;
-using BrisaTec.Ccg.Util;
 
 namespace BrisaTec.Ccg
 {

@@ -13,8 +13,6 @@ namespace BrisaTec.Ccg
 	{
 		public int actingPlayerIndex = -1;
 		public IID actingPlayerIID;
-		[OmitIfDefault]
-		public bool Pending;
 
 		protected BasePhaseState()
 		{
@@ -33,7 +31,6 @@ namespace BrisaTec.Ccg
 			base.clone( other );
 			actingPlayerIndex = other.actingPlayerIndex;
 			actingPlayerIID = other.actingPlayerIID;
-			Pending = other.Pending;
 		}
 
 		public override PhaseState Clone( SGame sgame )

@@ -10,7 +10,7 @@ namespace BrisaTec.Ccg
 	/// new until the player has looked at it.
 	/// </summary>
 	[Serializable]
-	public class CardList : IEnumerable<KeyValuePair<GUID, CardList.CardInfo>>, IJsonSerializeReceiver
+	public class CardList : IEnumerable<KeyValuePair<GUID, CardList.CardInfo>>, IJsonSerializeReceiver, ICardCollection
 	{
 		[Serializable]
 		public class CardInfo

@@ -6,17 +6,10 @@ using UnityEngine;
 using BrisaTec.Util;
 using BrisaTec.Ccg;
 using ExMath;
-using GA = BrisaTec.GameAssets;
 using Object = UnityEngine.Object;
 
 using static MathUtil;
 
-using ADD = BrisaTec.Ccg.ActionData.DatumDef;
-using ADVAL = BrisaTec.Ccg.ActionData.Value;
-using AD = BrisaTec.Ccg.ActionData;
-using AID = BrisaTec.Ccg.ActionData.ID;
-using AVID = BrisaTec.Ccg.ActionData.VariantID;
-using AO = BrisaTec.Ccg.ActionOption;
 
 namespace BrisaTec.Ccg
 {

@@ -16,6 +16,9 @@ namespace BrisaTec.Ccg
 		public GamePhaseT GamePhase;
 		[OmitIfDefault]
 		public bool postEffectPhase;
+		/// <summary>The phase waits to be activated (a decision not yet offered to its player).</summary>
+		[OmitIfDefault]
+		public bool Pending;
 
 		protected PhaseState()
 		{
@@ -35,6 +38,7 @@ namespace BrisaTec.Ccg
 			iid = other.iid;
 			GamePhase = other.GamePhase;
 			postEffectPhase = other.postEffectPhase;
+			Pending = other.Pending;
 		}
 
 		public virtual PhaseState Clone( SGame sgame )

@@ -101,7 +101,12 @@ namespace BrisaTec.Ccg
 		public int Lane => lane;
 		public ActionTarget.Type ActionTargetType => ActionTarget.Type.Creature;
 		public ActionTarget BuildActionTarget() => ActionTarget.BuildCreature( this );
-		public void OnAddOrRemoveAbilities( ref AddOrRemoveAbilityContext context ) => SAbilities.TryScheduleOnAbilitiesChanged( ref context, this );
+		/// <summary>Queues the creature's re-check after its abilities changed (ProcessPendingOnAddOrRemoveAbilities).</summary>
+		public void OnAddOrRemoveAbilities( ref AddOrRemoveAbilityContext context )
+		{
+			context.ActivationContext.sgame.PendingOnAddRemoveAbilities.Add( iid );
+			SAbilities.TryScheduleOnAbilitiesChanged( ref context, this );
+		}
 
 		public SGame SGame => sgame;
 		public string Name => CardData != null ? CardData.name : "(null)";
@@ -177,6 +182,32 @@ namespace BrisaTec.Ccg
 		public void Heal( int amount )
 		{
 			damage = Math.Max( 0, damage - Math.Max( 0, amount ) );
+		}
+
+		/// <summary>Blight: the creature takes the damage of its blight abilities.</summary>
+		public void Blight( SGame sgame )
+		{
+			int blight = GetCachedValue( CardEffect.EffectCache.Blight );
+			if ( blight > 0 )
+			{
+				damage += blight;
+			}
+		}
+
+		/// <summary>Regeneration at the end of its controller's turn: the creature heals by its regenerate value.</summary>
+		public void Regenerate( SGame sgame )
+		{
+			Heal( GetCachedValue( CardEffect.EffectCache.Regenerate ) );
+		}
+
+		/// <summary>After its abilities changed: a creature whose health has gone is queued to die.</summary>
+		public void ProcessPendingOnAddOrRemoveAbilities( SGame sgame )
+		{
+			if ( CurHealth <= 0 && !IsMarkedForDeath )
+			{
+				IsMarkedForDeath = true;
+				sgame.Schedule( TriggerQueueNode.Type.FinalizeDeathRemoveFromPlay, new SActivationContext( sgame, this, Trigger.Death, this ) );
+			}
 		}
 
 		// .. turn ..
@@ -459,6 +490,33 @@ namespace BrisaTec.Ccg
 			SAbilities.TriggerAbilities( new SActivationContext( sgame, this, activeTurn ? Trigger.EndPlayPhase : Trigger.EndOpponentPlayPhase, this ) );
 			var activationContext = new SActivationContext( sgame, this, new TriggerSet( Trigger.EndPlayPhase, Trigger.EndOpponentPlayPhase ), this );
 			RemoveExpiredAbilities( ref activationContext, SCardAbility.Flags.ExpiresAtEndOfTurn, NullSEntity.Instance );
+		}
+
+		/// <summary>The creature has entered play: its enter play abilities fire.</summary>
+		public void FinalizeEnterPlay( ref SActivationContext context )
+		{
+			flags &= ~CreatureFlags.EnteringPlay;
+			SAbilities.TriggerAbilities( new SActivationContext( context.sgame, this, Trigger.EnterPlay, this ) );
+		}
+
+		/// <summary>
+		/// The creature dies: its death abilities fire and, when it is removed from play, it leaves its lane and its card
+		/// goes to its owner's graveyard (a pawn, made during the game, is gone).
+		/// </summary>
+		public void FinalizeDeath( ref SActivationContext context, bool removeFromPlay )
+		{
+			SGame sgame = context.sgame;
+			IsMarkedForDeath = true;
+			SAbilities.TriggerAbilities( new SActivationContext( sgame, this, Trigger.Death, this ) );
+			if ( !removeFromPlay || !IsInPlay( sgame ) )
+			{
+				return;
+			}
+			ReturnFromPlay( new SActivationContext( sgame, this, Trigger.LeavePlay, this ) );
+			if ( !scard.IsEphemeral )
+			{
+				sgame.GetPlayer( scard.owner ).graveyard.Add( sgame, scard );
+			}
 		}
 
 		/// <summary>Takes the creature off the board (its card goes back to its owner's hand or elsewhere by the caller).</summary>

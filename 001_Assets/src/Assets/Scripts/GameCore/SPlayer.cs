@@ -78,7 +78,7 @@ namespace BrisaTec.Ccg
 			{
 				foreach ( var entry in setup.deck )
 				{
-					for ( int n = 0; n < entry.Value.count; n++ )
+					for ( uint n = 0; n < entry.Value.Count; n++ )
 					{
 						library.Add( new SLibCard( sgame.GenerateIID(), entry.Key, BurnState.Available ) );
 					}

@@ -1,15 +1,10 @@
 using UnityEngine;
 
 
-using XWeb;
 
-using BrisaTec.IO;
 using BrisaTec.Util;
 
 using BrisaTec.Ccg;
-using BrisaTec.Ccg.Cards;
-using BrisaTec.Ccg.Cards.AbilityTriggers;
-using BrisaTec.Ccg.Cards.Targeting;
 using static BrisaTec.Util.Json;
 
 namespace BrisaTec.Ccg

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CardDatabase = BrisaTec.Ccg.CardDatabase;
 using System;
-using BrisaTec.UI;
-using BrisaTec.UI.Animation;
 
 namespace BrisaTec.Ccg
 {

@@ -1,15 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BrisaTec.AbilityEffect;
 using BrisaTec.Ccg;
-using BrisaTec.Cgg;
-using BrisaTec.Localization;
-using BrisaTec.UI.Animation;
 using BrisaTec.Util;
-using Client.Util;
-using AbilityEffectData = BrisaTec.AbilityEffect.AbilityEffectData;
-using TriggerTuple = BrisaTec.Util.Tuple<BrisaTec.Ccg.Trigger, BrisaTec.Ccg.ISEntity, BrisaTec.AbilityEffect.AbilityEffectData, BrisaTec.Ccg.IID, BrisaTec.Ccg.SActivationContext>;
 using Object = System.Object;
 
 namespace BrisaTec.Ccg
@@ -120,7 +113,7 @@ namespace BrisaTec.Ccg
 			public bool isLocal;
 			public int libraryCount;
 			public List<SLibCard> libraryCardList;
-			public List<CardCount> deckCardList;
+			public CardList deckCardList;
 			public int curHealth;
 		}
 

@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using XDebug;
 using BrisaTec.Util;
 
-using AutoStateSnapshot = GameController.AutoStateSnapshot;
-using FxType = CardFxLibrary.FxType;
-using SPresetStateIterator = SEntitiesStore.PresetStateIterator;
 
 namespace BrisaTec.Ccg
 {

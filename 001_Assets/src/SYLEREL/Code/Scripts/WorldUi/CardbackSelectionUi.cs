@@ -5,7 +5,7 @@ using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.UI;
 using WD;
-using Localization = BrisaTec.Localization;
+using Localization = BrisaTec.Ccg.Localization;
 
 namespace BrisaTec.Ccg
 {

@@ -10,7 +10,6 @@ using BrisaTec.Util;
 using BrisaTec.Vm;
 using UnityEngine;
 using UnityEngine.Networking;
-using XForge.Net;
 
 namespace BrisaTec.Ccg
 {

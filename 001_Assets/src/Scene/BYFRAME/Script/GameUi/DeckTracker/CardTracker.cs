@@ -115,7 +115,7 @@ namespace BrisaTec.Ccg
 		#endregion
 
 		#region API
-		public void InitLibrary(int playerIndex, List<SLibCard> library, List<CardCount> deck)
+		public void InitLibrary(int playerIndex, List<SLibCard> library, CardList deck)
 		{
 			foreach (SLibCard card in library)
 			{

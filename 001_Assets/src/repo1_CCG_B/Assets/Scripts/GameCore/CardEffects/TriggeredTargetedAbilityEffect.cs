@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using BrisaTec.Util;
-using BrisaTec.Fsm;
 
 namespace BrisaTec.Ccg
 {
