@@ -80,6 +80,24 @@ namespace BrisaTec.Ccg
 			return new ActionTarget( type, entity.Iid, playerIdx, teamIdx, index );
 		}
 
+		/// <summary>The target of a board object (what the player clicked): its kind, IID, player and lane.</summary>
+		static ActionTarget build( Type type, IEntity entity, int index )
+		{
+			if ( !XDebug.Verify( entity != null, "ActionTarget: null {0}", type ) )
+			{
+				return None;
+			}
+			return new ActionTarget( type, entity.Iid, entity.PlayerIdx, -1, index );
+		}
+
+		public static ActionTarget BuildCreature( IEntity creature ) => build( Type.Creature, creature, creature.Lane );
+		public static ActionTarget BuildPlayer( IEntity player ) => build( Type.Player, player, -1 );
+		public static ActionTarget BuildPlayerModifier( IEntity playerModifier ) => build( Type.PlayerModifier, playerModifier, -1 );
+		public static ActionTarget BuildBrand( IEntity brand ) => build( Type.Brand, brand, -1 );
+		public static ActionTarget BuildRelic( IEntity relic ) => build( relic.ActionTargetType == Type.Power ? Type.Power : Type.Path, relic, -1 );
+		public static ActionTarget BuildGraveyard( IEntity graveyard ) => build( Type.Graveyard, graveyard, -1 );
+		public static ActionTarget BuildLibrary( IEntity library ) => build( Type.Library, library, -1 );
+
 		public static ActionTarget BuildCard( ISEntity card ) => build( Type.Card, card, -1 );
 
 		public static ActionTarget BuildCreature( ISEntity creature ) => build( Type.Creature, creature, creature.Lane );

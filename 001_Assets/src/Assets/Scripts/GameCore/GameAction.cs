@@ -78,14 +78,17 @@ namespace BrisaTec.Ccg
 		static ActionTarget[] one( ActionTarget target ) => new[] { target };
 
 		public static GameAction BuildEndTurn( ISEntity player, EndTurnStage stage ) => new GameAction( Type.EndTurn, player.BuildActionTarget(), null, (int)stage );
+		public static GameAction BuildEndTurn( IEntity player, EndTurnStage stage ) => new GameAction( Type.EndTurn, player.BuildActionTarget(), null, (int)stage );
 
-		public static GameAction BuildConcede( ISEntity winnerPlayer, uint wonByEmoteIndex ) => new GameAction( Type.Concede, winnerPlayer.BuildActionTarget(), null, (int)wonByEmoteIndex );
+		/// <summary>The other player concedes: the action names the winner and the emote it may show.</summary>
+		public static GameAction BuildConcede( IEntity winnerPlayer, uint wonByEmoteIndex ) => new GameAction( Type.Concede, winnerPlayer.BuildActionTarget(), null, (int)wonByEmoteIndex );
 
-		public static GameAction BuildRetry( ISEntity player, uint emoteIndex ) => new GameAction( Type.Retry, player.BuildActionTarget(), null, (int)emoteIndex );
+		public static GameAction BuildRetry( IEntity player, uint emoteIndex ) => new GameAction( Type.Retry, player.BuildActionTarget(), null, (int)emoteIndex );
 
 		public static GameAction BuildForceDecision( SPlayer player ) => new GameAction( Type.ForceDecision, player.BuildActionTarget(), null, 0 );
 
 		public static GameAction BuildNoActionOutOfTurn( SPlayer player ) => new GameAction( Type.NoActionOutOfTurn, player.BuildActionTarget(), null, 0 );
+		public static GameAction BuildNoActionOutOfTurn( IEntity player ) => new GameAction( Type.NoActionOutOfTurn, player.BuildActionTarget(), null, 0 );
 
 		/// <summary>Burns a card of the hand for a mana gem.</summary>
 		public static GameAction BuildBurn( SCard card ) => new GameAction( Type.Burn, card.BuildActionTarget(), null, 0 );
@@ -113,6 +116,8 @@ namespace BrisaTec.Ccg
 		public static GameAction BuildSwapMove( SCreature creature, SCreature other ) => new GameAction( Type.SwapMove, creature.BuildActionTarget(), one( other.BuildActionTarget() ), 0 );
 
 		public static GameAction BuildActivateAbility( ISEntity actor, ActionTarget target, int abilityIndex = 0, Dictionary<string, int> values = null ) => new GameAction( Type.ActivateAbility, actor.BuildActionTarget(), one( target ), abilityIndex, values );
+
+		public static GameAction BuildActivateAbility( IEntity actor, ActionTarget target, int abilityIndex = 0 ) => new GameAction( Type.ActivateAbility, actor.BuildActionTarget(), one( target ), abilityIndex );
 
 		public static GameAction BuildActivateAbility( ActionTarget actor, ActionTarget[] targets, int abilityIndex ) => new GameAction( Type.ActivateAbility, actor, targets, abilityIndex );
 

@@ -123,6 +123,9 @@ namespace BrisaTec.Ccg
 			}
 		}
 
+		/// <summary>The actor's team.</summary>
+		public STeam Team => sgame.GetTeam( sactor.GetTeamIndex( sgame ) );
+
 		public IDictionary<string, object> GetOrCreateValueStore()
 		{
 			if ( ValueStore == null )

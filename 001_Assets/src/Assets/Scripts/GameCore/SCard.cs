@@ -61,7 +61,12 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		public static bool IsValid( SCard scard ) => scard != null && scard.CardData != null && scard.CardData != CardData.Invalid;
+		/// <summary>True when the entity (a card, or one that has a card) has a known card.</summary>
+		public static bool IsValid( ISEntity entity )
+		{
+			var scard = entity != null && entity.HasCard ? entity.SCard : null;
+			return scard != null && scard.CardData != null && scard.CardData != CardData.Invalid;
+		}
 
 		// .. ISEntity ..
 		public override ISEntity ISEntity => this;
@@ -122,9 +127,87 @@ namespace BrisaTec.Ccg
 		public bool HasStealth => HasEffectFlag( CardEffectFlag.Stealth );
 		public bool HasBrokenStealth => HasStealth && revealedStealth != 0;
 		public int GetCachedValue( CardEffect.EffectCache cacheIndex ) => abilities.GetCachedValue( CardData, cacheIndex );
+
+		/// <summary>The energy of the card: the first values of its Energy abilities.</summary>
+		public int Energy
+		{
+			get
+			{
+				var energyData = CardAbilityDatabase.Instance.Energy;
+				int energy = 0;
+				foreach ( var ability in GetAbilities() )
+				{
+					if ( energyData != null && ability.IsAlive && ability.Guid == energyData.guid && ability.Values.Length > 0 )
+					{
+						var context = new SActivationContext( sgame, this );
+						energy += (int)ability.Values[0].EvaluateLong( ref context );
+					}
+				}
+				return energy;
+			}
+		}
 		public SCardAbility[] GetAbilities() => abilities.GetAbilities( CardData );
 
 		public bool IsRevealed( int playerIndex ) => (revealed & (1u << playerIndex)) != 0;
+		public bool IsCardFaceRevealed( int playerIndex ) => IsRevealed( playerIndex );
+		public bool IsBurnable => BurnState == BurnState.Available;
+		public bool CanBeBounced => !IsEphemeral;
+		public bool CanBeBanished => true;
+		public int GetLaneLine() => -1;
+		public bool HasTags( HashSet<string> tags ) => tags == null || (Tags != null && Tags.IsSupersetOf( tags ));
+
+		/// <summary>The clear mana the card costs, less its reductions.</summary>
+		public int CastingCostClear => Math.Max( 0, CardData.GetCost( (int)ManaType.Clear ) - GetCachedValue( CardEffect.EffectCache.ManaCastingCostClear ) );
+
+		/// <summary>The tags of the creatures that this enchantment may enchant even when their lane holds one already.</summary>
+		public HashSet<string> AllowClobberTags
+		{
+			get
+			{
+				HashSet<string> tags = null;
+				foreach ( var ability in GetAbilities() )
+				{
+					if ( ability.IsAlive && ability.Data != null && ability.Data.effects[0] != null && ability.Data.effects[0].effectType == CardEffect.Type.AllowClobberTags
+						&& ability.Data.effects[0].effectTargetTags != null )
+					{
+						(tags ?? (tags = new HashSet<string>())).UnionWith( ability.Data.effects[0].effectTargetTags );
+					}
+				}
+				return tags;
+			}
+		}
+
+		/// <summary>An enchantment card may replace the lane's enchantment when its owner allows it or the card's tags do.</summary>
+		public bool CanClobber( SLaneEnchantment existing )
+		{
+			if ( existing == null )
+			{
+				return true;
+			}
+			var player = sgame.GetPlayer( owner );
+			if ( player != null && player.AllowEnchantmentClobber )
+			{
+				return true;
+			}
+			var allowed = AllowClobberTags;
+			return allowed != null && existing.Tags != null && existing.Tags.Overlaps( allowed );
+		}
+
+		public void RevealCardFaceAll( SGame sgame )
+		{
+			revealed = sgame.AllPlayersRevealedFlags;
+		}
+
+		/// <summary>A creature summoned from this card shows its abilities to all, its stealth to its team.</summary>
+		public void InitializeAbilityRevealForCreatureSummon( SGame sgame )
+		{
+			uint team = sgame.TeamRevealMask( owner );
+			foreach ( var ability in GetAbilities() )
+			{
+				ability.revealedStealth |= team;
+			}
+			revealedStealth |= team;
+		}
 
 		public void RevealAll( SGame sgame )
 		{

@@ -95,6 +95,31 @@ namespace BrisaTec.Ccg
 		public CardData CardData => cardGuid != GUID.Invalid ? CardDatabase.Instance.GetCardData( cardGuid, "SCardAbility" ) : null;
 		public string Name => Data != null ? Data.name : "(null)";
 		public SCardAbilityCost Cost => cost;
+		public bool HasCost => cost != null && cost.HasCost;
+		public Flags AbilityFlags => flags;
+		public bool IsNonBase => (flags & Flags.NonBaseAbility) != 0;
+		public bool ExpiresWhenSourceLeaves => (flags & Flags.ExpiresWhenSourceLeaves) != 0;
+
+		public int GetManaCost( ManaType manaType )
+		{
+			return cost != null && cost.costMana != null && (int)manaType < cost.costMana.Length ? cost.costMana[(int)manaType] : 0;
+		}
+
+		/// <summary>True when one card of a graveyard can be the target of the ability for that trigger.</summary>
+		public bool HasGraveyardTargets( SGame sgame, ISEntity sactor, Trigger trigger )
+		{
+			foreach ( var player in sgame.players )
+			{
+				foreach ( var card in player.Graveyard.Cards )
+				{
+					if ( IsTriggeredOnTarget( new SActivationContext( sgame, sactor, trigger, card ) ) )
+					{
+						return true;
+					}
+				}
+			}
+			return false;
+		}
 		public IEval<long> TargetsMin => Data.TargetsMin;
 		public IEval<long> TargetsMax => Data.TargetsMax;
 		public bool OncePerTurn => Data != null && Data.OncePerTurn;

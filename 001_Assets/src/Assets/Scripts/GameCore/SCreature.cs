@@ -51,6 +51,11 @@ namespace BrisaTec.Ccg
 		public int MoveActions;
 		[OmitIfDefault]
 		public int damage;
+		/// <summary>The creature's own health (its card's, until a transformation or an effect changes it).</summary>
+		public int BaseHealth;
+		/// <summary>Health that lasts until the end of the turn.</summary>
+		[OmitIfDefault]
+		public int TemporaryHealth;
 
 		SCreature()
 		{
@@ -62,6 +67,7 @@ namespace BrisaTec.Ccg
 			this.sgame = sgame;
 			this.iid = iid;
 			setSCard( scard );
+			BaseHealth = scard != null ? scard.CardData.health : 0;
 			controller = teamIndex;
 			flags = CreatureFlags.EnteringPlay;
 			if ( Haste )
@@ -160,9 +166,9 @@ namespace BrisaTec.Ccg
 		// .. combat values ..
 		public int UnclampedAttack => HasEffectFlag( CardEffectFlag.ZeroPower ) || CardData == null ? 0 : CardData.attack + GetCachedValue( CardEffect.EffectCache.ModifyAttack );
 		public int Attack => Math.Max( 0, UnclampedAttack );
-		public int BaseHealth => CardData != null ? CardData.health : 0;
-		public int TemporaryHealth => GetCachedValue( CardEffect.EffectCache.ModifyTemporaryHealth );
-		public int MaxHealth => BaseHealth + GetCachedValue( CardEffect.EffectCache.ModifyHealth ) + TemporaryHealth;
+		public int BaseHealthMax => BaseHealth + GetCachedValue( CardEffect.EffectCache.ModifyHealth );
+		public int TemporaryHealthMax => TemporaryHealth + GetCachedValue( CardEffect.EffectCache.ModifyTemporaryHealth );
+		public int MaxHealth => BaseHealth + TemporaryHealth + GetCachedValue( CardEffect.EffectCache.ModifyHealth ) + GetCachedValue( CardEffect.EffectCache.ModifyTemporaryHealth );
 		public int CurHealth => MaxHealth - damage;
 		public bool Destroyed => CurHealth <= 0 || IsMarkedForDeath;
 		public bool IsAlive => lane >= 0 && !Destroyed;
@@ -182,6 +188,68 @@ namespace BrisaTec.Ccg
 		public void Heal( int amount )
 		{
 			damage = Math.Max( 0, damage - Math.Max( 0, amount ) );
+		}
+
+		/// <summary>Adds to the creature's own health (a transformed creature keeps the health it had).</summary>
+		public void HealthIncrementBaseTemporary( SGame sgame, int amount )
+		{
+			BaseHealth += amount;
+		}
+
+		/// <summary>The board catches up with the creature's health (the simulation itself has nothing to do).</summary>
+		public void SequenceHealthUpdate( SGame sgame, bool animate )
+		{
+			XDebug.Verify( CurHealth <= MaxHealth, "{0}: health {1} over its maximum {2}", this, CurHealth, MaxHealth );
+		}
+
+		/// <summary>The card under the creature changes (a transformation): the creature is the new card's, undamaged.</summary>
+		public void SetSCard( SGame sgame, SCard newCard )
+		{
+			setSCard( newCard );
+			BaseHealth = newCard.CardData.health;
+			damage = 0;
+		}
+
+		/// <summary>The creature's card is taken away from it (it was reanimated elsewhere): the creature leaves the game.</summary>
+		public void FinalizeRemoveCard( SGame sgame )
+		{
+			if ( IsInPlay( sgame ) )
+			{
+				Team.RemoveCreatureFromLane( this );
+			}
+			setSCard( null );
+			if ( sgame.Entities.ContainsKey( iid ) )
+			{
+				sgame.RemoveEntity( iid );
+			}
+		}
+
+		/// <summary>The energy of the creature: the values of its Energy abilities.</summary>
+		public int Energy => scard != null ? scard.Energy : 0;
+
+		/// <summary>Acting breaks the creature's stealth: every player sees it from now on.</summary>
+		public void TryRevealStealthAndPresent( SGame sgame, Presentation presentation )
+		{
+			if ( HasStealth )
+			{
+				flags |= CreatureFlags.StealthBroken;
+				scard.revealedStealth = sgame.AllPlayersRevealedFlags;
+			}
+		}
+
+		/// <summary>What the board shows of the creature's state: just come under control this turn, attack restriction.</summary>
+		public Creature.PresentationFlag GetPresentationFlags( SGame sgame )
+		{
+			Creature.PresentationFlag presentationFlags = 0;
+			if ( IsEnteringPlay )
+			{
+				presentationFlags |= Creature.PresentationFlag.JustCameUnderControlThisTurn;
+			}
+			if ( (flags & CreatureFlags.NoAttack) != 0 || HasEffectFlag( CardEffectFlag.CannotAttack ) )
+			{
+				presentationFlags |= Creature.PresentationFlag.AttackRestriction;
+			}
+			return presentationFlags;
 		}
 
 		/// <summary>Blight: the creature takes the damage of its blight abilities.</summary>
@@ -490,6 +558,7 @@ namespace BrisaTec.Ccg
 			SAbilities.TriggerAbilities( new SActivationContext( sgame, this, activeTurn ? Trigger.EndPlayPhase : Trigger.EndOpponentPlayPhase, this ) );
 			var activationContext = new SActivationContext( sgame, this, new TriggerSet( Trigger.EndPlayPhase, Trigger.EndOpponentPlayPhase ), this );
 			RemoveExpiredAbilities( ref activationContext, SCardAbility.Flags.ExpiresAtEndOfTurn, NullSEntity.Instance );
+			TemporaryHealth = 0;
 		}
 
 		/// <summary>The creature has entered play: its enter play abilities fire.</summary>
@@ -582,6 +651,8 @@ namespace BrisaTec.Ccg
 			crc = CRC32.Add( StandardActions, crc );
 			crc = CRC32.Add( MoveActions, crc );
 			crc = CRC32.Add( damage, crc );
+			crc = CRC32.Add( BaseHealth, crc );
+			crc = CRC32.Add( TemporaryHealth, crc );
 			return crc;
 		}
 
@@ -598,6 +669,8 @@ namespace BrisaTec.Ccg
 			strb.AppendFormat( "StandardActions: {0} [{1:x}]\n", StandardActions, crc = CRC32.Add( StandardActions, crc ) );
 			strb.AppendFormat( "MoveActions: {0} [{1:x}]\n", MoveActions, crc = CRC32.Add( MoveActions, crc ) );
 			strb.AppendFormat( "damage: {0} [{1:x}]\n", damage, crc = CRC32.Add( damage, crc ) );
+			strb.AppendFormat( "BaseHealth: {0} [{1:x}]\n", BaseHealth, crc = CRC32.Add( BaseHealth, crc ) );
+			strb.AppendFormat( "TemporaryHealth: {0} [{1:x}]\n", TemporaryHealth, crc = CRC32.Add( TemporaryHealth, crc ) );
 			return crc;
 		}
 

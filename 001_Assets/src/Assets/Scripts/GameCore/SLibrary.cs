@@ -18,6 +18,9 @@ namespace BrisaTec.Ccg
 		[SerializeToJson]
 		int playerIndex;
 		public List<SLibCard> cards = new List<SLibCard>();
+		/// <summary>The abilities that cards put back into the library had gained (by IID), until they are drawn again.</summary>
+		[OmitIfDefault]
+		public Dictionary<IID, SAbilities> rememberedAbilities;
 
 		SLibrary()
 		{
@@ -65,19 +68,42 @@ namespace BrisaTec.Ccg
 			return true;
 		}
 
+		void remember( SCard scard )
+		{
+			if ( scard.abilities.HasOverride )
+			{
+				(rememberedAbilities ?? (rememberedAbilities = new Dictionary<IID, SAbilities>()))[scard.Iid] = scard.abilities.Clone();
+			}
+		}
+
+		/// <summary>The abilities that the card of that IID had when it was put into the library (none if it had only its own).</summary>
+		public SCardAbility[] Recall( IID iid )
+		{
+			SAbilities abilities;
+			if ( rememberedAbilities == null || !rememberedAbilities.TryGetValue( iid, out abilities ) )
+			{
+				return null;
+			}
+			rememberedAbilities.Remove( iid );
+			return abilities.GetAbilities();
+		}
+
 		/// <summary>Puts the card (as a new library card of the same IID) at offset from the top.</summary>
 		public void AddCardToTop( SCard scard, uint revealed, int offset = 0 )
 		{
+			remember( scard );
 			cards.Insert( Math.Max( 0, Math.Min( offset, cards.Count ) ), new SLibCard( scard.Iid, scard.Guid, scard.BurnState, revealed, scard.Flags ) );
 		}
 
 		public void AddCardToBottom( SCard scard )
 		{
+			remember( scard );
 			cards.Add( new SLibCard( scard.Iid, scard.Guid, scard.BurnState, 0, scard.Flags ) );
 		}
 
 		public void AddCardShuffled( Rng rng, SCard scard )
 		{
+			remember( scard );
 			cards.Insert( rng.GenerateInt( 0, cards.Count ), new SLibCard( scard.Iid, scard.Guid, scard.BurnState, 0, scard.Flags ) );
 		}
 
@@ -117,6 +143,10 @@ namespace BrisaTec.Ccg
 		public SLibrary Clone( SGame sgame, bool limitedInformation, int povPlayer )
 		{
 			var clone = new SLibrary( sgame, playerIndex );
+			if ( rememberedAbilities != null )
+			{
+				clone.rememberedAbilities = new Dictionary<IID, SAbilities>( rememberedAbilities );
+			}
 			foreach ( var card in cards )
 			{
 				clone.cards.Add( !limitedInformation || card.IsRevealed( povPlayer ) ? new SLibCard( card ) : new SLibCard( card.iid, GUID.Invalid, card.BurnState ) );

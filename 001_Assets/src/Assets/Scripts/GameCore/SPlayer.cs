@@ -25,7 +25,7 @@ namespace BrisaTec.Ccg
 		public SLibrary library;
 		public List<SCard> hand = new List<SCard>();
 		public SGraveyard graveyard;
-		public List<SPlayerModifier> PlayerModifiers = new List<SPlayerModifier>();
+		public SPlayerModifier[] PlayerModifiers;
 		public SAbilities abilities = new SAbilities();
 		[OmitIfDefault]
 		public SRelic path;
@@ -48,9 +48,12 @@ namespace BrisaTec.Ccg
 		public int CreaturesCreatedThisTurnCount;
 		[OmitIfDefault]
 		public bool conceded;
-		/// <summary>The player has ended its turn (in a four player game, the turn ends when both allies have).</summary>
+		/// <summary>How far the player is in ending its turn (in a four player game, the turn ends when both allies are ready).</summary>
 		[OmitIfDefault]
-		public bool EndTurnReady;
+		public EndTurnStage EndTurnStage;
+		/// <summary>One of the player's creatures was killed during the opponent's turn.</summary>
+		[OmitIfDefault]
+		public bool HasCreaturedKilledDuringOpponentsTurn;
 		[OmitIfDefault]
 		public SValueStore ValueStore;
 
@@ -70,10 +73,7 @@ namespace BrisaTec.Ccg
 			this.health = setup != null && setup.health > 0 ? setup.health : DefaultHealth;
 			library = new SLibrary( sgame, index );
 			graveyard = new SGraveyard( sgame, index );
-			for ( int i = 0; i < PlayerModifiersMax; i++ )
-			{
-				PlayerModifiers.Add( null );
-			}
+			PlayerModifiers = new SPlayerModifier[PlayerModifiersMax];
 			if ( setup != null && setup.deck != null )
 			{
 				foreach ( var entry in setup.deck )
@@ -183,6 +183,7 @@ namespace BrisaTec.Ccg
 		}
 
 		public bool TryRemoveCardFromHand( SCard card ) => hand.Remove( card );
+		public bool TryRemoveCardFromHand( IID cardIid ) => hand.RemoveAll( card => card.Iid == cardIid ) > 0;
 
 		/// <summary>Adds a card to the hand; false (and the card goes to the graveyard) when the hand is full.</summary>
 		public bool AddCardToHand( SCard card )
@@ -236,6 +237,8 @@ namespace BrisaTec.Ccg
 
 		// .. mana ..
 		public int GetMaxMana( ManaType manaType ) => manaGems[(int)manaType];
+		public int GetMana( ManaType manaType ) => mana[(int)manaType] + (ManaTemporary != null ? ManaTemporary[(int)manaType] : 0);
+		public bool EndTurnReady => EndTurnStage != EndTurnStage.Idle;
 
 		public int TotalMana
 		{
@@ -396,7 +399,8 @@ namespace BrisaTec.Ccg
 			ManaTemporary = null;
 			burnsThisTurn = 0;
 			CreaturesCreatedThisTurnCount = 0;
-			EndTurnReady = false;
+			EndTurnStage = EndTurnStage.Idle;
+			HasCreaturedKilledDuringOpponentsTurn = false;
 		}
 
 		// .. lanes ..
@@ -448,29 +452,59 @@ namespace BrisaTec.Ccg
 
 		public SPlayerModifierSlot GetPlayerModifierSlot( int slotIndex ) => PlayerModifierSlots[slotIndex];
 
-		public SPlayerModifier GetPlayerModifier( int slotIndex ) => slotIndex >= 0 && slotIndex < PlayerModifiers.Count ? PlayerModifiers[slotIndex] : null;
+		public SPlayerModifier GetPlayerModifier( int slotIndex ) => slotIndex >= 0 && slotIndex < PlayerModifiers.Length ? PlayerModifiers[slotIndex] : null;
 
 		public void SetPlayerModifier( SGame sgame, SPlayerModifier playerModifier, int slotIndex )
 		{
-			if ( XDebug.Verify( slotIndex >= 0 && slotIndex < PlayerModifiers.Count, "Invalid player modifier slot {0}", slotIndex ) )
+			if ( XDebug.Verify( slotIndex >= 0 && slotIndex < PlayerModifiers.Length, "Invalid player modifier slot {0}", slotIndex ) )
 			{
 				PlayerModifiers[slotIndex] = playerModifier;
+				if ( playerModifier != null )
+				{
+					playerModifier.SlotIndex = slotIndex;
+				}
 			}
 		}
 
-		public int GetOpenPlayerModifierSlotIndex() => PlayerModifiers.FindIndex( modifier => modifier == null );
+		/// <summary>Takes the modifier out of its slot; the modifier stacked under it, if any, takes the slot.</summary>
+		public void RemovePlayerModifier( SGame sgame, SPlayerModifier playerModifier )
+		{
+			int slot = Array.IndexOf( PlayerModifiers, playerModifier );
+			if ( XDebug.Verify( slot >= 0, "{0} is not a modifier of {1}", playerModifier, Desc ) )
+			{
+				PlayerModifiers[slot] = playerModifier.SubEntity as SPlayerModifier;
+			}
+		}
+
+		/// <summary>Moves the modifiers down into the free slots, keeping their order.</summary>
+		public void ShiftPlayerModifiers()
+		{
+			int next = 0;
+			for ( int i = 0; i < PlayerModifiers.Length; i++ )
+			{
+				if ( PlayerModifiers[i] != null )
+				{
+					var modifier = PlayerModifiers[i];
+					PlayerModifiers[i] = null;
+					modifier.SlotIndex = next;
+					PlayerModifiers[next++] = modifier;
+				}
+			}
+		}
+
+		public int GetOpenPlayerModifierSlotIndex() => Array.FindIndex( PlayerModifiers, modifier => modifier == null );
 
 		/// <summary>The slot a modifier card goes to: a free one, or the one of a modifier of the same card it stacks on.</summary>
 		public int GetCastPlayerModifierSlotIndex( SCard card )
 		{
-			int stack = PlayerModifiers.FindIndex( modifier => modifier != null && modifier.CardGuid == card.Guid && modifier.HasEffectFlag( CardEffectFlag.StackingArtifact ) );
+			int stack = Array.FindIndex( PlayerModifiers, modifier => modifier != null && modifier.CardGuid == card.Guid && modifier.HasEffectFlag( CardEffectFlag.StackingArtifact ) );
 			return stack >= 0 ? stack : GetOpenPlayerModifierSlotIndex();
 		}
 
 		/// <summary>Damages every artifact of the player; those that break leave play.</summary>
 		public void DealDamageToArtifacts( SGame sgame, int amount )
 		{
-			foreach ( var modifier in PlayerModifiers.ToArray() )
+			foreach ( var modifier in (SPlayerModifier[])PlayerModifiers.Clone() )
 			{
 				if ( modifier != null && modifier.ActionTargetType == ActionTarget.Type.PlayerModifier && modifier.DealDamage( amount ) )
 				{
@@ -567,10 +601,10 @@ namespace BrisaTec.Ccg
 			{
 				copy.hand.Add( card.Clone( clone ) );
 			}
-			copy.PlayerModifiers = new List<SPlayerModifier>( PlayerModifiers.Count );
-			foreach ( var modifier in PlayerModifiers )
+			copy.PlayerModifiers = new SPlayerModifier[PlayerModifiers.Length];
+			for ( int i = 0; i < PlayerModifiers.Length; i++ )
 			{
-				copy.PlayerModifiers.Add( modifier != null ? (SPlayerModifier)modifier.Clone( clone ) : null );
+				copy.PlayerModifiers[i] = PlayerModifiers[i] != null ? (SPlayerModifier)PlayerModifiers[i].Clone( clone ) : null;
 			}
 			copy.abilities = abilities.Clone();
 			copy.path = path != null ? path.Clone( clone ) : null;

@@ -24,6 +24,22 @@ namespace BrisaTec.Ccg
 		public int damage;
 		[OmitIfDefault]
 		public ISubSEntity subEntity;
+		/// <summary>The modifier can still use an activated ability this turn.</summary>
+		[OmitIfDefault]
+		public bool HasAction;
+
+		/// <summary>A modifier on its way out of play: what the board needs to show it go.</summary>
+		public class PlayerModifierToDestroy
+		{
+			public IID iid;
+			public SAbilities abilities;
+
+			public PlayerModifierToDestroy( IID iid, SAbilities abilities )
+			{
+				this.iid = iid;
+				this.abilities = abilities;
+			}
+		}
 
 		SPlayerModifier()
 		{
@@ -59,11 +75,21 @@ namespace BrisaTec.Ccg
 
 		public SGame SGame => sgame;
 		public string Name => CardData != null ? CardData.name : "(null)";
-		public int SlotIndex => slotIndex;
+		public int SlotIndex
+		{
+			get => slotIndex;
+			set => slotIndex = value;
+		}
 		public int OwnerIndex => scard != null ? scard.owner : -1;
 		public bool IsEphemeral => scard != null && scard.IsEphemeral;
 		public HashSet<string> Tags => scard != null ? scard.Tags : null;
-		public ISubSEntity SubEntity => subEntity;
+		public ISubSEntity SubEntity
+		{
+			get => subEntity;
+			set => subEntity = value;
+		}
+
+		public int Energy => scard != null ? scard.Energy : 0;
 
 		/// <summary>An artifact's durability is its card's health, less the damage it took.</summary>
 		public int MaxDurability => CardData != null ? CardData.health : 0;
@@ -94,19 +120,30 @@ namespace BrisaTec.Ccg
 		}
 
 		/// <summary>The modifier itself pays nothing (sacrificing itself is always possible); the player pays the rest.</summary>
+		public bool CanActivateAbility( SGame sgame, SCardAbility ability )
+		{
+			var player = sgame.GetPlayer( controller );
+			return ability != null && ability.IsAlive && ability.IsTriggered( Trigger.Activate ) && (!ability.OncePerTurn || ability.usedOnTurn != sgame.Turn)
+				&& (ability.Cost == null || !ability.Cost.costAction || HasAction) && player.CanPayAbilityCost( this, ability );
+		}
+
 		public bool CanPayAbilityCost( SCardAbility ability )
 		{
 			return ability != null;
 		}
 
-		public bool PayAbilityCost( SGame sgame, SCardAbility ability )
+		public bool PayAbilityCost( SCardAbility ability, Presentation presentation )
 		{
 			ability.usedOnTurn = sgame.Turn;
+			if ( ability.Cost != null && ability.Cost.costAction )
+			{
+				HasAction = false;
+			}
 			return true;
 		}
 
 		/// <summary>The abilities of the modifier for the triggers that can act on one of the targets.</summary>
-		public List<SCardAbility> GetAbilitiesTriggeredOnTargets( SGame sgame, TriggerSet triggers, IEnumerable<ISEntity> targets )
+		public List<SCardAbility> GetAbilitiesTriggeredOnTargets( SGame sgame, IEnumerable<ISEntity> targets, TriggerSet triggers )
 		{
 			var found = new List<SCardAbility>();
 			foreach ( var ability in scard.GetAbilities() )
