@@ -34,6 +34,17 @@ namespace BrisaTec.Ccg
 		public bool Hide;
 		[OmitIfDefault]
 		public int rating;
+		/// <summary>The energy of the card (the charges of a path or power, of an artifact).</summary>
+		[OmitIfDefault]
+		public int Energy;
+		/// <summary>How the AI plays the card, and how much it values it.</summary>
+		[OmitIfDefault]
+		public AiStyle AiStyle;
+		[OmitIfDefault]
+		public float AiQuant;
+		/// <summary>The board draws a line from the card to its target when it acts.</summary>
+		[OmitIfDefault]
+		public bool TargetingLine;
 
 		public int GetCost(int manaIndex)
 		{

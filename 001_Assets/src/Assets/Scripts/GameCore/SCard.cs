@@ -128,24 +128,8 @@ namespace BrisaTec.Ccg
 		public bool HasBrokenStealth => HasStealth && revealedStealth != 0;
 		public int GetCachedValue( CardEffect.EffectCache cacheIndex ) => abilities.GetCachedValue( CardData, cacheIndex );
 
-		/// <summary>The energy of the card: the first values of its Energy abilities.</summary>
-		public int Energy
-		{
-			get
-			{
-				var energyData = CardAbilityDatabase.Instance.Energy;
-				int energy = 0;
-				foreach ( var ability in GetAbilities() )
-				{
-					if ( energyData != null && ability.IsAlive && ability.Guid == energyData.guid && ability.Values.Length > 0 )
-					{
-						var context = new SActivationContext( sgame, this );
-						energy += (int)ability.Values[0].EvaluateLong( ref context );
-					}
-				}
-				return energy;
-			}
-		}
+		/// <summary>The energy of the card (its printed energy).</summary>
+		public int Energy => CardData.Energy;
 		public SCardAbility[] GetAbilities() => abilities.GetAbilities( CardData );
 
 		public bool IsRevealed( int playerIndex ) => (revealed & (1u << playerIndex)) != 0;
@@ -154,7 +138,7 @@ namespace BrisaTec.Ccg
 		public bool CanBeBounced => !IsEphemeral;
 		public bool CanBeBanished => true;
 		public int GetLaneLine() => -1;
-		public bool HasTags( HashSet<string> tags ) => tags == null || (Tags != null && Tags.IsSupersetOf( tags ));
+		public bool HasTags( string[] tags ) => tags == null || (Tags != null && Tags.IsSupersetOf( tags ));
 
 		/// <summary>The clear mana the card costs, less its reductions.</summary>
 		public int CastingCostClear => Math.Max( 0, CardData.GetCost( (int)ManaType.Clear ) - GetCachedValue( CardEffect.EffectCache.ManaCastingCostClear ) );

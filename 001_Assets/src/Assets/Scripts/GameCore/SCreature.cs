@@ -134,7 +134,7 @@ namespace BrisaTec.Ccg
 
 		public bool HasEffectFlag( CardEffectFlagSet effectFlags ) => scard != null && scard.HasEffectFlag( effectFlags );
 		public int GetCachedValue( CardEffect.EffectCache cacheIndex ) => scard != null ? scard.GetCachedValue( cacheIndex ) : 0;
-		public bool HasTags( HashSet<string> tags ) => tags == null || (Tags != null && Tags.IsSupersetOf( tags ));
+		public bool HasTags( string[] tags ) => tags == null || (Tags != null && Tags.IsSupersetOf( tags ));
 
 		public bool Haste => HasEffectFlag( CardEffectFlag.Haste );
 		public bool DoubleStrike => HasEffectFlag( CardEffectFlag.DoubleStrike );

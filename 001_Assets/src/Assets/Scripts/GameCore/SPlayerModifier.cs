@@ -28,6 +28,20 @@ namespace BrisaTec.Ccg
 		[OmitIfDefault]
 		public bool HasAction;
 
+		/// <summary>What the board needs to show one modifier stacked under another.</summary>
+		public class NestedArtifactData
+		{
+			public IID iid;
+			public IID cardIid;
+			public GUID cardGuid;
+			public int owner;
+			public BurnState burnState;
+			public CardFlags cardFlags;
+			public uint revealed;
+			public uint revealedStealth;
+			public SAbilities abilities;
+		}
+
 		/// <summary>A modifier on its way out of play: what the board needs to show it go.</summary>
 		public class PlayerModifierToDestroy
 		{
