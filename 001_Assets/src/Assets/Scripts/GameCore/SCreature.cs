@@ -629,7 +629,10 @@ namespace BrisaTec.Ccg
 			{
 				return false;
 			}
-			sgame.RestoreEntity( iid, this );
+			if ( !sgame.Entities.ContainsKey( iid ) )
+			{
+				sgame.RestoreEntity( iid, this );
+			}
 			return true;
 		}
 

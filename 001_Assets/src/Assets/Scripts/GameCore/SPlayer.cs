@@ -89,6 +89,8 @@ namespace BrisaTec.Ccg
 				}
 			}
 			sgame.AddEntity( iid, this );
+			sgame.AddEntity( library.Iid, library );
+			sgame.AddEntity( graveyard.Iid, graveyard );
 			lanes.Init( this );
 		}
 
@@ -619,6 +621,8 @@ namespace BrisaTec.Ccg
 				copy.ValueStore[pair.Key] = pair.Value;
 			}
 			clone.AddEntityClone( iid, copy );
+			clone.AddEntityClone( copy.library.Iid, copy.library );
+			clone.AddEntityClone( copy.graveyard.Iid, copy.graveyard );
 			return copy;
 		}
 
@@ -631,6 +635,8 @@ namespace BrisaTec.Ccg
 			{
 				return false;
 			}
+			sgame.RestoreEntity( library.Iid, library );
+			sgame.RestoreEntity( graveyard.Iid, graveyard );
 			foreach ( var card in hand )
 			{
 				if ( !XDebug.Verify( card != null ) || !card.OnAfterJsonDeserialize1Self( sgame, this, sgame.RevealMask( index ), 0 ) )

@@ -283,7 +283,10 @@ namespace BrisaTec.Ccg
 			{
 				return false;
 			}
-			sgame.RestoreEntity( iid, this );
+			if ( !sgame.Entities.ContainsKey( iid ) )
+			{
+				sgame.RestoreEntity( iid, this );
+			}
 			return subEntity == null || subEntity.OnAfterJsonDeserialize1Self( sgame, splayer );
 		}
 
