@@ -304,30 +304,89 @@ namespace BrisaTec.Ccg
 				&& !HasEffectFlag( CardEffectFlag.CannotAttack ) && Attack > 0;
 		}
 
-		/// <summary>The lanes that the creature reaches: its own, and the neighbours with Agile or TridentAttack.</summary>
-		public bool ThreatensLane( SGame sgame, int teamIndex, int targetLane )
+		/// <summary>
+		/// What the creature can do against a lane of the other team: the lane is its own or a neighbour (with Agile or
+		/// TridentAttack); a creature there is attacked (unless it lurks on the back line or a neighbouring defender
+		/// guards it), an empty lane lets the attack through to the player.
+		/// </summary>
+		public ThreatenResult ThreatensLane( SGame sgame, int teamIndex, int targetLane )
 		{
-			if ( teamIndex == controller || lane < 0 || !sgame.IsValidLaneIndex( targetLane ) )
+			if ( lane < 0 || !sgame.IsValidLaneIndex( targetLane ) )
 			{
-				return false;
+				return ThreatenResult.InvalidLane;
+			}
+			if ( teamIndex == controller )
+			{
+				return ThreatenResult.NotEnemy;
+			}
+			if ( (flags & CreatureFlags.NoAttack) != 0 || HasEffectFlag( CardEffectFlag.CannotAttack ) )
+			{
+				return ThreatenResult.AttackRestriction;
 			}
 			int distance = Math.Abs( targetLane - lane );
-			return distance == 0 || (distance == 1 && (HasEffectFlag( CardEffectFlag.Agile ) || HasEffectFlag( CardEffectFlag.TridentAttack )));
+			bool agile = HasEffectFlag( CardEffectFlag.Agile );
+			bool trident = HasEffectFlag( CardEffectFlag.TridentAttack );
+			if ( distance > 1 || (distance == 1 && !agile && !trident) )
+			{
+				return ThreatenResult.OutOfRange;
+			}
+			var team = sgame.GetTeam( teamIndex );
+			var defender = team.GetCreatureFromLane( targetLane );
+			if ( defender == null )
+			{
+				if ( distance == 0 )
+				{
+					return ThreatenResult.CanAttackPlayer;
+				}
+				return agile ? ThreatenResult.CanAttackPlayerViaAgile : ThreatenResult.CanAttackPlayerViaTridentAttack;
+			}
+			if ( defender.HasEffectFlag( CardEffectFlag.Backline ) && distance == 0 && !agile )
+			{
+				return ThreatenResult.Lurking;
+			}
+			if ( !defender.Defender && isGuarded( team, targetLane ) )
+			{
+				return ThreatenResult.Defended;
+			}
+			if ( defender.Defender )
+			{
+				return ThreatenResult.CanAttackMinionWithDefender;
+			}
+			if ( distance == 0 )
+			{
+				return ThreatenResult.CanAttackMinion;
+			}
+			return agile ? ThreatenResult.CanAttackMinionViaAgile : ThreatenResult.CanAttackMinionViaTridentAttack;
+		}
+
+		/// <summary>A defender in a neighbouring lane of the team guards the lane.</summary>
+		static bool isGuarded( STeam team, int targetLane )
+		{
+			for ( int neighbour = targetLane - 1; neighbour <= targetLane + 1; neighbour += 2 )
+			{
+				var creature = team.GetCreatureFromLane( neighbour );
+				if ( creature != null && creature.Defender )
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		public bool CanAttackLane( SGame sgame, int teamIndex, int targetLane )
 		{
-			return CanAttack( sgame ) && ThreatensLane( sgame, teamIndex, targetLane );
+			return CanAttack( sgame ) && ThreatensLane( sgame, teamIndex, targetLane ) >= ThreatenResult.CanAttack;
 		}
 
 		/// <summary>True when the creature can hit the player of that team through the lane (no creature there stops it).</summary>
 		public bool CanAttackPlayerThroughLane( SGame sgame, int teamIndex, int targetLane )
 		{
-			if ( !CanAttackLane( sgame, teamIndex, targetLane ) )
+			if ( !CanAttack( sgame ) )
 			{
 				return false;
 			}
-			return sgame.GetTeam( teamIndex ).GetCreatureFromLane( targetLane ) == null;
+			var result = ThreatensLane( sgame, teamIndex, targetLane );
+			return result == ThreatenResult.CanAttackPlayer || result == ThreatenResult.CanAttackPlayerViaAgile || result == ThreatenResult.CanAttackPlayerViaTridentAttack;
 		}
 
 		public void ConsumeAttackAction()
