@@ -251,12 +251,20 @@ namespace BrisaTec.Ccg
 			return IsTriggeredOnTarget( sgame, target, trigger ) || IsTriggeredOnTarget( sgame, target, Trigger.PlayCard );
 		}
 
-		/// <summary>A copy of the card (and its abilities) in another game state.</summary>
-		public SCard Clone( SGame sgame )
+		/// <summary>
+		/// A copy of the card (and its abilities) in another game state; a hidden copy (for a player who has not seen the
+		/// card) keeps only its IID, owner and burn state.
+		/// </summary>
+		public SCard Clone( SGame sgame, bool hidden = false )
 		{
 			var clone = (SCard)MemberwiseClone();
 			clone.sgame = sgame;
-			clone.abilities = abilities.Clone();
+			clone.abilities = hidden ? new SAbilities() : abilities.Clone();
+			if ( hidden )
+			{
+				clone.cardguid = GUID.Invalid;
+				clone.cardData = CardData.Invalid;
+			}
 			clone.ValueStore = new SValueStore();
 			foreach ( var pair in ValueStore )
 			{

@@ -601,7 +601,7 @@ namespace BrisaTec.Ccg
 			copy.hand = new List<SCard>( hand.Count );
 			foreach ( var card in hand )
 			{
-				copy.hand.Add( card.Clone( clone ) );
+				copy.hand.Add( card.Clone( clone, limitedInformation && !card.IsRevealed( povPlayer ) ) );
 			}
 			copy.PlayerModifiers = new SPlayerModifier[PlayerModifiers.Length];
 			for ( int i = 0; i < PlayerModifiers.Length; i++ )
