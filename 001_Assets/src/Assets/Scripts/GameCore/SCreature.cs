@@ -143,7 +143,11 @@ namespace BrisaTec.Ccg
 		public bool Stunned => HasEffectFlag( CardEffectFlag.Stun );
 		public bool HasStealth => HasEffectFlag( CardEffectFlag.Stealth ) && (flags & CreatureFlags.StealthBroken) == 0;
 		public bool HasBrokenStealth => HasEffectFlag( CardEffectFlag.Stealth ) && (flags & CreatureFlags.StealthBroken) != 0;
-		public bool MovedThisTurn => (flags & CreatureFlags.MovedThisTurn) != 0;
+		public bool MovedThisTurn
+		{
+			get => (flags & CreatureFlags.MovedThisTurn) != 0;
+			set => flags = value ? flags | CreatureFlags.MovedThisTurn : flags & ~CreatureFlags.MovedThisTurn;
+		}
 		public bool IsEnteringPlay => (flags & CreatureFlags.EnteringPlay) != 0;
 
 		public bool IsMarkedForDeath
@@ -618,6 +622,20 @@ namespace BrisaTec.Ccg
 			var activationContext = new SActivationContext( sgame, this, new TriggerSet( Trigger.EndPlayPhase, Trigger.EndOpponentPlayPhase ), this );
 			RemoveExpiredAbilities( ref activationContext, SCardAbility.Flags.ExpiresAtEndOfTurn, NullSEntity.Instance );
 			TemporaryHealth = 0;
+		}
+
+		/// <summary>
+		/// The creature changes sides: it leaves its lane and takes the lane of that index on the new controller's side, as
+		/// a creature that has just come under control (no actions this turn), and its change of controller abilities fire.
+		/// </summary>
+		public void ChangeController( SGame sgame, SPlayer newController, int laneIndex )
+		{
+			Team.RemoveCreatureFromLane( this );
+			newController.Team.AddCreatureToLane( this, laneIndex );
+			flags |= CreatureFlags.EnteringPlay;
+			StandardActions = Haste ? 1 : 0;
+			MoveActions = Haste ? 1 : 0;
+			SAbilities.TriggerAbilities( new SActivationContext( sgame, this, Trigger.ChangeController, this ) );
 		}
 
 		/// <summary>The creature has entered play: its enter play abilities fire.</summary>
