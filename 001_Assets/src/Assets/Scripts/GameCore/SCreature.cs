@@ -148,7 +148,11 @@ namespace BrisaTec.Ccg
 			get => (flags & CreatureFlags.MovedThisTurn) != 0;
 			set => flags = value ? flags | CreatureFlags.MovedThisTurn : flags & ~CreatureFlags.MovedThisTurn;
 		}
-		public bool IsEnteringPlay => (flags & CreatureFlags.EnteringPlay) != 0;
+		public bool IsEnteringPlay
+		{
+			get => (flags & CreatureFlags.EnteringPlay) != 0;
+			set => flags = value ? flags | CreatureFlags.EnteringPlay : flags & ~CreatureFlags.EnteringPlay;
+		}
 
 		public bool IsMarkedForDeath
 		{

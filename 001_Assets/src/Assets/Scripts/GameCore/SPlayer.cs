@@ -59,6 +59,8 @@ namespace BrisaTec.Ccg
 
 		[NonSerialized, OmitFromChecksum]
 		List<SPlayerModifierSlot> playerModifierSlots;
+		[NonSerialized, OmitFromChecksum]
+		PlayerSetup setupData;
 
 		SPlayer()
 		{
@@ -69,6 +71,7 @@ namespace BrisaTec.Ccg
 		{
 			this.sgame = sgame;
 			this.index = index;
+			this.setupData = setup;
 			this.iid = sgame.CreateStaticIID( SGame.StaticIIDType.Player, index );
 			this.health = setup != null && setup.health > 0 ? setup.health : DefaultHealth;
 			library = new SLibrary( sgame, index );
@@ -115,7 +118,8 @@ namespace BrisaTec.Ccg
 		public int TeamIndex => sgame.GetTeamIndex( index );
 		public STeam Team => sgame.GetTeam( TeamIndex );
 		public SLanes Lanes => Team.lanes;
-		public PlayerSetup SetupData => sgame.GameSetup.players[index];
+		/// <summary>The seat's setup: the one the player was made from, else the game setup's of its index.</summary>
+		public PlayerSetup SetupData => setupData ?? (index < sgame.GameSetup.players.Count ? sgame.GameSetup.players[index] : null);
 		public string Name => SetupData != null ? SetupData.name : Desc;
 		public bool IsAi => SetupData != null && SetupData.isAi;
 		public bool IsLocal( DBID localController ) => SetupData != null && SetupData.controller == localController;
