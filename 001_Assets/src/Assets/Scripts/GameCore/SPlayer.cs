@@ -35,11 +35,14 @@ namespace BrisaTec.Ccg
 		public int health;
 		[OmitIfDefault]
 		public int damage;
-		/// <summary>Mana of each colour left this turn.</summary>
+		/// <summary>
+		/// Mana this turn: mana[Clear] is the pool left to spend, mana[colour] the gems of that colour that the player has
+		/// (what a card's coloured cost asks for; they are not spent).
+		/// </summary>
 		public int[] mana = new int[(int)ManaType.Count];
-		/// <summary>Gems of each colour (one per card burnt): the mana a turn starts with.</summary>
+		/// <summary>Gems from burnt cards: manaGems[colour] of each colour, manaGems[Clear] all of them (the pool a turn starts with).</summary>
 		public int[] manaGems = new int[(int)ManaType.Count];
-		/// <summary>Mana of each colour that lasts until the end of the turn only (null when none).</summary>
+		/// <summary>Mana that lasts until the end of the turn only (null when none), by the same indexes.</summary>
 		[OmitIfDefault]
 		public int[] ManaTemporary;
 		[OmitIfDefault]
@@ -246,24 +249,16 @@ namespace BrisaTec.Ccg
 		public int GetMana( ManaType manaType ) => mana[(int)manaType] + (ManaTemporary != null ? ManaTemporary[(int)manaType] : 0);
 		public bool EndTurnReady => EndTurnStage != EndTurnStage.Idle;
 
-		public int TotalMana
-		{
-			get
-			{
-				int total = 0;
-				for ( int i = 0; i < mana.Length; i++ )
-				{
-					total += mana[i] + (ManaTemporary != null ? ManaTemporary[i] : 0);
-				}
-				return total;
-			}
-		}
+		/// <summary>The mana pool left to spend this turn.</summary>
+		public int TotalMana => GetMana( ManaType.Clear );
 
 		public bool IsBurnActionAvailable => burnsThisTurn < BurnsPerTurn && hand.Count > 0;
 		public bool CanAddManaGem => true;
 		public bool CanAddManaGemOfType( ManaType manaType ) => manaType >= 0 && manaType < ManaType.Count;
 
-		/// <summary>Burns a card of the hand: it leaves the game as a gem of its colour, and that mana is there at once.</summary>
+		/// <summary>
+		/// Burns a card of the hand: it leaves the game as a gem of its colour, which also adds one to the mana pool at once.
+		/// </summary>
 		public bool Burn( SCard card )
 		{
 			if ( !IsBurnActionAvailable || card.BurnState != BurnState.Available || !hand.Contains( card ) )
@@ -277,67 +272,63 @@ namespace BrisaTec.Ccg
 			}
 			hand.Remove( card );
 			card.BurnState = BurnState.Burned;
-			manaGems[(int)manaType]++;
-			mana[(int)manaType]++;
+			addGem( manaType );
 			burnsThisTurn++;
 			card.RevealAll( sgame );
 			SAbilities.TriggerAbilities( new SActivationContext( sgame, card, Trigger.Burn, this ) );
 			return true;
 		}
 
-		/// <summary>
-		/// A card's cost: its gems of a colour must be there in that colour; the whole cost is paid from the mana left.
-		/// </summary>
+		void addGem( ManaType manaType )
+		{
+			if ( manaType != ManaType.Clear )
+			{
+				manaGems[(int)manaType]++;
+				mana[(int)manaType]++;
+			}
+			manaGems[(int)ManaType.Clear]++;
+			mana[(int)ManaType.Clear]++;
+		}
+
+		/// <summary>What the card costs of a colour this turn (its clear cost less its reductions).</summary>
+		int castingCost( SCard card, int manaIndex )
+		{
+			int cost = card.CardData.GetCost( manaIndex );
+			return manaIndex == (int)ManaType.Clear ? Math.Max( 0, cost - card.GetCachedValue( CardEffect.EffectCache.ManaCastingCostClear ) ) : cost;
+		}
+
+		/// <summary>The player has the gems of each colour that the card asks for, and its clear cost in the pool.</summary>
 		public bool CanPayCastingCost( SCard card )
 		{
-			var cardData = card.CardData;
-			int clear = cardData.GetCost( (int)ManaType.Clear ) - card.GetCachedValue( CardEffect.EffectCache.ManaCastingCostClear );
-			int total = Math.Max( 0, clear );
 			for ( int i = 0; i < (int)ManaType.Count; i++ )
 			{
-				if ( i == (int)ManaType.Clear )
-				{
-					continue;
-				}
-				int cost = cardData.GetCost( i );
-				if ( cost > 0 && manaGems[i] < cost )
+				if ( castingCost( card, i ) > GetMana( (ManaType)i ) )
 				{
 					return false;
 				}
-				total += cost;
 			}
-			return TotalMana >= total;
+			return true;
 		}
 
+		/// <summary>Spends the card's clear cost from the pool (temporary mana first); the gems stay.</summary>
 		public void PayCastingCost( SCard card, ref SActivationContext context )
 		{
-			var cardData = card.CardData;
-			int remaining = Math.Max( 0, cardData.GetCost( (int)ManaType.Clear ) - card.GetCachedValue( CardEffect.EffectCache.ManaCastingCostClear ) );
-			for ( int i = 0; i < (int)ManaType.Count; i++ )
-			{
-				if ( i != (int)ManaType.Clear )
-				{
-					remaining += payFrom( i, cardData.GetCost( i ) );
-				}
-			}
-			for ( int i = 0; i < (int)ManaType.Count && remaining > 0; i++ )
-			{
-				remaining = payFrom( i, remaining );
-			}
+			int remaining = payFromPool( castingCost( card, (int)ManaType.Clear ) );
 			XDebug.Verify( remaining == 0, "{0} could not pay for {1}", Desc, card );
 		}
 
-		/// <summary>Pays up to amount from one colour (temporary mana first); returns what is left to pay.</summary>
-		int payFrom( int manaIndex, int amount )
+		/// <summary>Pays up to amount from the pool (temporary mana first); returns what is left to pay.</summary>
+		int payFromPool( int amount )
 		{
+			int clear = (int)ManaType.Clear;
 			if ( ManaTemporary != null )
 			{
-				int fromTemporary = Math.Min( amount, ManaTemporary[manaIndex] );
-				ManaTemporary[manaIndex] -= fromTemporary;
+				int fromTemporary = Math.Min( amount, ManaTemporary[clear] );
+				ManaTemporary[clear] -= fromTemporary;
 				amount -= fromTemporary;
 			}
-			int paid = Math.Min( amount, mana[manaIndex] );
-			mana[manaIndex] -= paid;
+			int paid = Math.Min( amount, mana[clear] );
+			mana[clear] -= paid;
 			return amount - paid;
 		}
 
@@ -359,14 +350,12 @@ namespace BrisaTec.Ccg
 			}
 			if ( cost.costMana != null )
 			{
-				int total = 0;
-				for ( int i = 0; i < cost.costMana.Length; i++ )
+				for ( int i = 0; i < cost.costMana.Length && i < (int)ManaType.Count; i++ )
 				{
-					total += cost.costMana[i];
-				}
-				if ( TotalMana < total )
-				{
-					return false;
+					if ( cost.costMana[i] > GetMana( (ManaType)i ) )
+					{
+						return false;
+					}
 				}
 			}
 			return true;
@@ -382,17 +371,9 @@ namespace BrisaTec.Ccg
 			if ( cost != null )
 			{
 				damage += Math.Max( 0, cost.costPlayerLife );
-				if ( cost.costMana != null )
+				if ( cost.costMana != null && (int)ManaType.Clear < cost.costMana.Length )
 				{
-					int remaining = 0;
-					for ( int i = 0; i < cost.costMana.Length; i++ )
-					{
-						remaining += cost.costMana[i];
-					}
-					for ( int i = 0; i < mana.Length && remaining > 0; i++ )
-					{
-						remaining = payFrom( i, remaining );
-					}
+					payFromPool( cost.costMana[(int)ManaType.Clear] );
 				}
 			}
 			return true;

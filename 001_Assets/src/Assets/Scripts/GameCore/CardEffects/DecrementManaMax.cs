@@ -2,7 +2,7 @@ using System;
 
 namespace BrisaTec.Ccg
 {
-	/// <summary>The target player loses gems (from the colours it has most of), and their mana.</summary>
+	/// <summary>The target player's mana pool at the start of a turn shrinks (its coloured gems stay).</summary>
 	class DecrementManaMax : CardEffect
 	{
 		readonly int count;
@@ -23,24 +23,14 @@ namespace BrisaTec.Ccg
 				result.NoTargets = true;
 				return result;
 			}
-			for ( int n = 0; n < count; n++ )
+			int clear = (int)ManaType.Clear;
+			if ( player.manaGems[clear] == 0 )
 			{
-				int most = 0;
-				for ( int i = 1; i < player.manaGems.Length; i++ )
-				{
-					if ( player.manaGems[i] > player.manaGems[most] )
-					{
-						most = i;
-					}
-				}
-				if ( player.manaGems[most] == 0 )
-				{
-					result.Fizzled = true;
-					break;
-				}
-				player.manaGems[most]--;
-				player.mana[most] = Math.Min( player.mana[most], player.manaGems[most] );
+				result.Fizzled = true;
+				return result;
 			}
+			player.manaGems[clear] = Math.Max( 0, player.manaGems[clear] - count );
+			player.mana[clear] = Math.Min( player.mana[clear], player.manaGems[clear] );
 			result.Success = true;
 			return result;
 		}

@@ -30,18 +30,28 @@ namespace BrisaTec.Ccg
 			{
 				amount = 1;
 			}
+			int clear = (int)ManaType.Clear;
 			if ( temporary )
 			{
 				if ( player.ManaTemporary == null )
 				{
 					player.ManaTemporary = new int[(int)ManaType.Count];
 				}
-				player.ManaTemporary[colour] += amount;
+				player.ManaTemporary[clear] += amount;
+				if ( colour != clear )
+				{
+					player.ManaTemporary[colour] += amount;
+				}
 			}
 			else
 			{
-				player.manaGems[colour] += amount;
-				player.mana[colour] += amount;
+				player.manaGems[clear] += amount;
+				player.mana[clear] += amount;
+				if ( colour != clear )
+				{
+					player.manaGems[colour] += amount;
+					player.mana[colour] += amount;
+				}
 			}
 			result.Success = true;
 			return result;

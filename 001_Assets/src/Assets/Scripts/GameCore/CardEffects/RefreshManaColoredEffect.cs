@@ -1,6 +1,8 @@
+using System;
+
 namespace BrisaTec.Ccg
 {
-	/// <summary>The target player's mana of the actor's colour is back to its gems.</summary>
+	/// <summary>The target player's mana pool refills by its number of gems of the actor's colour (up to its full pool).</summary>
 	class RefreshManaColoredEffect : CardEffect
 	{
 		public override TargetFlagSet ValidTargetFlags => TargetFlagPreset.AnyPlayer;
@@ -15,7 +17,8 @@ namespace BrisaTec.Ccg
 				return result;
 			}
 			int colour = (int)ManaColour.Of( context.sactor );
-			player.mana[colour] = player.manaGems[colour];
+			int clear = (int)ManaType.Clear;
+			player.mana[clear] = Math.Min( player.manaGems[clear], player.mana[clear] + player.manaGems[colour] );
 			result.Success = true;
 			return result;
 		}
