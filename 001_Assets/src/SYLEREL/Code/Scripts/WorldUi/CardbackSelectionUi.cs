@@ -4,7 +4,7 @@ using BrisaTec;
 using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.UI;
-using Localization = BrisaTec.Localization;
+using Localization = BrisaTec.Ccg.Localization;
 
 namespace BrisaTec.Ccg
 {

@@ -6,7 +6,6 @@ using System.Text;
 using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.Networking;
-using XForge.Net;
 
 namespace BrisaTec.Ccg
 {
