@@ -26,7 +26,7 @@ namespace BrisaTec.Ccg
 			if (splayer.SetupData.RP < 0)
 				return null;
 
-			if(!XDebug.Verify(sgame.players.Count == 2, XDebug.ParamGuard.Null))
+			if(!XDebug.Verify(sgame.players.Count == 2, ParamGuard.Null))
 				return null;
 			SPlayer oppositePlayer = sgame.GetOppositePlayer(splayer.Index);
 
@@ -106,28 +106,28 @@ namespace BrisaTec.Ccg
 				if (isYourRpLower > 0) {
 					if (!loser) {
 						int rechap = (serverSettings.RankedRewardWinVsEven[rankIdx] - serverSettings.RankedRewardWinVsLower[rankIdx]) * 10;
-						XDebug.Verify(rechap >= 0, XDebug.ParamGuard.Null);
+						XDebug.Verify(rechap >= 0, ParamGuard.Null);
 						rewara = serverSettings.RankedRewardWinVsEven[rankIdx] * 10 - rechap * pctTween / 100;
 						if (!winner)
 							rewara /= 2;
 					}
 					else {
 						int lechap = (serverSettings.RankedRewardLossVsEven[rankIdx] - serverSettings.RankedRewardLossVsLower[rankIdx]) * 10;
-						XDebug.Verify(lechap >= 0, XDebug.ParamGuard.Null);
+						XDebug.Verify(lechap >= 0, ParamGuard.Null);
 						rewara = serverSettings.RankedRewardLossVsEven[rankIdx] * 10 - lechap * pctTween / 100;
 					}
 				}
 				else if (isYourRpLower < 0) {
 					if (!loser) {
 						int rechap = (serverSettings.RankedRewardWinVsHigher[rankIdx] - serverSettings.RankedRewardWinVsEven[rankIdx]) * 10;
-						XDebug.Verify(rechap >= 0, XDebug.ParamGuard.Null);
+						XDebug.Verify(rechap >= 0, ParamGuard.Null);
 						rewara = serverSettings.RankedRewardWinVsEven[rankIdx] * 10 + rechap * pctTween / 100;
 						if (!winner)
 							rewara /= 2;
 					}
 					else {
 						int lechap = (serverSettings.RankedRewardLossVsHigher[rankIdx] - serverSettings.RankedRewardLossVsEven[rankIdx]) * 10;
-						XDebug.Verify(lechap >= 0, XDebug.ParamGuard.Null);
+						XDebug.Verify(lechap >= 0, ParamGuard.Null);
 						rewara = serverSettings.RankedRewardLossVsEven[rankIdx] * 10 + lechap * pctTween / 100;
 					}
 				}
@@ -193,7 +193,7 @@ namespace BrisaTec.Ccg
             if (sgame.MatchType != MatchType.Ranked && sgame.MatchType != MatchType.Versus)
                 return null;
 
-			XDebug.Verify(sgame.players.Count == 2, XDebug.ParamGuard.Null);
+			XDebug.Verify(sgame.players.Count == 2, ParamGuard.Null);
 
 			SPlayer oppositePlayer = sgame.GetOppositePlayer(splayer.Index);
 			if(oppositePlayer.SetupData.mobGuid != GUID.Invalid)

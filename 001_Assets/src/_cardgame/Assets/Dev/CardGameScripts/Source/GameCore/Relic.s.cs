@@ -171,7 +171,7 @@ namespace BrisaTec.Ccg
 		public SRelic Clone(SGame sgame)
 		{
 			SCard newScard = scard.Clone(sgame);
-			if(!XDebug.Verify(newScard != null, XDebug.ParamGuard.Null))
+			if(!XDebug.Verify(newScard != null, ParamGuard.Null))
 				return null;
 
 			SRelic newPath = new SRelic();
@@ -191,7 +191,7 @@ namespace BrisaTec.Ccg
 
         public void Present(SGame sgame, Presentation presentation)
         {
-			if(!XDebug.Verify(presentation.IsActive && SCard != null, XDebug.ParamGuard.Null))
+			if(!XDebug.Verify(presentation.IsActive && SCard != null, ParamGuard.Null))
 				return;
 
 			IID rid = Iid;
@@ -206,7 +206,7 @@ namespace BrisaTec.Ccg
 				
 				PathCard card = PathCard.Instantiate();
 				
-				if(XDebug.Verify(player != null && card != null, XDebug.ParamGuard.Null))
+				if(XDebug.Verify(player != null && card != null, ParamGuard.Null))
 				{
 					card.Init(cardIid, cardData, playerIndex, cardFlags:flags, relic:true);
 					card.SetState(CardState.InPlay);
@@ -216,7 +216,7 @@ namespace BrisaTec.Ccg
 					if(cardData.type == CardType.Path)
 					{
 						PathObject obj = player.Path;
-						if(XDebug.Verify(obj != null, XDebug.ParamGuard.Null))
+						if(XDebug.Verify(obj != null, ParamGuard.Null))
 						{
 							obj.Init(player, rid, card, SceneSingleton<GameController>.Instance.IsFourPlayer ? player.PathCardTooltipTarget2v2 : player.PathCardTooltipTarget);
 							obj.UpdateEnergy(energy);
@@ -225,7 +225,7 @@ namespace BrisaTec.Ccg
 					else
 					{
 						PowerObject obj = player.Power;
-						if(XDebug.Verify(obj != null, XDebug.ParamGuard.Null))
+						if(XDebug.Verify(obj != null, ParamGuard.Null))
 						{
 							obj.Init(player, rid, card, SceneSingleton<GameController>.Instance.IsFourPlayer ? player.PathCardTooltipTarget2v2 : player.PathCardTooltipTarget);
 							obj.UpdateEnergy(energy);
@@ -251,7 +251,7 @@ namespace BrisaTec.Ccg
 						bool hasAction = this.hasAction;
 						presentation.Sequence(iid, 0, () => {
 							MonoBehaviour behaviour = SceneSingleton<GameController>.Instance.GetObject<MonoBehaviour>(iid);
-							if(XDebug.Verify(behaviour != null, XDebug.ParamGuard.Null))
+							if(XDebug.Verify(behaviour != null, ParamGuard.Null))
 							{
 								RelicObject relicObject = behaviour as RelicObject;
 								if(relicObject != null)
@@ -287,7 +287,7 @@ namespace BrisaTec.Ccg
 						bool hasAction = this.hasAction;
 						presentation.Sequence(iid, 0, () => {
 							MonoBehaviour behaviour = SceneSingleton<GameController>.Instance.GetObject<MonoBehaviour>(iid);
-							if(XDebug.Verify(behaviour != null, XDebug.ParamGuard.Null))
+							if(XDebug.Verify(behaviour != null, ParamGuard.Null))
 							{
 								RelicObject relicObject = behaviour as RelicObject;
 								if(relicObject != null)
@@ -435,7 +435,7 @@ namespace BrisaTec.Ccg
 				int energy = Energy;
 				presentation.Sequence(Iid, PresentationChannel.Property, 0.0f, 0.2f, () => {
 					RelicObject view = SceneSingleton<GameController>.Instance.GetObject<RelicObject>(Iid);
-					if(XDebug.Verify(view != null, XDebug.ParamGuard.Null))
+					if(XDebug.Verify(view != null, ParamGuard.Null))
 					{
 						view.UpdateEnergy(energy);
 						view.UpdateHasAction(hasAction);
@@ -549,12 +549,12 @@ namespace BrisaTec.Ccg
 
 		public bool OnAfterJsonDeserialize1Self(SGame sgame, SPlayer splayer)
 		{
-			if(!XDebug.Verify(sgame.GetEntity<SEntity>(Iid) == null, "Game state deserialization relic Iid duplication", XDebug.ParamGuard.Null))
+			if(!XDebug.Verify(sgame.GetEntity<SEntity>(Iid) == null, "Game state deserialization relic Iid duplication", ParamGuard.Null))
 				return false;
-			if(!XDebug.Verify(GetPlayerIdx(sgame) == splayer.Index, "Game state deserialization relic controller mismatch", XDebug.ParamGuard.Null))
+			if(!XDebug.Verify(GetPlayerIdx(sgame) == splayer.Index, "Game state deserialization relic controller mismatch", ParamGuard.Null))
 				return false;
 
-			if(!XDebug.Verify(scard != null, "Game state deserialization relic null scard", XDebug.ParamGuard.Null))
+			if(!XDebug.Verify(scard != null, "Game state deserialization relic null scard", ParamGuard.Null))
 				return false;
 			if(!scard.OnAfterJsonDeserialize1Self(sgame, this, sgame.AllPlayersRevealedFlags, sgame.AllPlayersRevealedFlags))
 				return false;
