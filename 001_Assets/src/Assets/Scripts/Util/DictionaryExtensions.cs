@@ -13,5 +13,17 @@ namespace BrisaTec.Util
             }
             return dictionary;
         }
+
+        /// <summary>The value of key, added as a new value first if the dictionary has none.</summary>
+        public static TValue GetOrAdd<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key) where TValue : new()
+        {
+            TValue value;
+            if (!dictionary.TryGetValue(key, out value))
+            {
+                value = new TValue();
+                dictionary.Add(key, value);
+            }
+            return value;
+        }
     }
 }

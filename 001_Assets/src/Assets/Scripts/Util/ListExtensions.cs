@@ -21,5 +21,19 @@ namespace BrisaTec.Util
             }
             return -1;
         }
+
+        /// <summary>index is within the list (or array); false for a null list.</summary>
+        public static bool IsValidIdx<T>(this IList<T> list, int index)
+        {
+            return list != null && index >= 0 && index < list.Count;
+        }
+
+        /// <summary>Moves the item at from so that it stands at index to (to is clamped to the list's end).</summary>
+        public static void Move<T>(this List<T> list, int from, int to)
+        {
+            T item = list[from];
+            list.RemoveAt(from);
+            list.Insert(Math.Min(Math.Max(to, 0), list.Count), item);
+        }
     }
 }

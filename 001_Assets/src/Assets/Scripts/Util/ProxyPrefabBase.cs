@@ -16,12 +16,19 @@ namespace BrisaTec.Util
 
 		protected virtual void Awake()
 		{
-			if (XDebug.Verify(Prefab != null, "{0}: no prefab to instantiate", name))
+			CreateInstance();
+		}
+
+		/// <summary>Makes the copy of the prefab now, if it is not made yet (the proxy may not be awake).</summary>
+		public T CreateInstance()
+		{
+			if (Instance == null && XDebug.Verify(Prefab != null, "{0}: no prefab to instantiate", name))
 			{
 				var proxyInstance = Instantiate(Prefab.gameObject, transform, false);
 				Instance = proxyInstance.GetComponent<T>();
 				InitializeInstance(proxyInstance);
 			}
+			return Instance;
 		}
 
 		protected virtual void InitializeInstance(GameObject proxyInstance)

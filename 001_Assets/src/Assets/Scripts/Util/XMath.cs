@@ -41,5 +41,14 @@ namespace BrisaTec.Util
 
         /// <summary>Rounds value to the nearest multiple of step.</summary>
         public static float Round(float value, float step) => step == 0 ? value : (float)Math.Round(value / step) * step;
+
+        /// <summary>Rounds value up to the next multiple of step.</summary>
+        public static float RoundUp(this float value, float step) => step == 0 ? value : (float)Math.Ceiling(value / step) * step;
+
+        /// <summary>value within [min, max], for any ordered type.</summary>
+        public static T Clamp<T>(this T value, T min, T max) where T : IComparable<T>
+        {
+            return value.CompareTo(min) < 0 ? min : (value.CompareTo(max) > 0 ? max : value);
+        }
     }
 }
