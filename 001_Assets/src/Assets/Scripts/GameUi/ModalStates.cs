@@ -120,8 +120,9 @@ namespace BrisaTec.Ccg
 		}
 
 		/// <summary>
-		/// Sets the state on top, with its actor and the function to call when it ends. Set again, it comes back on
-		/// top, unsuppressed, with the new actor and end function.
+		/// Sets the state on top, with its actor and the function to call when it ends. Set again (by the same actor,
+		/// or with none), it comes back on top, unsuppressed, with the new actor and end function; set by another
+		/// actor (a panel over another), it stands again for that one.
 		/// </summary>
 		public void Set(ModalState state, object actor = null, Action endFunction = null)
 		{
@@ -129,7 +130,7 @@ namespace BrisaTec.Ccg
 			{
 				return;
 			}
-			Entry entry = find(state, null);
+			Entry entry = find(state, actor);
 			if (entry != null)
 			{
 				entries.Remove(entry);
@@ -155,15 +156,13 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		/// <summary>Clears every state without calling their end functions (a new scene or screen starts).</summary>
+		/// <summary>
+		/// Forgets every state, calling no end function and raising no event: a new scene or screen starts, and the
+		/// objects that set them may be gone.
+		/// </summary>
 		public void HardReset()
 		{
-			while (entries.Count > 0)
-			{
-				Entry entry = entries[entries.Count - 1];
-				entries.RemoveAt(entries.Count - 1);
-				raiseChanged(entry.State, false);
-			}
+			entries.Clear();
 		}
 
 		public void SetEndFunction(ModalState state, Action endFunction)
@@ -284,10 +283,12 @@ namespace BrisaTec.Ccg
 			}
 		}
 
+		// The last set entry of the state (set by this actor, if one is given).
 		private Entry find(ModalState state, object actor)
 		{
-			foreach (Entry entry in entries)
+			for (int i = entries.Count - 1; i >= 0; i--)
 			{
+				Entry entry = entries[i];
 				if (entry.State == state && (actor == null || ReferenceEquals(entry.Actor, actor)))
 				{
 					return entry;
