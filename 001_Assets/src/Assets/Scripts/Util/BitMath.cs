@@ -13,5 +13,17 @@ namespace BrisaTec.Util
 			}
 			return count;
 		}
+
+		/// <summary>The value with its bytes in the reverse order (its other endianness).</summary>
+		public static ulong SwapBytes(this ulong value)
+		{
+			ulong result = 0;
+			for (int i = 0; i < 8; i++)
+			{
+				result = (result << 8) | (value & 0xFF);
+				value >>= 8;
+			}
+			return result;
+		}
 	}
 }

@@ -48,6 +48,12 @@ namespace BrisaTec.Util
 			return owner.StartCoroutine(doNextFrame(action));
 		}
 
+		// Calls the action at the end of this frame, while the owner lives.
+		public static Coroutine DoAtEndOfFrame(this MonoBehaviour owner, Action action)
+		{
+			return owner.StartCoroutine(doAtEndOfFrame(action));
+		}
+
 		public static void SetGameObjectActive(this Component component, bool active)
 		{
 			if (component != null)
@@ -87,6 +93,12 @@ namespace BrisaTec.Util
 		private static IEnumerator doAfterDelay(float delay, Action action)
 		{
 			yield return new WaitForSeconds(delay);
+			action();
+		}
+
+		private static IEnumerator doAtEndOfFrame(Action action)
+		{
+			yield return new WaitForEndOfFrame();
 			action();
 		}
 
