@@ -38,6 +38,9 @@ namespace BrisaTec
         }
 
         public static bool FatalErrorDetected { get; set; }
+        // The guard that a call passes to say where its own arguments end (see ParamGuard); Expect() marks a message that is expected.
+        public static ParamGuard Param { get { return default(ParamGuard); } }
+        public static ParamGuard Expect() { return default(ParamGuard); }
         public static readonly int ProcessId = 0;
         public static readonly string EntryProcessVersion = "0.0.0.0";
 

@@ -8,7 +8,11 @@ namespace BrisaTec
         Verbose,
         Info,
         Warning,
-        Error
+        Error,
+        // Levels that only the server's log takes (ClientController.LogToServer)
+        Log,
+        Logic,
+        Production
     }
 
     public interface ILogBase
