@@ -334,6 +334,10 @@ namespace BrisaTec.Ccg
 
 		private Object makeBlank(Type type, string name)
 		{
+			if (type.IsAbstract)
+			{
+				return null;
+			}
 			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 			{
 				var prefab = new GameObject(name);
