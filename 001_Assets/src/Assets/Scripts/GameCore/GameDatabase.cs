@@ -207,7 +207,7 @@ namespace BrisaTec.Ccg
 			public CardSlug CardSlug;
 			public CardTooltipCollection CardTooltipCollection;
 			public ClientCrashReporter ClientCrashReporter;
-			public XPanel ClosedBetaAccessRequiredPanel;
+			public ClosedBetaAccessRequiredPanel ClosedBetaAccessRequiredPanel;
 			public CoinLimitWarning CoinLimitWarning;
 			public MeshRenderer CombatPreviewSymbol;
 			public TypogenicText CombatPreviewText;
@@ -269,7 +269,7 @@ namespace BrisaTec.Ccg
 		public class GameData
 		{
 			/// <summary>How many copies of a card of each rarity a deck may hold.</summary>
-			public uint[] MaxCountInDeckByRarity = { 3, 3, 3, 3 };
+			public uint[] MaxCountInDeckByRarity = { 4, 4, 4, 4 };
 		}
 
 		[Serializable]
