@@ -259,6 +259,7 @@ namespace BrisaTec.Ccg
 			public RewardGold RewardGoldFx;
 			public RewardsController RewardsController;
 			public FxRoot StealthRevealFx;
+			public StorePanel StorePanel;
 			public TargetingArrowBase TargetingArrow;
 			public TextInputDialog TextInputDialog;
 			public FxRoot ThickSkinnedFx;

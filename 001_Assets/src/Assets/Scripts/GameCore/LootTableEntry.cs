@@ -3,7 +3,10 @@ using BrisaTec.Util;
 
 namespace BrisaTec.Ccg
 {
-	/// <summary>A line of a loot table: the item kind, how many of it (QuantityMin to QuantityMax), and its pick weight.</summary>
+	/// <summary>
+	/// A line of a loot table: the item kind, how many of it (QuantityMin to QuantityMax), its pick weight, and the
+	/// time (UTC) between which it is in the table.
+	/// </summary>
 	[Serializable]
 	public class LootTableEntry
 	{
@@ -11,5 +14,7 @@ namespace BrisaTec.Ccg
 		public int QuantityMin = 1;
 		public int QuantityMax = 1;
 		public int Weight = 1;
+		public DateTime DateBegin = DateTime.MinValue;
+		public DateTime DateEnd = DateTime.MaxValue;
 	}
 }

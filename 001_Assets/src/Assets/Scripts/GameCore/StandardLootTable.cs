@@ -4,7 +4,7 @@ using BrisaTec.Util;
 
 namespace BrisaTec.Ccg
 {
-	/// <summary>A loot table that gives every PickAll entry and one PickOne entry picked by weight.</summary>
+	/// <summary>A loot table that gives every PickAll entry and one PickOne entry picked by weight (of the entries in force now).</summary>
 	[Serializable]
 	public class StandardLootTable : LootTable
 	{
@@ -14,11 +14,15 @@ namespace BrisaTec.Ccg
 			{
 				return LootTableResult.InternalError;
 			}
+			DateTime now = DateTime.UtcNow;
 			if (PickAllEntries != null)
 			{
 				foreach (LootTableEntry entry in PickAllEntries)
 				{
-					items.Add(generate(entry, rng));
+					if (inForce(entry, now))
+					{
+						items.Add(generate(entry, rng));
+					}
 				}
 			}
 			if (PickOneEntries == null || PickOneEntries.Count == 0)
@@ -28,7 +32,7 @@ namespace BrisaTec.Ccg
 			int totalWeight = 0;
 			foreach (LootTableEntry entry in PickOneEntries)
 			{
-				totalWeight += CanPick(entry, exclude) ? entry.Weight : 0;
+				totalWeight += inForce(entry, now) && CanPick(entry, exclude) ? entry.Weight : 0;
 			}
 			if (totalWeight <= 0)
 			{
@@ -37,7 +41,7 @@ namespace BrisaTec.Ccg
 			int roll = rng.GenerateInt(totalWeight);
 			foreach (LootTableEntry entry in PickOneEntries)
 			{
-				if (!CanPick(entry, exclude))
+				if (!inForce(entry, now) || !CanPick(entry, exclude))
 				{
 					continue;
 				}
@@ -60,6 +64,11 @@ namespace BrisaTec.Ccg
 
 		protected virtual void OnPicked(LootTableEntry entry, HashSet<GUID> exclude)
 		{
+		}
+
+		private static bool inForce(LootTableEntry entry, DateTime now)
+		{
+			return now > entry.DateBegin && now < entry.DateEnd;
 		}
 
 		private static Item generate(LootTableEntry entry, IRng rng)

@@ -207,7 +207,7 @@ namespace BrisaTec.Ccg
 
                 artMesh.transform.SetParent(this.overlayCamera.transform, true);
                 this.OriginalArtMeshLayer = artMesh.gameObject.layer;
-                artMesh.gameObject.layer = global::Layers.AboveOverlay;
+                artMesh.gameObject.layer = Layers.AboveOverlay;
 
                 this.ColliderEnabled = card.Collider != null ? card.Collider.enabled : false;
                 if (this.ColliderEnabled)
