@@ -149,6 +149,8 @@ namespace UnityEngine
 		public void SetTextureOffset(string name, Vector2 value) { properties[name + "_ST.offset"] = value; }
 		public Vector2 GetTextureOffset(string name) { return Get(name + "_ST.offset", Vector2.zero); }
 		public void SetTextureScale(string name, Vector2 value) { properties[name + "_ST.scale"] = value; }
+		public void SetTextureOffset(int nameID, Vector2 value) { SetTextureOffset(Shader.NameOfID(nameID), value); }
+		public void SetTextureScale(int nameID, Vector2 value) { SetTextureScale(Shader.NameOfID(nameID), value); }
 		public Vector2 GetTextureScale(string name) { return Get(name + "_ST.scale", Vector2.one); }
 	}
 

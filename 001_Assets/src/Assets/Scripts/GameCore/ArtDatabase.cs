@@ -137,5 +137,15 @@ namespace BrisaTec.Ccg
 			material.mainTexture = texture;
 			SetMaterialOffsetScale(material, texture, framing, inverseAspectRatio);
 		}
+
+		/// <summary>As SetMaterialTextureOffsetScale, for the material's texture property of the given id.</summary>
+		public void SetMaterialTextureOffsetScale(int textureId, Material material, Texture texture, GUID framing, float inverseAspectRatio)
+		{
+			Vector2 offset, scale;
+			GetMaterialOffsetScale(texture, framing, inverseAspectRatio, out offset, out scale);
+			material.SetTexture(textureId, texture);
+			material.SetTextureOffset(textureId, offset);
+			material.SetTextureScale(textureId, scale);
+		}
 	}
 }
