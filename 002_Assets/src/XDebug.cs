@@ -137,6 +137,7 @@ namespace BrisaTec
             logToDefault(LogLevel.Verbose, file, line, message);
         }
 
+        [OverloadResolutionPriority(2)]
         public static void Log(string message, ParamGuard gg = default(ParamGuard), [CallerFilePath] string file = null, [CallerLineNumber] int line = 0)
         {
             logToDefault(LogLevel.Info, file, line, message);
@@ -222,6 +223,7 @@ namespace BrisaTec
             logToDefault(LogLevel.Verbose, file, line, SafeFormatArgs(message, new object[] { t1, t2, t3, t4, t5, t6, t7, t8, t9, t10 }));
         }
 
+        [OverloadResolutionPriority(1)]
         public static void Log<T1>(string format, T1 t1, ParamGuard gg = default(ParamGuard), [CallerFilePath] string file = null, [CallerLineNumber] int line = 0)
         {
             logToDefault(LogLevel.Info, file, line, SafeFormatArgs(format, new object[] { t1 }));
@@ -452,6 +454,7 @@ namespace BrisaTec
             }
         }
 
+        [OverloadResolutionPriority(3)]
         public static bool VerifyWarn(bool condition, ParamGuard gg = default(ParamGuard), [CallerFilePath] string file = null, [CallerLineNumber] int line = 0)
         {
             if (!condition)
@@ -461,6 +464,7 @@ namespace BrisaTec
             return condition;
         }
 
+        [OverloadResolutionPriority(2)]
         public static bool VerifyWarn(bool condition, string message, ParamGuard gg = default(ParamGuard), [CallerFilePath] string file = null, [CallerLineNumber] int line = 0)
         {
             if (!condition)
@@ -470,6 +474,7 @@ namespace BrisaTec
             return condition;
         }
 
+        [OverloadResolutionPriority(1)]
         public static bool VerifyWarn<T1>(bool condition, string format, T1 t1, ParamGuard gg = default(ParamGuard), [CallerFilePath] string file = null, [CallerLineNumber] int line = 0)
         {
             if (!condition)
@@ -524,6 +529,7 @@ namespace BrisaTec
             return condition;
         }
 
+        [OverloadResolutionPriority(2)]
         public static bool Verify(bool condition, ParamGuard gg = default(ParamGuard), [CallerFilePath] string file = null, [CallerLineNumber] int line = 0)
         {
             if (!condition)
@@ -533,6 +539,7 @@ namespace BrisaTec
             return condition;
         }
 
+        [OverloadResolutionPriority(1)]
         public static bool Verify(bool condition, string message, ParamGuard gg = default(ParamGuard), [CallerFilePath] string file = null, [CallerLineNumber] int line = 0)
         {
             if (!condition)

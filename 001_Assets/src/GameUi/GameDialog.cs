@@ -67,11 +67,11 @@ namespace BrisaTec.Ccg
 			return true;
 		}
 
-		public static int Show(string text, float autoHideDelay = 0.0f, float opacity = -1.0f)
+		public static int Show(string text, float fAutoDismissSeconds = 0.0f, float opacity = -1.0f)
 		{
 			if (!tryCreateInstance())
 				return -1;
-			return instance.show(text, autoHideDelay, opacity);
+			return instance.show(text, fAutoDismissSeconds, opacity);
 		}
 
 		public static int Show(string text, string button1text, Action<int> button1action = null, float autoHideDelay = 0.0f, float opacity = -1.0f)

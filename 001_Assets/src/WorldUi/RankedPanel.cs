@@ -1309,7 +1309,7 @@ namespace BrisaTec.Ccg
             }
         }
 
-        internal static string getAgeString(DateTime last, string current)
+        internal static string getAgeString(DateTime last, string current = null)
         {
             if (last == DateTime.MinValue) {
                 return current == null ? null : Localization.Get(current);

@@ -997,8 +997,9 @@ public abstract class BaseHand : MonoBehaviour, IBeginPlayPhaseHandler, IEndPlay
         }
     }
 
-    public virtual void AdjustCardPositions(bool instant = false)
+    public virtual void AdjustCardPositions(bool instant = false, bool animate = true)
     {
+        instant |= !animate;
         ForEachVisualCard((card) =>
         {
             card.UpdateHidden();
@@ -1017,7 +1018,7 @@ public abstract class BaseHand : MonoBehaviour, IBeginPlayPhaseHandler, IEndPlay
         });
     }
 
-    public abstract void GetPositionInHand(int index, out Vector3 pos, out Quaternion rot, out Vector3 sca, bool selected, bool revealed);
+    public abstract void GetPositionInHand(int index, out Vector3 pos, out Quaternion rot, out Vector3 sca, bool selected = false, bool revealed = true);
     #endregion
 
     #region external pointer events

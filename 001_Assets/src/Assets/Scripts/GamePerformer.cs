@@ -59,7 +59,7 @@ public class GamePerformer
 	/// Null is returned if the action was performed, else a string containing an error message is
 	/// returned.
 	/// </summary>
-	public string Perform(Player player, GameAction gameAction, bool isLocalAction, bool isLocalUIAction, uint expectedPreChecksum = 0, uint expectedPostChecksum = 0, bool isReplay = false, int movesConsidered = 0)
+	public string Perform(Player player, GameAction gameAction, bool isLocalAction = true, bool isLocalUIAction = true, uint expectedPreChecksum = 0, uint expectedPostChecksum = 0, bool isReplay = false, int movesConsidered = 0)
 	{
 		if (!XDebug.Verify(player != null)) { return "Argument null: player"; }
 
@@ -167,6 +167,16 @@ public class GamePerformer
 		}
 
 		return null;
+	}
+
+	/// <summary>
+	/// Performs an action that another player made (sent by the server, or buffered before the game began), checked
+	/// against the checksums that came with it. Its presentation is shown; no tech tracker, not a validate run.
+	/// </summary>
+	public string Perform(Player player, GameAction gameAction, uint preChecksum, uint postChecksum, bool suppressPresentation, bool showTechTracker, bool isValidate)
+	{
+		XDebug.Verify(!suppressPresentation && !showTechTracker && !isValidate, "GamePerformer.Perform: only the shown, non-validate form is known");
+		return Perform(player, gameAction, false, false, preChecksum, postChecksum);
 	}
 
 	public void Perform(IGameEvent gameEvent, bool isLocalEvent)

@@ -263,9 +263,9 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		public void Init(MatchType matchType, System.Action clickEnterQueue, System.Action clickBack, System.Action clickCancel, bool enableAllowAiMatch, bool enableAllowExpandedWindow)
+		public void Init(MatchType matchType, System.Action clickEnterQueue, System.Action clickBack, System.Action clickCancel, bool allowAiMatch, bool allowExpandedWindow)
 		{
-			AllowAiMatchToggle.VerifySetActive(enableAllowAiMatch);
+			AllowAiMatchToggle.VerifySetActive(allowAiMatch);
 			if (XDebug.Verify(AllowAiMatchToggle != null))
 			{
 				AllowAiMatchToggle.SetValueChanged(null);
@@ -273,7 +273,7 @@ namespace BrisaTec.Ccg
 				AllowAiMatchToggle.SetValueChanged((bool allow) => { ClientController.Instance.SetPlayerPrefs_AllowAiMatch(matchType, allow); });
 			}
 
-			AllowExpandedWindowToggle.VerifySetActive(enableAllowExpandedWindow);
+			AllowExpandedWindowToggle.VerifySetActive(allowExpandedWindow);
 			if (XDebug.Verify(AllowExpandedWindowToggle != null))
 			{
 				AllowExpandedWindowToggle.SetValueChanged(null);
@@ -322,7 +322,7 @@ namespace BrisaTec.Ccg
 		}
 
 		// This will be shown until new status info is supplied
-		public void ShowIntro(string matchIntro)
+		public void ShowIntro(string matchIntro = null)
 		{
 			pendingMessages.Clear();
 			pendingTime = 0;

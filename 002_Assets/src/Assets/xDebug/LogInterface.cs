@@ -27,6 +27,7 @@ namespace BrisaTec
                  [CallerFilePath] string file = null, [CallerLineNumber] int line = 0);
 
         //Level 为 Info 的日志 ----------
+        [OverloadResolutionPriority(1)]
         void Log(string message, ParamGuard gg = default(ParamGuard),
                  [CallerFilePath] string file = null, [CallerLineNumber] int line = 0);
 

@@ -104,12 +104,12 @@ namespace BrisaTec.Ccg
 			if (XDebug.Verify(deck != null))
 			{
 				foreach (var info in deck)
-					addTooltipCount(deckCounts, MTSingleton<CardDatabase>.Instance.GetCardData(info.Key), info.Value.Count);
+					addTooltipCount(deckCounts, MTSingleton<CardDatabase>.Instance.GetCardData(info.Key), (int)info.Value.Count);
 			}
 			if (XDebug.Verify(bar != null))
 			{
 				foreach (var info in bar)
-					addTooltipCount(barCounts, MTSingleton<CardDatabase>.Instance.GetCardData(info.Key), info.Value.Count);
+					addTooltipCount(barCounts, MTSingleton<CardDatabase>.Instance.GetCardData(info.Key), (int)info.Value.Count);
 			}
 		}
 	}

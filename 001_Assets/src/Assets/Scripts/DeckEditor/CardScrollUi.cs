@@ -912,7 +912,7 @@ namespace BrisaTec.Ccg {
 				                    / (contentwidth - viewportwidth), 0f, 1f);
 			}
 		}
-		public void ScrollToTarget(float value, bool instant) {
+		public void ScrollToTarget(float value, bool instant = false) {
 			if (instant) {
 				if (scrollrect.horizontal) {
 					scrollrect.horizontalNormalizedPosition = value;

@@ -27,7 +27,7 @@ namespace BrisaTec.Ccg
 		void OnEndDrag(PointerEventData eventData, BaseEditorCard card);
 
 		bool IsFullyInView(BaseEditorCard card);
-		void ScrollToTarget(BaseEditorCard card, bool instant);
+		void ScrollToTarget(BaseEditorCard card, bool instant = false);
 		void SetLastSelectedCard(BaseEditorCard card);
 		BaseEditorCard GetPrevCard(BaseEditorCard card, bool row, bool wrap);
 		BaseEditorCard GetNextCard(BaseEditorCard card, bool row, bool wrap);

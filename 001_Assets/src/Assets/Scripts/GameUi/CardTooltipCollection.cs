@@ -95,7 +95,7 @@ namespace BrisaTec.Ccg
 		{
 			var abilityValues = new AbilityValue[4];
 			for (int v = 0; v < abilityValues.Length; v++)
-				abilityValues[v] = new AbilityValue(values != null && v < values.Length ? values[v] : null);
+				abilityValues[v] = new AbilityValue { Value = values != null && v < values.Length ? values[v] : null };
 			return new SCardAbility(data, GUID.Invalid, SCardAbility.Flags.None, abilityValues, 0);
 		}
 	}

@@ -360,7 +360,7 @@ namespace BrisaTec.Ccg
             ToggleEscapeMenu();
 
             Player winnerPlayer = SceneSingleton<GameController>.Instance.FrontPlayer;
-            uint wonByEmoteIndex = Localization.GetWeightedIndex("ConcedeEmote");
+            uint wonByEmoteIndex = (uint)Localization.GetWeightedIndex("ConcedeEmote");
 
             GameAction concedeAction = Ccg.GameAction.BuildConcede(winnerPlayer, wonByEmoteIndex);
             GamePerformer.Instance.Perform(winnerPlayer, concedeAction, delayResults:true);

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace BrisaTec.Ccg
 {
 	/// <summary>Fades a TypogenicText in (on) and out (off) as the toggle lerps, up to the text's own alpha.</summary>
-	public class LerpToggleTypogenic : LerpToggleBase
+	public class LerpToggleTypogenic : LerpToggle
 	{
 		public TypogenicText Text;
 

@@ -43,7 +43,7 @@ namespace BrisaTec.Ccg
       clampToScreen();
     }
 
-    public bool SetValues(string text, TextAnchor alignment)
+    public bool SetValues(string text, TextAnchor alignment = TextAnchor.MiddleCenter)
     {
       if (XDebug.Verify(Text != null))
       {

@@ -5,10 +5,10 @@ namespace BrisaTec.Util
 {
     public static class IEnumerableExtensions
     {
-        /// <summary>An empty sequence of T.</summary>
-        public static IEnumerable<T> GetEmpty<T>()
+        /// <summary>An enumerator over no T.</summary>
+        public static IEnumerator<T> GetEmpty<T>()
         {
-            return Enumerable.Empty<T>();
+            return Enumerable.Empty<T>().GetEnumerator();
         }
 
         /// <summary>The items written one after another, separated by the delimiter ("1, 2, 3").</summary>

@@ -24,6 +24,12 @@ namespace Moona
 			return lastHandle = new MHandle(this, transform != null ? transform.position : (Vector3?)null, volume < 0f ? 1f : volume, pitch, delay);
 		}
 
+		/// <summary>Stops the last played instance of this sound, fading out over the given seconds.</summary>
+		public void Stop(float fadeTime)
+		{
+			Stop(MUtil.StopMode.FadeOut, fadeTime);
+		}
+
 		/// <summary>Stops the last played instance of this sound.</summary>
 		public void Stop(MUtil.StopMode mode, float fadeTime)
 		{

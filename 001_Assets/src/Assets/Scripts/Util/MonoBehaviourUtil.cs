@@ -42,6 +42,11 @@ namespace BrisaTec.Util
 			return owner.StartCoroutine(doAfterDelay(delay, action));
 		}
 
+		public static Coroutine DoAfterDelay(this MonoBehaviour owner, TimeSpan delay, Action action)
+		{
+			return DoAfterDelay(owner, (float)delay.TotalSeconds, action);
+		}
+
 		// Calls the action on the next frame, while the owner lives.
 		public static Coroutine DoNextFrame(this MonoBehaviour owner, Action action)
 		{

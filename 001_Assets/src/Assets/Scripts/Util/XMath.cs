@@ -4,11 +4,13 @@ namespace BrisaTec.Util
 {
     public static class XMath
     {
-        public static int Max(int a, int b) => a > b ? a : b;
+        public static int Max(this int a, int b) => a > b ? a : b;
         public static long Max(long a, long b) => a > b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static double Max(double a, double b) => a > b ? a : b;
+        public static T Max<T>(T a, T b) where T : IComparable<T> => a.CompareTo(b) >= 0 ? a : b;
         public static int Min(int a, int b) => a < b ? a : b;
+        public static uint Min(uint a, uint b) => a < b ? a : b;
         public static long Min(long a, long b) => a < b ? a : b;
         public static float Min(float a, float b) => a < b ? a : b;
         public static double Min(double a, double b) => a < b ? a : b;

@@ -126,7 +126,7 @@ namespace BrisaTec.Util
             Hide(false);
         }
 
-        public void Fade(float alphaBegin, float alphaEnd, Action endAction, float fadeTime = -1f)
+        public void Fade(float alphaBegin, float alphaEnd, Action endAction = null, float fadeTime = -1f)
         {
             XPanelFade fade = GetComponent<XPanelFade>();
             if (fade != null)

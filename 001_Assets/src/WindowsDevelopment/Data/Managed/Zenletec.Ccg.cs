@@ -63,7 +63,7 @@ namespace BrisaTec.Ccg
             HashSet<GUID> relics,
             CardList collection,
             HashSet<ManaType> availableColors,
-            int round )
+            int round = 0 )
         {
             Round = round;
 

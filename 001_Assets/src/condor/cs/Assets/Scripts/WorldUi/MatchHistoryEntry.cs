@@ -37,7 +37,7 @@ namespace BrisaTec.Ccg
 		
 		private PlayerProfileDetailsPanel panel;
 		
-		public void SetData(PlayerProfileDetailsPanel panel, int index, DBID me, MatchEntry data, bool canReplay, bool showBorder)
+		public void SetData(PlayerProfileDetailsPanel panel, int index, DBID me, MatchEntry data, bool canReplay, bool showBorder = false)
 		{
 			if (!XDebug.Verify(data != null && data.Players != null && data.Players.Length > 0)) return;
 			
