@@ -137,6 +137,7 @@ namespace BrisaTec
             logToDefault(LogLevel.Verbose, file, line, message);
         }
 
+        // A ParamGuard argument is the guard, never a format argument: of the overloads that fit, the one with fewer format arguments is taken.
         [OverloadResolutionPriority(2)]
         public static void Log(string message, ParamGuard gg = default(ParamGuard), [CallerFilePath] string file = null, [CallerLineNumber] int line = 0)
         {

@@ -81,11 +81,15 @@ namespace BrisaTec.Ccg
 			return instance.show(text, autoHideDelay, opacity, new ButtonDesc[] { new ButtonDesc(button1text, button1action) });
 		}
 
-		public static int Show(string text, string button1text, Action<int> button1action, string button2text, Action<int> button2action = null, float opacity = -1.0f, float autoHideDelay = 0.0f)
+		/// <summary>fAutoDismiss2Seconds: button 2 is pressed after that time; fAutoDismissSeconds: the dialog is hidden after that time.</summary>
+		public static int Show(string text, string button1text, Action<int> button1action, string button2text, Action<int> button2action = null, float opacity = -1.0f, float fAutoDismiss2Seconds = 0.0f, float fAutoDismissSeconds = 0.0f)
 		{
 			if (!tryCreateInstance())
 				return -1;
-			return instance.show(text, autoHideDelay, opacity, new ButtonDesc[] { new ButtonDesc(button1text, button1action), new ButtonDesc(button2text, button2action) });
+			int tok = instance.show(text, fAutoDismiss2Seconds, opacity, new ButtonDesc[] { new ButtonDesc(button1text, button1action), new ButtonDesc(button2text, button2action) });
+			if (fAutoDismissSeconds > 0.0f)
+				instance.DoAfterDelay(fAutoDismissSeconds, () => Hide(tok));
+			return tok;
 		}
 
 		public static int Show(string text, string button1text, Action<int> button1action, string button2text, Action<int> button2action, string button3text, Action<int> button3action = null, float opacity = -1.0f, float autoHideDelay = 0.0f)

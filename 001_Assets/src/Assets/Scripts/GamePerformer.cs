@@ -516,7 +516,7 @@ public class GamePerformer
 				// The Entity (p) is pending destruction...skip this one for now.
 				continue;
 			}
-			ISEntity s = sgame.GetEntity<SEntity>(p.Iid);
+			ISEntity s = sgame.GetEntity<SEntity>(p.Iid)?.ISEntity;
 			if(!XDebug.Verify(
 				s != null &&
 				s.Iid == p.Iid &&
@@ -531,13 +531,13 @@ public class GamePerformer
 
 		foreach(System.Collections.Generic.KeyValuePair<IID, SEntity> p in sgame.Entities)
 		{
-			ISEntity s = p.Value;
+			ISEntity s = p.Value.ISEntity;
 			if(SceneSingleton<GameController>.Instance.PendingDestruction.Contains(s.Iid))
 			{
 				// The Entity (s) is pending destruction...skip this one for now.
 				continue;
 			}
-			IEntity p2 = SceneSingleton<GameController>.Instance.TryGetObject<Entity>(p.Key);
+			IEntity p2 = SceneSingleton<GameController>.Instance.TryGetObject<Entity>(p.Key) as IEntity;
 			if(!XDebug.Verify(
 					p2 != null && s.Iid == p2.Iid &&
 					s.ActionTargetType == p2.ActionTargetType, 
