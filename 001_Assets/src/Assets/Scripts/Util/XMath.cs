@@ -12,7 +12,6 @@ namespace BrisaTec.Util
         public static int Min(int a, int b) => a < b ? a : b;
         public static uint Min(uint a, uint b) => a < b ? a : b;
         public static long Min(long a, long b) => a < b ? a : b;
-        public static uint Min(uint a, uint b) => a < b ? a : b;
         public static float Min(float a, float b) => a < b ? a : b;
         public static double Min(double a, double b) => a < b ? a : b;
         public static int Clamp(int value, int min, int max) => value < min ? min : (value > max ? max : value);
