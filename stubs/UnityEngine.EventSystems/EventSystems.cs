@@ -95,6 +95,7 @@ namespace UnityEngine.EventSystems
 		}
 
 		public GameObject currentSelectedGameObject { get; private set; }
+		public int pixelDragThreshold { get; set; } = 10;
 		public BaseInputModule currentInputModule { get { return GetComponent<BaseInputModule>(); } }
 
 		protected override void OnEnable()

@@ -24,6 +24,7 @@ namespace UnityEngine.UI
 		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
 		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public Vector2 velocity { get; set; }
+		public float scrollSensitivity { get; set; } = 1f;
 
 		private RectTransform ViewRect { get { return m_Viewport != null ? m_Viewport : (RectTransform)transform; } }
 
@@ -98,7 +99,7 @@ namespace UnityEngine.UI
 		public virtual void OnScroll(PointerEventData eventData)
 		{
 			Vector2 d = eventData.scrollDelta;
-			MoveContent(new Vector2(d.x, -d.y));
+			MoveContent(new Vector2(d.x, -d.y) * scrollSensitivity);
 		}
 
 		private void MoveContent(Vector2 delta)

@@ -11,6 +11,7 @@ namespace UnityEngine
 		[NonSerialized] internal readonly List<Component> components = new List<Component>();
 		[NonSerialized] internal Transform transformComponent;
 		[NonSerialized] internal bool dontDestroyOnLoad;
+		[NonSerialized] private SceneManagement.Scene loadedScene = SceneManagement.SceneManager.GetActiveScene();
 		[NonSerialized] private bool active = true;
 
 		public GameObject() : this("New Game Object")
@@ -43,6 +44,16 @@ namespace UnityEngine
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
 		public bool activeSelf { get { return active; } }
+
+		// The scene the object was made in; objects kept by DontDestroyOnLoad stand in a scene of that name.
+		public SceneManagement.Scene scene
+		{
+			get
+			{
+				GameObject root = transformComponent.root.gameObject;
+				return root.dontDestroyOnLoad ? new SceneManagement.Scene { name = "DontDestroyOnLoad" } : root.loadedScene;
+			}
+		}
 
 		public bool activeInHierarchy
 		{

@@ -26,6 +26,8 @@ namespace UnityEngine
 		F1 = 282,
 		F2 = 283,
 		F12 = 293,
+		RightShift = 303,
+		LeftShift = 304,
 		RightControl = 305,
 		LeftControl = 306,
 		RightAlt = 307,
@@ -43,6 +45,7 @@ namespace UnityEngine
 		public static bool GetKeyUp(KeyCode key) { return false; }
 		public static bool GetButtonDown(string buttonName) { return false; }
 		public static bool GetMouseButtonDown(int button) { return false; }
+		public static bool GetMouseButtonUp(int button) { return false; }
 		public static float GetAxis(string axisName) { return 0f; }
 	}
 
@@ -77,6 +80,8 @@ namespace UnityEngine
 		public static int height { get { return current.height; } }
 		public static bool fullScreen { get; set; }
 		public static int sleepTimeout { get; set; }
+		// Like Unity when the density can't be known: 0.
+		public static float dpi { get { return 0f; } }
 		public static Resolution currentResolution { get { return current; } }
 		public static Resolution[] resolutions { get { return new[] { current }; } }
 

@@ -51,6 +51,27 @@ namespace UnityEngine
 				c.Stop();
 			}
 		}
+
+		// Calls the script's method of that name (public or not, no arguments) after time seconds.
+		public void Invoke(string methodName, float time)
+		{
+			System.Reflection.MethodInfo method = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+			if (method == null)
+			{
+				Debug.LogError("Trying to Invoke method: " + GetType().Name + "." + methodName + " couldn't be called.");
+				return;
+			}
+			StartCoroutine(invokeAfter(method, time));
+		}
+
+		private IEnumerator invokeAfter(System.Reflection.MethodInfo method, float time)
+		{
+			if (time > 0f)
+			{
+				yield return new WaitForSeconds(time);
+			}
+			method.Invoke(this, null);
+		}
 	}
 
 	public class YieldInstruction

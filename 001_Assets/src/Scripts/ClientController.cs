@@ -515,7 +515,7 @@ namespace BrisaTec.Ccg {
           }
         }
 
-        ReplayType replayType = (ReplayType)(message.Live ? ReplayType.Live : ReplayType.Normal);
+        ReplayType replayType = (ReplayType)(message.Live ? ReplayType.Live : ReplayType.Replay);
         this.SetGameId(message.GameId, replayType);
         this.LoadCombatSceneReplay(resumePanelName, resumePanelParams, gameRecord.GameState, gameRecord.History, pov, replayType);
 

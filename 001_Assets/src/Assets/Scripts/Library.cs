@@ -770,7 +770,7 @@ namespace BrisaTec.Ccg
                 // We're not tracking the card at the time the animation ends, so track the move as soon as we're told.
                 GameController.TrackCard(card.OwnerIndex, PlayerIdx,
                     card.Iid, card.CardGuid, card.BurnState, card.CardFlags, card.RevealedAndRevealedStealthFlags,
-                    banish ? CardTracker.TrackedZone.Banish : CardTracker.TrackedZone.Library);
+                    banish ? CardTracker.TrackedZone.Banished : CardTracker.TrackedZone.Library);
 
                 GameController.RemoveEntity(card.Iid);
                 card.ClearIid();
@@ -819,7 +819,7 @@ namespace BrisaTec.Ccg
                 // We're not tracking the card at the time the animation ends, so track the move as soon as we're told.
                 GameController.TrackCard(card.OwnerIndex, PlayerIdx,
                     card.Iid, card.CardGuid, card.BurnState, card.CardFlags, card.RevealedAndRevealedStealthFlags,
-                    banish ? CardTracker.TrackedZone.Banish : CardTracker.TrackedZone.Library);
+                    banish ? CardTracker.TrackedZone.Banished : CardTracker.TrackedZone.Library);
 
                 GameController.RemoveEntity(card.Iid);
                 card.ClearIid();
@@ -871,7 +871,7 @@ namespace BrisaTec.Ccg
                 // We're not tracking the card at the time the animation ends, so track the move as soon as we're told.
                 GameController.TrackCard(card.OwnerIndex, PlayerIdx,
                     card.Iid, card.CardGuid, card.BurnState, card.CardFlags, card.RevealedAndRevealedStealthFlags,
-                    banish ? CardTracker.TrackedZone.Banish : CardTracker.TrackedZone.Library);
+                    banish ? CardTracker.TrackedZone.Banished : CardTracker.TrackedZone.Library);
 
                 GameController.RemoveEntity(card.Iid);
                 card.ClearIid();

@@ -92,6 +92,7 @@ namespace BrisaTec.Ccg
 		public ActionTarget.Type ActionTargetType { get { return ActionTarget.Type.Card; } }
 		public ActionTarget BuildActionTarget() { return GameController.Instance.SGame.GetEntity<SEntity>(iid).ISEntity.BuildActionTarget(); }
 		public Transform Transform { get { return transform; } }
+		public MonoBehaviour ToMonoBehaviour() { return this; }
 
 		public static bool IsValid(BaseCard card)
 		{

@@ -14,6 +14,8 @@ namespace BrisaTec.Ccg
 		[Serializable]
 		public class Node
 		{
+			/// <summary>Where the move stands in the history.</summary>
+			public int Index;
 			public ulong Token;
 			public DBID AccountId;
 			public GameAction Action;
@@ -45,6 +47,7 @@ namespace BrisaTec.Ccg
 		{
 			history.Add( new Node
 			{
+				Index = history.Count,
 				Token = token,
 				AccountId = accountId,
 				Action = action,

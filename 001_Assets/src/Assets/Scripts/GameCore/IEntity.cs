@@ -19,5 +19,7 @@ namespace BrisaTec.Ccg
 		ActionTarget.Type ActionTargetType { get; }
 		ActionTarget BuildActionTarget();
 		Transform Transform { get; }
+		/// <summary>The component that shows the entity.</summary>
+		MonoBehaviour ToMonoBehaviour();
 	}
 }

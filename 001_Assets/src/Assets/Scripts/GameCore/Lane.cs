@@ -48,6 +48,7 @@ namespace BrisaTec.Ccg
 		public ActionTarget.Type ActionTargetType { get { return ActionTarget.Type.Lane; } }
 		public ActionTarget BuildActionTarget() { return GameController.Instance.SGame.GetEntity<SEntity>(iid).ISEntity.BuildActionTarget(); }
 		public Transform Transform { get { return transform; } }
+		public MonoBehaviour ToMonoBehaviour() { return this; }
 
 		/// <summary>Where a creature on the given lane line stands.</summary>
 		public void GetCreaturePosition(out Vector3 position, out Quaternion rotation, out Vector3 scale, int laneLine = 0)

@@ -66,5 +66,6 @@ namespace BrisaTec.Ccg
 		public ActionTarget.Type ActionTargetType { get { return ActionTarget.Type.PlayerModifierSlot; } }
 		public ActionTarget BuildActionTarget() { return GameController.Instance.SGame.GetEntity<SEntity>(iid).ISEntity.BuildActionTarget(); }
 		public Transform Transform { get { return transform; } }
+		public MonoBehaviour ToMonoBehaviour() { return this; }
 	}
 }

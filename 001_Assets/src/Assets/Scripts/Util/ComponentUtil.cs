@@ -10,6 +10,13 @@ namespace BrisaTec.Util
 			return component != null;
 		}
 
+		/// <summary>The object is there: not null, and not destroyed if it is a Unity object (a component behind an interface too).</summary>
+		public static bool ExistsInScene<T>(this T obj) where T : class
+		{
+			Object unityObject = obj as Object;
+			return unityObject != null || (!(obj is Object) && obj != null);
+		}
+
 		/// <summary>Shows or hides the component's object, if there is one.</summary>
 		public static void SetActiveIfNotNull(this Component component, bool active)
 		{

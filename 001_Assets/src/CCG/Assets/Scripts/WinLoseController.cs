@@ -456,7 +456,7 @@ namespace BrisaTec.Ccg {
 
       // win or lose, this mission (if any) may have a StorySequence to be followed
       StorySequence seq = null;
-      StoryTriggerEvent evt = type == Type.Win ? StoryTriggerEvent.MissionSuccess : StoryTriggerEvent.MissionFail;
+      StoryTriggerEvent evt = type == Type.Win ? StoryTriggerEvent.OutroWin : StoryTriggerEvent.OutroLose;
       if (missionData != null && missionData.Guid != GUID.Invalid)
         seq = MTSingleton<WorldDatabase>.Instance.storydb.GetStorySequence(missionData.Guid, evt);
       if (seq != null) {

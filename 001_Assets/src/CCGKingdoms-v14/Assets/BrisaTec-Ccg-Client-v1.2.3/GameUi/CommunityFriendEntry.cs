@@ -97,7 +97,7 @@ public class CommunityFriendEntry : CommunityRelationEntry {
         GUID pic;
         long titleId;
         ClientSocialManager.Instance.Lookup(this.AccountId, out name, out pic, out titleId);
-        var action = this.IsFavorite ? SocialAction.FavoriteRemove : SocialAction.FavoriteAdd;
+        var action = this.IsFavorite ? SocialAction.Unfavorite : SocialAction.Favorite;
         ClientSocialManager.Instance.PerformSocialAction(action, name, this.AccountId, pic, DateTime.UtcNow);
     }
 

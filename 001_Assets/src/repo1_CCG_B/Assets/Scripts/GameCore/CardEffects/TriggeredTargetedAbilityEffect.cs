@@ -623,7 +623,7 @@ public class TriggeredTargetedAbilityEffect : CardEffect
 			break;
 		}
 
-		TargetingStyle targetingStyle = phaseState.ability.Data.CanDeclineActivation ? TargetingStyle.RightClickOkayable : TargetingStyle.Standard;
+		TargetingStyle targetingStyle = phaseState.ability.Data.CanDeclineActivation ? TargetingStyle.ActivateTargetedAbilityCancellable : TargetingStyle.ActivateTargetedAbility;
 		SceneSingleton<TargetingController>.Instance.StartTargeting(
 			phaseState.actingPlayerIndex,
 			actor,
@@ -859,7 +859,7 @@ public class TriggeredTargetedAbilityEffect : CardEffect
 			}
 
 			cardWheel.OverlayClickCancels = false;	// must [X] to cancel
-			cardWheel.TargetingMode = (minCount == 1 && maxCount == 1) ? TargetingMode.Select : TargetingMode.SelectMulti;
+			cardWheel.TargetingMode = (minCount == 1 && maxCount == 1) ? TargetingMode.Single : TargetingMode.Toggle;
 			cardWheel.ControllingPlayer = actingPlayer;
 
 			string title = phaseState.ability.Data.WheelTitle;
@@ -1001,7 +1001,7 @@ public class TriggeredTargetedAbilityEffect : CardEffect
 			}
 
 			cardWheel.OverlayClickCancels = false;	// must [X] to cancel
-			cardWheel.TargetingMode = (minCount == 1 && maxCount == 1) ? TargetingMode.Select : TargetingMode.SelectMulti;
+			cardWheel.TargetingMode = (minCount == 1 && maxCount == 1) ? TargetingMode.Single : TargetingMode.Toggle;
 			cardWheel.ControllingPlayer = actingPlayer;
 
 			string title = phaseState.ability.Data.WheelTitle;
