@@ -187,6 +187,11 @@ namespace UnityEngine
 		internal static string IDToName(int id) { return id >= 0 && id < names.Count ? names[id] : string.Empty; }
 	}
 
+	public struct SortingLayer
+	{
+		public static int NameToID(string name) { return SortingLayerTable.NameToID(name); }
+	}
+
 	public class Canvas : Behaviour
 	{
 		public Camera worldCamera { get; set; }

@@ -30,5 +30,82 @@ namespace BrisaTec.Ccg
 			}
 			return FxRoot.PlayFromPrefab(fxPrefab, new FxParams(this, target != null ? target : this, intensity));
 		}
+
+		/// <summary>Draws a casting arrow from this entity to each target of an ability another client's player used.</summary>
+		protected void ShowTargetingLines(Player player, IEnumerable<ISEntity> targets)
+		{
+			if (targets == null || !XDebug.Verify(player != null && GameController.IsGameValid))
+			{
+				return;
+			}
+			Color color = GlobalSingleton<GameDatabase>.Instance.uiData.SpellAbilityTargetingArrowColor;
+			foreach (ISEntity starget in targets)
+			{
+				IEntity target = GameController.Instance.TryGetEntity(starget);
+				if (target != null)
+				{
+					TargetingController.Instance.CreateCastingArrow(color, IEntity, target);
+				}
+			}
+		}
+
+		/// <summary>Whether this entity's ability of that index, used by the player, may target the entity.</summary>
+		protected bool AbilityCanTargetEntity(Player player, int abilityIndex, IEntity entity)
+		{
+			if (player == null || entity == null || !GameController.IsGameValid)
+			{
+				return false;
+			}
+			SGame sgame = GameController.Instance.SGame;
+			ISEntity sactor = sgame.GetEntity(IEntity.Iid);
+			SPlayer splayer = sgame.GetPlayer(player.Index);
+			if (sactor == null || splayer == null)
+			{
+				return false;
+			}
+			SCardAbility[] abilities = sactor.Abilities.GetAbilities(sactor.CardData);
+			if (abilities == null || !abilities.IsValidIdx(abilityIndex))
+			{
+				return false;
+			}
+			foreach (ISEntity starget in sgame.GetTargets(splayer, sactor, abilities[abilityIndex], abilityIndex))
+			{
+				if (starget != null && starget.Iid == entity.Iid)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		/// <summary>The ability picks cards from a library, and the target chosen is the player (or library) whose cards they are.</summary>
+		protected static bool AbilityCanTargetCardInTargetLibrary(SGame sgame, int playerIndex, SCardAbility[] abilities, int abilityIndex, ISEntity starget)
+		{
+			return targetsCardsOf(sgame, abilities, abilityIndex, starget, TargetFlagPreset.CardsInLibrary | TargetFlag.InLibrary, ActionTarget.Type.Library);
+		}
+
+		/// <summary>The ability picks cards from a graveyard, and the target chosen is the player (or graveyard) whose cards they are.</summary>
+		protected static bool AbilityCanTargetCardInTargetGraveyard(SGame sgame, int playerIndex, ISEntity sactor, SCardAbility[] abilities, int abilityIndex, ISEntity starget)
+		{
+			return targetsCardsOf(sgame, abilities, abilityIndex, starget, TargetFlagPreset.CardsInGraveyard | TargetFlag.InGraveyard, ActionTarget.Type.Graveyard);
+		}
+
+		/// <summary>The ability picks cards from a hand, and the target chosen is the player whose hand it is.</summary>
+		protected static bool AbilityCanTargetCardInTargetHand(SGame sgame, int playerIndex, ISEntity sactor, SCardAbility[] abilities, int abilityIndex, ISEntity starget)
+		{
+			return targetsCardsOf(sgame, abilities, abilityIndex, starget, TargetFlagPreset.CardsInHand, ActionTarget.Type.Player);
+		}
+
+		private static bool targetsCardsOf(SGame sgame, SCardAbility[] abilities, int abilityIndex, ISEntity starget, TargetFlagSet cardFlags, ActionTarget.Type zoneType)
+		{
+			if (sgame == null || abilities == null || !abilities.IsValidIdx(abilityIndex) || starget == null)
+			{
+				return false;
+			}
+			ActionTarget.Type type = starget.ActionTargetType;
+			return (type == ActionTarget.Type.Player || type == zoneType)
+				&& sgame.IsValidPlayerIndex(starget.GetPlayerIdx(sgame))
+				&& abilities[abilityIndex].Data.targetFlags.HasAnyFlags(cardFlags);
+		}
 	}
 }

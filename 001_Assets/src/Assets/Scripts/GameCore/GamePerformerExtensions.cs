@@ -7,5 +7,11 @@ namespace BrisaTec.Ccg
 		{
 			performer.Perform(gameEvent, true);
 		}
+
+		/// <summary>Performs an action that a player of this client took in its own user interface; null if done, else why not.</summary>
+		public static string Perform(this GamePerformer performer, Player player, GameAction gameAction)
+		{
+			return performer.Perform(player, gameAction, true, true);
+		}
 	}
 }

@@ -176,6 +176,12 @@ namespace BrisaTec.Ccg
 			}
 		}
 
+		/// <summary>Stops this path (see the static Cancel).</summary>
+		public void Cancel(bool cancelAtDestination)
+		{
+			Cancel(gameObject, cancelAtDestination);
+		}
+
 		/// <summary>The running path of an object, or null.</summary>
 		public static AnimPath GetActive(GameObject obj)
 		{

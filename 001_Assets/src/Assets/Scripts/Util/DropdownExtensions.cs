@@ -10,5 +10,15 @@ namespace BrisaTec.Util
 		{
 			options.Add(new Dropdown.OptionData(text));
 		}
+
+		/// <summary>Selects the option showing the text; the value stays if none does.</summary>
+		public static void SetValue(this Dropdown dropdown, string text)
+		{
+			int index = dropdown.options.FindIndex(option => option.text == text);
+			if (index >= 0)
+			{
+				dropdown.value = index;
+			}
+		}
 	}
 }
