@@ -2059,7 +2059,7 @@ namespace BrisaTec.Ccg
             if (!GameRecorder.IsLive || !IsGameValid || !SGame.IsGameOn || SGame.GamePhase != GamePhaseT.Play)
                 return false;
 
-            Predicate<Player> canEndTurn = (p) => p.IsCurrentTurn && p.EndTurnStage == EndTurnStage.None && p.IsUiEnabled;
+            Func<Player, bool> canEndTurn = (p) => p.IsCurrentTurn && p.EndTurnStage == EndTurnStage.None && p.IsUiEnabled;
             return Algorithm.Count(Players, canEndTurn) > 0;
         }
 

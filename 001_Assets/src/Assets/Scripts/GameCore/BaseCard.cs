@@ -200,6 +200,15 @@ namespace BrisaTec.Ccg
 			UpdateText();
 		}
 
+		/// <summary>Takes the abilities the simulation's card has now.</summary>
+		public void OverwriteAbilities(SCard scard)
+		{
+			if (XDebug.Verify(scard != null))
+			{
+				OverwriteAbilities(scard.Abilities);
+			}
+		}
+
 		public void OnAddOrRemoveAbilities(SCard scard)
 		{
 			if (scard != null)

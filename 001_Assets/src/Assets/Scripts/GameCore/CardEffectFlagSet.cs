@@ -19,6 +19,19 @@ namespace BrisaTec.Ccg
 			return (bits & flags.bits) == flags.bits;
 		}
 
+		/// <summary>True if the set holds every one of the flags.</summary>
+		public bool HasFlags(params CardEffectFlag[] flags)
+		{
+			foreach (CardEffectFlag flag in flags)
+			{
+				if (!HasFlags((CardEffectFlagSet)flag))
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
 		public static implicit operator CardEffectFlagSet(CardEffectFlag flag) => new CardEffectFlagSet { bits = 1UL << (int)flag };
 		public static CardEffectFlagSet operator &(CardEffectFlagSet a, CardEffectFlagSet b) => new CardEffectFlagSet { bits = a.bits & b.bits };
 		public static CardEffectFlagSet operator |(CardEffectFlagSet a, CardEffectFlagSet b) => new CardEffectFlagSet { bits = a.bits | b.bits };

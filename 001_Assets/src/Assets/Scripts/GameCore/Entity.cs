@@ -6,10 +6,23 @@ using BrisaTec.Util;
 namespace BrisaTec.Ccg
 {
 	/// <summary>Base of the board's MonoBehaviours that stand for a simulation entity.</summary>
-	public abstract class Entity : MonoBehaviour
+	public abstract class Entity : MonoBehaviour, IEntity
 	{
 		/// <summary>This object as an IEntity.</summary>
 		public abstract IEntity IEntity { get; }
+
+		// Every entity is an IEntity: each kind implements it again with its own members, which these give way to.
+		IID IEntity.Iid { get { return IEntity.Iid; } }
+		string IEntity.Desc { get { return IEntity.Desc; } }
+		int IEntity.PlayerIdx { get { return IEntity.PlayerIdx; } }
+		int IEntity.Lane { get { return IEntity.Lane; } }
+		GUID IEntity.CardGuid { get { return IEntity.CardGuid; } }
+		CardData IEntity.CardData { get { return IEntity.CardData; } }
+		SAbilities IEntity.Abilities { get { return IEntity.Abilities; } }
+		ActionTarget.Type IEntity.ActionTargetType { get { return IEntity.ActionTargetType; } }
+		ActionTarget IEntity.BuildActionTarget() { return IEntity.BuildActionTarget(); }
+		Transform IEntity.Transform { get { return IEntity.Transform; } }
+		MonoBehaviour IEntity.ToMonoBehaviour() { return IEntity.ToMonoBehaviour(); }
 
 		/// <summary>The MonoBehaviour-level setup of an entity: ties its targetable object (if any) to it.</summary>
 		public void Init()

@@ -152,15 +152,22 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		/// <summary>Selects a creature of this side; false when it is not on this side.</summary>
-		public bool OnSelectCreature( Creature creature )
+		/// <summary>Selects a creature of this side: the index of the lane it stands in; -1 (and nothing selected) when it is not on this side.</summary>
+		public int OnSelectCreature( Creature creature )
 		{
 			if ( !isOnThisSide( creature ) )
 			{
-				return false;
+				return -1;
 			}
 			selectedCreature = creature;
-			return true;
+			for ( int i = 0; i < all.Count; i++ )
+			{
+				if ( GetCreature( i ) == creature )
+				{
+					return i;
+				}
+			}
+			return -1;
 		}
 
 		public void OnUnselectCreature( Creature creature )

@@ -343,7 +343,7 @@ namespace BrisaTec.Ccg
                 return;
             }
 
-            var targetSEntity = target.ActionTargetType == ActionTargetType.None ? NullSEntity.Instance : sgame.GetEntity(target.Iid);
+            var targetSEntity = target.ActionTargetType == ActionTarget.Type.None ? NullSEntity.Instance : sgame.GetEntity(target.Iid);
             if (targetSEntity == null)
             {
                 return;
