@@ -59,6 +59,9 @@ namespace BrisaTec.Ccg
 			} );
 		}
 
+		/// <summary>Appends a move as recorded elsewhere (a server's record of the game).</summary>
+		public void Add( Node node ) => history.Add( node );
+
 		public void Clear() => history.Clear();
 		public void RemoveAt( int index ) => history.RemoveAt( index );
 		public int FindIndex( Predicate<Node> match ) => history.FindIndex( match );

@@ -16,7 +16,7 @@ namespace BrisaTec.Ccg
 		public GUID MissionGuid { get; private set; }
 		public StoryTriggerEvent TriggerEvent { get; private set; }
 
-		public void Show(GUID missionGuid, StoryTriggerEvent triggerEvent, Action onDone)
+		public void Show(GUID missionGuid, StoryTriggerEvent triggerEvent, Action onDone = null)
 		{
 			MissionGuid = missionGuid;
 			TriggerEvent = triggerEvent;
