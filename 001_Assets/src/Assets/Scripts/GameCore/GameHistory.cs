@@ -59,8 +59,8 @@ namespace BrisaTec.Ccg
 			} );
 		}
 
-		/// <summary>Appends a move as recorded elsewhere (a server's record of the game).</summary>
-		public void Add( Node node ) => history.Add( node );
+		/// <summary>Appends a move known only by its action (a replay's moves after its record).</summary>
+		public void Add( GameAction action ) => history.Add( new Node { Index = history.Count, Action = action } );
 
 		public void Clear() => history.Clear();
 		public void RemoveAt( int index ) => history.RemoveAt( index );

@@ -34,7 +34,7 @@ namespace BrisaTec.Ccg
                     if (player != null)
                         iid = player.Iid;
 
-                    context.Presentation.Sequence(iid, PresentationChannel.Emote, time: 0.0f, lengthSec: (EmoteShowSec + EmoteFadeSec), delegate ()
+                    context.Presentation.Sequence(iid, PresentationChannel.Emote, begin: 0.0f, length: (EmoteShowSec + EmoteFadeSec), delegate ()
                     {
                         if (player == null)
                             player = GameScriptEval.Evaluate(PlayerEval, ref contextCopy); // Re-evaluate the player in case it was destroyed and recreated

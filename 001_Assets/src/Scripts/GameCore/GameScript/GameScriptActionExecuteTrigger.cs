@@ -38,7 +38,7 @@ namespace BrisaTec.Ccg
                         var sgame = context.SGame;
                         var keyValueStore = context.KeyValueStore;
 
-                        context.Presentation.Sequence(default, time: 0.0f, delegate ()
+                        context.Presentation.Sequence(default, begin: 0.0f, delegate ()
                         {
                             using (var presentation = Presentation.Build(sgame, $"ExecuteTrigger.{TriggerName}"))
                             {

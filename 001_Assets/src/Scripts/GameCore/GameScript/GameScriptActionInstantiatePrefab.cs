@@ -28,7 +28,7 @@ namespace BrisaTec.Ccg
                     Transform parent = null;
                     var keyValueStore = context.KeyValueStore;
 
-                    context.Presentation.Sequence(default, PresentationChannel.None, time: 0.0f, delegate ()
+                    context.Presentation.Sequence(default, PresentationChannel.None, begin: 0.0f, delegate ()
                     {
                         if (!string.IsNullOrEmpty(ParentTransformName))
                         {

@@ -17,7 +17,7 @@ namespace BrisaTec.Ccg
         {
             if (context.Presentation.IsActive)
             {
-                context.Presentation.Sequence(default, PresentationChannel.None, time: 0.0f, delegate
+                context.Presentation.Sequence(default, PresentationChannel.None, begin: 0.0f, delegate
                 {
                     if (Value is string stringValue)
                     {

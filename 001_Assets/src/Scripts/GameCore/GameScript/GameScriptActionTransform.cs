@@ -28,7 +28,7 @@ namespace BrisaTec.Ccg
                     {
                         var contextCopy = context; // IMPORTANT: Sequence will capture a copy of the context
 
-                        context.Presentation.Sequence(default, PresentationChannel.None, time: 0.0f, delegate ()
+                        context.Presentation.Sequence(default, PresentationChannel.None, begin: 0.0f, delegate ()
                         {
                             var objectGO = GameScriptEval.Evaluate(ObjectEval, ref contextCopy);
                             var targetGO = GameScriptEval.Evaluate(TargetEval, ref contextCopy);
