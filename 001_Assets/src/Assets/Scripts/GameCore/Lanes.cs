@@ -31,54 +31,6 @@ namespace BrisaTec.Ccg
 
 		public int Count => all.Count;
 
-		/// <summary>Takes the team's first laneCount lanes (tied to the simulation's lane entities) and hides the rest.</summary>
-		public void Init( Team team, int laneCount )
-		{
-			lanes = null;
-			XDebug.Verify( all.Count >= laneCount, "Lanes.Init: {0} lanes shown, {1} needed", all.Count, laneCount );
-			SGame sgame = GameController.IsGameValid ? GameController.Instance.SGame : null;
-			SLanes slanes = sgame != null ? sgame.GetTeam( team.TeamIndex ).lanes : default( SLanes );
-			for ( int i = 0; i < all.Count; i++ )
-			{
-				bool used = i < laneCount;
-				all[i].gameObject.SetActive( used );
-				if ( used )
-				{
-					IID iid = slanes.IsValid && slanes.IsValidIdx( i ) ? slanes.GetLaneEntity( i ).Iid : IID.Invalid;
-					all[i].Init( iid, team.TeamIndex, i, team.PrimaryPlayerIndex );
-				}
-			}
-		}
-
-		/// <summary>Whether the creatures and enchantments shown stand as in the simulation's lanes.</summary>
-		public bool Validate( SLanes slanes )
-		{
-			if ( !XDebug.Verify( slanes.IsValid && slanes.Count <= all.Count, "Lanes.Validate: lane count mismatch" ) )
-			{
-				return false;
-			}
-			for ( int i = 0; i < slanes.Count; i++ )
-			{
-				SCreature screature = slanes.GetCreature( i );
-				Creature creature = GetCreature( i );
-				if ( !XDebug.Verify( (screature == null) == (creature == null), "Lanes.Validate: lane {0} creature mismatch (Presentation:{1}  Simulation:{2})", i, creature, screature ) )
-				{
-					return false;
-				}
-				if ( creature != null && !creature.Validate( screature, i ) )
-				{
-					return false;
-				}
-				bool simEnchanted = slanes.GetEnchantment( i ) != null;
-				bool shownEnchanted = GetEnchantment( i ) != null;
-				if ( !XDebug.Verify( simEnchanted == shownEnchanted, "Lanes.Validate: lane {0} enchantment mismatch (Presentation:{1}  Simulation:{2})", i, shownEnchanted, simEnchanted ) )
-				{
-					return false;
-				}
-			}
-			return true;
-		}
-
 		public Lane Get( int index ) => index >= 0 && index < all.Count ? all[index] : null;
 
 		public Creature GetCreature( int index )
