@@ -92,6 +92,7 @@ namespace BrisaTec.Ccg
 		public ActionTarget.Type ActionTargetType { get { return ActionTarget.Type.Card; } }
 		public ActionTarget BuildActionTarget() { return GameController.Instance.SGame.GetEntity<SEntity>(iid).ISEntity.BuildActionTarget(); }
 		public Transform Transform { get { return transform; } }
+		public MonoBehaviour ToMonoBehaviour() { return this; }
 
 		public static bool IsValid(BaseCard card)
 		{
@@ -197,6 +198,15 @@ namespace BrisaTec.Ccg
 		{
 			abilities = source.Clone();
 			UpdateText();
+		}
+
+		/// <summary>Takes the abilities the simulation's card has now.</summary>
+		public void OverwriteAbilities(SCard scard)
+		{
+			if (XDebug.Verify(scard != null))
+			{
+				OverwriteAbilities(scard.Abilities);
+			}
 		}
 
 		public void OnAddOrRemoveAbilities(SCard scard)

@@ -10,19 +10,26 @@ namespace BrisaTec.Ccg
 		private bool hasColorOn;
 		private Color colorOn;
 
-		protected override void UpdateAffected()
+		/// <summary>Takes the text (its own, if none is set) and its colour now as the colour when on.</summary>
+		public void Initialize()
 		{
 			if (Text == null)
 				Text = GetComponent<TypogenicText>();
 
 			if (XDebug.Verify(Text != null))
 			{
-				if (!hasColorOn)
-				{
-					colorOn = Text.ColorTopLeft;
-					hasColorOn = true;
-				}
+				colorOn = Text.ColorTopLeft;
+				hasColorOn = true;
+			}
+		}
 
+		protected override void UpdateAffected()
+		{
+			if (!hasColorOn)
+				Initialize();
+
+			if (hasColorOn)
+			{
 				var color = colorOn;
 				color.a = Mathf.Lerp(0.0f, colorOn.a, conversionProportion);
 				Text.SetColor(color);
