@@ -133,6 +133,7 @@ namespace BrisaTec.Ccg {
 		Single,
 		DragSingle,
 		Toggle,
+		ToggleAndDrag,
 		Serial
 	}
 

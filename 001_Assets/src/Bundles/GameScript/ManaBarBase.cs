@@ -14,6 +14,7 @@ namespace BrisaTec.Ccg
 			Refresh,
 			PayCost,
 			Destroy,
+			NotSpecified,
 		}
 
 		protected Player player;
