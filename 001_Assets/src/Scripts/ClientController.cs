@@ -38,7 +38,7 @@ namespace BrisaTec.Ccg {
 
       if (this.IsStandAlone) {
         SLoginNotificationController.AcknowledgeNotification(XDebug.LogInstance, loginNotificationGuid, this.playerData);
-        this.SaveLocal(immediate: false, force: true);
+        this.SaveLocal(false, true);
       }
       else {
         this.Send(new LoginNotificationAcknowledged_ClFe(loginNotificationGuid));
@@ -415,7 +415,7 @@ namespace BrisaTec.Ccg {
       SGame gameState = message.GameRecord.GameState;
       GameHistory gameHistory = message.GameRecord.History;
 
-      this.ApplicationInitialize();
+      ApplicationInitialize();
 
       // Set the setup.
 

@@ -7,6 +7,7 @@ using System.Linq;
 using UnityEngine;
  
 using BrisaTec.Util; using XMath = BrisaTec.Util.XMath;
+using ServerSettings = BrisaTec.Ccg.IServerSettings;
 
 namespace BrisaTec.Ccg {
 	public partial class ClientController: GlobalSingleton<ClientController> {

@@ -18,11 +18,6 @@ public partial class ClientController : GlobalSingleton<ClientController> {
     //Client status and state
     //=======================
 
-    private enum GameState {
-        InGame,
-        InEndGame
-    }
-
     IEnumerator DoWaitAndCall(IYieldInstruction yieldInstruction, Action callback) {
         if (callback != null) {
             yield return yieldInstruction;

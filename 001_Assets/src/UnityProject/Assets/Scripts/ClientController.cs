@@ -24,6 +24,7 @@ namespace BrisaTec.Ccg {
 			Idle, // Not currently in a game
 			StartingGame_SP, // The initial singleplayer setup request is pending
 			InGame, // The client is connected to a game server
+			InEndGame,
 		}
 
 		#region Scene Management
@@ -406,7 +407,7 @@ namespace BrisaTec.Ccg {
 				return;
 
 			if (IsStandAlone) {
-				SaveLocal(confirmClientSide: true);
+				SaveLocal();
 			}
 			else {
 				Send(new SetUserSettingsMessage(PlayerData.UserSettings));
