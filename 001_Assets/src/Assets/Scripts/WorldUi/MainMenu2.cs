@@ -1,0 +1,398 @@
+using System;
+using System.Collections.Generic;
+using BrisaTec.Util;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace BrisaTec.Ccg
+{
+	/// <summary>
+	/// The main menu scene's root: its panels (the main menu's children, each known by the EPanel of its class's name,
+	/// "Story" for StoryPanel) open one over the other on the client's panel stack; its menu buttons open them when the
+	/// player may use them, with cues for what waits there; and it starts sign-in and stand-alone play.
+	/// </summary>
+	public class MainMenu2 : SceneSingleton<MainMenu2>
+	{
+		/// <summary>Where panels made at run time (dialogs, warnings) are put.</summary>
+		public Transform LoadInPanelParent;
+
+		private readonly Dictionary<EPanel, PanelBehavior> behaviors = new Dictionary<EPanel, PanelBehavior>();
+		private readonly List<KeyValuePair<EPanel, object>> openPanels = new List<KeyValuePair<EPanel, object>>();
+
+		private static ClientController client
+		{
+			get { return GlobalSingleton<ClientController>.Instance; }
+		}
+
+		public override bool Awake()
+		{
+			if (!base.Awake())
+			{
+				return false;
+			}
+			if (LoadInPanelParent == null)
+			{
+				LoadInPanelParent = transform;
+			}
+			foreach (var panel in GetComponentsInChildren<XPanel>(true))
+			{
+				registerPanel(panel);
+			}
+			return true;
+		}
+
+		private void Start()
+		{
+			ClientController.ApplicationInitialize();
+			client.ResetPanelStack();
+			XDebug.Log("Main menu: {0} panels, {1}", behaviors.Count, client.IsStandAlone ? "stand-alone" : client.ConnectionState.ToString());
+			if (client.IsStandAlone || client.IsLoggedIn)
+			{
+				ShowPanel(EPanel.PlayMenu, true, null);
+			}
+			else
+			{
+				ShowPanel(EPanel.LoginOrContinueAsGuest, true, null);
+			}
+		}
+
+		private void registerPanel(XPanel panel)
+		{
+			string name = panel.GetType().Name;
+			EPanel id;
+			if (!Enum.TryParse(name, out id) && !(name.EndsWith("Panel") && Enum.TryParse(name.Substring(0, name.Length - "Panel".Length), out id)))
+			{
+				return;
+			}
+			var behavior = new PanelBehavior(id);
+			// Band panels take the parameter they are shown with: Show(bool immediate, object param).
+			var showWithParam = panel.GetType().GetMethod("Show", new[] { typeof(bool), typeof(object) });
+			behavior.Show = (pushed, immediate, param) =>
+			{
+				panel.gameObject.SetActive(true);
+				if (showWithParam != null)
+				{
+					showWithParam.Invoke(panel, new object[] { immediate, param });
+				}
+				else
+				{
+					panel.Show(immediate);
+				}
+			};
+			behavior.Hide = (popped, immediate) => panel.Hide(immediate);
+			behaviors[id] = behavior;
+		}
+
+		#region Panels
+		/// <summary>Opens the panel over the open ones (the ones it may not stand with are hidden), with its parameter.</summary>
+		public void ShowPanel(EPanel panel, bool immediate = false, object param = null)
+		{
+			int index = openPanels.FindIndex(entry => entry.Key == panel);
+			if (index >= 0)
+			{
+				hideFrom(index + 1, immediate);
+				openPanels[index] = new KeyValuePair<EPanel, object>(panel, param);
+				client.PanelStack.SetValue(panel, param);
+			}
+			else
+			{
+				PanelBehavior behavior;
+				if (openPanels.Count > 0 && behaviors.TryGetValue(openPanels[openPanels.Count - 1].Key, out behavior) && !behavior.Cohabitable.Contains(panel))
+				{
+					behavior.Hide?.Invoke(false, immediate);
+				}
+				openPanels.Add(new KeyValuePair<EPanel, object>(panel, param));
+				client.PanelStack.Push(panel, param);
+			}
+			showTop(true, immediate);
+		}
+
+		/// <summary>Closes the panel (with forceAll, the panels over it too; else only when it is on top) and shows the one under it again.</summary>
+		public void PopPanel(EPanel panel, bool forceAll = false, bool immediate = false)
+		{
+			int index = openPanels.FindLastIndex(entry => entry.Key == panel);
+			if (index < 0)
+			{
+				PanelBehavior behavior;
+				if (behaviors.TryGetValue(panel, out behavior))
+				{
+					behavior.Hide?.Invoke(true, immediate);
+				}
+				return;
+			}
+			if (!forceAll && index != openPanels.Count - 1)
+			{
+				XDebug.LogWarning("PopPanel({0}): not the top panel", panel);
+				return;
+			}
+			hideFrom(index, immediate);
+			showTop(false, immediate);
+		}
+
+		private void hideFrom(int index, bool immediate)
+		{
+			for (int i = openPanels.Count - 1; i >= index; --i)
+			{
+				PanelBehavior behavior;
+				if (behaviors.TryGetValue(openPanels[i].Key, out behavior))
+				{
+					behavior.Hide?.Invoke(true, immediate);
+				}
+				openPanels.RemoveAt(i);
+			}
+			client.ResetPanelStack();
+			foreach (var entry in openPanels)
+			{
+				client.PanelStack.Push(entry.Key, entry.Value);
+			}
+		}
+
+		private void showTop(bool pushed, bool immediate)
+		{
+			if (openPanels.Count == 0)
+			{
+				return;
+			}
+			var top = openPanels[openPanels.Count - 1];
+			PanelBehavior behavior;
+			if (behaviors.TryGetValue(top.Key, out behavior))
+			{
+				behavior.Show?.Invoke(pushed, immediate, top.Value);
+			}
+			else
+			{
+				XDebug.Log("Main menu: panel {0} is not in the scene", top.Key);
+			}
+		}
+
+		/// <summary>A modal panel with a cancel button while the client waits (signing in, linking an account).</summary>
+		public void ShowCancelModalPanel(string text, bool showSpinner)
+		{
+			ModalStates.Instance.Set(ModalState.CancelModalPanel, this, () => PopPanel(EPanel.CancelModalPanel, true, false));
+			ShowPanel(EPanel.CancelModalPanel, false, text);
+		}
+
+		/// <summary>Opens the panel of the match type that the player is queued for.</summary>
+		public void ShowMatchQueuePanel()
+		{
+			switch (client.MatchQueueMatchType)
+			{
+				case MatchType.Ranked: ShowPanel(EPanel.Ranked); break;
+				case MatchType.Arena: ShowPanel(EPanel.Arena); break;
+				case MatchType.TwoHG: ShowPanel(EPanel.Casual2v2); break;
+				case MatchType.Versus: ShowPanel(EPanel.Casual1v1); break;
+			}
+		}
+
+		public void ShowPlayerProfileAndMainMenu()
+		{
+			PopPanel(EPanel.PlayerProfileMenu, true, true);
+			ShowPanel(EPanel.PlayerProfileMenu);
+		}
+		#endregion
+
+		#region Menu
+		public static bool StoreMenuValidateEnabled()
+		{
+			return !Globals.DemoMode && GlobalSingleton<ClientController>.Instance.HasPlayerData;
+		}
+
+		public static bool PacksMenuValidateEnabled()
+		{
+			return StoreMenuValidateEnabled() && GlobalSingleton<ClientController>.Instance.HasInventory;
+		}
+
+		public static bool CardsMenuValidateEnabled()
+		{
+			return GlobalSingleton<ClientController>.Instance.HasPlayerData;
+		}
+
+		public bool CollectionMenuValidateEnabled()
+		{
+			return client.HasPlayerData && client.HasCollection;
+		}
+
+		public bool QuestsMenuValidateEnabled()
+		{
+			return client.HasPlayerData && client.GetPlayerFlag(PlayerDataStatusFlags.DailyMissionsUnlocked);
+		}
+
+		/// <summary>Whether the player may open the panel; the tooltips say why not (or what it costs).</summary>
+		public bool MenuValidate(EPanel panel, out string tooltip, out string tooltip2, out Color tooltip2Color)
+		{
+			tooltip = Localization.Get("Menu_" + panel + "_Tooltip");
+			tooltip2 = string.Empty;
+			tooltip2Color = Color.white;
+			if (!client.HasPlayerData)
+			{
+				return false;
+			}
+			MatchType matchType = matchTypeOf(panel);
+			if (matchType != MatchType.None && client.DisabledMatchTypes != null && client.DisabledMatchTypes.Contains(matchType))
+			{
+				tooltip2 = Localization.Get("Menu_Disabled");
+				tooltip2Color = Color.red;
+				return false;
+			}
+			bool online = matchType == MatchType.Ranked || matchType == MatchType.Arena || matchType == MatchType.Versus || matchType == MatchType.TwoHG;
+			if (online && client.IsStandAlone)
+			{
+				tooltip2 = Localization.Get("Menu_RequiresServer");
+				tooltip2Color = Color.red;
+				return false;
+			}
+			if (matchType == MatchType.Ranked && !client.RankedModeUnlocked)
+			{
+				tooltip2 = Localization.GetFormatted("Menu_RequiresLevel", 5);
+				tooltip2Color = Color.red;
+				return false;
+			}
+			return true;
+		}
+
+		private static MatchType matchTypeOf(EPanel panel)
+		{
+			switch (panel)
+			{
+				case EPanel.Story: return MatchType.Story;
+				case EPanel.Puzzle: return MatchType.Puzzle;
+				case EPanel.Trials: return MatchType.Trials;
+				case EPanel.Brawl: return MatchType.Brawl;
+				case EPanel.Gauntlet: return MatchType.Gauntlet;
+				case EPanel.Arena: return MatchType.Arena;
+				case EPanel.Ranked: return MatchType.Ranked;
+				case EPanel.Casual1v1: return MatchType.Versus;
+				case EPanel.Casual2v2: return MatchType.TwoHG;
+				default: return MatchType.None;
+			}
+		}
+
+		public void MenuClick(EPanel panel, bool immediate, object param)
+		{
+			string tooltip, tooltip2;
+			Color tooltip2Color;
+			if (MenuValidate(panel, out tooltip, out tooltip2, out tooltip2Color))
+			{
+				ShowPanel(panel, immediate, param);
+			}
+		}
+
+		public void PlayMenuClick() { MenuClick(EPanel.PlayMenu, false, null); }
+		public void CollectionMenuClick() { if (CollectionMenuValidateEnabled()) ShowPanel(EPanel.CollectionMenu); }
+		public void DeckClick() { if (CollectionMenuValidateEnabled()) ShowPanel(EPanel.DeckSelect); }
+		public void StoreMenuClick() { if (StoreMenuValidateEnabled()) ShowPanel(EPanel.Store); }
+		public void QuestsMenuClick() { if (QuestsMenuValidateEnabled()) ShowPanel(EPanel.DailyMissions); }
+		public void CommunityMenuClick() { if (client.Social != null) ShowPanel(EPanel.Community); }
+		public void ProfileClick() { if (client.HasPlayerData) ShowPanel(EPanel.PlayerProfileMenu); }
+
+		/// <summary>Leaves the game (the escape menu's quit).</summary>
+		public void QuitMenuClick()
+		{
+			Application.Quit();
+		}
+
+		/// <summary>Signs out and goes back to the sign-in panel.</summary>
+		public void OnClickLogoutButton()
+		{
+			client.ClearLoginInfo();
+			client.Disconnect();
+			hideFrom(0, true);
+			ShowPanel(EPanel.LoginOrContinueAsGuest, true, null);
+		}
+		#endregion
+
+		#region Cues
+		public bool StoryHasCue() { return client.GetCurrentStoryMission() != null; }
+		public bool BrawlHasCue() { return client.BrawlGameInProgress; }
+		public bool TrialsHasCue() { return client.Trials != null && client.Trials.HasNextBout; }
+		public bool TourneyHasCue() { return client.TournamentsEnabled; }
+		public bool PuzzleHasCue() { return client.PuzzleProgress != null && Puzzle.PuzzleHasCue(client.PuzzleProgress, client.PlayerLevel); }
+		public bool Casual1v1HasCue() { return client.MatchQueueMatchType == MatchType.Versus; }
+		public bool Casual2v2HasCue() { return client.MatchQueueMatchType == MatchType.TwoHG; }
+		public bool RankedHasCue() { return client.MatchQueueMatchType == MatchType.Ranked; }
+		public bool GauntletHasCue() { return client.GauntletInProgress; }
+		public bool ArenaHasCue() { return client.ArenaInProgress; }
+		public bool DecksHasCue() { return client.HasNewCards(); }
+		public bool CollectionsHasCue() { return client.HasNewCards(); }
+		public bool QuestsHasCue() { return client.CueDailyMissions || client.HasLevelUpRewardsToCollect() || client.HasMaatRewardsToCollect(); }
+		public bool StoreHasCue() { return client.HasInventory && client.Inventory.Count > 0; }
+		public bool ProfileHasCue() { return client.HasLevelUpRewardsToCollect() || client.HasMaatRewardsToCollect(); }
+		public bool SocialHasChallengeCue()
+		{
+			Challenge challenge;
+			Challenger challenger;
+			return ClientController.GetActiveChallengeState(out challenge, out challenger);
+		}
+		#endregion
+
+		#region Sign-in and story
+		/// <summary>Signs in with the saved account id and token.</summary>
+		public void loginWithToken()
+		{
+			var info = client.LoginInfo;
+			if (info == null || !info.AccountId.IsValid || string.IsNullOrEmpty(info.Token))
+			{
+				ShowPanel(EPanel.LoginOrContinueAsGuest, true, null);
+				return;
+			}
+			client.ConnectAndLogin(ClientController.LoginParameters.LoginWithToken(info.AccountId, info.Token, null, onLoggedIn, onLoginFailed));
+		}
+
+		public void CreateAndLoginToGuestAccount()
+		{
+			client.ConnectAndLogin(ClientController.LoginParameters.CreateGuestAccount(null, onLoggedIn, onLoginFailed));
+		}
+
+		private void onLoggedIn()
+		{
+			client.RetrievePlayerData(true);
+			hideFrom(0, true);
+			ShowPanel(EPanel.PlayMenu, true, null);
+		}
+
+		private void onLoginFailed(ClientController.LoginParameters loginParameters, string error)
+		{
+			GameDialog.ShowOk(Localization.TryLocalize(error));
+			ShowPanel(EPanel.LoginOrContinueAsGuest, true, null);
+		}
+
+		/// <summary>A new player goes straight into the first story mission, once.</summary>
+		public bool ShouldStartStory001Immediately
+		{
+			get
+			{
+				if (client.HasStartedStory001ImmediatelyOnLogin || !client.HasMissionState)
+				{
+					return false;
+				}
+				MissionData mission = client.GetCurrentStoryMission();
+				return mission != null && !client.MissionState.IsComplete(mission.Guid) && client.PlayerLevel <= 1;
+			}
+		}
+
+		public void BeginStory001()
+		{
+			client.HasStartedStory001ImmediatelyOnLogin = true;
+			MissionData mission = client.GetCurrentStoryMission();
+			if (XDebug.Verify(mission != null))
+			{
+				client.BeginStoryMission(mission);
+			}
+		}
+		#endregion
+
+		public static void InitializePortrait(RawImage image, GUID portrait, float aspectRatio)
+		{
+			if (!XDebug.Verify(image != null) || !portrait.IsValid)
+			{
+				return;
+			}
+			Texture2D texture = CardUtil.LoadTexture(portrait, ArtTextureQuality.Default);
+			if (texture != null)
+			{
+				image.texture = texture;
+				image.uvRect = ArtDatabase.Instance.GetUVRect(portrait, texture, aspectRatio);
+			}
+		}
+	}
+}
