@@ -372,7 +372,7 @@ namespace BrisaTec.Ccg
                     ClearLoginInfoExceptEmail();
                 }
 
-                LogToServer(LogLevel.Log, "Graphics Device={0}", SystemInfo.graphicsDeviceName);
+                LogToServer(LogLevel.Info, "Graphics Device={0}", SystemInfo.graphicsDeviceName);
 
                 connectAndLoginSuccess();
             }

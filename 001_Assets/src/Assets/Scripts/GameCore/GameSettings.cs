@@ -49,6 +49,29 @@ namespace BrisaTec.Ccg
 
 		public TimeSpan OutOfTurnDecisionTimeLimit => TimeSpan.FromSeconds( OutOfTurnDecisionSeconds );
 
+		/// <summary>Game events (emotes, pointing) a client may send in a minute; the budget refills at that rate.</summary>
+		public float ClientEventThrottle = 60f;
+		/// <summary>Emblems that opening the weekly chest costs.</summary>
+		public int WeeklyChestEmblemCost = 5;
+		/// <summary>Seconds that a disconnected player has to come back before conceding (where the game allows it).</summary>
+		public int DisconnectedGracePeriodSeconds = 60;
+		public TimeSpan DisconnectedGracePeriod => TimeSpan.FromSeconds( DisconnectedGracePeriodSeconds );
+		public bool QModeEnabled = false;
+		/// <summary>The match types that may not be played now, separated by spaces (MatchType names).</summary>
+		public string DisabledGameModes = "";
+		/// <summary>Where crash reports go, and the environment that they name (none in stand-alone play).</summary>
+		public string CrashReportHost = "";
+		public string Environment = "standalone";
+		/// <summary>Whether the string tables are loaded from GameDataUrlBase (by their hashes) rather than from the build.</summary>
+		public bool RemoteGameDataEnabled = false;
+		public string GameDataUrlBase = "";
+		public string English_US_StringTableHash = "";
+		public string English_US_WorldStringsHash = "";
+		public string English_US_ServerStringsHash = "";
+		/// <summary>Multipliers of the essence that making and unmaking a card costs or gives, by CardRarity (and for wild cards).</summary>
+		public float[] CraftingMakeMultipliers = { 1f, 1f, 1f, 1f };
+		public float[] CraftingUnmakeMultipliers = { 1f, 1f, 1f, 1f };
+		public float[] CraftingUnmakeWildMultipliers = { 1f, 1f, 1f, 1f };
 		/// <summary>The last time at or before now at which the daily rewards refreshed.</summary>
 		public DateTime GetLastRewardsRefreshTime( DateTime nowUtc )
 		{

@@ -304,7 +304,7 @@ namespace BrisaTec.Ccg
                 playerData.InProgressGuid = mission;
 
                 gameSetup.SaveFunc = standAloneSaveGameStateAdapter;
-                loadCombatScene(gameSetup, "Story", sceneval);
+                loadCombatScene(gameSetup, "Story", sceneval, getPlayerIndex(gameSetup, AccountId));
             }
             else {
                 if (IsInGame) {
