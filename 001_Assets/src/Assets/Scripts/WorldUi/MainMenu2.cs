@@ -15,6 +15,8 @@ namespace BrisaTec.Ccg
 	{
 		/// <summary>Where panels made at run time (dialogs, warnings) are put.</summary>
 		public Transform LoadInPanelParent;
+		public MessageBoxPanel MessageBox;
+		public XPanel ChangeEmailPanel;
 
 		private readonly Dictionary<EPanel, PanelBehavior> behaviors = new Dictionary<EPanel, PanelBehavior>();
 		private readonly List<KeyValuePair<EPanel, object>> openPanels = new List<KeyValuePair<EPanel, object>>();
@@ -162,6 +164,15 @@ namespace BrisaTec.Ccg
 			else
 			{
 				XDebug.Log("Main menu: panel {0} is not in the scene", top.Key);
+			}
+		}
+
+		/// <summary>Closes the top band panel (a click beside it); the menu's first panel stays.</summary>
+		public void TryPopBandPanel()
+		{
+			if (openPanels.Count > 1)
+			{
+				PopPanel(openPanels[openPanels.Count - 1].Key, false, false);
 			}
 		}
 
