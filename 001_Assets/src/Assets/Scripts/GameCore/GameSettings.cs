@@ -72,6 +72,8 @@ namespace BrisaTec.Ccg
 		public float[] CraftingMakeMultipliers = { 1f, 1f, 1f, 1f };
 		public float[] CraftingUnmakeMultipliers = { 1f, 1f, 1f, 1f };
 		public float[] CraftingUnmakeWildMultipliers = { 1f, 1f, 1f, 1f };
+		/// <summary>Words that player names and chat may not hold, separated by spaces (any case).</summary>
+		public string BannedWords = "";
 		/// <summary>The last time at or before now at which the daily rewards refreshed.</summary>
 		public DateTime GetLastRewardsRefreshTime( DateTime nowUtc )
 		{

@@ -6,6 +6,7 @@ namespace BrisaTec.Ccg
 	[Serializable]
 	public class StoreSkuData
 	{
+		public GUID Guid;
 		public string Description;
 		public decimal PriceUsd;
 		/// <summary>The price in gold and in mythril (0: not sold for that currency).</summary>
