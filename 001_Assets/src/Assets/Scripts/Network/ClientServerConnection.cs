@@ -47,6 +47,8 @@ namespace BrisaTec.Ccg
 
 		public AddressFamily? PreferredAddressFamily;
 		public TimeSpan ConnectTimeout = TimeSpan.FromSeconds(10);
+		/// <summary>A test of reconnection: no connection is made before this time (UTC).</summary>
+		public static DateTime DebugDelayConnectUntilTime = DateTime.MinValue;
 
 		public ClientServerConnection(Json.OptionFlags jsonFlags)
 		{
@@ -92,6 +94,11 @@ namespace BrisaTec.Ccg
 					return;
 				}
 				tcpClient = client;
+				TimeSpan delay = DebugDelayConnectUntilTime - DateTime.UtcNow;
+				if (delay > TimeSpan.Zero)
+				{
+					Thread.Sleep(delay);
+				}
 				if (!client.ConnectAsync(host, port).Wait(ConnectTimeout))
 				{
 					throw new TimeoutException("Connect timed out");

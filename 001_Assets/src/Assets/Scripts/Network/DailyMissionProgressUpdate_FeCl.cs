@@ -7,7 +7,7 @@ namespace BrisaTec.Ccg
 	public class DailyMissionProgressUpdate_FeCl : NetMessage
 	{
 		public GUID DailyMissionGuid;
-		public int Progress;
+		public long Progress;
 		public bool IsComplete;
 
 		public DailyMissionProgressUpdate_FeCl()
@@ -15,7 +15,7 @@ namespace BrisaTec.Ccg
 			EMessage = EMessage.DailyMissionProgressUpdate;
 		}
 
-		public DailyMissionProgressUpdate_FeCl(GUID dailyMissionGuid, int progress, bool isComplete) : this()
+		public DailyMissionProgressUpdate_FeCl(GUID dailyMissionGuid, long progress, bool isComplete) : this()
 		{
 			DailyMissionGuid = dailyMissionGuid;
 			Progress = progress;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace BrisaTec.Ccg
 {
@@ -6,6 +7,9 @@ namespace BrisaTec.Ccg
 	[Serializable]
 	public class GetAllDecksMessage : NetMessage
 	{
+		/// <summary>The decks that the client has already: the server sends the others.</summary>
+		public List<DBID> Known = new List<DBID>();
+
 		public GetAllDecksMessage()
 		{
 			EMessage = EMessage.GetAllDecks;
