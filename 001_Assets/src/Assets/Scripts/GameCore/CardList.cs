@@ -30,6 +30,11 @@ namespace BrisaTec.Ccg
 				Count = count;
 				IsNew = isNew;
 			}
+
+			public void ClearNewFlag()
+			{
+				IsNew = false;
+			}
 		}
 
 		public Dictionary<GUID, CardInfo> Cards = new Dictionary<GUID, CardInfo>();
@@ -82,6 +87,12 @@ namespace BrisaTec.Ccg
 			count = found ? info.Count : 0u;
 			isNew = found && info.IsNew;
 			return found;
+		}
+
+		/// <summary>Adds cards acquired at that time (milliseconds; 0 for none): acquired cards are new.</summary>
+		public bool AddCard( GUID cardGuid, uint count, long acquiredTime )
+		{
+			return AddCard( cardGuid, count, acquiredTime != 0 );
 		}
 
 		public bool AddCard( GUID cardGuid, uint count, bool isNew = false )
