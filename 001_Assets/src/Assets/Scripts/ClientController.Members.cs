@@ -46,7 +46,7 @@ namespace BrisaTec.Ccg
 		PaymentHandler PaymentHandler;
 
 		public bool AllowStandAlone = true;
-		public bool AllowAutoConnect { get; set; }
+		public bool AllowAutoConnect { get; private set; }
 		public bool RememberMe { get; set; }
 		public string ServerAddress { get; private set; }
 		public ulong ReconnectToken { get; private set; }
@@ -69,7 +69,7 @@ namespace BrisaTec.Ccg
 		public CDailyMissionCollection DailyMissionCollection { get; private set; }
 		public CAchievementCollection AchievementCollection { get; private set; }
 		public bool HasStartedStory001ImmediatelyOnLogin { get; set; }
-		public DBID PracticeDeckId { get; set; }
+		public DBID PracticeDeckId { get; private set; }
 
 		public event Action OnDisconnect;
 		public event Action<string> OnReconnectFailed;

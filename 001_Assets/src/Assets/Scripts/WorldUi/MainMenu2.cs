@@ -8,7 +8,7 @@ namespace BrisaTec.Ccg
 {
 	/// <summary>
 	/// The main menu scene's root: its panels (the main menu's children, each known by the EPanel of its class's name,
-	/// "Story" for StoryPanel) open one over the other on the client's panel stack; its menu buttons open them when the
+	/// "Story" for StoryPanel, or by the table of the others) open one over the other on the client's panel stack; its menu buttons open them when the
 	/// player may use them, with cues for what waits there; and it starts sign-in and stand-alone play.
 	/// </summary>
 	public class MainMenu2 : SceneSingleton<MainMenu2>
@@ -20,6 +20,17 @@ namespace BrisaTec.Ccg
 
 		private readonly Dictionary<EPanel, PanelBehavior> behaviors = new Dictionary<EPanel, PanelBehavior>();
 		private readonly List<KeyValuePair<EPanel, object>> openPanels = new List<KeyValuePair<EPanel, object>>();
+
+		/// <summary>The panels whose class is not named after their EPanel.</summary>
+		private static readonly Dictionary<string, EPanel> panelNames = new Dictionary<string, EPanel>
+		{
+			{ "PlayBuffetPanel", EPanel.PlayMenu },
+			{ "CollectionBuffetPanel", EPanel.CollectionMenu },
+			{ "PlayerProfilePanel", EPanel.PlayerProfileMenu },
+			{ "AchievementPanel", EPanel.Achievements },
+			{ "DeckManager", EPanel.DeckSelect },
+			{ "TermsOfServicePrivacyPolicyDialog", EPanel.TermsOfServicePrivacyPolicy },
+		};
 
 		private static ClientController client
 		{
@@ -62,7 +73,8 @@ namespace BrisaTec.Ccg
 		{
 			string name = panel.GetType().Name;
 			EPanel id;
-			if (!Enum.TryParse(name, out id) && !(name.EndsWith("Panel") && Enum.TryParse(name.Substring(0, name.Length - "Panel".Length), out id)))
+			if (!panelNames.TryGetValue(name, out id) && !Enum.TryParse(name, out id)
+				&& !(name.EndsWith("Panel") && Enum.TryParse(name.Substring(0, name.Length - "Panel".Length), out id)))
 			{
 				return;
 			}
