@@ -121,7 +121,10 @@ namespace BrisaTec.Ccg
 		public bool IsLoggedIn => ConnectionState == ConnectionState.LoggedIn;
 		public bool IsReconnecting => ConnectionState == ConnectionState.Reconnecting || ConnectionState == ConnectionState.LoggingInReconnect;
 
-		/// <summary>Sends the message reliably to the server (it is sent again after a reconnect until acknowledged).</summary>
+		/// <summary>
+		/// Sends the message reliably to the server (it is sent again after a reconnect until acknowledged). In stand-alone
+		/// play there is no server: a request that awaits a response gets the error "StandAlone" on the next frame.
+		/// </summary>
 		public void Send(NetMessage message)
 		{
 			if (!XDebug.Verify(message != null))
@@ -131,6 +134,15 @@ namespace BrisaTec.Ccg
 			if (IsStandAlone)
 			{
 				XDebug.Log("Stand-alone: no server for {0}", message.EMessage);
+				ulong token = message.Token;
+				if (token != 0)
+				{
+					this.DoNextFrame(() =>
+					{
+						bool isRequested;
+						responseTable.Activate(new ErrorMessage(token, "StandAlone"), out isRequested);
+					});
+				}
 				return;
 			}
 			netMessageReliableBuffer.Send(clientConnection, message);

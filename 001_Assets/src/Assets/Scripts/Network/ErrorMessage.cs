@@ -12,5 +12,12 @@ namespace BrisaTec.Ccg
 		{
 			EMessage = EMessage.Error;
 		}
+
+		/// <summary>The answer to the request of that token.</summary>
+		public ErrorMessage(ulong token, string error) : this()
+		{
+			Token = token;
+			Error = error;
+		}
 	}
 }
