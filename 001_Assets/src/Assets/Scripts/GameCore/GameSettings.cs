@@ -74,6 +74,25 @@ namespace BrisaTec.Ccg
 		public float[] CraftingUnmakeWildMultipliers = { 1f, 1f, 1f, 1f };
 		/// <summary>Words that player names and chat may not hold, separated by spaces (any case).</summary>
 		public string BannedWords = "";
+		/// <summary>The longest pause of the turn timer while a player is disconnected, in seconds.</summary>
+		public int DisconnectedEndTurnPauseSecondsMax = 60;
+		public TimeSpan DisconnectedEndTurnPauseTimeMax => TimeSpan.FromSeconds( DisconnectedEndTurnPauseSecondsMax );
+		/// <summary>The time bank a player may build, as a multiple of the turn time.</summary>
+		public float EndTurnTimeBankMultiplier = 1f;
+		/// <summary>Entry fees of a Gauntlet and an Arena run.</summary>
+		public int GauntletEntryFeeGold = 100;
+		public int ArenaEntryFeeGold = 150;
+		public int ArenaEntryFeeMythril = 100;
+		/// <summary>Gold for a Gauntlet run without a loss: given outright, and taken from the day's bonus pool.</summary>
+		public int PerfectGauntletExtraCoin = 50;
+		public int PerfectGauntletExtraBonusCoin = 50;
+		/// <summary>The loot table of the weekly chest.</summary>
+		public GUID WeeklyChestLootTable;
+		/// <summary>Where the card gallery's art is downloaded ({0} the card's GUID, {1} its art name): this machine.</summary>
+		public string GalleryUrlFormat = "http://localhost/gallery/{1}.jpg";
+		/// <summary>The Twitch overlay's client id and its PubSub service (none set: the overlay does not connect).</summary>
+		public string TwitchOverlayOAuthClientId = "";
+		public string TwitchOverlayPubSubUrlBase = "";
 		/// <summary>The last time at or before now at which the daily rewards refreshed.</summary>
 		public DateTime GetLastRewardsRefreshTime( DateTime nowUtc )
 		{
