@@ -15,7 +15,10 @@ namespace BrisaTec.Ccg
 
         Last,
 
-        Start = Bronze
+        Start = Bronze,
+        Unranked = None,
+        Unspecified = Last,
+        League_of_Holders = Last
     }
 
     /// <summary>

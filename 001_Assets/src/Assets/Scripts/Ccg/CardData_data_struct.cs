@@ -7,7 +7,11 @@ namespace BrisaTec.Ccg {
 		Orange,
 		Purple,
 		Clear,
-		Count
+		Count,
+		Mental = Clear,
+		Colorless = Clear,
+		Black = Clear,
+		cnt = Count
 	}
 
 	public enum CardReleaseState {

@@ -24,6 +24,22 @@ namespace BrisaTec.Ccg
 			Value = value.ToString( CultureInfo.InvariantCulture );
 		}
 
+		/// <summary>A value as the data writes it: a number or a key kept as text, else an expression (parsed by EvalParser).</summary>
+		public AbilityValue( string text )
+		{
+			Value = text;
+			long value;
+			if ( !string.IsNullOrEmpty( text ) && !long.TryParse( text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value ) )
+			{
+				IEval<long> eval;
+				string error;
+				if ( EvalParser.TryParse( text, out eval, out error ) )
+				{
+					EvalLong = eval;
+				}
+			}
+		}
+
 		public long EvaluateLong( ref SActivationContext context )
 		{
 			if ( EvalLong != null )

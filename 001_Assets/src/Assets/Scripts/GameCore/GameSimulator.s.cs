@@ -13,9 +13,9 @@ namespace BrisaTec.Ccg
 {
     public partial class GameSimulator
     {
-        public static SCard GetTargetCard(SPlayer owner, ActionTarget target, bool required = true)
+        public static SCard GetTargetCard(SPlayer owner, ActionTarget target, bool required = true, bool allowCreature = false)
         {
-            if (target.type != ActionTarget.Type.Card || owner.Index != target.PlayerIdx)
+            if ((target.type != ActionTarget.Type.Card && !(allowCreature && target.type == ActionTarget.Type.Creature)) || owner.Index != target.PlayerIdx)
             {
                 if (required)
                     XDebug.Log("target type was not card or owner mismatch");

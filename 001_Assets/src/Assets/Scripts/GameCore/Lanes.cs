@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using BrisaTec.Util;
 
 namespace BrisaTec.Ccg
 {
@@ -30,6 +31,50 @@ namespace BrisaTec.Ccg
 		}
 
 		public int Count => all.Count;
+
+		/// <summary>
+		/// Sets up the lanes of the team's side: the first laneCount lanes are shown, each with the IID the simulation gives
+		/// that lane of the team, and in a four player game the player of its half.
+		/// </summary>
+		public void Init( Team team, int laneCount )
+		{
+			lanes = null;
+			int half = (laneCount + 1) / 2;
+			for ( int i = 0; i < all.Count; i++ )
+			{
+				var lane = all[i];
+				lane.gameObject.SetActive( i < laneCount );
+				if ( i < laneCount )
+				{
+					int playerIdx = laneCount > 7 ? team.TeamIndex * 2 + (i < half ? 0 : 1) : team.TeamIndex;
+					lane.Init( new IID( LaneIidBegin + (uint)team.TeamIndex * LaneIidSpace + (uint)i ), team.TeamIndex, i, playerIdx );
+				}
+			}
+		}
+
+		/// <summary>The IIDs of lane entities, as SGame.CreateStaticIID gives them.</summary>
+		const uint LaneIidBegin = 29;
+		const uint LaneIidSpace = 13;
+
+		/// <summary>The board shows the creatures of the simulation's lanes, each in its lane.</summary>
+		public bool Validate( SLanes slanes )
+		{
+			bool ok = true;
+			for ( int i = 0; i < slanes.Count && i < all.Count; i++ )
+			{
+				var creature = GetCreature( i );
+				var screature = slanes.GetCreature( i );
+				if ( !XDebug.Verify( (creature == null) == (screature == null), "Lane {0}: board creature {1}, simulation creature {2}", i, creature, screature ) )
+				{
+					ok = false;
+				}
+				else if ( creature != null )
+				{
+					ok &= creature.Validate( screature, i );
+				}
+			}
+			return ok;
+		}
 
 		public Lane Get( int index ) => index >= 0 && index < all.Count ? all[index] : null;
 

@@ -26,6 +26,18 @@ namespace BrisaTec.Ccg
 		public MatchType MatchType;
 		[OmitIfDefault]
 		public GUID mobGuid;
+		/// <summary>The seat's matchmaking rating (ranked play).</summary>
+		[OmitIfDefault]
+		public int MMR;
+		/// <summary>The group that matched the seats of a challenge (all seats share it), or DBID.Invalid.</summary>
+		[OmitIfDefault]
+		public DBID MatchGroupId;
+		/// <summary>The card back the seat's library shows.</summary>
+		[OmitIfDefault]
+		public DeckCardback cardback;
+		/// <summary>How the seat's burnt cards look.</summary>
+		[OmitIfDefault]
+		public CardBurnStyle CardBurnStyle;
 		[OmitIfDefault]
 		public bool isAi;
 		public AIData AIData;

@@ -16,7 +16,7 @@ namespace BrisaTec.Ccg
 		SGame sgame;
 		public IID iid;
 		[SerializeToJson]
-		GUID cardguid;
+		public GUID cardguid;
 		public int owner;
 		[OmitIfDefault]
 		public BurnState BurnState;
@@ -193,6 +193,27 @@ namespace BrisaTec.Ccg
 			revealedStealth |= team;
 		}
 
+		/// <summary>What the card costs of one colour now (its clear cost less what its abilities take off).</summary>
+		public int GetCastingCost( ManaType manaType )
+		{
+			int cost = CardData.GetCost( (int)manaType );
+			return manaType == ManaType.Clear ? Math.Max( 0, cost - GetCachedValue( CardEffect.EffectCache.ManaCastingCostClear ) ) : cost;
+		}
+
+		/// <summary>Shows the card's face to the team of that player.</summary>
+		public void RevealCardFaceToTeam( SGame sgame, int playerIndex )
+		{
+			revealed |= sgame.TeamRevealMask( playerIndex );
+		}
+
+		/// <summary>Shows the card's face and its stealth to the team of that player.</summary>
+		public void RevealCardFaceAndStealthToTeam( SGame sgame, int playerIndex )
+		{
+			uint team = sgame.TeamRevealMask( playerIndex );
+			revealed |= team;
+			revealedStealth |= team;
+		}
+
 		public void RevealAll( SGame sgame )
 		{
 			revealed = sgame.AllPlayersRevealedFlags;
@@ -213,6 +234,12 @@ namespace BrisaTec.Ccg
 		public bool RemoveAbility( CardAbilityData abilityData, IID sourceIid, ref AddOrRemoveAbilityContext context )
 		{
 			return abilities.RemoveAbility( CardData, abilityData, sourceIid, ref context );
+		}
+
+		public bool RemoveAbility( CardAbilityData abilityData, IID sourceIid, ref SActivationContext activationContext )
+		{
+			var context = new AddOrRemoveAbilityContext( ref activationContext, this );
+			return RemoveAbility( abilityData, sourceIid, ref context );
 		}
 
 		public bool RemoveExpiredAbilities( ref AddOrRemoveAbilityContext context, SCardAbility.Flags mask, ISEntity source )

@@ -46,9 +46,9 @@ namespace BrisaTec.Ccg
 		[OmitIfDefault]
 		public CreatureFlags flags;
 		[OmitIfDefault]
-		public int StandardActions;
+		public ushort StandardActions;
 		[OmitIfDefault]
-		public int MoveActions;
+		public ushort MoveActions;
 		[OmitIfDefault]
 		public int damage;
 		/// <summary>The creature's own health (its card's, until a transformation or an effect changes it).</summary>
@@ -70,6 +70,7 @@ namespace BrisaTec.Ccg
 			BaseHealth = scard != null ? scard.CardData.health : 0;
 			controller = teamIndex;
 			flags = CreatureFlags.EnteringPlay;
+			TurnCreated = sgame.turn;
 			if ( Haste )
 			{
 				StandardActions = 1;
@@ -148,6 +149,13 @@ namespace BrisaTec.Ccg
 			get => (flags & CreatureFlags.MovedThisTurn) != 0;
 			set => flags = value ? flags | CreatureFlags.MovedThisTurn : flags & ~CreatureFlags.MovedThisTurn;
 		}
+		public bool AttackedThisTurn => (flags & CreatureFlags.AttackedThisTurn) != 0;
+		public bool AttackedThisTurnUsingStandard => (flags & CreatureFlags.AttackedThisTurnUsingStandard) != 0;
+
+		/// <summary>The game turn in which the creature came into play.</summary>
+		[OmitIfDefault]
+		public int TurnCreated;
+
 		public bool IsEnteringPlay
 		{
 			get => (flags & CreatureFlags.EnteringPlay) != 0;
@@ -637,8 +645,8 @@ namespace BrisaTec.Ccg
 			Team.RemoveCreatureFromLane( this );
 			newController.Team.AddCreatureToLane( this, laneIndex );
 			flags |= CreatureFlags.EnteringPlay;
-			StandardActions = Haste ? 1 : 0;
-			MoveActions = Haste ? 1 : 0;
+			StandardActions = (ushort)(Haste ? 1 : 0);
+			MoveActions = (ushort)(Haste ? 1 : 0);
 			SAbilities.TriggerAbilities( new SActivationContext( sgame, this, Trigger.ChangeController, this ) );
 		}
 

@@ -57,11 +57,14 @@ namespace BrisaTec.Ccg
 		/// <summary>One of the player's creatures was killed during the opponent's turn.</summary>
 		[OmitIfDefault]
 		public bool HasCreaturedKilledDuringOpponentsTurn;
+		/// <summary>The damage that the last draw from an empty library dealt (0: the library never ran out).</summary>
+		[OmitIfDefault]
+		public int EmptyDrawDamage;
 		[OmitIfDefault]
 		public SValueStore ValueStore;
 
 		[NonSerialized, OmitFromChecksum]
-		List<SPlayerModifierSlot> playerModifierSlots;
+		SPlayerModifierSlot[] playerModifierSlots;
 		[NonSerialized, OmitFromChecksum]
 		PlayerSetup setupData;
 
@@ -209,12 +212,18 @@ namespace BrisaTec.Ccg
 			return true;
 		}
 
-		/// <summary>Draws the top card of the library into the hand; null when the library is empty.</summary>
+		/// <summary>
+		/// Draws the top card of the library into the hand; null when the library is empty, and then the player is
+		/// depleted: each draw from an empty library deals one more damage than the one before (EmptyDrawDamage).
+		/// </summary>
 		public SCard DrawCard()
 		{
 			SLibCard libCard;
 			if ( !library.DrawCard( out libCard ) )
 			{
+				EmptyDrawDamage++;
+				TakeDamage( EmptyDrawDamage );
+				SAbilities.TriggerAbilities( new SActivationContext( sgame, this, Trigger.HealthLost, this ) );
 				return null;
 			}
 			var card = new SCard( sgame, libCard.iid, libCard.Guid, index, libCard.Flags, false, true );
@@ -223,6 +232,29 @@ namespace BrisaTec.Ccg
 			AddCardToHand( card );
 			SAbilities.TriggerAbilities( new SActivationContext( sgame, this, Trigger.Draw, card ) );
 			return card;
+		}
+
+		/// <summary>A card of the depletion that an empty library deals (the next draw's damage plus offset), not put anywhere: the board shows it.</summary>
+		public SCard CreateDepletionCard( int offset )
+		{
+			var cardData = CardDatabase.Instance.DepletionCardData;
+			if ( cardData == null )
+			{
+				return null;
+			}
+			var card = new SCard( sgame, IID.Invalid, cardData.guid, index, CardFlags.None, true, false );
+			card.ValueStore["Depletion"] = EmptyDrawDamage + 1 + offset;
+			return card;
+		}
+
+		/// <summary>Shows the decision that waits on this player, if the phase on top of the game is one.</summary>
+		public void PresentPhaseState( SGame sgame, Presentation presentation, bool isReload )
+		{
+			var phaseState = sgame.CurrentPhaseState as BasePhaseState;
+			if ( phaseState != null && phaseState.actingPlayerIndex == index )
+			{
+				phaseState.Present( sgame, presentation, isReload );
+			}
 		}
 
 		public void SendCardToGraveyard( SGame sgame, SCard card )
@@ -238,6 +270,12 @@ namespace BrisaTec.Ccg
 		}
 
 		public bool IsRevealed( SCard card, int povPlayer ) => card.IsRevealed( povPlayer );
+
+		/// <summary>Whether a reveal mask shows the thing to a player of the other team than playerIndex's.</summary>
+		public static bool IsRevealedToOpposingTeam( SGame sgame, uint revealed, int playerIndex )
+		{
+			return (revealed & ~sgame.TeamRevealMask( playerIndex ) & sgame.RevealedMask) != 0;
+		}
 
 		public bool IsRevealedToOpposingTeam( SCard card )
 		{
@@ -421,16 +459,16 @@ namespace BrisaTec.Ccg
 		}
 
 		// .. player modifiers ..
-		public List<SPlayerModifierSlot> PlayerModifierSlots
+		public SPlayerModifierSlot[] PlayerModifierSlots
 		{
 			get
 			{
 				if ( playerModifierSlots == null )
 				{
-					playerModifierSlots = new List<SPlayerModifierSlot>( PlayerModifiersMax );
+					playerModifierSlots = new SPlayerModifierSlot[PlayerModifiersMax];
 					for ( int i = 0; i < PlayerModifiersMax; i++ )
 					{
-						playerModifierSlots.Add( new SPlayerModifierSlot( sgame, index, i ) );
+						playerModifierSlots[i] = new SPlayerModifierSlot( sgame, index, i );
 					}
 				}
 				return playerModifierSlots;
@@ -682,6 +720,8 @@ namespace BrisaTec.Ccg
 				crc = CRC32.Add( manaGems[i], crc );
 			}
 			crc = CRC32.Add( burnsThisTurn, crc );
+			crc = CRC32.Add( (int)EndTurnStage, crc );
+			crc = CRC32.Add( EmptyDrawDamage, crc );
 			return crc;
 		}
 

@@ -94,6 +94,12 @@ namespace BrisaTec.Ccg
 			get => slotIndex;
 			set => slotIndex = value;
 		}
+		/// <summary>The player who has the modifier in a slot (it changes when another player takes it).</summary>
+		public int Controller
+		{
+			get => controller;
+			set => controller = value;
+		}
 		public int OwnerIndex => scard != null ? scard.owner : -1;
 		public bool IsEphemeral => scard != null && scard.IsEphemeral;
 		public HashSet<string> Tags => scard != null ? scard.Tags : null;
@@ -112,6 +118,16 @@ namespace BrisaTec.Ccg
 		public bool HasEffectFlag( CardEffectFlagSet flags ) => scard != null && scard.HasEffectFlag( flags );
 
 		/// <summary>Damage to the artifact; true when it broke.</summary>
+		/// <summary>The modifier is in play: in a slot of its controller, not worn out.</summary>
+		public bool IsAlive
+		{
+			get
+			{
+				var player = sgame != null && sgame.IsValidPlayerIndex( controller ) ? sgame.GetPlayer( controller ) : null;
+				return player != null && Array.IndexOf( player.PlayerModifiers, this ) >= 0 && (MaxDurability <= 0 || Durability > 0);
+			}
+		}
+
 		public bool DealDamage( int amount )
 		{
 			damage += Math.Max( 0, amount );

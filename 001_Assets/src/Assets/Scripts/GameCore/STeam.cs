@@ -34,6 +34,13 @@ namespace BrisaTec.Ccg
 
 		public SLanes Lanes => lanes;
 
+		/// <summary>The player of the other team than the attacker's who holds that lane (the lane's half in a four player game).</summary>
+		public static int GetDefendingPlayer( SGame sgame, int attackingPlayerIndex, int lane )
+		{
+			int defendingTeam = 1 - sgame.GetTeamIndex( attackingPlayerIndex );
+			return sgame.GetDefaultPlayerIndexFromTeamAndLaneIndex( defendingTeam, lane );
+		}
+
 		public SCreature GetCreatureFromLane( int lane ) => lanes.GetCreature( lane );
 
 		public SLaneEnchantment GetEnchantmentFromLane( int lane ) => lanes.GetEnchantment( lane );
