@@ -6,7 +6,7 @@ namespace BrisaTec.Ccg
 
         public string Error;
 
-        public ActivationResult(ActivationResultType type, string error)
+        public ActivationResult(ActivationResultType type, string error = null)
         {
             Type = type;
             Error = error;
