@@ -49,6 +49,8 @@ namespace BrisaTec.Util
                 ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
                 ObjectCreationHandling = ObjectCreationHandling.Replace,
                 ReferenceLoopHandling = ReferenceLoopHandling.Error,
+                SerializationBinder = JsonContractResolver.TypeNames.Instance,
+                MetadataPropertyHandling = MetadataPropertyHandling.ReadAhead,
             });
             if ((flags & OptionFlags.WriteEnumsAsStrings) != 0)
             {

@@ -75,11 +75,61 @@ namespace BrisaTec.Util
                 property.Ignored = true;
             }
             Type type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+            if (isPolymorphic(type))
+            {
+                property.TypeNameHandling = TypeNameHandling.Auto;
+            }
+            Type itemType = type.IsArray ? type.GetElementType() : type.IsGenericType && typeof(System.Collections.IEnumerable).IsAssignableFrom(type) ? type.GetGenericArguments()[type.GetGenericArguments().Length - 1] : null;
+            if (itemType != null && isPolymorphic(itemType))
+            {
+                property.ItemTypeNameHandling = TypeNameHandling.Auto;
+            }
             if (type.IsEnum && member.DeclaringType.IsDefined(typeof(ReadableAttribute), true))
             {
                 property.Converter = enumNames;
             }
             return property;
+        }
+
+        private static readonly Dictionary<Type, bool> polymorphic = new Dictionary<Type, bool>();
+
+        /// <summary>
+        /// A field of this type may hold one of its game subclasses (a PhaseState subclass, an ISubSEntity): its JSON names
+        /// the class ("$type": the full name, as the versioners read it) when it is not the field's own type.
+        /// </summary>
+        private static bool isPolymorphic(Type type)
+        {
+            var assembly = typeof(JsonContractResolver).Assembly;
+            if (type.IsValueType || type.Assembly != assembly || typeof(NetMessage).IsAssignableFrom(type))
+            {
+                return false;
+            }
+            lock (polymorphic)
+            {
+                if (!polymorphic.TryGetValue(type, out bool result))
+                {
+                    result = type.IsInterface || type.IsAbstract || Array.Exists(assembly.GetTypes(), t => t != type && type.IsAssignableFrom(t));
+                    polymorphic.Add(type, result);
+                }
+                return result;
+            }
+        }
+
+        /// <summary>Names a class by its full name alone, and finds it again in the game's assembly (else where .NET finds it).</summary>
+        public class TypeNames : ISerializationBinder
+        {
+            public static readonly TypeNames Instance = new TypeNames();
+
+            public void BindToName(Type serializedType, out string assemblyName, out string typeName)
+            {
+                assemblyName = serializedType.Assembly == typeof(JsonContractResolver).Assembly ? null : serializedType.Assembly.GetName().Name;
+                typeName = serializedType.FullName;
+            }
+
+            public Type BindToType(string assemblyName, string typeName)
+            {
+                return typeof(JsonContractResolver).Assembly.GetType(typeName) ?? Type.GetType(assemblyName == null ? typeName : typeName + ", " + assemblyName, true);
+            }
         }
 
         protected override JsonContract CreateContract(Type objectType)
