@@ -307,6 +307,13 @@ namespace BrisaTec.Ccg
 				}
 			}
 
+			// a decision taken at the end of a turn lets the turn change go on
+			var top = sgame.CurrentPhaseState;
+			if ( !sgame.IsGameOver && sgame.GamePhase == GamePhaseT.EndTurn && top != null && top.GamePhase == GamePhaseT.EndTurn && !(top is BasePhaseState) )
+			{
+				FinalizeEndTurn( sgame, isLocalUIAction );
+			}
+
 			if ( !sgame.IsGameOver && sgame.players.Count > 0 && (!sgame.AreAllPlayersAlive() || sgame.Retry) )
 			{
 				bool decided = sgame.Retry;
@@ -438,10 +445,9 @@ namespace BrisaTec.Ccg
 				return "invalid SwapMove action: creature cannot move there";
 			}
 			STeam steam = screature.Team;
-			steam.RemoveCreatureFromLane( screature );
 			steam.RemoveCreatureFromLane( other );
-			steam.AddCreatureToLane( other, from );
 			moveCreature( sgame, screature, to );
+			steam.AddCreatureToLane( other, from );
 			SAbilities.TriggerAbilities( new SActivationContext( sgame, other, Trigger.Move, other, to, from ) );
 			cancelSoftEndTurn( sgame, splayer, presentation );
 			return null;
@@ -625,10 +631,10 @@ namespace BrisaTec.Ccg
 				splayer.EndTurnStage = stage;
 			}
 
-			// the turn ends when every living player whose turn it is has ended it
+			// the turn ends when every living player whose turn it is has ended it (by the timer, ready, softly or hard)
 			foreach ( var other in sgame.players )
 			{
-				if ( other.IsCurrentTurn && other.IsAlive && other.EndTurnStage < EndTurnStage.Ready && other.EndTurnStage != EndTurnStage.Soft )
+				if ( other.IsCurrentTurn && other.IsAlive && other.EndTurnStage < EndTurnStage.Timer )
 				{
 					return null;
 				}
@@ -901,7 +907,7 @@ namespace BrisaTec.Ccg
 
 			void strike( SCreature striker, SCreature struck, int amount, ref DefenderContext defender )
 			{
-				if ( amount <= 0 || !striker.IsAlive && striker.CurHealth <= 0 && struck != attacker )
+				if ( amount <= 0 )
 				{
 					return;
 				}
