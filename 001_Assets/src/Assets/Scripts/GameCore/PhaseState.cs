@@ -99,7 +99,7 @@ namespace BrisaTec.Ccg
 			return CRC32.Add( postEffectPhase, crc );
 		}
 
-		public uint Print( StringBuilder strb, uint crc, ChecksumFlags checksumFlags = ChecksumFlags.None )
+		public uint Print( StringBuilder strb, uint crc = 0, ChecksumFlags checksumFlags = ChecksumFlags.None )
 		{
 			strb.AppendFormat( "{0}:\n", GetType().Name );
 			return PrintInternal( strb, crc, checksumFlags );

@@ -362,6 +362,39 @@ namespace BrisaTec.Ccg
 			return result;
 		}
 
+		/// <summary>
+		/// The ability may be activated as far as the board goes: in the game that is shown, only once the creature stands
+		/// on the board (its summoning shown); a simulation is never held back.
+		/// </summary>
+		public static bool CheckActivateAbilityPresentationBlocked( SGame sgame, SCreature screature, SPlayer splayer, SCardAbility ability )
+		{
+			if ( !sgame.IsPresentation || !GameController.IsInstantiated )
+			{
+				return true;
+			}
+			return GameController.Instance.TryGetObject<Creature>( screature.Iid ) != null;
+		}
+
+		/// <summary>Readies an effect between two entities so that its contact and release times are known before it plays; null if it cannot play.</summary>
+		public static FxRoot PrepareFx( ISEntity source, ISEntity target, FxRoot fx )
+		{
+			if ( fx == null || !fx.Initialize( new FxParams( new FxEntity( source.Iid ), new FxEntity( target.Iid ) ) ) )
+			{
+				XDebug.LogWarning( "PrepareFx: {0} cannot play from {1} to {2}", fx, source, target );
+				return null;
+			}
+			return fx;
+		}
+
+		/// <summary>Plays a prepared effect between the board objects of the two IIDs (as they stand when it plays).</summary>
+		public static void ResolveAndStartFx( FxRoot fx, IID sourceIid, IID targetIid, string debugName )
+		{
+			if ( fx == null || !fx.StartFx( new FxParams( new FxEntity( sourceIid ), new FxEntity( targetIid ) ) ) )
+			{
+				XDebug.LogWarning( "ResolveAndStartFx: {0} did not start", debugName );
+			}
+		}
+
 		public SCardAbility Clone()
 		{
 			var clone = (SCardAbility)MemberwiseClone();
