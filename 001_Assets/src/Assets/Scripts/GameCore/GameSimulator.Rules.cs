@@ -56,6 +56,10 @@ namespace BrisaTec.Ccg
 				sgame.RollInitiative();
 				foreach ( var splayer in sgame.players )
 				{
+					placeStartingInPlayCards( sgame, splayer );
+				}
+				foreach ( var splayer in sgame.players )
+				{
 					int handsize = splayer.SetupData != null ? splayer.SetupData.handsize : 0;
 					for ( int n = 0; n < handsize && splayer.DrawCard() != null; n++ )
 					{
@@ -79,6 +83,63 @@ namespace BrisaTec.Ccg
 				var init = new PlayerInit( splayer.Index, splayer, localController );
 				XDebug.Log( "SetupGame {0}: player {1} {2}{3} library:{4} health:{5}", sgame.GameId, init.playerIndex, init.setupData != null ? init.setupData.name : "",
 					init.isLocal ? " (local)" : init.isAi ? " (AI)" : "", init.libraryCount, init.curHealth );
+			}
+		}
+
+		/// <summary>
+		/// The cards a seat starts with in play (a mob's): each creature in the first free lane of the player, each lane
+		/// enchantment in the first lane without one, each artifact in the first free slot.
+		/// </summary>
+		static void placeStartingInPlayCards( SGame sgame, SPlayer splayer )
+		{
+			var guids = splayer.SetupData != null ? splayer.SetupData.StartingInPlayCards : null;
+			if ( guids == null )
+			{
+				return;
+			}
+			splayer.GetLaneIndexes( out int minLane, out int maxLane );
+			foreach ( var guid in guids )
+			{
+				var cardData = CardDatabase.Instance.GetCardData( guid, "StartingInPlayCards" );
+				if ( cardData == null )
+				{
+					continue;
+				}
+				var scard = new SCard( sgame, guid, splayer.Index, CardFlags.None, true, true );
+				string error = null;
+				int lane = -1;
+				switch ( cardData.type )
+				{
+					case CardType.Creature:
+						for ( int i = minLane; i <= maxLane && lane < 0; i++ )
+						{
+							lane = splayer.Team.GetCreatureFromLane( i ) == null ? i : -1;
+						}
+						error = lane < 0 ? "no free lane" : SummonCreature( sgame, sgame.GenerateIID(), scard, splayer, lane, Presentation.NullInstance );
+						break;
+					case CardType.LaneEnchantment:
+						for ( int i = minLane; i <= maxLane && lane < 0; i++ )
+						{
+							lane = splayer.Team.GetEnchantmentFromLane( i ) == null ? i : -1;
+						}
+						error = lane < 0 ? "no free lane" : EnchantLane( sgame, sgame.GenerateIID(), scard, splayer, lane );
+						break;
+					case CardType.Artifact:
+						int slot = splayer.GetOpenPlayerModifierSlotIndex();
+						if ( slot < 0 )
+						{
+							error = "no free slot";
+						}
+						else
+						{
+							splayer.SetPlayerModifier( sgame, new SPlayerModifier( sgame, scard, slot ), slot );
+						}
+						break;
+					default:
+						error = "not a card that stays in play";
+						break;
+				}
+				XDebug.Verify( error == null, "SetupGame: starting card {0} of player {1}: {2}", cardData, splayer.Index, error );
 			}
 		}
 

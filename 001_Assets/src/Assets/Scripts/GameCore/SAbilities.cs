@@ -27,9 +27,20 @@ namespace BrisaTec.Ccg
 
 		public bool IsValidIdx( int index ) => index >= 0 && index < Length;
 
-		/// <summary>The card's abilities (the printed card carries none of its own in this build's card data).</summary>
+		/// <summary>
+		/// The card's abilities: the list once it has been made, else the printed abilities of the card (copied into the
+		/// list the first time, since they change as the game goes: revealed, silenced, ...).
+		/// </summary>
 		public SCardAbility[] GetAbilities( CardData cardData = null )
 		{
+			if ( abilitiesOverride == null && cardData != null && cardData.Abilities.Length > 0 )
+			{
+				abilitiesOverride = new List<SCardAbility>( cardData.Abilities.Length );
+				foreach ( var printed in cardData.Abilities )
+				{
+					abilitiesOverride.Add( printed.Clone() );
+				}
+			}
 			return abilitiesOverride != null ? abilitiesOverride.ToArray() : new SCardAbility[0];
 		}
 
