@@ -233,6 +233,29 @@ namespace BrisaTec.Ccg
 			return true;
 		}
 
+		/// <summary>Removes that very ability (the reference is cleared once it is gone).</summary>
+		public bool RemoveAbility( CardData cardData, ref SCardAbility ability, ref AddOrRemoveAbilityContext context )
+		{
+			var list = getOrCreateOverride( cardData );
+			var target = ability;
+			int index = list.FindIndex( a => ReferenceEquals( a, target ) );
+			if ( index < 0 && target != null )
+			{
+				index = list.FindIndex( a => a.Guid == target.Guid && a.Source == target.Source );
+			}
+			if ( index < 0 )
+			{
+				return false;
+			}
+			if ( list[index].Data != null && list[index].Data.conditionEval != null )
+			{
+				getOrCreate( ref context.RemovedConditionEvalAbilities ).Add( list[index].Guid );
+			}
+			list.RemoveAt( index );
+			ability = null;
+			return true;
+		}
+
 		/// <summary>Removes the ability if it is there; no error when it is not.</summary>
 		public bool RemoveAbilitySoft( CardData cardData, CardAbilityData abilityData, IID sourceIid, ref AddOrRemoveAbilityContext context )
 		{

@@ -264,6 +264,13 @@ namespace BrisaTec.Ccg
 			SAbilities.TriggerAbilities( new SActivationContext( sgame, card, Trigger.AddCardToGraveyard, card ) );
 		}
 
+		/// <summary>A reveal mask with the player's bit set (reveal) or cleared.</summary>
+		public static uint Reveal( uint revealed, int playerIndex, bool reveal )
+		{
+			uint bit = 1u << playerIndex;
+			return reveal ? revealed | bit : revealed & ~bit;
+		}
+
 		public void Reveal( SCard card, uint revealMask )
 		{
 			card.revealed |= revealMask;

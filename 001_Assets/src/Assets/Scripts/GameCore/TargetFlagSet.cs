@@ -54,6 +54,9 @@ namespace BrisaTec.Ccg
 			return false;
 		}
 
+		/// <summary>Some flag is set.</summary>
+		public bool HasAnyFlags() => bits != 0;
+
 		public bool HasAnyFlags( TargetFlagSet flags )
 		{
 			return (bits & flags.bits) != 0;
@@ -140,6 +143,7 @@ namespace BrisaTec.Ccg
 		public static TargetFlagSet operator |( TargetFlagSet a, TargetFlagSet b ) => new TargetFlagSet( a.bits | b.bits );
 		public static TargetFlagSet operator |( TargetFlagSet a, TargetFlag b ) => new TargetFlagSet( a.bits | Bit( b ) );
 		public static TargetFlagSet operator &( TargetFlagSet a, TargetFlagSet b ) => new TargetFlagSet( a.bits & b.bits );
+		public static TargetFlagSet operator &( TargetFlagSet a, TargetFlag b ) => new TargetFlagSet( a.bits & Bit( b ) );
 		public static TargetFlagSet operator ~( TargetFlagSet a ) => new TargetFlagSet( ~a.bits );
 		public static bool operator ==( TargetFlagSet a, TargetFlagSet b ) => a.bits == b.bits;
 		public static bool operator !=( TargetFlagSet a, TargetFlagSet b ) => a.bits != b.bits;

@@ -458,7 +458,7 @@ namespace BrisaTec.Ccg {
             return result;
         }
 
-        public static ActivationResult TryRevealStealthAndPresent(ref ActivationResult result, SGame sgame, ISEntity sactor, ISEntity starget, Presentation presentation, bool perform) {
+        public static ActivationResult TryRevealStealthAndPresent(ref ActivationResult result, SGame sgame, ISEntity sactor, ISEntity starget, Presentation presentation = null, bool perform = true) {
             if (sactor.ActionTargetType == ActionTarget.Type.Creature &&
                 sactor.HasEffectFlag(CardEffectFlag.Stealth)) {
                 SCreature sCreature = sactor as SCreature;
