@@ -128,8 +128,8 @@ namespace BrisaTec.Ccg {
     public PresentationNode Block(
       IID iid,
       PresentationChannel channel,
-      float begin,
-      float length
+      float begin = 0f,
+      float length = 0f
     ) {
       return sequence(iid, channel, begin, length, null, true);
     }
