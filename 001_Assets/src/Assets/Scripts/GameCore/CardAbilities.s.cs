@@ -1,4 +1,5 @@
 using BrisaTec;
+using BrisaTec.Util;
 using System;
 using System.Collections.Generic;
 

@@ -121,7 +121,7 @@ namespace BrisaTec.Ccg
                 CardData data = sent.CardData;
 
                 if (data != null)
-                    return data.art.value;
+                    return (long)data.art.value;
             }
 
             return 0;
@@ -174,7 +174,7 @@ namespace BrisaTec.Ccg
                 CardData data = sent.CardData;
 
                 if (data != null)
-                    return data.guid.value;
+                    return (long)data.guid.value;
             }
 
             return 0;
@@ -231,7 +231,7 @@ namespace BrisaTec.Ccg
                 CardData data = sent.CardData;
 
                 if (data != null)
-                    return data.equiv.value;
+                    return (long)data.equiv.value;
             }
 
             return 0;
