@@ -61,8 +61,9 @@ namespace BrisaTec.Ccg
 				foreach ( var splayer in sgame.players )
 				{
 					int handsize = splayer.SetupData != null ? splayer.SetupData.handsize : 0;
-					for ( int n = 0; n < handsize && splayer.DrawCard() != null; n++ )
+					for ( int n = 0; n < handsize && splayer.library.Count > 0; n++ )
 					{
+						splayer.DrawCard();
 					}
 				}
 				ProcessTriggerQueue( sgame, false );
