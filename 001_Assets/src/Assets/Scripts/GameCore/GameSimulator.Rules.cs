@@ -908,6 +908,7 @@ namespace BrisaTec.Ccg
 				{
 					return;
 				}
+				using var presentation = Presentation.Build( sgame, "GameSimulator.ResolveCombat" );
 				bool defendersStrike = !attacker.HasEffectFlag( CardEffectFlag.DefenderDoesntStrike );
 				bool attackerFirst = attacker.HasEffectFlag( CardEffectFlag.FirstStrike );
 				int rounds = attacker.DoubleStrike ? 2 : 1;
@@ -926,24 +927,24 @@ namespace BrisaTec.Ccg
 						int healthBefore = defender.CurHealth;
 						if ( attackerFirst && !defenderFirst )
 						{
-							strike( attacker, defender, attack, ref defenders[i] );
+							strike( presentation, attacker, defender, attack, ref defenders[i] );
 							if ( defender.CurHealth > 0 )
 							{
-								strike( defender, attacker, counter, ref defenders[i] );
+								strike( presentation, defender, attacker, counter, ref defenders[i] );
 							}
 						}
 						else if ( defenderFirst && !attackerFirst )
 						{
-							strike( defender, attacker, counter, ref defenders[i] );
+							strike( presentation, defender, attacker, counter, ref defenders[i] );
 							if ( attacker.CurHealth > 0 )
 							{
-								strike( attacker, defender, attack, ref defenders[i] );
+								strike( presentation, attacker, defender, attack, ref defenders[i] );
 							}
 						}
 						else
 						{
-							strike( attacker, defender, attack, ref defenders[i] );
-							strike( defender, attacker, counter, ref defenders[i] );
+							strike( presentation, attacker, defender, attack, ref defenders[i] );
+							strike( presentation, defender, attacker, counter, ref defenders[i] );
 						}
 						if ( attacker.HasEffectFlag( CardEffectFlag.Overrun ) && defender.CurHealth <= 0 )
 						{
@@ -954,7 +955,7 @@ namespace BrisaTec.Ccg
 				if ( overrunDamage > 0 && defendingTeamPrimaryPlayer != null )
 				{
 					int dealt = defendingTeamPrimaryPlayer.TakeDamage( overrunDamage );
-					dealCombatDamageToPlayer( Presentation.NullInstance, defendingTeamPrimaryPlayer, defendingTeamPrimaryPlayer.CurHealth, -dealt, null, 0f, true );
+					dealCombatDamageToPlayer( presentation, defendingTeamPrimaryPlayer, defendingTeamPrimaryPlayer.CurHealth, -dealt, null, 0f, true );
 					SAbilities.TriggerAbilities( new SActivationContext( sgame, attacker, Trigger.DealCombatDamageToPlayer, defendingTeamPrimaryPlayer ) );
 				}
 				foreach ( var defender in defenders )
@@ -967,7 +968,7 @@ namespace BrisaTec.Ccg
 				}
 			}
 
-			void strike( SCreature striker, SCreature struck, int amount, ref DefenderContext defender )
+			void strike( Presentation presentation, SCreature striker, SCreature struck, int amount, ref DefenderContext defender )
 			{
 				if ( amount <= 0 )
 				{
@@ -987,9 +988,11 @@ namespace BrisaTec.Ccg
 					defender.DamageTakenThisRound += dealt;
 					defender.ReceivedLethalDamage = struck.CurHealth <= 0;
 				}
+				bool lifeSteal = striker.HasEffectFlag( CardEffectFlag.LifeSteal ) || striker.HasEffectFlag( CardEffectFlag.LifeLink );
+				dealCombatDamageToCreature( sgame, presentation, struck, striker, struck.CurHealth, -dealt, dealt, amount - dealt, lifeSteal ? dealt : 0, 0f );
 				if ( dealt > 0 )
 				{
-					if ( striker.HasEffectFlag( CardEffectFlag.LifeSteal ) || striker.HasEffectFlag( CardEffectFlag.LifeLink ) )
+					if ( lifeSteal )
 					{
 						sgame.GetPlayer( striker.PlayerIdx ).Heal( dealt );
 					}
