@@ -453,6 +453,28 @@ namespace BrisaTec.Ccg
 			{
 				return "invalid Burn action: cannot burn the card";
 			}
+			if ( presentation.IsActive )
+			{
+				int playerIndex = splayer.Index;
+				IID cardIid = scard.Iid;
+				bool ephemeral = scard.IsEphemeral;
+				int[] mana = (int[])splayer.mana.Clone();
+				int[] manaTemporary = splayer.ManaTemporary != null ? (int[])splayer.ManaTemporary.Clone() : null;
+				int[] manaGems = (int[])splayer.manaGems.Clone();
+				presentation.Sequence( splayer.Iid, PresentationChannel.ManaBar, 0f, 0.1f, () =>
+				{
+					Player player = GameController.GetPlayer( playerIndex );
+					Card card = SceneSingleton<GameController>.Instance.TryGetObject<Card>( cardIid );
+					if ( XDebug.Verify( player != null ) )
+					{
+						if ( card != null )
+						{
+							player.Burn( card, ephemeral );
+						}
+						player.UpdateMana( ManaBarBase.RefreshCause.Burn, mana, manaTemporary, manaGems );
+					}
+				} );
+			}
 			cancelSoftEndTurn( sgame, splayer, presentation );
 			return null;
 		}
@@ -481,7 +503,9 @@ namespace BrisaTec.Ccg
 			{
 				return "invalid Move action: target lane occupied";
 			}
+			int from = screature.Lane;
 			moveCreature( sgame, screature, target.index );
+			presentMove( presentation, screature, from, target.index );
 			cancelSoftEndTurn( sgame, splayer, presentation );
 			return null;
 		}
@@ -510,9 +534,32 @@ namespace BrisaTec.Ccg
 			steam.RemoveCreatureFromLane( other );
 			moveCreature( sgame, screature, to );
 			steam.AddCreatureToLane( other, from );
+			presentMove( presentation, screature, from, to );
+			presentMove( presentation, other, to, from );
 			SAbilities.TriggerAbilities( new SActivationContext( sgame, other, Trigger.Move, other, to, from ) );
 			cancelSoftEndTurn( sgame, splayer, presentation );
 			return null;
+		}
+
+		/// <summary>The board moves the creature from one lane of its side to another.</summary>
+		static void presentMove( Presentation presentation, SCreature screature, int from, int to )
+		{
+			if ( !presentation.IsActive )
+			{
+				return;
+			}
+			const float moveTime = 0.5f;
+			IID creatureIid = screature.Iid;
+			int teamIndex = screature.TeamIndex;
+			presentation.Sequence( creatureIid, PresentationChannel.Position, 0f, moveTime, () =>
+			{
+				Creature creature = SceneSingleton<GameController>.Instance.TryGetObject<Creature>( creatureIid );
+				Team team = GameController.GetTeam( teamIndex );
+				if ( creature != null && team != null )
+				{
+					creature.MoveToLane( team.GetLaneByIndex( from ), team.GetLaneByIndex( to ), to, moveTime, null );
+				}
+			} );
 		}
 
 		/// <summary>The creature takes the lane of its side (spending its move) and its move abilities fire.</summary>
