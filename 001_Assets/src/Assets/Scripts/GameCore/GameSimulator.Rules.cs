@@ -170,6 +170,10 @@ namespace BrisaTec.Ccg
 					phaseState.Present( sgame, presentation, true );
 				}
 			}
+			if ( sgame.IsGameOn )
+			{
+				presentBeginTurn( sgame, true );
+			}
 		}
 
 		// .. actions ..
@@ -790,6 +794,14 @@ namespace BrisaTec.Ccg
 				}
 			}
 			ProcessTriggerQueue( sgame, true );
+			if ( presentation.IsActive )
+			{
+				presentation.Sequence( IID.Invalid, 0f, () =>
+				{
+					GameController.Instance.OnEndTurn();
+					GameController.Instance.OnTurnEndedPresentation();
+				} );
+			}
 		}
 
 		/// <summary>
@@ -848,6 +860,23 @@ namespace BrisaTec.Ccg
 				}
 			}
 			ProcessTriggerQueue( sgame, true );
+			presentBeginTurn( sgame, false );
+		}
+
+		/// <summary>The board begins the turn (its timer, the play phase of its objects).</summary>
+		static void presentBeginTurn( SGame sgame, bool resumeGame )
+		{
+			using ( var presentation = Presentation.Build( sgame, "GameSimulator.BeginTurn" ) )
+			{
+				if ( presentation.IsActive )
+				{
+					presentation.Sequence( IID.Invalid, 0f, () =>
+					{
+						GameController.Instance.OnBeginTurn();
+						GameController.Instance.OnBeginTurnPresentation( resumeGame );
+					} );
+				}
+			}
 		}
 
 		static List<SCreature> creaturesOf( SGame sgame, STeam steam )
