@@ -230,6 +230,7 @@ namespace BrisaTec.Ccg
 			card.BurnState = libCard.BurnState;
 			card.revealed |= libCard.revealed;
 			AddCardToHand( card );
+			presentDraw( card );
 			SAbilities.TriggerAbilities( new SActivationContext( sgame, this, Trigger.Draw, card ) );
 			return card;
 		}
@@ -254,6 +255,38 @@ namespace BrisaTec.Ccg
 			if ( phaseState != null && phaseState.actingPlayerIndex == index )
 			{
 				phaseState.Present( sgame, presentation, isReload );
+			}
+		}
+
+		/// <summary>The board takes the card from the top of the player's library into the hand (the opening hands are on the board from the start).</summary>
+		void presentDraw( SCard card )
+		{
+			if ( !sgame.IsGameStarted )
+			{
+				return;
+			}
+			using ( var presentation = Presentation.Build( sgame, "SPlayer.DrawCard" ) )
+			{
+				if ( !presentation.IsActive )
+				{
+					return;
+				}
+				const float drawTime = 0.25f;
+				int playerIndex = index;
+				IID cardIid = card.Iid;
+				GUID cardGuid = card.Guid;
+				BurnState burnState = card.BurnState;
+				uint revealed = card.revealed;
+				uint revealedStealth = card.revealedStealth;
+				CardFlags flags = card.Flags;
+				presentation.Sequence( cardIid, PresentationChannel.Library, 0f, drawTime, () =>
+				{
+					Player player = GameController.GetPlayer( playerIndex );
+					if ( XDebug.Verify( player != null ) )
+					{
+						player.Library.DrawCard( cardIid, cardGuid, burnState, revealed, revealedStealth, flags );
+					}
+				} );
 			}
 		}
 
