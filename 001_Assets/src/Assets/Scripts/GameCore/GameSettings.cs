@@ -12,40 +12,6 @@ namespace BrisaTec.Ccg
 	public class GameSettings
 	{
 		public int DefaultPlayerHealth = 20;
-
-		/// <summary>The string tables come from the game data server (at GameDataUrlBase) instead of the client's own; their hashes say which.</summary>
-		public bool RemoteGameDataEnabled;
-		public string GameDataUrlBase = "";
-		public string English_US_StringTableHash = "";
-		public string English_US_WorldStringsHash = "";
-		public string English_US_ServerStringsHash = "";
-
-		/// <summary>The game modes switched off, as their names separated by commas.</summary>
-		public string DisabledGameModes = "";
-
-		/// <summary>How many game events a minute the client may send before it waits.</summary>
-		public float ClientEventThrottle = 60f;
-
-		/// <summary>Where crash reports go, and the environment they name.</summary>
-		public string CrashReportHost = "";
-		public string Environment = "";
-
-		/// <summary>The Twitch overlay's PubSub address and OAuth client.</summary>
-		public string TwitchOverlayPubSubUrlBase = "";
-		public string TwitchOverlayOAuthClientId = "";
-
-		/// <summary>The weekly chest: its price in emblems and the loot table it opens.</summary>
-		public int WeeklyChestEmblemCost = 10;
-		public GUID WeeklyChestLootTable;
-
-		/// <summary>The extra gold of a Gauntlet run without a loss.</summary>
-		public int PerfectGauntletExtraCoin;
-		public int PerfectGauntletExtraBonusCoin;
-
-		/// <summary>By rarity, what the essence of making and unmaking a card (the rarity's values) is multiplied by; wild cards unmake with their own multiplier too.</summary>
-		public float[] CraftingMakeMultipliers = { 1f, 1f, 1f, 1f };
-		public float[] CraftingUnmakeMultipliers = { 1f, 1f, 1f, 1f };
-		public float[] CraftingUnmakeWildMultipliers = { 1f, 1f, 1f, 1f };
 		public int DefaultPlayerHealth2v2 = 15;
 
 		public int VsPlayerExperience = 100;
