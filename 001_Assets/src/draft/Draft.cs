@@ -88,7 +88,7 @@ namespace BrisaTec.Ccg
 
 			if (s_title == null)
 				s_title = "Title_Draft";
-			TopBar.Init(s_title, startExpanded: false, backButtonType: NavButtonType.Back, onBackButtonPressed: OnBackButtonPressed, escapeKeyHandler: EscapeKeyHandler);
+			TopBar.Init(s_title, showCurrencyPanel: false, navButtonType: NavButtonType.Back, onNavButtonClick: OnBackButtonPressed, onEscape: EscapeKeyHandler);
 
 			if (s_draftState == null)
 			{
@@ -103,8 +103,8 @@ namespace BrisaTec.Ccg
 					parameters: draftParams,
 					relics: new HashSet<GUID>(),
 					collection: new CardList(),
-					mana: neutralSet,
-					startingGold: 0);
+					availableColors: neutralSet,
+					round: 0);
 			}
 
 			// show the options
@@ -164,7 +164,7 @@ namespace BrisaTec.Ccg
 			// We don't have root-scope access to the actual card collection from inside mode select.  Work around that for now.
 			bool isOwnedCard = GlobalSingleton<ClientController>.IsInstantiated && GlobalSingleton<ClientController>.Instance.Collection != null
 				&& GlobalSingleton<ClientController>.Instance.Collection.GetCardCount(guid) != 0;
-			EditorCardInfo certCardInfo = new EditorCardInfo(guid, count, true, useCardBackSpecOverride: isOwnedCard);
+			EditorCardInfo certCardInfo = new EditorCardInfo(guid, count, true, gallery: isOwnedCard);
 
 			BaseEditorCard editorCard = null;
 			if (certCardInfo.Data.UsePathCard)

@@ -374,7 +374,7 @@ namespace BrisaTec.Ccg {
 			return false;
 		}
 
-		public bool ApplyRewards(Rewards rewards, MatchType matchType, bool fromServer) {
+		public bool ApplyRewards(Rewards rewards, MatchType matchType, bool fromServer = true) {
 			if (rewards == null || rewards.Count == 0) {
 				return false;
 			}

@@ -35,6 +35,12 @@ namespace BrisaTec.Ccg
 			{
 				IsNew = false;
 			}
+
+			/// <summary>The card's data in the card database.</summary>
+			public CardData CardData
+			{
+				get { return CardDatabase.Instance.GetCardData( CardGuid, "CardList" ); }
+			}
 		}
 
 		public Dictionary<GUID, CardInfo> Cards = new Dictionary<GUID, CardInfo>();

@@ -7,19 +7,16 @@ namespace BrisaTec.Ccg
 	[Serializable]
 	public class CrucibleState
 	{
-		/// <summary>The state of one node of the map.</summary>
-		[Serializable]
-		public class Node
-		{
-			public bool IsComplete;
-		}
-
 		public DBID Id;
 		public GUID LayoutGuid;
-		public List<Node> Nodes = new List<Node>();
+		public List<CrucibleNodeState> Nodes = new List<CrucibleNodeState>();
 		/// <summary>The index in Nodes of the node played or last played.</summary>
 		public int CurrentNodeId = -1;
 		/// <summary>The game of the current node while it is played; DBID.Invalid otherwise.</summary>
 		public DBID CurrentSGameId = DBID.Invalid;
+		/// <summary>The deck the run is played with.</summary>
+		public Deck Deck;
+		/// <summary>The seed of the run's opponents (each node's game is seeded from it).</summary>
+		public uint Seed;
 	}
 }

@@ -13,5 +13,10 @@ namespace BrisaTec.Ccg
 		{
 			EMessage = EMessage.CrucibleStartMatch;
 		}
+
+		public CrucibleStartMatchResponse_ClFe(ulong token) : this()
+		{
+			Token = token;
+		}
 	}
 }

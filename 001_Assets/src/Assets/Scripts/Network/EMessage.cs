@@ -5,6 +5,7 @@ namespace BrisaTec.Ccg
 	{
 		None,
 		AchievementProgressUpdate,
+		AchievementRewardClaim,
 		ArenaAction,
 		ArenaGetState,
 		AutoUnmake,

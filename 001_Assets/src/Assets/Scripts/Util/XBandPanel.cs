@@ -33,6 +33,12 @@ namespace BrisaTec.Util
 
 		public bool PanelHidden { get; private set; }
 
+		/// <summary>The panel is up: active and not hidden.</summary>
+		public bool PanelShown
+		{
+			get { return !PanelHidden && IsActive(); }
+		}
+
 		protected override void Awake()
 		{
 			base.Awake();

@@ -42,7 +42,7 @@ namespace BrisaTec.Util
         }
 
         /// <summary>Rounds value to the nearest multiple of step.</summary>
-        public static float Round(float value, float step) => step == 0 ? value : (float)Math.Round(value / step) * step;
+        public static float Round(this float value, float step) => step == 0 ? value : (float)Math.Round(value / step) * step;
 
         /// <summary>Rounds value up to the next multiple of step.</summary>
         public static float RoundUp(this float value, float step) => step == 0 ? value : (float)Math.Ceiling(value / step) * step;

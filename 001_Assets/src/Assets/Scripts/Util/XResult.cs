@@ -5,13 +5,13 @@ namespace BrisaTec.Util
     {
         public static readonly XResult SuccessInstance = new XResult(null);
 
-        public string Error { get; }
+        public XError Error { get; }
         public bool IsFaulted => Error != null;
         public bool Success => Error == null;
 
         protected XResult(string error)
         {
-            Error = error;
+            Error = error != null ? new XError(error) : null;
         }
 
         public static XResult FromError(string error)

@@ -44,7 +44,7 @@ namespace BrisaTec.Ccg
         {
             if (XDebug.Verify(ScrollLeftButtonLerpToggle != null && ScrollRightButtonLerpToggle != null))
             {
-                var buttonLeft = ScrollLeftButtonLerpToggle.GetComponentInChildren<Button>(), buttonRight = ScrollRightButtonLerpToggle.GetComponentInChildren<Button>();
+                Button buttonLeft = ScrollLeftButtonLerpToggle.GetComponentInChildren<Button>(), buttonRight = ScrollRightButtonLerpToggle.GetComponentInChildren<Button>();
 
                 if (XDebug.Verify(buttonLeft != null && buttonRight != null))
                 {

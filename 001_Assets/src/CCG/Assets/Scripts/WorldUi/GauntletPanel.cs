@@ -137,7 +137,7 @@ public class GauntletPanel : XBandPanel<GauntletPanel> {
             // Draft node
             lastAddedNode = scrollItems[0] as GauntletNode;
             if ( XDebug.Verify( lastAddedNode != null ) ) {
-                lastAddedNode.SetIcon( gs.State > GauntletState.EState.OnDeck ? GauntletNode.IconStyle.Draft : GauntletNode.IconStyle.None );
+                lastAddedNode.SetIcon( gs.State > GauntletState.EState.OnDeck ? GauntletNode.IconStyle.Done : GauntletNode.IconStyle.None );
                 lastAddedNode.Interactable = gs.State == GauntletState.EState.Drafting || gs.State == GauntletState.EState.OnDeck;
                 
                 bool hasDraftCards = gs.State == GauntletState.EState.Drafting && gs.DraftState != null && gs.DraftState.Done;

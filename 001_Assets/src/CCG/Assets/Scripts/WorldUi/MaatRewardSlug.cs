@@ -134,7 +134,7 @@ namespace BrisaTec.Ccg
 
 				// Show the rewards
 				RewardsController.Instantiate( null, rewardResponseMessage.Rewards, onShownRewards );
-				GlobalSingleton< ClientController >.Instance.ApplyRewards( rewardResponseMessage.Rewards, MatchType.None, forceApply: true );
+				GlobalSingleton< ClientController >.Instance.ApplyRewards( rewardResponseMessage.Rewards, MatchType.None, fromServer: true );
 
 				SceneSingleton< RewardsController >.Instance.Show();
 			}

@@ -636,7 +636,8 @@ namespace BrisaTec.Ccg
                     this.GalleryArtGetRequest = UnityWebRequestTexture.GetTexture(url);
                     yield return this.GalleryArtGetRequest.SendWebRequest();
 
-                    if (XDebug.Verify(this.GalleryArtGetRequest.downloadHandler is DownloadHandlerTexture downloadHandler))
+                    var downloadHandler = this.GalleryArtGetRequest.downloadHandler as DownloadHandlerTexture;
+                    if (XDebug.Verify(downloadHandler != null))
                     {
                         var hastLastModifiedTime = TryGetLastModified(this.GalleryArtGetRequest, out DateTime lastModifiedTime);
 

@@ -117,7 +117,7 @@ namespace BrisaTec.Ccg
 
         bool standAloneSaveGameStateAdapter(SGame sgame, GameHistory history)
         {
-            SavedGameState = sgame.Clone();
+            SavedGameState = sgame.Clone(false);
             SavedGameHistory = history.Clone();
             SaveLocal();
 
@@ -126,7 +126,7 @@ namespace BrisaTec.Ccg
         
         bool standAloneSavePuzzleStateAdapter(SGame sgame, GameHistory history)
         {
-            SavedPuzzleState = sgame.Clone();
+            SavedPuzzleState = sgame.Clone(false);
             SaveLocal();
 
             return StandAloneSaveAdapter(sgame, null);
