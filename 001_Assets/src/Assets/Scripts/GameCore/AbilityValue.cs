@@ -54,6 +54,11 @@ namespace BrisaTec.Ccg
 			return 0;
 		}
 
+		public int EvaluateInteger( ref SActivationContext context )
+		{
+			return (int)EvaluateLong( ref context );
+		}
+
 		public string EvaluateString( ref SActivationContext context )
 		{
 			if ( Value != null )

@@ -120,6 +120,20 @@ namespace BrisaTec.Ccg
 		public static GameAction BuildActivateAbility( IEntity actor, ActionTarget target, int abilityIndex = 0 ) => new GameAction( Type.ActivateAbility, actor.BuildActionTarget(), one( target ), abilityIndex );
 
 		public static GameAction BuildActivateAbility( ActionTarget actor, ActionTarget[] targets, int abilityIndex ) => new GameAction( Type.ActivateAbility, actor, targets, abilityIndex );
+		/// <summary>The same with the choices made on the way (e.g. "CastingChoice"), each an integer, kept as the action's values.</summary>
+		public static GameAction BuildActivateAbility( ActionTarget actor, ActionTarget[] targets, int abilityIndex, Dictionary<string, object> valueStore )
+		{
+			Dictionary<string, int> values = null;
+			if ( valueStore != null )
+			{
+				values = new Dictionary<string, int>();
+				foreach ( var pair in valueStore )
+				{
+					values[pair.Key] = Convert.ToInt32( pair.Value );
+				}
+			}
+			return new GameAction( Type.ActivateAbility, actor, targets, abilityIndex, values );
+		}
 
 		public static GameAction BuildActivateTriggeredAbility( ActionTarget actor, ActionTarget target, int abilityIndex ) => new GameAction( Type.ActivateTriggeredAbility, actor, one( target ), abilityIndex );
 
@@ -127,6 +141,7 @@ namespace BrisaTec.Ccg
 
 		/// <summary>Discards the target cards (at the end of a turn with too many cards in hand, or by choice).</summary>
 		public static GameAction BuildDiscard( SPlayer player, ActionTarget[] targets, bool endOfTurn ) => new GameAction( Type.Discard, player.BuildActionTarget(), targets, endOfTurn ? 1 : 0 );
+		public static GameAction BuildDiscard( IEntity player, ActionTarget[] targets, bool endOfTurn ) => new GameAction( Type.Discard, player.BuildActionTarget(), targets, endOfTurn ? 1 : 0 );
 
 		public static GameAction BuildDiscardEffect( SPlayer player, ActionTarget[] targets ) => new GameAction( Type.DiscardEffect, player.BuildActionTarget(), targets, 0 );
 

@@ -76,6 +76,9 @@ namespace BrisaTec.Ccg
 			this.revealedStealth = revealedStealth;
 		}
 
+		/// <summary>An ability read where its data is wanted (the history's cast abilities); null stays null.</summary>
+		public static implicit operator CardAbilityData( SCardAbility ability ) => ability != null ? ability.Data : null;
+
 		public CardAbilityData Data
 		{
 			get
@@ -282,9 +285,9 @@ namespace BrisaTec.Ccg
 		}
 
 		/// <summary>True (with the target) when the ability's flags leave it a single possible target.</summary>
-		public bool GetInferredTarget( SGame sgame, ISEntity sactor, SPlayer splayer, out ISEntity target )
+		public bool GetInferredTarget( SGame sgame, ISEntity sactor, SPlayer splayer, out ActionTarget actionTarget )
 		{
-			target = null;
+			ISEntity target = null;
 			var targetFlags = Data.targetFlags;
 			if ( targetFlags == TargetFlagPreset.None )
 			{
@@ -302,6 +305,7 @@ namespace BrisaTec.Ccg
 			{
 				target = sgame.GetOppositePlayer( splayer.Index );
 			}
+			actionTarget = target != null ? target.BuildActionTarget() : ActionTarget.None;
 			return target != null;
 		}
 

@@ -127,7 +127,11 @@ namespace BrisaTec.Ccg
 		/// <summary>The seat's setup: the one the player was made from, else the game setup's of its index.</summary>
 		public PlayerSetup SetupData => setupData ?? (index < sgame.GameSetup.players.Count ? sgame.GameSetup.players[index] : null);
 		public string Name => SetupData != null ? SetupData.name : Desc;
-		public bool IsAi => SetupData != null && SetupData.isAi;
+		public bool IsAi
+		{
+			get => SetupData != null && SetupData.isAi;
+			set { if ( XDebug.Verify( SetupData != null ) ) SetupData.isAi = value; }
+		}
 		public bool IsLocal( DBID localController ) => SetupData != null && SetupData.controller == localController;
 		public bool IsPrimaryPlayer => sgame.GetPrimaryPlayerIndex( index ) == index;
 		public int InitiativeBonus => SetupData != null ? SetupData.initiative : 0;
@@ -310,6 +314,7 @@ namespace BrisaTec.Ccg
 		}
 
 		public bool IsRevealed( SCard card, int povPlayer ) => card.IsRevealed( povPlayer );
+		public static bool IsRevealed( uint revealed, int playerIndex ) => (revealed & (1u << playerIndex)) != 0;
 
 		/// <summary>Whether a reveal mask shows the thing to a player of the other team than playerIndex's.</summary>
 		public static bool IsRevealedToOpposingTeam( SGame sgame, uint revealed, int playerIndex )
@@ -563,6 +568,13 @@ namespace BrisaTec.Ccg
 		public int GetCastPlayerModifierSlotIndex( SCard card )
 		{
 			int stack = Array.FindIndex( PlayerModifiers, modifier => modifier != null && modifier.CardGuid == card.Guid && modifier.HasEffectFlag( CardEffectFlag.StackingArtifact ) );
+			return stack >= 0 ? stack : GetOpenPlayerModifierSlotIndex();
+		}
+
+		/// <summary>The same for a card not yet in the game: its effect flags say whether it stacks.</summary>
+		public int GetCastPlayerModifierSlotIndex( CardEffectFlagSet effectFlags, CardData card )
+		{
+			int stack = !effectFlags.HasFlags( CardEffectFlag.StackingArtifact ) ? -1 : Array.FindIndex( PlayerModifiers, modifier => modifier != null && modifier.CardGuid == card.guid );
 			return stack >= 0 ? stack : GetOpenPlayerModifierSlotIndex();
 		}
 

@@ -17,7 +17,7 @@ namespace BrisaTec.Ccg
 		public IID iid;
 		public SCard scard;
 		[SerializeToJson]
-		int controller;
+		internal int controller;
 		[SerializeToJson]
 		int slotIndex;
 		[OmitIfDefault]

@@ -23,7 +23,7 @@ namespace BrisaTec.Ccg
 		private bool rerollButtonAvailable = true;
 		private bool isClaimEnabled = true;
 
-		private SDailyMission mission;
+		private CDailyMission mission;
 
 		public bool RerollButtonAvailable
 		{
@@ -51,7 +51,7 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		public void Initialize(SDailyMission mission)
+		public void Initialize(CDailyMission mission)
 		{
 			this.mission = mission;
 			if (!XDebug.Verify(mission != null && mission.Data != null, "DailyMission.Initialize: no mission"))

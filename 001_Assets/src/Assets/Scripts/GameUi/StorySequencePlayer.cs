@@ -16,12 +16,18 @@ namespace BrisaTec.Ccg
 		public GUID MissionGuid { get; private set; }
 		public StoryTriggerEvent TriggerEvent { get; private set; }
 
-		public void Show(GUID missionGuid, StoryTriggerEvent triggerEvent, Action onDone = null)
+		/// <summary>Shows the sequence; hideOnDone: the player hides again when it ends (false: it stays up, e.g. as a game's outro).</summary>
+		public void Show(GUID missionGuid, StoryTriggerEvent triggerEvent, Action onDone = null, bool hideOnDone = true)
 		{
 			MissionGuid = missionGuid;
 			TriggerEvent = triggerEvent;
+			gameObject.SetActive(true);
 			XDebug.Log("Story {0} {1}", missionGuid, triggerEvent);
 			onDone?.Invoke();
+			if (hideOnDone)
+			{
+				gameObject.SetActive(false);
+			}
 		}
 	}
 }

@@ -11,6 +11,8 @@ namespace BrisaTec.Ccg
 		public Color TintColor = Color.white;
 		[Tooltip("When set, the arrow ends here instead of at the pointer.")]
 		public Transform StickyTarget;
+		/// <summary>When set, the arrow destroys itself once it has no target (its target was destroyed).</summary>
+		public bool DestroyIfNullTarget;
 
 		public Transform Source { get; private set; }
 		public Transform Destination { get; private set; }
@@ -43,6 +45,11 @@ namespace BrisaTec.Ccg
 				return;
 			}
 			Transform end = StickyTarget != null ? StickyTarget : Destination;
+			if (DestroyIfNullTarget && end == null)
+			{
+				Destroy(gameObject);
+				return;
+			}
 			EndPosition = end != null ? end.position : Input.mousePosition;
 			transform.position = Source.position;
 		}

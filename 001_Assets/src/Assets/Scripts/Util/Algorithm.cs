@@ -20,7 +20,7 @@ namespace BrisaTec.Util
             }
         }
 
-        public static int Count<T>(IEnumerable<T> items, Predicate<T> predicate)
+        public static int Count<T>(IEnumerable<T> items, Func<T, bool> predicate)
         {
             int count = 0;
             foreach (var item in items)

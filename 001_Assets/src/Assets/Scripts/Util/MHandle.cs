@@ -21,6 +21,8 @@ namespace Moona
 		public Vector3? Position { get; private set; }
 		public float Volume { get; private set; }
 		public float Pitch { get; private set; }
+		/// <summary>Stereo pan of a 2D sound: -1 left, 0 centre, 1 right.</summary>
+		public float Pan { get; set; }
 		public float StartTime { get; private set; }
 		public bool IsPlaying { get; private set; }
 		/// <summary>When the sound fades out; 0 stops at once.</summary>

@@ -24,6 +24,24 @@ namespace Moona
 			return lastHandle = new MHandle(this, transform != null ? transform.position : (Vector3?)null, volume < 0f ? 1f : volume, pitch, delay);
 		}
 
+		public override MHandle Play(Transform parent, MInstanceParameters parameters = null)
+		{
+			return parameters != null ? Play(parent, parameters.Volume, parameters.Pitch, parameters.Delay) : Play(parent, -1f, 1f, 0f);
+		}
+
+		public override MHandle Play2D()
+		{
+			return Play2D(0f, -1f, 1f, 0f);
+		}
+
+		/// <summary>Plays in 2D at a stereo pan (-1 left .. 1 right); a volume below 0 keeps the sound's own.</summary>
+		public MHandle Play2D(float pan, float volume, float pitch, float delay)
+		{
+			lastHandle = new MHandle(this, null, volume < 0f ? 1f : volume, pitch, delay);
+			lastHandle.Pan = pan;
+			return lastHandle;
+		}
+
 		/// <summary>Stops the last played instance of this sound, fading out over the given seconds.</summary>
 		public void Stop(float fadeTime)
 		{

@@ -14,6 +14,7 @@ namespace BrisaTec.Util
         public static long Min(long a, long b) => a < b ? a : b;
         public static float Min(float a, float b) => a < b ? a : b;
         public static double Min(double a, double b) => a < b ? a : b;
+        public static T Min<T>(T a, T b) where T : IComparable<T> => a.CompareTo(b) <= 0 ? a : b;
         public static int Clamp(int value, int min, int max) => value < min ? min : (value > max ? max : value);
         public static long Clamp(long value, long min, long max) => value < min ? min : (value > max ? max : value);
         public static float Clamp(float value, float min, float max) => value < min ? min : (value > max ? max : value);
