@@ -18,16 +18,15 @@ namespace BrisaTec.Ccg
 
 		/// <summary>
 		/// Performs an action of this client's own. predict: taken in the player's own user interface (false: forced,
-		/// e.g. by the decision timer). delayResults: when it ends the game, the end screen waits for the game's results;
-		/// else none are expected.
+		/// e.g. by the decision timer). delayResults: the end screen waits for the game's results (a concede: the
+		/// server's word on the game) even where none would be expected.
 		/// </summary>
 		public static string Perform(this GamePerformer performer, Player player, GameAction gameAction, bool predict = true, bool delayResults = false)
 		{
 			string error = performer.Perform(player, gameAction, true, predict);
-			GameController game = SceneSingleton<GameController>.Instance;
-			if (error == null && !delayResults && game.SGame != null && game.SGame.IsGameOver)
+			if (error == null && delayResults)
 			{
-				game.DontExpectResults = true;
+				SceneSingleton<GameController>.Instance.DontExpectResults = false;
 			}
 			return error;
 		}

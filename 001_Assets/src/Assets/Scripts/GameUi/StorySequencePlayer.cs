@@ -16,17 +16,20 @@ namespace BrisaTec.Ccg
 		public GUID MissionGuid { get; private set; }
 		public StoryTriggerEvent TriggerEvent { get; private set; }
 
-		/// <summary>Shows the sequence; hideOnDone: the player hides again when it ends (false: it stays up, e.g. as a game's outro).</summary>
+		/// <summary>Shows the sequence; hideOnDone: its lines' container hides again when it ends (false: it stays up, e.g. as a game's outro).</summary>
 		public void Show(GUID missionGuid, StoryTriggerEvent triggerEvent, Action onDone = null, bool hideOnDone = true)
 		{
 			MissionGuid = missionGuid;
 			TriggerEvent = triggerEvent;
-			gameObject.SetActive(true);
+			if (SequenceContainer != null)
+			{
+				SequenceContainer.gameObject.SetActive(true);
+			}
 			XDebug.Log("Story {0} {1}", missionGuid, triggerEvent);
 			onDone?.Invoke();
-			if (hideOnDone)
+			if (hideOnDone && SequenceContainer != null)
 			{
-				gameObject.SetActive(false);
+				SequenceContainer.gameObject.SetActive(false);
 			}
 		}
 	}
