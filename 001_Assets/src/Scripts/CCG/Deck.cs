@@ -25,6 +25,7 @@ namespace BrisaTec.Ccg {
 		public Dictionary<CompactGameMode, WinLossTie>	Record;
 
 		public Deck() {}
+		public Deck(DBID dbid, string name, GUID art) : this(dbid, name, art, default(DeckCardback), 0L, 0L, 0u, DeckFlags.None, GUID.Invalid, GUID.Invalid, 0u) {}
 		public Deck(DBID dbid, string name, GUID art, DeckCardback cardback, long lastUsed, long lastModified, uint digestCount, DeckFlags deckFlags, GUID digestPathCard, GUID digestPowerCard, uint digestCardColorFlags, Dictionary<CompactGameMode, WinLossTie> record = null) {
 			this.Dbid = dbid;
 			this.Name = name;

@@ -3,6 +3,7 @@ namespace BrisaTec.Ccg {
   using System.Collections.Generic;
   using BrisaTec.Util;
   using UnityEngine;
+  using Rarity = BrisaTec.Ccg.CardRarity;
 
   public class PlayerProfileData {
     public long Time { get; private set; }

@@ -788,7 +788,7 @@ namespace BrisaTec.Ccg
             var items = new List<Item>();
             if (XDebug.Verify(lootTable.GenerateItems(items, serverSettings, playerData, rng) == LootTableResult.Success))
             {
-                rewards.AddLootTableResults(items);
+                rewards.AddLootTableResults(items, true);
             }
 
             return rewards;

@@ -426,7 +426,7 @@ namespace BrisaTec.Ccg
 				return;
 			}
 			SGame sgame = GameController.Instance.SGame;
-			GameAction action = null;
+			GameAction? action = null;
 			switch (CardType)
 			{
 				case CardType.Creature:
@@ -467,7 +467,7 @@ namespace BrisaTec.Ccg
 				return;
 			}
 			PendingCast = true;
-			GamePerformer.Instance.Perform(owner, action, true, true);
+			GamePerformer.Instance.Perform(owner, action.Value, true, true);
 		}
 
 		/// <summary>The card leaves the hand to be cast or burned.</summary>

@@ -108,6 +108,8 @@ namespace BrisaTec.Ccg
 			return cost != null && manaIndex >= 0 && manaIndex < cost.Length ? cost[manaIndex] : 0;
 		}
 
+		public int GetCost(ManaType manaType) => GetCost((int)manaType);
+
 		/// <summary>All the gems the card costs, of every colour.</summary>
 		public int ConvertedManaCost
 		{

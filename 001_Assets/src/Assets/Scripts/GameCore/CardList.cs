@@ -150,6 +150,41 @@ namespace BrisaTec.Ccg
 			}
 		}
 
+		/// <summary>
+		/// Cuts each card down to the copies that the collection holds and, when limitByRarity, to the copies that a
+		/// deck may hold of its rarity; cards left with none are removed.
+		/// </summary>
+		public void Prune( CardList collection, bool limitByRarity = true )
+		{
+			var guids = new List<GUID>( Cards.Keys );
+			foreach ( var guid in guids )
+			{
+				uint count = Cards[guid].Count;
+				uint owned = collection != null ? collection.GetCardCount( guid ) : 0u;
+				if ( owned < count )
+				{
+					count = owned;
+				}
+				if ( limitByRarity && count > 0 )
+				{
+					var cardData = CardDatabase.Instance.GetCardData( guid, "CardList.Prune" );
+					uint max = cardData != null ? GameDatabase.GetMaxCountInDeckByRarity( cardData.rarity ) : 0u;
+					if ( count > max )
+					{
+						count = max;
+					}
+				}
+				if ( count == 0 )
+				{
+					Cards.Remove( guid );
+				}
+				else
+				{
+					Cards[guid].Count = count;
+				}
+			}
+		}
+
 		public void Clear()
 		{
 			Cards.Clear();

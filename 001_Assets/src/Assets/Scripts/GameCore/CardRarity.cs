@@ -6,5 +6,6 @@ namespace BrisaTec.Ccg
 		Uncommon,
 		Rare,
 		Epic,
+		Max,
 	}
 }

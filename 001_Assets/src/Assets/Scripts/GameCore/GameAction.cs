@@ -83,7 +83,7 @@ namespace BrisaTec.Ccg
 		/// <summary>The other player concedes: the action names the winner and the emote it may show.</summary>
 		public static GameAction BuildConcede( IEntity winnerPlayer, uint wonByEmoteIndex ) => new GameAction( Type.Concede, winnerPlayer.BuildActionTarget(), null, (int)wonByEmoteIndex );
 
-		public static GameAction BuildRetry( IEntity player, uint emoteIndex ) => new GameAction( Type.Retry, player.BuildActionTarget(), null, (int)emoteIndex );
+		public static GameAction BuildRetry( IEntity player, int emoteIndex ) => new GameAction( Type.Retry, player.BuildActionTarget(), null, emoteIndex );
 
 		public static GameAction BuildForceDecision( SPlayer player ) => new GameAction( Type.ForceDecision, player.BuildActionTarget(), null, 0 );
 

@@ -30,6 +30,26 @@ namespace BrisaTec.Ccg
 		public bool HadHumanOpponent;
 		public Rewards Rewards;
 
+		/// <summary>The kind of game that a deck's record counts this one as: casual (practice, versus, 2v2) or ranked,
+		/// against a human or the AI; Invalid for the other modes, whose decks keep no record.</summary>
+		public CompactGameMode CompactGameMode
+		{
+			get
+			{
+				switch ( MatchType )
+				{
+					case MatchType.Ranked:
+						return HadHumanOpponent ? CompactGameMode.RHu : CompactGameMode.RAi;
+					case MatchType.Practice:
+					case MatchType.Versus:
+					case MatchType.TwoHG:
+						return HadHumanOpponent ? CompactGameMode.CHu : CompactGameMode.CAi;
+					default:
+						return CompactGameMode.Invalid;
+				}
+			}
+		}
+
 		GameResultPlayer()
 		{
 		}

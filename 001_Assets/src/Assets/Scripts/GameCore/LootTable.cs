@@ -26,6 +26,6 @@ namespace BrisaTec.Ccg
 		}
 
 		/// <summary>Adds the generated items to items; exclude holds the item kinds not to generate again.</summary>
-		public abstract LootTableResult GenerateItems(List<Item> items, IServerSettings serverSettings, IPlayerData playerData, IRng rng, HashSet<GUID> exclude);
+		public abstract LootTableResult GenerateItems(List<Item> items, IServerSettings serverSettings, IPlayerData playerData, IRng rng, HashSet<GUID> exclude = null);
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using BrisaTec.Util;
 
 namespace BrisaTec.Ccg
@@ -44,9 +45,10 @@ namespace BrisaTec.Ccg
 		public CardList deck;
 		[OmitIfDefault]
 		public DBID deckId;
-		/// <summary>The library keeps the deck's order (a puzzle or tutorial) instead of being shuffled.</summary>
+		/// <summary>The cards that the library deals first, in this order (a story mission's scripted draws); the rest
+		/// are shuffled.</summary>
 		[OmitIfDefault]
-		public bool deckOrdered;
+		public List<GUID> deckOrdered;
 		[OmitIfDefault]
 		public GUID[] StartingInPlayCards;
 		public int handsize = 7;

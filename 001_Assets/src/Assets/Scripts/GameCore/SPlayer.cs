@@ -92,9 +92,15 @@ namespace BrisaTec.Ccg
 						library.Add( new SLibCard( sgame.GenerateIID(), entry.Key, BurnState.Available ) );
 					}
 				}
-				if ( !setup.deckOrdered )
+				library.Shuffle( sgame.rng );
+				for ( int i = 0; setup.deckOrdered != null && i < setup.deckOrdered.Count; i++ )
 				{
-					library.Shuffle( sgame.rng );
+					GUID guid = setup.deckOrdered[i];
+					int at = library.cards.FindIndex( i, card => card.Guid == guid );
+					if ( XDebug.Verify( at >= 0, "SPlayer: ordered card {0} is not in the deck", guid ) )
+					{
+						library.MoveCardAt( at, i );
+					}
 				}
 			}
 			sgame.AddEntity( iid, this );
@@ -125,7 +131,11 @@ namespace BrisaTec.Ccg
 		public STeam Team => sgame.GetTeam( TeamIndex );
 		public SLanes Lanes => Team.lanes;
 		/// <summary>The seat's setup: the one the player was made from, else the game setup's of its index.</summary>
-		public PlayerSetup SetupData => setupData ?? (index < sgame.GameSetup.players.Count ? sgame.GameSetup.players[index] : null);
+		public PlayerSetup SetupData
+		{
+			get { return setupData ?? (index < sgame.GameSetup.players.Count ? sgame.GameSetup.players[index] : null); }
+			set { setupData = value; }
+		}
 		public string Name => SetupData != null ? SetupData.name : Desc;
 		public bool IsAi => SetupData != null && SetupData.isAi;
 		public bool IsLocal( DBID localController ) => SetupData != null && SetupData.controller == localController;

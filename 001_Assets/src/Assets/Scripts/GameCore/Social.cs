@@ -10,6 +10,13 @@ namespace BrisaTec.Ccg
 	{
 		public Challenge CurrentChallenge;
 		public Dictionary<DBID, Challenger> Challengers;
+		/// <summary>The accounts that the player blocks.</summary>
+		public List<DBID> Blocked;
+
+		public bool IsBlocking(DBID accountId)
+		{
+			return Blocked != null && Blocked.Contains(accountId);
+		}
 
 		/// <summary>Drops the challengers that came without a player, and an empty challenger table.</summary>
 		public void PostDeserializeFixup()

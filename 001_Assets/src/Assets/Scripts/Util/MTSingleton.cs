@@ -20,6 +20,12 @@ namespace BrisaTec.Util
             }
         }
 
+        /// <summary>Whether the instance has been created (Instance would not create it).</summary>
+        public static bool IsInstantiated
+        {
+            get { return instance != null; }
+        }
+
         public static T Instantiate()
         {
             lock (padlock)

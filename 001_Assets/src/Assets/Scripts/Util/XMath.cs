@@ -30,7 +30,7 @@ namespace BrisaTec.Util
             return Approximately(a, b, Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8));
         }
 
-        public static bool Approximately(float a, float b, float epsilon) => Math.Abs(a - b) <= epsilon;
+        public static bool Approximately(this float a, float b, float epsilon) => Math.Abs(a - b) <= epsilon;
 
         /// <summary>Linear from a to b as t goes from 0 to 1, clamped.</summary>
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp(t, 0f, 1f);

@@ -35,11 +35,11 @@ namespace BrisaTec.Ccg
 			}
 			if ( grantActionType != GrantActionType.Move )
 			{
-				creature.StandardActions += count;
+				creature.StandardActions += (ushort)count;
 			}
 			if ( grantActionType != GrantActionType.Standard )
 			{
-				creature.MoveActions += count;
+				creature.MoveActions += (ushort)count;
 			}
 			result.Success = true;
 			return result;

@@ -100,7 +100,7 @@ namespace BrisaTec.Ccg
 							phaseState.DeclineActionPanel = UnityEngine.Object.Instantiate(prefab, actionPanelTarget);
 						}
 
-						GameController.Instance.SocialNotification.Suspend();
+						GameController.Instance.SocialNotification.Suspend(true);
 						phaseState.DeclineActionPanel.Show(false);
 						if (XDebug.Verify(phaseState.DeclineActionPanel.Button != null) &&
 							XDebug.Verify(phaseState.DeclineActionPanel.Button.Instance != null))
@@ -149,7 +149,7 @@ namespace BrisaTec.Ccg
 				currState.Print(badPhaseState);
 				return $"Expected play card out of turn state, but got {badPhaseState}";
 			}
-			SEntity actor = sgame.GetEntity(action.actor.iid);
+			ISEntity actor = sgame.GetEntity(action.actor.iid);
 			if (actor == null)
 			{
 				return "invalid PlayCardOutOfTurn action: invalid actor";

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace BrisaTec.Ccg
 {	
-	public class StandaloneSettingsHandle : MTSingleton<StandaloneSettingsHandle>,IServerSettingsHandle
+	public class StandaloneSettingsHandle : MTSingleton<StandaloneSettingsHandle>,IServerSettingsHandle, ISingleton
 	{
 		public StandaloneSettingsHandle()
 		{

@@ -5,7 +5,7 @@ using BrisaTec.Util;
 namespace BrisaTec.Ccg
 {
 	[Serializable]
-	public class RelicsData
+	public partial class RelicsData
 	{
 		public CardData DefaultPath;
 		public CardData DefaultPower;

@@ -874,7 +874,7 @@ public class TriggeredTargetedAbilityEffect : CardEffect
 			cardWheel.OnClose += (sender, args) => validator.Dispose();
 
 			if (cardWheelType == CardWheelType.GraveyardTargeting)
-				cardWheel.SetLeftRightLabels(Localization.Get("GraveyardTop"));
+				cardWheel.SetLeftRightLabels(Localization.Get("GraveyardTop"), null);
 			else if (cardWheelType == CardWheelType.LibraryTargeting)
 				cardWheel.SetLeftRightLabels(null, Localization.Get("LibraryTop"));
 
