@@ -93,7 +93,7 @@ namespace BrisaTec.Ccg
 					}
 				}
 				library.Shuffle( sgame.rng );
-				for ( int i = 0; setup.deckOrdered != null && i < setup.deckOrdered.Count; i++ )
+				for ( int i = 0; setup.deckOrdered != null && i < setup.deckOrdered.Count && i < library.Count; i++ )
 				{
 					GUID guid = setup.deckOrdered[i];
 					int at = library.cards.FindIndex( i, card => card.Guid == guid );
