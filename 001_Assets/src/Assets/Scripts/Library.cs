@@ -761,9 +761,23 @@ namespace BrisaTec.Ccg
         // We visual-ly create a new 'card' which is a copy of the one sent to us.
         // Therefore we destroy the source card.
         // Note: card is the topmost card present, i.e. card.transform.Position = DrawTarget
-        public void AnimateAddCardTop(Card card, float animLength, bool incrementCount = true, bool banish = false, PresentationNode pnode = null)
+        public void AnimateAddCardTop(Card card, float animLength, bool incrementCount = true, bool banish = false, PresentationNode pnode = null, bool blockInput = false)
         {
             SelectionController.AllPlayersUnselect(card);
+            // blockInput: no pointer input reaches the UI until the card is in the library.
+            EventSystem blockedInput = blockInput ? EventSystem.current : null;
+            if (blockedInput != null)
+            {
+                blockedInput.enabled = false;
+            }
+            Action finish = () =>
+            {
+                finishAdd(card, incrementCount, banish, pnode);
+                if (blockedInput != null)
+                {
+                    blockedInput.enabled = true;
+                }
+            };
 
             if (card.Iid != IID.Invalid)
             {
@@ -779,7 +793,7 @@ namespace BrisaTec.Ccg
             if (card.ZoomLocked)
             {
                 // Don't animate for locked cards that are being moved.
-                finishAdd(card, incrementCount, banish, pnode);
+                finish();
             }
 
             else
@@ -794,7 +808,7 @@ namespace BrisaTec.Ccg
                         animLength,
                         () =>
                         {
-                            finishAdd(card, incrementCount, banish, pnode);
+                            finish();
                         },
                         AnimPath.PathFlags.Default);
                 }
@@ -803,7 +817,7 @@ namespace BrisaTec.Ccg
                 {
                     card.SetPosition(DrawTarget);
                     card.transform.rotation = transform.rotation;
-                    finishAdd(card, incrementCount, banish, pnode);
+                    finish();
                 }
             }
         }

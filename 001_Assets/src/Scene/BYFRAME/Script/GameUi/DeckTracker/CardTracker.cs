@@ -372,7 +372,7 @@ namespace BrisaTec.Ccg
 			if(show && slug != null)
 			{
 				if (delay)
-					CardTooltipController.ShowDelayed(this, CardTooltipTarget, slug.CardData, currentPlayerIndex, persistent: true);
+					CardTooltipController.ShowDelayed(this, CardTooltipTarget, slug.CardData, currentPlayerIndex, checkModalStateSelectionDisabled: false);
 				else
 					CardTooltipController.Show(this, CardTooltipTarget, slug.CardData, currentPlayerIndex);
 			}
