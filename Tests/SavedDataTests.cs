@@ -4,14 +4,9 @@ using BrisaTec.Ccg;
 using BrisaTec.Util;
 using Xunit;
 
-// Saved data (job 17). Deck itself does not build yet (it needs simulation types), so a deck is read here into
-// SavedDeck, which has the current form of Deck's saved fields, with the first-commit DeckVersioner registered for it.
+// Saved data (job 17): saves of older versions are upgraded through the versioners that GameVersioning registers.
 public class SavedDataTests
 {
-	public class SavedCard { public GUID CardGuid; public int Count; }
-	public class SavedCardList { public Dictionary<string, SavedCard> Cards; }
-	public class SavedDeck { public string Name; public DBID Dbid; public SavedCardList Cards; }
-
 	public class Options
 	{
 		[OmitIfDefault] public int Volume;
@@ -24,24 +19,23 @@ public class SavedDataTests
 
 	static SavedDataTests()
 	{
-		XVersion.RegisterVersioning<SavedDeck>(DeckVersioner.Convert);
+		GameVersioning.Init();
 	}
 
 	[Fact]
 	public void OldDeckSaveIsUpgradedToTheCurrentFormAndReadsBackEqual()
 	{
-		string v0 = "{\"XVersion\":0,\"name\":\"Fire\",\"flags\":1,\"W\":3,\"cards\":{\"1\":{\"cardguid\":\"924114967927450839\",\"count\":2}}}";
+		string v0 = "{\"XVersion\":0,\"name\":\"Fire\",\"flags\":1,\"W\":3,\"cards\":{\"924114967927450839\":{\"cardguid\":\"924114967927450839\",\"count\":2}}}";
 
-		Assert.True(Json.Parse(v0, out SavedDeck deck, out string error, Json.OptionFlags.PerformVersioning), error);
+		Assert.True(Json.Parse(v0, out Deck deck, out string error, Json.OptionFlags.PerformVersioning), error);
 
 		Assert.Equal("Fire", deck.Name);
 		Assert.Equal(DBID.Class.Deck, deck.Dbid.GetClass());
-		Assert.Equal(new GUID(924114967927450839L), deck.Cards.Cards["1"].CardGuid);
-		Assert.Equal(2, deck.Cards.Cards["1"].Count);
+		Assert.Equal(2u, deck.GetCardCount(new GUID(924114967927450839L)));
 
 		string saved = Json.Write(deck, Json.OptionFlags.WriteVersion | Json.OptionFlags.Persistence);
 		Assert.StartsWith("{\"XVersion\":" + XVersion.Current + ",", saved);
-		Assert.True(Json.Parse(saved, out SavedDeck again, Json.OptionFlags.PerformVersioning));
+		Assert.True(Json.Parse(saved, out Deck again, Json.OptionFlags.PerformVersioning));
 		Assert.Equal(deck.Dbid, again.Dbid);
 		Assert.Equal(saved, Json.Write(again, Json.OptionFlags.WriteVersion | Json.OptionFlags.Persistence));
 	}
@@ -55,7 +49,7 @@ public class SavedDataTests
 		{
 			// CardInfoVersioner's step to v1 renames "count", which this old card lacks.
 			string v0 = "{\"XVersion\":0,\"name\":\"Fire\",\"flags\":1,\"cards\":{\"1\":{\"cardguid\":\"5\"}}}";
-			Assert.False(Json.Parse(v0, out SavedDeck deck, out string error, Json.OptionFlags.PerformVersioning));
+			Assert.False(Json.Parse(v0, out Deck deck, out string error, Json.OptionFlags.PerformVersioning));
 			Assert.Null(deck);
 			Assert.Contains("Versioning", error);
 		}
