@@ -3,8 +3,7 @@ using BrisaTec.Ccg;
 using BrisaTec.Util;
 using Xunit;
 
-// The simulation (job 3). SGame and the GameSimulator files do not build yet (SGame needs GameController and Presentation):
-// these tests cover the card set that the simulation plays with, read the way the game reads it.
+// The simulation (job 3): the card set it plays with, read the way the game reads it, and whole games played through GameSimulator.
 public class SimulationTests
 {
 	[Fact]
@@ -29,5 +28,67 @@ public class SimulationTests
 	public void UnknownCardGuidIsNotFound()
 	{
 		Assert.Null(CardDatabase.Instance.GetCardData(new GUID(424242), "test"));
+	}
+
+	[Fact]
+	public void GamePlaysFromTwoDecksThroughBurnsSummonsAndAttacksToAWinner()
+	{
+		var sgame = setUpGame( 7 );
+		for ( int step = 0; step < 3000 && !sgame.IsGameOver; step++ )
+		{
+			var splayer = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+			var action = nextAction( sgame, splayer );
+			Assert.Null( GameSimulator.ValidateAction( sgame, splayer.Index, action, out _, out uint validatedChecksum ) );
+			Assert.Null( GameSimulator.ApplyAction( sgame, splayer.Index, action, false ) );
+			Assert.Equal( validatedChecksum, sgame.Checksum( 0 ) ); // the copy that validated it came to the same game
+		}
+		Assert.True( sgame.IsGameOver );
+		Assert.Single( sgame.players, p => p.IsWinner );
+		Assert.Single( sgame.players, p => !p.IsAlive );
+		Assert.All( sgame.players, p => Assert.NotEmpty( p.graveyard.Cards ) ); // creatures killed in combat
+	}
+
+	static SGame setUpGame( ulong seed )
+	{
+		var setup = new GameSetup( DBID.Generate( DBID.Class.Other ), seed, MatchType.Versus, GameMode.FreeForAll );
+		for ( int i = 0; i < 2; i++ )
+		{
+			var deck = new CardList();
+			foreach ( var guid in new[] { 1001, 1002, 1003, 1004, 1005, 2001, 3001, 4001 } )
+			{
+				deck.AddCard( new GUID( (ulong)guid ), 4 );
+			}
+			var id = DBID.Generate( DBID.Class.Player, i + 1 );
+			setup.players.Add( new PlayerSetup { id = id, controller = id, name = "P" + i, deck = deck, health = 20 } );
+		}
+		var sgame = new SGame( setup, true );
+		GameSimulator.SetupGame( sgame, setup.players[0].controller, true );
+		GameSimulator.BeginGame( sgame );
+		return sgame;
+	}
+
+	// burn the first card that cannot be paid for, summon what can be, attack across each lane, then end the turn
+	static GameAction nextAction( SGame sgame, SPlayer splayer )
+	{
+		var castable = splayer.hand.FirstOrDefault( c => c.CardData.type == CardType.Creature && splayer.CanPayCastingCost( c ) );
+		int freeLane = Enumerable.Range( 0, sgame.LanesPerSide ).FirstOrDefault( l => splayer.Team.GetCreatureFromLane( l ) == null, -1 );
+		if ( castable != null && freeLane >= 0 )
+		{
+			return GameAction.BuildSummon( castable, splayer.TeamIndex, freeLane );
+		}
+		if ( splayer.IsBurnActionAvailable )
+		{
+			return GameAction.BuildBurn( splayer.hand.First() );
+		}
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( splayer.Index ) );
+		for ( int lane = 0; lane < sgame.LanesPerSide; lane++ )
+		{
+			var attacker = splayer.Team.GetCreatureFromLane( lane );
+			if ( attacker != null && attacker.CanAttackLane( sgame, foe.TeamIndex, lane ) )
+			{
+				return GameAction.BuildAttack( attacker, SGame.GetAttackTarget( foe, lane ) );
+			}
+		}
+		return GameAction.BuildEndTurn( splayer, EndTurnStage.Hard );
 	}
 }

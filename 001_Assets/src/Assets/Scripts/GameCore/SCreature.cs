@@ -186,8 +186,9 @@ namespace BrisaTec.Ccg
 		public int TemporaryHealthMax => TemporaryHealth + GetCachedValue( CardEffect.EffectCache.ModifyTemporaryHealth );
 		public int MaxHealth => BaseHealth + TemporaryHealth + GetCachedValue( CardEffect.EffectCache.ModifyHealth ) + GetCachedValue( CardEffect.EffectCache.ModifyTemporaryHealth );
 		public int CurHealth => MaxHealth - damage;
-		public bool Destroyed => CurHealth <= 0 || IsMarkedForDeath;
-		public bool IsAlive => lane >= 0 && !Destroyed;
+		/// <summary>The creature has been killed or banished (a creature without health is not, until it is killed).</summary>
+		public bool Destroyed => IsMarkedForDeath || IsMarkedForBanish;
+		public bool IsAlive => lane >= 0 && CurHealth > 0 && !Destroyed;
 
 		/// <summary>Takes damage (less the creature's damage reduction); returns the damage taken.</summary>
 		public int TakeDamage( int amount )
@@ -284,13 +285,12 @@ namespace BrisaTec.Ccg
 			Heal( GetCachedValue( CardEffect.EffectCache.Regenerate ) );
 		}
 
-		/// <summary>After its abilities changed: a creature whose health has gone is queued to die.</summary>
+		/// <summary>After its abilities changed: a creature in play whose health has gone is killed.</summary>
 		public void ProcessPendingOnAddOrRemoveAbilities( SGame sgame )
 		{
-			if ( CurHealth <= 0 && !IsMarkedForDeath )
+			if ( CurHealth <= 0 && !Destroyed && IsInPlay( sgame ) )
 			{
-				IsMarkedForDeath = true;
-				sgame.Schedule( TriggerQueueNode.Type.FinalizeDeathRemoveFromPlay, new SActivationContext( sgame, this, Trigger.Death, this ) );
+				GameSimulator.KillCreature( sgame, this );
 			}
 		}
 
@@ -658,22 +658,22 @@ namespace BrisaTec.Ccg
 		}
 
 		/// <summary>
-		/// The creature dies: its death abilities fire and, when it is removed from play, it leaves its lane and its card
-		/// goes to its owner's graveyard (a pawn, made during the game, is gone).
+		/// A killed creature (GameSimulator.KillCreature fired its death abilities and took it off its lane) leaves the game:
+		/// its in-play abilities go and its card goes to its owner's graveyard, unless it is removed from play (banished, or
+		/// a pawn made during the game).
 		/// </summary>
 		public void FinalizeDeath( ref SActivationContext context, bool removeFromPlay )
 		{
 			SGame sgame = context.sgame;
-			IsMarkedForDeath = true;
-			SAbilities.TriggerAbilities( new SActivationContext( sgame, this, Trigger.Death, this ) );
-			if ( !removeFromPlay || !IsInPlay( sgame ) )
+			if ( scard == null || !sgame.Entities.ContainsKey( iid ) )
 			{
-				return;
+				return; // its card was taken elsewhere (reanimated)
 			}
+			var card = scard;
 			ReturnFromPlay( new SActivationContext( sgame, this, Trigger.LeavePlay, this ) );
-			if ( !scard.IsEphemeral )
+			if ( !removeFromPlay && !card.IsEphemeral )
 			{
-				sgame.GetPlayer( scard.owner ).graveyard.Add( sgame, scard );
+				sgame.GetPlayer( card.owner ).graveyard.Add( sgame, card );
 			}
 		}
 
@@ -681,7 +681,10 @@ namespace BrisaTec.Ccg
 		public bool ReturnFromPlay( SActivationContext activationContext )
 		{
 			SGame sgame = activationContext.sgame;
-			Team.RemoveCreatureFromLane( this );
+			if ( IsInPlay( sgame ) )
+			{
+				Team.RemoveCreatureFromLane( this );
+			}
 			var context = new AddOrRemoveAbilityContext( ref activationContext, this );
 			scard.RemoveInPlayAbilities( ref context );
 			OnAddOrRemoveAbilities( ref context );
