@@ -34,18 +34,43 @@ public class SimulationTests
 	public void GamePlaysFromTwoDecksThroughBurnsSummonsAndAttacksToAWinner()
 	{
 		var sgame = setUpGame( 7 );
-		for ( int step = 0; step < 3000 && !sgame.IsGameOver; step++ )
+		play( sgame, 3000 );
+		Assert.True( sgame.IsGameOver );
+		Assert.Single( sgame.players, p => p.IsWinner );
+		Assert.Single( sgame.players, p => !p.IsAlive );
+		Assert.All( sgame.players, p => Assert.NotEmpty( p.graveyard.Cards ) ); // creatures killed in combat
+	}
+
+	[Fact]
+	public void GameSavedMidGameLoadsWithTheSameChecksumAndPlaysOnToTheSameEnd()
+	{
+		var sgame = setUpGame( 11 );
+		play( sgame, 25 );
+		string json = Json.Write( sgame, Json.OptionFlags.WriteEnumsAsStrings | Json.OptionFlags.DoNotMask | Json.OptionFlags.WriteVersion | Json.OptionFlags.Persistence );
+		Assert.True( Json.Parse( json, out SGame loaded, Json.OptionFlags.PerformVersioning ) );
+		loaded.IsSimulation = true; // as GameController sets it before the setup of a resumed game (no board here)
+		GameSimulator.SetupGame( loaded, loaded.GameSetup.players[0].controller, true );
+		GameSimulator.ResumeGame( loaded );
+		Assert.Equal( sgame.Checksum( 0 ), loaded.Checksum( 0 ) );
+
+		play( sgame, 3000 );
+		play( loaded, 3000 );
+		Assert.True( loaded.IsGameOver );
+		Assert.Equal( sgame.Checksum( 0 ), loaded.Checksum( 0 ) );
+		Assert.Equal( sgame.players.FindIndex( p => p.IsWinner ), loaded.players.FindIndex( p => p.IsWinner ) );
+	}
+
+	// each action is checked on a copy of the game first, as the server does, and must leave the game as the copy was left
+	static void play( SGame sgame, int actions )
+	{
+		for ( int step = 0; step < actions && !sgame.IsGameOver; step++ )
 		{
 			var splayer = sgame.GetPlayer( sgame.CurrentPlayerIdx );
 			var action = nextAction( sgame, splayer );
 			Assert.Null( GameSimulator.ValidateAction( sgame, splayer.Index, action, out _, out uint validatedChecksum ) );
 			Assert.Null( GameSimulator.ApplyAction( sgame, splayer.Index, action, false ) );
-			Assert.Equal( validatedChecksum, sgame.Checksum( 0 ) ); // the copy that validated it came to the same game
+			Assert.Equal( validatedChecksum, sgame.Checksum( 0 ) );
 		}
-		Assert.True( sgame.IsGameOver );
-		Assert.Single( sgame.players, p => p.IsWinner );
-		Assert.Single( sgame.players, p => !p.IsAlive );
-		Assert.All( sgame.players, p => Assert.NotEmpty( p.graveyard.Cards ) ); // creatures killed in combat
 	}
 
 	static SGame setUpGame( ulong seed )

@@ -182,9 +182,13 @@ namespace BrisaTec.Ccg
 			revealed = sgame.AllPlayersRevealedFlags;
 		}
 
-		/// <summary>A creature summoned from this card shows its abilities to all, its stealth to its team.</summary>
+		/// <summary>A creature summoned from this card shows its face and abilities to all (unless it has stealth), its stealth to its team.</summary>
 		public void InitializeAbilityRevealForCreatureSummon( SGame sgame )
 		{
+			if ( !HasStealth )
+			{
+				revealed = sgame.AllPlayersRevealedFlags;
+			}
 			uint team = sgame.TeamRevealMask( owner );
 			foreach ( var ability in GetAbilities() )
 			{

@@ -65,6 +65,8 @@ namespace BrisaTec.Util
             JsonProperty property = base.CreateProperty(member, memberSerialization);
             property.Readable = true;
             property.Writable = true;
+            // [SerializeToJson] wins over a [NonSerialized] that keeps the field from other serializers
+            property.Ignored = false;
             if (member.IsDefined(typeof(OmitIfDefaultAttribute), true))
             {
                 property.DefaultValueHandling = DefaultValueHandling.Ignore;
@@ -135,7 +137,7 @@ namespace BrisaTec.Util
         protected override JsonContract CreateContract(Type objectType)
         {
             JsonContract contract = base.CreateContract(objectType);
-            if ((contract is JsonArrayContract || contract is JsonDictionaryContract) && objectType.Assembly == typeof(JsonContractResolver).Assembly)
+            if ((contract is JsonArrayContract || contract is JsonDictionaryContract) && !objectType.IsArray && objectType.Assembly == typeof(JsonContractResolver).Assembly)
             {
                 // The game's own classes are written by their fields, even where they can also be enumerated (Deck, CardList, ...).
                 contract = CreateObjectContract(objectType);
