@@ -135,7 +135,7 @@ namespace BrisaTec.Util
         protected override JsonContract CreateContract(Type objectType)
         {
             JsonContract contract = base.CreateContract(objectType);
-            if ((contract is JsonArrayContract || contract is JsonDictionaryContract) && objectType.Assembly == typeof(JsonContractResolver).Assembly)
+            if ((contract is JsonArrayContract || contract is JsonDictionaryContract) && objectType.Assembly == typeof(JsonContractResolver).Assembly && !objectType.IsArray)
             {
                 // The game's own classes are written by their fields, even where they can also be enumerated (Deck, CardList, ...).
                 contract = CreateObjectContract(objectType);
