@@ -11,7 +11,14 @@ namespace UnityEngine.UI
 		[SerializeField] private bool m_RaycastTarget = true;
 
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-		public virtual Material material { get { return m_Material; } set { m_Material = value; } }
+		private static Material defaultMaterial;
+
+		// With none set, the shared default UI material (never null, as in Unity).
+		public virtual Material material
+		{
+			get { return m_Material != null ? m_Material : defaultMaterial ?? (defaultMaterial = new Material((Shader)null) { name = "Default UI Material" }); }
+			set { m_Material = value; }
+		}
 		public bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 		public RectTransform rectTransform { get { return GetComponent<RectTransform>(); } }
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
