@@ -60,6 +60,80 @@ public class SimulationTests
 		Assert.Equal( sgame.players.FindIndex( p => p.IsWinner ), loaded.players.FindIndex( p => p.IsWinner ) );
 	}
 
+	[Fact]
+	public void IllegalActionsAreRefusedAndLeaveTheGameUnchanged()
+	{
+		var sgame = setUpGame( 3, 2001 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		refused( sgame, me.Index, GameAction.BuildCastSpell( me.hand.First(), foe.BuildActionTarget() ) ); // no mana yet
+		refused( sgame, foe.Index, GameAction.BuildBurn( foe.hand.First() ) ); // not its turn
+		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		refused( sgame, me.Index, GameAction.BuildBurn( me.hand.First() ) ); // one burn a turn
+	}
+
+	[Fact]
+	public void BurningACardGivesAGemAndManaOfItsColour()
+	{
+		var sgame = setUpGame( 3, 2001 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		int handCount = me.hand.Count;
+		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		Assert.Equal( handCount - 1, me.hand.Count );
+		Assert.Equal( 1, me.GetMaxMana( ManaType.Red ) );
+		Assert.Equal( 1, me.TotalMana );
+		Assert.False( me.IsBurnActionAvailable );
+	}
+
+	[Fact]
+	public void CastSpellResolvesItsAbilityFromTheAbilityDatabase()
+	{
+		var sgame = setUpGame( 3, 2001 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		var bolt = me.hand.First();
+		act( sgame, GameAction.BuildCastSpell( bolt, foe.BuildActionTarget() ) );
+		Assert.Equal( 20 - 3, foe.CurHealth ); // Fire Bolt: Harm 3
+		Assert.DoesNotContain( bolt, me.hand );
+		Assert.Contains( bolt, me.graveyard.Cards );
+	}
+
+	[Fact]
+	public void CombatDamageKillsACreatureAndSendsItsCardToTheGraveyard()
+	{
+		var sgame = setUpGame( 3, 1001 );
+		for ( int turn = 0; turn < 2; turn++ ) // each player summons an Ember Whelp (2/1) into lane 0
+		{
+			var splayer = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+			act( sgame, GameAction.BuildBurn( splayer.hand.First() ) );
+			act( sgame, GameAction.BuildSummon( splayer.hand.First(), splayer.TeamIndex, 0 ) );
+			act( sgame, GameAction.BuildEndTurn( splayer, EndTurnStage.Hard ) );
+		}
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		var defender = foe.Team.GetCreatureFromLane( 0 );
+		var defenderCard = defender.SCard;
+		act( sgame, GameAction.BuildAttack( me.Team.GetCreatureFromLane( 0 ), SGame.GetAttackTarget( foe, 0 ) ) );
+		Assert.False( defender.IsAlive );
+		Assert.Null( foe.Team.GetCreatureFromLane( 0 ) );
+		Assert.Contains( defenderCard, foe.graveyard.Cards );
+		Assert.Equal( 20, foe.CurHealth );
+	}
+
+	static void act( SGame sgame, GameAction action )
+	{
+		Assert.Null( GameSimulator.ValidateAction( sgame, sgame.CurrentPlayerIdx, action, out _, out _ ) );
+		Assert.Null( GameSimulator.ApplyAction( sgame, sgame.CurrentPlayerIdx, action, false ) );
+	}
+
+	static void refused( SGame sgame, int playerIndex, GameAction action )
+	{
+		uint checksum = sgame.Checksum( 0 );
+		Assert.NotNull( GameSimulator.ValidateAction( sgame, playerIndex, action, out _, out _ ) );
+		Assert.Equal( checksum, sgame.Checksum( 0 ) );
+	}
+
 	// each action is checked on a copy of the game first, as the server does, and must leave the game as the copy was left
 	static void play( SGame sgame, int actions )
 	{
@@ -73,15 +147,16 @@ public class SimulationTests
 		}
 	}
 
-	static SGame setUpGame( ulong seed )
+	static SGame setUpGame( ulong seed, params int[] cards )
 	{
+		cards = cards.Length > 0 ? cards : new[] { 1001, 1002, 1003, 1004, 1005, 2001, 3001, 4001 };
 		var setup = new GameSetup( DBID.Generate( DBID.Class.Other ), seed, MatchType.Versus, GameMode.FreeForAll );
 		for ( int i = 0; i < 2; i++ )
 		{
 			var deck = new CardList();
-			foreach ( var guid in new[] { 1001, 1002, 1003, 1004, 1005, 2001, 3001, 4001 } )
+			foreach ( var guid in cards )
 			{
-				deck.AddCard( new GUID( (ulong)guid ), 4 );
+				deck.AddCard( new GUID( (ulong)guid ), (uint)(32 / cards.Length) );
 			}
 			var id = DBID.Generate( DBID.Class.Player, i + 1 );
 			setup.players.Add( new PlayerSetup { id = id, controller = id, name = "P" + i, deck = deck, health = 20 } );
