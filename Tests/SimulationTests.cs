@@ -100,6 +100,26 @@ public class SimulationTests
 	}
 
 	[Fact]
+	public void RecallReturnsTheTargetCreatureToItsOwnersHand()
+	{
+		var sgame = setUpGame( 3, 1001, 2003 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		act( sgame, GameAction.BuildBurn( me.hand.First( c => c.CardData.guid == new GUID( 2003 ) ) ) );
+		act( sgame, GameAction.BuildEndTurn( me, EndTurnStage.Hard ) );
+		act( sgame, GameAction.BuildBurn( foe.hand.First( c => c.CardData.guid == new GUID( 1001 ) ) ) );
+		act( sgame, GameAction.BuildSummon( foe.hand.First( c => c.CardData.guid == new GUID( 1001 ) ), foe.TeamIndex, 0 ) );
+		act( sgame, GameAction.BuildEndTurn( foe, EndTurnStage.Hard ) );
+		act( sgame, GameAction.BuildBurn( me.hand.First( c => c.CardData.guid == new GUID( 2003 ) ) ) );
+		var whelp = foe.Team.GetCreatureFromLane( 0 );
+		int foeHand = foe.hand.Count;
+		act( sgame, GameAction.BuildCastSpell( me.hand.First( c => c.CardData.guid == new GUID( 2003 ) ), whelp.BuildActionTarget() ) );
+		Assert.Null( foe.Team.GetCreatureFromLane( 0 ) );
+		Assert.Equal( foeHand + 1, foe.hand.Count );
+		Assert.Contains( whelp.SCard, foe.hand );
+	}
+
+	[Fact]
 	public void CombatDamageKillsACreatureAndSendsItsCardToTheGraveyard()
 	{
 		var sgame = setUpGame( 3, 1001 );
