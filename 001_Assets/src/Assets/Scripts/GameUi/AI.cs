@@ -10,6 +10,27 @@ namespace BrisaTec.Ccg
 	{
 		public bool IsActive { get; private set; }
 
+		/// <summary>
+		/// The simulation's AI for a player of the game, as its PlayerSetup names it (AIData.aiType); null for a player
+		/// without AI data.
+		/// </summary>
+		public static SAIBase Create( SGame sgame, int playerIndex )
+		{
+			AIData aiData = sgame.GetPlayer( playerIndex ).SetupData?.AIData;
+			if ( aiData == null )
+			{
+				return null;
+			}
+			ulong seed = sgame.GameSetup.rngSeed + (ulong)playerIndex;
+			switch ( aiData.aiType )
+			{
+				case AIType.Default:
+					return new SAIDefault( aiData, sgame, playerIndex, seed );
+			}
+			XDebug.LogError( "No AI for type {0}", aiData.aiType );
+			return null;
+		}
+
 		public void Init()
 		{
 			IsActive = true;
