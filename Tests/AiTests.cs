@@ -1,32 +1,68 @@
+using System.Collections.Generic;
 using System.Linq;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
 using Xunit;
 
-// A game against the AI (job 3, area ai): the AIs that the players' setups name play whole games through GameSimulator.
+// A game against the AI (job 3, area ai) and the tutorials' scripted AIs (job 4): the AIs that the players' setups name,
+// made by AI.Create, play whole games through GameSimulator.
 public class AiTests
 {
+	static readonly int[] deckGuids = { 1001, 1002, 1003, 1004, 1005, 2001, 3001, 4001 };
+
 	[Fact]
 	public void GameBetweenTwoDefaultAIsPlaysToAWinnerWithEveryActionValid()
 	{
-		var setup = new GameSetup( DBID.Generate( DBID.Class.Other ), 5, MatchType.Versus, GameMode.FreeForAll );
-		for ( int i = 0; i < 2; i++ )
+		var sgame = setUpGame( 5, AIType.Default, AIType.Default );
+		var played = play( sgame, sgame.players.Select( p => AI.Create( sgame, p.Index ) ).ToArray() );
+		Assert.True( sgame.IsGameOver );
+		Assert.Single( sgame.players, p => p.IsWinner );
+		Assert.Superset( new HashSet<GameAction.Type> { GameAction.Type.Burn, GameAction.Type.Summon, GameAction.Type.Attack, GameAction.Type.EndTurn }, played );
+	}
+
+	[Fact]
+	public void Tutorial01AIBurnsAndSummonsIntoTheFirstLaneOnItsFirstTurnThenLosesToTheDefaultAI()
+	{
+		var sgame = setUpGame( 3, AIType.Tutorial01, AIType.Default );
+		var ais = sgame.players.Select( p => AI.Create( sgame, p.Index ) ).ToArray();
+		Assert.IsType<AITutorial01>( ais[0] );
+		var tutor = sgame.players[0];
+		Assert.Equal( 0, sgame.CurrentPlayerIdx );
+
+		var firstTurn = play( sgame, ais, () => sgame.turn == 0 );
+		Assert.Equal( new HashSet<GameAction.Type> { GameAction.Type.Burn, GameAction.Type.Summon, GameAction.Type.EndTurn }, firstTurn );
+		Assert.NotNull( tutor.Team.GetCreatureFromLane( 0 ) );
+
+		play( sgame, ais );
+		Assert.True( sgame.IsGameOver );
+		Assert.True( sgame.players[1].IsWinner );
+	}
+
+	// each deck is ordered as a tutorial's: two whelps first, one to burn for blood and one to summon
+	static SGame setUpGame( ulong seed, params AIType[] aiTypes )
+	{
+		var setup = new GameSetup( DBID.Generate( DBID.Class.Other ), seed, MatchType.Versus, GameMode.FreeForAll );
+		for ( int i = 0; i < aiTypes.Length; i++ )
 		{
 			var deck = new CardList();
-			foreach ( var guid in new[] { 1001, 1002, 1003, 1004, 1005, 2001, 3001, 4001 } )
+			foreach ( var guid in deckGuids )
 			{
 				deck.AddCard( new GUID( (ulong)guid ), 4 );
 			}
 			var id = DBID.Generate( DBID.Class.Player, i + 1 );
-			setup.players.Add( new PlayerSetup { id = id, controller = id, name = "AI" + i, deck = deck, health = 20, isAi = true, AIData = new AIData { aiType = AIType.Default } } );
+			setup.players.Add( new PlayerSetup { id = id, controller = id, name = "AI" + i, deck = deck, health = 20, isAi = true, AIData = new AIData { aiType = aiTypes[i] }, deckOrdered = new List<GUID> { new GUID( 1001 ), new GUID( 1001 ) } } );
 		}
 		var sgame = new SGame( setup, true );
 		GameSimulator.SetupGame( sgame, setup.players[0].controller, true );
 		GameSimulator.BeginGame( sgame );
-		var ais = sgame.players.Select( p => AI.Create( sgame, p.Index ) ).ToArray();
+		return sgame;
+	}
 
-		var played = new System.Collections.Generic.HashSet<GameAction.Type>();
-		for ( int step = 0; step < 3000 && !sgame.IsGameOver; step++ )
+	// the acting player's AI decides each action, which must pass GameSimulator.ValidateAction and leave the game as the check did
+	static HashSet<GameAction.Type> play( SGame sgame, SAIBase[] ais, System.Func<bool> whilst = null )
+	{
+		var played = new HashSet<GameAction.Type>();
+		for ( int step = 0; step < 3000 && !sgame.IsGameOver && ( whilst == null || whilst() ); step++ )
 		{
 			int idx = sgame.CurrentPlayerIdx;
 			var ai = ais[idx];
@@ -39,8 +75,6 @@ public class AiTests
 			Assert.Equal( validatedChecksum, sgame.Checksum( 0 ) );
 			played.Add( ai.BestAction.type );
 		}
-		Assert.True( sgame.IsGameOver );
-		Assert.Single( sgame.players, p => p.IsWinner );
-		Assert.Superset( new[] { GameAction.Type.Burn, GameAction.Type.Summon, GameAction.Type.Attack, GameAction.Type.EndTurn }.ToHashSet(), played );
+		return played;
 	}
 }

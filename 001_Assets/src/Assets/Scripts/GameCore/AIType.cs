@@ -6,5 +6,10 @@ namespace BrisaTec.Ccg
 	public enum AIType
 	{
 		Default,
+		Tutorial01,
+		StoryTutorial01,
+		StoryTutorial02,
+		StoryTutorial03,
+		StoryTutorial04,
 	}
 }

@@ -11,8 +11,8 @@ namespace BrisaTec.Ccg
 		public bool IsActive { get; private set; }
 
 		/// <summary>
-		/// The simulation's AI for a player of the game, as its PlayerSetup names it (AIData.aiType); null for a player
-		/// without AI data.
+		/// The simulation's AI for a player of the game, as its PlayerSetup names it (AIData.aiType: the search AI or a
+		/// tutorial's script); null for a player without AI data.
 		/// </summary>
 		public static SAIBase Create( SGame sgame, int playerIndex )
 		{
@@ -26,6 +26,16 @@ namespace BrisaTec.Ccg
 			{
 				case AIType.Default:
 					return new SAIDefault( aiData, sgame, playerIndex, seed );
+				case AIType.Tutorial01:
+					return new AITutorial01( aiData, sgame, playerIndex, seed );
+				case AIType.StoryTutorial01:
+					return new AIStoryTutorial01( aiData, sgame, playerIndex, seed );
+				case AIType.StoryTutorial02:
+					return new AIStoryTutorial02( aiData, sgame, playerIndex, seed );
+				case AIType.StoryTutorial03:
+					return new AIStoryTutorial03( aiData, sgame, playerIndex, seed );
+				case AIType.StoryTutorial04:
+					return new AIStoryTutorial04( aiData, sgame, playerIndex, seed );
 			}
 			XDebug.LogError( "No AI for type {0}", aiData.aiType );
 			return null;
