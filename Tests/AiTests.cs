@@ -38,6 +38,20 @@ public class AiTests
 		Assert.True( sgame.players[1].IsWinner );
 	}
 
+	[Fact]
+	public void StoryMissionsMobOpponentGetsTheAIItsMobDataNames()
+	{
+		var mission = MTSingleton<WorldDatabase>.Instance.GetMission( new GUID( 913967330543814102 ) );
+		var setup = MissionController.BuildGameSetup( new Rng( 1 ), new GameSettings(), DBID.Generate( DBID.Class.Player, 1 ), 1, GameDifficulty.Normal, mission, "English_US" );
+		var mob = setup.players[1];
+		Assert.True( mob.isAi );
+		Assert.Equal( MTSingleton<WorldDatabase>.Instance.GetMob( mission.Mob ).aiType, mob.AIData.aiType );
+		var sgame = new SGame( setup, true );
+		GameSimulator.SetupGame( sgame, setup.players[0].controller, true );
+		Assert.IsType<SAIDefault>( AI.Create( sgame, 1 ) );
+		Assert.Null( AI.Create( sgame, 0 ) );
+	}
+
 	// each deck is ordered as a tutorial's: two whelps first, one to burn for blood and one to summon
 	static SGame setUpGame( ulong seed, params AIType[] aiTypes )
 	{
