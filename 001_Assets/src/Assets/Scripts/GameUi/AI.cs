@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using BrisaTec.Util;
@@ -41,19 +42,76 @@ namespace BrisaTec.Ccg
 			return null;
 		}
 
+		/// <summary>How long the AI thinks over an action (ms), and how long it thinks in one frame.</summary>
+		const long thinkTime = 1000, timeSlice = 20;
+
+		Player player;
+		SAIBase sai;
+		bool isThinking;
+
+		/// <summary>Called by Player.Init: the AI of its player's setup, for the game as it stands.</summary>
 		public void Init()
 		{
-			IsActive = true;
+			player = GetComponent<Player>();
+			SGame sgame = SceneSingleton<GameController>.Instance.SynchedSGame;
+			sai = sgame != null ? Create( sgame, player.Index ) : null;
+			IsActive = XDebug.Verify( player != null );
 		}
 
 		public void Abort()
 		{
 			IsActive = false;
+			isThinking = false;
 			StopAllCoroutines();
 		}
 
+		/// <summary>The game moved on to performedGame: the AI reads the game it was made for, so it is made anew.</summary>
 		public void OnPerformedAction(GameAction gameAction, SGame performedGame)
 		{
+			if ( IsActive )
+			{
+				sai = Create( performedGame, player.Index );
+			}
+		}
+
+		// when its player may act, the AI thinks over some frames, then its action is performed like the player's own
+		private void Update()
+		{
+			if ( !IsActive || isThinking || !player.IsAi || !GameController.CanPerformNormalTurnActions( player.Index ) )
+			{
+				return;
+			}
+			if ( sai == null )
+			{
+				sai = Create( SceneSingleton<GameController>.Instance.SynchedSGame, player.Index );
+			}
+			if ( sai != null )
+			{
+				StartCoroutine( takeAction( sai ) );
+			}
+		}
+
+		private IEnumerator takeAction( SAIBase ai )
+		{
+			isThinking = true;
+			ai.Clear();
+			yield return ai.ThinkCoroutine( thinkTime, 0, timeSlice );
+			isThinking = false;
+			// an action performed while it thought made a new AI: this one's choice is stale
+			if ( ai != sai || !GameController.CanPerformNormalTurnActions( player.Index ) )
+			{
+				yield break;
+			}
+			if ( !XDebug.Verify( ai.HasBestAction && ai.ThinkError == null, "AI of {0} found no action: {1}", player, ai.ThinkError ) )
+			{
+				IsActive = false;
+				yield break;
+			}
+			string error = GamePerformer.Instance.Perform( player, ai.BestAction, movesConsidered: (int)ai.MovesConsidered );
+			if ( !XDebug.Verify( error == null, "AI of {0}: {1}", player, error ) )
+			{
+				IsActive = false;
+			}
 		}
 	}
 }
