@@ -141,6 +141,18 @@ public class SimulationTests
 		Assert.Equal( 20, foe.CurHealth );
 	}
 
+	[Fact]
+	public void SummonTriggersTheCreaturesEnterPlayAbility()
+	{
+		var sgame = setUpGame( 3, 1006 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		int handCount = me.hand.Count;
+		act( sgame, GameAction.BuildSummon( me.hand.First(), me.TeamIndex, 0 ) );
+		Assert.NotNull( me.Team.GetCreatureFromLane( 0 ) );
+		Assert.Equal( handCount, me.hand.Count ); // Wayfinder Scout left the hand and drew one card (DrawCard on entering play), once
+	}
+
 	static void act( SGame sgame, GameAction action )
 	{
 		Assert.Null( GameSimulator.ValidateAction( sgame, sgame.CurrentPlayerIdx, action, out _, out _ ) );

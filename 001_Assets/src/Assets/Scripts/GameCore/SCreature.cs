@@ -650,11 +650,10 @@ namespace BrisaTec.Ccg
 			SAbilities.TriggerAbilities( new SActivationContext( sgame, this, Trigger.ChangeController, this ) );
 		}
 
-		/// <summary>The creature has entered play: its enter play abilities fire.</summary>
+		/// <summary>The action that brought the creature into play (and fired its enter play abilities) is done: it is no longer entering play.</summary>
 		public void FinalizeEnterPlay( ref SActivationContext context )
 		{
 			flags &= ~CreatureFlags.EnteringPlay;
-			SAbilities.TriggerAbilities( new SActivationContext( context.sgame, this, Trigger.EnterPlay, this ) );
 		}
 
 		/// <summary>
