@@ -153,6 +153,27 @@ public class SimulationTests
 		Assert.Equal( handCount, me.hand.Count ); // Wayfinder Scout left the hand and drew one card (DrawCard on entering play), once
 	}
 
+	[Fact]
+	public void LaneEnchantmentCastIntoALaneScorchesTheCreatureAcrossIt()
+	{
+		var sgame = setUpGame( 3, 1001, 4003 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		act( sgame, GameAction.BuildBurn( me.hand.First( c => c.CardData.guid == new GUID( 4003 ) ) ) );
+		act( sgame, GameAction.BuildEndTurn( me, EndTurnStage.Hard ) );
+		act( sgame, GameAction.BuildBurn( foe.hand.First( c => c.CardData.guid == new GUID( 1001 ) ) ) );
+		act( sgame, GameAction.BuildSummon( foe.hand.First( c => c.CardData.guid == new GUID( 1001 ) ), foe.TeamIndex, 0 ) );
+		act( sgame, GameAction.BuildEndTurn( foe, EndTurnStage.Hard ) );
+		var whelp = foe.Team.GetCreatureFromLane( 0 );
+		act( sgame, GameAction.BuildEnchantLane( me.hand.First( c => c.CardData.guid == new GUID( 4003 ) ), me.TeamIndex, 0 ) );
+		var field = me.Team.GetEnchantmentFromLane( 0 );
+		Assert.Equal( new GUID( 4003 ), field.CardData.guid );
+		Assert.Equal( GamePhaseT.ActivateTargetedAbility, sgame.GamePhase ); // entering play asks for Scorch's target
+		act( sgame, GameAction.BuildActivateTriggeredAbility( field.BuildActionTarget(), whelp.BuildActionTarget(), 1 ) ); // Scorch: Harm 1
+		Assert.False( whelp.IsAlive );
+		Assert.Null( foe.Team.GetCreatureFromLane( 0 ) );
+	}
+
 	static void act( SGame sgame, GameAction action )
 	{
 		Assert.Null( GameSimulator.ValidateAction( sgame, sgame.CurrentPlayerIdx, action, out _, out _ ) );
