@@ -174,6 +174,20 @@ public class SimulationTests
 		Assert.Null( foe.Team.GetCreatureFromLane( 0 ) );
 	}
 
+	[Fact]
+	public void ArtifactCastIntoASlotActivatesItsAbility()
+	{
+		var sgame = setUpGame( 3, 3002 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		act( sgame, GameAction.BuildCastArtifact( me.hand.First(), me.GetPlayerModifierSlot( 0 ) ) );
+		var totem = me.GetPlayerModifier( 0 );
+		Assert.Equal( new GUID( 3002 ), totem.CardData.guid );
+		act( sgame, GameAction.BuildActivateAbility( totem, foe.BuildActionTarget() ) );
+		Assert.Equal( 20 - 2, foe.CurHealth ); // Spark Totem: Zap, Harm 2
+	}
+
 	static void act( SGame sgame, GameAction action )
 	{
 		Assert.Null( GameSimulator.ValidateAction( sgame, sgame.CurrentPlayerIdx, action, out _, out _ ) );
