@@ -188,6 +188,19 @@ public class SimulationTests
 		Assert.Equal( 20 - 2, foe.CurHealth ); // Spark Totem: Zap, Harm 2
 	}
 
+	[Fact]
+	public void PowerFromTheDeckIsInPlayAndActivatesItsAbility()
+	{
+		var sgame = setUpGame( 3, 1001, 6001 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		Assert.Equal( new GUID( 6001 ), me.Power.CardData.guid );
+		Assert.All( me.hand, c => Assert.Equal( new GUID( 1001 ), c.CardData.guid ) );
+		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		act( sgame, GameAction.BuildActivateAbility( me.Power, foe.BuildActionTarget() ) );
+		Assert.Equal( 20 - 1, foe.CurHealth ); // Kindle: Zap, Harm 1
+	}
+
 	static void act( SGame sgame, GameAction action )
 	{
 		Assert.Null( GameSimulator.ValidateAction( sgame, sgame.CurrentPlayerIdx, action, out _, out _ ) );

@@ -87,6 +87,13 @@ namespace BrisaTec.Ccg
 			{
 				foreach ( var entry in setup.deck )
 				{
+					var type = CardDatabase.Instance.GetCardData( entry.Key, "SPlayer" )?.type;
+					if ( type == CardType.Path || type == CardType.Power ) // the deck's relics are in play from the start
+					{
+						var relic = new SRelic( sgame, new SCard( sgame, entry.Key, index, CardFlags.None, true, true ) );
+						if ( type == CardType.Path ) path = relic; else power = relic;
+						continue;
+					}
 					for ( uint n = 0; n < entry.Value.Count; n++ )
 					{
 						library.Add( new SLibCard( sgame.GenerateIID(), entry.Key, BurnState.Available ) );
