@@ -201,6 +201,30 @@ public class SimulationTests
 		Assert.Equal( 20 - 1, foe.CurHealth ); // Kindle: Zap, Harm 1
 	}
 
+	[Fact]
+	public void BrainWashingTakesControlOfTheCreatureAcrossTheLane()
+	{
+		var sgame = setUpGame( 3, 1001, 2004 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		var whelp = foeSummonsAWhelp( sgame, me, foe, 2004 );
+		act( sgame, GameAction.BuildCastSpell( me.hand.First( c => c.CardData.guid == new GUID( 2004 ) ), whelp.BuildActionTarget() ) );
+		Assert.Null( foe.Team.GetCreatureFromLane( 0 ) );
+		Assert.Same( whelp, me.Team.GetCreatureFromLane( 0 ) ); // Mind Sway: BrainWashing
+		Assert.Equal( me.Index, whelp.GetPlayerIdx( sgame ) );
+	}
+
+	// the first player burns the card that will answer, then the second player summons an Ember Whelp into lane 0
+	static SCreature foeSummonsAWhelp( SGame sgame, SPlayer me, SPlayer foe, int answer )
+	{
+		act( sgame, GameAction.BuildBurn( me.hand.First( c => c.CardData.guid == new GUID( (ulong)answer ) ) ) );
+		act( sgame, GameAction.BuildEndTurn( me, EndTurnStage.Hard ) );
+		act( sgame, GameAction.BuildBurn( foe.hand.First( c => c.CardData.guid == new GUID( 1001 ) ) ) );
+		act( sgame, GameAction.BuildSummon( foe.hand.First( c => c.CardData.guid == new GUID( 1001 ) ), foe.TeamIndex, 0 ) );
+		act( sgame, GameAction.BuildEndTurn( foe, EndTurnStage.Hard ) );
+		return foe.Team.GetCreatureFromLane( 0 );
+	}
+
 	static void act( SGame sgame, GameAction action )
 	{
 		Assert.Null( GameSimulator.ValidateAction( sgame, sgame.CurrentPlayerIdx, action, out _, out _ ) );
