@@ -214,6 +214,21 @@ public class SimulationTests
 		Assert.Equal( me.Index, whelp.GetPlayerIdx( sgame ) );
 	}
 
+	[Fact]
+	public void TransformTurnsTheTargetCreatureIntoTheNamedCard()
+	{
+		var sgame = setUpGame( 3, 1001, 2005 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		foeSummonsAWhelp( sgame, me, foe, 2005 );
+		act( sgame, GameAction.BuildCastSpell( me.hand.First( c => c.CardData.guid == new GUID( 2005 ) ), foe.Team.GetCreatureFromLane( 0 ).BuildActionTarget() ) );
+		var sentinel = foe.Team.GetCreatureFromLane( 0 ); // Petrify: the Ember Whelp becomes a Stone Sentinel (1/4)
+		Assert.Equal( new GUID( 1002 ), sentinel.CardData.guid );
+		Assert.Equal( 1, sentinel.Attack );
+		Assert.Equal( 4, sentinel.CurHealth );
+		Assert.Equal( foe.Index, sentinel.GetPlayerIdx( sgame ) );
+	}
+
 	// the first player burns the card that will answer, then the second player summons an Ember Whelp into lane 0
 	static SCreature foeSummonsAWhelp( SGame sgame, SPlayer me, SPlayer foe, int answer )
 	{
