@@ -229,6 +229,19 @@ public class SimulationTests
 		Assert.Equal( foe.Index, sentinel.GetPlayerIdx( sgame ) );
 	}
 
+	[Fact]
+	public void PushyOniPushesTheCreatureAcrossItIntoTheTargetLane()
+	{
+		var sgame = setUpGame( 3, 1001, 1007 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		var whelp = foeSummonsAWhelp( sgame, me, foe, 1007 );
+		act( sgame, GameAction.BuildSummon( me.hand.First( c => c.CardData.guid == new GUID( 1007 ) ), me.TeamIndex, 0 ) );
+		act( sgame, GameAction.BuildActivateAbility( me.Team.GetCreatureFromLane( 0 ), ActionTarget.BuildLane( foe.TeamIndex, 1 ) ) );
+		Assert.Null( foe.Team.GetCreatureFromLane( 0 ) ); // Shoving Oni: PushyOni
+		Assert.Same( whelp, foe.Team.GetCreatureFromLane( 1 ) );
+	}
+
 	// the first player burns the card that will answer, then the second player summons an Ember Whelp into lane 0
 	static SCreature foeSummonsAWhelp( SGame sgame, SPlayer me, SPlayer foe, int answer )
 	{
