@@ -242,6 +242,19 @@ public class SimulationTests
 		Assert.Same( whelp, foe.Team.GetCreatureFromLane( 1 ) );
 	}
 
+	[Fact]
+	public void PlayCardOutOfTurnOpensAPhaseInWhichACardIsPlayed()
+	{
+		var sgame = setUpGame( 3, 1001, 2006 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		act( sgame, GameAction.BuildCastSpell( me.hand.First( c => c.CardData.guid == new GUID( 2006 ) ), me.BuildActionTarget() ) );
+		Assert.Equal( GamePhaseT.PlayCardOutOfTurn, sgame.GamePhase ); // Quick Call: PlayCardOutOfTurn
+		act( sgame, GameAction.BuildSummonOutOfTurn( me.hand.First( c => c.CardData.guid == new GUID( 1001 ) ), me.TeamIndex, 0 ) );
+		Assert.NotNull( me.Team.GetCreatureFromLane( 0 ) );
+		Assert.NotEqual( GamePhaseT.PlayCardOutOfTurn, sgame.GamePhase );
+	}
+
 	// the first player burns the card that will answer, then the second player summons an Ember Whelp into lane 0
 	static SCreature foeSummonsAWhelp( SGame sgame, SPlayer me, SPlayer foe, int answer )
 	{
