@@ -159,12 +159,7 @@ public class SimulationTests
 		var sgame = setUpGame( 3, 1001, 4003 );
 		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
 		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
-		act( sgame, GameAction.BuildBurn( me.hand.First( c => c.CardData.guid == new GUID( 4003 ) ) ) );
-		act( sgame, GameAction.BuildEndTurn( me, EndTurnStage.Hard ) );
-		act( sgame, GameAction.BuildBurn( foe.hand.First( c => c.CardData.guid == new GUID( 1001 ) ) ) );
-		act( sgame, GameAction.BuildSummon( foe.hand.First( c => c.CardData.guid == new GUID( 1001 ) ), foe.TeamIndex, 0 ) );
-		act( sgame, GameAction.BuildEndTurn( foe, EndTurnStage.Hard ) );
-		var whelp = foe.Team.GetCreatureFromLane( 0 );
+		var whelp = foeSummonsAWhelp( sgame, me, foe, 4003 );
 		act( sgame, GameAction.BuildEnchantLane( me.hand.First( c => c.CardData.guid == new GUID( 4003 ) ), me.TeamIndex, 0 ) );
 		var field = me.Team.GetEnchantmentFromLane( 0 );
 		Assert.Equal( new GUID( 4003 ), field.CardData.guid );
