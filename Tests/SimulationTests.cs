@@ -141,6 +141,126 @@ public class SimulationTests
 		Assert.Equal( 20, foe.CurHealth );
 	}
 
+	[Fact]
+	public void SummonTriggersTheCreaturesEnterPlayAbility()
+	{
+		var sgame = setUpGame( 3, 1006 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		int handCount = me.hand.Count;
+		act( sgame, GameAction.BuildSummon( me.hand.First(), me.TeamIndex, 0 ) );
+		Assert.NotNull( me.Team.GetCreatureFromLane( 0 ) );
+		Assert.Equal( handCount, me.hand.Count ); // Wayfinder Scout left the hand and drew one card (DrawCard on entering play), once
+	}
+
+	[Fact]
+	public void LaneEnchantmentCastIntoALaneScorchesTheCreatureAcrossIt()
+	{
+		var sgame = setUpGame( 3, 1001, 4003 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		var whelp = foeSummonsAWhelp( sgame, me, foe, 4003 );
+		act( sgame, GameAction.BuildEnchantLane( me.hand.First( c => c.CardData.guid == new GUID( 4003 ) ), me.TeamIndex, 0 ) );
+		var field = me.Team.GetEnchantmentFromLane( 0 );
+		Assert.Equal( new GUID( 4003 ), field.CardData.guid );
+		Assert.Equal( GamePhaseT.ActivateTargetedAbility, sgame.GamePhase ); // entering play asks for Scorch's target
+		act( sgame, GameAction.BuildActivateTriggeredAbility( field.BuildActionTarget(), whelp.BuildActionTarget(), 1 ) ); // Scorch: Harm 1
+		Assert.False( whelp.IsAlive );
+		Assert.Null( foe.Team.GetCreatureFromLane( 0 ) );
+	}
+
+	[Fact]
+	public void ArtifactCastIntoASlotActivatesItsAbility()
+	{
+		var sgame = setUpGame( 3, 3002 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		act( sgame, GameAction.BuildCastArtifact( me.hand.First(), me.GetPlayerModifierSlot( 0 ) ) );
+		var totem = me.GetPlayerModifier( 0 );
+		Assert.Equal( new GUID( 3002 ), totem.CardData.guid );
+		act( sgame, GameAction.BuildActivateAbility( totem, foe.BuildActionTarget() ) );
+		Assert.Equal( 20 - 2, foe.CurHealth ); // Spark Totem: Zap, Harm 2
+	}
+
+	[Fact]
+	public void PowerFromTheDeckIsInPlayAndActivatesItsAbility()
+	{
+		var sgame = setUpGame( 3, 1001, 6001 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		Assert.Equal( new GUID( 6001 ), me.Power.CardData.guid );
+		Assert.All( me.hand, c => Assert.Equal( new GUID( 1001 ), c.CardData.guid ) );
+		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		act( sgame, GameAction.BuildActivateAbility( me.Power, foe.BuildActionTarget() ) );
+		Assert.Equal( 20 - 1, foe.CurHealth ); // Kindle: Zap, Harm 1
+	}
+
+	[Fact]
+	public void BrainWashingTakesControlOfTheCreatureAcrossTheLane()
+	{
+		var sgame = setUpGame( 3, 1001, 2004 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		var whelp = foeSummonsAWhelp( sgame, me, foe, 2004 );
+		act( sgame, GameAction.BuildCastSpell( me.hand.First( c => c.CardData.guid == new GUID( 2004 ) ), whelp.BuildActionTarget() ) );
+		Assert.Null( foe.Team.GetCreatureFromLane( 0 ) );
+		Assert.Same( whelp, me.Team.GetCreatureFromLane( 0 ) ); // Mind Sway: BrainWashing
+		Assert.Equal( me.Index, whelp.GetPlayerIdx( sgame ) );
+	}
+
+	[Fact]
+	public void TransformTurnsTheTargetCreatureIntoTheNamedCard()
+	{
+		var sgame = setUpGame( 3, 1001, 2005 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		foeSummonsAWhelp( sgame, me, foe, 2005 );
+		act( sgame, GameAction.BuildCastSpell( me.hand.First( c => c.CardData.guid == new GUID( 2005 ) ), foe.Team.GetCreatureFromLane( 0 ).BuildActionTarget() ) );
+		var sentinel = foe.Team.GetCreatureFromLane( 0 ); // Petrify: the Ember Whelp becomes a Stone Sentinel (1/4)
+		Assert.Equal( new GUID( 1002 ), sentinel.CardData.guid );
+		Assert.Equal( 1, sentinel.Attack );
+		Assert.Equal( 4, sentinel.CurHealth );
+		Assert.Equal( foe.Index, sentinel.GetPlayerIdx( sgame ) );
+	}
+
+	[Fact]
+	public void PushyOniPushesTheCreatureAcrossItIntoTheTargetLane()
+	{
+		var sgame = setUpGame( 3, 1001, 1007 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		var whelp = foeSummonsAWhelp( sgame, me, foe, 1007 );
+		act( sgame, GameAction.BuildSummon( me.hand.First( c => c.CardData.guid == new GUID( 1007 ) ), me.TeamIndex, 0 ) );
+		act( sgame, GameAction.BuildActivateAbility( me.Team.GetCreatureFromLane( 0 ), ActionTarget.BuildLane( foe.TeamIndex, 1 ) ) );
+		Assert.Null( foe.Team.GetCreatureFromLane( 0 ) ); // Shoving Oni: PushyOni
+		Assert.Same( whelp, foe.Team.GetCreatureFromLane( 1 ) );
+	}
+
+	[Fact]
+	public void PlayCardOutOfTurnOpensAPhaseInWhichACardIsPlayed()
+	{
+		var sgame = setUpGame( 3, 1001, 2006 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		act( sgame, GameAction.BuildCastSpell( me.hand.First( c => c.CardData.guid == new GUID( 2006 ) ), me.BuildActionTarget() ) );
+		Assert.Equal( GamePhaseT.PlayCardOutOfTurn, sgame.GamePhase ); // Quick Call: PlayCardOutOfTurn
+		act( sgame, GameAction.BuildSummonOutOfTurn( me.hand.First( c => c.CardData.guid == new GUID( 1001 ) ), me.TeamIndex, 0 ) );
+		Assert.NotNull( me.Team.GetCreatureFromLane( 0 ) );
+		Assert.NotEqual( GamePhaseT.PlayCardOutOfTurn, sgame.GamePhase );
+	}
+
+	// the first player burns the card that will answer, then the second player summons an Ember Whelp into lane 0
+	static SCreature foeSummonsAWhelp( SGame sgame, SPlayer me, SPlayer foe, int answer )
+	{
+		act( sgame, GameAction.BuildBurn( me.hand.First( c => c.CardData.guid == new GUID( (ulong)answer ) ) ) );
+		act( sgame, GameAction.BuildEndTurn( me, EndTurnStage.Hard ) );
+		act( sgame, GameAction.BuildBurn( foe.hand.First( c => c.CardData.guid == new GUID( 1001 ) ) ) );
+		act( sgame, GameAction.BuildSummon( foe.hand.First( c => c.CardData.guid == new GUID( 1001 ) ), foe.TeamIndex, 0 ) );
+		act( sgame, GameAction.BuildEndTurn( foe, EndTurnStage.Hard ) );
+		return foe.Team.GetCreatureFromLane( 0 );
+	}
+
 	static void act( SGame sgame, GameAction action )
 	{
 		Assert.Null( GameSimulator.ValidateAction( sgame, sgame.CurrentPlayerIdx, action, out _, out _ ) );
