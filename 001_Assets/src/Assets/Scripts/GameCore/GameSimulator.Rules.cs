@@ -84,6 +84,21 @@ namespace BrisaTec.Ccg
 				var init = new PlayerInit( splayer.Index, splayer, localController );
 				XDebug.Log( "SetupGame {0}: player {1} {2}{3} library:{4} health:{5}", sgame.GameId, init.playerIndex, init.setupData != null ? init.setupData.name : "",
 					init.isLocal ? " (local)" : init.isAi ? " (AI)" : "", init.libraryCount, init.curHealth );
+				// a game shown on the board hands each seat on to its Player object (connected by GameController)
+				Player player = sgame.IsPresentation ? GameController.GetPlayer( init.playerIndex ) : null;
+				if ( player != null )
+				{
+					player.Init( sgame.GameSetup, init.iid, init.playerIndex, init.setupData, init.isAi, init.isLocal, init.playerModifierSlotStartIid,
+						init.libraryIid, init.graveyardIid, init.curHealth, init.libraryCount );
+				}
+			}
+			for ( int t = 0; t < sgame.teams.Length && sgame.IsPresentation; t++ )
+			{
+				Team team = GameController.GetTeam( t );
+				if ( team != null )
+				{
+					team.Init( sgame.GameSetup, t, sgame.LanesPerSide );
+				}
 			}
 		}
 
