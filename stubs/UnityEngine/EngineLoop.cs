@@ -58,6 +58,7 @@ namespace UnityEngine
 			foreach (GameObject go in Objects)
 			{
 				go.destroyed = true;
+				go.components.ForEach(component => component.destroyed = true);
 			}
 			Objects.Clear();
 			Behaviours.Clear();

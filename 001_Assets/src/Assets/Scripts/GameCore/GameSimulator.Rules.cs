@@ -79,25 +79,34 @@ namespace BrisaTec.Ccg
 				}
 			}
 
+			var inits = new List<PlayerInit>();
 			foreach ( var splayer in sgame.players )
 			{
 				var init = new PlayerInit( splayer.Index, splayer, localController );
+				inits.Add( init );
 				XDebug.Log( "SetupGame {0}: player {1} {2}{3} library:{4} health:{5}", sgame.GameId, init.playerIndex, init.setupData != null ? init.setupData.name : "",
 					init.isLocal ? " (local)" : init.isAi ? " (AI)" : "", init.libraryCount, init.curHealth );
-				// a game shown on the board hands each seat on to its Player object (connected by GameController)
-				Player player = sgame.IsPresentation ? GameController.GetPlayer( init.playerIndex ) : null;
-				if ( player != null )
-				{
-					player.Init( sgame.GameSetup, init.iid, init.playerIndex, init.setupData, init.isAi, init.isLocal, init.playerModifierSlotStartIid,
-						init.libraryIid, init.graveyardIid, init.curHealth, init.libraryCount );
-				}
 			}
-			for ( int t = 0; t < sgame.teams.Length && sgame.IsPresentation; t++ )
+			// a game shown on the board hands each seat on to its Player object and each team to its Team (GameController
+			// connected them), once the board has the game
+			using ( var presentation = Presentation.Build( sgame, "GameSimulator.SetupGame" ) )
 			{
-				Team team = GameController.GetTeam( t );
-				if ( team != null )
+				if ( presentation.IsActive )
 				{
-					team.Init( sgame.GameSetup, t, sgame.LanesPerSide );
+					GameSetup setup = sgame.GameSetup;
+					int laneCount = sgame.LanesPerSide;
+					presentation.Sequence( IID.Invalid, 0f, () =>
+					{
+						foreach ( var init in inits )
+						{
+							GameController.GetPlayer( init.playerIndex ).Init( setup, init.iid, init.playerIndex, init.setupData, init.isAi, init.isLocal,
+								init.playerModifierSlotStartIid, init.libraryIid, init.graveyardIid, init.curHealth, init.libraryCount );
+						}
+						for ( int t = 0; t < 2; t++ )
+						{
+							GameController.GetTeam( t ).Init( setup, t, laneCount );
+						}
+					} );
 				}
 			}
 		}
