@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
 using UnityEngine;
@@ -28,18 +30,24 @@ public class BoardTests
 		Node("Main Camera", null).AddComponent<Camera>().tag = "MainCamera";
 		GameObject board = new GameObject("GameController");
 		board.SetActive(false);
-		for (int i = 0; i < 2; i++)
-		{
-			Node("Player" + i, board.transform).AddComponent<Player>();
-		}
-		Node("Player1", board.transform).AddComponent<AI>();
+		Node("Player0", board.transform).AddComponent<Player>();
+		Node("Player1", board.transform).AddComponent<Player>().gameObject.AddComponent<AI>();
 		for (int t = 0; t < 2; t++)
 		{
 			Node("Team" + t, board.transform).AddComponent<Team>();
 		}
 		var controller = board.AddComponent<GameController>();
+		controller.IntroController = Node("Intro", board.transform).AddComponent<Intro>();
 		board.SetActive(true);
 		return controller;
+	}
+
+	private static void Step(int frames, Func<bool> done)
+	{
+		for (int frame = 0; frame < frames && !done(); ++frame)
+		{
+			EngineLoop.Step(1f / 60f);
+		}
 	}
 
 	[Fact]
@@ -61,19 +69,32 @@ public class BoardTests
 			var mission = new GUID(913967330543814102);
 			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
 			Assert.True(client.BeginStoryMission(mission, 0));
-			for (int frame = 0; frame < 60; ++frame)
-			{
-				EngineLoop.Step(1f / 60f);
-			}
+			Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
 		}
 		finally
 		{
 			SceneManager.sceneLoaded -= onLoaded;
 		}
+
 		Assert.NotNull(board);
 		Assert.Equal(BrisaTec.Ccg.MatchType.Story, board.SynchedSGame.GameSetup.MatchType);
-		Assert.False(GameController.GetPlayer(0).IsAi);
-		Assert.True(GameController.GetPlayer(1).IsAi);
+		Assert.Equal(GamePhaseT.Play, board.SynchedSGame.GamePhase);
+		Player local = GameController.GetPlayer(0), ai = GameController.GetPlayer(1);
+		Assert.True(local.IsLocal && !local.IsAi && ai.IsAi);
 		Assert.Equal(1, GameController.GetTeam(1).TeamIndex);
+		// the starting player is rolled: the local player who starts ends its turn as its end turn button does
+		if (board.SynchedSGame.CurrentPlayerIdx == 0)
+		{
+			Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+			Step(600, () => board.SynchedSGame.CurrentPlayerIdx == 1);
+		}
+		Assert.Equal(1, board.SynchedSGame.CurrentPlayerIdx);
+		int aiTurn = board.SynchedSGame.turn, actionsBefore = board.History.Count;
+		Step(600, () => board.SynchedSGame.turn > aiTurn);
+
+		Assert.Equal(0, board.SynchedSGame.CurrentPlayerIdx);
+		var aiActions = board.History.history.Skip(actionsBefore).Select(node => node.Action.type).ToList();
+		Assert.Contains(GameAction.Type.Burn, aiActions);
+		Assert.Equal(GameAction.Type.EndTurn, aiActions.Last());
 	}
 }

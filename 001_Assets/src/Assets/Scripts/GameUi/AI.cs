@@ -47,6 +47,7 @@ namespace BrisaTec.Ccg
 
 		Player player;
 		SAIBase sai;
+		SGame saiGame; // the game sai was made for
 		bool isThinking;
 
 		/// <summary>Called by Player.Init: the AI of its player's setup, for the game as it stands.</summary>
@@ -55,6 +56,7 @@ namespace BrisaTec.Ccg
 			player = GetComponent<Player>();
 			SGame sgame = SceneSingleton<GameController>.Instance.SynchedSGame;
 			sai = sgame != null ? Create( sgame, player.Index ) : null;
+			saiGame = sgame;
 			IsActive = XDebug.Verify( player != null );
 		}
 
@@ -71,6 +73,7 @@ namespace BrisaTec.Ccg
 			if ( IsActive )
 			{
 				sai = Create( performedGame, player.Index );
+				saiGame = performedGame;
 			}
 		}
 
@@ -81,9 +84,12 @@ namespace BrisaTec.Ccg
 			{
 				return;
 			}
-			if ( sai == null )
+			// the other players' actions move the game on too: the AI reads the game as it stands
+			SGame sgame = SceneSingleton<GameController>.Instance.SynchedSGame;
+			if ( sai == null || saiGame != sgame )
 			{
-				sai = Create( SceneSingleton<GameController>.Instance.SynchedSGame, player.Index );
+				sai = Create( sgame, player.Index );
+				saiGame = sgame;
 			}
 			if ( sai != null )
 			{
