@@ -34,7 +34,13 @@ public class BoardTests
 		Node("Player1", board.transform).AddComponent<Player>().gameObject.AddComponent<AI>();
 		for (int t = 0; t < 2; t++)
 		{
-			Node("Team" + t, board.transform).AddComponent<Team>();
+			var team = Node("Team" + t, board.transform).AddComponent<Team>();
+			team.lanesZone1v1 = Node("Lanes", team.transform);
+			team.lanesZone1v1.AddComponent<Lanes>().Front = t == 0;
+			for (int lane = 0; lane < 7; lane++)
+			{
+				Node("Lane" + lane, team.lanesZone1v1.transform).AddComponent<Lane>();
+			}
 		}
 		var controller = board.AddComponent<GameController>();
 		controller.IntroController = Node("Intro", board.transform).AddComponent<Intro>();
