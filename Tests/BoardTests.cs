@@ -24,14 +24,49 @@ public class BoardTests
 		return go;
 	}
 
+	// A seat's Player object with its zones: portrait (and the player modifier slots), battlemat (library and graveyard),
+	// hand, mana bar, path, power and end turn button.
+	private static Player BuildPlayer(Transform board, string name)
+	{
+		var player = Node(name, board).AddComponent<Player>();
+		player.portraitZone = Node("PortraitZone", player.transform);
+		Node("Portrait", player.portraitZone.transform).AddComponent<Portrait>();
+		Node("CombatPreviewTarget", player.portraitZone.transform);
+		for (int slot = 0; slot < 4; slot++)
+		{
+			Node("ModifierSlot" + slot, player.portraitZone.transform).AddComponent<PlayerModifierSlot>().SlotIndex = slot;
+		}
+		player.battlematZone = Node("BattlematZone", player.transform);
+		var library = Node("Library", player.battlematZone.transform).AddComponent<Library>();
+		library.Stack = Node("Stack", library.transform).transform;
+		library.Model = Node("Model", library.Stack);
+		library.countText = Node("Count", library.transform).AddComponent<TypogenicText>();
+		var graveyard = Node("Graveyard", player.battlematZone.transform).AddComponent<Graveyard>();
+		graveyard.Stack = Node("Stack", graveyard.transform).transform;
+		graveyard.gameObject.AddComponent<BoxCollider>();
+		player.handZone = Node("HandZone", player.transform);
+		var hand = new GameObject("Hand", typeof(RectTransform));
+		hand.transform.SetParent(player.handZone.transform, false);
+		hand.AddComponent<TouchableGraphic>();
+		hand.AddComponent<Hand>();
+		player.manaBarZone = Node("ManaBarZone", player.transform);
+		Node("ManaBubble", player.manaBarZone.transform).AddComponent<ManaBubble>();
+		Node("ManaBar", player.manaBarZone.transform).AddComponent<ManaBar>().gemSockets = new RectTransform[0];
+		player.pathZone = Node("PathZone", player.transform);
+		Node("Path", player.pathZone.transform).AddComponent<PathObject>();
+		player.powerZone = Node("PowerZone", player.transform);
+		Node("Power", player.powerZone.transform).AddComponent<PowerObject>();
+		return player;
+	}
+
 	// The combat scene's roots: the camera, and GameController with a Player object per seat and the two Teams.
 	private static GameController BuildCombatScene()
 	{
 		Node("Main Camera", null).AddComponent<Camera>().tag = "MainCamera";
 		GameObject board = new GameObject("GameController");
 		board.SetActive(false);
-		Node("Player0", board.transform).AddComponent<Player>();
-		Node("Player1", board.transform).AddComponent<Player>().gameObject.AddComponent<AI>();
+		BuildPlayer(board.transform, "Player0");
+		BuildPlayer(board.transform, "Player1").gameObject.AddComponent<AI>();
 		for (int t = 0; t < 2; t++)
 		{
 			var team = Node("Team" + t, board.transform).AddComponent<Team>();
