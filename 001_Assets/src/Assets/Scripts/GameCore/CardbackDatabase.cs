@@ -7,7 +7,6 @@ namespace BrisaTec.Ccg
 {
 	/// <summary>The card back parts, in display order, by GUID: read from Resources/GameData/CardbackDb.json.</summary>
 	[Serializable]
-	[Newtonsoft.Json.JsonObject]	// read as an object of fields, not as the list it enumerates
 	public class CardbackDatabase : IEnumerable<CardbackData>
 	{
 		public List<CardbackData> data = new List<CardbackData>();

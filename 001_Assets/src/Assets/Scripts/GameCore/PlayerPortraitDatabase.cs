@@ -7,7 +7,6 @@ namespace BrisaTec.Ccg
 {
 	/// <summary>The player portraits, in display order, by portrait GUID: read from Resources/GameData/PlayerPortraitDb.json.</summary>
 	[Serializable]
-	[Newtonsoft.Json.JsonObject]	// read as an object of fields, not as the list it enumerates
 	public class PlayerPortraitDatabase : IEnumerable<PlayerPortraitData>
 	{
 		public List<PlayerPortraitData> data = new List<PlayerPortraitData>();
