@@ -60,7 +60,7 @@ public class BoardTests
 	}
 
 	// The combat scene's roots: the camera, and GameController with a Player object per seat and the two Teams.
-	private static GameController BuildCombatScene()
+	internal static GameController BuildCombatScene()
 	{
 		Node("Main Camera", null).AddComponent<Camera>().tag = "MainCamera";
 		GameObject board = new GameObject("GameController");
@@ -83,7 +83,7 @@ public class BoardTests
 		return controller;
 	}
 
-	private static void Step(int frames, Func<bool> done)
+	internal static void Step(int frames, Func<bool> done)
 	{
 		for (int frame = 0; frame < frames && !done(); ++frame)
 		{
