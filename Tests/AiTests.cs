@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 // A game against the AI (job 3, area ai) and the tutorials' scripted AIs (job 4): the AIs that the players' setups name,
@@ -50,6 +53,93 @@ public class AiTests
 		GameSimulator.SetupGame( sgame, setup.players[0].controller, true );
 		Assert.IsType<SAIDefault>( AI.Create( sgame, 1 ) );
 		Assert.Null( AI.Create( sgame, 0 ) );
+	}
+
+	const string pup = "501535519090742263", hellion = "822085162858791767", ignition = "343709281869802715", stoneMother = "807180978756029077", frekiScout = "551509847956179085";
+
+	[Fact]
+	public void StoryTutorial01AIBurnsItsFirstCardThenSummonsAcrossThePlayersCreature()
+	{
+		var board = startTutorial( 1 );
+		Assert.Equal( new[] { "Burn " + pup, "EndTurn" }, aiTurn( board ) );
+		Assert.Equal( new[] { "Burn " + hellion, "Summon 1001 lane 0", "EndTurn" }, aiTurn( board ) );
+	}
+
+	[Fact]
+	public void StoryTutorial02AISummonsItsPupIntoTheMiddleLaneThenAttacksAndCastsIgnitionAtThePlayer()
+	{
+		var board = startTutorial( 2 );
+		Assert.Equal( new[] { "Burn " + hellion, "Summon " + pup + " lane 3", "EndTurn" }, aiTurn( board ) );
+		Assert.Equal( new[] { "Burn " + hellion, "Attack " + pup + " Player", "CastSpell " + ignition + " Player", "EndTurn" }, aiTurn( board ) );
+	}
+
+	[Fact]
+	public void StoryTutorial03AIOnlyBurnsForTwoTurnsThenSummonsStoneMotherAcrossThePlayersCreature()
+	{
+		var board = startTutorial( 3 );
+		Assert.Equal( new[] { "Burn 1001", "EndTurn" }, aiTurn( board ) );
+		Assert.Equal( new[] { "Burn 1001", "EndTurn" }, aiTurn( board ) );
+		Assert.Equal( new[] { "Burn 1001", "Summon " + stoneMother + " lane 0", "EndTurn" }, aiTurn( board ) );
+	}
+
+	[Fact]
+	public void StoryTutorial04AIBurnsAnotherCardAndSummonsFrekiScoutIntoTheMiddleLane()
+	{
+		var board = startTutorial( 4 );
+		Assert.Equal( new[] { "Burn 1001", "Summon " + frekiScout + " lane 3", "EndTurn" }, aiTurn( board ) );
+	}
+
+	// a player at tutorial level lesson-1 presses the tutorial menu's Play: the lesson's game loads in the combat scene,
+	// whose roots the host builds, and begins
+	static GameController startTutorial( int lesson )
+	{
+		EngineLoop.Reset();
+		Application.persistentDataPath = System.IO.Path.Combine( System.IO.Path.GetTempPath(), "BrisaTecCcgTests", "Tutorial" );
+		if ( System.IO.Directory.Exists( Application.persistentDataPath ) )
+		{
+			System.IO.Directory.Delete( Application.persistentDataPath, true );
+		}
+		var client = new GameObject( "ClientController" ).AddComponent<ClientController>();
+		ClientController.ApplicationInitialize();
+		client.SetStandAlone( true );
+		TutorialMenuController.SetTutorialLevel( (TutorialLevel)( lesson - 1 ) );
+		GameController board = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = ( scene, mode ) => board = scene.name == "combat" ? BoardTests.BuildCombatScene() : board;
+		SceneManager.sceneLoaded += onLoaded;
+		try
+		{
+			var menu = new GameObject( "TutorialMenu" );
+			menu.SetActive( false );
+			menu.AddComponent<TutorialMenuController>().OnPlayClicked();
+			BoardTests.Step( 600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play );
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
+		}
+		Assert.Equal( MatchType.Story, board.SynchedSGame.GameSetup.MatchType );
+		return board;
+	}
+
+	// the local player ends its turn, then the AI plays its next turn on the board: its moves, each as
+	// "<action> [<card>] [<target>]"
+	static string[] aiTurn( GameController board )
+	{
+		Player local = GameController.GetPlayer( 0 );
+		if ( board.SynchedSGame.CurrentPlayerIdx == 0 )
+		{
+			Assert.Null( GamePerformer.Instance.Perform( local, GameAction.BuildEndTurn( local, EndTurnStage.Ready ) ) );
+			BoardTests.Step( 600, () => board.SynchedSGame.CurrentPlayerIdx == 1 );
+		}
+		int turn = board.SynchedSGame.turn, from = board.History.Count;
+		BoardTests.Step( 600, () => board.SynchedSGame.turn > turn );
+		return board.History.history.Skip( from ).Select( node =>
+		{
+			var actor = node.SGame.GetEntity( node.Action.actor.iid );
+			var target = node.Action.Target;
+			return string.Join( " ", new[] { node.Action.type.ToString(), actor != null && actor.HasCard ? actor.CardGuid.ToString() : null,
+				target.type == ActionTarget.Type.Lane ? "lane " + target.index : node.Action.TargetCount > 0 ? target.type.ToString() : null }.Where( part => part != null ) );
+		} ).ToArray();
 	}
 
 	// each deck is ordered as a tutorial's: two whelps first, one to burn for blood and one to summon
