@@ -250,6 +250,18 @@ public class SimulationTests
 		Assert.NotEqual( GamePhaseT.PlayCardOutOfTurn, sgame.GamePhase );
 	}
 
+	[Fact]
+	public void EnterPlayAbilityRedirectedToTheOpposingPlayerHarmsThatPlayer()
+	{
+		var sgame = setUpGame( 3, 1050 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		act( sgame, GameAction.BuildSummon( me.hand.First(), me.TeamIndex, 0 ) );
+		Assert.Equal( 20 - 1, foe.CurHealth ); // Spiteful Imp: Harm 1, its effect's flags send it to the opposing player
+		Assert.True( me.Team.GetCreatureFromLane( 0 ).IsAlive );
+	}
+
 	// the first player burns the card that will answer, then the second player summons an Ember Whelp into lane 0
 	static SCreature foeSummonsAWhelp( SGame sgame, SPlayer me, SPlayer foe, int answer )
 	{

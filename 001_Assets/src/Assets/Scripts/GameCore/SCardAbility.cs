@@ -204,7 +204,8 @@ namespace BrisaTec.Ccg
 
 		/// <summary>
 		/// Checks an effect's target against its flags, tags and range and gives the entity the effect acts on (the
-		/// target, or the one the flags redirect it to).
+		/// target, which InheritTarget keeps, or the one the flags redirect it to: the actor, the actor's or the target's
+		/// player or that player's opponent, the creature or lane enchantment in the actor's lane, the entity that granted the ability).
 		/// </summary>
 		public bool EffectCanTarget( SActivationContext context, int effectIndex, bool evaluateForTriggerScheduling, TargetFlagSet targetFlags, HashSet<string> targetTags, int maxRange, out ISEntity target )
 		{
@@ -233,6 +234,18 @@ namespace BrisaTec.Ccg
 			else if ( targetFlags.HasFlags( TargetFlag.TargetOpposingController ) )
 			{
 				target = sgame.GetOppositePlayer( context.STarget.GetPlayerIdx( sgame ) );
+			}
+			else if ( targetFlags.HasFlags( TargetFlag.OccupyingCreature ) )
+			{
+				target = new EvalOccupyingCreature().Evaluate( ref context );
+			}
+			else if ( targetFlags.HasFlags( TargetFlag.OccupyingLaneEnchantment ) )
+			{
+				target = sgame.GetPlayer( context.sactor.GetPlayerIdx( sgame ) ).Team.GetEnchantmentFromLane( context.sactor.Lane );
+			}
+			else if ( targetFlags.HasFlags( TargetFlag.AbilitySource ) )
+			{
+				target = sgame.GetEntity( source );
 			}
 			if ( target == null || target == NullSEntity.Instance )
 			{
@@ -361,7 +374,18 @@ namespace BrisaTec.Ccg
 				return new ActivationResult( ActivationResultType.Fizzled, null );
 			}
 			var effect = fromSecondaryEffect && effectData.SecondaryEffect != null ? effectData.SecondaryEffect : effectData.Effect;
-			var result = effect.Activate0( ref context, ability, effectIndex );
+			var effectContext = context; // the effect's flags may redirect it to another entity than the ability's target
+			if ( !fromSecondaryEffect && effectData.effectTargetFlags.HasRedirectFlag )
+			{
+				if ( !ability.EffectCanTarget( context, effectIndex, false, effectData.effectTargetFlags, effectData.effectTargetTags, effectData.EffectTargetMaxRange, out ISEntity target ) )
+				{
+					return new ActivationResult( ActivationResultType.CantTarget, null );
+				}
+				effectContext.targets = new ACTargets( target );
+				effectContext.relation = context.sgame.GetRelation( context.sactor, target );
+			}
+			var result = effect.Activate0( ref effectContext, ability, effectIndex );
+			context.ValueStore = effectContext.ValueStore;
 			effectData.TryEvaluateSideEffect( ref context );
 			return result;
 		}
