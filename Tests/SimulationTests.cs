@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
@@ -260,6 +261,25 @@ public class SimulationTests
 		act( sgame, GameAction.BuildSummon( me.hand.First(), me.TeamIndex, 0 ) );
 		Assert.Equal( 20 - 1, foe.CurHealth ); // Spiteful Imp: Harm 1, its effect's flags send it to the opposing player
 		Assert.True( me.Team.GetCreatureFromLane( 0 ).IsAlive );
+	}
+
+	[Fact]
+	public void DeckPathAndPowerConfiguredForASeatAreInPlayFromTheStart()
+	{
+		var deck = new Deck { Cards = new CardList(), PlayerModifiers = new List<GUID> { new GUID( 5001 ), new GUID( 6001 ) } };
+		deck.Cards.AddCard( new GUID( 1001 ), 16 );
+		var setup = new GameSetup( DBID.Generate( DBID.Class.Other ), 3, MatchType.Versus, GameMode.FreeForAll );
+		for ( int i = 0; i < 2; i++ )
+		{
+			var id = DBID.Generate( DBID.Class.Player, i + 1 );
+			setup.players.Add( new PlayerSetup { id = id, controller = id, name = "P" + i, health = 20 } );
+			setup.players[i].ConfigureDeck( deck );
+		}
+		var sgame = new SGame( setup, true );
+		GameSimulator.SetupGame( sgame, setup.players[0].controller, true );
+		GameSimulator.BeginGame( sgame );
+		Assert.All( sgame.players, p => Assert.Equal( new GUID( 5001 ), p.Path.CardData.guid ) );
+		Assert.All( sgame.players, p => Assert.Equal( new GUID( 6001 ), p.Power.CardData.guid ) );
 	}
 
 	// the first player burns the card that will answer, then the second player summons an Ember Whelp into lane 0

@@ -66,11 +66,15 @@ namespace BrisaTec.Ccg
 		{
 		}
 
-		/// <summary>The seat plays a copy of the deck's cards.</summary>
+		/// <summary>The seat plays a copy of the deck's cards, with the deck's path and power (its player modifiers), which the game puts in play.</summary>
 		public void ConfigureDeck( Deck deck )
 		{
 			XDebug.Verify( deck != null, "ConfigureDeck: no deck" );
 			this.deck = deck != null && deck.Cards != null ? deck.Cards.Clone() : new CardList();
+			foreach ( var relic in deck?.PlayerModifiers ?? new List<GUID>() )
+			{
+				this.deck.AddCard( relic, 1 );
+			}
 		}
 
 		public PlayerSetup Clone()
