@@ -250,6 +250,74 @@ public class SimulationTests
 		Assert.NotEqual( GamePhaseT.PlayCardOutOfTurn, sgame.GamePhase );
 	}
 
+	[Fact]
+	public void ReanimateBringsACreatureThatDiedBackIntoItsLane()
+	{
+		var sgame = setUpGame( 3, 1091 );
+		for ( int turn = 0; turn < 2; turn++ ) // each player summons an Ashen Phoenix (2/1, Reanimate once its card is in the graveyard) into lane 0
+		{
+			var splayer = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+			act( sgame, GameAction.BuildBurn( splayer.hand.First() ) );
+			act( sgame, GameAction.BuildSummon( splayer.hand.First(), splayer.TeamIndex, 0 ) );
+			act( sgame, GameAction.BuildEndTurn( splayer, EndTurnStage.Hard ) );
+		}
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		var phoenix = me.Team.GetCreatureFromLane( 0 );
+		var card = phoenix.SCard;
+		act( sgame, GameAction.BuildAttack( phoenix, SGame.GetAttackTarget( foe, 0 ) ) ); // the counterattack kills it
+		var back = me.Team.GetCreatureFromLane( 0 );
+		Assert.False( phoenix.IsAlive );
+		Assert.NotSame( phoenix, back );
+		Assert.Same( card, back.SCard );
+		Assert.Equal( 1, back.CurHealth );
+		Assert.DoesNotContain( card, me.graveyard.Cards );
+		Assert.Null( foe.Team.GetCreatureFromLane( 0 ) ); // the foe's phoenix, killed in my turn, is not mine to bring back
+	}
+
+	[Fact]
+	public void MoveTakesACreatureToAFreeNeighbouringLaneOnceATurn()
+	{
+		var sgame = setUpGame( 3, 1001 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		act( sgame, GameAction.BuildSummon( me.hand.First(), me.TeamIndex, 1 ) );
+		act( sgame, GameAction.BuildEndTurn( me, EndTurnStage.Hard ) );
+		act( sgame, GameAction.BuildEndTurn( sgame.GetPlayer( sgame.CurrentPlayerIdx ), EndTurnStage.Hard ) );
+		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		act( sgame, GameAction.BuildSummon( me.hand.First(), me.TeamIndex, 0 ) );
+		var whelp = me.Team.GetCreatureFromLane( 1 );
+		refused( sgame, me.Index, GameAction.BuildMove( whelp, me.TeamIndex, 0 ) ); // occupied
+		refused( sgame, me.Index, GameAction.BuildMove( whelp, me.TeamIndex, 3 ) ); // not a neighbouring lane
+		act( sgame, GameAction.BuildMove( whelp, me.TeamIndex, 2 ) );
+		Assert.Same( whelp, me.Team.GetCreatureFromLane( 2 ) );
+		Assert.Null( me.Team.GetCreatureFromLane( 1 ) );
+		refused( sgame, me.Index, GameAction.BuildMove( whelp, me.TeamIndex, 1 ) ); // its move action is spent
+	}
+
+	[Fact]
+	public void StealthHidesTheCreatureFromTheOpponentAlsoAfterAReload()
+	{
+		var sgame = setUpGame( 3, 1092 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		act( sgame, GameAction.BuildSummon( me.hand.First(), me.TeamIndex, 0 ) ); // Veiled Stalker: Stealth
+		string json = Json.Write( sgame, Json.OptionFlags.WriteEnumsAsStrings | Json.OptionFlags.DoNotMask | Json.OptionFlags.WriteVersion | Json.OptionFlags.Persistence );
+		Assert.True( Json.Parse( json, out SGame loaded, Json.OptionFlags.PerformVersioning ) );
+		loaded.IsSimulation = true;
+		GameSimulator.SetupGame( loaded, loaded.GameSetup.players[0].controller, true );
+		GameSimulator.ResumeGame( loaded );
+		Assert.Equal( sgame.Checksum( 0 ), loaded.Checksum( 0 ) );
+		foreach ( var game in new[] { sgame, loaded } )
+		{
+			var stalker = game.GetPlayer( me.Index ).Team.GetCreatureFromLane( 0 );
+			Assert.True( stalker.HasStealth );
+			Assert.False( SPlayer.IsRevealedToOpposingTeam( game, stalker.RevealedStealth, me.Index ) ); // the opponent does not know which card it is
+			Assert.False( stalker.SCard.IsRevealed( foe.Index ) );
+		}
+	}
+
 	// the first player burns the card that will answer, then the second player summons an Ember Whelp into lane 0
 	static SCreature foeSummonsAWhelp( SGame sgame, SPlayer me, SPlayer foe, int answer )
 	{

@@ -186,7 +186,7 @@ namespace BrisaTec.Ccg
 		public int TemporaryHealthMax => TemporaryHealth + GetCachedValue( CardEffect.EffectCache.ModifyTemporaryHealth );
 		public int MaxHealth => BaseHealth + TemporaryHealth + GetCachedValue( CardEffect.EffectCache.ModifyHealth ) + GetCachedValue( CardEffect.EffectCache.ModifyTemporaryHealth );
 		public int CurHealth => MaxHealth - damage;
-		/// <summary>The creature has been killed or banished (a creature without health is not, until it is killed).</summary>
+		/// <summary>The creature is being killed (until its death is final, FinalizeDeath) or banished (a creature without health is not, until it is killed).</summary>
 		public bool Destroyed => IsMarkedForDeath || IsMarkedForBanish;
 		public bool IsAlive => lane >= 0 && CurHealth > 0 && !Destroyed;
 
@@ -659,7 +659,8 @@ namespace BrisaTec.Ccg
 		/// <summary>
 		/// A killed creature (GameSimulator.KillCreature fired its death abilities and took it off its lane) leaves the game:
 		/// its in-play abilities go and its card goes to its owner's graveyard, unless it is removed from play (banished, or
-		/// a pawn made during the game).
+		/// a pawn made during the game). A creature whose card reached the graveyard is dead, no longer marked for death, and
+		/// keeps its card: its AddCardToGraveyard abilities fire with its last lane, so that one of them can reanimate it there.
 		/// </summary>
 		public void FinalizeDeath( ref SActivationContext context, bool removeFromPlay )
 		{
@@ -673,6 +674,8 @@ namespace BrisaTec.Ccg
 			if ( !removeFromPlay && !card.IsEphemeral )
 			{
 				sgame.GetPlayer( card.owner ).graveyard.Add( sgame, card );
+				IsMarkedForDeath = false;
+				SAbilities.TriggerAbilities( new SActivationContext( sgame, this, Trigger.AddCardToGraveyard, this, PreviousOrCurrentLane, PreviousOrCurrentLane ) );
 			}
 		}
 
@@ -716,7 +719,8 @@ namespace BrisaTec.Ccg
 				return false;
 			}
 			this.sgame = sgame;
-			if ( !scard.OnAfterJsonDeserialize1Self( sgame, this, sgame.AllPlayersRevealedFlags, 0 ) )
+			// the card keeps the reveal it was saved with: a creature with stealth shows its face to its own team only
+			if ( !scard.OnAfterJsonDeserialize1Self( sgame, this, 0, 0 ) )
 			{
 				return false;
 			}

@@ -96,7 +96,7 @@ namespace BrisaTec.Ccg
 			// Perform full error/success check, as well as determine the index of the targeted lane.
 			int lane;
 			ActivationResult result = canTargetInternal(context, ability, effectIndex, out lane);
-			if (result.Error != null)
+			if (!result.Success)
 			{
 				return result;
 			}
