@@ -53,7 +53,7 @@ namespace BrisaTec.Ccg
 		private int[] manaTemporary;
 		private int[] manaGems;
 
-		private SAbilities abilities;
+		private SAbilities abilities = new SAbilities();
 
 		private Portrait portrait;
 		private ManaBarBase manaBar;
