@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BrisaTec.Ccg;
@@ -6,6 +7,8 @@ using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using TMPro;
 using Xunit;
 
 // A game against the AI on the board (job 3, area board): the client starts a stand-alone game, the host builds the
@@ -24,42 +27,94 @@ public class BoardTests
 		return go;
 	}
 
-	// A seat's Player object with its zones: portrait (and the player modifier slots), battlemat (library and graveyard),
-	// hand, mana bar, path, power and end turn button.
+	private static T Add<T>(Transform parent, string name = null) where T : Component
+	{
+		return Node(name ?? typeof(T).Name, parent).AddComponent<T>();
+	}
+
+	// A card model: its renderer's second material is the card back.
+	private static GameObject CardModel(Transform parent)
+	{
+		var model = Node("Model", parent);
+		model.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material((Shader)null), new Material((Shader)null) };
+		return model;
+	}
+
+	// A seat's Player object with its zones: portrait (and the player modifier slots, emotes), battlemat (library and
+	// graveyard), hand, mana bar (bubble and gems), path, power, the targets cards fly to, shield and end turn button.
 	private static Player BuildPlayer(Transform board, string name)
 	{
 		var player = Node(name, board).AddComponent<Player>();
 		player.portraitZone = Node("PortraitZone", player.transform);
-		Node("Portrait", player.portraitZone.transform).AddComponent<Portrait>();
+		Add<Portrait>(player.portraitZone.transform);
 		Node("CombatPreviewTarget", player.portraitZone.transform);
 		for (int slot = 0; slot < 4; slot++)
 		{
-			Node("ModifierSlot" + slot, player.portraitZone.transform).AddComponent<PlayerModifierSlot>().SlotIndex = slot;
+			Add<PlayerModifierSlot>(player.portraitZone.transform).SlotIndex = slot;
 		}
+		Add<Emote>(player.portraitZone.transform).EmoteText = Add<TypogenicText>(player.portraitZone.transform, "EmoteText");
 		player.battlematZone = Node("BattlematZone", player.transform);
-		var library = Node("Library", player.battlematZone.transform).AddComponent<Library>();
+		var library = Add<Library>(player.battlematZone.transform);
 		library.Stack = Node("Stack", library.transform).transform;
-		library.Model = Node("Model", library.Stack);
-		library.countText = Node("Count", library.transform).AddComponent<TypogenicText>();
-		var graveyard = Node("Graveyard", player.battlematZone.transform).AddComponent<Graveyard>();
+		library.Model = CardModel(library.Stack);
+		library.DrawTopCardTarget = Node("DrawTopCardTarget", library.transform).transform;
+		library.countText = Add<TypogenicText>(library.transform);
+		library.gameObject.AddComponent<TargetableObject>();
+		var graveyard = Add<Graveyard>(player.battlematZone.transform);
 		graveyard.Stack = Node("Stack", graveyard.transform).transform;
+		graveyard.Model = CardModel(graveyard.transform);
+		graveyard.topCardTarget = Node("TopCardTarget", graveyard.transform).transform;
+		graveyard.CountText = Add<TypogenicText>(graveyard.transform);
 		graveyard.gameObject.AddComponent<BoxCollider>();
+		graveyard.gameObject.AddComponent<TargetableObject>();
 		player.handZone = Node("HandZone", player.transform);
 		var hand = new GameObject("Hand", typeof(RectTransform));
 		hand.transform.SetParent(player.handZone.transform, false);
 		hand.AddComponent<TouchableGraphic>();
 		hand.AddComponent<Hand>();
 		player.manaBarZone = Node("ManaBarZone", player.transform);
-		Node("ManaBubble", player.manaBarZone.transform).AddComponent<ManaBubble>();
-		Node("ManaBar", player.manaBarZone.transform).AddComponent<ManaBar>().gemSockets = new RectTransform[0];
+		var bubble = Add<ManaBubble>(player.manaBarZone.transform);
+		bubble.Text = Add<Text>(bubble.transform);
+		bubble.MaxText = Add<Text>(bubble.transform, "MaxText");
+		bubble.touchable = Add<TouchableGraphic>(bubble.transform);
+		bubble.MaxRing = Add<RectTransform>(bubble.transform, "MaxRing");
+		bubble.Animator = bubble.gameObject.AddComponent<Animator>();
+		var manaBar = Add<ManaBar>(player.manaBarZone.transform);
+		// the gem prefab waits inactive, its Animator's controller with the glow clip
+		var gem = Add<ManaBarGem>(Node("Prefabs", manaBar.transform).transform);
+		gem.transform.parent.gameObject.SetActive(false);
+		gem.Gem = Add<Image>(gem.transform);
+		gem.LerpGem = Add<Image>(gem.transform, "LerpGem");
+		gem.Glow = Add<Image>(gem.transform, "Glow");
+		gem.Animator = gem.gameObject.AddComponent<Animator>();
+		gem.Animator.runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip { name = "ManaBarGemGlowing", length = 0.5f });
+		manaBar.GemPrefab = gem;
+		manaBar.GlowSprite = Resources.Load<Sprite>("GemGlow");
+		manaBar.gemSockets = Enumerable.Range(0, 10).Select(i => Add<RectTransform>(manaBar.transform, "GemSocket")).ToArray();
 		player.pathZone = Node("PathZone", player.transform);
-		Node("Path", player.pathZone.transform).AddComponent<PathObject>();
+		Add<PathObject>(player.pathZone.transform);
 		player.powerZone = Node("PowerZone", player.transform);
-		Node("Power", player.powerZone.transform).AddComponent<PowerObject>();
+		var power = Add<PowerObject>(player.powerZone.transform);
+		power.touchable = power.gameObject.AddComponent<TouchableGraphic>();
+		player.cameraTargetZone1v1 = Node("CameraTargetZone", player.transform);
+		foreach (string target in new[] { "DrawTarget", "InitialDrawTarget", "DrawRevealTarget", "SideTarget", "SideCenterTarget", "BanishTarget", "BanishLibraryCardTarget", "AddToHandTarget", "DepletionTarget" })
+		{
+			Node(target, player.cameraTargetZone1v1.transform);
+		}
+		Add<CardTarget>(player.cameraTargetZone1v1.transform, "BurnTarget");
+		Add<CardTarget>(player.cameraTargetZone1v1.transform, "CastTarget");
+		player.PlayerShieldTarget = Add<PlayerShieldTarget>(player.transform);
+		player.endTurnButtonZone1v1 = Node("EndTurnButtonZone", player.transform);
+		var endTurn = Add<EndTurnButton>(player.endTurnButtonZone1v1.transform);
+		endTurn.gameObject.AddComponent<XButton>();
+		endTurn.gameObject.AddComponent<Animator>();
+		endTurn.Text = Add<TextMeshProUGUI>(endTurn.transform);
+		Add<GameTimer>(endTurn.transform);
 		return player;
 	}
 
-	// The combat scene's roots: the camera, and GameController with a Player object per seat and the two Teams.
+	// The combat scene's roots: the camera, and GameController with a Player object per seat, the two Teams, the
+	// battle mat, zoom targets, portrait canvases and the game's panels (intro, story, hints, history, replay, ...).
 	internal static GameController BuildCombatScene()
 	{
 		Node("Main Camera", null).AddComponent<Camera>().tag = "MainCamera";
@@ -72,13 +127,70 @@ public class BoardTests
 			var team = Node("Team" + t, board.transform).AddComponent<Team>();
 			team.lanesZone1v1 = Node("Lanes", team.transform);
 			team.lanesZone1v1.AddComponent<Lanes>().Front = t == 0;
+			team.lanesZone2v2 = Node("Lanes2v2", team.transform);
 			for (int lane = 0; lane < 7; lane++)
 			{
 				Node("Lane" + lane, team.lanesZone1v1.transform).AddComponent<Lane>();
 			}
 		}
 		var controller = board.AddComponent<GameController>();
-		controller.IntroController = Node("Intro", board.transform).AddComponent<Intro>();
+		controller.IntroController = Add<Intro>(board.transform);
+		controller.battleMat = Node("BattleMat", board.transform);
+		controller.battleMat.AddComponent<MeshRenderer>();
+		controller.zoomTarget1v1 = Add<ZoomTarget>(board.transform);
+		controller.zoomTarget2v2 = Add<ZoomTarget>(board.transform);
+		controller.FrontPortraitCanvas = Add<Canvas>(board.transform);
+		controller.BackPortraitCanvas = Add<Canvas>(board.transform);
+		controller.StoryController = Add<StorySequencePlayer>(board.transform);
+		controller.marquee = Add<Marquee>(board.transform);
+		controller.Hints = Add<Hints>(board.transform);
+		var safeArea = new GameObject("SafeArea", typeof(RectTransform), typeof(SafeAreaFitter));
+		safeArea.transform.SetParent(board.transform, false);
+		var history = controller.VisualHistory = Add<VisualHistory>(safeArea.transform);
+		history.gameObject.AddComponent<RectTransform>();
+		history.Canvas = history.gameObject.AddComponent<Canvas>();
+		history.ScrollRect = Add<XScrollRect>(history.transform);
+		history.ScrollRect.content = Add<RectTransform>(history.ScrollRect.transform, "Content");
+		foreach (var sprite in typeof(VisualHistory).GetFields().Where(field => field.FieldType == typeof(Sprite)))
+		{
+			sprite.SetValue(history, Resources.Load<Sprite>(sprite.Name));
+		}
+		var tile = history.TilePrefab = Add<VisualHistoryTile>(Node("Prefabs", history.transform).transform);
+		tile.transform.parent.gameObject.SetActive(false);
+		tile.gameObject.AddComponent<RectTransform>();
+		tile.Bar = Add<Image>(tile.transform, "Bar");
+		tile.Icon = Add<Image>(tile.transform, "Icon");
+		tile.Art = Add<RawImage>(tile.transform);
+		tile.Lerp = tile.gameObject.AddComponent<LerpToggle>();
+		controller.ReplayUi = Add<ReplayUi>(board.transform);
+		controller.SocialNotification1v1 = Node("SocialNotification1v1", board.transform);
+		Add<SocialNotification>(controller.SocialNotification1v1.transform);
+		controller.SocialNotification2v2 = Node("SocialNotification2v2", board.transform);
+		controller.Clock = Node("Clock", board.transform);
+		controller.BatteryIndicator = Node("BatteryIndicator", board.transform);
+		Add<TargetingController>(board.transform);
+		var creature = Add<Creature>(Node("Prefabs", board.transform).transform);
+		creature.transform.parent.gameObject.SetActive(false);
+		creature.art = Add<MeshRenderer>(creature.transform, "Art");
+		creature.background = Add<MeshRenderer>(creature.transform, "Background");
+		creature.meshCollider = creature.gameObject.AddComponent<MeshCollider>();
+		creature.Canvas = Add<Canvas>(creature.transform);
+		creature.PowerText = Add<PowerHealthText>(creature.transform, "Power");
+		creature.HealthText = Add<PowerHealthText>(creature.transform, "Health");
+		creature.PowerTextAnchor = Node("PowerAnchor", creature.transform).transform;
+		creature.HealthTextAnchor = Node("HealthAnchor", creature.transform).transform;
+		creature.AnimationRoot = Add<Animation>(creature.transform);
+		creature.AttackProngLeft = Node("ProngLeft", creature.transform).transform;
+		creature.AttackProngRight = Node("ProngRight", creature.transform).transform;
+		GameDatabase.Instance.prefabs.creature = creature.gameObject;
+		var gallery = Add<GalleryController>(board.transform);
+		gallery.GalleryArt = Add<MeshRenderer>(gallery.transform, "GalleryArt");
+		gallery.GalleryArt.gameObject.AddComponent<LerpToggle>();
+		gallery.GalleryFrame = Add<LerpToggle>(gallery.transform, "GalleryFrame");
+		gallery.overlayCamera = Add<Camera>(gallery.transform, "OverlayCamera");
+		gallery.LeftButton = Add<Button>(gallery.transform, "LeftButton");
+		gallery.RightButton = Add<Button>(gallery.transform, "RightButton");
+		Add<PerformanceTracker>(null);
 		board.SetActive(true);
 		return controller;
 	}
@@ -92,50 +204,63 @@ public class BoardTests
 	}
 
 	[Fact]
-	public void StandAloneStoryGameBeginsOnTheBoardAndTheAIPlayerPerformsItsFirstTurn()
+	public void StandAloneStoryGameBeginsOnTheBoardAndTheAIPlayerPerformsItsFirstTurnWithoutAFault()
 	{
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "Board");
 		if (Directory.Exists(Application.persistentDataPath))
 		{
 			Directory.Delete(Application.persistentDataPath, true);
 		}
-		var client = new GameObject("ClientController").AddComponent<ClientController>();
-		ClientController.ApplicationInitialize();
-		client.SetStandAlone(true);
+		// each exception and failed Verify reaches the host's log as an error or exception
+		var faults = new List<string>();
+		Application.LogCallback onLog = (text, stack, type) =>
+		{
+			// known data gap: CardDb.json's cards (the Stealth Creature a hidden card shows) have no mini framing for the history tile
+			if (type != LogType.Log && type != LogType.Warning && !text.Contains("VisualHistoryTile.cs@136"))
+			{
+				faults.Add(text);
+			}
+		};
 		GameController board = null;
 		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BuildCombatScene() : board;
+		Application.logMessageReceived += onLog;
 		SceneManager.sceneLoaded += onLoaded;
 		try
 		{
+			var client = new GameObject("ClientController").AddComponent<ClientController>();
+			ClientController.ApplicationInitialize();
+			client.SetStandAlone(true);
 			var mission = new GUID(913967330543814102);
 			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
 			Assert.True(client.BeginStoryMission(mission, 0));
 			Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+
+			Assert.NotNull(board);
+			Assert.Equal(BrisaTec.Ccg.MatchType.Story, board.SynchedSGame.GameSetup.MatchType);
+			Assert.Equal(GamePhaseT.Play, board.SynchedSGame.GamePhase);
+			Player local = GameController.GetPlayer(0), ai = GameController.GetPlayer(1);
+			Assert.True(local.IsLocal && !local.IsAi && ai.IsAi);
+			Assert.Equal(1, GameController.GetTeam(1).TeamIndex);
+			// the starting player is rolled: the local player who starts ends its turn as its end turn button does
+			if (board.SynchedSGame.CurrentPlayerIdx == 0)
+			{
+				Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+				Step(600, () => board.SynchedSGame.CurrentPlayerIdx == 1);
+			}
+			Assert.Equal(1, board.SynchedSGame.CurrentPlayerIdx);
+			int aiTurn = board.SynchedSGame.turn, actionsBefore = board.History.Count;
+			Step(600, () => board.SynchedSGame.turn > aiTurn);
+
+			Assert.Equal(0, board.SynchedSGame.CurrentPlayerIdx);
+			var aiActions = board.History.history.Skip(actionsBefore).Select(node => node.Action.type).ToList();
+			Assert.Contains(GameAction.Type.Burn, aiActions);
+			Assert.Equal(GameAction.Type.EndTurn, aiActions.Last());
+			Assert.Empty(faults);
 		}
 		finally
 		{
 			SceneManager.sceneLoaded -= onLoaded;
+			Application.logMessageReceived -= onLog;
 		}
-
-		Assert.NotNull(board);
-		Assert.Equal(BrisaTec.Ccg.MatchType.Story, board.SynchedSGame.GameSetup.MatchType);
-		Assert.Equal(GamePhaseT.Play, board.SynchedSGame.GamePhase);
-		Player local = GameController.GetPlayer(0), ai = GameController.GetPlayer(1);
-		Assert.True(local.IsLocal && !local.IsAi && ai.IsAi);
-		Assert.Equal(1, GameController.GetTeam(1).TeamIndex);
-		// the starting player is rolled: the local player who starts ends its turn as its end turn button does
-		if (board.SynchedSGame.CurrentPlayerIdx == 0)
-		{
-			Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
-			Step(600, () => board.SynchedSGame.CurrentPlayerIdx == 1);
-		}
-		Assert.Equal(1, board.SynchedSGame.CurrentPlayerIdx);
-		int aiTurn = board.SynchedSGame.turn, actionsBefore = board.History.Count;
-		Step(600, () => board.SynchedSGame.turn > aiTurn);
-
-		Assert.Equal(0, board.SynchedSGame.CurrentPlayerIdx);
-		var aiActions = board.History.history.Skip(actionsBefore).Select(node => node.Action.type).ToList();
-		Assert.Contains(GameAction.Type.Burn, aiActions);
-		Assert.Equal(GameAction.Type.EndTurn, aiActions.Last());
 	}
 }

@@ -21,6 +21,11 @@ namespace UnityEngine.SceneManagement
 
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
+		internal static void ForgetDestroyedListeners()
+		{
+			sceneLoaded = EngineLoop.Alive(sceneLoaded);
+		}
+
 		public static Scene GetActiveScene()
 		{
 			return active;

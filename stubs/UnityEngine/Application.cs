@@ -7,6 +7,12 @@ namespace UnityEngine
 
 		public static event LogCallback logMessageReceivedThreaded;
 
+		internal static void ForgetDestroyedListeners()
+		{
+			logMessageReceived = EngineLoop.Alive(logMessageReceived);
+			logMessageReceivedThreaded = EngineLoop.Alive(logMessageReceivedThreaded);
+		}
+
 		internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
 		{
 			RaiseLogMessageMainThread(condition, stackTrace, type);

@@ -7,17 +7,31 @@ namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		[SerializeField] private Material m_Material;
+		[SerializeField] private Material[] m_Materials = new Material[0];
 		[SerializeField] private bool m_Enabled = true;
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 		public Material sharedMaterial { get { return m_Material; } set { m_Material = value; } }
+
+		// The first material slot.
+		private Material m_Material
+		{
+			get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
+			set
+			{
+				if (m_Materials.Length == 0)
+				{
+					m_Materials = new Material[1];
+				}
+				m_Materials[0] = value;
+			}
+		}
 		public int sortingOrder { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
 		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 
-		// The one material slot, as Unity's array of shared materials.
-		public Material[] sharedMaterials { get { return m_Material == null ? new Material[0] : new[] { m_Material }; } }
+		// Unity's array of shared materials, one a slot (a copy of the array, as Unity gives).
+		public Material[] sharedMaterials { get { return (Material[])m_Materials.Clone(); } set { m_Materials = (Material[])value.Clone(); } }
 
 		// Per-renderer (index -1) and per-material property blocks, kept as copies.
 		[System.NonSerialized] private readonly Dictionary<int, MaterialPropertyBlock> propertyBlocks = new Dictionary<int, MaterialPropertyBlock>();
@@ -218,6 +232,12 @@ namespace UnityEngine
 	public class RuntimeAnimatorController : Object
 	{
 		[SerializeField] private AnimationClip[] m_AnimationClips = new AnimationClip[0];
+
+		// Unity's editor authors a controller asset with its clips; here the host does.
+		public RuntimeAnimatorController(params AnimationClip[] clips)
+		{
+			m_AnimationClips = clips;
+		}
 
 		public AnimationClip[] animationClips { get { return m_AnimationClips; } }
 	}

@@ -61,6 +61,8 @@ namespace UnityEngine
 				go.components.ForEach(component => component.destroyed = true);
 			}
 			Objects.Clear();
+			SceneManagement.SceneManager.ForgetDestroyedListeners();
+			Application.ForgetDestroyedListeners();
 			Behaviours.Clear();
 			Coroutines.Clear();
 			pendingDestroys.Clear();
@@ -68,6 +70,21 @@ namespace UnityEngine
 			deltaTime = unscaledDeltaTime = 0f;
 			frameCount = 0;
 			Time.timeScale = 1f;
+		}
+
+		// The handlers of an engine event less those of destroyed objects (a new run has none of the forgotten ones).
+		internal static T Alive<T>(T handler) where T : Delegate
+		{
+			Delegate kept = null;
+			foreach (Delegate d in handler == null ? new Delegate[0] : handler.GetInvocationList())
+			{
+				var owner = d.Target as Object;
+				if (ReferenceEquals(owner, null) || !owner.destroyed)
+				{
+					kept = Delegate.Combine(kept, d);
+				}
+			}
+			return (T)kept;
 		}
 
 		private static void SendToStarted(string message)

@@ -115,6 +115,19 @@ namespace UnityEngine
 				return transformComponent;
 			}
 			var component = (Component)Activator.CreateInstance(type, true);
+			// As Unity's serializer does, a script's serialized field of a [Serializable] class is never null.
+			for (Type t = type; component is MonoBehaviour && t != typeof(MonoBehaviour); t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					Type ft = f.FieldType;
+					if (f.GetValue(component) == null && ft.IsClass && ft.IsSerializable && !ft.IsArray && !ft.IsGenericType && ft != typeof(string) && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)
+						&& !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && ft.GetConstructor(Type.EmptyTypes) != null)
+					{
+						f.SetValue(component, Activator.CreateInstance(ft));
+					}
+				}
+			}
 			Attach(component);
 			EngineLoop.ComponentAdded(component);
 			return component;

@@ -80,32 +80,43 @@ namespace BrisaTec.Ccg
 			}
 
 			var inits = new List<PlayerInit>();
+			var hands = new List<SCard[]>();
 			foreach ( var splayer in sgame.players )
 			{
 				var init = new PlayerInit( splayer.Index, splayer, localController );
 				inits.Add( init );
+				hands.Add( splayer.Hand.ToArray() );
 				XDebug.Log( "SetupGame {0}: player {1} {2}{3} library:{4} health:{5}", sgame.GameId, init.playerIndex, init.setupData != null ? init.setupData.name : "",
 					init.isLocal ? " (local)" : init.isAi ? " (AI)" : "", init.libraryCount, init.curHealth );
 			}
 			// a game shown on the board hands each seat on to its Player object and each team to its Team (GameController
-			// connected them), once the board has the game
+			// connected them), once the board has the game; each seat's hand is on the board from the start
 			using ( var presentation = Presentation.Build( sgame, "GameSimulator.SetupGame" ) )
 			{
 				if ( presentation.IsActive )
 				{
 					GameSetup setup = sgame.GameSetup;
 					int laneCount = sgame.LanesPerSide;
+					var handCards = hands.ConvertAll( hand => Array.ConvertAll( hand, card => new { card.Iid, card.Guid, card.BurnState, card.revealed, card.revealedStealth, card.Flags } ) );
 					presentation.Sequence( IID.Invalid, 0f, () =>
 					{
 						foreach ( var init in inits )
 						{
-							GameController.GetPlayer( init.playerIndex ).Init( setup, init.iid, init.playerIndex, init.setupData, init.isAi, init.isLocal,
+							Player player = GameController.GetPlayer( init.playerIndex );
+							player.Init( setup, init.iid, init.playerIndex, init.setupData, init.isAi, init.isLocal,
 								init.playerModifierSlotStartIid, init.libraryIid, init.graveyardIid, init.curHealth, init.libraryCount );
+							foreach ( var card in handCards[init.playerIndex] )
+							{
+								player.Hand.PutCardInHand( player.Library.InstantiateCardAtTop( card.Iid, card.Guid, card.BurnState, card.revealed, card.revealedStealth,
+									card.Flags, CardTracker.TrackedZone.Hand ), 0f );
+							}
 						}
 						for ( int t = 0; t < 2; t++ )
 						{
 							GameController.GetTeam( t ).Init( setup, t, laneCount );
 						}
+						// the board is seen from its front player (the local one)
+						GameController.Instance.CurrentInViewPlayer = GameController.Instance.FrontPlayer;
 					} );
 				}
 			}

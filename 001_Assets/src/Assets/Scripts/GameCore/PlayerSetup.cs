@@ -54,7 +54,7 @@ namespace BrisaTec.Ccg
 		public int handsize = 7;
 		public int HandCountMax = 9;
 		[OmitIfDefault]
-		public int PlayerModifiersMax;
+		public int PlayerModifiersMax = 4;
 		[OmitIfDefault]
 		public int TurnTime;
 		[OmitIfDefault]

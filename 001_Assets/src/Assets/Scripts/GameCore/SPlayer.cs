@@ -279,7 +279,7 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		/// <summary>The board takes the card from the top of the player's library into the hand (the opening hands are on the board from the start).</summary>
+		/// <summary>The board takes the card from the top of the player's library into the hand (the opening hands are put on the board by SetupGame).</summary>
 		void presentDraw( SCard card )
 		{
 			if ( !sgame.IsGameStarted )
@@ -305,7 +305,7 @@ namespace BrisaTec.Ccg
 					Player player = GameController.GetPlayer( playerIndex );
 					if ( XDebug.Verify( player != null ) )
 					{
-						player.Library.DrawCard( cardIid, cardGuid, burnState, revealed, revealedStealth, flags );
+						player.Hand.PutCardInHand( player.Library.DrawCard( cardIid, cardGuid, burnState, revealed, revealedStealth, flags ), drawTime );
 					}
 				} );
 			}
