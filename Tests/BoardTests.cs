@@ -173,10 +173,18 @@ public class BoardTests
 		creature.transform.parent.gameObject.SetActive(false);
 		creature.art = Add<MeshRenderer>(creature.transform, "Art");
 		creature.background = Add<MeshRenderer>(creature.transform, "Background");
+		creature.background.gameObject.AddComponent<MeshFilter>();
 		creature.meshCollider = creature.gameObject.AddComponent<MeshCollider>();
+		creature.gameObject.AddComponent<TargetableObject>();
 		creature.Canvas = Add<Canvas>(creature.transform);
 		creature.PowerText = Add<PowerHealthText>(creature.transform, "Power");
 		creature.HealthText = Add<PowerHealthText>(creature.transform, "Health");
+		foreach (var text in new[] { creature.PowerText, creature.HealthText })
+		{
+			text.Text = text.gameObject.AddComponent<TypogenicText>();
+			text.Animator = text.gameObject.AddComponent<Animator>();
+			text.Animator.runtimeAnimatorController = new RuntimeAnimatorController();
+		}
 		creature.PowerTextAnchor = Node("PowerAnchor", creature.transform).transform;
 		creature.HealthTextAnchor = Node("HealthAnchor", creature.transform).transform;
 		creature.AnimationRoot = Add<Animation>(creature.transform);
@@ -249,7 +257,7 @@ public class BoardTests
 			}
 			Assert.Equal(1, board.SynchedSGame.CurrentPlayerIdx);
 			int aiTurn = board.SynchedSGame.turn, actionsBefore = board.History.Count;
-			Step(600, () => board.SynchedSGame.turn > aiTurn);
+			Step(600, () => board.SynchedSGame.turn > aiTurn && GamePerformer.Instance.PresentationQueueEmpty);
 
 			Assert.Equal(0, board.SynchedSGame.CurrentPlayerIdx);
 			var aiActions = board.History.history.Skip(actionsBefore).Select(node => node.Action.type).ToList();

@@ -156,7 +156,7 @@ namespace UnityEngine
 
 	public class Mesh : Object
 	{
-		public Vector3[] vertices { get; set; }
+		public Vector3[] vertices { get; set; } = new Vector3[0];
 	}
 
 	public class AudioClip : Object

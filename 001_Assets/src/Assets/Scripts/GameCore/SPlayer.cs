@@ -372,6 +372,7 @@ namespace BrisaTec.Ccg
 			}
 			hand.Remove( card );
 			card.BurnState = BurnState.Burned;
+			graveyard.Add( sgame, card );
 			addGem( manaType );
 			burnsThisTurn++;
 			card.RevealAll( sgame );

@@ -35,6 +35,7 @@ namespace BrisaTec.Ccg
 				return result;
 			}
 
+			int healthBefore = creature != null ? creature.CurHealth : player.CurHealth;
 			switch ( direction )
 			{
 				case -1:
@@ -88,8 +89,33 @@ namespace BrisaTec.Ccg
 					heal( sgame, context, amount * direction );
 					break;
 			}
+			presentHealth( sgame, creature, player, healthBefore );
 			result.Success = true;
 			return result;
+		}
+
+		/// <summary>The board shows the target's new health (the player's portrait, or the creature and its card).</summary>
+		static void presentHealth( SGame sgame, SCreature creature, SPlayer player, int healthBefore )
+		{
+			int health = creature != null ? creature.CurHealth : player.CurHealth;
+			using ( var presentation = Presentation.Build( sgame, "HarmOrHealEffect" ) )
+			{
+				if ( !presentation.IsActive || health == healthBefore )
+				{
+					return;
+				}
+				if ( player != null )
+				{
+					int playerIndex = player.Index;
+					presentation.Sequence( player.Iid, PresentationChannel.PlayerHealth, 0f, 0.5f, () =>
+						GameController.GetPlayer( playerIndex )?.ModifyHealth( health, health - healthBefore ) );
+					return;
+				}
+				IID creatureIid = creature.Iid;
+				float time = GameDatabase.UiData.CreatureHealthModifySec;
+				presentation.Sequence( creatureIid, PresentationChannel.Property, 0f, time, () =>
+					GameController.Instance.TryGetObject<Creature>( creatureIid )?.ModifyHealth( health, time ) );
+			}
 		}
 
 		/// <summary>Life paid is lost whatever protects the creature.</summary>
