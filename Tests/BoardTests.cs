@@ -114,7 +114,8 @@ public class BoardTests
 	}
 
 	// The combat scene's roots: the camera, and GameController with a Player object per seat, the two Teams, the
-	// battle mat, zoom targets, portrait canvases and the game's panels (intro, story, hints, history, replay, ...).
+	// battle mat, zoom targets, portrait canvases, the game's panels (intro, story, hints, history, replay, gallery,
+	// ...), the targeting controller, the creature prefab and the performance tracker.
 	internal static GameController BuildCombatScene()
 	{
 		Node("Main Camera", null).AddComponent<Camera>().tag = "MainCamera";
@@ -169,6 +170,7 @@ public class BoardTests
 		controller.Clock = Node("Clock", board.transform);
 		controller.BatteryIndicator = Node("BatteryIndicator", board.transform);
 		Add<TargetingController>(board.transform);
+		// the creature prefab (GameDatabase's) that a summon instantiates
 		var creature = Add<Creature>(Node("Prefabs", board.transform).transform);
 		creature.transform.parent.gameObject.SetActive(false);
 		creature.art = Add<MeshRenderer>(creature.transform, "Art");
@@ -257,6 +259,7 @@ public class BoardTests
 			}
 			Assert.Equal(1, board.SynchedSGame.CurrentPlayerIdx);
 			int aiTurn = board.SynchedSGame.turn, actionsBefore = board.History.Count;
+			// until the board has shown the whole turn (GamePerformer then checks the board against the game)
 			Step(600, () => board.SynchedSGame.turn > aiTurn && GamePerformer.Instance.PresentationQueueEmpty);
 
 			Assert.Equal(0, board.SynchedSGame.CurrentPlayerIdx);
