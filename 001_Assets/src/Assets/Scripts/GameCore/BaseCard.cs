@@ -116,7 +116,7 @@ namespace BrisaTec.Ccg
 			{
 				SetData(cardData);
 			}
-			if (iid != IID.Invalid && !relic && GameController.IsInstantiated && GameController.Instance.TryGetObject<BaseCard>(iid) != this)
+			if (iid != IID.Invalid && GameController.IsInstantiated && GameController.Instance.TryGetObject<BaseCard>(iid) != this)
 			{
 				GameController.AddEntity(this);
 			}
