@@ -61,8 +61,8 @@ public class AiTests
 	public void StoryTutorial01AIBurnsItsFirstCardThenSummonsAcrossThePlayersCreature()
 	{
 		var board = startTutorial( 1 );
-		Assert.Equal( new[] { "Burn " + pup, "EndTurn" }, aiTurn( board ) );
-		Assert.Equal( new[] { "Burn " + hellion, "Summon 1001 lane 0", "EndTurn" }, aiTurn( board ) );
+		Assert.Equal( new[] { "Burn 1001", "EndTurn" }, aiTurn( board ) );
+		Assert.Equal( new[] { "Burn 1001", "Summon " + hellion + " lane 0", "EndTurn" }, aiTurn( board ) );
 	}
 
 	[Fact]

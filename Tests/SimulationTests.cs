@@ -87,6 +87,26 @@ public class SimulationTests
 	}
 
 	[Fact]
+	public void CastingSpendsTheColourCostFromThatColoursManaAndTheRestFromAnotherColour()
+	{
+		var sgame = setUpGame( 3, 1001, 1002, 822085162858791767 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		foreach ( int gem in new[] { 1001, 1002 } ) // a red gem, then (next turn) a yellow one
+		{
+			act( sgame, GameAction.BuildBurn( me.hand.First( c => c.CardData.guid == new GUID( (ulong)gem ) ) ) );
+			for ( int i = 0; gem == 1001 && i < 2; i++ )
+			{
+				act( sgame, GameAction.BuildEndTurn( sgame.GetPlayer( sgame.CurrentPlayerIdx ), EndTurnStage.Hard ) );
+			}
+		}
+		act( sgame, GameAction.BuildSummon( me.hand.First( c => c.CardData.guid == new GUID( 822085162858791767 ) ), me.TeamIndex, 0 ) ); // Hellion: 2, of them 1 red
+		Assert.Equal( 0, me.GetMana( ManaType.Red ) );
+		Assert.Equal( 0, me.GetMana( ManaType.Yellow ) );
+		Assert.Equal( 0, me.TotalMana );
+		Assert.Equal( 1, me.GetMaxMana( ManaType.Red ) );
+	}
+
+	[Fact]
 	public void CastSpellResolvesItsAbilityFromTheAbilityDatabase()
 	{
 		var sgame = setUpGame( 3, 2001 );
@@ -243,7 +263,15 @@ public class SimulationTests
 	{
 		var sgame = setUpGame( 3, 1001, 2006 );
 		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
-		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		for ( int turn = 0; turn < 3; turn++ ) // two turns of burning give the two red mana that Quick Call and the whelp cost
+		{
+			var splayer = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+			act( sgame, GameAction.BuildBurn( splayer.hand.First( c => c.CardData.guid == new GUID( 1001 ) ) ) );
+			if ( turn < 2 )
+			{
+				act( sgame, GameAction.BuildEndTurn( splayer, EndTurnStage.Hard ) );
+			}
+		}
 		act( sgame, GameAction.BuildCastSpell( me.hand.First( c => c.CardData.guid == new GUID( 2006 ) ), me.BuildActionTarget() ) );
 		Assert.Equal( GamePhaseT.PlayCardOutOfTurn, sgame.GamePhase ); // Quick Call: PlayCardOutOfTurn
 		act( sgame, GameAction.BuildSummonOutOfTurn( me.hand.First( c => c.CardData.guid == new GUID( 1001 ) ), me.TeamIndex, 0 ) );
@@ -387,9 +415,9 @@ public class SimulationTests
 		}
 	}
 
-	static SGame setUpGame( ulong seed, params int[] cards )
+	static SGame setUpGame( ulong seed, params long[] cards )
 	{
-		cards = cards.Length > 0 ? cards : new[] { 1001, 1002, 1003, 1004, 1005, 2001, 3001, 4001 };
+		cards = cards.Length > 0 ? cards : new long[] { 1001, 1002, 1003, 1004, 1005, 2001, 3001, 4001 };
 		var setup = new GameSetup( DBID.Generate( DBID.Class.Other ), seed, MatchType.Versus, GameMode.FreeForAll );
 		for ( int i = 0; i < 2; i++ )
 		{

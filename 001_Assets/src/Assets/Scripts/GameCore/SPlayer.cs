@@ -411,25 +411,44 @@ namespace BrisaTec.Ccg
 			return true;
 		}
 
-		/// <summary>Spends the card's clear cost from the pool (temporary mana first); the gems stay.</summary>
+		/// <summary>
+		/// Spends the card's clear cost from the pool (temporary mana first): of it, each colour's cost from the unused mana
+		/// of that colour, the rest from clear gems, then from the colours in turn (the mana bar shows those gems used).
+		/// </summary>
 		public void PayCastingCost( SCard card, ref SActivationContext context )
 		{
-			int remaining = payFromPool( castingCost( card, (int)ManaType.Clear ) );
+			int clear = (int)ManaType.Clear;
+			int rest = castingCost( card, clear );
+			int remaining = 0;
+			int clearGems = GetMana( ManaType.Clear );
+			for ( int i = 0; i < clear; i++ )
+			{
+				clearGems -= GetMana( (ManaType)i );
+				remaining += payFromPool( castingCost( card, i ), i );
+				rest -= castingCost( card, i );
+			}
+			rest -= Math.Min( Math.Max( 0, rest ), Math.Max( 0, clearGems ) );
+			for ( int i = 0; i < clear && rest > 0; i++ )
+			{
+				int amount = Math.Min( rest, GetMana( (ManaType)i ) );
+				payFromPool( amount, i );
+				rest -= amount;
+			}
+			remaining += payFromPool( castingCost( card, clear ) );
 			XDebug.Verify( remaining == 0, "{0} could not pay for {1}", Desc, card );
 		}
 
-		/// <summary>Pays up to amount from the pool (temporary mana first); returns what is left to pay.</summary>
-		int payFromPool( int amount )
+		/// <summary>Pays up to amount from the pool of a mana type (temporary mana first); returns what is left to pay.</summary>
+		int payFromPool( int amount, int manaIndex = (int)ManaType.Clear )
 		{
-			int clear = (int)ManaType.Clear;
 			if ( ManaTemporary != null )
 			{
-				int fromTemporary = Math.Min( amount, ManaTemporary[clear] );
-				ManaTemporary[clear] -= fromTemporary;
+				int fromTemporary = Math.Min( amount, ManaTemporary[manaIndex] );
+				ManaTemporary[manaIndex] -= fromTemporary;
 				amount -= fromTemporary;
 			}
-			int paid = Math.Min( amount, mana[clear] );
-			mana[clear] -= paid;
+			int paid = Math.Min( amount, mana[manaIndex] );
+			mana[manaIndex] -= paid;
 			return amount - paid;
 		}
 
