@@ -144,15 +144,7 @@ public class SimulationTests
 	public void CombatDamageKillsACreatureAndSendsItsCardToTheGraveyard()
 	{
 		var sgame = setUpGame( 3, 1001 );
-		for ( int turn = 0; turn < 2; turn++ ) // each player summons an Ember Whelp (2/1) into lane 0
-		{
-			var splayer = sgame.GetPlayer( sgame.CurrentPlayerIdx );
-			act( sgame, GameAction.BuildBurn( splayer.hand.First() ) );
-			act( sgame, GameAction.BuildSummon( splayer.hand.First(), splayer.TeamIndex, 0 ) );
-			act( sgame, GameAction.BuildEndTurn( splayer, EndTurnStage.Hard ) );
-		}
-		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
-		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		eachPlayerSummonsIntoLane0( sgame, out var me, out var foe ); // an Ember Whelp (2/1) each
 		var defender = foe.Team.GetCreatureFromLane( 0 );
 		var defenderCard = defender.SCard;
 		act( sgame, GameAction.BuildAttack( me.Team.GetCreatureFromLane( 0 ), SGame.GetAttackTarget( foe, 0 ) ) );
@@ -314,15 +306,7 @@ public class SimulationTests
 	public void ReanimateBringsACreatureThatDiedBackIntoItsLane()
 	{
 		var sgame = setUpGame( 3, 1091 );
-		for ( int turn = 0; turn < 2; turn++ ) // each player summons an Ashen Phoenix (2/1, Reanimate once its card is in the graveyard) into lane 0
-		{
-			var splayer = sgame.GetPlayer( sgame.CurrentPlayerIdx );
-			act( sgame, GameAction.BuildBurn( splayer.hand.First() ) );
-			act( sgame, GameAction.BuildSummon( splayer.hand.First(), splayer.TeamIndex, 0 ) );
-			act( sgame, GameAction.BuildEndTurn( splayer, EndTurnStage.Hard ) );
-		}
-		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
-		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		eachPlayerSummonsIntoLane0( sgame, out var me, out var foe ); // an Ashen Phoenix (2/1, Reanimate once its card is in the graveyard) each
 		var phoenix = me.Team.GetCreatureFromLane( 0 );
 		var card = phoenix.SCard;
 		act( sgame, GameAction.BuildAttack( phoenix, SGame.GetAttackTarget( foe, 0 ) ) ); // the counterattack kills it
@@ -413,6 +397,20 @@ public class SimulationTests
 			Assert.Null( GameSimulator.ApplyAction( sgame, splayer.Index, action, false ) );
 			Assert.Equal( validatedChecksum, sgame.Checksum( 0 ) );
 		}
+	}
+
+	// each player in turn burns its first card and summons the next into lane 0; then the first player acts again
+	static void eachPlayerSummonsIntoLane0( SGame sgame, out SPlayer me, out SPlayer foe )
+	{
+		for ( int turn = 0; turn < 2; turn++ )
+		{
+			var splayer = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+			act( sgame, GameAction.BuildBurn( splayer.hand.First() ) );
+			act( sgame, GameAction.BuildSummon( splayer.hand.First(), splayer.TeamIndex, 0 ) );
+			act( sgame, GameAction.BuildEndTurn( splayer, EndTurnStage.Hard ) );
+		}
+		me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
 	}
 
 	static SGame setUpGame( ulong seed, params long[] cards )
