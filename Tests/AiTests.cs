@@ -24,6 +24,17 @@ public class AiTests
 	}
 
 	[Fact]
+	public void DefaultAIEndsItsTurnWhenNothingIsLeftToDo()
+	{
+		var sgame = setUpGame( 5, AIType.Default, AIType.Default );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		me.hand.RemoveRange( 1, me.hand.Count - 1 ); // one card in hand: once it is burnt, there is nothing to cast
+		var ai = AI.Create( sgame, me.Index );
+		var firstTurn = play( sgame, sgame.players.Select( p => ai ).ToArray(), () => sgame.turn == 0 );
+		Assert.Equal( new HashSet<GameAction.Type> { GameAction.Type.Burn, GameAction.Type.EndTurn }, firstTurn );
+	}
+
+	[Fact]
 	public void Tutorial01AIBurnsAndSummonsIntoTheFirstLaneOnItsFirstTurnThenLosesToTheDefaultAI()
 	{
 		var sgame = setUpGame( 3, AIType.Tutorial01, AIType.Default );
