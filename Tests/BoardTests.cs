@@ -59,6 +59,7 @@ public class BoardTests
 		library.Model = CardModel(library.Stack);
 		library.DrawTopCardTarget = Node("DrawTopCardTarget", library.transform).transform;
 		library.countText = Add<TypogenicText>(library.transform);
+		library.CountTextLerpToggle = library.countText.gameObject.AddComponent<LerpToggle>();
 		library.gameObject.AddComponent<TargetableObject>();
 		var graveyard = Add<Graveyard>(player.battlematZone.transform);
 		graveyard.Stack = Node("Stack", graveyard.transform).transform;
@@ -90,7 +91,8 @@ public class BoardTests
 		gem.Animator.runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip { name = "ManaBarGemGlowing", length = 0.5f });
 		manaBar.GemPrefab = gem;
 		manaBar.GlowSprite = Resources.Load<Sprite>("GemGlow");
-		manaBar.gemSockets = Enumerable.Range(0, 10).Select(i => Add<RectTransform>(manaBar.transform, "GemSocket")).ToArray();
+		// a socket for each gem a player may burn in a long game
+		manaBar.gemSockets = Enumerable.Range(0, 30).Select(i => Add<RectTransform>(manaBar.transform, "GemSocket")).ToArray();
 		player.pathZone = Node("PathZone", player.transform);
 		Add<PathObject>(player.pathZone.transform).PathTargetTransform = Node("PathTarget", player.pathZone.transform).transform;
 		player.PathCardTooltipTarget = Node("PathCardTooltipTarget", player.transform).transform;
@@ -132,7 +134,8 @@ public class BoardTests
 			team.lanesZone2v2 = Node("Lanes2v2", team.transform);
 			for (int lane = 0; lane < 7; lane++)
 			{
-				Node("Lane" + lane, team.lanesZone1v1.transform).AddComponent<Lane>();
+				var laneObject = Node("Lane" + lane, team.lanesZone1v1.transform).AddComponent<Lane>();
+				laneObject.PlayerAttackTarget = Node("PlayerAttackTarget", laneObject.transform).transform;
 			}
 		}
 		var controller = board.AddComponent<GameController>();
@@ -195,6 +198,14 @@ public class BoardTests
 		creature.AttackProngLeft = Node("ProngLeft", creature.transform).transform;
 		creature.AttackProngRight = Node("ProngRight", creature.transform).transform;
 		GameDatabase.Instance.prefabs.creature = creature.gameObject;
+		// a lane enchantment with its art, and the creature's cycling ability icon with its animator
+		var enchantment = Add<LaneEnchantment>(creature.transform.parent, "LaneEnchantment");
+		enchantment.art = Add<MeshRenderer>(enchantment.transform, "Art");
+		GameDatabase.Instance.prefabs.laneEnchantment = enchantment.gameObject;
+		var icon = Add<CreatureCyclingIcon>(creature.transform.parent, "AbilityIcon");
+		icon.Animator = icon.gameObject.AddComponent<Animator>();
+		icon.LerpToggle = icon.gameObject.AddComponent<LerpToggle>();
+		GameDatabase.Instance.prefabs.abilityIcon = icon.gameObject;
 		var gallery = Add<GalleryController>(board.transform);
 		gallery.GalleryArt = Add<MeshRenderer>(gallery.transform, "GalleryArt");
 		gallery.GalleryArt.gameObject.AddComponent<LerpToggle>();
@@ -202,6 +213,22 @@ public class BoardTests
 		gallery.overlayCamera = Add<Camera>(gallery.transform, "OverlayCamera");
 		gallery.LeftButton = Add<Button>(gallery.transform, "LeftButton");
 		gallery.RightButton = Add<Button>(gallery.transform, "RightButton");
+		// the win/lose screen, waiting inactive: its text, buttons (the hide and good game buttons each on a panel) and
+		// lerps, and its Animator with the click off clips
+		var winLose = controller.WinLoseController = Add<WinLoseController>(board.transform);
+		winLose.gameObject.SetActive(false);
+		winLose.Text = Add<TextMeshProUGUI>(winLose.transform);
+		winLose.TapToContinueText = Add<LerpToggleTypogenic>(winLose.transform);
+		winLose.LerpToggleButtonPanel = Add<LerpToggle>(winLose.transform, "ButtonPanel");
+		winLose.LerpToggleButtonBackground = Add<LerpToggle>(winLose.transform, "ButtonBackground");
+		winLose.ButtonLeft = Add<ProxyButton>(winLose.LerpToggleButtonPanel.transform, "ButtonLeft");
+		winLose.ButtonRight = Add<ProxyButton>(winLose.LerpToggleButtonPanel.transform, "ButtonRight");
+		winLose.ButtonCenter = Add<ProxyButton>(winLose.LerpToggleButtonPanel.transform, "ButtonCenter");
+		winLose.HideButton = Add<ProxyButton>(Node("HidePanel", winLose.transform).transform, "HideButton");
+		winLose.GoodGameButton = Add<ProxyButton>(Node("GoodGamePanel", winLose.transform).transform, "GoodGameButton");
+		winLose.Animator = winLose.gameObject.AddComponent<Animator>();
+		winLose.Animator.runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip { name = "ClickOff", length = 0.5f }, new AnimationClip { name = "ClickOffLose", length = 0.5f });
+		winLose.SocialNotification = Add<SocialNotification>(winLose.transform);
 		Add<PerformanceTracker>(null);
 		board.SetActive(true);
 		return controller;
@@ -216,7 +243,7 @@ public class BoardTests
 	}
 
 	[Fact]
-	public void StandAloneStoryGameBeginsOnTheBoardAndTheAIPlayerPerformsItsFirstTurnWithoutAFault()
+	public void StandAloneStoryGameIsPlayedToAWinnerOnTheBoardWithoutAFault()
 	{
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "Board");
 		if (Directory.Exists(Application.persistentDataPath))
@@ -248,25 +275,25 @@ public class BoardTests
 
 			Assert.NotNull(board);
 			Assert.Equal(BrisaTec.Ccg.MatchType.Story, board.SynchedSGame.GameSetup.MatchType);
-			Assert.Equal(GamePhaseT.Play, board.SynchedSGame.GamePhase);
 			Player local = GameController.GetPlayer(0), ai = GameController.GetPlayer(1);
 			Assert.True(local.IsLocal && !local.IsAi && ai.IsAi);
-			Assert.Equal(1, GameController.GetTeam(1).TeamIndex);
-			// the starting player is rolled: the local player who starts ends its turn as its end turn button does
-			if (board.SynchedSGame.CurrentPlayerIdx == 0)
+			// the local player's moves are the default AI's choice on the game as the board has it, performed as its UI
+			// would; the AI component plays the other seat. Each frame until the game is over and the board has shown it.
+			Step(60000, () =>
 			{
-				Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
-				Step(600, () => board.SynchedSGame.CurrentPlayerIdx == 1);
-			}
-			Assert.Equal(1, board.SynchedSGame.CurrentPlayerIdx);
-			int aiTurn = board.SynchedSGame.turn, actionsBefore = board.History.Count;
-			// until the board has shown the whole turn (GamePerformer then checks the board against the game)
-			Step(600, () => board.SynchedSGame.turn > aiTurn && GamePerformer.Instance.PresentationQueueEmpty);
+				SGame game = board.SynchedSGame;
+				if (GameController.CanPerformNormalTurnActions(0) && !game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty)
+				{
+					var sai = new SAIDefault(AIData.Default, game, 0, (ulong)game.turn);
+					sai.Think(1000, 0, CancellationToken.None);
+					Assert.True(sai.HasBestAction);
+					Assert.Null(GamePerformer.Instance.Perform(local, sai.BestAction));
+				}
+				return game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty;
+			});
 
-			Assert.Equal(0, board.SynchedSGame.CurrentPlayerIdx);
-			var aiActions = board.History.history.Skip(actionsBefore).Select(node => node.Action.type).ToList();
-			Assert.Contains(GameAction.Type.Burn, aiActions);
-			Assert.Equal(GameAction.Type.EndTurn, aiActions.Last());
+			Assert.True(board.SynchedSGame.IsGameOver);
+			Assert.Single(board.SynchedSGame.Winners);
 			Assert.Empty(faults);
 		}
 		finally

@@ -573,6 +573,8 @@ namespace BrisaTec.Ccg
 			}
 			SetActive(true);
 			SetState(CardState.IdleInGraveyard);
+			// it leaves the container that shows it (a creature lets go of its card's visual while it still holds it)
+			SetVisualContainer(null);
 			return owner.Graveyard.Add(this);
 		}
 

@@ -34,13 +34,9 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		/// <summary>Plays an fx from this entity at a target (this entity when none).</summary>
+		/// <summary>Plays an fx from this entity at a target (this entity when none); none without a prefab (FxRoot warns).</summary>
 		public FxRoot PlayFxFromPrefab(FxRoot fxPrefab, Entity target = null, int? intensity = null)
 		{
-			if (!XDebug.Verify(fxPrefab != null))
-			{
-				return null;
-			}
 			return FxRoot.PlayFromPrefab(fxPrefab, new FxParams(this, target != null ? target : this, intensity));
 		}
 

@@ -904,13 +904,40 @@ namespace BrisaTec.Ccg
 			presentBeginTurn( sgame, false );
 		}
 
-		/// <summary>The board begins the turn (its timer, the play phase of its objects).</summary>
+		/// <summary>
+		/// The board begins the turn (its timer, the play phase of its objects): the player's mana bar shows its mana as
+		/// the turn refills it, and each creature its actions and flags as the turn begins them.
+		/// </summary>
 		static void presentBeginTurn( SGame sgame, bool resumeGame )
 		{
 			using ( var presentation = Presentation.Build( sgame, "GameSimulator.BeginTurn" ) )
 			{
 				if ( presentation.IsActive )
 				{
+					SPlayer splayer = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+					int playerIndex = splayer.Index;
+					int[] mana = (int[])splayer.mana.Clone(), manaGems = (int[])splayer.manaGems.Clone();
+					presentation.Sequence( splayer.Iid, PresentationChannel.ManaBar, 0f, 0f, () =>
+						GameController.GetPlayer( playerIndex )?.UpdateMana( ManaBarBase.RefreshCause.Refresh, mana, null, manaGems ) );
+					foreach ( var steam in sgame.teams )
+					{
+						foreach ( var screature in creaturesOf( sgame, steam ) )
+						{
+							IID creatureIid = screature.Iid;
+							var flags = screature.flags;
+							ushort standardActions = screature.StandardActions, moveActions = screature.MoveActions;
+							presentation.Sequence( creatureIid, PresentationChannel.Property, 0f, 0f, () =>
+							{
+								Creature creature = SceneSingleton<GameController>.Instance.TryGetObject<Creature>( creatureIid );
+								if ( creature != null )
+								{
+									creature.Flags = flags;
+									creature.StandardActions = standardActions;
+									creature.MoveActions = moveActions;
+								}
+							} );
+						}
+					}
 					presentation.Sequence( IID.Invalid, 0f, () =>
 					{
 						GameController.Instance.OnBeginTurn();
@@ -992,6 +1019,38 @@ namespace BrisaTec.Ccg
 			attacker.ConsumeAttackAction();
 			List<SCreature> stealthed = null;
 			tryRevealCreatureStealth( sgame, attacker, ref stealthed );
+			if ( presentation.IsActive )
+			{
+				// the attacker strikes at the player across the lane, its actions and flags as the attack leaves them
+				IID attackerIid = attacker.Iid;
+				int defenderIndex = defPlayer.Index, power = attacker.Attack + GetFocus( attacker, lane );
+				var flags = attacker.flags;
+				ushort standardActions = attacker.StandardActions, moveActions = attacker.MoveActions;
+				float attackLength = Combat.GetAttackPlayerTime( power );
+				presentation.Sequence( attackerIid, PresentationChannel.All, 0f, attackLength, () =>
+				{
+					Creature attacking = SceneSingleton<GameController>.Instance.TryGetObject<Creature>( attackerIid );
+					if ( attacking != null )
+					{
+						Combat.BeginAttackPlayer( attacking, GameController.GetPlayer( defenderIndex ), power, lane );
+						attacking.Flags = flags;
+						attacking.StandardActions = standardActions;
+						attacking.MoveActions = moveActions;
+						attacking.Controller?.UpdateCreatureActionIndicators();
+					}
+				} );
+				presentation.SetCurrentTime( attackLength );
+				int line = attacker.GetLaneLine();
+				presentation.Sequence( attackerIid, PresentationChannel.All, 0f, 0f, () =>
+				{
+					Creature attacking = SceneSingleton<GameController>.Instance.TryGetObject<Creature>( attackerIid );
+					Player defending = GameController.GetPlayer( defenderIndex );
+					if ( attacking != null && defending != null )
+					{
+						attacking.EndAttackPlayerAnimation( defending.Team.Lanes.Get( lane ), power, line );
+					}
+				} );
+			}
 			SAbilities.TriggerAbilities( new SActivationContext( sgame, attacker, Trigger.PreCombatAttack, defPlayer, attacker.Lane, lane ) );
 			ProcessTriggerQueue( sgame, false );
 			if ( attacker.IsAlive )
@@ -1075,12 +1134,54 @@ namespace BrisaTec.Ccg
 					dealCombatDamageToPlayer( presentation, defendingTeamPrimaryPlayer, defendingTeamPrimaryPlayer.CurHealth, -dealt, null, 0f, true );
 					SAbilities.TriggerAbilities( new SActivationContext( sgame, attacker, Trigger.DealCombatDamageToPlayer, defendingTeamPrimaryPlayer ) );
 				}
+				presentCombatEnd( presentation );
 				foreach ( var defender in defenders )
 				{
 					if ( defender.Defender != null )
 					{
 						SAbilities.TriggerAbilities( new SActivationContext( sgame, defender.Defender, Trigger.PostCombatDefend, attacker ) );
 						SAbilities.TriggerAbilities( new SActivationContext( sgame, attacker, Trigger.PostCombatAttack, defender.Defender ) );
+					}
+				}
+			}
+
+			/// <summary>The creatures that live through the combat unwind from it on the board and are idle again.</summary>
+			void presentCombatEnd( Presentation presentation )
+			{
+				if ( !presentation.IsActive || defenders.Length == 0 || defenders[0].Defender == null )
+				{
+					return;
+				}
+				int power = PresentationAttack + PresentationAttackModifier, attackerLane = attacker.Lane, defenderLane = defenders[0].LaneIndex;
+				int attackerLine = attacker.GetLaneLine();
+				IID attackerIid = attacker.Iid, defenderIid = defenders[0].Defender.Iid;
+				if ( attacker.CurHealth > 0 )
+				{
+					presentation.Sequence( attackerIid, PresentationChannel.All, 0f, 0f, () =>
+					{
+						Creature attacking = SceneSingleton<GameController>.Instance.TryGetObject<Creature>( attackerIid );
+						Creature defending = SceneSingleton<GameController>.Instance.TryGetObject<Creature>( defenderIid );
+						if ( attacking != null && defending != null )
+						{
+							attacking.EndAttackCreatureAnimation( defending, attackerLane, defenderLane, power, attackerLine );
+						}
+					} );
+				}
+				foreach ( var defender in defenders )
+				{
+					if ( defender.Defender != null && defender.Defender.CurHealth > 0 )
+					{
+						IID iid = defender.Defender.Iid;
+						int line = defender.Defender.GetLaneLine();
+						presentation.Sequence( iid, PresentationChannel.All, 0f, 0f, () =>
+						{
+							Creature attacking = SceneSingleton<GameController>.Instance.TryGetObject<Creature>( attackerIid );
+							Creature defending = SceneSingleton<GameController>.Instance.TryGetObject<Creature>( iid );
+							if ( attacking != null && defending != null )
+							{
+								defending.DefendAnimationEnd( attacking.lane, power, line );
+							}
+						} );
 					}
 				}
 			}

@@ -671,11 +671,37 @@ namespace BrisaTec.Ccg
 			}
 			var card = scard;
 			ReturnFromPlay( new SActivationContext( sgame, this, Trigger.LeavePlay, this ) );
-			if ( !removeFromPlay && !card.IsEphemeral )
+			bool toGraveyard = !removeFromPlay && !card.IsEphemeral;
+			if ( toGraveyard )
 			{
 				sgame.GetPlayer( card.owner ).graveyard.Add( sgame, card );
 				IsMarkedForDeath = false;
 				SAbilities.TriggerAbilities( new SActivationContext( sgame, this, Trigger.AddCardToGraveyard, this, PreviousOrCurrentLane, PreviousOrCurrentLane ) );
+			}
+			presentDeath( toGraveyard );
+		}
+
+		/// <summary>The board's creature goes to its graveyard with its card, or leaves the game.</summary>
+		void presentDeath( bool toGraveyard )
+		{
+			using ( var presentation = Presentation.Build( sgame, "SCreature.FinalizeDeath" ) )
+			{
+				if ( presentation.IsActive )
+				{
+					IID creatureIid = iid;
+					presentation.Sequence( creatureIid, PresentationChannel.Position, 0f, 0f, () =>
+					{
+						Creature creature = SceneSingleton<GameController>.Instance.TryGetObject<Creature>( creatureIid );
+						if ( creature != null && toGraveyard )
+						{
+							creature.SendToGraveyard();
+						}
+						else if ( creature != null )
+						{
+							creature.RemoveFromGame();
+						}
+					} );
+				}
 			}
 		}
 

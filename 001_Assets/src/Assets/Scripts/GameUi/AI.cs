@@ -77,15 +77,16 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		// when its player may act, the AI thinks over some frames, then its action is performed like the player's own
+		// when its player may act, the AI thinks over some frames, then its action is performed like the player's own; once
+		// the game is over (the rules still let its winner act) it has nothing to do
 		private void Update()
 		{
-			if ( !IsActive || isThinking || !player.IsAi || !GameController.CanPerformNormalTurnActions( player.Index ) )
+			SGame sgame = SceneSingleton<GameController>.Instance.SynchedSGame;
+			if ( !IsActive || isThinking || !player.IsAi || !GameController.CanPerformNormalTurnActions( player.Index ) || sgame.IsGameOver )
 			{
 				return;
 			}
 			// the other players' actions move the game on too: the AI reads the game as it stands
-			SGame sgame = SceneSingleton<GameController>.Instance.SynchedSGame;
 			if ( sai == null || saiGame != sgame )
 			{
 				sai = Create( sgame, player.Index );
