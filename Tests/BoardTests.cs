@@ -211,6 +211,7 @@ public class BoardTests
 		gallery.GalleryArt.gameObject.AddComponent<LerpToggle>();
 		gallery.GalleryFrame = Add<LerpToggle>(gallery.transform, "GalleryFrame");
 		gallery.overlayCamera = Add<Camera>(gallery.transform, "OverlayCamera");
+		gallery.overlayCamera.gameObject.AddComponent<OverlayCamera>().Canvas = Add<Canvas>(gallery.overlayCamera.transform);
 		gallery.LeftButton = Add<Button>(gallery.transform, "LeftButton");
 		gallery.RightButton = Add<Button>(gallery.transform, "RightButton");
 		// the win/lose screen, waiting inactive: its text, buttons (the hide and good game buttons each on a panel) and
@@ -229,6 +230,13 @@ public class BoardTests
 		winLose.Animator = winLose.gameObject.AddComponent<Animator>();
 		winLose.Animator.runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip { name = "ClickOff", length = 0.5f }, new AnimationClip { name = "ClickOffLose", length = 0.5f });
 		winLose.SocialNotification = Add<SocialNotification>(winLose.transform);
+		// the rewards panel prefab (GameDatabase's) that the win/lose screen shows: its fireworks and reveal animators
+		var rewards = Add<RewardsController>(creature.transform.parent, "RewardsController");
+		rewards.Fireworks = Node("Fireworks", rewards.transform);
+		rewards.EmblemAnimator = Add<Animator>(rewards.transform, "Emblem");
+		rewards.PortraitAnimator = Add<Animator>(rewards.transform, "Portrait");
+		rewards.CardbackAnimator = Add<Animator>(rewards.transform, "Cardback");
+		GameDatabase.Instance.prefabs.RewardsController = rewards;
 		Add<PerformanceTracker>(null);
 		board.SetActive(true);
 		return controller;
@@ -243,7 +251,7 @@ public class BoardTests
 	}
 
 	[Fact]
-	public void StandAloneStoryGameIsPlayedToAWinnerOnTheBoardWithoutAFault()
+	public void StandAloneStoryGameIsPlayedToAWinnerOnTheBoardAndBackToTheMainMenuWithoutAFault()
 	{
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "Board");
 		if (Directory.Exists(Application.persistentDataPath))
@@ -294,6 +302,15 @@ public class BoardTests
 
 			Assert.True(board.SynchedSGame.IsGameOver);
 			Assert.Single(board.SynchedSGame.Winners);
+			// the win/lose screen shows the rewards the client gave for the story game, then its buttons; its main menu
+			// button leaves the combat scene for the main menu
+			var winLose = board.WinLoseController;
+			Step(3000, () => winLose.LerpToggleButtonPanel.IsOn);
+			Assert.True(board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn);
+			var mainMenu = new[] { winLose.ButtonLeft, winLose.ButtonCenter }.Single(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
+			mainMenu.Instance.onClick.Invoke();
+			Step(600, () => SceneManager.GetActiveScene().name != "combat");
+			Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
 			Assert.Empty(faults);
 		}
 		finally
