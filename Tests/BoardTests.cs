@@ -50,7 +50,9 @@ public class BoardTests
 		Node("CombatPreviewTarget", player.portraitZone.transform);
 		for (int slot = 0; slot < 4; slot++)
 		{
-			Add<PlayerModifierSlot>(player.portraitZone.transform).SlotIndex = slot;
+			var modifierSlot = Add<PlayerModifierSlot>(player.portraitZone.transform);
+			modifierSlot.SlotIndex = slot;
+			modifierSlot.HighlightSelector = modifierSlot.gameObject.AddComponent<HighlightSelector>();
 		}
 		Add<Emote>(player.portraitZone.transform).EmoteText = Add<TypogenicText>(player.portraitZone.transform, "EmoteText");
 		player.battlematZone = Node("BattlematZone", player.transform);
@@ -206,6 +208,18 @@ public class BoardTests
 		icon.Animator = icon.gameObject.AddComponent<Animator>();
 		icon.LerpToggle = icon.gameObject.AddComponent<LerpToggle>();
 		GameDatabase.Instance.prefabs.abilityIcon = icon.gameObject;
+		// an artifact in its slot: its art, durability, energy and stack count, and its combat preview target
+		var modifier = Add<PlayerModifier>(creature.transform.parent, "PlayerModifier");
+		modifier.Art = Add<RawImage>(modifier.transform, "Art");
+		modifier.DurabilityBackground = Node("DurabilityBackground", modifier.transform);
+		modifier.DurabilityText = Add<Text>(modifier.transform, "DurabilityText");
+		modifier.EnergyBackground = Node("EnergyBackground", modifier.transform);
+		modifier.EnergyText = Add<Text>(modifier.transform, "EnergyText");
+		modifier.StackCountBackground = Node("StackCountBackground", modifier.transform);
+		modifier.StackCountText = Add<Text>(modifier.transform, "StackCountText");
+		modifier.TargetableObject = modifier.gameObject.AddComponent<TargetableObject>();
+		Node("CombatPreviewTarget", modifier.transform);
+		GameDatabase.Instance.prefabs.PlayerModifier = modifier;
 		var gallery = Add<GalleryController>(board.transform);
 		gallery.GalleryArt = Add<MeshRenderer>(gallery.transform, "GalleryArt");
 		gallery.GalleryArt.gameObject.AddComponent<LerpToggle>();
@@ -292,10 +306,19 @@ public class BoardTests
 				SGame game = board.SynchedSGame;
 				if (GameController.CanPerformNormalTurnActions(0) && !game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty)
 				{
-					var sai = new SAIDefault(AIData.Default, game, 0, (ulong)game.turn);
-					sai.Think(1000, 0, CancellationToken.None);
-					Assert.True(sai.HasBestAction);
-					Assert.Null(GamePerformer.Instance.Perform(local, sai.BestAction));
+					// an artifact is cast as soon as it may be (the default AI sees no worth in one without abilities)
+					SPlayer me = game.GetPlayer(0);
+					GameAction action = me.hand.Where(card => card.CardData.type == CardType.Artifact)
+						.Select(card => GameAction.BuildCastArtifact(card, me.PlayerModifierSlots[Math.Max(0, me.GetCastPlayerModifierSlotIndex(card))]))
+						.Where(cast => GameSimulator.ValidateAction(game, 0, cast, out _, out _) == null).DefaultIfEmpty(GameAction.Invalid).First();
+					if (action == GameAction.Invalid)
+					{
+						var sai = new SAIDefault(AIData.Default, game, 0, (ulong)game.turn);
+						sai.Think(1000, 0, CancellationToken.None);
+						Assert.True(sai.HasBestAction);
+						action = sai.BestAction;
+					}
+					Assert.Null(GamePerformer.Instance.Perform(local, action));
 				}
 				return game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty;
 			});

@@ -264,16 +264,21 @@ namespace UnityEngine
 			obj.destroyed = true;
 		}
 
+		// As in Unity, a parent's components get OnDestroy before its children's, which are still there for them.
 		private static void DestroyTree(GameObject go)
 		{
+			foreach (Component c in go.components.ToArray())
+			{
+				if (!(c is Transform))
+				{
+					DestroyComponent(c, false);
+				}
+			}
 			foreach (Transform child in go.transform.children.ToArray())
 			{
 				DestroyTree(child.gameObject);
 			}
-			foreach (Component c in go.components.ToArray())
-			{
-				DestroyComponent(c, false);
-			}
+			DestroyComponent(go.transform, false);
 			go.destroyed = true;
 			Objects.Remove(go);
 		}

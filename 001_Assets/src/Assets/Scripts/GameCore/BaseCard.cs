@@ -40,8 +40,8 @@ namespace BrisaTec.Ccg
 		private bool castsShadows = true;
 		private ImposterRenderMode imposterMode;
 
-		// The card's abilities; a clone of the simulation's when set from it.
-		protected SAbilities abilities;
+		// The card's abilities; a clone of the simulation's when set from it, else its printed abilities (an empty override).
+		protected SAbilities abilities = new SAbilities();
 
 		public IID Iid { get { return iid; } }
 		public CardData CardData { get { return cardData; } }
@@ -186,7 +186,7 @@ namespace BrisaTec.Ccg
 			iid = IID.Invalid;
 			cardData = null;
 			ownerIndex = -1;
-			abilities = default(SAbilities);
+			abilities = new SAbilities();
 			displayOnly = false;
 			SetVisualContainer(null, 0);
 			SetLogicalContainer(null);
