@@ -74,13 +74,16 @@ public class SimulationTests
 	}
 
 	[Fact]
-	public void BurningACardGivesAGemAndManaOfItsColour()
+	public void BurningACardGivesAGemAndManaOfItsColourAndShufflesItBackBurnt()
 	{
 		var sgame = setUpGame( 3, 2001 );
 		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
-		int handCount = me.hand.Count;
-		act( sgame, GameAction.BuildBurn( me.hand.First() ) );
+		int handCount = me.hand.Count, libraryCount = me.library.Count;
+		var burnt = me.hand.First();
+		act( sgame, GameAction.BuildBurn( burnt ) );
 		Assert.Equal( handCount - 1, me.hand.Count );
+		Assert.Equal( libraryCount + 1, me.library.Count ); // shuffled back in, burnt: it can't be burnt again
+		Assert.Equal( BurnState.Burned, me.library[me.library.FindIndex( card => card.iid == burnt.Iid )].BurnState );
 		Assert.Equal( 1, me.GetMaxMana( ManaType.Red ) );
 		Assert.Equal( 1, me.TotalMana );
 		Assert.False( me.IsBurnActionAvailable );

@@ -504,7 +504,7 @@ namespace BrisaTec.Ccg
 			}
 			else
 			{
-				SendToGraveyard();
+				Owner.Library.AnimateAddCardShuffled(this, 0f);
 			}
 		}
 

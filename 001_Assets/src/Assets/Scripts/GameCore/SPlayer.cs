@@ -357,7 +357,8 @@ namespace BrisaTec.Ccg
 		public bool CanAddManaGemOfType( ManaType manaType ) => manaType >= 0 && manaType < ManaType.Count;
 
 		/// <summary>
-		/// Burns a card of the hand: it leaves the game as a gem of its colour, which also adds one to the mana pool at once.
+		/// Burns a card of the hand: it becomes a gem of its colour, which also adds one to the mana pool at once, and goes back
+		/// into the library, burnt (it can be cast again when drawn, but not burnt again).
 		/// </summary>
 		public bool Burn( SCard card )
 		{
@@ -372,11 +373,16 @@ namespace BrisaTec.Ccg
 			}
 			hand.Remove( card );
 			card.BurnState = BurnState.Burned;
-			graveyard.Add( sgame, card );
 			addGem( manaType );
 			burnsThisTurn++;
 			card.RevealAll( sgame );
 			SAbilities.TriggerAbilities( new SActivationContext( sgame, card, Trigger.Burn, this ) );
+			// the burnt card is shuffled back into the library (as the tutorial's burnt card shuffle finds it there)
+			if ( !card.IsEphemeral )
+			{
+				library.AddCardShuffled( sgame.rng, card );
+			}
+			sgame.RemoveEntity( card.Iid );
 			return true;
 		}
 
