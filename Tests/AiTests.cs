@@ -192,4 +192,28 @@ public class AiTests
 		}
 		return played;
 	}
+
+	// the lesson's game script (TutorialScript, named by Tutorial01.json) runs on the board: a summon plays the lesson's story sequence
+	[Fact]
+	public void StoryTutorial01ScriptPlaysTheLessonsSequenceOnTheBoardWhenACreatureIsSummonedWithoutAFault()
+	{
+		var faults = new List<string>();
+		Application.LogCallback onLog = ( text, stack, type ) => { if ( type != LogType.Log && type != LogType.Warning ) faults.Add( text ); };
+		Application.logMessageReceived += onLog;
+		try
+		{
+			var board = startTutorial( 1 );
+			aiTurn( board );
+			Assert.NotEqual( StoryTriggerEvent.Script0, board.StoryController.TriggerEvent );
+			aiTurn( board ); // the AI summons its hellion
+			BoardTests.Step( 600, () => board.StoryController.TriggerEvent == StoryTriggerEvent.Script0 );
+			Assert.Equal( StoryTriggerEvent.Script0, board.StoryController.TriggerEvent );
+			Assert.Equal( new GUID( 42001 ), board.StoryController.MissionGuid );
+		}
+		finally
+		{
+			Application.logMessageReceived -= onLog;
+		}
+		Assert.Empty( faults );
+	}
 }

@@ -67,6 +67,8 @@ namespace BrisaTec.Ccg
 					}
 				}
 				ProcessTriggerQueue( sgame, false );
+				// the setup's game script (a mission's or a tutorial's) runs on the game's events from here on
+				sgame.SetScenarioScript( sgame.GameSetup.Scenario );
 			}
 			else
 			{
