@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BrisaTec.Ccg;
+using BrisaTec.Util;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// Missions, rewards and player levels (job 11, area meta): the stand-alone client plays Story001 on the board; one seat
+// concedes and the game's end runs the client's own results and rewards (GameController.OnEndGame, ClientController.OnGameEnd).
+public class MetaTests
+{
+	static readonly GUID Story001 = new GUID(913967330543814102);
+
+	public MetaTests()
+	{
+		EngineLoop.Reset();
+	}
+
+	// Plays Story001 until the loser concedes and the client has applied the game's results; returns the client.
+	static ClientController PlayStory001(bool localWins, List<string> faults)
+	{
+		// a folder of its own for each test: PlayerPrefs keeps what it read from its folder
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", localWins ? "MetaWon" : "MetaLost");
+		if (Directory.Exists(Application.persistentDataPath))
+		{
+			Directory.Delete(Application.persistentDataPath, true);
+		}
+		Application.LogCallback onLog = (text, stack, type) =>
+		{
+			if (type != LogType.Log && type != LogType.Warning)
+			{
+				faults.Add(text);
+			}
+		};
+		GameController board = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BoardTests.BuildCombatScene() : board;
+		Application.logMessageReceived += onLog;
+		SceneManager.sceneLoaded += onLoaded;
+		try
+		{
+			var client = new GameObject("ClientController").AddComponent<ClientController>();
+			ClientController.ApplicationInitialize();
+			client.SetStandAlone(true);
+			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, Story001));
+			Assert.True(client.BeginStoryMission(Story001, 0));
+			BoardTests.Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+			Player local = GameController.GetPlayer(0), ai = GameController.GetPlayer(1);
+			Player winner = localWins ? local : ai;
+			Assert.Null(GamePerformer.Instance.Perform(localWins ? ai : local, GameAction.BuildConcede(winner, 0)));
+			BoardTests.Step(3000, () => board.ReceivedGameResults);
+			Assert.True(board.ReceivedGameResults);
+			Assert.Equal(winner.Index, Assert.Single(board.SynchedSGame.Winners).Index);
+			return client;
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
+			Application.logMessageReceived -= onLog;
+		}
+	}
+
+	[Fact]
+	public void WonStoryMissionIsCompletedAndItsGoldAndExperienceLevelThePlayerUp()
+	{
+		var faults = new List<string>();
+		var client = PlayStory001(true, faults);
+		var player = client.PlayerData;
+		Assert.True(player.Missions.IsComplete(Story001));
+		Assert.Equal(50, player.Gold);
+		Assert.Equal(100, player.Experience);
+		Assert.Equal(2, player.Level);
+		// the win/lose screen's rewards: the gold, the experience and the level up that it brought
+		var shown = GameController.Instance.GetRewards().Select(reward => reward.type);
+		Assert.Equal(new[] { Rewards.Type.Gold, Rewards.Type.Experience, Rewards.Type.LevelUp }, shown.Where(type => type != Rewards.Type.MissionGuid));
+		Assert.Empty(faults);
+	}
+
+	[Fact]
+	public void LostStoryMissionIsNotCompletedAndGivesNothing()
+	{
+		var faults = new List<string>();
+		var client = PlayStory001(false, faults);
+		var player = client.PlayerData;
+		Assert.False(player.Missions.IsComplete(Story001));
+		Assert.True(player.Missions.IsInProgress(Story001));
+		Assert.Equal(0, player.Gold);
+		Assert.Equal(1, player.Level);
+		Assert.Empty(faults);
+	}
+}
