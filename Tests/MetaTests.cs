@@ -9,19 +9,20 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Missions, rewards and player levels (job 11, area meta): the stand-alone client plays Story001 on the board; one seat
-// concedes and the game's end runs the client's own results and rewards (GameController.OnEndGame, ClientController.OnGameEnd).
+// Missions, rewards and player levels (job 11, area meta): the stand-alone client plays Story002 (gold and experience) on
+// the board; one seat concedes and the game's end runs the client's own results and rewards (GameController.OnEndGame,
+// ClientController.OnGameEnd). Story001, which BoardTests plays, gives no experience: its test scene has no reward text.
 public class MetaTests
 {
-	static readonly GUID Story001 = new GUID(913967330543814102);
+	static readonly GUID Story002 = new GUID(913967330543814103);
 
 	public MetaTests()
 	{
 		EngineLoop.Reset();
 	}
 
-	// Plays Story001 until the loser concedes and the client has applied the game's results; returns the client.
-	static ClientController PlayStory001(bool localWins, List<string> faults)
+	// Plays Story002 until the loser concedes and the client has applied the game's results; returns the client.
+	static ClientController PlayStory002(bool localWins, List<string> faults)
 	{
 		// a folder of its own for each test: PlayerPrefs keeps what it read from its folder
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", localWins ? "MetaWon" : "MetaLost");
@@ -45,8 +46,8 @@ public class MetaTests
 			var client = new GameObject("ClientController").AddComponent<ClientController>();
 			ClientController.ApplicationInitialize();
 			client.SetStandAlone(true);
-			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, Story001));
-			Assert.True(client.BeginStoryMission(Story001, 0));
+			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, Story002));
+			Assert.True(client.BeginStoryMission(Story002, 0));
 			BoardTests.Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
 			Player local = GameController.GetPlayer(0), ai = GameController.GetPlayer(1);
 			Player winner = localWins ? local : ai;
@@ -67,9 +68,9 @@ public class MetaTests
 	public void WonStoryMissionIsCompletedAndItsGoldAndExperienceLevelThePlayerUp()
 	{
 		var faults = new List<string>();
-		var client = PlayStory001(true, faults);
+		var client = PlayStory002(true, faults);
 		var player = client.PlayerData;
-		Assert.True(player.Missions.IsComplete(Story001));
+		Assert.True(player.Missions.IsComplete(Story002));
 		Assert.Equal(50, player.Gold);
 		Assert.Equal(100, player.Experience);
 		Assert.Equal(2, player.Level);
@@ -83,10 +84,10 @@ public class MetaTests
 	public void LostStoryMissionIsNotCompletedAndGivesNothing()
 	{
 		var faults = new List<string>();
-		var client = PlayStory001(false, faults);
+		var client = PlayStory002(false, faults);
 		var player = client.PlayerData;
-		Assert.False(player.Missions.IsComplete(Story001));
-		Assert.True(player.Missions.IsInProgress(Story001));
+		Assert.False(player.Missions.IsComplete(Story002));
+		Assert.True(player.Missions.IsInProgress(Story002));
 		Assert.Equal(0, player.Gold);
 		Assert.Equal(1, player.Level);
 		Assert.Empty(faults);
