@@ -325,8 +325,8 @@ public class BoardTests
 
 			Assert.True(board.SynchedSGame.IsGameOver);
 			Assert.Single(board.SynchedSGame.Winners);
-			// the win/lose screen waits for the stand-alone client's results, shows the rewards panel (empty: Story001 has no
-			// rewards), then its buttons; its main menu button leaves the combat scene for the main menu
+			// the win/lose screen waits for the stand-alone client's results, shows the rewards panel (Story001's gold when
+			// the local player won), then its buttons; its main menu button leaves the combat scene for the main menu
 			var winLose = board.WinLoseController;
 			Step(3000, () => winLose.LerpToggleButtonPanel.IsOn);
 			Assert.True(board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn);

@@ -51,7 +51,8 @@ public class MetaTests
 			BoardTests.Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
 			Player local = GameController.GetPlayer(0), ai = GameController.GetPlayer(1);
 			Player winner = localWins ? local : ai;
-			Assert.Null(GamePerformer.Instance.Perform(localWins ? ai : local, GameAction.BuildConcede(winner, 0)));
+			Player loser = localWins ? ai : local;
+			Assert.Null(GamePerformer.Instance.Perform(loser, GameAction.BuildConcede(loser, 0))); // the loser concedes, as the escape menu's Concede does for the local player
 			BoardTests.Step(3000, () => board.ReceivedGameResults);
 			Assert.True(board.ReceivedGameResults);
 			Assert.Equal(winner.Index, Assert.Single(board.SynchedSGame.Winners).Index);

@@ -357,11 +357,11 @@ namespace BrisaTec.Ccg
 				}
 				case GameAction.Type.Concede:
 				{
-					// the actor is the winner: every player of the other team concedes
-					int winnerTeam = sgame.GetTeamIndex( action.actor.PlayerIdx );
+					// the actor concedes (the escape menu's Concede sends it for the local player), and with it its team
+					int loserTeam = sgame.GetTeamIndex( action.actor.PlayerIdx );
 					foreach ( var splayer in sgame.players )
 					{
-						if ( splayer.TeamIndex != winnerTeam )
+						if ( splayer.TeamIndex == loserTeam )
 						{
 							splayer.conceded = true;
 						}
