@@ -6,7 +6,8 @@ namespace BrisaTec.Ccg
 {
 	/// <summary>
 	/// The options panel (audio, graphics, game and dev options) opened from the escape menu: one at a time, made from
-	/// its prefab under the menu's submenu parent. Closing is raised when it hides.
+	/// its prefab under the menu's submenu parent. Its pages (the option panels under it) show with it and hide with it,
+	/// which applies and keeps their settings. Closing is raised when it hides.
 	/// </summary>
 	public class OptionsPanel : XPanel
 	{
@@ -27,8 +28,27 @@ namespace BrisaTec.Ccg
 			Instance.Show(immediate);
 		}
 
+		public override void Show(bool immediate = false)
+		{
+			base.Show(immediate);
+			foreach (XPanel page in GetComponentsInChildren<XPanel>(true))
+			{
+				if (page != this)
+				{
+					page.Show(immediate);
+				}
+			}
+		}
+
 		public override void Hide(bool immediate = false)
 		{
+			foreach (XPanel page in GetComponentsInChildren<XPanel>(true))
+			{
+				if (page != this)
+				{
+					page.Hide(immediate);
+				}
+			}
 			Closing?.Invoke(this, EventArgs.Empty);
 			base.Hide(immediate);
 		}
