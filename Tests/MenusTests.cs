@@ -106,37 +106,91 @@ public class MenusTests
 		Add<OptionsGamePanel>(options.transform);
 		Add<OptionsDevPanel>(options.transform);
 		GameDatabase.Instance.prefabs.OptionsPanel = options;
-		var menu = Add<EscapeMenu>(parent);
-		menu.gameObject.SetActive(false);
+		var menu = Add<EscapeMenu>(null);
+		menu.transform.SetParent(parent, false);
 		menu.gameObject.AddComponent<Canvas>();
 		menu.GuidePrefab = Add<GuidePanel>(prefabs);
 		return menu;
 	}
 
-	[Fact]
-	public void OptionsFromTheMainMenuEscapeMenuApplyAudioGraphicsAndGameSettingsAndKeepThemOverARestart()
+	// The stand-alone client on a fresh data folder of the test's own (kept over a restart when keep is set; the player
+	// prefs of a folder stay loaded).
+	private static ClientController StartClient(string folder, bool keep = false)
 	{
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "Options");
-		if (Directory.Exists(Application.persistentDataPath))
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", folder);
+		if (!keep && Directory.Exists(Application.persistentDataPath))
 		{
 			Directory.Delete(Application.persistentDataPath, true);
 		}
-		var faults = new List<string>();
-		Application.LogCallback onLog = (text, stack, type) => { if (type != LogType.Log && type != LogType.Warning) faults.Add(text); };
+		var client = new GameObject("ClientController").AddComponent<ClientController>();
+		ClientController.ApplicationInitialize();
+		client.SetStandAlone(true);
+		return client;
+	}
+
+	// The client loads the main menu, whose scene holds MainMenu2 and the escape menu that its menu button opens.
+	private static EscapeMenu OpenMainMenuEscapeMenu(ClientController client)
+	{
 		EscapeMenu menu = null;
 		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => menu = BuildEscapeMenu(new GameObject("MainMenu2").AddComponent<MainMenu2>().transform);
-		Application.logMessageReceived += onLog;
 		SceneManager.sceneLoaded += onLoaded;
+		client.LoadMainMenu();
+		BoardTests.Step(10, () => false);
+		SceneManager.sceneLoaded -= onLoaded;
+		menu.ToggleEscapeMenu();
+		return menu;
+	}
+
+	// A stand-alone story game on the board, whose combat scene holds the escape menu and the match id panel, until its play begins.
+	private static GameController StartStoryGameWithEscapeMenu(string folder)
+	{
+		GameController board = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
+		{
+			if (scene.name == "combat")
+			{
+				board = BoardTests.BuildCombatScene();
+				board.EscapeMenu = BuildEscapeMenu(board.transform);
+				board.MatchIdText = Add<Text>(board.transform);
+				board.MatchIdPanel = Add<XPanel>(board.transform);
+			}
+		};
+		SceneManager.sceneLoaded += onLoaded;
+		var client = StartClient(folder);
+		var mission = new GUID(913967330543814102);
+		Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
+		Assert.True(client.BeginStoryMission(mission, 0));
+		BoardTests.Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+		SceneManager.sceneLoaded -= onLoaded;
+		// the escape key's handler opens the escape menu over the game
+		board.EscapeMenu.ToggleEscapeMenu();
+		return board;
+	}
+
+	// Runs the test's steps and says each exception and failed Verify they brought to the host's log.
+	private static List<string> Faults(System.Action steps)
+	{
+		var faults = new List<string>();
+		Application.LogCallback onLog = (text, stack, type) => { if (type != LogType.Log && type != LogType.Warning) faults.Add(text); };
+		Application.logMessageReceived += onLog;
 		try
 		{
-			var client = new GameObject("ClientController").AddComponent<ClientController>();
-			ClientController.ApplicationInitialize();
-			client.SetStandAlone(true);
-			client.LoadMainMenu();
-			BoardTests.Step(10, () => false);
+			steps();
+		}
+		finally
+		{
+			Application.logMessageReceived -= onLog;
+		}
+		return faults;
+	}
 
-			// the main menu's menu button opens the escape menu; its options button the options panel
-			menu.ToggleEscapeMenu();
+	[Fact]
+	public void OptionsFromTheMainMenuEscapeMenuApplyAudioGraphicsAndGameSettingsAndKeepThemOverARestart()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			var client = StartClient("Options");
+			EscapeMenu menu = OpenMainMenuEscapeMenu(client);
 			menu.Options.Instance.onClick.Invoke();
 			BoardTests.Step(10, () => false);
 			var options = OptionsPanel.Instance;
@@ -150,21 +204,60 @@ public class MenusTests
 			Assert.Equal(0.25f * SettingsController.DefaultVolume, SettingsController.Instance.GetVolume(SettingsController.EAudio.Music, true), 5);
 			Assert.Equal(4, QualitySettings.antiAliasing);
 			Assert.Equal(GameDifficulty.Hard, client.Difficulty);
-			Assert.Empty(faults);
-		}
-		finally
-		{
-			SceneManager.sceneLoaded -= onLoaded;
-			Application.logMessageReceived -= onLog;
-		}
+		}));
 		// a restart loads them again: the client its local player, the graphics and audio settings their player prefs
 		EngineLoop.Reset();
-		var again = new GameObject("ClientController").AddComponent<ClientController>();
-		ClientController.ApplicationInitialize();
-		again.SetStandAlone(true);
+		var again = StartClient("Options", keep: true);
 		QualitySettingsManager.Instance.Init();
 		Assert.Equal(GameDifficulty.Hard, again.Difficulty);
 		Assert.Equal(AntiAliasLevelT.MSAAx4, QualitySettingsManager.Instance.AntiAliasLevel);
 		Assert.Equal(0.25f, SettingsController.Instance.GetVolume(SettingsController.EAudio.Music, false));
+	}
+
+	[Fact]
+	public void MainMenuEscapeMenuOpensTheGuideOffersNoLogoutStandAloneAndQuits()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			EscapeMenu menu = OpenMainMenuEscapeMenu(StartClient("MainMenuEscape"));
+			Assert.False(menu.Concede.Interactable);
+			menu.Guide.Instance.onClick.Invoke();
+			var guide = menu.SubmenuParent.GetComponentInChildren<GuidePanel>();
+			Assert.True(guide.gameObject.activeSelf);
+			guide.CloseButton.Instance.onClick.Invoke();
+			Assert.False(guide.gameObject.activeSelf);
+			Assert.True(menu.LerpToggleCanvasGroup.IsOn);
+			menu.Suspend.Instance.onClick.Invoke();
+			Assert.True(Application.quitRequested);
+		}));
+	}
+
+	[Fact]
+	public void InGameEscapeMenuConcedeGivesTheStoryGameToTheAi()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			GameController board = StartStoryGameWithEscapeMenu("Concede");
+			Assert.Equal("Concede", board.EscapeMenu.Concede.Text);
+			board.EscapeMenu.Concede.Instance.onClick.Invoke();
+			BoardTests.Step(3000, () => board.SynchedSGame.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty && !board.EscapeMenu.gameObject.activeSelf);
+
+			Assert.Equal(new[] { 1 }, board.SynchedSGame.Winners.Select(player => player.Index));
+			Assert.False(board.EscapeMenu.gameObject.activeSelf);
+		}));
+	}
+
+	[Fact]
+	public void InGameEscapeMenuSuspendLeavesTheStoryGameForTheMainMenu()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			GameController board = StartStoryGameWithEscapeMenu("Suspend");
+			board.EscapeMenu.Suspend.Instance.onClick.Invoke();
+			BoardTests.Step(600, () => SceneManager.GetActiveScene().name != "combat");
+
+			Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
+			Assert.False(board.SynchedSGame.IsGameOver);
+		}));
 	}
 }

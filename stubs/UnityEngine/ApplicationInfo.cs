@@ -52,7 +52,7 @@ namespace UnityEngine
 		}
 
 		// Set once the program asked to quit; the host's loop stops on it.
-		public static bool quitRequested { get; private set; }
+		public static bool quitRequested { get; internal set; }
 
 		public static void Quit()
 		{

@@ -63,6 +63,7 @@ namespace UnityEngine
 			Objects.Clear();
 			SceneManagement.SceneManager.ForgetDestroyedListeners();
 			Application.ForgetDestroyedListeners();
+			Application.quitRequested = false;
 			Behaviours.Clear();
 			Coroutines.Clear();
 			pendingDestroys.Clear();

@@ -80,8 +80,8 @@ namespace BrisaTec.Ccg
 		public static GameAction BuildEndTurn( ISEntity player, EndTurnStage stage ) => new GameAction( Type.EndTurn, player.BuildActionTarget(), null, (int)stage );
 		public static GameAction BuildEndTurn( IEntity player, EndTurnStage stage ) => new GameAction( Type.EndTurn, player.BuildActionTarget(), null, (int)stage );
 
-		/// <summary>The other player concedes: the action names the winner and the emote it may show.</summary>
-		public static GameAction BuildConcede( IEntity winnerPlayer, uint wonByEmoteIndex ) => new GameAction( Type.Concede, winnerPlayer.BuildActionTarget(), null, (int)wonByEmoteIndex );
+		/// <summary>The player concedes (its team loses): the action names it and the emote the winner may show.</summary>
+		public static GameAction BuildConcede( IEntity player, uint wonByEmoteIndex ) => new GameAction( Type.Concede, player.BuildActionTarget(), null, (int)wonByEmoteIndex );
 
 		public static GameAction BuildRetry( IEntity player, int emoteIndex ) => new GameAction( Type.Retry, player.BuildActionTarget(), null, emoteIndex );
 

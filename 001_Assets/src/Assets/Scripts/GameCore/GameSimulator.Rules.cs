@@ -355,11 +355,11 @@ namespace BrisaTec.Ccg
 				}
 				case GameAction.Type.Concede:
 				{
-					// the actor is the winner: every player of the other team concedes
-					int winnerTeam = sgame.GetTeamIndex( action.actor.PlayerIdx );
+					// the actor gives up (the escape menu's Concede, by the local player): every player of its team concedes
+					int loserTeam = sgame.GetTeamIndex( action.actor.PlayerIdx );
 					foreach ( var splayer in sgame.players )
 					{
-						if ( splayer.TeamIndex != winnerTeam )
+						if ( splayer.TeamIndex == loserTeam )
 						{
 							splayer.conceded = true;
 						}
