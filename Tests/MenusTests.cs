@@ -194,8 +194,12 @@ public class MenusTests
 			menu.Options.Instance.onClick.Invoke();
 			BoardTests.Step(10, () => false);
 			var options = OptionsPanel.Instance;
-			options.GetComponentInChildren<OptionsAudioPanel>().Settings[0].Slider.value = 0.25f;
-			options.GetComponentInChildren<OptionsGraphicsPanel>().AntiAliasingToggle.isOn = true;
+			var music = options.GetComponentInChildren<OptionsAudioPanel>().Settings[0].Slider;
+			Assert.Equal("Music", music.GetComponentInChildren<Text>().text);
+			music.value = 0.25f;
+			var graphics = options.GetComponentInChildren<OptionsGraphicsPanel>();
+			Assert.Equal("1920 x 1080", graphics.ResolutionDropdown.options[graphics.ResolutionDropdown.value].text);
+			graphics.AntiAliasingToggle.isOn = true;
 			options.GetComponentInChildren<OptionsGamePanel>().DifficultyToggle.isOn = true;
 			menu.Resume.Instance.onClick.Invoke();
 			BoardTests.Step(60, () => false);
