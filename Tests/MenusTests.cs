@@ -252,11 +252,13 @@ public class MenusTests
 	}
 
 	[Fact]
-	public void InGameEscapeMenuSuspendLeavesTheStoryGameForTheMainMenu()
+	public void InGameEscapeMenuShowsTheDailyMissionsAndSuspendLeavesTheStoryGameForTheMainMenu()
 	{
 		Assert.Empty(Faults(() =>
 		{
 			GameController board = StartStoryGameWithEscapeMenu("Suspend");
+			board.EscapeMenu.Missions.Instance.onClick.Invoke();
+			Assert.True(DailyMissionsPanel.Instance.IsActive() && board.EscapeMenu.SubmenuParentBoxedCanvas.IsOn);
 			board.EscapeMenu.Suspend.Instance.onClick.Invoke();
 			BoardTests.Step(600, () => SceneManager.GetActiveScene().name != "combat");
 
