@@ -113,19 +113,24 @@ public class MenusTests
 		return menu;
 	}
 
-	// The stand-alone client on a fresh data folder of the test's own (kept over a restart when keep is set; the player
-	// prefs of a folder stay loaded).
+	// The stand-alone client on the test's data folder.
 	private static ClientController StartClient(string folder, bool keep = false)
+	{
+		DataFolder(folder, keep);
+		var client = new GameObject("ClientController").AddComponent<ClientController>();
+		ClientController.ApplicationInitialize();
+		client.SetStandAlone(true);
+		return client;
+	}
+
+	// A fresh data folder of the test's own (kept over a restart when keep is set; the player prefs of a folder stay loaded).
+	private static void DataFolder(string folder, bool keep = false)
 	{
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", folder);
 		if (!keep && Directory.Exists(Application.persistentDataPath))
 		{
 			Directory.Delete(Application.persistentDataPath, true);
 		}
-		var client = new GameObject("ClientController").AddComponent<ClientController>();
-		ClientController.ApplicationInitialize();
-		client.SetStandAlone(true);
-		return client;
 	}
 
 	// The client loads the main menu, whose scene holds MainMenu2 and the escape menu that its menu button opens.
@@ -265,5 +270,34 @@ public class MenusTests
 			Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
 			Assert.False(board.SynchedSGame.IsGameOver);
 		}));
+	}
+
+	[Fact]
+	public void AudioMuteSilencesItsChannelAndLocksItsSliderAndMasterMuteSilencesAllUntilDefaultsAreRestored()
+	{
+		DataFolder("AudioOptions");
+		var audio = Add<OptionsAudioPanel>(null);
+		foreach (var channel in new[] { SettingsController.EAudio.Master, SettingsController.EAudio.Music })
+		{
+			var slider = Add<Slider>(audio.transform, channel.ToString());
+			audio.Settings.Add(new OptionsAudioPanel.AudioSetting { SliderObject = slider.gameObject, Toggle = Add<ProxyToggle>(slider.transform), AudioEnum = channel });
+		}
+		audio.gameObject.SetActive(true);
+		BoardTests.Step(1, () => false);
+		var settings = SettingsController.Instance;
+		OptionsAudioPanel.AudioSetting master = audio.Settings[0], music = audio.Settings[1];
+
+		music.Toggle.isOn = true;
+		Assert.False(music.Slider.interactable);
+		Assert.Equal(0f, settings.GetVolume(SettingsController.EAudio.Music, true));
+		music.Toggle.isOn = false;
+		master.Toggle.isOn = true;
+		Assert.True(music.Slider.interactable);
+		Assert.Equal(0f, settings.GetVolume(SettingsController.EAudio.Music, true));
+
+		audio.RestoreDefaultsButton.Instance.Select();
+		Assert.False(master.Toggle.isOn);
+		Assert.True(master.Slider.interactable);
+		Assert.Equal(SettingsController.DefaultVolume * SettingsController.DefaultVolume, settings.GetVolume(SettingsController.EAudio.Music, true), 5);
 	}
 }
