@@ -14,7 +14,9 @@ public static class Program
 	{
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgExample");
 
-		// The first scene holds the client; the player has chosen to play without the server.
+		// The first scene holds the client and the graphics settings (applied from the player prefs as it starts); the
+		// player has chosen to play without the server.
+		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
 		var client = new GameObject("ClientController").AddComponent<ClientController>();
 		ClientController.ApplicationInitialize();
 		client.SetStandAlone(true);

@@ -113,10 +113,11 @@ public class MenusTests
 		return menu;
 	}
 
-	// The stand-alone client on the test's data folder.
+	// The first scene's objects on the test's data folder: the stand-alone client and the graphics settings.
 	private static ClientController StartClient(string folder, bool keep = false)
 	{
 		DataFolder(folder, keep);
+		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
 		var client = new GameObject("ClientController").AddComponent<ClientController>();
 		ClientController.ApplicationInitialize();
 		client.SetStandAlone(true);
@@ -217,7 +218,7 @@ public class MenusTests
 		// a restart loads them again: the client its local player, the graphics and audio settings their player prefs
 		EngineLoop.Reset();
 		var again = StartClient("Options", keep: true);
-		QualitySettingsManager.Instance.Init();
+		BoardTests.Step(1, () => false);
 		Assert.Equal(GameDifficulty.Hard, again.Difficulty);
 		Assert.Equal(AntiAliasLevelT.MSAAx4, QualitySettingsManager.Instance.AntiAliasLevel);
 		Assert.Equal(0.25f, SettingsController.Instance.GetVolume(SettingsController.EAudio.Music, false));
@@ -299,5 +300,30 @@ public class MenusTests
 		Assert.False(master.Toggle.isOn);
 		Assert.True(master.Slider.interactable);
 		Assert.Equal(SettingsController.DefaultVolume * SettingsController.DefaultVolume, settings.GetVolume(SettingsController.EAudio.Music, true), 5);
+	}
+
+	[Fact]
+	public void TurningShadowsOffTurnsOffAndLocksTheirQualityAndDisablesThemUntilTurnedOnAtLowQuality()
+	{
+		DataFolder("GraphicsOptions");
+		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
+		BoardTests.Step(1, () => false);
+		var canvas = Add<Canvas>(null);
+		var graphics = Add<OptionsGraphicsPanel>(canvas.transform);
+		graphics.ResolutionDropdown.template = Add<Canvas>(graphics.transform).GetComponent<RectTransform>();
+		canvas.gameObject.SetActive(true);
+		BoardTests.Step(1, () => false);
+		Assert.True(graphics.ShadowsEnabledToggle.isOn && graphics.ShadowQualityToggle.isOn);
+
+		graphics.ShadowsEnabledToggle.isOn = false;
+		BoardTests.Step(1, () => false);
+		Assert.False(graphics.ShadowQualityToggle.isOn || graphics.ShadowQualityToggle.interactable);
+		Assert.Equal(ShadowQuality.Disable, QualitySettings.shadows);
+
+		graphics.ShadowsEnabledToggle.isOn = true;
+		BoardTests.Step(1, () => false);
+		Assert.True(graphics.ShadowQualityToggle.interactable);
+		Assert.Equal(ShadowQualityT.Low, QualitySettingsManager.Instance.ShadowQuality);
+		Assert.Equal(ShadowQuality.HardOnly, QualitySettings.shadows);
 	}
 }
