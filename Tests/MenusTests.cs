@@ -281,6 +281,7 @@ public class MenusTests
 		foreach (var channel in new[] { SettingsController.EAudio.Master, SettingsController.EAudio.Music })
 		{
 			var slider = Add<Slider>(audio.transform, channel.ToString());
+			Add<Text>(slider.transform);
 			audio.Settings.Add(new OptionsAudioPanel.AudioSetting { SliderObject = slider.gameObject, Toggle = Add<ProxyToggle>(slider.transform), AudioEnum = channel });
 		}
 		audio.gameObject.SetActive(true);
