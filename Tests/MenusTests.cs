@@ -1,7 +1,13 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using BrisaTec;
 using BrisaTec.Ccg;
+using BrisaTec.Util;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 public class MenusTests
@@ -66,5 +72,259 @@ public class MenusTests
 
 		Assert.True(SeasonInfoVersioner.Convert(11, 12, season));
 		Assert.Equal(new[] { "a" }, leagues.Keys);
+	}
+
+	// A scene object under the parent, with each UI field of the component (buttons, toggles, texts, ...) on a child of its
+	// own; panel fields are prefabs, set apart. Made inactive when its parent is none.
+	private static T Add<T>(Transform parent, string name = null) where T : Component
+	{
+		var go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
+		go.SetActive(false);
+		go.transform.SetParent(parent, false);
+		T component = go.GetComponent<T>() ?? go.AddComponent<T>();
+		foreach (var field in typeof(T).GetFields().Where(f => typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && !typeof(XPanel).IsAssignableFrom(f.FieldType)))
+		{
+			var child = new GameObject(field.Name, typeof(RectTransform));
+			child.transform.SetParent(go.transform, false);
+			field.SetValue(component, child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
+		}
+		go.SetActive(parent != null);
+		return component;
+	}
+
+	// The escape menu as a scene holds it, waiting inactive on its canvas; GameDatabase's options panel prefab with its
+	// pages (audio with a music slider, graphics with its resolution list, game, dev) and the guide panel prefab.
+	private static EscapeMenu BuildEscapeMenu(Transform parent)
+	{
+		var prefabs = Add<RectTransform>(null, "Prefabs");
+		var options = Add<OptionsPanel>(prefabs);
+		var audio = Add<OptionsAudioPanel>(options.transform);
+		var music = Add<Slider>(audio.transform, "Music");
+		Add<Text>(music.transform);
+		audio.Settings.Add(new OptionsAudioPanel.AudioSetting { SliderObject = music.gameObject, Toggle = Add<ProxyToggle>(music.transform), AudioEnum = SettingsController.EAudio.Music });
+		Add<OptionsGraphicsPanel>(options.transform).ResolutionDropdown.template = Add<Canvas>(options.transform).GetComponent<RectTransform>();
+		Add<OptionsGamePanel>(options.transform);
+		Add<OptionsDevPanel>(options.transform);
+		GameDatabase.Instance.prefabs.OptionsPanel = options;
+		var menu = Add<EscapeMenu>(null);
+		menu.transform.SetParent(parent, false);
+		menu.gameObject.AddComponent<Canvas>();
+		menu.GuidePrefab = Add<GuidePanel>(prefabs);
+		return menu;
+	}
+
+	// The first scene's objects on the test's data folder: the stand-alone client and the graphics settings.
+	private static ClientController StartClient(string folder, bool keep = false)
+	{
+		DataFolder(folder, keep);
+		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
+		var client = new GameObject("ClientController").AddComponent<ClientController>();
+		ClientController.ApplicationInitialize();
+		client.SetStandAlone(true);
+		return client;
+	}
+
+	// A fresh data folder of the test's own (kept over a restart when keep is set; the player prefs of a folder stay loaded).
+	private static void DataFolder(string folder, bool keep = false)
+	{
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", folder);
+		if (!keep && Directory.Exists(Application.persistentDataPath))
+		{
+			Directory.Delete(Application.persistentDataPath, true);
+		}
+	}
+
+	// The client loads the main menu, whose scene holds MainMenu2 and the escape menu that its menu button opens.
+	private static EscapeMenu OpenMainMenuEscapeMenu(ClientController client)
+	{
+		EscapeMenu menu = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => menu = BuildEscapeMenu(new GameObject("MainMenu2").AddComponent<MainMenu2>().transform);
+		SceneManager.sceneLoaded += onLoaded;
+		client.LoadMainMenu();
+		BoardTests.Step(10, () => false);
+		SceneManager.sceneLoaded -= onLoaded;
+		menu.ToggleEscapeMenu();
+		return menu;
+	}
+
+	// A stand-alone story game on the board, whose combat scene holds the escape menu and the match id panel, until its play begins.
+	private static GameController StartStoryGameWithEscapeMenu(string folder)
+	{
+		GameController board = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
+		{
+			if (scene.name == "combat")
+			{
+				board = BoardTests.BuildCombatScene();
+				board.EscapeMenu = BuildEscapeMenu(board.transform);
+				board.MatchIdText = Add<Text>(board.transform);
+				board.MatchIdPanel = Add<XPanel>(board.transform);
+			}
+		};
+		SceneManager.sceneLoaded += onLoaded;
+		var client = StartClient(folder);
+		var mission = new GUID(913967330543814102);
+		Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
+		Assert.True(client.BeginStoryMission(mission, 0));
+		BoardTests.Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+		SceneManager.sceneLoaded -= onLoaded;
+		// the escape key's handler opens the escape menu over the game
+		board.EscapeMenu.ToggleEscapeMenu();
+		return board;
+	}
+
+	// Runs the test's steps and says each exception and failed Verify they brought to the host's log.
+	private static List<string> Faults(System.Action steps)
+	{
+		var faults = new List<string>();
+		Application.LogCallback onLog = (text, stack, type) => { if (type != LogType.Log && type != LogType.Warning) faults.Add(text); };
+		Application.logMessageReceived += onLog;
+		try
+		{
+			steps();
+		}
+		finally
+		{
+			Application.logMessageReceived -= onLog;
+		}
+		return faults;
+	}
+
+	[Fact]
+	public void OptionsFromTheMainMenuEscapeMenuApplyAudioGraphicsAndGameSettingsAndKeepThemOverARestart()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			var client = StartClient("Options");
+			EscapeMenu menu = OpenMainMenuEscapeMenu(client);
+			menu.Options.Instance.onClick.Invoke();
+			BoardTests.Step(10, () => false);
+			var options = OptionsPanel.Instance;
+			var music = options.GetComponentInChildren<OptionsAudioPanel>().Settings[0].Slider;
+			Assert.Equal("Music", music.GetComponentInChildren<Text>().text);
+			music.value = 0.25f;
+			var graphics = options.GetComponentInChildren<OptionsGraphicsPanel>();
+			Assert.Equal("1920 x 1080", graphics.ResolutionDropdown.options[graphics.ResolutionDropdown.value].text);
+			graphics.AntiAliasingToggle.isOn = true;
+			options.GetComponentInChildren<OptionsGamePanel>().DifficultyToggle.isOn = true;
+			menu.Resume.Instance.onClick.Invoke();
+			BoardTests.Step(60, () => false);
+
+			Assert.False(menu.gameObject.activeSelf);
+			Assert.Equal(0.25f * SettingsController.DefaultVolume, SettingsController.Instance.GetVolume(SettingsController.EAudio.Music, true), 5);
+			Assert.Equal(4, QualitySettings.antiAliasing);
+			Assert.Equal(GameDifficulty.Hard, client.Difficulty);
+		}));
+		// a restart loads them again: the client its local player, the graphics and audio settings their player prefs
+		EngineLoop.Reset();
+		var again = StartClient("Options", keep: true);
+		BoardTests.Step(1, () => false);
+		Assert.Equal(GameDifficulty.Hard, again.Difficulty);
+		Assert.Equal(AntiAliasLevelT.MSAAx4, QualitySettingsManager.Instance.AntiAliasLevel);
+		Assert.Equal(0.25f, SettingsController.Instance.GetVolume(SettingsController.EAudio.Music, false));
+	}
+
+	[Fact]
+	public void MainMenuEscapeMenuOpensTheGuideOffersNoLogoutStandAloneAndQuits()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			EscapeMenu menu = OpenMainMenuEscapeMenu(StartClient("MainMenuEscape"));
+			Assert.False(menu.Concede.Interactable);
+			menu.Guide.Instance.onClick.Invoke();
+			var guide = menu.SubmenuParent.GetComponentInChildren<GuidePanel>();
+			Assert.True(guide.gameObject.activeSelf);
+			guide.CloseButton.Instance.onClick.Invoke();
+			Assert.False(guide.gameObject.activeSelf);
+			Assert.True(menu.LerpToggleCanvasGroup.IsOn);
+			menu.Suspend.Instance.onClick.Invoke();
+			Assert.True(Application.quitRequested);
+		}));
+	}
+
+	[Fact]
+	public void InGameEscapeMenuConcedeGivesTheStoryGameToTheAi()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			GameController board = StartStoryGameWithEscapeMenu("Concede");
+			Assert.Equal("Concede", board.EscapeMenu.Concede.Text);
+			board.EscapeMenu.Concede.Instance.onClick.Invoke();
+			BoardTests.Step(3000, () => board.SynchedSGame.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty && !board.EscapeMenu.gameObject.activeSelf);
+
+			Assert.Equal(new[] { 1 }, board.SynchedSGame.Winners.Select(player => player.Index));
+			Assert.False(board.EscapeMenu.gameObject.activeSelf);
+		}));
+	}
+
+	[Fact]
+	public void InGameEscapeMenuShowsTheDailyMissionsAndSuspendLeavesTheStoryGameForTheMainMenu()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			GameController board = StartStoryGameWithEscapeMenu("Suspend");
+			board.EscapeMenu.Missions.Instance.onClick.Invoke();
+			Assert.True(DailyMissionsPanel.Instance.IsActive() && board.EscapeMenu.SubmenuParentBoxedCanvas.IsOn);
+			board.EscapeMenu.Suspend.Instance.onClick.Invoke();
+			BoardTests.Step(600, () => SceneManager.GetActiveScene().name != "combat");
+
+			Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
+			Assert.False(board.SynchedSGame.IsGameOver);
+		}));
+	}
+
+	[Fact]
+	public void AudioMuteSilencesItsChannelAndLocksItsSliderAndMasterMuteSilencesAllUntilDefaultsAreRestored()
+	{
+		DataFolder("AudioOptions");
+		var audio = Add<OptionsAudioPanel>(null);
+		foreach (var channel in new[] { SettingsController.EAudio.Master, SettingsController.EAudio.Music })
+		{
+			var slider = Add<Slider>(audio.transform, channel.ToString());
+			Add<Text>(slider.transform);
+			audio.Settings.Add(new OptionsAudioPanel.AudioSetting { SliderObject = slider.gameObject, Toggle = Add<ProxyToggle>(slider.transform), AudioEnum = channel });
+		}
+		audio.gameObject.SetActive(true);
+		BoardTests.Step(1, () => false);
+		var settings = SettingsController.Instance;
+		OptionsAudioPanel.AudioSetting master = audio.Settings[0], music = audio.Settings[1];
+
+		music.Toggle.isOn = true;
+		Assert.False(music.Slider.interactable);
+		Assert.Equal(0f, settings.GetVolume(SettingsController.EAudio.Music, true));
+		music.Toggle.isOn = false;
+		master.Toggle.isOn = true;
+		Assert.True(music.Slider.interactable);
+		Assert.Equal(0f, settings.GetVolume(SettingsController.EAudio.Music, true));
+
+		audio.RestoreDefaultsButton.Instance.Select();
+		Assert.False(master.Toggle.isOn);
+		Assert.True(master.Slider.interactable);
+		Assert.Equal(SettingsController.DefaultVolume * SettingsController.DefaultVolume, settings.GetVolume(SettingsController.EAudio.Music, true), 5);
+	}
+
+	[Fact]
+	public void TurningShadowsOffTurnsOffAndLocksTheirQualityAndDisablesThemUntilTurnedOnAtLowQuality()
+	{
+		DataFolder("GraphicsOptions");
+		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
+		BoardTests.Step(1, () => false);
+		var canvas = Add<Canvas>(null);
+		var graphics = Add<OptionsGraphicsPanel>(canvas.transform);
+		graphics.ResolutionDropdown.template = Add<Canvas>(graphics.transform).GetComponent<RectTransform>();
+		canvas.gameObject.SetActive(true);
+		BoardTests.Step(1, () => false);
+		Assert.True(graphics.ShadowsEnabledToggle.isOn && graphics.ShadowQualityToggle.isOn);
+
+		graphics.ShadowsEnabledToggle.isOn = false;
+		BoardTests.Step(1, () => false);
+		Assert.False(graphics.ShadowQualityToggle.isOn || graphics.ShadowQualityToggle.interactable);
+		Assert.Equal(ShadowQuality.Disable, QualitySettings.shadows);
+
+		graphics.ShadowsEnabledToggle.isOn = true;
+		BoardTests.Step(1, () => false);
+		Assert.True(graphics.ShadowQualityToggle.interactable);
+		Assert.Equal(ShadowQualityT.Low, QualitySettingsManager.Instance.ShadowQuality);
+		Assert.Equal(ShadowQuality.HardOnly, QualitySettings.shadows);
 	}
 }
