@@ -14,10 +14,12 @@ public static class Program
 	{
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgExample");
 
-		// The first scene holds the client and the graphics settings (applied from the player prefs as it starts); the
-		// player has chosen to play without the server.
+		// The first scene holds the client, the graphics settings (applied from the player prefs as it starts) and the
+		// Twitch overlay (it posts only for a signed-in account linked to Twitch); the player has chosen to play without
+		// the server.
 		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
 		var client = new GameObject("ClientController").AddComponent<ClientController>();
+		new GameObject("TwitchOverlayController").AddComponent<TwitchOverlayController>();
 		ClientController.ApplicationInitialize();
 		client.SetStandAlone(true);
 
