@@ -22,7 +22,7 @@ public class MetaTests
 	}
 
 	// Plays Story002 until the loser concedes and the client has applied the game's results; returns the client.
-	static ClientController PlayStory002(bool localWins, List<string> faults)
+	static ClientController PlayStory002(bool localWins, List<string> faults, SDailyMissionStateCollection dailyMissions = null)
 	{
 		// a folder of its own for each test: PlayerPrefs keeps what it read from its folder
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", localWins ? "MetaWon" : "MetaLost");
@@ -43,6 +43,13 @@ public class MetaTests
 		SceneManager.sceneLoaded += onLoaded;
 		try
 		{
+			if (dailyMissions != null)
+			{
+				// the local player's save holds the daily missions it was given (by the server: stand-alone play gives none)
+				var save = PlayerSaveData.LoadLast();
+				save.DailyMissionCollection = dailyMissions;
+				save.Save(false);
+			}
 			var client = new GameObject("ClientController").AddComponent<ClientController>();
 			ClientController.ApplicationInitialize();
 			client.SetStandAlone(true);
@@ -91,6 +98,20 @@ public class MetaTests
 		Assert.True(player.Missions.IsInProgress(Story002));
 		Assert.Equal(0, player.Gold);
 		Assert.Equal(1, player.Level);
+		Assert.Empty(faults);
+	}
+
+	[Fact]
+	public void WonStoryGameProgressesThePlayersStoryDailyMissionAndCompletesItAtItsThreshold()
+	{
+		var faults = new List<string>();
+		var playStory = new GUID(71002); // dm_play_story: end 2 story games
+		var missions = new SDailyMissionStateCollection { DailyMissions = new List<SDailyMissionState> { new SDailyMissionState(playStory) { CurrentValue = 1 } } };
+		var client = PlayStory002(true, faults, missions);
+		var mission = client.DailyMissionCollection.Get(playStory);
+		Assert.Equal(2, mission.CurrentValue);
+		Assert.True(mission.IsComplete);
+		Assert.True(PlayerSaveData.LoadLast().DailyMissionCollection.DailyMissions.Single().IsComplete); // saved
 		Assert.Empty(faults);
 	}
 }

@@ -381,7 +381,7 @@ namespace BrisaTec.Ccg
 				}
 				DailyMissionData missionData = DailyMissionDatabase.Instance.Get(dailyMissionGuid);
 				dailyMission.CurrentValue += incrementAmount;
-				if (!dailyMission.IsComplete && dailyMission.CurrentValue > missionData.Threshold)
+				if (!dailyMission.IsComplete && dailyMission.CurrentValue >= missionData.Threshold)
 				{
 					dailyMission.IsComplete = true;
 				}

@@ -250,6 +250,14 @@ namespace BrisaTec.Ccg
             if (!XDebug.Verify(gameSetup != null)) {
                 return null;
             }
+            SDailyMissionCollection dailyMissions = ((IPlayerData)playerData).DailyMissionCollection;
+            List<GUID> activeDailyMissions = dailyMissions != null ? dailyMissions.GetActiveDailyAndBreadcrumbMissionGuids(MatchType.Story) : null;
+            if (activeDailyMissions != null) {
+                PlayerSetup playerSetup = gameSetup.players[getPlayerIndex(gameSetup, AccountId)];
+                foreach (GUID dailyMission in activeDailyMissions) {
+                    SDailyMissionState.InitializeScript(gameSetup.Scenario, gameSetup, playerSetup, dailyMission);
+                }
+            }
             return gameSetup;
         }
 
