@@ -29,6 +29,7 @@ namespace BrisaTec.Ccg
 			{ "PlayerProfilePanel", EPanel.PlayerProfileMenu },
 			{ "AchievementPanel", EPanel.Achievements },
 			{ "DeckManager", EPanel.DeckSelect },
+			{ "StoreBandPanel", EPanel.Store },
 			{ "TermsOfServicePrivacyPolicyDialog", EPanel.TermsOfServicePrivacyPolicy },
 		};
 

@@ -1,0 +1,158 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BrisaTec.Ccg;
+using BrisaTec.Util;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The store (job 12): the main menu's store band opens the store; the stand-alone client buys the store's items with gold
+// itself (ClientController.BuyStoreItem, SStore) and keeps them in its local save. Real money goes through the payment
+// handler (under the client) of the provider that the server names, or stays unpaid stand-alone.
+public class StoreTests
+{
+	static readonly GUID CardSku = new GUID(51001);
+	static readonly GUID Card1006 = new GUID(1006);
+
+	public StoreTests()
+	{
+		EngineLoop.Reset();
+	}
+
+	// A scene object under the parent, with a child for each UI field of the component; inactive when its parent is none.
+	static T Add<T>(Transform parent) where T : Component
+	{
+		var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+		go.SetActive(false);
+		go.transform.SetParent(parent, false);
+		T component = go.GetComponent<T>() ?? go.AddComponent<T>();
+		foreach (var field in typeof(T).GetFields().Where(f => typeof(Component).IsAssignableFrom(f.FieldType)))
+		{
+			var child = new GameObject(field.Name, typeof(RectTransform));
+			child.transform.SetParent(go.transform, false);
+			field.SetValue(component, child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
+		}
+		go.SetActive(parent != null);
+		return component;
+	}
+
+	// The first scene's stand-alone client on a data folder of the test's own, with its payment handler and the Steam and
+	// test payment handlers under it.
+	static ClientController StartClient(string folder, bool keep = false)
+	{
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", folder);
+		if (!keep && Directory.Exists(Application.persistentDataPath))
+		{
+			Directory.Delete(Application.persistentDataPath, true);
+		}
+		var go = new GameObject("ClientController");
+		var payment = Add<PaymentHandler>(go.transform);
+		Add<SteamPaymentHandler>(payment.transform);
+		Add<TestPaymentHandler>(payment.transform);
+		var client = go.AddComponent<ClientController>();
+		ClientController.ApplicationInitialize();
+		client.SetStandAlone(true);
+		BoardTests.Step(1, () => false);
+		return client;
+	}
+
+	static PurchaseResult Buy(ClientController client, Currency currency)
+	{
+		PurchaseResult result = null;
+		client.BuyStoreItem(currency, CardSku, 1, r => result = r);
+		BoardTests.Step(60, () => result != null);
+		return result;
+	}
+
+	static List<string> Faults(System.Action steps)
+	{
+		var faults = new List<string>();
+		Application.LogCallback onLog = (text, stack, type) => { if (type != LogType.Log && type != LogType.Warning) faults.Add(text); };
+		Application.logMessageReceived += onLog;
+		try
+		{
+			steps();
+		}
+		finally
+		{
+			Application.logMessageReceived -= onLog;
+		}
+		return faults;
+	}
+
+	[Fact]
+	public void StoreOpensFromTheMainMenuAndAGoldPurchaseSavesTheItemsCardAndTheGoldLeft()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			var client = StartClient("StoreGold");
+			StoreBandPanel band = null;
+			UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
+			{
+				var menu = new GameObject("MainMenu2");
+				GameDatabase.Instance.prefabs.StorePanel = Add<StorePanel>(Add<RectTransform>(null).transform);
+				band = Add<StoreBandPanel>(menu.transform);
+				menu.AddComponent<MainMenu2>();
+			};
+			SceneManager.sceneLoaded += onLoaded;
+			client.LoadMainMenu();
+			BoardTests.Step(10, () => false);
+			SceneManager.sceneLoaded -= onLoaded;
+
+			MainMenu2.Instance.StoreMenuClick();
+			Assert.True(client.PanelStack.Contains(EPanel.Store));
+			Assert.True(StorePanel.Instance.IsActive() && StorePanel.Instance.transform.parent == band.Container);
+			client.PlayerData.Gold = 150;
+			Assert.Equal(PurchaseResult.ResolutionT.Succeeded, Buy(client, Currency.Gold).Resolution);
+		}));
+		// the local save, loaded again by a restarted client
+		EngineLoop.Reset();
+		var again = StartClient("StoreGold", keep: true);
+		Assert.Equal(50, again.PlayerData.Gold);
+		Assert.Equal(1u, again.Collection.GetCardCount(Card1006));
+	}
+
+	[Fact]
+	public void StandAlonePurchaseWithoutEnoughGoldOrWithRealMoneyGivesNothing()
+	{
+		var client = StartClient("StoreRefused");
+		client.PlayerData.Gold = 99;
+		PurchaseResult gold = Buy(client, Currency.Gold), money = Buy(client, Currency.RealMoney);
+
+		Assert.Equal(PurchaseResult.ResolutionT.Failed, gold.Resolution);
+		Assert.Equal("NotEnoughGold", gold.Error);
+		Assert.Equal(PurchaseResult.ResolutionT.Failed, money.Resolution);
+		Assert.Equal("PaymentNotCompleted", money.Error);
+		Assert.Equal(99, client.PlayerData.Gold);
+		Assert.Equal(0u, client.Collection.GetCardCount(Card1006));
+	}
+
+	[Fact]
+	public void EachPaymentProviderLeavesARealMoneyPurchaseUnpaid()
+	{
+		var client = StartClient("StorePayment");
+		var payment = client.GetComponentInChildren<PaymentHandler>();
+		var results = new List<PurchaseResult>();
+
+		// Steam is not running; Xsolla has no handler in the client
+		Assert.True(payment.HandlePaymentConfigMessage(new PaymentConfig_FeCl { PaymentProvider = PaymentProvider.Steam }));
+		payment.PurchaseStoreItem(CardSku, results.Add);
+		Assert.False(payment.HandlePaymentConfigMessage(new PaymentConfig_FeCl { PaymentProvider = PaymentProvider.Xsolla }));
+		payment.PurchaseStoreItem(CardSku, results.Add);
+		// the test payment form: its Pay button asks the server, which a stand-alone client has not
+		Assert.True(payment.HandlePaymentConfigMessage(new PaymentConfig_FeCl { PaymentProvider = PaymentProvider.Test }));
+		payment.PurchaseStoreItem(CardSku, results.Add);
+		var form = client.GetComponentInChildren<TestPaymentHandler>();
+		Assert.True(form.PaymentCanvas.gameObject.activeSelf);
+		form.OnPressPaySuccess();
+		BoardTests.Step(10, () => results.Count == 3);
+
+		Assert.Equal(new[] { "ErrorPaymentSteamInitializing", "PaymentGenericError", Localization.Get("PaymentGenericError") }, results.Select(r => r.Error));
+		Assert.All(results, r => Assert.Equal(PurchaseResult.ResolutionT.Failed, r.Resolution));
+		Assert.False(form.PaymentCanvas.gameObject.activeSelf);
+		Assert.Equal(0, client.PlayerData.Gold);
+		Assert.Equal(0u, client.Collection.GetCardCount(Card1006));
+	}
+}
