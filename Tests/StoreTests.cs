@@ -155,4 +155,27 @@ public class StoreTests
 		Assert.Equal(0, client.PlayerData.Gold);
 		Assert.Equal(0u, client.Collection.GetCardCount(Card1006));
 	}
+
+	[Fact]
+	public void CoinLimitWarningAsksBeforeGoldWouldPassItsCapAndHideForDaysStopsAsking()
+	{
+		var client = StartClient("StoreCoinLimit");
+		GameDatabase.Instance.prefabs.CoinLimitWarning = Add<CoinLimitWarning>(Add<RectTransform>(null).transform);
+		var parent = new GameObject("Panels").transform;
+		client.PlayerData.Gold = 49990;
+		var answers = new List<bool>();
+
+		CoinLimitWarning.ShowIfNeeded(10, parent, answers.Add);
+		Assert.Equal(new[] { true }, answers);
+		CoinLimitWarning.ShowIfNeeded(11, parent, answers.Add);
+		var warning = parent.GetComponentInChildren<CoinLimitWarning>();
+		Assert.Single(answers);
+		warning.HideForDaysToggle.isOn = true;
+		warning.CancelButton.Instance.onClick.Invoke();
+		Assert.Equal(new[] { true, false }, answers);
+		Assert.False(warning.gameObject.activeSelf);
+		CoinLimitWarning.ShowIfNeeded(11, parent, answers.Add);
+		Assert.Equal(new[] { true, false, true }, answers);
+		Assert.Single(parent.GetComponentsInChildren<CoinLimitWarning>(true));
+	}
 }

@@ -91,6 +91,7 @@ namespace BrisaTec.Ccg
 		{
 			if (!IsDismissed)
 			{
+				IsDismissed = true;
 				if (HideForDaysToggle.isOn)
 				{
 					PlayerPrefs.SetString(PlayerPrefsHideKey, XTime.ToTimestampMilliseconds(DateTime.UtcNow + TimeSpan.FromDays(3)).ToString());
@@ -106,7 +107,6 @@ namespace BrisaTec.Ccg
 					Callback(isOkay);
 				}
 				ModalStates.Instance.Clear(ModalState.CointLimitWarning, this);
-				IsDismissed = true;
 			}
 		}
 		#endregion Options
