@@ -327,4 +327,56 @@ public class MenusTests
 		Assert.Equal(ShadowQualityT.Low, QualitySettingsManager.Instance.ShadowQuality);
 		Assert.Equal(ShadowQuality.HardOnly, QualitySettings.shadows);
 	}
+
+	// Job 10: crafting, card back and portrait selection.
+
+	// A scene's scroll view holds its scroll rect's content and its page up and down buttons.
+	private static void ScrollParts(BaseScrollView view)
+	{
+		view.ScrollRect = Add<ScrollRect>(view.transform);
+		view.ScrollRect.content = view.ScrollRect.viewport = Add<RectTransform>(view.ScrollRect.transform);
+		view.ScrollUpButtonLerpToggle = Add<Button>(view.transform).gameObject.AddComponent<LerpToggleCanvasGroup>();
+		view.ScrollDownButtonLerpToggle = Add<Button>(view.transform).gameObject.AddComponent<LerpToggleCanvasGroup>();
+	}
+
+	[Fact]
+	public void PortraitChosenFromTheMainMenuIsTheStandAlonePlayersOverARestartAndLockedOnesCannotBeChosen()
+	{
+		var portrait = new GUID(51002);
+		Assert.Empty(Faults(() =>
+		{
+			var client = StartClient("Portrait");
+			PortraitSelectionUi ui = null;
+			UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
+			{
+				ui = Add<PortraitSelectionUi>(null);
+				ScrollParts(ui.PortraitScrollView);
+				ui.PortraitSlugPrefab = Add<PortraitSlug>(null);
+				ui.transform.SetParent(new GameObject("MainMenu2").transform, false);
+				ui.transform.parent.gameObject.AddComponent<MainMenu2>();
+			};
+			SceneManager.sceneLoaded += onLoaded;
+			client.LoadMainMenu();
+			BoardTests.Step(10, () => false);
+			SceneManager.sceneLoaded -= onLoaded;
+			// the profile's portrait button; the reward portrait is shown locked until the player wins it
+			MainMenu2.Instance.ShowPanel(EPanel.PortraitSelect);
+			ui.PortraitScrollView.Select(1);
+			Assert.Equal(portrait, ui.PortraitScrollView.CurrentSlug.Art);
+			Assert.False(ui.OKButton.Instance.Interactable);
+			var rewards = new Rewards();
+			rewards.AddPortrait(portrait);
+			client.ApplyRewards(rewards, BrisaTec.Ccg.MatchType.Story, false);
+			MainMenu2.Instance.ShowPanel(EPanel.PortraitSelect);
+			ui.PortraitScrollView.Select(1);
+			Assert.True(ui.OKButton.Instance.Interactable);
+			ui.OKButton.Instance.onClick.Invoke();
+			BoardTests.Step(60, () => false);
+
+			Assert.Equal(portrait, client.Portrait);
+			Assert.True(ui.PanelHidden);
+		}));
+		EngineLoop.Reset();
+		Assert.Equal(portrait, StartClient("Portrait", keep: true).Portrait);
+	}
 }

@@ -30,6 +30,7 @@ namespace BrisaTec.Ccg
 			{ "AchievementPanel", EPanel.Achievements },
 			{ "DeckManager", EPanel.DeckSelect },
 			{ "TermsOfServicePrivacyPolicyDialog", EPanel.TermsOfServicePrivacyPolicy },
+			{ "PortraitSelectionUi", EPanel.PortraitSelect },
 		};
 
 		private static ClientController client
