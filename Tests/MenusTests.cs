@@ -379,4 +379,38 @@ public class MenusTests
 		EngineLoop.Reset();
 		Assert.Equal(portrait, StartClient("Portrait", keep: true).Portrait);
 	}
+
+	[Fact]
+	public void CraftingPanelOffersToMakeACardOnlyWithItsEssenceAndStandAloneTheMakeLeavesEssenceAndCollection()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			var client = StartClient("Crafting");
+			var rare = new GUID(5001);
+			var panel = Add<CraftingPanel>(null);
+			panel.gameObject.AddComponent<CanvasGroup>();
+			panel.MakeButtonPanel = panel.MakeButton.gameObject;
+			panel.gameObject.SetActive(true);
+			BoardTests.Step(1, () => false);
+			var card = new GameObject("Card").AddComponent<EditorCard>();
+			card.info = CardCollectionUi.getEditorCardInfo(client.Collection, rare);
+			// the collection's card info shows the card with its crafting panel
+			panel.Init(null, card, null);
+			Assert.False(panel.MakeButton.Instance.Interactable);
+			Assert.Contains("+100", panel.UnmakeButton.Text);
+
+			var rewards = new Rewards();
+			rewards.AddEssence(400);
+			client.ApplyRewards(rewards, BrisaTec.Ccg.MatchType.Story, false);
+			panel.Init(null, card, null);
+			Assert.True(panel.MakeButton.Instance.Interactable);
+			Assert.Contains("-400", panel.MakeButton.Text);
+			panel.MakeButton.Instance.onClick.Invoke();
+			BoardTests.Step(5, () => false);
+
+			Assert.Equal(400, client.Essence);
+			Assert.Equal(1u, client.Collection.GetCardCount(rare));
+			Assert.True(panel.MakeButton.Instance.Interactable && panel.Interactable);
+		}));
+	}
 }
