@@ -413,4 +413,34 @@ public class MenusTests
 			Assert.True(panel.MakeButton.Instance.Interactable && panel.Interactable);
 		}));
 	}
+
+	[Fact]
+	public void CardbackSelectionListsTheCardbacksAndSelectsAnUnlockedOneButNotALockedOne()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			var client = StartClient("Cardback");
+			var ui = Add<CardbackSelectionUi>(null);
+			ScrollParts(ui.ScrollView);
+			ui.CardbackSlugPrefab = Add<CardbackSlug>(null);
+			ui.CardbackSlugPrefab.Lock = new GameObject("Lock");
+			foreach (var slug in new[] { ui.CardbackSlugPrefab, ui.PreviewSlug })
+			{
+				slug.Art = slug.gameObject.AddComponent<MeshRenderer>();
+				slug.Art.sharedMaterial = new Material(Shader.Find("Cardback"));
+			}
+			// the deck's art selector shows its deck's card back and its card materials
+			var deck = client.GetDeck(client.EquippedDigest.Dbid);
+			ui.SetSelectedCardback(deck.Cardback);
+			ui.Show(CardbackType.Background);
+			BoardTests.Step(1, () => false);
+
+			ui.ScrollView.Select(2);
+			Assert.Equal(new GUID(61003), ui.ScrollView.CurrentSlug.Cardback.CardbackBackground);
+			Assert.Equal(deck.Cardback, ui.SelectedCardback);
+			ui.ScrollView.Select(1);
+			Assert.Equal(new GUID(61001), ui.SelectedCardback.CardbackBackground);
+			Assert.Equal(ui.SelectedCardback, ui.PreviewSlug.Cardback);
+		}));
+	}
 }
