@@ -443,4 +443,25 @@ public class MenusTests
 			Assert.Equal(ui.SelectedCardback, ui.PreviewSlug.Cardback);
 		}));
 	}
+
+	[Fact]
+	public void AutoUnmakeCountsStandAloneTheCopiesBeyondTheDeckMaximumAndTheEssenceTheyGive()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			var client = StartClient("AutoUnmake");
+			// five more copies of a rare card the player owns once, as from opened packs
+			client.AddCardToCollection(new GUID(5001), 5);
+			// the collection scene's panel, opened by its auto-unmake button (the scene's collection view itself is not built)
+			CardCollectionUi.ShowCardCollection(client.Collection);
+			var panel = Add<AutoUnmakePanel>(null);
+			panel.gameObject.AddComponent<CanvasGroup>();
+			panel.Show(Add<RectTransform>(null).gameObject.AddComponent<CardCollectionUi>());
+			BoardTests.Step(2, () => false);
+
+			Assert.Equal("2", panel.CardCount.text);
+			Assert.Equal("200", panel.Essence.text);
+			Assert.True(panel.OKButton.Instance.Interactable);
+		}));
+	}
 }
