@@ -327,4 +327,141 @@ public class MenusTests
 		Assert.Equal(ShadowQualityT.Low, QualitySettingsManager.Instance.ShadowQuality);
 		Assert.Equal(ShadowQuality.HardOnly, QualitySettings.shadows);
 	}
+
+	// Job 10: crafting, card back and portrait selection.
+
+	// A scene's scroll view holds its scroll rect's content and its page up and down buttons.
+	private static void ScrollParts(BaseScrollView view)
+	{
+		view.ScrollRect = Add<ScrollRect>(view.transform);
+		view.ScrollRect.content = view.ScrollRect.viewport = Add<RectTransform>(view.ScrollRect.transform);
+		view.ScrollUpButtonLerpToggle = Add<Button>(view.transform).gameObject.AddComponent<LerpToggleCanvasGroup>();
+		view.ScrollDownButtonLerpToggle = Add<Button>(view.transform).gameObject.AddComponent<LerpToggleCanvasGroup>();
+	}
+
+	[Fact]
+	public void PortraitChosenFromTheMainMenuIsTheStandAlonePlayersOverARestartAndLockedOnesCannotBeChosen()
+	{
+		var portrait = new GUID(51002);
+		Assert.Empty(Faults(() =>
+		{
+			var client = StartClient("Portrait");
+			PortraitSelectionUi ui = null;
+			UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
+			{
+				ui = Add<PortraitSelectionUi>(null);
+				ScrollParts(ui.PortraitScrollView);
+				ui.PortraitSlugPrefab = Add<PortraitSlug>(null);
+				ui.transform.SetParent(new GameObject("MainMenu2").transform, false);
+				ui.transform.parent.gameObject.AddComponent<MainMenu2>();
+			};
+			SceneManager.sceneLoaded += onLoaded;
+			client.LoadMainMenu();
+			BoardTests.Step(10, () => false);
+			SceneManager.sceneLoaded -= onLoaded;
+			// the profile's portrait button; the reward portrait is shown locked until the player wins it
+			MainMenu2.Instance.ShowPanel(EPanel.PortraitSelect);
+			ui.PortraitScrollView.Select(1);
+			Assert.Equal(portrait, ui.PortraitScrollView.CurrentSlug.Art);
+			Assert.False(ui.OKButton.Instance.Interactable);
+			var rewards = new Rewards();
+			rewards.AddPortrait(portrait);
+			client.ApplyRewards(rewards, BrisaTec.Ccg.MatchType.Story, false);
+			MainMenu2.Instance.ShowPanel(EPanel.PortraitSelect);
+			ui.PortraitScrollView.Select(1);
+			Assert.True(ui.OKButton.Instance.Interactable);
+			ui.OKButton.Instance.onClick.Invoke();
+			BoardTests.Step(60, () => false);
+
+			Assert.Equal(portrait, client.Portrait);
+			Assert.True(ui.PanelHidden);
+		}));
+		EngineLoop.Reset();
+		Assert.Equal(portrait, StartClient("Portrait", keep: true).Portrait);
+	}
+
+	[Fact]
+	public void CraftingPanelOffersToMakeACardOnlyWithItsEssenceAndStandAloneTheMakeLeavesEssenceAndCollection()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			var client = StartClient("Crafting");
+			var rare = new GUID(5001);
+			var panel = Add<CraftingPanel>(null);
+			panel.gameObject.AddComponent<CanvasGroup>();
+			panel.MakeButtonPanel = panel.MakeButton.gameObject;
+			panel.gameObject.SetActive(true);
+			BoardTests.Step(1, () => false);
+			var card = new GameObject("Card").AddComponent<EditorCard>();
+			card.info = CardCollectionUi.getEditorCardInfo(client.Collection, rare);
+			// the collection's card info shows the card with its crafting panel
+			panel.Init(null, card, null);
+			Assert.False(panel.MakeButton.Instance.Interactable);
+			Assert.Contains("+100", panel.UnmakeButton.Text);
+
+			var rewards = new Rewards();
+			rewards.AddEssence(400);
+			client.ApplyRewards(rewards, BrisaTec.Ccg.MatchType.Story, false);
+			panel.Init(null, card, null);
+			Assert.True(panel.MakeButton.Instance.Interactable);
+			Assert.Contains("-400", panel.MakeButton.Text);
+			panel.MakeButton.Instance.onClick.Invoke();
+			BoardTests.Step(5, () => false);
+
+			Assert.Equal(400, client.Essence);
+			Assert.Equal(1u, client.Collection.GetCardCount(rare));
+			Assert.True(panel.MakeButton.Instance.Interactable && panel.Interactable);
+		}));
+	}
+
+	[Fact]
+	public void CardbackSelectionListsTheCardbacksAndSelectsAnUnlockedOneButNotALockedOne()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			var client = StartClient("Cardback");
+			var ui = Add<CardbackSelectionUi>(null);
+			ScrollParts(ui.ScrollView);
+			ui.CardbackSlugPrefab = Add<CardbackSlug>(null);
+			ui.CardbackSlugPrefab.Lock = new GameObject("Lock");
+			foreach (var slug in new[] { ui.CardbackSlugPrefab, ui.PreviewSlug })
+			{
+				slug.Art = slug.gameObject.AddComponent<MeshRenderer>();
+				slug.Art.sharedMaterial = new Material(Shader.Find("Cardback"));
+			}
+			// the deck's art selector shows its deck's card back and its card materials
+			var deck = client.GetDeck(client.EquippedDigest.Dbid);
+			ui.SetSelectedCardback(deck.Cardback);
+			ui.Show(CardbackType.Background);
+			BoardTests.Step(1, () => false);
+
+			ui.ScrollView.Select(2);
+			Assert.Equal(new GUID(61003), ui.ScrollView.CurrentSlug.Cardback.CardbackBackground);
+			Assert.Equal(deck.Cardback, ui.SelectedCardback);
+			ui.ScrollView.Select(1);
+			Assert.Equal(new GUID(61001), ui.SelectedCardback.CardbackBackground);
+			Assert.Equal(ui.SelectedCardback, ui.PreviewSlug.Cardback);
+		}));
+	}
+
+	[Fact]
+	public void AutoUnmakeCountsStandAloneTheCopiesBeyondTheDeckMaximumAndTheEssenceTheyGive()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			var client = StartClient("AutoUnmake");
+			// five more copies of a rare card the player owns once, as from opened packs
+			client.AddCardToCollection(new GUID(5001), 5);
+			// the collection scene's panel, opened by its auto-unmake button (the scene's collection view itself is not built)
+			CardCollectionUi.ShowCardCollection(client.Collection);
+			var panel = Add<AutoUnmakePanel>(null);
+			panel.gameObject.AddComponent<CanvasGroup>();
+			panel.Show(Add<RectTransform>(null).gameObject.AddComponent<CardCollectionUi>());
+			BoardTests.Step(2, () => false);
+
+			Assert.Equal("2", panel.CardCount.text);
+			Assert.Equal("200", panel.Essence.text);
+			Assert.True(panel.OKButton.Instance.Interactable);
+		}));
+	}
 }

@@ -31,6 +31,7 @@ namespace BrisaTec.Ccg
 			{ "DeckManager", EPanel.DeckSelect },
 			{ "StoreBandPanel", EPanel.Store },
 			{ "TermsOfServicePrivacyPolicyDialog", EPanel.TermsOfServicePrivacyPolicy },
+			{ "PortraitSelectionUi", EPanel.PortraitSelect },
 		};
 
 		private static ClientController client
