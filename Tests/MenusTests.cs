@@ -327,4 +327,99 @@ public class MenusTests
 		Assert.Equal(ShadowQualityT.Low, QualitySettingsManager.Instance.ShadowQuality);
 		Assert.Equal(ShadowQuality.HardOnly, QualitySettings.shadows);
 	}
+
+	// The main menu scene: MainMenu2 with the profile bar (its menu buttons animated, with their art anchors); and
+	// GameDatabase's profile details prefab with its five middle pages, pip bar, scrolls and slug prefabs.
+	private static PlayerProfilePanel BuildMainMenuWithProfile()
+	{
+		var prefabs = Add<RectTransform>(null, "Prefabs");
+		var details = Add<PlayerProfileDetailsPanel>(prefabs);
+		foreach (var scroll in details.GetComponentsInChildren<ScrollRect>(true))
+		{
+			scroll.viewport = Add<RectTransform>(scroll.transform, "Viewport");
+			scroll.content = Add<RectTransform>(scroll.viewport, "Content");
+		}
+		details.MiddlePanels = new[] { "CollectionPanel", "MatchHistoryPanel", "LorePanel", "PlayerLevelPanel", "MaatPanel" }
+			.Select(page => Add<RectTransform>(details.MiddlePanelScroll.content, page)).ToArray();
+		details.Pipbar.gameObject.AddComponent<HorizontalLayoutGroup>();
+		var pip = Add<Pip>(details.Pipbar);
+		pip.Graphic = pip.gameObject.AddComponent<Image>();
+		details.ContextMenu = Add<MatchHistoryContextMenu>(details.transform);
+		details.ContextMenu.ParentPanel = details;
+		details.gameObject.AddComponent<CanvasGroup>();
+		details._Portrait.portraitImage = Add<RawImage>(details._Portrait.transform);
+		details.RewardCoin = Resources.Load<Sprite>("Art/Coin");
+		details.MatchHistoryEntryPrefab = Add<MatchHistoryEntry>(prefabs);
+		details.PlayerLevelSlugPrefab = RewardSlug(Add<PlayerLevelSlug>(prefabs));
+		details.MaatRewardSlugPrefab = RewardSlug(Add<MaatRewardSlug>(prefabs));
+		GameDatabase.Instance.prefabs.PlayerProfileDetailsPanel = details;
+
+		var menu = new GameObject("MainMenu2", typeof(RectTransform));
+		menu.SetActive(false);
+		var bar = Add<PlayerProfilePanel>(menu.transform);
+		foreach (var button in bar.GetComponentsInChildren<ProxyButton>(true))
+		{
+			button.gameObject.AddComponent<Animator>();
+			var anchor = Add<RectTransform>(button.transform, "Anchor");
+			foreach (string graphic in new[] { "ArtDisabled", "Art", "ArtHighlight", "BorderGlow", "BorderGlowHover", "Border", "TagIcon" })
+			{
+				Add<Image>(anchor, graphic);
+			}
+		}
+		bar.ExperienceFrame = Add<XPanel>(bar.transform);
+		bar.ExperienceBar = Add<XPanel>(bar.ExperienceFrame.transform);
+		bar.RankPanel = Add<XPanel>(bar.transform);
+		bar.RankPointsPanel = Add<XPanel>(bar.transform);
+		bar.RankPointsBar = Add<XPanel>(bar.transform);
+		bar.LegalDeckArtMaterial = bar.InvalidDeckArtMaterial = new Material((Shader)null);
+		menu.AddComponent<MainMenu2>();
+		menu.SetActive(true);
+		return bar;
+	}
+
+	// A reward slug prefab: its panels and a reward socket with its icon and count.
+	private static T RewardSlug<T>(T slug) where T : BaseRewardSlug
+	{
+		slug.RewardsPanel = Add<RectTransform>(slug.transform, "RewardsPanel").gameObject;
+		slug.ClaimPanel = Add<RectTransform>(slug.transform, "ClaimPanel").gameObject;
+		slug.CompletePanel = Add<RectTransform>(slug.transform, "CompletePanel").gameObject;
+		slug.Rewards = new[] { Add<PlayerLevelSlugReward>(slug.RewardsPanel.transform) };
+		slug.Rewards[0].gameObject.AddComponent<LayoutElement>();
+		return slug;
+	}
+
+	[Fact]
+	public void MainMenuPortraitOpensThePlayersProfileFromTheLocalSaveAndAChosenPortraitIsSaved()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			var client = StartClient("Profile");
+			client.LocalPlayerSave.Experience = 150;
+			client.LocalPlayerSave.Level = 2;
+			client.LocalPlayerSave.PlayStats.RecordWin(BrisaTec.Ccg.MatchType.Story);
+			client.LocalPlayerSave.SaveLocal();
+			EngineLoop.Reset();
+			client = StartClient("Profile", keep: true);
+			PlayerProfilePanel bar = null;
+			UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => bar = BuildMainMenuWithProfile();
+			SceneManager.sceneLoaded += onLoaded;
+			client.LoadMainMenu();
+			BoardTests.Step(10, () => false);
+			SceneManager.sceneLoaded -= onLoaded;
+			Assert.Equal(client.PlayerName, bar.Name.text);
+			Assert.Equal("2", bar.Level.text);
+			Assert.Equal("150", bar.Experience.text);
+
+			bar.PortraitButton.Instance.onClick.Invoke();
+			BoardTests.Step(10, () => false);
+			var details = PlayerProfileDetailsPanel.Instance;
+			Assert.True(details.IsActive() && details.IsMe);
+			Assert.Equal(client.PlayerName, details.NameField.text);
+			Assert.Equal("2", details.LevelValue.text);
+			Assert.Equal("1", details.CareerWinsValue.text);
+			Assert.Equal("Unranked", details.CurrentRankValue.text);
+			Assert.Contains("Fire Bolt", details.FavoriteCardValue.text);
+			Assert.NotNull(details._Portrait.portraitImage.texture);
+		}));
+	}
 }

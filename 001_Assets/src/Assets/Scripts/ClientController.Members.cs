@@ -428,7 +428,8 @@ namespace BrisaTec.Ccg
 			playerData.SavedGameState = save.SavedGameState;
 			playerData.SavedGameHistory = save.SavedGameHistory;
 			playerData.SavedPuzzleState = save.SavedPuzzleState;
-			playerData.MatchHistory = save.MatchHistory;
+			// a local-only account has a history of its own, empty until its first game (the profile shows it)
+			playerData.MatchHistory = save.MatchHistory ?? new MatchHistory(LocalAccountId) { Matches = new List<MatchEntry>() };
 			playerData.PlayerLoginNotificationData = save.PlayerLoginNotificationData;
 			playerData.PlayStats = save.PlayStats;
 			playerData.UserSettings = save.UserSettings ?? new UserSettings();

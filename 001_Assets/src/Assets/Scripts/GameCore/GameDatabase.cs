@@ -251,6 +251,7 @@ namespace BrisaTec.Ccg
 			public PathCardSlug PathSlug;
 			public PathCardSlug PathSlugV;
 			public PerformanceTracker PerformanceTracker;
+			public PlayerProfileDetailsPanel PlayerProfileDetailsPanel;
 			public PlayerModifier PlayerModifier;
 			public PathCardSlug PowerSlug;
 			public PathCardSlug PowerSlugV;

@@ -231,7 +231,7 @@ namespace BrisaTec.Ccg
 
         if (null != profile)
         {
-          ClientController.Instance.PanelStack.SetValue(EPanel.PlayerProfileDetails, new ShowPlayerProfileParams(profile.Id, false, curPageName, 0f, profile));
+          ClientController.Instance.PanelStack.SetValue(panel, new ShowPlayerProfileParams(profile.Id, false, curPageName, 0f, profile));
         }
       }
     }

@@ -26,7 +26,6 @@ namespace BrisaTec.Ccg
 		{
 			{ "PlayBuffetPanel", EPanel.PlayMenu },
 			{ "CollectionBuffetPanel", EPanel.CollectionMenu },
-			{ "PlayerProfilePanel", EPanel.PlayerProfileMenu },
 			{ "AchievementPanel", EPanel.Achievements },
 			{ "DeckManager", EPanel.DeckSelect },
 			{ "TermsOfServicePrivacyPolicyDialog", EPanel.TermsOfServicePrivacyPolicy },
@@ -51,6 +50,8 @@ namespace BrisaTec.Ccg
 			{
 				registerPanel(panel);
 			}
+			registerPlayerProfile(EPanel.PlayerProfileMenu);
+			registerPlayerProfile(EPanel.PlayerProfileDetails);
 			return true;
 		}
 
@@ -94,6 +95,23 @@ namespace BrisaTec.Ccg
 				}
 			};
 			behavior.Hide = (popped, immediate) => panel.Hide(immediate);
+			behaviors[id] = behavior;
+		}
+
+		/// <summary>
+		/// The profile details panel (GameDatabase's prefab, made in LoadInPanelParent), shown by the client: the player's own
+		/// for the menu's portrait (no parameter), the one the parameter names for the details (another's comes from the server).
+		/// </summary>
+		private void registerPlayerProfile(EPanel id)
+		{
+			var behavior = new PanelBehavior(id);
+			behavior.Show = (pushed, immediate, param) =>
+			{
+				var show = param as ShowPlayerProfileParams ?? new ShowPlayerProfileParams(client.AccountId, true, null, 1.0f, null);
+				client.ShowPlayerProfile(GameDatabase.Instance.prefabs.PlayerProfileDetailsPanel, this, LoadInPanelParent, show.Id, id,
+					ModalState.MainMenuLoadInPanel, show.ClearHistory, pushed, immediate, show.Page, show.ScrollPos, show.Profile);
+			};
+			behavior.Hide = (popped, immediate) => PlayerProfileDetailsPanel.HideIfVisible(popped);
 			behaviors[id] = behavior;
 		}
 
