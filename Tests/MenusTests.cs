@@ -372,6 +372,14 @@ public class MenusTests
 		bar.RankPointsPanel = Add<XPanel>(bar.transform);
 		bar.RankPointsBar = Add<XPanel>(bar.transform);
 		bar.LegalDeckArtMaterial = bar.InvalidDeckArtMaterial = new Material((Shader)null);
+		var portraits = Add<PortraitSelectionUi>(menu.transform);
+		var view = portraits.PortraitScrollView;
+		view.ScrollRect = Add<ScrollRect>(view.transform);
+		view.ScrollRect.content = Add<RectTransform>(view.ScrollRect.transform, "Content");
+		view.ScrollUpButtonLerpToggle = Add<Button>(view.transform).gameObject.AddComponent<LerpToggleBase>();
+		view.ScrollDownButtonLerpToggle = Add<Button>(view.transform).gameObject.AddComponent<LerpToggleBase>();
+		portraits.PortraitSlugPrefab = Add<PortraitSlug>(prefabs);
+		portraits.gameObject.SetActive(false);
 		menu.AddComponent<MainMenu2>();
 		menu.SetActive(true);
 		return bar;
@@ -397,6 +405,8 @@ public class MenusTests
 			client.LocalPlayerSave.Experience = 150;
 			client.LocalPlayerSave.Level = 2;
 			client.LocalPlayerSave.PlayStats.RecordWin(BrisaTec.Ccg.MatchType.Story);
+			var reward = new GUID(51002);
+			client.LocalPlayerSave.UnlockedPlayerPortraits.Add(reward);
 			client.LocalPlayerSave.SaveLocal();
 			EngineLoop.Reset();
 			client = StartClient("Profile", keep: true);
@@ -420,6 +430,19 @@ public class MenusTests
 			Assert.Equal("Unranked", details.CurrentRankValue.text);
 			Assert.Contains("Fire Bolt", details.FavoriteCardValue.text);
 			Assert.NotNull(details._Portrait.portraitImage.texture);
+
+			// the player's portrait opens the portrait selection; the reward portrait chosen there is the player's
+			details.PortraitButton.onClick.Invoke();
+			var selection = PortraitSelectionUi.Instance;
+			Assert.True(selection.PanelShown);
+			selection.PortraitScrollView.SnapTo(selection.PortraitScrollView.Content.GetComponentsInChildren<PortraitSlug>().ToList().FindIndex(slug => slug.Art == reward));
+			selection.OKButton.Instance.onClick.Invoke();
+			BoardTests.Step(60, () => false);
+			Assert.Equal(reward, client.Portrait);
+			Assert.False(client.PanelStack.Contains(EPanel.PortraitSelect));
 		}));
+		// and is kept in the local save
+		EngineLoop.Reset();
+		Assert.Equal(new GUID(51002), StartClient("Profile", keep: true).Portrait);
 	}
 }

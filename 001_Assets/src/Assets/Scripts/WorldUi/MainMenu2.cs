@@ -27,6 +27,7 @@ namespace BrisaTec.Ccg
 			{ "PlayBuffetPanel", EPanel.PlayMenu },
 			{ "CollectionBuffetPanel", EPanel.CollectionMenu },
 			{ "AchievementPanel", EPanel.Achievements },
+			{ "PortraitSelectionUi", EPanel.PortraitSelect },
 			{ "DeckManager", EPanel.DeckSelect },
 			{ "TermsOfServicePrivacyPolicyDialog", EPanel.TermsOfServicePrivacyPolicy },
 		};
