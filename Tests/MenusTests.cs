@@ -419,6 +419,7 @@ public class MenusTests
 			Assert.Equal(client.PlayerName, bar.Name.text);
 			Assert.Equal("2", bar.Level.text);
 			Assert.Equal("150", bar.Experience.text);
+			Assert.Equal(bar.ExperienceFrame.Width / 3f, bar.ExperienceBar.Width, 0);
 
 			bar.PortraitButton.Instance.onClick.Invoke();
 			BoardTests.Step(10, () => false);
@@ -427,6 +428,7 @@ public class MenusTests
 			Assert.Equal(client.PlayerName, details.NameField.text);
 			Assert.Equal("2", details.LevelValue.text);
 			Assert.Equal("1", details.CareerWinsValue.text);
+			Assert.Equal((50, 150), (details.ExperienceBar.CurrentValue, details.ExperienceBar.MaximumValue));
 			Assert.Equal("Unranked", details.CurrentRankValue.text);
 			Assert.Contains("Fire Bolt", details.FavoriteCardValue.text);
 			Assert.NotNull(details._Portrait.portraitImage.texture);
@@ -444,5 +446,21 @@ public class MenusTests
 		// and is kept in the local save
 		EngineLoop.Reset();
 		Assert.Equal(new GUID(51002), StartClient("Profile", keep: true).Portrait);
+	}
+
+	[Fact]
+	public void ProfileCollectionCompletionCountsCopiesUpToTheDeckLimitAndNoHiddenCards()
+	{
+		StartClient("Completion");
+		var four = new CardList();
+		four.SetCardCount(new GUID(1001), 4u, false);
+		var more = new CardList();
+		more.SetCardCount(new GUID(1001), 9u, false);
+		more.SetCardCount(new GUID(7001), 3u, false);
+
+		float[] percents = PlayerProfileData.GetCollectionCompletionPercent(CardSet.Core, PlayerProfileData.GetCollectionCompletionCount(four));
+		Assert.Equal(percents, PlayerProfileData.GetCollectionCompletionPercent(CardSet.Core, PlayerProfileData.GetCollectionCompletionCount(more)));
+		Assert.True(percents[0] > 0f && percents[0] < 1f);
+		Assert.Equal(new[] { 0f, 0f, 0f }, percents.Skip(1));
 	}
 }
