@@ -464,4 +464,140 @@ public class MenusTests
 			Assert.True(panel.OKButton.Instance.Interactable);
 		}));
 	}
+
+	// The main menu scene: MainMenu2 with the profile bar (its menu buttons animated, with their art anchors); and
+	// GameDatabase's profile details prefab with its five middle pages, pip bar, scrolls and slug prefabs.
+	private static PlayerProfilePanel BuildMainMenuWithProfile()
+	{
+		var prefabs = Add<RectTransform>(null, "Prefabs");
+		var details = Add<PlayerProfileDetailsPanel>(prefabs);
+		foreach (var scroll in details.GetComponentsInChildren<ScrollRect>(true))
+		{
+			scroll.viewport = Add<RectTransform>(scroll.transform, "Viewport");
+			scroll.content = Add<RectTransform>(scroll.viewport, "Content");
+		}
+		details.MiddlePanels = new[] { "CollectionPanel", "MatchHistoryPanel", "LorePanel", "PlayerLevelPanel", "MaatPanel" }
+			.Select(page => Add<RectTransform>(details.MiddlePanelScroll.content, page)).ToArray();
+		details.Pipbar.gameObject.AddComponent<HorizontalLayoutGroup>();
+		var pip = Add<Pip>(details.Pipbar);
+		pip.Graphic = pip.gameObject.AddComponent<Image>();
+		details.ContextMenu = Add<MatchHistoryContextMenu>(details.transform);
+		details.ContextMenu.ParentPanel = details;
+		details.gameObject.AddComponent<CanvasGroup>();
+		details._Portrait.portraitImage = Add<RawImage>(details._Portrait.transform);
+		details.RewardCoin = Resources.Load<Sprite>("Art/Coin");
+		details.MatchHistoryEntryPrefab = Add<MatchHistoryEntry>(prefabs);
+		details.PlayerLevelSlugPrefab = RewardSlug(Add<PlayerLevelSlug>(prefabs));
+		details.MaatRewardSlugPrefab = RewardSlug(Add<MaatRewardSlug>(prefabs));
+		GameDatabase.Instance.prefabs.PlayerProfileDetailsPanel = details;
+
+		var menu = new GameObject("MainMenu2", typeof(RectTransform));
+		menu.SetActive(false);
+		var bar = Add<PlayerProfilePanel>(menu.transform);
+		foreach (var button in bar.GetComponentsInChildren<ProxyButton>(true))
+		{
+			button.gameObject.AddComponent<Animator>();
+			var anchor = Add<RectTransform>(button.transform, "Anchor");
+			foreach (string graphic in new[] { "ArtDisabled", "Art", "ArtHighlight", "BorderGlow", "BorderGlowHover", "Border", "TagIcon" })
+			{
+				Add<Image>(anchor, graphic);
+			}
+		}
+		bar.ExperienceFrame = Add<XPanel>(bar.transform);
+		bar.ExperienceBar = Add<XPanel>(bar.ExperienceFrame.transform);
+		bar.RankPanel = Add<XPanel>(bar.transform);
+		bar.RankPointsPanel = Add<XPanel>(bar.transform);
+		bar.RankPointsBar = Add<XPanel>(bar.transform);
+		bar.LegalDeckArtMaterial = bar.InvalidDeckArtMaterial = new Material((Shader)null);
+		var portraits = Add<PortraitSelectionUi>(menu.transform);
+		var view = portraits.PortraitScrollView;
+		view.ScrollRect = Add<ScrollRect>(view.transform);
+		view.ScrollRect.content = Add<RectTransform>(view.ScrollRect.transform, "Content");
+		view.ScrollUpButtonLerpToggle = Add<Button>(view.transform).gameObject.AddComponent<LerpToggleBase>();
+		view.ScrollDownButtonLerpToggle = Add<Button>(view.transform).gameObject.AddComponent<LerpToggleBase>();
+		portraits.PortraitSlugPrefab = Add<PortraitSlug>(prefabs);
+		portraits.gameObject.SetActive(false);
+		menu.AddComponent<MainMenu2>();
+		menu.SetActive(true);
+		return bar;
+	}
+
+	// A reward slug prefab: its panels and a reward socket with its icon and count.
+	private static T RewardSlug<T>(T slug) where T : BaseRewardSlug
+	{
+		slug.RewardsPanel = Add<RectTransform>(slug.transform, "RewardsPanel").gameObject;
+		slug.ClaimPanel = Add<RectTransform>(slug.transform, "ClaimPanel").gameObject;
+		slug.CompletePanel = Add<RectTransform>(slug.transform, "CompletePanel").gameObject;
+		slug.Rewards = new[] { Add<PlayerLevelSlugReward>(slug.RewardsPanel.transform) };
+		slug.Rewards[0].gameObject.AddComponent<LayoutElement>();
+		return slug;
+	}
+
+	[Fact]
+	public void MainMenuPortraitOpensThePlayersProfileFromTheLocalSaveAndAChosenPortraitIsSaved()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			var client = StartClient("Profile");
+			client.LocalPlayerSave.Experience = 150;
+			client.LocalPlayerSave.Level = 2;
+			client.LocalPlayerSave.PlayStats.RecordWin(BrisaTec.Ccg.MatchType.Story);
+			var reward = new GUID(51002);
+			client.LocalPlayerSave.UnlockedPlayerPortraits.Add(reward);
+			client.LocalPlayerSave.SaveLocal();
+			EngineLoop.Reset();
+			client = StartClient("Profile", keep: true);
+			PlayerProfilePanel bar = null;
+			UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => bar = BuildMainMenuWithProfile();
+			SceneManager.sceneLoaded += onLoaded;
+			client.LoadMainMenu();
+			BoardTests.Step(10, () => false);
+			SceneManager.sceneLoaded -= onLoaded;
+			Assert.Equal(client.PlayerName, bar.Name.text);
+			Assert.Equal("2", bar.Level.text);
+			Assert.Equal("150", bar.Experience.text);
+			Assert.Equal(bar.ExperienceFrame.Width / 3f, bar.ExperienceBar.Width, 0);
+
+			bar.PortraitButton.Instance.onClick.Invoke();
+			BoardTests.Step(10, () => false);
+			var details = PlayerProfileDetailsPanel.Instance;
+			Assert.True(details.IsActive() && details.IsMe);
+			Assert.Equal(client.PlayerName, details.NameField.text);
+			Assert.Equal("2", details.LevelValue.text);
+			Assert.Equal("1", details.CareerWinsValue.text);
+			Assert.Equal((50, 150), (details.ExperienceBar.CurrentValue, details.ExperienceBar.MaximumValue));
+			Assert.Equal("Unranked", details.CurrentRankValue.text);
+			Assert.Contains("Fire Bolt", details.FavoriteCardValue.text);
+			Assert.NotNull(details._Portrait.portraitImage.texture);
+
+			// the player's portrait opens the portrait selection; the reward portrait chosen there is the player's
+			details.PortraitButton.onClick.Invoke();
+			var selection = PortraitSelectionUi.Instance;
+			Assert.True(selection.PanelShown);
+			selection.PortraitScrollView.SnapTo(selection.PortraitScrollView.Content.GetComponentsInChildren<PortraitSlug>().ToList().FindIndex(slug => slug.Art == reward));
+			selection.OKButton.Instance.onClick.Invoke();
+			BoardTests.Step(60, () => false);
+			Assert.Equal(reward, client.Portrait);
+			Assert.False(client.PanelStack.Contains(EPanel.PortraitSelect));
+		}));
+		// and is kept in the local save
+		EngineLoop.Reset();
+		Assert.Equal(new GUID(51002), StartClient("Profile", keep: true).Portrait);
+	}
+
+	[Fact]
+	public void ProfileCollectionCompletionCountsCopiesUpToTheDeckLimitAndNoHiddenCards()
+	{
+		StartClient("Completion");
+		var four = new CardList();
+		four.SetCardCount(new GUID(1001), 4u, false);
+		var more = new CardList();
+		more.SetCardCount(new GUID(1001), 9u, false);
+		more.SetCardCount(new GUID(7001), 3u, false);
+
+		float[] percents = PlayerProfileData.GetCollectionCompletionPercent(CardSet.Core, PlayerProfileData.GetCollectionCompletionCount(four));
+		Assert.Equal(percents, PlayerProfileData.GetCollectionCompletionPercent(CardSet.Core, PlayerProfileData.GetCollectionCompletionCount(more)));
+		Assert.True(percents[0] > 0f && percents[0] < 1f);
+		Assert.Equal(new[] { 0f, 0f, 0f }, percents.Skip(1));
+	}
 }
