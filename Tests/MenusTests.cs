@@ -174,7 +174,7 @@ public class MenusTests
 	}
 
 	// Runs the test's steps and says each exception and failed Verify they brought to the host's log.
-	private static List<string> Faults(System.Action steps)
+	internal static List<string> Faults(System.Action steps)
 	{
 		var faults = new List<string>();
 		Application.LogCallback onLog = (text, stack, type) => { if (type != LogType.Log && type != LogType.Warning) faults.Add(text); };

@@ -66,26 +66,10 @@ public class StoreTests
 		return result;
 	}
 
-	static List<string> Faults(System.Action steps)
-	{
-		var faults = new List<string>();
-		Application.LogCallback onLog = (text, stack, type) => { if (type != LogType.Log && type != LogType.Warning) faults.Add(text); };
-		Application.logMessageReceived += onLog;
-		try
-		{
-			steps();
-		}
-		finally
-		{
-			Application.logMessageReceived -= onLog;
-		}
-		return faults;
-	}
-
 	[Fact]
 	public void StoreOpensFromTheMainMenuAndAGoldPurchaseSavesTheItemsCardAndTheGoldLeft()
 	{
-		Assert.Empty(Faults(() =>
+		Assert.Empty(MenusTests.Faults(() =>
 		{
 			var client = StartClient("StoreGold");
 			StoreBandPanel band = null;
