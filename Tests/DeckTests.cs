@@ -1,0 +1,251 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BrisaTec;
+using BrisaTec.Ccg;
+using BrisaTec.Util;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+using TMPro;
+using Xunit;
+
+// The deck editor (job 9, area deck): the stand-alone client opens the editor on a new deck as the deck manager does,
+// the host builds the DeckEditor scene's roots, and the editor's own handlers build, name, save, export and import it.
+public class DeckTests
+{
+	public DeckTests()
+	{
+		EngineLoop.Reset();
+	}
+
+	private static GameObject Node(string name, Transform parent)
+	{
+		var go = new GameObject(name, typeof(RectTransform));
+		go.transform.SetParent(parent, false);
+		return go;
+	}
+
+	private static T Add<T>(Transform parent, string name = null) where T : Component
+	{
+		return Node(name ?? typeof(T).Name, parent).AddComponent<T>();
+	}
+
+	private static ScrollRect Scroll(Transform parent)
+	{
+		var scroll = Add<ScrollRect>(parent);
+		scroll.viewport = Add<RectTransform>(scroll.transform, "Viewport");
+		scroll.content = Add<RectTransform>(scroll.viewport, "Content");
+		return scroll;
+	}
+
+	// A slug scroll view with its scroll rect and page buttons.
+	private static T SlugScroll<T>(Transform parent) where T : BaseScrollView
+	{
+		var view = Add<T>(parent);
+		view.ScrollRect = Scroll(view.transform);
+		view.ScrollUpButtonLerpToggle = Add<LerpToggleCanvasGroup>(view.transform, "Up");
+		view.ScrollDownButtonLerpToggle = Add<LerpToggleCanvasGroup>(view.transform, "Down");
+		view.ScrollUpButtonLerpToggle.gameObject.AddComponent<Button>();
+		view.ScrollDownButtonLerpToggle.gameObject.AddComponent<Button>();
+		return view;
+	}
+
+	// The DeckEditor scene's roots: DeckEditorUi with its horizontal layout (collection with its filters, deck, histogram
+	// and its toggle, tutorials), the vertical layout, the top bar and the editor's buttons and panels.
+	internal static DeckEditorUi BuildDeckEditorScene()
+	{
+		// the dispatcher that the collection's filter thread hands its results to
+		new GameObject("MainThreadDispatcher").AddComponent<MainThreadDispatcher>();
+		GameObject root = new GameObject("DeckEditor", typeof(RectTransform), typeof(Canvas));
+		root.SetActive(false);
+		var topBar = Add<TopBar>(root.transform);
+		topBar.BackButton = Add<XButton>(topBar.transform, "BackButton");
+		topBar.SettingsButton = Add<XButton>(topBar.transform, "SettingsButton");
+		topBar.Title = Add<TypogenicText>(topBar.transform, "Title");
+		topBar.CanvasGroup = topBar.gameObject.AddComponent<CanvasGroup>();
+		topBar.BatteryIndicator = Node("BatteryIndicator", topBar.transform);
+		var gallery = Add<GalleryController>(root.transform);
+		gallery.GalleryArt = Add<MeshRenderer>(gallery.transform, "GalleryArt");
+		gallery.GalleryArt.gameObject.AddComponent<LerpToggle>();
+		gallery.GalleryFrame = Add<LerpToggle>(gallery.transform, "GalleryFrame");
+		gallery.overlayCamera = Add<Camera>(gallery.transform);
+		var editor = root.AddComponent<DeckEditorUi>();
+		var layout = editor.HorizontalEditorLayout = Node("HorizontalEditorLayout", root.transform);
+		editor.VerticalEditorLayout = Node("VerticalEditorLayout", root.transform);
+
+		var collection = Add<DeckEditorCollectionUi>(layout.transform);
+		collection.DeckEditor = editor;
+		collection.scrollrect = Scroll(collection.transform);
+		collection.Panel = editor.collectionPanelH = editor.collectionPanelV = Node("CollectionPanel", collection.transform);
+		collection.Panel.AddComponent<CanvasGroup>();
+		collection.filters = Add<CardFilters>(collection.transform);
+		collection.filters.SearchField = Add<InputField>(collection.filters.transform, "Search");
+		collection.filters.FlagToggles = new[] { Add<Toggle>(collection.filters.transform, "Creatures") };
+		collection.filters.filterUnownedCards = Add<Toggle>(collection.filters.transform, "Unowned");
+		collection.filters.FlagToggleFlags = new[] { EditorFilterFlags.ShowCreatures };
+
+		var deck = Add<DeckEditorDeckUi>(layout.transform);
+		deck.DeckEditor = editor;
+		deck.scrollrect = Scroll(deck.transform);
+		deck.Panel = editor.deckPanelH = editor.deckPanelV = Node("DeckPanel", deck.transform);
+		deck.Panel.AddComponent<CanvasGroup>();
+		deck.NameLabel = Add<Text>(deck.transform, "Name");
+		deck.DeckCount = Add<Text>(deck.transform, "Count");
+		deck.DeckCount.gameObject.AddComponent<EventTrigger>();
+		deck.FilterPanel = Add<RectTransform>(deck.transform, "FilterPanel");
+		deck.ScrollPrevButton = Add<Button>(deck.transform, "Prev");
+		deck.ScrollNextButton = Add<Button>(deck.transform, "Next");
+		deck.ScrollPrevButton.gameObject.AddComponent<LerpToggleCanvasGroup>();
+		deck.ScrollNextButton.gameObject.AddComponent<LerpToggleCanvasGroup>();
+
+		var histogram = Add<CardHistogram>(layout.transform);
+		histogram.RectTransform = histogram.GetComponent<RectTransform>();
+		histogram.Background = Add<RectTransform>(histogram.transform, "Background");
+		histogram.LayoutElement = histogram.gameObject.AddComponent<LayoutElement>();
+		var bars = new List<CardHistogramBar>();
+		foreach (string bar in new[] { "Mana1", "Mana2", "Mana3", "Mana4", "Mana5", "Creature", "Spell", "Enchantment", "Artifact", "Totals" })
+		{
+			var histogramBar = Add<CardHistogramBar>(histogram.transform, bar);
+			histogramBar.CardHistogram = histogram;
+			histogramBar.CountText = Add<Text>(histogramBar.transform, "Count");
+			bars.Add(histogramBar);
+		}
+		histogram.ManaBars = bars.GetRange(0, 5).ToArray();
+		histogram.CreatureBar = bars[5];
+		histogram.SpellBar = bars[6];
+		histogram.EnchantmentBar = bars[7];
+		histogram.ArtifactBar = bars[8];
+		histogram.TotalsBar = bars[9];
+		histogram.ToggleH = Add<SpriteToggle>(histogram.transform, "ToggleH");
+		histogram.ToggleV = Add<SpriteToggle>(histogram.transform, "ToggleV");
+		histogram.ToggleH.TargetGraphic = histogram.ToggleH.gameObject.AddComponent<Image>();
+		histogram.ToggleV.TargetGraphic = histogram.ToggleV.gameObject.AddComponent<Image>();
+		Add<DraftPicksContainerResizer>(layout.transform).RectTransform = layout.GetComponent<RectTransform>();
+		editor.tutorialsH = editor.tutorialsV = Node("Tutorials", layout.transform).transform;
+		foreach (string tutorial in new[] { "TopPanelTutorial", "BottomPanelTutorial", "FilterPanelTutorial", "RenameDeckTutorial", "HistogramTutorial", "PageTutorial" })
+		{
+			Add<LerpToggleCanvasGroup>(editor.tutorialsH, tutorial);
+		}
+
+		editor.TopBarOverlay = Node("TopBarOverlay", root.transform);
+		editor.BackPanel = Add<Canvas>(root.transform, "BackPanel");
+		editor.BackPanel.gameObject.AddComponent<CanvasGroup>();
+		editor.NameButton = Add<XButton>(root.transform, "NameButton");
+		editor.EditNameButton = Add<ProxyButton>((editor.EditNameButtonObject = Node("EditName", root.transform)).transform);
+		editor.ExportButton = Add<ProxyButton>((editor.ExportButtonObject = Node("Export", root.transform)).transform);
+		editor.ImportButton = Add<ProxyButton>((editor.ImportButtonObject = Node("Import", root.transform)).transform);
+		editor.SnapshotButton = Add<ProxyButton>((editor.SnapshotButtonObject = Node("Snapshot", root.transform)).transform);
+		editor.PurchaseEssenceButton = Add<ProxyButton>((editor.PurchaseEssenceObject = Node("PurchaseEssence", root.transform)).transform);
+		editor.HelpButton = Add<XButton>(root.transform, "Help");
+		editor.Marquee = Add<Marquee>(root.transform);
+		var names = editor.ArtSelectorUi = Add<ArtSelectorUi>(root.transform);
+		names.DeckEditorUi = editor;
+		names.NamePanel = Node("NamePanel", names.transform);
+		names.NameField = Add<ProxyInputField>(names.NamePanel.transform, "NameField");
+		names.TopBarOverlay = Node("TopBarOverlay", names.transform);
+		names.ScrollView = SlugScroll<DeckManagerScrollView>(names.transform);
+		names.DeckSlugPrefab = Add<DeckSlug>(Node("Prefabs", names.transform).transform);
+		names.DeckSlugPrefab.transform.parent.gameObject.SetActive(false);
+		names.OKButton = Add<ProxyButton>(names.transform, "OK");
+		names.CancelButton = Add<ProxyButton>(names.transform, "Cancel");
+		names.SelectDeckArtButton = Add<ProxyToggle>(names.transform, "DeckArt");
+		names.SelectCardBackButton = Add<ProxyToggle>(names.transform, "CardBack");
+		names.SelectCardTrimButton = Add<ProxyToggle>(names.transform, "CardTrim");
+		names.DeckArtPreview = Add<RawImage>(names.transform, "Preview");
+		names.LayoutParent = Node("Layout", names.transform);
+		names.CardbackSelection = Add<CardbackSelectionUi>(names.transform);
+		names.CardbackSelection.ScrollView = SlugScroll<CardbackScrollView>(names.CardbackSelection.transform);
+		names.CardbackSelection.PreviewSlug = Add<CardbackSlug>(names.CardbackSelection.transform, "Preview");
+		names.CardbackSelection.PreviewSlug.Art = names.CardbackSelection.PreviewSlug.gameObject.AddComponent<MeshRenderer>();
+		names.CardbackSelection.PreviewSlug.Art.sharedMaterial = new Material((Shader)null);
+		names.CardbackSelection.FavoriteCanvasToggle = Add<LerpToggleCanvasGroup>(names.CardbackSelection.transform, "Favorite");
+		// the game's dialog prefab (export, import and save ask or tell through it)
+		var dialog = Add<GameDialog>(Node("Prefabs", root.transform).transform);
+		dialog.transform.parent.gameObject.SetActive(false);
+		dialog.Panel = Add<XPanel>(dialog.transform);
+		dialog.Text = Add<Text>(dialog.transform);
+		dialog.Buttons = new[] { Add<ProxyButton>(dialog.transform, "Button0"), Add<ProxyButton>(dialog.transform, "Button1") };
+		GameDatabase.Instance.prefabs.GameDialog = dialog;
+		root.SetActive(true);
+		return editor;
+	}
+
+	[Fact]
+	public void NewDeckIsBuiltFromTheCollectionNamedSavedExportedAndImportedBackInTheDeckEditor()
+	{
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "Deck");
+		if (Directory.Exists(Application.persistentDataPath))
+		{
+			Directory.Delete(Application.persistentDataPath, true);
+		}
+		var faults = new List<string>();
+		Application.LogCallback onLog = (text, stack, type) =>
+		{
+			if (type != LogType.Log && type != LogType.Warning)
+			{
+				faults.Add(text);
+			}
+		};
+		DeckEditorUi editor = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => editor = scene.name == "DeckEditor" ? BuildDeckEditorScene() : editor;
+		Application.logMessageReceived += onLog;
+		SceneManager.sceneLoaded += onLoaded;
+		try
+		{
+			var client = new GameObject("ClientController").AddComponent<ClientController>();
+			ClientController.ApplicationInitialize();
+			client.SetStandAlone(true);
+			// the deck manager's New button: a new deck from the client, edited with the default settings
+			var settings = new EditorSettings();
+			settings.ResetToDefault();
+			settings.Deck = client.CreateDeck("New Deck");
+			client.ShowEditor(settings);
+			BoardTests.Step(600, () => editor != null && editor.CollectionUi != null && editor.CollectionUi.Cards.Count > 0);
+			// the first time, the editor's tutorial is shown; each click on the screen moves it on
+			for (int click = 0; click < 10 && ModalStates.Instance.IsActive(ModalState.DeckEditorTutorial); ++click)
+			{
+				FullScreenOverlay.Instance.Click();
+			}
+			Assert.False(ModalStates.Instance.IsActive(ModalState.DeckEditorTutorial));
+			var collection = editor.CollectionUi;
+			int all = collection.Cards.Count;
+			// the creature filter shows only the collection's creatures (and the paths and powers a deck takes)
+			collection.Filters.FlagToggles[0].isOn = true;
+			BoardTests.Step(600, () => collection.Cards.Count < all);
+			Assert.All(collection.Cards, card => Assert.Contains(card.CardData.type, new[] { CardType.Creature, CardType.Path, CardType.Power }));
+			// a right click on a collection card puts a copy in the deck; the histogram counts it
+			var creature = collection.Cards.OfType<EditorCard>().First(card => card.CardData.type == CardType.Creature);
+			editor.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Right }, creature);
+			BoardTests.Step(600, () => editor.Deck.Count > 0);
+			Assert.Equal(1u, editor.Deck.GetCardCount(creature.Guid));
+			Assert.Equal(1, editor.Histogram.CreatureBar.Count);
+			// named on its naming screen (with the deck's art and card back): the name field, then OK
+			editor.OnSettingsNameButtonClicked();
+			editor.ArtSelectorUi.NameField.Instance.text = "Embers";
+			editor.ArtSelectorUi.OKButton.Instance.onClick.Invoke();
+			Assert.Equal("Embers", editor.Deck.Name);
+			// exported as text; taken out of the deck, then imported back from the text
+			editor.OnExportButtonClicked();
+			string text = GUIUtility.systemCopyBuffer;
+			Assert.Contains("name: Embers", text);
+			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
+			var inDeck = editor.DeckUi.Cards.OfType<EditorCard>().Single(card => card.Guid == creature.Guid);
+			editor.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Right }, inDeck);
+			BoardTests.Step(600, () => editor.Deck.Count == 0);
+			Assert.Equal(0, editor.Histogram.CreatureBar.Count);
+			editor.OnImportButtonClicked();
+			Assert.Equal(1u, editor.Deck.GetCardCount(creature.Guid));
+			Assert.Equal(1, editor.Histogram.CreatureBar.Count);
+			Assert.True(faults.Count == 0, string.Join("\n", faults));
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
+			Application.logMessageReceived -= onLog;
+		}
+	}
+}
