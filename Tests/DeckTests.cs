@@ -175,7 +175,7 @@ public class DeckTests
 	}
 
 	[Fact]
-	public void NewDeckIsBuiltFromTheCollectionNamedSavedExportedAndImportedBackInTheDeckEditor()
+	public void NewDeckIsFilteredFromTheCollectionBuiltNamedExportedImportedAndSavedInTheDeckEditorWithoutAFault()
 	{
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "Deck");
 		if (Directory.Exists(Application.persistentDataPath))
@@ -217,12 +217,13 @@ public class DeckTests
 			collection.Filters.FlagToggles[0].isOn = true;
 			BoardTests.Step(600, () => collection.Cards.Count < all);
 			Assert.All(collection.Cards, card => Assert.Contains(card.CardData.type, new[] { CardType.Creature, CardType.Path, CardType.Power }));
-			// a right click on a collection card puts a copy in the deck; the histogram counts it
+			// a right click on a collection card puts a copy in the deck; the histogram counts it by kind and cost
 			var creature = collection.Cards.OfType<EditorCard>().First(card => card.CardData.type == CardType.Creature);
 			editor.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Right }, creature);
 			BoardTests.Step(600, () => editor.Deck.Count > 0);
 			Assert.Equal(1u, editor.Deck.GetCardCount(creature.Guid));
 			Assert.Equal(1, editor.Histogram.CreatureBar.Count);
+			Assert.Equal(1, editor.Histogram.ManaBars[Mathf.Clamp(creature.CardData.ConvertedManaCost, 1, 5) - 1].Count);
 			// named on its naming screen (with the deck's art and card back): the name field, then OK
 			editor.OnSettingsNameButtonClicked();
 			editor.ArtSelectorUi.NameField.Instance.text = "Embers";
@@ -240,7 +241,16 @@ public class DeckTests
 			editor.OnImportButtonClicked();
 			Assert.Equal(1u, editor.Deck.GetCardCount(creature.Guid));
 			Assert.Equal(1, editor.Histogram.CreatureBar.Count);
-			Assert.True(faults.Count == 0, string.Join("\n", faults));
+			// saved through the game's save path to the stand-alone player's data; a deck under the minimum size is asked
+			// about first, and Yes saves it
+			editor.OnSettingsSaveAndExitButtonClicked();
+			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
+			Deck saved = PlayerSaveData.Load(client.PlayerName).decks.Single(deck => deck.Name == "Embers");
+			Assert.Equal(1u, saved.GetCardCount(creature.Guid));
+			Assert.Contains(client.DeckDigests, digest => digest.Dbid == saved.Dbid);
+			BoardTests.Step(600, () => SceneManager.GetActiveScene().name != "DeckEditor");
+			Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
+			Assert.Empty(faults);
 		}
 		finally
 		{
