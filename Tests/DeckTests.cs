@@ -174,14 +174,37 @@ public class DeckTests
 		return editor;
 	}
 
-	[Fact]
-	public void NewDeckIsFilteredFromTheCollectionBuiltNamedExportedImportedAndSavedInTheDeckEditorWithoutAFault()
+	// The stand-alone client (new saved data) opens the editor on a new deck as the deck manager's New button does: a new
+	// deck from the client, edited with the default settings. The first time, the editor's tutorial is shown; each click
+	// on the screen moves it on.
+	private static ClientController OpenEditorOnNewDeck(System.Func<DeckEditorUi> editor)
 	{
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "Deck");
 		if (Directory.Exists(Application.persistentDataPath))
 		{
 			Directory.Delete(Application.persistentDataPath, true);
 		}
+		var client = new GameObject("ClientController").AddComponent<ClientController>();
+		ClientController.ApplicationInitialize();
+		client.SetStandAlone(true);
+		var settings = new EditorSettings();
+		settings.ResetToDefault();
+		settings.Deck = client.CreateDeck("New Deck");
+		client.ShowEditor(settings);
+		BoardTests.Step(600, () => editor() != null && editor().CollectionUi != null && editor().CollectionUi.Cards.Count > 0);
+		for (int click = 0; click < 10 && ModalStates.Instance.IsActive(ModalState.DeckEditorTutorial); ++click)
+		{
+			FullScreenOverlay.Instance.Click();
+		}
+		Assert.False(ModalStates.Instance.IsActive(ModalState.DeckEditorTutorial));
+		return client;
+	}
+
+	private static readonly PointerEventData RightClick = new PointerEventData(null) { button = PointerEventData.InputButton.Right };
+
+	[Fact]
+	public void NewDeckIsFilteredFromTheCollectionBuiltNamedExportedImportedAndSavedInTheDeckEditorWithoutAFault()
+	{
 		var faults = new List<string>();
 		Application.LogCallback onLog = (text, stack, type) =>
 		{
@@ -196,21 +219,7 @@ public class DeckTests
 		SceneManager.sceneLoaded += onLoaded;
 		try
 		{
-			var client = new GameObject("ClientController").AddComponent<ClientController>();
-			ClientController.ApplicationInitialize();
-			client.SetStandAlone(true);
-			// the deck manager's New button: a new deck from the client, edited with the default settings
-			var settings = new EditorSettings();
-			settings.ResetToDefault();
-			settings.Deck = client.CreateDeck("New Deck");
-			client.ShowEditor(settings);
-			BoardTests.Step(600, () => editor != null && editor.CollectionUi != null && editor.CollectionUi.Cards.Count > 0);
-			// the first time, the editor's tutorial is shown; each click on the screen moves it on
-			for (int click = 0; click < 10 && ModalStates.Instance.IsActive(ModalState.DeckEditorTutorial); ++click)
-			{
-				FullScreenOverlay.Instance.Click();
-			}
-			Assert.False(ModalStates.Instance.IsActive(ModalState.DeckEditorTutorial));
+			ClientController client = OpenEditorOnNewDeck(() => editor);
 			var collection = editor.CollectionUi;
 			int all = collection.Cards.Count;
 			// the creature filter shows only the collection's creatures (and the paths and powers a deck takes)
@@ -219,7 +228,7 @@ public class DeckTests
 			Assert.All(collection.Cards, card => Assert.Contains(card.CardData.type, new[] { CardType.Creature, CardType.Path, CardType.Power }));
 			// a right click on a collection card puts a copy in the deck; the histogram counts it by kind and cost
 			var creature = collection.Cards.OfType<EditorCard>().First(card => card.CardData.type == CardType.Creature);
-			editor.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Right }, creature);
+			editor.OnPointerClick(RightClick, creature);
 			BoardTests.Step(600, () => editor.Deck.Count > 0);
 			Assert.Equal(1u, editor.Deck.GetCardCount(creature.Guid));
 			Assert.Equal(1, editor.Histogram.CreatureBar.Count);
@@ -235,7 +244,7 @@ public class DeckTests
 			Assert.Contains("name: Embers", text);
 			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
 			var inDeck = editor.DeckUi.Cards.OfType<EditorCard>().Single(card => card.Guid == creature.Guid);
-			editor.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Right }, inDeck);
+			editor.OnPointerClick(RightClick, inDeck);
 			BoardTests.Step(600, () => editor.Deck.Count == 0);
 			Assert.Equal(0, editor.Histogram.CreatureBar.Count);
 			editor.OnImportButtonClicked();
@@ -256,6 +265,42 @@ public class DeckTests
 		{
 			SceneManager.sceneLoaded -= onLoaded;
 			Application.logMessageReceived -= onLog;
+		}
+	}
+
+	// The rules the editor's job rests on: a card goes into the deck no more often than the player owns it, and an import
+	// that names no known card is reported and leaves the deck as it was.
+	[Fact]
+	public void EditorRefusesMoreCopiesThanOwnedAndReportsAnImportOfUnknownCards()
+	{
+		DeckEditorUi editor = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => editor = scene.name == "DeckEditor" ? BuildDeckEditorScene() : editor;
+		SceneManager.sceneLoaded += onLoaded;
+		try
+		{
+			ClientController client = OpenEditorOnNewDeck(() => editor);
+			var creature = editor.CollectionUi.Cards.OfType<EditorCard>().First(card => card.CardData.type == CardType.Creature);
+			uint owned = client.Collection.GetCardCount(creature.Guid);
+			Assert.True(owned < GameDatabase.GetMaxCountInDeckByRarity(creature.CardData.rarity));
+			for (uint click = 0; click <= owned; ++click)
+			{
+				editor.OnPointerClick(RightClick, creature);
+				BoardTests.Step(600, () => editor.Deck.GetCardCount(creature.Guid) > click || click == owned);
+			}
+			BoardTests.Step(60, () => false);
+			Assert.Equal(owned, editor.Deck.GetCardCount(creature.Guid));
+
+			GUIUtility.systemCopyBuffer = "name: Ghosts\r\n2 No Such Card\r\n";
+			editor.OnImportButtonClicked();
+			GameDialog confirm = Object.FindObjectOfType<GameDialog>();
+			confirm.Buttons[0].Instance.onClick.Invoke();
+			Assert.Equal(Localization.Get("DeckImportError"), Object.FindObjectOfType<GameDialog>().Text.text);
+			Assert.Equal("New Deck", editor.Deck.Name);
+			Assert.Equal(owned, editor.Deck.GetCardCount(creature.Guid));
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
 		}
 	}
 }
