@@ -120,6 +120,27 @@ public class DeckTests
 		histogram.EnchantmentBar = bars[7];
 		histogram.ArtifactBar = bars[8];
 		histogram.TotalsBar = bars[9];
+		// the kind bars' tooltip: the gem pie and the cost curve of the bar's cards
+		var tooltip = Add<CardHistogramTooltipType>(Node("Prefabs", histogram.transform).transform);
+		histogram.CreatureBar.TooltipPrefab = tooltip;
+		tooltip.transform.parent.gameObject.SetActive(false);
+		tooltip.Text = Add<Text>(tooltip.transform);
+		tooltip.LerpToggle = tooltip.gameObject.AddComponent<LerpToggleCanvasGroup>();
+		tooltip.GemsPie = Add<CardHistogramPieGems>(tooltip.transform);
+		var wedge = tooltip.GemsPie.WedgePrefab = Add<CardHistogramPieWedgeGems>(Node("Prefabs", tooltip.transform).transform);
+		wedge.transform.parent.gameObject.SetActive(false);
+		wedge.Wedge = Add<Image>(wedge.transform, "Wedge");
+		wedge.InnerWedge = Add<Image>(wedge.transform, "InnerWedge");
+		wedge.Label = Add<RectTransform>(wedge.transform, "Label");
+		wedge.Text = Add<Text>(wedge.Label);
+		wedge.Gems = new[] { Add<Image>(wedge.transform, "Gem0"), Add<Image>(wedge.transform, "Gem1"), Add<Image>(wedge.transform, "Gem2") };
+		tooltip.CostCurve = Add<CardHistogramCostCurve>(tooltip.transform);
+		for (int cost = 0; cost < tooltip.CostCurve.Bars.Length; ++cost)
+		{
+			var costBar = tooltip.CostCurve.Bars[cost] = Add<CardHistogramCostCurveBar>(tooltip.CostCurve.transform);
+			costBar.Background = costBar.GetComponent<RectTransform>();
+			costBar.CountText = Add<Text>(costBar.transform);
+		}
 		histogram.ToggleH = Add<SpriteToggle>(histogram.transform, "ToggleH");
 		histogram.ToggleV = Add<SpriteToggle>(histogram.transform, "ToggleV");
 		histogram.ToggleH.TargetGraphic = histogram.ToggleH.gameObject.AddComponent<Image>();
@@ -163,6 +184,14 @@ public class DeckTests
 		names.CardbackSelection.PreviewSlug.Art = names.CardbackSelection.PreviewSlug.gameObject.AddComponent<MeshRenderer>();
 		names.CardbackSelection.PreviewSlug.Art.sharedMaterial = new Material((Shader)null);
 		names.CardbackSelection.FavoriteCanvasToggle = Add<LerpToggleCanvasGroup>(names.CardbackSelection.transform, "Favorite");
+		// the tooltip canvases
+		var tooltips = Add<TooltipManager<UITooltip>>(root.transform);
+		var camera = Add<Camera>(tooltips.transform);
+		tooltips.DefaultCanvas = Add<Canvas>(tooltips.transform, "Tooltips");
+		tooltips.AboveOverlayCanvas = Add<Canvas>(tooltips.transform, "AboveOverlay");
+		tooltips.DefaultCanvas.worldCamera = tooltips.AboveOverlayCanvas.worldCamera = camera;
+		tooltips.DefaultCanvasContent = Add<RectTransform>(tooltips.DefaultCanvas.transform, "Content");
+		tooltips.AboveOverlayCanvasContent = Add<RectTransform>(tooltips.AboveOverlayCanvas.transform, "Content");
 		// the game's dialog prefab (export, import and save ask or tell through it)
 		var dialog = Add<GameDialog>(Node("Prefabs", root.transform).transform);
 		dialog.transform.parent.gameObject.SetActive(false);
@@ -228,11 +257,12 @@ public class DeckTests
 			Assert.All(collection.Cards, card => Assert.Contains(card.CardData.type, new[] { CardType.Creature, CardType.Path, CardType.Power }));
 			// a right click on a collection card puts a copy in the deck; the histogram counts it by kind and cost
 			var creature = collection.Cards.OfType<EditorCard>().First(card => card.CardData.type == CardType.Creature);
+			CardData whelp = creature.CardData;
 			editor.OnPointerClick(RightClick, creature);
 			BoardTests.Step(600, () => editor.Deck.Count > 0);
-			Assert.Equal(1u, editor.Deck.GetCardCount(creature.Guid));
+			Assert.Equal(1u, editor.Deck.GetCardCount(whelp.guid));
 			Assert.Equal(1, editor.Histogram.CreatureBar.Count);
-			Assert.Equal(1, editor.Histogram.ManaBars[Mathf.Clamp(creature.CardData.ConvertedManaCost, 1, 5) - 1].Count);
+			Assert.Equal(1, editor.Histogram.ManaBars[Mathf.Clamp(whelp.ConvertedManaCost, 1, 5) - 1].Count);
 			// named on its naming screen (with the deck's art and card back): the name field, then OK
 			editor.OnSettingsNameButtonClicked();
 			editor.ArtSelectorUi.NameField.Instance.text = "Embers";
@@ -243,19 +273,25 @@ public class DeckTests
 			string text = GUIUtility.systemCopyBuffer;
 			Assert.Contains("name: Embers", text);
 			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
-			var inDeck = editor.DeckUi.Cards.OfType<EditorCard>().Single(card => card.Guid == creature.Guid);
+			var inDeck = editor.DeckUi.Cards.OfType<EditorCard>().Single(card => card.Guid == whelp.guid);
 			editor.OnPointerClick(RightClick, inDeck);
 			BoardTests.Step(600, () => editor.Deck.Count == 0);
 			Assert.Equal(0, editor.Histogram.CreatureBar.Count);
 			editor.OnImportButtonClicked();
-			Assert.Equal(1u, editor.Deck.GetCardCount(creature.Guid));
+			Assert.Equal(1u, editor.Deck.GetCardCount(whelp.guid));
 			Assert.Equal(1, editor.Histogram.CreatureBar.Count);
+			// the creature bar's tooltip shows its cost curve
+			editor.Histogram.CreatureBar.OnPointerEnter(new PointerEventData(null));
+			BoardTests.Step(60, () => false);
+			var curve = Object.FindObjectOfType<CardHistogramCostCurve>();
+			Assert.Equal(1, curve.Bars[Mathf.Clamp(whelp.ConvertedManaCost, 1, curve.Bars.Length) - 1].Count);
+			editor.Histogram.CreatureBar.OnPointerExit(new PointerEventData(null));
 			// saved through the game's save path to the stand-alone player's data; a deck under the minimum size is asked
 			// about first, and Yes saves it
 			editor.OnSettingsSaveAndExitButtonClicked();
 			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
 			Deck saved = PlayerSaveData.Load(client.PlayerName).decks.Single(deck => deck.Name == "Embers");
-			Assert.Equal(1u, saved.GetCardCount(creature.Guid));
+			Assert.Equal(1u, saved.GetCardCount(whelp.guid));
 			Assert.Contains(client.DeckDigests, digest => digest.Dbid == saved.Dbid);
 			BoardTests.Step(600, () => SceneManager.GetActiveScene().name != "DeckEditor");
 			Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
@@ -280,15 +316,16 @@ public class DeckTests
 		{
 			ClientController client = OpenEditorOnNewDeck(() => editor);
 			var creature = editor.CollectionUi.Cards.OfType<EditorCard>().First(card => card.CardData.type == CardType.Creature);
-			uint owned = client.Collection.GetCardCount(creature.Guid);
+			GUID guid = creature.Guid;
+			uint owned = client.Collection.GetCardCount(guid);
 			Assert.True(owned < GameDatabase.GetMaxCountInDeckByRarity(creature.CardData.rarity));
 			for (uint click = 0; click <= owned; ++click)
 			{
 				editor.OnPointerClick(RightClick, creature);
-				BoardTests.Step(600, () => editor.Deck.GetCardCount(creature.Guid) > click || click == owned);
+				BoardTests.Step(600, () => editor.Deck.GetCardCount(guid) > click || click == owned);
 			}
 			BoardTests.Step(60, () => false);
-			Assert.Equal(owned, editor.Deck.GetCardCount(creature.Guid));
+			Assert.Equal(owned, editor.Deck.GetCardCount(guid));
 
 			GUIUtility.systemCopyBuffer = "name: Ghosts\r\n2 No Such Card\r\n";
 			editor.OnImportButtonClicked();
@@ -296,7 +333,7 @@ public class DeckTests
 			confirm.Buttons[0].Instance.onClick.Invoke();
 			Assert.Equal(Localization.Get("DeckImportError"), Object.FindObjectOfType<GameDialog>().Text.text);
 			Assert.Equal("New Deck", editor.Deck.Name);
-			Assert.Equal(owned, editor.Deck.GetCardCount(creature.Guid));
+			Assert.Equal(owned, editor.Deck.GetCardCount(guid));
 		}
 		finally
 		{

@@ -143,7 +143,7 @@ namespace BrisaTec.Ccg
         {
             mana1 = mana2 = ManaType.Clear;
             gems = 0;
-            for (int i = 0; i < (int)ManaType.Count; ++i)
+            for (int i = 0; i < key.GemCounts.Length; ++i)
             {
                 if (key.GemCounts[i] > 0)
                 {
