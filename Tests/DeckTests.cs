@@ -10,7 +10,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
-using TMPro;
 using Xunit;
 
 // The deck editor (job 9, area deck): the stand-alone client opens the editor on a new deck as the deck manager does,
@@ -55,7 +54,8 @@ public class DeckTests
 	}
 
 	// The DeckEditor scene's roots: DeckEditorUi with its horizontal layout (collection with its filters, deck, histogram
-	// and its toggle, tutorials), the vertical layout, the top bar and the editor's buttons and panels.
+	// with its bars, toggle and tooltip, tutorials), the vertical layout, the top bar, the gallery, the editor's buttons,
+	// the naming screen (ArtSelectorUi), the tooltip canvases and the dialog prefab.
 	internal static DeckEditorUi BuildDeckEditorScene()
 	{
 		// the dispatcher that the collection's filter thread hands its results to
@@ -324,13 +324,13 @@ public class DeckTests
 				editor.OnPointerClick(RightClick, creature);
 				BoardTests.Step(600, () => editor.Deck.GetCardCount(guid) > click || click == owned);
 			}
-			BoardTests.Step(60, () => false);
+			BoardTests.Step(60, () => false);  // a card wrongly let through would land by now
 			Assert.Equal(owned, editor.Deck.GetCardCount(guid));
 
+			// the deck holds cards, so the editor asks before it imports; OK
 			GUIUtility.systemCopyBuffer = "name: Ghosts\r\n2 No Such Card\r\n";
 			editor.OnImportButtonClicked();
-			GameDialog confirm = Object.FindObjectOfType<GameDialog>();
-			confirm.Buttons[0].Instance.onClick.Invoke();
+			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
 			Assert.Equal(Localization.Get("DeckImportError"), Object.FindObjectOfType<GameDialog>().Text.text);
 			Assert.Equal("New Deck", editor.Deck.Name);
 			Assert.Equal(owned, editor.Deck.GetCardCount(guid));
