@@ -14,10 +14,11 @@ public static class Program
 	{
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgExample");
 
-		// The first scene holds the client, the graphics settings (applied from the player prefs as it starts) and the
-		// Twitch overlay (it posts only for a signed-in account linked to Twitch); the player has chosen to play without
-		// the server.
+		// The first scene holds the client, the graphics settings (applied from the player prefs as it starts), the
+		// main thread's dispatcher (worker threads hand it their work for the main thread) and the Twitch overlay (it
+		// posts only for a signed-in account linked to Twitch); the player has chosen to play without the server.
 		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
+		new GameObject("MainThreadDispatcher").AddComponent<MainThreadDispatcher>();
 		var client = new GameObject("ClientController").AddComponent<ClientController>();
 		new GameObject("TwitchOverlayController").AddComponent<TwitchOverlayController>();
 		ClientController.ApplicationInitialize();
