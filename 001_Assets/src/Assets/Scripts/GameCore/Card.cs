@@ -63,8 +63,8 @@ namespace BrisaTec.Ccg
 
 		public uint RevealedFlags { get { return revealed; } }
 		public uint RevealedStealthFlags { get { return revealedStealth; } }
-		/// <summary>The players who know the card: shown to them, and seen through its stealth.</summary>
-		public uint RevealedAndRevealedStealthFlags { get { return revealed & revealedStealth; } }
+		/// <summary>The players who know the card: shown to them, or seen through its stealth.</summary>
+		public uint RevealedAndRevealedStealthFlags { get { return revealed | revealedStealth; } }
 
 		public bool HasStealth { get { return HasEffectFlag(CardEffectFlag.Stealth); } }
 		/// <summary>True when the card has stealth and the front player may not know which card it is.</summary>

@@ -107,6 +107,11 @@ namespace BrisaTec.Ccg
 							Player player = GameController.GetPlayer( init.playerIndex );
 							player.Init( setup, init.iid, init.playerIndex, init.setupData, init.isAi, init.isLocal,
 								init.playerModifierSlotStartIid, init.libraryIid, init.graveyardIid, init.curHealth, init.libraryCount );
+							// the deck tracker starts from the library the seat was dealt
+							if ( GameController.Instance.CardTracker != null )
+							{
+								GameController.Instance.CardTracker.InitLibrary( init.playerIndex, init.libraryCardList, init.deckCardList );
+							}
 							foreach ( var card in handCards[init.playerIndex] )
 							{
 								player.Hand.PutCardInHand( player.Library.InstantiateCardAtTop( card.Iid, card.Guid, card.BurnState, card.revealed, card.revealedStealth,

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BrisaTec.Ccg;
+using BrisaTec.Util;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+// In-game overlays (job 16, area overlays) over a stand-alone story game on the board (BoardTests' combat scene): the
+// deck tracker, card tooltips and emotes, each driven through its own handlers, without a fault.
+public class OverlaysTests : IDisposable
+{
+	private readonly List<string> faults = new List<string>();
+	private GameController board;
+
+	public OverlaysTests()
+	{
+		EngineLoop.Reset();
+		Application.logMessageReceived += onLog;
+	}
+
+	public void Dispose()
+	{
+		Application.logMessageReceived -= onLog;
+	}
+
+	private void onLog(string text, string stack, LogType type)
+	{
+		if (type != LogType.Log && type != LogType.Warning)
+		{
+			faults.Add(text);
+		}
+	}
+
+	// A scene object under the parent with each UI field of the component (texts, images, buttons, ...) on a child.
+	private static T Add<T>(Transform parent, string name = null) where T : Component
+	{
+		var go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
+		go.transform.SetParent(parent, false);
+		T component = go.GetComponent<T>() ?? go.AddComponent<T>();
+		foreach (var field in typeof(T).GetFields().Where(f => typeof(Component).IsAssignableFrom(f.FieldType) && f.GetValue(component) == null && !f.FieldType.IsAbstract && !f.Name.EndsWith("Prefab")))
+		{
+			var child = new GameObject(field.Name, typeof(RectTransform));
+			child.transform.SetParent(go.transform, false);
+			field.SetValue(component, child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
+		}
+		return component;
+	}
+
+	// The combat scene's overlays besides BoardTests': the deck tracker with its slug and section header prefabs, the
+	// card tooltip controller, and the local player's emote menu with its item prefab.
+	private static void BuildOverlays(GameController controller)
+	{
+		var prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		var tracker = controller.CardTracker = Add<CardTracker>(controller.transform);
+		tracker.ScrollRect.viewport = Add<RectTransform>(tracker.ScrollRect.transform, "Viewport");
+		tracker.ScrollRect.content = Add<RectTransform>(tracker.ScrollRect.viewport, "Content");
+		tracker.ScrollUpButtonLerpToggle = Add<LerpToggle>(tracker.transform, "ScrollUp");
+		Add<Button>(tracker.ScrollUpButtonLerpToggle.transform);
+		tracker.ScrollDownButtonLerpToggle = Add<LerpToggle>(tracker.transform, "ScrollDown");
+		Add<Button>(tracker.ScrollDownButtonLerpToggle.transform);
+		tracker.SideButton.image = tracker.SideButton.gameObject.AddComponent<Image>();
+		var slug = tracker.CardTrackerCardSlugPrefab = Add<CardTrackerCardSlug>(prefabs.transform);
+		slug.PipColorAvailable = Color.green;
+		slug.PipColorBurnt = Color.red;
+		slug.PipColorUnavailable = Color.gray;
+		slug.StatusPips = Enumerable.Range(0, 6).Select(i => (Graphic)Add<Image>(slug.transform, "Pip")).ToList();
+		tracker.SectionHeaderPrefab = Add<CardTrackerSectionHeader>(prefabs.transform);
+		Add<CardTooltipController>(controller.transform);
+		var emote = controller.transform.Find("Player0").GetComponentInChildren<Emote>();
+		emote.EmoteList = Add<XScrollList>(emote.transform, "EmoteList");
+		emote.EmoteList.ListItemPrefab = Add<XScrollListItem>(prefabs.transform);
+		Add<Text>(emote.EmoteList.ListItemPrefab.Label.transform);
+		foreach (var library in controller.GetComponentsInChildren<Library>())
+		{
+			library.CardTooltipTarget = library.transform;
+		}
+	}
+
+	// The stand-alone client begins a story mission; the combat scene is built as it loads, until the local player may act.
+	private GameController StartGame()
+	{
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "Overlays");
+		if (Directory.Exists(Application.persistentDataPath))
+		{
+			Directory.Delete(Application.persistentDataPath, true);
+		}
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
+		{
+			if (scene.name == "combat")
+			{
+				board = BoardTests.BuildCombatScene();
+				BuildOverlays(board);
+			}
+		};
+		SceneManager.sceneLoaded += onLoaded;
+		try
+		{
+			var client = new GameObject("ClientController").AddComponent<ClientController>();
+			ClientController.ApplicationInitialize();
+			client.SetStandAlone(true);
+			var mission = new GUID(913967330543814102);
+			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
+			Assert.True(client.BeginStoryMission(mission, 0));
+			BoardTests.Step(600, () => board != null && board.SynchedSGame != null && GameController.CanPerformNormalTurnActions(0) && GamePerformer.Instance.PresentationQueueEmpty);
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
+		}
+		Assert.True(GameController.CanPerformNormalTurnActions(0));
+		return board;
+	}
+
+	// Each slug the deck tracker shows: its card and its pips by colour (available, burnt, unavailable).
+	private static Dictionary<GUID, (int available, int burnt, int unavailable)> Slugs(CardTracker tracker)
+	{
+		return tracker.Content.GetComponentsInChildren<CardTrackerCardSlug>().ToDictionary(slug => slug.CardData.guid, slug =>
+		{
+			var shown = slug.StatusPips.Where(pip => pip.gameObject.activeSelf).ToList();
+			return (shown.Count(pip => pip.color == slug.PipColorAvailable), shown.Count(pip => pip.color == slug.PipColorBurnt), shown.Count(pip => pip.color == slug.PipColorUnavailable));
+		});
+	}
+
+	[Fact]
+	public void DeckTrackerShowsTheLocalPlayersLibraryAndHandCards()
+	{
+		StartGame();
+		var tracker = board.CardTracker;
+		tracker.ToggleShow();
+		BoardTests.Step(60, () => false);
+
+		SPlayer me = board.SynchedSGame.GetPlayer(0);
+		Assert.Equal(me.library.Count.ToString(), tracker.DeckCount.text);
+		var expected = me.library.Select(card => card.Guid).Concat(me.hand.Select(card => card.Guid)).Distinct().ToDictionary(guid => guid,
+			guid => (me.library.Count(card => card.Guid == guid), 0, me.hand.Count(card => card.Guid == guid)));
+		Assert.Equal(expected.OrderBy(pair => pair.Key.value), Slugs(tracker).OrderBy(pair => pair.Key.value));
+		Assert.Empty(faults);
+	}
+}
