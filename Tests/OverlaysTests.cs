@@ -52,7 +52,8 @@ public class OverlaysTests : IDisposable
 	}
 
 	// The combat scene's overlays besides BoardTests': the deck tracker with its slug and section header prefabs, the
-	// card tooltip controller, and the local player's emote menu with its item prefab.
+	// card tooltip controller with the targets where the library and graveyard show their cards, each seat's emote
+	// speaker for its character, and the local player's emote menu with its item prefab.
 	private static void BuildOverlays(GameController controller)
 	{
 		var prefabs = new GameObject("Prefabs");
@@ -75,17 +76,20 @@ public class OverlaysTests : IDisposable
 		var emote = controller.transform.Find("Player0").GetComponentInChildren<Emote>();
 		emote.EmoteList = Add<XScrollList>(emote.transform, "EmoteList");
 		emote.EmoteList.ListItemPrefab = Add<XScrollListItem>(prefabs.transform);
+		emote.EmoteList.gameObject.SetActive(false);
 		Add<Text>(emote.EmoteList.ListItemPrefab.Label.transform);
-		foreach (var library in controller.GetComponentsInChildren<Library>())
+		foreach (var player in controller.GetComponentsInChildren<Player>())
 		{
-			library.CardTooltipTarget = library.transform;
+			player.gameObject.AddComponent<AIConverser>();
+			player.GetComponentInChildren<Library>().CardTooltipTarget = player.GetComponentInChildren<Graveyard>().CardTooltipTarget = player.transform;
 		}
 	}
 
 	// The stand-alone client begins a story mission; the combat scene is built as it loads, until the local player may act.
-	private GameController StartGame()
+	private GameController StartGame([System.Runtime.CompilerServices.CallerMemberName] string test = null)
 	{
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "Overlays");
+		// a data folder of the test's own (the player prefs of a folder stay loaded)
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", test);
 		if (Directory.Exists(Application.persistentDataPath))
 		{
 			Directory.Delete(Application.persistentDataPath, true);
@@ -140,6 +144,25 @@ public class OverlaysTests : IDisposable
 		var expected = me.library.Select(card => card.Guid).Concat(me.hand.Select(card => card.Guid)).Distinct().ToDictionary(guid => guid,
 			guid => (me.library.Count(card => card.Guid == guid), 0, me.hand.Count(card => card.Guid == guid)));
 		Assert.Equal(expected.OrderBy(pair => pair.Key.value), Slugs(tracker).OrderBy(pair => pair.Key.value));
+		Assert.Empty(faults);
+	}
+
+	[Fact]
+	public void LocalPlayersEmoteMenuSendsTheChosenEmoteAndItShowsOverTheirPortrait()
+	{
+		StartGame();
+		Emote emote = GameController.GetPlayer(0).EmoteControl;
+		Assert.Equal(new[] { "Hello", "Praise", "Diss", "Thank", "Oops", "Threaten", "Boast" }, emote.EmoteList.Items.Select(item => item.Label.Text));
+		emote.OnClickEmote();
+		Assert.True(emote.EmoteList.IsActive());
+		emote.EmoteList.Items[0].OnPointerClick(null);
+		BoardTests.Step(10, () => false);
+
+		Assert.False(emote.EmoteList.IsActive());
+		Assert.True(emote.EmoteText.gameObject.activeSelf);
+		Assert.Contains(emote.EmoteText.Text, new[] { "Hello", "Greetings!" });
+		BoardTests.Step(600, () => !emote.EmoteText.gameObject.activeSelf);
+		Assert.False(emote.EmoteText.gameObject.activeSelf);
 		Assert.Empty(faults);
 	}
 }

@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 namespace BrisaTec.Util
 {
 	/// <summary>
-	/// An item of an XScrollList: its label, the value it stands for, a highlight shown while the pointer is over it;
+	/// An item of an XScrollList: its label (the text, or the string it names), the value it stands for, a highlight shown while the pointer is over it;
 	/// a click on an interactable item is passed to the list's OnClick.
 	/// </summary>
 	public class XScrollListItem : XPanel, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler
@@ -32,7 +32,7 @@ namespace BrisaTec.Util
 			Value = value;
 			if (Label != null)
 			{
-				Label.Text = text;
+				Label.Text = BrisaTec.Ccg.Localization.TryLocalize(text);
 			}
 			if (Highlight != null)
 			{
