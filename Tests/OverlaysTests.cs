@@ -52,7 +52,7 @@ public class OverlaysTests : IDisposable
 	}
 
 	// The combat scene's overlays besides BoardTests': the deck tracker with its slug and section header prefabs, the
-	// card tooltip controller with the targets where the library and graveyard show their cards, each seat's emote
+	// card tooltip controller (the visual history's text hides while it shows a card) with the targets where the library and graveyard show their cards, each seat's emote
 	// speaker for its character, and the local player's emote menu with its item prefab.
 	private static void BuildOverlays(GameController controller)
 	{
@@ -73,6 +73,7 @@ public class OverlaysTests : IDisposable
 		slug.StatusPips = Enumerable.Range(0, 6).Select(i => (Graphic)Add<Image>(slug.transform, "Pip")).ToList();
 		tracker.SectionHeaderPrefab = Add<CardTrackerSectionHeader>(prefabs.transform);
 		Add<CardTooltipController>(controller.transform);
+		controller.VisualHistory.LerpText = Add<LerpToggle>(controller.VisualHistory.transform, "LerpText");
 		var emote = controller.transform.Find("Player0").GetComponentInChildren<Emote>();
 		emote.EmoteList = Add<XScrollList>(emote.transform, "EmoteList");
 		emote.EmoteList.ListItemPrefab = Add<XScrollListItem>(prefabs.transform);
@@ -163,6 +164,45 @@ public class OverlaysTests : IDisposable
 		Assert.Contains(emote.EmoteText.Text, new[] { "Hello", "Greetings!" });
 		BoardTests.Step(600, () => !emote.EmoteText.gameObject.activeSelf);
 		Assert.False(emote.EmoteText.gameObject.activeSelf);
+		Assert.Empty(faults);
+	}
+
+	// The local player makes the default AI's moves (as BoardTests does) until done, the board idle on its turn.
+	private void PlayUntil(Func<bool> done)
+	{
+		BoardTests.Step(30000, () =>
+		{
+			SGame game = board.SynchedSGame;
+			bool idle = GameController.CanPerformNormalTurnActions(0) && !game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty;
+			if (idle && !done())
+			{
+				var sai = new SAIDefault(AIData.Default, game, 0, (ulong)game.turn);
+				sai.Think(1000, 0, CancellationToken.None);
+				Assert.Null(GamePerformer.Instance.Perform(GameController.GetPlayer(0), sai.BestAction));
+				return false;
+			}
+			return idle;
+		});
+		Assert.True(done());
+	}
+
+	[Fact]
+	public void HoveringACreatureShowsItsCardAsTooltipAfterTheDelayAndLeavingHidesIt()
+	{
+		StartGame();
+		PlayUntil(() => board.GetComponentsInChildren<Creature>().Any(creature => creature.IdleInPlay));
+		Creature creature = board.GetComponentsInChildren<Creature>().First(c => c.IdleInPlay);
+		BaseCard card = creature.Card;
+		Assert.Equal(board.SynchedSGame.GetEntity<SCreature>(creature.Iid).CardData, card.CardData);
+
+		creature.OnPointerEnter(null);
+		BoardTests.Step(10, () => false);
+		Assert.False(CardTooltipController.CardShown(card));
+		BoardTests.Step(60, () => CardTooltipController.CardShown(card));
+		Assert.True(CardTooltipController.CardShown(card));
+		creature.OnPointerExit(null);
+		BoardTests.Step(60, () => !CardTooltipController.CardShown(card));
+		Assert.False(CardTooltipController.CardShown(card));
 		Assert.Empty(faults);
 	}
 }

@@ -313,21 +313,35 @@ namespace BrisaTec.Ccg
 
 		public bool CastsShadows { get { return castsShadows; } }
 
-		/// <summary>Shows the card face up; a transition time of 0 shows it at once.</summary>
-		public virtual void ShowCard(float transitionSec = 1f, bool instant = false)
+		/// <summary>
+		/// Shows the card face up at that visibility (1 shown, 0 hidden, when the card is put away), over its transition
+		/// or at once.
+		/// </summary>
+		public virtual void ShowCard(float visibility = 1f, bool lerp = true)
 		{
-			gameObject.SetActive(true);
-			IsFaceDisabled = false;
-			if (LerpToggleCard != null)
+			bool show = visibility > 0f;
+			if (show)
 			{
-				if (instant || transitionSec <= 0f)
+				gameObject.SetActive(true);
+				IsFaceDisabled = false;
+			}
+			if (LerpToggleCard != null && lerp && (visibility <= 0f || visibility >= 1f))
+			{
+				LerpToggleCard.SetIsOnWithComplete(show, (sender, args) =>
 				{
-					LerpToggleCard.SnapTo(1f);
-				}
-				else
+					if (!args.IsOn)
+					{
+						gameObject.SetActive(false);
+					}
+				});
+			}
+			else
+			{
+				if (LerpToggleCard != null)
 				{
-					LerpToggleCard.IsOn = true;
+					LerpToggleCard.SnapTo(visibility);
 				}
+				gameObject.SetActive(show);
 			}
 			UpdateFaceActive();
 		}

@@ -94,6 +94,7 @@ namespace BrisaTec.Ccg
 			var card = obj.AddComponent<Card>();
 			card.Collider = obj.GetComponent<BoxCollider>();
 			card.HighlightSelector = obj.AddComponent<HighlightSelector>();
+			card.LerpToggleCard = obj.AddComponent<LerpToggle>();
 			if (cardData != null)
 			{
 				card.SetData(cardData);
@@ -514,6 +515,8 @@ namespace BrisaTec.Ccg
 			endCast();
 			SetContainer(null);
 			SetState(CardState.InPlay);
+			// the creature stands for the card now: the card shows again as its tooltip, or when it leaves play
+			ShowCard(0f, false);
 			if (lane != null)
 			{
 				Vector3 pos, sca;
