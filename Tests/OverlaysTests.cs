@@ -132,6 +132,16 @@ public class OverlaysTests : IDisposable
 		});
 	}
 
+	// What the deck tracker should show of the local player's cards (all in library or hand): each card's library copies,
+	// available or burnt, and its hand copies, unavailable.
+	private Dictionary<GUID, (int available, int burnt, int unavailable)> LocalCards()
+	{
+		SPlayer me = board.SynchedSGame.GetPlayer(0);
+		return me.library.Select(card => card.Guid).Concat(me.hand.Select(card => card.Guid)).Distinct().ToDictionary(guid => guid,
+			guid => (me.library.Count(card => card.Guid == guid && card.BurnState != BurnState.Burned), me.library.Count(card => card.Guid == guid && card.BurnState == BurnState.Burned),
+				me.hand.Count(card => card.Guid == guid)));
+	}
+
 	[Fact]
 	public void DeckTrackerShowsTheLocalPlayersLibraryAndHandCards()
 	{
@@ -140,11 +150,32 @@ public class OverlaysTests : IDisposable
 		tracker.ToggleShow();
 		BoardTests.Step(60, () => false);
 
-		SPlayer me = board.SynchedSGame.GetPlayer(0);
-		Assert.Equal(me.library.Count.ToString(), tracker.DeckCount.text);
-		var expected = me.library.Select(card => card.Guid).Concat(me.hand.Select(card => card.Guid)).Distinct().ToDictionary(guid => guid,
-			guid => (me.library.Count(card => card.Guid == guid), 0, me.hand.Count(card => card.Guid == guid)));
-		Assert.Equal(expected.OrderBy(pair => pair.Key.value), Slugs(tracker).OrderBy(pair => pair.Key.value));
+		Assert.Equal(board.SynchedSGame.GetPlayer(0).library.Count.ToString(), tracker.DeckCount.text);
+		Assert.Equal(LocalCards().OrderBy(pair => pair.Key.value), Slugs(tracker).OrderBy(pair => pair.Key.value));
+		Assert.Empty(faults);
+	}
+
+	[Fact]
+	public void DeckTrackerCountsABurntCardBackInTheLibraryAsBurntAndTheNextDrawInTheHand()
+	{
+		StartGame();
+		var tracker = board.CardTracker;
+		tracker.ToggleShow();
+		Player local = GameController.GetPlayer(0);
+		SCard burnt = board.SynchedSGame.GetPlayer(0).hand.First();
+		Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildBurn(burnt)));
+		BoardTests.Step(600, () => GamePerformer.Instance.PresentationQueueEmpty);
+		BoardTests.Step(10, () => false);
+		Assert.Equal(1, LocalCards()[burnt.Guid].burnt);
+		Assert.Equal(LocalCards().OrderBy(pair => pair.Key.value), Slugs(tracker).OrderBy(pair => pair.Key.value));
+
+		// the AI's turn, then the local player's draw
+		Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+		int turn = board.SynchedSGame.turn;
+		BoardTests.Step(6000, () => board.SynchedSGame.turn > turn + 1 && GameController.CanPerformNormalTurnActions(0) && GamePerformer.Instance.PresentationQueueEmpty);
+		BoardTests.Step(10, () => false);
+		Assert.Equal(board.SynchedSGame.GetPlayer(0).library.Count.ToString(), tracker.DeckCount.text);
+		Assert.Equal(LocalCards().OrderBy(pair => pair.Key.value), Slugs(tracker).OrderBy(pair => pair.Key.value));
 		Assert.Empty(faults);
 	}
 

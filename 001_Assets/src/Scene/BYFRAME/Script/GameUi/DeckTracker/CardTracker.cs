@@ -571,7 +571,7 @@ namespace BrisaTec.Ccg
 					continue;
 				
 				uint deckCount = (uint)(trackedCard.Controller == currentPlayerIndex && trackedCard.Zone == TrackedZone.Library ? 1 : 0);
-				uint burnedCount = (uint)(trackedCard.BurnState == BurnState.Burned ? 1 : 0);
+				uint burnedCount = (uint)(deckCount != 0 && trackedCard.BurnState == BurnState.Burned ? 1 : 0);
 
 				// append to the dictionary
 				if (ret.TryGetValue(trackedCard.CardGuid, out var instances))
