@@ -52,7 +52,7 @@ public class OverlaysTests : IDisposable
 	}
 
 	// The combat scene's overlays besides BoardTests': the deck tracker with its slug and section header prefabs, the
-	// card tooltip controller (the visual history's text hides while it shows a card) with the targets where the library and graveyard show their cards, each seat's emote
+	// UI tooltip manager on its canvas with its tooltip prefab, the card tooltip controller (the visual history's text hides while it shows a card) with the targets where the library and graveyard show their cards, each seat's emote
 	// speaker for its character, and the local player's emote menu with its item prefab.
 	private static void BuildOverlays(GameController controller)
 	{
@@ -73,6 +73,11 @@ public class OverlaysTests : IDisposable
 		slug.StatusPips = Enumerable.Range(0, 6).Select(i => (Graphic)Add<Image>(slug.transform, "Pip")).ToList();
 		tracker.SectionHeaderPrefab = Add<CardTrackerSectionHeader>(prefabs.transform);
 		Add<CardTooltipController>(controller.transform);
+		var tooltips = Add<UITooltipManager>(controller.transform);
+		tooltips.DefaultCanvas.worldCamera = tooltips.AboveOverlayCanvas.worldCamera = Camera.main;
+		tooltips.DefaultCanvasContent = tooltips.DefaultCanvas.GetComponent<RectTransform>();
+		tooltips.AboveOverlayCanvasContent = tooltips.AboveOverlayCanvas.GetComponent<RectTransform>();
+		tooltips.TooltipPrefab = Add<UITooltip>(prefabs.transform);
 		controller.VisualHistory.LerpText = Add<LerpToggle>(controller.VisualHistory.transform, "LerpText");
 		var emote = controller.transform.Find("Player0").GetComponentInChildren<Emote>();
 		emote.EmoteList = Add<XScrollList>(emote.transform, "EmoteList");
@@ -234,6 +239,24 @@ public class OverlaysTests : IDisposable
 		creature.OnPointerExit(null);
 		BoardTests.Step(60, () => !CardTooltipController.CardShown(card));
 		Assert.False(CardTooltipController.CardShown(card));
+		Assert.Empty(faults);
+	}
+
+	[Fact]
+	public void HoveringTheManaBubbleShowsTheManaOfTheFirstBurnInAUITooltipAfterTheDelayAndLeavingHidesIt()
+	{
+		StartGame();
+		var bubble = GameController.GetPlayer(0).manaBarZone.GetComponentInChildren<ManaBubble>();
+		Assert.Null(GamePerformer.Instance.Perform(GameController.GetPlayer(0), GameAction.BuildBurn(board.SynchedSGame.GetPlayer(0).hand.First())));
+		BoardTests.Step(600, () => GamePerformer.Instance.PresentationQueueEmpty);
+
+		bubble.OnPointerEnter(null);
+		Assert.Null(bubble.GetComponentInChildren<UITooltip>());
+		BoardTests.Step(60, () => bubble.GetComponentInChildren<UITooltip>() != null);
+		Assert.Equal("1 of 1 mana", bubble.GetComponentInChildren<UITooltip>().Text.text);
+		bubble.OnPointerExit(null);
+		BoardTests.Step(60, () => bubble.GetComponentInChildren<UITooltip>() == null);
+		Assert.Null(bubble.GetComponentInChildren<UITooltip>());
 		Assert.Empty(faults);
 	}
 }
