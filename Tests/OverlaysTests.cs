@@ -11,7 +11,8 @@ using UnityEngine.UI;
 using Xunit;
 
 // In-game overlays (job 16, area overlays) over a stand-alone story game on the board (BoardTests' combat scene): the
-// deck tracker, card tooltips and emotes, each driven through its own handlers, without a fault.
+// deck tracker, card and UI tooltips and emotes, each driven through its own handlers, without a fault. (A replay
+// needs a game server: its game record comes only from the server's answer, Replay_FeCl.)
 public class OverlaysTests : IDisposable
 {
 	private readonly List<string> faults = new List<string>();
@@ -51,8 +52,9 @@ public class OverlaysTests : IDisposable
 		return component;
 	}
 
-	// The combat scene's overlays besides BoardTests': the deck tracker with its slug and section header prefabs, the
-	// UI tooltip manager on its canvas with its tooltip prefab, the card tooltip controller (the visual history's text hides while it shows a card) with the targets where the library and graveyard show their cards, each seat's emote
+	// The combat scene's overlays besides BoardTests': the deck tracker with its slug and section header prefabs, the UI
+	// tooltip manager on its canvases with its tooltip prefab, the card tooltip controller (the visual history's text
+	// hides while it shows a card) with the targets where the library and graveyard show their cards, each seat's emote
 	// speaker for its character, and the local player's emote menu with its item prefab.
 	private static void BuildOverlays(GameController controller)
 	{
