@@ -261,4 +261,25 @@ public class OverlaysTests : IDisposable
 		Assert.Null(bubble.GetComponentInChildren<UITooltip>());
 		Assert.Empty(faults);
 	}
+
+	[Fact]
+	public void HoveringADeckTrackerSlugShowsItsCardAsTooltipAfterTheDelayAndLeavingHidesIt()
+	{
+		StartGame();
+		var tracker = board.CardTracker;
+		tracker.ToggleShow();
+		BoardTests.Step(60, () => false);
+		var slug = tracker.Content.GetComponentsInChildren<CardTrackerCardSlug>().First();
+
+		slug.OnPointerEnter(null);
+		BaseCard card = tracker.CardTooltipTarget.GetComponentInChildren<BaseCard>(true);
+		Assert.Same(slug.CardData, card.CardData);
+		Assert.False(card.gameObject.activeSelf);
+		BoardTests.Step(60, () => card.gameObject.activeSelf);
+		Assert.True(CardTooltipController.CardShown(card));
+		slug.OnPointerExit(null);
+		BoardTests.Step(60, () => !card.gameObject.activeSelf);
+		Assert.False(card.gameObject.activeSelf);
+		Assert.Empty(faults);
+	}
 }
