@@ -63,8 +63,8 @@ namespace BrisaTec.Ccg
 
 		public uint RevealedFlags { get { return revealed; } }
 		public uint RevealedStealthFlags { get { return revealedStealth; } }
-		/// <summary>The players who know the card: shown to them, and seen through its stealth.</summary>
-		public uint RevealedAndRevealedStealthFlags { get { return revealed & revealedStealth; } }
+		/// <summary>The players who know the card: shown to them, or seen through its stealth.</summary>
+		public uint RevealedAndRevealedStealthFlags { get { return revealed | revealedStealth; } }
 
 		public bool HasStealth { get { return HasEffectFlag(CardEffectFlag.Stealth); } }
 		/// <summary>True when the card has stealth and the front player may not know which card it is.</summary>
@@ -94,6 +94,7 @@ namespace BrisaTec.Ccg
 			var card = obj.AddComponent<Card>();
 			card.Collider = obj.GetComponent<BoxCollider>();
 			card.HighlightSelector = obj.AddComponent<HighlightSelector>();
+			card.LerpToggleCard = obj.AddComponent<LerpToggle>();
 			if (cardData != null)
 			{
 				card.SetData(cardData);
@@ -514,6 +515,8 @@ namespace BrisaTec.Ccg
 			endCast();
 			SetContainer(null);
 			SetState(CardState.InPlay);
+			// the creature stands for the card now: the card shows again as its tooltip, or when it leaves play
+			ShowCard(0f, false);
 			if (lane != null)
 			{
 				Vector3 pos, sca;
