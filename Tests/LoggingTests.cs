@@ -1,7 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using BrisaTec;
+using BrisaTec.Ccg;
+using BrisaTec.Util;
+using UnityEngine;
 using Xunit;
 
 public class LoggingTests : IDisposable
@@ -80,5 +86,76 @@ public class LoggingTests : IDisposable
 	public void ABadFormatIsReportedInsteadOfThrown()
 	{
 		Assert.StartsWith("Failed to format {1}", XDebug.SafeFormatArgs("{1}", 1));
+	}
+
+	// The crash report host comes with the game settings (the server's change of CrashReportHost); an error the game
+	// logs afterwards is posted as a form to that host's /ClientError/ by the reporter the client started.
+	[Fact]
+	public void AnErrorTheGameLogsIsPostedToTheCrashReportHostOfTheGameSettings()
+	{
+		EngineLoop.Reset();
+		XDebug.LogErrorOverride = null;
+		var port = new TcpListener(IPAddress.Loopback, 0);
+		port.Start();
+		string host = "http://localhost:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+		port.Stop();
+		using (var listener = new HttpListener())
+		{
+			listener.Prefixes.Add(host);
+			listener.Start();
+			var client = new GameObject("ClientController").AddComponent<ClientController>();
+			ClientController.ApplicationInitialize();
+			client.SetStandAlone(true);
+			client.GameSettingsHandle.ApplyChanges(new List<SettingChanged> { new SettingChanged { Path = "CrashReportHost", Value = "\"" + host + "\"" } });
+
+			XDebug.LogError("deck {0} lost", 42);
+
+			string form = null;
+			for (int request = 0; request < 4 && (form == null || !form.Contains("deck+42+lost")); ++request)
+			{
+				Task<HttpListenerContext> received = listener.GetContextAsync();
+				for (int frame = 0; frame < 600 && !received.Wait(5); ++frame)
+				{
+					EngineLoop.Step(1f / 60f);
+				}
+				Assert.True(received.IsCompleted, "no report reached the host");
+				Assert.Equal("POST /ClientError/", received.Result.Request.HttpMethod + " " + received.Result.Request.Url.AbsolutePath);
+				form = new StreamReader(received.Result.Request.InputStream).ReadToEnd();
+				received.Result.Response.Close();
+			}
+			Assert.Contains("LogType=Error", form);
+			Assert.Contains("deck+42+lost", form);
+		}
+	}
+
+	// The tracker (a prefab of the client, shown from the options' "show FPS" toggle) samples the frame rate each
+	// second and shows the current, lowest and highest rate of its history and the memory in use.
+	[Fact]
+	public void ThePerformanceTrackerShowsTheFrameRateOfTheFramesPlayed()
+	{
+		EngineLoop.Reset();
+		var tracker = new GameObject("PerformanceTracker").AddComponent<PerformanceTracker>();
+		tracker.Panel = new GameObject("Panel");
+		tracker.Graph = tracker.Panel.AddComponent<Graph>();
+		UnityEngine.UI.Text Label(string name) => new GameObject(name).AddComponent<UnityEngine.UI.Text>();
+		tracker.CurFps = Label("CurFps");
+		tracker.MinFps = Label("MinFps");
+		tracker.MaxFps = Label("MaxFps");
+		tracker.CurMem = Label("CurMem");
+		tracker.MaxMem = Label("MaxMem");
+		tracker.Resolution = Label("Resolution");
+		for (int frame = 0; frame < 190; ++frame)
+		{
+			EngineLoop.Step(frame < 60 ? 1f / 30f : 1f / 60f);
+		}
+
+		GlobalSingleton<PerformanceTracker>.Instance.SetVisible(true);
+
+		Assert.True(tracker.IsVisible());
+		Assert.InRange(int.Parse(tracker.MinFps.text), 28, 30);
+		Assert.InRange(int.Parse(tracker.MaxFps.text), 58, 60);
+		Assert.StartsWith(tracker.MaxFps.text + "<size=12>", tracker.CurFps.text);
+		Assert.Equal((GC.GetTotalMemory(false) / 1024 / 1024).ToString(), tracker.CurMem.text);
+		Assert.Empty(errors);
 	}
 }
