@@ -213,7 +213,7 @@ public class BaseGameMode
 				else
 				{
 					MatchType matchType = playerSetup.MatchType;
-					if (matchType <= MatchType.Story)
+					if (matchType <= MatchType.Story && matchType != MatchType.Practice)
 					{
 						if (matchType == MatchType.Demo)
 						{
