@@ -1,7 +1,11 @@
 using System.Collections.Generic;
+using System.IO;
 using BrisaTec;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 // Saved data (job 17): saves of older versions are upgraded through the versioners that GameVersioning registers.
@@ -20,6 +24,11 @@ public class SavedDataTests
 	static SavedDataTests()
 	{
 		GameVersioning.Init();
+	}
+
+	public SavedDataTests()
+	{
+		EngineLoop.Reset();
 	}
 
 	[Fact]
@@ -108,5 +117,63 @@ public class SavedDataTests
 		}
 		Assert.True(Json.Parse(Json.Write(a), out Rng saved));
 		Assert.Equal(a.GenerateUint(1000000u), saved.GenerateUint(1000000u));
+	}
+	[Fact]
+	public void StandAloneStoryGameSavedInPlayResumesFromItsSaveWithTheSameGame()
+	{
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "SavedGame");
+		if (Directory.Exists(Application.persistentDataPath))
+		{
+			Directory.Delete(Application.persistentDataPath, true);
+		}
+		var faults = new List<string>();
+		Application.LogCallback onLog = (text, stack, type) =>
+		{
+			if (type != LogType.Log && type != LogType.Warning)
+			{
+				faults.Add(text);
+			}
+		};
+		GameController board = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BoardTests.BuildCombatScene() : board;
+		Application.logMessageReceived += onLog;
+		SceneManager.sceneLoaded += onLoaded;
+		try
+		{
+			var client = new GameObject("ClientController").AddComponent<ClientController>();
+			ClientController.ApplicationInitialize();
+			client.SetStandAlone(true);
+			var mission = new GUID(913967330543814102);
+			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
+			Assert.True(client.BeginStoryMission(mission, 0));
+			BoardTests.Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+			// the local player makes one move (the default AI's choice), so the game is saved after it
+			BoardTests.Step(600, () => GameController.CanPerformNormalTurnActions(0) && GamePerformer.Instance.PresentationQueueEmpty);
+			var sai = new SAIDefault(AIData.Default, board.SynchedSGame, 0, 0ul);
+			sai.Think(1000, 0, CancellationToken.None);
+			Assert.Null(GamePerformer.Instance.Perform(GameController.GetPlayer(0), sai.BestAction));
+			BoardTests.Step(600, () => board.History.Count > 0 && GamePerformer.Instance.PresentationQueueEmpty);
+			uint checksum = board.SynchedSGame.Checksum(0);
+
+			// each new game state is saved with the player (GameSetup.SaveFunc); the save read back holds the game
+			PlayerSaveData save = PlayerSaveData.Load(client.PlayerName);
+			Assert.NotNull(save.SavedGameState);
+			Assert.Equal(checksum, save.SavedGameState.Checksum(0));
+			Assert.Equal(board.History.Count, save.SavedGameHistory.Count);
+
+			// the combat scene is loaded again from the saved game and its history and plays on from there
+			GameController first = board;
+			Assert.True(client.ReloadCombatScene(ReplayType.Live, save.SavedGameState, save.SavedGameHistory, client.AccountId));
+			BoardTests.Step(600, () => board != first && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+			Assert.NotSame(first, board);
+			Assert.Equal(checksum, board.SynchedSGame.Checksum(0));
+			Assert.Equal(save.SavedGameHistory.Count, board.History.Count);
+			Assert.Empty(faults);
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
+			Application.logMessageReceived -= onLog;
+		}
 	}
 }
