@@ -176,4 +176,26 @@ public class SavedDataTests
 			Application.logMessageReceived -= onLog;
 		}
 	}
+	[Fact]
+	public void OldPlayerSaveIsUpgradedOnLoadDroppingKaAndDuplicateDailyMissions()
+	{
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "OldPlayer");
+		if (Directory.Exists(Application.persistentDataPath))
+		{
+			Directory.Delete(Application.persistentDataPath, true);
+		}
+		// a v26 save: Ka went at v27, a daily mission held twice is kept once since v28
+		PlayerPrefs.SetString(PlayerSaveData.getSaveKey("Old"), "{\"XVersion\":26,\"Level\":3,\"Ka\":5,\"DailyMissionCollection\":{\"DailyMissions\":["
+			+ "{\"Guid\":\"11\",\"CurrentValue\":2},{\"Guid\":\"11\",\"CurrentValue\":0},{\"Guid\":\"12\",\"CurrentValue\":1}]}}");
+
+		PlayerSaveData save = PlayerSaveData.Load("Old");
+
+		Assert.Equal(3, save.Level);
+		Assert.Equal(0, save.Ka);
+		List<SDailyMissionState> missions = save.DailyMissionCollection.DailyMissions;
+		Assert.Equal(new[] { 11ul, 12ul }, missions.ConvertAll(mission => mission.Guid.value));
+		Assert.Equal(2, missions[0].CurrentValue);
+		save.SaveLocal();
+		Assert.StartsWith("{\"XVersion\":" + XVersion.Current + ",", PlayerPrefs.GetString(PlayerSaveData.getSaveKey("Old")));
+	}
 }
