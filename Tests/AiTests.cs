@@ -105,14 +105,8 @@ public class AiTests
 	static GameController startTutorial( int lesson )
 	{
 		EngineLoop.Reset();
-		Application.persistentDataPath = System.IO.Path.Combine( System.IO.Path.GetTempPath(), "BrisaTecCcgTests", "Tutorial" );
-		if ( System.IO.Directory.Exists( Application.persistentDataPath ) )
-		{
-			System.IO.Directory.Delete( Application.persistentDataPath, true );
-		}
-		var client = new GameObject( "ClientController" ).AddComponent<ClientController>();
-		ClientController.ApplicationInitialize();
-		client.SetStandAlone( true );
+		TestHost.FreshData( "Tutorial" );
+		var client = TestHost.StartStandAloneClient();
 		TutorialMenuController.SetTutorialLevel( (TutorialLevel)( lesson - 1 ) );
 		GameController board = null;
 		UnityAction<Scene, LoadSceneMode> onLoaded = ( scene, mode ) => board = scene.name == "combat" ? BoardTests.BuildCombatScene() : board;
@@ -197,10 +191,7 @@ public class AiTests
 	[Fact]
 	public void StoryTutorial01ScriptPlaysTheLessonsSequenceOnTheBoardWhenACreatureIsSummonedWithoutAFault()
 	{
-		var faults = new List<string>();
-		Application.LogCallback onLog = ( text, stack, type ) => { if ( type != LogType.Log && type != LogType.Warning ) faults.Add( text ); };
-		Application.logMessageReceived += onLog;
-		try
+		Assert.Empty( TestHost.Faults( () =>
 		{
 			var board = startTutorial( 1 );
 			aiTurn( board );
@@ -209,11 +200,6 @@ public class AiTests
 			BoardTests.Step( 600, () => board.StoryController.TriggerEvent == StoryTriggerEvent.Script0 );
 			Assert.Equal( StoryTriggerEvent.Script0, board.StoryController.TriggerEvent );
 			Assert.Equal( new GUID( 42001 ), board.StoryController.MissionGuid );
-		}
-		finally
-		{
-			Application.logMessageReceived -= onLog;
-		}
-		Assert.Empty( faults );
+		} ) );
 	}
 }

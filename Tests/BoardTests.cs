@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
@@ -267,79 +265,66 @@ public class BoardTests
 	[Fact]
 	public void StandAloneStoryGameIsPlayedToAWinnerOnTheBoardAndBackToTheMainMenuWithoutAFault()
 	{
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "Board");
-		if (Directory.Exists(Application.persistentDataPath))
-		{
-			Directory.Delete(Application.persistentDataPath, true);
-		}
-		// each exception and failed Verify reaches the host's log as an error or exception
-		var faults = new List<string>();
-		Application.LogCallback onLog = (text, stack, type) =>
-		{
-			if (type != LogType.Log && type != LogType.Warning)
-			{
-				faults.Add(text);
-			}
-		};
+		TestHost.FreshData("Board");
 		GameController board = null;
 		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BuildCombatScene() : board;
-		Application.logMessageReceived += onLog;
 		SceneManager.sceneLoaded += onLoaded;
 		try
 		{
-			var client = new GameObject("ClientController").AddComponent<ClientController>();
-			ClientController.ApplicationInitialize();
-			client.SetStandAlone(true);
-			var mission = new GUID(913967330543814102);
-			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
-			Assert.True(client.BeginStoryMission(mission, 0));
-			Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
-
-			Assert.NotNull(board);
-			Assert.Equal(BrisaTec.Ccg.MatchType.Story, board.SynchedSGame.GameSetup.MatchType);
-			Player local = GameController.GetPlayer(0), ai = GameController.GetPlayer(1);
-			Assert.True(local.IsLocal && !local.IsAi && ai.IsAi);
-			// the local player's moves are the default AI's choice on the game as the board has it, performed as its UI
-			// would; the AI component plays the other seat. Each frame until the game is over and the board has shown it.
-			Step(60000, () =>
+			// each exception and failed Verify reaches the host's log as an error or exception
+			var faults = TestHost.Faults(() =>
 			{
-				SGame game = board.SynchedSGame;
-				if (GameController.CanPerformNormalTurnActions(0) && !game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty)
-				{
-					// an artifact is cast as soon as it may be (the default AI sees no worth in one without abilities)
-					SPlayer me = game.GetPlayer(0);
-					GameAction action = me.hand.Where(card => card.CardData.type == CardType.Artifact)
-						.Select(card => GameAction.BuildCastArtifact(card, me.PlayerModifierSlots[Math.Max(0, me.GetCastPlayerModifierSlotIndex(card))]))
-						.Where(cast => GameSimulator.ValidateAction(game, 0, cast, out _, out _) == null).DefaultIfEmpty(GameAction.Invalid).First();
-					if (action == GameAction.Invalid)
-					{
-						var sai = new SAIDefault(AIData.Default, game, 0, (ulong)game.turn);
-						sai.Think(1000, 0, CancellationToken.None);
-						Assert.True(sai.HasBestAction);
-						action = sai.BestAction;
-					}
-					Assert.Null(GamePerformer.Instance.Perform(local, action));
-				}
-				return game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty;
-			});
+				var client = TestHost.StartStandAloneClient();
+				var mission = new GUID(913967330543814102);
+				Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
+				Assert.True(client.BeginStoryMission(mission, 0));
+				Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
 
-			Assert.True(board.SynchedSGame.IsGameOver);
-			Assert.Single(board.SynchedSGame.Winners);
-			// the win/lose screen waits for the stand-alone client's results, shows the rewards panel (Story001's gold when
-			// the local player won), then its buttons; its main menu button leaves the combat scene for the main menu
-			var winLose = board.WinLoseController;
-			Step(3000, () => winLose.LerpToggleButtonPanel.IsOn);
-			Assert.True(board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn);
-			var mainMenu = new[] { winLose.ButtonLeft, winLose.ButtonCenter }.Single(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
-			mainMenu.Instance.onClick.Invoke();
-			Step(600, () => SceneManager.GetActiveScene().name != "combat");
-			Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
+				Assert.NotNull(board);
+				Assert.Equal(BrisaTec.Ccg.MatchType.Story, board.SynchedSGame.GameSetup.MatchType);
+				Player local = GameController.GetPlayer(0), ai = GameController.GetPlayer(1);
+				Assert.True(local.IsLocal && !local.IsAi && ai.IsAi);
+				// the local player's moves are the default AI's choice on the game as the board has it, performed as its UI
+				// would; the AI component plays the other seat. Each frame until the game is over and the board has shown it.
+				Step(60000, () =>
+				{
+					SGame game = board.SynchedSGame;
+					if (GameController.CanPerformNormalTurnActions(0) && !game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty)
+					{
+						// an artifact is cast as soon as it may be (the default AI sees no worth in one without abilities)
+						SPlayer me = game.GetPlayer(0);
+						GameAction action = me.hand.Where(card => card.CardData.type == CardType.Artifact)
+							.Select(card => GameAction.BuildCastArtifact(card, me.PlayerModifierSlots[Math.Max(0, me.GetCastPlayerModifierSlotIndex(card))]))
+							.Where(cast => GameSimulator.ValidateAction(game, 0, cast, out _, out _) == null).DefaultIfEmpty(GameAction.Invalid).First();
+						if (action == GameAction.Invalid)
+						{
+							var sai = new SAIDefault(AIData.Default, game, 0, (ulong)game.turn);
+							sai.Think(1000, 0, CancellationToken.None);
+							Assert.True(sai.HasBestAction);
+							action = sai.BestAction;
+						}
+						Assert.Null(GamePerformer.Instance.Perform(local, action));
+					}
+					return game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty;
+				});
+
+				Assert.True(board.SynchedSGame.IsGameOver);
+				Assert.Single(board.SynchedSGame.Winners);
+				// the win/lose screen waits for the stand-alone client's results, shows the rewards panel (Story001's gold when
+				// the local player won), then its buttons; its main menu button leaves the combat scene for the main menu
+				var winLose = board.WinLoseController;
+				Step(3000, () => winLose.LerpToggleButtonPanel.IsOn);
+				Assert.True(board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn);
+				var mainMenu = new[] { winLose.ButtonLeft, winLose.ButtonCenter }.Single(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
+				mainMenu.Instance.onClick.Invoke();
+				Step(600, () => SceneManager.GetActiveScene().name != "combat");
+				Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
+			});
 			Assert.Empty(faults);
 		}
 		finally
 		{
 			SceneManager.sceneLoaded -= onLoaded;
-			Application.logMessageReceived -= onLog;
 		}
 	}
 }

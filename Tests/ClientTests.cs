@@ -1,4 +1,3 @@
-using System.IO;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
 using TMPro;
@@ -51,14 +50,8 @@ public class ClientTests
 	[Fact]
 	public void ClientStartsStandAloneWithTheLocalPlayerAndLoadsTheMainMenuOnItsPlayPanel()
 	{
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "Start");
-		if (Directory.Exists(Application.persistentDataPath))
-		{
-			Directory.Delete(Application.persistentDataPath, true);
-		}
-		var client = new GameObject("ClientController").AddComponent<ClientController>();
-		ClientController.ApplicationInitialize();
-		client.SetStandAlone(true);
+		TestHost.FreshData("Start");
+		var client = TestHost.StartStandAloneClient();
 		PlayBuffetPanel play = null;
 		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => play = scene.name == "MainMenu2" ? BuildMainMenuScene() : play;
 		SceneManager.sceneLoaded += onLoaded;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using BrisaTec;
 using BrisaTec.Ccg;
@@ -208,14 +207,8 @@ public class DeckTests
 	// on the screen moves it on.
 	private static ClientController OpenEditorOnNewDeck(System.Func<DeckEditorUi> editor)
 	{
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "Deck");
-		if (Directory.Exists(Application.persistentDataPath))
-		{
-			Directory.Delete(Application.persistentDataPath, true);
-		}
-		var client = new GameObject("ClientController").AddComponent<ClientController>();
-		ClientController.ApplicationInitialize();
-		client.SetStandAlone(true);
+		TestHost.FreshData("Deck");
+		var client = TestHost.StartStandAloneClient();
 		var settings = new EditorSettings();
 		settings.ResetToDefault();
 		settings.Deck = client.CreateDeck("New Deck");
@@ -234,73 +227,66 @@ public class DeckTests
 	[Fact]
 	public void NewDeckIsFilteredFromTheCollectionBuiltNamedExportedImportedAndSavedInTheDeckEditorWithoutAFault()
 	{
-		var faults = new List<string>();
-		Application.LogCallback onLog = (text, stack, type) =>
-		{
-			if (type != LogType.Log && type != LogType.Warning)
-			{
-				faults.Add(text);
-			}
-		};
 		DeckEditorUi editor = null;
 		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => editor = scene.name == "DeckEditor" ? BuildDeckEditorScene() : editor;
-		Application.logMessageReceived += onLog;
 		SceneManager.sceneLoaded += onLoaded;
 		try
 		{
-			ClientController client = OpenEditorOnNewDeck(() => editor);
-			var collection = editor.CollectionUi;
-			int all = collection.Cards.Count;
-			// the creature filter shows only the collection's creatures (and the paths and powers a deck takes)
-			collection.Filters.FlagToggles[0].isOn = true;
-			BoardTests.Step(600, () => collection.Cards.Count < all);
-			Assert.All(collection.Cards, card => Assert.Contains(card.CardData.type, new[] { CardType.Creature, CardType.Path, CardType.Power }));
-			// a right click on a collection card puts a copy in the deck; the histogram counts it by kind and cost
-			var creature = collection.Cards.OfType<EditorCard>().First(card => card.CardData.type == CardType.Creature);
-			CardData whelp = creature.CardData;
-			editor.OnPointerClick(RightClick, creature);
-			BoardTests.Step(600, () => editor.Deck.Count > 0);
-			Assert.Equal(1u, editor.Deck.GetCardCount(whelp.guid));
-			Assert.Equal(1, editor.Histogram.CreatureBar.Count);
-			Assert.Equal(1, editor.Histogram.ManaBars[Mathf.Clamp(whelp.ConvertedManaCost, 1, 5) - 1].Count);
-			// named on its naming screen (with the deck's art and card back): the name field, then OK
-			editor.OnSettingsNameButtonClicked();
-			editor.ArtSelectorUi.NameField.Instance.text = "Embers";
-			editor.ArtSelectorUi.OKButton.Instance.onClick.Invoke();
-			Assert.Equal("Embers", editor.Deck.Name);
-			// exported as text; taken out of the deck, then imported back from the text
-			editor.OnExportButtonClicked();
-			string text = GUIUtility.systemCopyBuffer;
-			Assert.Contains("name: Embers", text);
-			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
-			var inDeck = editor.DeckUi.Cards.OfType<EditorCard>().Single(card => card.Guid == whelp.guid);
-			editor.OnPointerClick(RightClick, inDeck);
-			BoardTests.Step(600, () => editor.Deck.Count == 0);
-			Assert.Equal(0, editor.Histogram.CreatureBar.Count);
-			editor.OnImportButtonClicked();
-			Assert.Equal(1u, editor.Deck.GetCardCount(whelp.guid));
-			Assert.Equal(1, editor.Histogram.CreatureBar.Count);
-			// the creature bar's tooltip shows its cost curve
-			editor.Histogram.CreatureBar.OnPointerEnter(new PointerEventData(null));
-			BoardTests.Step(60, () => false);
-			var curve = Object.FindObjectOfType<CardHistogramCostCurve>();
-			Assert.Equal(1, curve.Bars[Mathf.Clamp(whelp.ConvertedManaCost, 1, curve.Bars.Length) - 1].Count);
-			editor.Histogram.CreatureBar.OnPointerExit(new PointerEventData(null));
-			// saved through the game's save path to the stand-alone player's data; a deck under the minimum size is asked
-			// about first, and Yes saves it
-			editor.OnSettingsSaveAndExitButtonClicked();
-			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
-			Deck saved = PlayerSaveData.Load(client.PlayerName).decks.Single(deck => deck.Name == "Embers");
-			Assert.Equal(1u, saved.GetCardCount(whelp.guid));
-			Assert.Contains(client.DeckDigests, digest => digest.Dbid == saved.Dbid);
-			BoardTests.Step(600, () => SceneManager.GetActiveScene().name != "DeckEditor");
-			Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
+			var faults = TestHost.Faults(() =>
+			{
+				ClientController client = OpenEditorOnNewDeck(() => editor);
+				var collection = editor.CollectionUi;
+				int all = collection.Cards.Count;
+				// the creature filter shows only the collection's creatures (and the paths and powers a deck takes)
+				collection.Filters.FlagToggles[0].isOn = true;
+				BoardTests.Step(600, () => collection.Cards.Count < all);
+				Assert.All(collection.Cards, card => Assert.Contains(card.CardData.type, new[] { CardType.Creature, CardType.Path, CardType.Power }));
+				// a right click on a collection card puts a copy in the deck; the histogram counts it by kind and cost
+				var creature = collection.Cards.OfType<EditorCard>().First(card => card.CardData.type == CardType.Creature);
+				CardData whelp = creature.CardData;
+				editor.OnPointerClick(RightClick, creature);
+				BoardTests.Step(600, () => editor.Deck.Count > 0);
+				Assert.Equal(1u, editor.Deck.GetCardCount(whelp.guid));
+				Assert.Equal(1, editor.Histogram.CreatureBar.Count);
+				Assert.Equal(1, editor.Histogram.ManaBars[Mathf.Clamp(whelp.ConvertedManaCost, 1, 5) - 1].Count);
+				// named on its naming screen (with the deck's art and card back): the name field, then OK
+				editor.OnSettingsNameButtonClicked();
+				editor.ArtSelectorUi.NameField.Instance.text = "Embers";
+				editor.ArtSelectorUi.OKButton.Instance.onClick.Invoke();
+				Assert.Equal("Embers", editor.Deck.Name);
+				// exported as text; taken out of the deck, then imported back from the text
+				editor.OnExportButtonClicked();
+				string text = GUIUtility.systemCopyBuffer;
+				Assert.Contains("name: Embers", text);
+				Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
+				var inDeck = editor.DeckUi.Cards.OfType<EditorCard>().Single(card => card.Guid == whelp.guid);
+				editor.OnPointerClick(RightClick, inDeck);
+				BoardTests.Step(600, () => editor.Deck.Count == 0);
+				Assert.Equal(0, editor.Histogram.CreatureBar.Count);
+				editor.OnImportButtonClicked();
+				Assert.Equal(1u, editor.Deck.GetCardCount(whelp.guid));
+				Assert.Equal(1, editor.Histogram.CreatureBar.Count);
+				// the creature bar's tooltip shows its cost curve
+				editor.Histogram.CreatureBar.OnPointerEnter(new PointerEventData(null));
+				BoardTests.Step(60, () => false);
+				var curve = Object.FindObjectOfType<CardHistogramCostCurve>();
+				Assert.Equal(1, curve.Bars[Mathf.Clamp(whelp.ConvertedManaCost, 1, curve.Bars.Length) - 1].Count);
+				editor.Histogram.CreatureBar.OnPointerExit(new PointerEventData(null));
+				// saved through the game's save path to the stand-alone player's data; a deck under the minimum size is asked
+				// about first, and Yes saves it
+				editor.OnSettingsSaveAndExitButtonClicked();
+				Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
+				Deck saved = PlayerSaveData.Load(client.PlayerName).decks.Single(deck => deck.Name == "Embers");
+				Assert.Equal(1u, saved.GetCardCount(whelp.guid));
+				Assert.Contains(client.DeckDigests, digest => digest.Dbid == saved.Dbid);
+				BoardTests.Step(600, () => SceneManager.GetActiveScene().name != "DeckEditor");
+				Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
+			});
 			Assert.Empty(faults);
 		}
 		finally
 		{
 			SceneManager.sceneLoaded -= onLoaded;
-			Application.logMessageReceived -= onLog;
 		}
 	}
 

@@ -103,9 +103,7 @@ public class LoggingTests : IDisposable
 		{
 			listener.Prefixes.Add(host);
 			listener.Start();
-			var client = new GameObject("ClientController").AddComponent<ClientController>();
-			ClientController.ApplicationInitialize();
-			client.SetStandAlone(true);
+			var client = TestHost.StartStandAloneClient();
 			client.GameSettingsHandle.ApplyChanges(new List<SettingChanged> { new SettingChanged { Path = "CrashReportHost", Value = "\"" + host + "\"" } });
 
 			XDebug.LogError("deck {0} lost", 42);

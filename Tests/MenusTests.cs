@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using BrisaTec;
 using BrisaTec.Ccg;
@@ -116,22 +115,9 @@ public class MenusTests
 	// The first scene's objects on the test's data folder: the stand-alone client and the graphics settings.
 	private static ClientController StartClient(string folder, bool keep = false)
 	{
-		DataFolder(folder, keep);
+		TestHost.FreshData(folder, keep);
 		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
-		var client = new GameObject("ClientController").AddComponent<ClientController>();
-		ClientController.ApplicationInitialize();
-		client.SetStandAlone(true);
-		return client;
-	}
-
-	// A fresh data folder of the test's own (kept over a restart when keep is set; the player prefs of a folder stay loaded).
-	private static void DataFolder(string folder, bool keep = false)
-	{
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", folder);
-		if (!keep && Directory.Exists(Application.persistentDataPath))
-		{
-			Directory.Delete(Application.persistentDataPath, true);
-		}
+		return TestHost.StartStandAloneClient();
 	}
 
 	// The client loads the main menu, whose scene holds MainMenu2 and the escape menu that its menu button opens.
@@ -173,27 +159,10 @@ public class MenusTests
 		return board;
 	}
 
-	// Runs the test's steps and says each exception and failed Verify they brought to the host's log.
-	internal static List<string> Faults(System.Action steps)
-	{
-		var faults = new List<string>();
-		Application.LogCallback onLog = (text, stack, type) => { if (type != LogType.Log && type != LogType.Warning) faults.Add(text); };
-		Application.logMessageReceived += onLog;
-		try
-		{
-			steps();
-		}
-		finally
-		{
-			Application.logMessageReceived -= onLog;
-		}
-		return faults;
-	}
-
 	[Fact]
 	public void OptionsFromTheMainMenuEscapeMenuApplyAudioGraphicsAndGameSettingsAndKeepThemOverARestart()
 	{
-		Assert.Empty(Faults(() =>
+		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = StartClient("Options");
 			EscapeMenu menu = OpenMainMenuEscapeMenu(client);
@@ -227,7 +196,7 @@ public class MenusTests
 	[Fact]
 	public void MainMenuEscapeMenuOpensTheGuideOffersNoLogoutStandAloneAndQuits()
 	{
-		Assert.Empty(Faults(() =>
+		Assert.Empty(TestHost.Faults(() =>
 		{
 			EscapeMenu menu = OpenMainMenuEscapeMenu(StartClient("MainMenuEscape"));
 			Assert.False(menu.Concede.Interactable);
@@ -245,7 +214,7 @@ public class MenusTests
 	[Fact]
 	public void InGameEscapeMenuConcedeGivesTheStoryGameToTheAi()
 	{
-		Assert.Empty(Faults(() =>
+		Assert.Empty(TestHost.Faults(() =>
 		{
 			GameController board = StartStoryGameWithEscapeMenu("Concede");
 			Assert.Equal("Concede", board.EscapeMenu.Concede.Text);
@@ -260,7 +229,7 @@ public class MenusTests
 	[Fact]
 	public void InGameEscapeMenuShowsTheDailyMissionsAndSuspendLeavesTheStoryGameForTheMainMenu()
 	{
-		Assert.Empty(Faults(() =>
+		Assert.Empty(TestHost.Faults(() =>
 		{
 			GameController board = StartStoryGameWithEscapeMenu("Suspend");
 			board.EscapeMenu.Missions.Instance.onClick.Invoke();
@@ -276,7 +245,7 @@ public class MenusTests
 	[Fact]
 	public void AudioMuteSilencesItsChannelAndLocksItsSliderAndMasterMuteSilencesAllUntilDefaultsAreRestored()
 	{
-		DataFolder("AudioOptions");
+		TestHost.FreshData("AudioOptions");
 		var audio = Add<OptionsAudioPanel>(null);
 		foreach (var channel in new[] { SettingsController.EAudio.Master, SettingsController.EAudio.Music })
 		{
@@ -306,7 +275,7 @@ public class MenusTests
 	[Fact]
 	public void TurningShadowsOffTurnsOffAndLocksTheirQualityAndDisablesThemUntilTurnedOnAtLowQuality()
 	{
-		DataFolder("GraphicsOptions");
+		TestHost.FreshData("GraphicsOptions");
 		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
 		BoardTests.Step(1, () => false);
 		var canvas = Add<Canvas>(null);
@@ -343,7 +312,7 @@ public class MenusTests
 	public void PortraitChosenFromTheMainMenuIsTheStandAlonePlayersOverARestartAndLockedOnesCannotBeChosen()
 	{
 		var portrait = new GUID(51002);
-		Assert.Empty(Faults(() =>
+		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = StartClient("Portrait");
 			PortraitSelectionUi ui = null;
@@ -383,7 +352,7 @@ public class MenusTests
 	[Fact]
 	public void CraftingPanelOffersToMakeACardOnlyWithItsEssenceAndStandAloneTheMakeLeavesEssenceAndCollection()
 	{
-		Assert.Empty(Faults(() =>
+		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = StartClient("Crafting");
 			var rare = new GUID(5001);
@@ -417,7 +386,7 @@ public class MenusTests
 	[Fact]
 	public void CardbackSelectionListsTheCardbacksAndSelectsAnUnlockedOneButNotALockedOne()
 	{
-		Assert.Empty(Faults(() =>
+		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = StartClient("Cardback");
 			var ui = Add<CardbackSelectionUi>(null);
@@ -447,7 +416,7 @@ public class MenusTests
 	[Fact]
 	public void AutoUnmakeCountsStandAloneTheCopiesBeyondTheDeckMaximumAndTheEssenceTheyGive()
 	{
-		Assert.Empty(Faults(() =>
+		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = StartClient("AutoUnmake");
 			// five more copies of a rare card the player owns once, as from opened packs
@@ -536,7 +505,7 @@ public class MenusTests
 	[Fact]
 	public void MainMenuPortraitOpensThePlayersProfileFromTheLocalSaveAndAChosenPortraitIsSaved()
 	{
-		Assert.Empty(Faults(() =>
+		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = StartClient("Profile");
 			client.LocalPlayerSave.Experience = 150;

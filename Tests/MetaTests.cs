@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
@@ -22,24 +21,12 @@ public class MetaTests
 	}
 
 	// Plays Story002 until the loser concedes and the client has applied the game's results; returns the client.
-	static ClientController PlayStory002(bool localWins, List<string> faults, SDailyMissionStateCollection dailyMissions = null)
+	static ClientController PlayStory002(bool localWins, SDailyMissionStateCollection dailyMissions = null)
 	{
 		// a folder of its own for each test: PlayerPrefs keeps what it read from its folder
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", localWins ? "MetaWon" : "MetaLost");
-		if (Directory.Exists(Application.persistentDataPath))
-		{
-			Directory.Delete(Application.persistentDataPath, true);
-		}
-		Application.LogCallback onLog = (text, stack, type) =>
-		{
-			if (type != LogType.Log && type != LogType.Warning)
-			{
-				faults.Add(text);
-			}
-		};
+		TestHost.FreshData(localWins ? "MetaWon" : "MetaLost");
 		GameController board = null;
 		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BoardTests.BuildCombatScene() : board;
-		Application.logMessageReceived += onLog;
 		SceneManager.sceneLoaded += onLoaded;
 		try
 		{
@@ -50,9 +37,7 @@ public class MetaTests
 				save.DailyMissionCollection = dailyMissions;
 				save.Save(false);
 			}
-			var client = new GameObject("ClientController").AddComponent<ClientController>();
-			ClientController.ApplicationInitialize();
-			client.SetStandAlone(true);
+			var client = TestHost.StartStandAloneClient();
 			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, Story002));
 			Assert.True(client.BeginStoryMission(Story002, 0));
 			BoardTests.Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
@@ -68,15 +53,14 @@ public class MetaTests
 		finally
 		{
 			SceneManager.sceneLoaded -= onLoaded;
-			Application.logMessageReceived -= onLog;
 		}
 	}
 
 	[Fact]
 	public void WonStoryMissionIsCompletedAndItsGoldAndExperienceLevelThePlayerUp()
 	{
-		var faults = new List<string>();
-		var client = PlayStory002(true, faults);
+		ClientController client = null;
+		var faults = TestHost.Faults(() => client = PlayStory002(true));
 		var player = client.PlayerData;
 		Assert.True(player.Missions.IsComplete(Story002));
 		Assert.Equal(50, player.Gold);
@@ -91,8 +75,8 @@ public class MetaTests
 	[Fact]
 	public void LostStoryMissionIsNotCompletedAndGivesNothing()
 	{
-		var faults = new List<string>();
-		var client = PlayStory002(false, faults);
+		ClientController client = null;
+		var faults = TestHost.Faults(() => client = PlayStory002(false));
 		var player = client.PlayerData;
 		Assert.False(player.Missions.IsComplete(Story002));
 		Assert.True(player.Missions.IsInProgress(Story002));
@@ -104,10 +88,10 @@ public class MetaTests
 	[Fact]
 	public void WonStoryGameProgressesThePlayersStoryDailyMissionAndCompletesItAtItsThreshold()
 	{
-		var faults = new List<string>();
 		var playStory = new GUID(71002); // dm_play_story: end 2 story games
 		var missions = new SDailyMissionStateCollection { DailyMissions = new List<SDailyMissionState> { new SDailyMissionState(playStory) { CurrentValue = 1 } } };
-		var client = PlayStory002(true, faults, missions);
+		ClientController client = null;
+		var faults = TestHost.Faults(() => client = PlayStory002(true, missions));
 		var mission = client.DailyMissionCollection.Get(playStory);
 		Assert.Equal(2, mission.CurrentValue);
 		Assert.True(mission.IsComplete);

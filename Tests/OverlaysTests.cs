@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
@@ -97,11 +96,7 @@ public class OverlaysTests : IDisposable
 	private GameController StartGame([System.Runtime.CompilerServices.CallerMemberName] string test = null)
 	{
 		// a data folder of the test's own (the player prefs of a folder stay loaded)
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", test);
-		if (Directory.Exists(Application.persistentDataPath))
-		{
-			Directory.Delete(Application.persistentDataPath, true);
-		}
+		TestHost.FreshData(test);
 		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
 		{
 			if (scene.name == "combat")
@@ -113,9 +108,7 @@ public class OverlaysTests : IDisposable
 		SceneManager.sceneLoaded += onLoaded;
 		try
 		{
-			var client = new GameObject("ClientController").AddComponent<ClientController>();
-			ClientController.ApplicationInitialize();
-			client.SetStandAlone(true);
+			var client = TestHost.StartStandAloneClient();
 			var mission = new GUID(913967330543814102);
 			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
 			Assert.True(client.BeginStoryMission(mission, 0));

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using BrisaTec.Ccg;
 using UnityEngine;
@@ -59,61 +57,48 @@ public class RunsTests
 	[Fact]
 	public void StandAloneCrucibleNodeWonOnTheBoardIsCompleteInThePlayersSaveWithoutAFault()
 	{
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "Runs");
-		if (Directory.Exists(Application.persistentDataPath))
-		{
-			Directory.Delete(Application.persistentDataPath, true);
-		}
-		var faults = new List<string>();
-		Application.LogCallback onLog = (text, stack, type) =>
-		{
-			if (type != LogType.Log && type != LogType.Warning)
-			{
-				faults.Add(text);
-			}
-		};
+		TestHost.FreshData("Runs");
 		GameController board = null;
 		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BoardTests.BuildCombatScene() : board;
-		Application.logMessageReceived += onLog;
 		SceneManager.sceneLoaded += onLoaded;
 		try
 		{
-			var client = new GameObject("ClientController").AddComponent<ClientController>();
-			ClientController.ApplicationInitialize();
-			client.SetStandAlone(true);
-			CrucibleState run = null;
-			client.StartCrucible(client.LocalPlayerSave.decks[0].Dbid, (state, error) => run = state);
-			Assert.NotNull(run);
+			var faults = TestHost.Faults(() =>
+			{
+				var client = TestHost.StartStandAloneClient();
+				CrucibleState run = null;
+				client.StartCrucible(client.LocalPlayerSave.decks[0].Dbid, (state, error) => run = state);
+				Assert.NotNull(run);
 
-			// the map shows the run's nodes; a click on the node next to the entrance zooms onto it, then Engage
-			var crucible = BuildCrucibleScene();
-			BoardTests.Step(10, () => false);
-			CrucibleNode node = crucible.NodeParent.GetComponentsInChildren<CrucibleNode>().Single(found => found.Id == 1);
-			Assert.True(node.IsReachable && !node.IsComplete);
-			node.OnPointerClick(null);
-			BoardTests.Step(600, () => crucible.EngageButton.gameObject.activeSelf);
-			Assert.True(crucible.EngageButton.interactable);
-			crucible.EngageButton.onClick.Invoke();
-			BoardTests.Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
-			Assert.Equal(run.CurrentSGameId, board.SynchedSGame.GameId);
+				// the map shows the run's nodes; a click on the node next to the entrance zooms onto it, then Engage
+				var crucible = BuildCrucibleScene();
+				BoardTests.Step(10, () => false);
+				CrucibleNode node = crucible.NodeParent.GetComponentsInChildren<CrucibleNode>().Single(found => found.Id == 1);
+				Assert.True(node.IsReachable && !node.IsComplete);
+				node.OnPointerClick(null);
+				BoardTests.Step(600, () => crucible.EngageButton.gameObject.activeSelf);
+				Assert.True(crucible.EngageButton.interactable);
+				crucible.EngageButton.onClick.Invoke();
+				BoardTests.Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+				Assert.Equal(run.CurrentSGameId, board.SynchedSGame.GameId);
 
-			// the AI concedes the node's game; the win/lose screen's main menu button ends the combat and goes back to the map
-			Player ai = GameController.GetPlayer(1);
-			Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));
-			var winLose = board.WinLoseController;
-			BoardTests.Step(3000, () => winLose.LerpToggleButtonPanel.IsOn);
-			new[] { winLose.ButtonLeft, winLose.ButtonCenter }.Single(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu").Instance.onClick.Invoke();
-			BoardTests.Step(600, () => SceneManager.GetActiveScene().name != "combat");
-			Assert.Equal("Crucible", SceneManager.GetActiveScene().name);
+				// the AI concedes the node's game; the win/lose screen's main menu button ends the combat and goes back to the map
+				Player ai = GameController.GetPlayer(1);
+				Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));
+				var winLose = board.WinLoseController;
+				BoardTests.Step(3000, () => winLose.LerpToggleButtonPanel.IsOn);
+				new[] { winLose.ButtonLeft, winLose.ButtonCenter }.Single(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu").Instance.onClick.Invoke();
+				BoardTests.Step(600, () => SceneManager.GetActiveScene().name != "combat");
+				Assert.Equal("Crucible", SceneManager.GetActiveScene().name);
 
-			Assert.True(client.LocalPlayerSave.CrucibleState.Nodes[1].IsComplete);
-			Assert.False(client.LocalPlayerSave.CrucibleState.Nodes[2].IsComplete);
+				Assert.True(client.LocalPlayerSave.CrucibleState.Nodes[1].IsComplete);
+				Assert.False(client.LocalPlayerSave.CrucibleState.Nodes[2].IsComplete);
+			});
 			Assert.True(faults.Count == 0, string.Join("\n", faults));
 		}
 		finally
 		{
 			SceneManager.sceneLoaded -= onLoaded;
-			Application.logMessageReceived -= onLog;
 		}
 	}
 }

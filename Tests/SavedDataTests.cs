@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using BrisaTec;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
@@ -121,69 +120,52 @@ public class SavedDataTests
 	[Fact]
 	public void StandAloneStoryGameSavedInPlayResumesFromItsSaveWithTheSameGame()
 	{
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "SavedGame");
-		if (Directory.Exists(Application.persistentDataPath))
-		{
-			Directory.Delete(Application.persistentDataPath, true);
-		}
-		var faults = new List<string>();
-		Application.LogCallback onLog = (text, stack, type) =>
-		{
-			if (type != LogType.Log && type != LogType.Warning)
-			{
-				faults.Add(text);
-			}
-		};
+		TestHost.FreshData("SavedGame");
 		GameController board = null;
 		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BoardTests.BuildCombatScene() : board;
-		Application.logMessageReceived += onLog;
 		SceneManager.sceneLoaded += onLoaded;
 		try
 		{
-			var client = new GameObject("ClientController").AddComponent<ClientController>();
-			ClientController.ApplicationInitialize();
-			client.SetStandAlone(true);
-			var mission = new GUID(913967330543814102);
-			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
-			Assert.True(client.BeginStoryMission(mission, 0));
-			BoardTests.Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
-			// the local player makes one move (the default AI's choice), so the game is saved after it
-			BoardTests.Step(600, () => GameController.CanPerformNormalTurnActions(0) && GamePerformer.Instance.PresentationQueueEmpty);
-			var sai = new SAIDefault(AIData.Default, board.SynchedSGame, 0, 0ul);
-			sai.Think(1000, 0, CancellationToken.None);
-			Assert.Null(GamePerformer.Instance.Perform(GameController.GetPlayer(0), sai.BestAction));
-			BoardTests.Step(600, () => board.History.Count > 0 && GamePerformer.Instance.PresentationQueueEmpty);
-			uint checksum = board.SynchedSGame.Checksum(0);
+			var faults = TestHost.Faults(() =>
+			{
+				var client = TestHost.StartStandAloneClient();
+				var mission = new GUID(913967330543814102);
+				Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
+				Assert.True(client.BeginStoryMission(mission, 0));
+				BoardTests.Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+				// the local player makes one move (the default AI's choice), so the game is saved after it
+				BoardTests.Step(600, () => GameController.CanPerformNormalTurnActions(0) && GamePerformer.Instance.PresentationQueueEmpty);
+				var sai = new SAIDefault(AIData.Default, board.SynchedSGame, 0, 0ul);
+				sai.Think(1000, 0, CancellationToken.None);
+				Assert.Null(GamePerformer.Instance.Perform(GameController.GetPlayer(0), sai.BestAction));
+				BoardTests.Step(600, () => board.History.Count > 0 && GamePerformer.Instance.PresentationQueueEmpty);
+				uint checksum = board.SynchedSGame.Checksum(0);
 
-			// each new game state is saved with the player (GameSetup.SaveFunc); the save read back holds the game
-			PlayerSaveData save = PlayerSaveData.Load(client.PlayerName);
-			Assert.NotNull(save.SavedGameState);
-			Assert.Equal(checksum, save.SavedGameState.Checksum(0));
-			Assert.Equal(board.History.Count, save.SavedGameHistory.Count);
+				// each new game state is saved with the player (GameSetup.SaveFunc); the save read back holds the game
+				PlayerSaveData save = PlayerSaveData.Load(client.PlayerName);
+				Assert.NotNull(save.SavedGameState);
+				Assert.Equal(checksum, save.SavedGameState.Checksum(0));
+				Assert.Equal(board.History.Count, save.SavedGameHistory.Count);
 
-			// the combat scene is loaded again from the saved game and its history and plays on from there
-			GameController first = board;
-			Assert.True(client.ReloadCombatScene(ReplayType.Live, save.SavedGameState, save.SavedGameHistory, client.AccountId));
-			BoardTests.Step(600, () => board != first && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
-			Assert.NotSame(first, board);
-			Assert.Equal(checksum, board.SynchedSGame.Checksum(0));
-			Assert.Equal(save.SavedGameHistory.Count, board.History.Count);
+				// the combat scene is loaded again from the saved game and its history and plays on from there
+				GameController first = board;
+				Assert.True(client.ReloadCombatScene(ReplayType.Live, save.SavedGameState, save.SavedGameHistory, client.AccountId));
+				BoardTests.Step(600, () => board != first && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+				Assert.NotSame(first, board);
+				Assert.Equal(checksum, board.SynchedSGame.Checksum(0));
+				Assert.Equal(save.SavedGameHistory.Count, board.History.Count);
+			});
 			Assert.Empty(faults);
 		}
 		finally
 		{
 			SceneManager.sceneLoaded -= onLoaded;
-			Application.logMessageReceived -= onLog;
 		}
 	}
 	[Fact]
 	public void OldPlayerSaveIsUpgradedOnLoadDroppingKaAndDuplicateDailyMissions()
 	{
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "OldPlayer");
-		if (Directory.Exists(Application.persistentDataPath))
-		{
-			Directory.Delete(Application.persistentDataPath, true);
-		}
+		TestHost.FreshData("OldPlayer");
 		// a v26 save: Ka went at v27, a daily mission held twice is kept once since v28
 		PlayerPrefs.SetString(PlayerSaveData.getSaveKey("Old"), "{\"XVersion\":26,\"Level\":3,\"Ka\":5,\"DailyMissionCollection\":{\"DailyMissions\":["
 			+ "{\"Guid\":\"11\",\"CurrentValue\":2},{\"Guid\":\"11\",\"CurrentValue\":0},{\"Guid\":\"12\",\"CurrentValue\":1}]}}");

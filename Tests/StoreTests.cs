@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
@@ -42,11 +41,7 @@ public class StoreTests
 	// test payment handlers under it.
 	static ClientController StartClient(string folder, bool keep = false)
 	{
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", folder);
-		if (!keep && Directory.Exists(Application.persistentDataPath))
-		{
-			Directory.Delete(Application.persistentDataPath, true);
-		}
+		TestHost.FreshData(folder, keep);
 		var go = new GameObject("ClientController");
 		var payment = Add<PaymentHandler>(go.transform);
 		Add<SteamPaymentHandler>(payment.transform);
@@ -69,7 +64,7 @@ public class StoreTests
 	[Fact]
 	public void StoreOpensFromTheMainMenuAndAGoldPurchaseSavesTheItemsCardAndTheGoldLeft()
 	{
-		Assert.Empty(MenusTests.Faults(() =>
+		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = StartClient("StoreGold");
 			StoreBandPanel band = null;

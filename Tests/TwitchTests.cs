@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
 using UnityEngine;
@@ -19,11 +18,7 @@ public class TwitchTests
 	[Fact]
 	public void OverlayWaitsForASignedInAccountThroughAStandAloneGameOnTheBoardWithoutAFault()
 	{
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgTests", "Twitch");
-		if (Directory.Exists(Application.persistentDataPath))
-		{
-			Directory.Delete(Application.persistentDataPath, true);
-		}
+		TestHost.FreshData("Twitch");
 		var faults = new List<string>();
 		var sent = new List<string>();
 		Application.LogCallback onLog = (text, stack, type) =>
