@@ -262,69 +262,100 @@ public class BoardTests
 		}
 	}
 
-	[Fact]
-	public void StandAloneStoryGameIsPlayedToAWinnerOnTheBoardAndBackToTheMainMenuWithoutAFault()
+	// The stand-alone client begins the story mission Story001; the host builds the combat scene's roots when it loads.
+	private static GameController BeginStoryOnTheBoard()
 	{
-		TestHost.FreshData("Board");
 		GameController board = null;
 		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BuildCombatScene() : board;
 		SceneManager.sceneLoaded += onLoaded;
 		try
 		{
-			// each exception and failed Verify reaches the host's log as an error or exception
-			var faults = TestHost.Faults(() =>
-			{
-				var client = TestHost.StartStandAloneClient();
-				var mission = new GUID(913967330543814102);
-				Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
-				Assert.True(client.BeginStoryMission(mission, 0));
-				Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
-
-				Assert.NotNull(board);
-				Assert.Equal(BrisaTec.Ccg.MatchType.Story, board.SynchedSGame.GameSetup.MatchType);
-				Player local = GameController.GetPlayer(0), ai = GameController.GetPlayer(1);
-				Assert.True(local.IsLocal && !local.IsAi && ai.IsAi);
-				// the local player's moves are the default AI's choice on the game as the board has it, performed as its UI
-				// would; the AI component plays the other seat. Each frame until the game is over and the board has shown it.
-				Step(60000, () =>
-				{
-					SGame game = board.SynchedSGame;
-					if (GameController.CanPerformNormalTurnActions(0) && !game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty)
-					{
-						// an artifact is cast as soon as it may be (the default AI sees no worth in one without abilities)
-						SPlayer me = game.GetPlayer(0);
-						GameAction action = me.hand.Where(card => card.CardData.type == CardType.Artifact)
-							.Select(card => GameAction.BuildCastArtifact(card, me.PlayerModifierSlots[Math.Max(0, me.GetCastPlayerModifierSlotIndex(card))]))
-							.Where(cast => GameSimulator.ValidateAction(game, 0, cast, out _, out _) == null).DefaultIfEmpty(GameAction.Invalid).First();
-						if (action == GameAction.Invalid)
-						{
-							var sai = new SAIDefault(AIData.Default, game, 0, (ulong)game.turn);
-							sai.Think(1000, 0, CancellationToken.None);
-							Assert.True(sai.HasBestAction);
-							action = sai.BestAction;
-						}
-						Assert.Null(GamePerformer.Instance.Perform(local, action));
-					}
-					return game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty;
-				});
-
-				Assert.True(board.SynchedSGame.IsGameOver);
-				Assert.Single(board.SynchedSGame.Winners);
-				// the win/lose screen waits for the stand-alone client's results, shows the rewards panel (Story001's gold when
-				// the local player won), then its buttons; its main menu button leaves the combat scene for the main menu
-				var winLose = board.WinLoseController;
-				Step(3000, () => winLose.LerpToggleButtonPanel.IsOn);
-				Assert.True(board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn);
-				var mainMenu = new[] { winLose.ButtonLeft, winLose.ButtonCenter }.Single(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
-				mainMenu.Instance.onClick.Invoke();
-				Step(600, () => SceneManager.GetActiveScene().name != "combat");
-				Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
-			});
-			Assert.Empty(faults);
+			var client = TestHost.StartStandAloneClient();
+			var mission = new GUID(913967330543814102);
+			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
+			Assert.True(client.BeginStoryMission(mission, 0));
+			Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
 		}
 		finally
 		{
 			SceneManager.sceneLoaded -= onLoaded;
 		}
+		return board;
+	}
+
+	[Fact]
+	public void AFullHandsDrawGoesToTheGraveyardOnTheBoardAsInTheGame()
+	{
+		TestHost.FreshData("BoardFullHand");
+		SGame game = null;
+		var faults = TestHost.Faults(() =>
+		{
+			var board = BeginStoryOnTheBoard();
+			Player local = GameController.GetPlayer(0);
+			// the local player only ends its turns until a draw finds its hand full
+			Step(20000, () =>
+			{
+				game = board.SynchedSGame;
+				if (GameController.CanPerformNormalTurnActions(0) && GamePerformer.Instance.PresentationQueueEmpty)
+				{
+					Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+				}
+				return game.GetPlayer(0).graveyard.Count > 0 && GamePerformer.Instance.PresentationQueueEmpty;
+			});
+		});
+		Assert.Equal(game.GetPlayer(0).HandCountMax, game.GetPlayer(0).hand.Count);
+		Assert.NotEmpty(game.GetPlayer(0).graveyard.cards);
+		Assert.Empty(faults);
+	}
+
+	[Fact]
+	public void StandAloneStoryGameIsPlayedToAWinnerOnTheBoardAndBackToTheMainMenuWithoutAFault()
+	{
+		TestHost.FreshData("Board");
+		// each exception and failed Verify reaches the host's log as an error or exception
+		var faults = TestHost.Faults(() =>
+		{
+			var board = BeginStoryOnTheBoard();
+			Assert.NotNull(board);
+			Assert.Equal(BrisaTec.Ccg.MatchType.Story, board.SynchedSGame.GameSetup.MatchType);
+			Player local = GameController.GetPlayer(0), ai = GameController.GetPlayer(1);
+			Assert.True(local.IsLocal && !local.IsAi && ai.IsAi);
+			// the local player's moves are the default AI's choice on the game as the board has it, performed as its UI
+			// would; the AI component plays the other seat. Each frame until the game is over and the board has shown it.
+			Step(60000, () =>
+			{
+				SGame game = board.SynchedSGame;
+				if (GameController.CanPerformNormalTurnActions(0) && !game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty)
+				{
+					// an artifact is cast as soon as it may be (the default AI sees no worth in one without abilities)
+					SPlayer me = game.GetPlayer(0);
+					GameAction action = me.hand.Where(card => card.CardData.type == CardType.Artifact)
+						.Select(card => GameAction.BuildCastArtifact(card, me.PlayerModifierSlots[Math.Max(0, me.GetCastPlayerModifierSlotIndex(card))]))
+						.Where(cast => GameSimulator.ValidateAction(game, 0, cast, out _, out _) == null).DefaultIfEmpty(GameAction.Invalid).First();
+					if (action == GameAction.Invalid)
+					{
+						var sai = new SAIDefault(AIData.Default, game, 0, (ulong)game.turn);
+						sai.Think(1000, 0, CancellationToken.None);
+						Assert.True(sai.HasBestAction);
+						action = sai.BestAction;
+					}
+					Assert.Null(GamePerformer.Instance.Perform(local, action));
+				}
+				return game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty;
+			});
+
+			Assert.True(board.SynchedSGame.IsGameOver);
+			Assert.Single(board.SynchedSGame.Winners);
+			// the win/lose screen waits for the stand-alone client's results, shows the rewards panel (Story001's gold when
+			// the local player won), then its buttons; its main menu button leaves the combat scene for the main menu
+			var winLose = board.WinLoseController;
+			Step(3000, () => winLose.LerpToggleButtonPanel.IsOn);
+			Assert.True(board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn);
+			var mainMenu = new[] { winLose.ButtonLeft, winLose.ButtonCenter }.Single(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
+			mainMenu.Instance.onClick.Invoke();
+			Step(600, () => SceneManager.GetActiveScene().name != "combat");
+			Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
+		});
+		Assert.Empty(faults);
 	}
 }

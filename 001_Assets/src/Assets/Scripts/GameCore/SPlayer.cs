@@ -250,8 +250,7 @@ namespace BrisaTec.Ccg
 			var card = new SCard( sgame, libCard.iid, libCard.Guid, index, libCard.Flags, false, true );
 			card.BurnState = libCard.BurnState;
 			card.revealed |= libCard.revealed;
-			AddCardToHand( card );
-			presentDraw( card );
+			presentDraw( card, AddCardToHand( card ) );
 			SAbilities.TriggerAbilities( new SActivationContext( sgame, this, Trigger.Draw, card ) );
 			return card;
 		}
@@ -279,8 +278,11 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		/// <summary>The board takes the card from the top of the player's library into the hand (the opening hands are put on the board by SetupGame).</summary>
-		void presentDraw( SCard card )
+		/// <summary>
+		/// The board takes the card from the top of the player's library into the hand, or to the graveyard when the hand
+		/// was full (the opening hands are put on the board by SetupGame).
+		/// </summary>
+		void presentDraw( SCard card, bool intoHand )
 		{
 			if ( !sgame.IsGameStarted )
 			{
@@ -305,7 +307,15 @@ namespace BrisaTec.Ccg
 					Player player = GameController.GetPlayer( playerIndex );
 					if ( XDebug.Verify( player != null ) )
 					{
-						player.Hand.PutCardInHand( player.Library.DrawCard( cardIid, cardGuid, burnState, revealed, revealedStealth, flags ), drawTime );
+						Card drawn = player.Library.DrawCard( cardIid, cardGuid, burnState, revealed, revealedStealth, flags );
+						if ( intoHand )
+						{
+							player.Hand.PutCardInHand( drawn, drawTime );
+						}
+						else
+						{
+							drawn.SendToGraveyard();
+						}
 					}
 				} );
 			}
