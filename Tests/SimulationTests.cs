@@ -186,7 +186,7 @@ public class SimulationTests
 	}
 
 	[Fact]
-	public void ArtifactCastIntoASlotActivatesItsAbility()
+	public void ArtifactCastIntoASlotActivatesItsAbilityOnceForItsAction()
 	{
 		var sgame = setUpGame( 3, 3002 );
 		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
@@ -196,7 +196,8 @@ public class SimulationTests
 		var totem = me.GetPlayerModifier( 0 );
 		Assert.Equal( new GUID( 3002 ), totem.CardData.guid );
 		act( sgame, GameAction.BuildActivateAbility( totem, foe.BuildActionTarget() ) );
-		Assert.Equal( 20 - 2, foe.CurHealth ); // Spark Totem: Zap, Harm 2
+		Assert.Equal( 20 - 2, foe.CurHealth ); // Spark Totem: Zap, Harm 2, for its action
+		Assert.NotNull( GameSimulator.ValidateAction( sgame, me.Index, GameAction.BuildActivateAbility( totem, foe.BuildActionTarget() ), out _, out _ ) );
 	}
 
 	[Fact]

@@ -36,7 +36,8 @@ namespace BrisaTec.Ccg
 						{
 							values[v] = new AbilityValue(spec.value != null && v < spec.value.Length ? spec.value[v] : null);
 						}
-						built.Add(new SCardAbility(abilityData, guid, SCardAbility.Flags.None, values, 0));
+						var cost = CardAbilityDatabase.Instance.MapAbilityCost(spec.cost, true);
+						built.Add(new SCardAbility(abilityData, guid, cost, SCardAbility.Flags.None, values, IID.Invalid, IID.Invalid, 0));
 					}
 					abilitiesCache = built.ToArray();
 				}

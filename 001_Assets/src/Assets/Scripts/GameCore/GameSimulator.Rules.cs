@@ -834,12 +834,15 @@ namespace BrisaTec.Ccg
 					SAbilities.TriggerAbilities( new SActivationContext( sgame, scard, Trigger.Discard, splayer ) );
 				}
 			}
+			int currentTeam = sgame.GetTeamIndex( sgame.CurrentPlayerIdx );
 			foreach ( var steam in sgame.teams )
 			{
-				foreach ( var screature in creaturesOf( sgame, steam ) )
-				{
-					screature.EndPlayPhase( sgame, screature.IsPlayersTurn( sgame ) );
-				}
+				steam?.Lanes.EndPlayPhase( sgame, steam.TeamIndex == currentTeam );
+			}
+			foreach ( var splayer in sgame.players )
+			{
+				splayer.Path?.EndPlayPhase( sgame, splayer.IsCurrentTurn );
+				splayer.Power?.EndPlayPhase( sgame, splayer.IsCurrentTurn );
 			}
 			ProcessTriggerQueue( sgame, true );
 			if ( presentation.IsActive )
@@ -900,11 +903,22 @@ namespace BrisaTec.Ccg
 					splayer.EndTurnStage = EndTurnStage.None;
 				}
 			}
+			// the lanes (creatures and enchantments), the relics and the artifacts begin the play phase
+			int currentTeam = sgame.GetTeamIndex( sgame.CurrentPlayerIdx );
 			foreach ( var steam in sgame.teams )
 			{
-				foreach ( var screature in creaturesOf( sgame, steam ) )
+				steam?.Lanes.BeginPlayPhase( sgame, steam.TeamIndex == currentTeam );
+			}
+			foreach ( var splayer in sgame.players )
+			{
+				splayer.Path?.BeginPlayPhase( sgame, splayer.IsCurrentTurn );
+				splayer.Power?.BeginPlayPhase( sgame, splayer.IsCurrentTurn );
+				foreach ( var modifier in splayer.PlayerModifiers )
 				{
-					screature.BeginPlayPhase( sgame, screature.IsPlayersTurn( sgame ) );
+					if ( modifier != null && splayer.IsCurrentTurn )
+					{
+						modifier.HasAction = true;
+					}
 				}
 			}
 			ProcessTriggerQueue( sgame, true );

@@ -68,6 +68,7 @@ namespace BrisaTec.Ccg
 			this.controller = card.owner;
 			this.slotIndex = slotIndex;
 			card.ParentEntityIid = iid;
+			HasAction = true; // it may act in the turn it is cast; then again each of its controller's turns
 			sgame.AddEntity( iid, this );
 		}
 
@@ -141,7 +142,7 @@ namespace BrisaTec.Ccg
 			foreach ( var ability in scard.GetAbilities() )
 			{
 				if ( ability.IsAlive && ability.IsTriggered( Trigger.Activate ) && (!ability.OncePerTurn || ability.usedOnTurn != sgame.Turn)
-					&& player.CanPayAbilityCost( this, ability ) )
+					&& (ability.Cost == null || !ability.Cost.costAction || HasAction) && player.CanPayAbilityCost( this, ability ) )
 				{
 					return true;
 				}
