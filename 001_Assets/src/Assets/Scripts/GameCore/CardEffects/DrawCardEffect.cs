@@ -21,14 +21,21 @@ namespace BrisaTec.Ccg
 			}
 			for ( int i = 0; i < count; i++ )
 			{
-				if ( player.DrawCard() == null )
+				var card = player.DrawCard();
+				if ( card == null )
 				{
 					result.Fizzled = true;
 					break;
 				}
+				OnDrawn( ref context, card );
 			}
 			result.Success = true;
 			return result;
+		}
+
+		/// <summary>What happens to each card drawn (nothing more here).</summary>
+		protected virtual void OnDrawn( ref SActivationContext context, SCard card )
+		{
 		}
 	}
 }
