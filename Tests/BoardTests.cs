@@ -262,11 +262,19 @@ public class BoardTests
 		}
 	}
 
-	// The stand-alone client begins the story mission Story001; the host builds the combat scene's roots when it loads.
-	private static GameController BeginStoryOnTheBoard()
+	// The stand-alone client begins the story mission Story001; the host builds the combat scene's roots (and the test's
+	// own scene objects, when it names them) when it loads; until its play begins.
+	internal static GameController BeginStoryOnTheBoard(Action<GameController> buildMore = null)
 	{
 		GameController board = null;
-		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BuildCombatScene() : board;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
+		{
+			if (scene.name == "combat")
+			{
+				board = BuildCombatScene();
+				buildMore?.Invoke(board);
+			}
+		};
 		SceneManager.sceneLoaded += onLoaded;
 		try
 		{

@@ -136,24 +136,14 @@ public class MenusTests
 	// A stand-alone story game on the board, whose combat scene holds the escape menu and the match id panel, until its play begins.
 	private static GameController StartStoryGameWithEscapeMenu(string folder)
 	{
-		GameController board = null;
-		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
+		TestHost.FreshData(folder);
+		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
+		var board = BoardTests.BeginStoryOnTheBoard(built =>
 		{
-			if (scene.name == "combat")
-			{
-				board = BoardTests.BuildCombatScene();
-				board.EscapeMenu = BuildEscapeMenu(board.transform);
-				board.MatchIdText = Add<Text>(board.transform);
-				board.MatchIdPanel = Add<XPanel>(board.transform);
-			}
-		};
-		SceneManager.sceneLoaded += onLoaded;
-		var client = StartClient(folder);
-		var mission = new GUID(913967330543814102);
-		Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
-		Assert.True(client.BeginStoryMission(mission, 0));
-		BoardTests.Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
-		SceneManager.sceneLoaded -= onLoaded;
+			built.EscapeMenu = BuildEscapeMenu(built.transform);
+			built.MatchIdText = Add<Text>(built.transform);
+			built.MatchIdPanel = Add<XPanel>(built.transform);
+		});
 		// the escape key's handler opens the escape menu over the game
 		board.EscapeMenu.ToggleEscapeMenu();
 		return board;
