@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using BrisaTec.Util;
 using UnityEngine;
 
@@ -28,26 +30,23 @@ namespace BrisaTec.Ccg
 			Instance.Show(immediate);
 		}
 
+		// The option panels under this one.
+		private IEnumerable<XPanel> pages => GetComponentsInChildren<XPanel>(true).Where(page => page != this);
+
 		public override void Show(bool immediate = false)
 		{
 			base.Show(immediate);
-			foreach (XPanel page in GetComponentsInChildren<XPanel>(true))
+			foreach (XPanel page in pages)
 			{
-				if (page != this)
-				{
-					page.Show(immediate);
-				}
+				page.Show(immediate);
 			}
 		}
 
 		public override void Hide(bool immediate = false)
 		{
-			foreach (XPanel page in GetComponentsInChildren<XPanel>(true))
+			foreach (XPanel page in pages)
 			{
-				if (page != this)
-				{
-					page.Hide(immediate);
-				}
+				page.Hide(immediate);
 			}
 			Closing?.Invoke(this, EventArgs.Empty);
 			base.Hide(immediate);
