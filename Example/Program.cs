@@ -1,5 +1,6 @@
-// The host's part of the start (what Unity does): the data folder, the scenes' objects, stand-alone play, the frames.
+// The host's part of the start (what Unity does): the data folder, the scenes' objects, the player's choice, the frames.
 using System.IO;
+using System.Linq;
 using BrisaTec;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
@@ -10,43 +11,53 @@ using UnityEngine.UI;
 
 public static class Program
 {
-	public static int Main()
+	// Online, the client signs in to the game server at the address of the site config (SiteConfig.json); with the
+	// argument "standalone", the player has chosen to play without the server.
+	public static int Main(string[] args)
 	{
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgExample");
-
-		// The first scene holds the client, the graphics settings (applied from the player prefs as it starts), the
-		// main thread's dispatcher (worker threads hand it their work for the main thread) and the Twitch overlay (it
-		// posts only for a signed-in account linked to Twitch); the player has chosen to play without the server.
-		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
-		new GameObject("MainThreadDispatcher").AddComponent<MainThreadDispatcher>();
-		var client = new GameObject("ClientController").AddComponent<ClientController>();
-		new GameObject("TwitchOverlayController").AddComponent<TwitchOverlayController>();
-		ClientController.ApplicationInitialize();
-		client.SetStandAlone(true);
-
-		// The main menu scene's roots, made when the scene manager loads it (Unity reads them from the scene file).
-		PlayBuffetPanel play = null;
-		SceneManager.sceneLoaded += (scene, mode) =>
-		{
-			if (scene.name == "MainMenu2")
-			{
-				play = BuildMainMenu();
-			}
-		};
-		client.LoadMainMenu();
+		ClientController client = StartFirstScene(args.Contains("standalone"));
 
 		for (int frame = 0; frame < 120 && !Application.quitRequested; ++frame)
 		{
 			EngineLoop.Step(1f / 60f);
 		}
-		XDebug.Log("Example: scene {0}, stand-alone {1}, player [{2}], play panel shown {3}: {4} items, \"{5}\"", SceneManager.GetActiveScene().name,
-			client.IsStandAlone, client.PlayerName, client.PanelStack.Contains(EPanel.PlayMenu) && play.PanelShown, play.ItemContainer.childCount, play.InfoTitle.text);
+		var play = MainMenu2.Instance.GetComponentInChildren<PlayBuffetPanel>(true);
+		XDebug.Log("Example: scene {0}, {1}, player [{2}], sign-in panel shown {3}, play panel shown {4}: {5} items, \"{6}\"", SceneManager.GetActiveScene().name,
+			client.ConnectionState, client.HasPlayerData ? client.PlayerName : "", client.PanelStack.Contains(EPanel.LoginOrContinueAsGuest),
+			client.PanelStack.Contains(EPanel.PlayMenu) && play.PanelShown, play.ItemContainer.childCount, play.InfoTitle.text);
 		return 0;
 	}
 
-	// MainMenu2 and its play panel, fields set before they wake (as a scene's objects are).
-	private static PlayBuffetPanel BuildMainMenu()
+	// The first scene: it holds the client with its payment handler (real money through Steam, whose stand-in answers
+	// unpaid), the graphics settings (applied from the player prefs as it starts), the main thread's dispatcher (worker
+	// threads hand it their work), the Twitch overlay (it posts only for a signed-in account linked to Twitch) and the
+	// game's dialog. The client starts as the player chose, then loads the main menu.
+	public static ClientController StartFirstScene(bool standAlone)
 	{
+		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
+		new GameObject("MainThreadDispatcher").AddComponent<MainThreadDispatcher>();
+		var client = new GameObject("ClientController").AddComponent<ClientController>();
+		Node("SteamPaymentHandler", Node("PaymentHandler", client.transform).AddComponent<PaymentHandler>().transform).AddComponent<SteamPaymentHandler>();
+		new GameObject("TwitchOverlayController").AddComponent<TwitchOverlayController>();
+		GameDatabase.Instance.prefabs.GameDialog = DialogPrefab();
+		ClientController.ApplicationInitialize();
+		client.SetStandAlone(standAlone);
+
+		SceneManager.sceneLoaded -= BuildMainMenu;
+		SceneManager.sceneLoaded += BuildMainMenu;
+		client.LoadMainMenu();
+		return client;
+	}
+
+	// The main menu scene's roots, made when the scene manager loads it (Unity reads them from the scene file): MainMenu2
+	// with its play panel and its sign-in panels, fields set before they wake (as a scene's objects are).
+	private static void BuildMainMenu(Scene scene, LoadSceneMode mode)
+	{
+		if (scene.name != "MainMenu2")
+		{
+			return;
+		}
 		GameObject menu = Node("MainMenu2", null);
 		var play = Node("PlayBuffetPanel", menu.transform).AddComponent<PlayBuffetPanel>();
 		play.gameObject.SetActive(false);
@@ -55,9 +66,17 @@ public static class Program
 		play.InfoTitle = Node("InfoTitle", play.transform).AddComponent<TextMeshProUGUI>();
 		play.InfoText = Node("InfoText", play.transform).AddComponent<TextMeshProUGUI>();
 		play.ItemPrefab = MenuItemPrefab();
+		var signIn = Node("LoginOrContinueAsGuest", menu.transform).AddComponent<LoginOrContinueAsGuest>();
+		signIn.ContinueAsGuestButton = Node("ContinueAsGuest", signIn.transform).AddComponent<ProxyButton>();
+		signIn.gameObject.SetActive(false);
+		var terms = Node("TermsOfServicePrivacyPolicyDialog", menu.transform).AddComponent<TermsOfServicePrivacyPolicyDialog>();
+		terms.TermsOfService = Node("TermsOfService", terms.transform).AddComponent<ProxyButton>();
+		terms.PrivacyPolicy = Node("PrivacyPolicy", terms.transform).AddComponent<ProxyButton>();
+		terms.BackButton = Node("Back", terms.transform).AddComponent<ProxyButton>();
+		terms.AgreeButton = Node("Agree", terms.transform).AddComponent<ProxyButton>();
+		terms.gameObject.SetActive(false);
 		menu.AddComponent<MainMenu2>();
 		menu.SetActive(true);
-		return play;
 	}
 
 	// An object with a RectTransform, active under its parent; a root is made inactive (it wakes when activated).
@@ -90,5 +109,18 @@ public static class Program
 			Node(graphic, anchor.transform).AddComponent<Image>();
 		}
 		return item;
+	}
+
+	// The game's dialog (a prefab, kept over scene loads as the game database's prefabs are): its panel, its text and its
+	// buttons.
+	private static GameDialog DialogPrefab()
+	{
+		GameObject prefabs = Node("Prefabs", null);
+		Object.DontDestroyOnLoad(prefabs);
+		var dialog = Node("GameDialog", prefabs.transform).AddComponent<GameDialog>();
+		dialog.Panel = dialog.gameObject.AddComponent<XPanel>();
+		dialog.Text = Node("Text", dialog.transform).AddComponent<Text>();
+		dialog.Buttons = new[] { Node("Button0", dialog.transform).AddComponent<ProxyButton>(), Node("Button1", dialog.transform).AddComponent<ProxyButton>() };
+		return dialog;
 	}
 }

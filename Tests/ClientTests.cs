@@ -1,71 +1,53 @@
+using System;
 using BrisaTec.Ccg;
+using BrisaTec.Ccg.ServerStandIn;
 using BrisaTec.Util;
-using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
-public class ClientTests
+// The client's start (job 1) and signing in (job 2), as the program starts them: stand-alone, or online against the game
+// server's stand-in started in-process.
+public class ClientTests : IDisposable
 {
+	private GameServer server;
+
 	public ClientTests()
 	{
 		EngineLoop.Reset();
 	}
 
-	private static GameObject Node(string name, Transform parent, bool active = true)
+	public void Dispose()
 	{
-		var go = new GameObject(name, typeof(RectTransform));
-		go.SetActive(false);
-		go.transform.SetParent(parent, false);
-		go.SetActive(active);
-		return go;
+		server?.Stop();
 	}
 
-	// The main menu scene's objects: MainMenu2 and its play panel, whose items copy a proxy button with its art under "Anchor".
-	private static PlayBuffetPanel BuildMainMenuScene()
+	private static T Panel<T>() where T : Component
 	{
-		GameObject menu = Node("MainMenu2", null, false);
-		var play = Node("PlayBuffetPanel", menu.transform, false).AddComponent<PlayBuffetPanel>();
-		play.ItemContainer = Node("Items", play.transform).GetComponent<RectTransform>();
-		play.ScrollRect = play.gameObject.AddComponent<ScrollRect>();
-		play.InfoTitle = Node("InfoTitle", play.transform).AddComponent<TextMeshProUGUI>();
-		play.InfoText = Node("InfoText", play.transform).AddComponent<TextMeshProUGUI>();
-		play.ItemPrefab = Node("Item", Node("Prefabs", null, false).transform);
-		play.ItemPrefab.AddComponent<MainMenuProxyButton>();
-		GameObject button = Node("Button", play.ItemPrefab.transform);
-		button.AddComponent<Animator>();
-		button.AddComponent<XButton>();
-		GameObject anchor = Node("Anchor", button.transform);
-		foreach (string graphic in new[] { "ArtDisabled", "Art", "ArtHighlight", "BorderGlow", "BorderGlowHover", "Border" })
-		{
-			Node(graphic, anchor.transform).AddComponent<RawImage>();
-		}
-		menu.AddComponent<MainMenu2>();
-		menu.SetActive(true);
-		return play;
+		return MainMenu2.Instance.GetComponentInChildren<T>(true);
+	}
+
+	private static void Click(ProxyButton button)
+	{
+		button.Instance.onClick.Invoke();
+		EngineLoop.Step(1f / 60f);
+	}
+
+	// A new guest on the main menu's sign-in panel continues as a guest and agrees to the terms.
+	private static void SignInAsNewGuest(ClientController client)
+	{
+		Click(Panel<LoginOrContinueAsGuest>().ContinueAsGuestButton);
+		Click(Panel<TermsOfServicePrivacyPolicyDialog>().AgreeButton);
+		TestHost.Run(() => client.HasPlayerData && client.PanelStack.Contains(EPanel.PlayMenu));
 	}
 
 	[Fact]
 	public void ClientStartsStandAloneWithTheLocalPlayerAndLoadsTheMainMenuOnItsPlayPanel()
 	{
 		TestHost.FreshData("Start");
-		var client = TestHost.StartStandAloneClient();
-		PlayBuffetPanel play = null;
-		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => play = scene.name == "MainMenu2" ? BuildMainMenuScene() : play;
-		SceneManager.sceneLoaded += onLoaded;
-		try
+		var client = Program.StartFirstScene(true);
+		for (int frame = 0; frame < 10; ++frame)
 		{
-			client.LoadMainMenu();
-			for (int frame = 0; frame < 10; ++frame)
-			{
-				EngineLoop.Step(1f / 60f);
-			}
-		}
-		finally
-		{
-			SceneManager.sceneLoaded -= onLoaded;
+			EngineLoop.Step(1f / 60f);
 		}
 
 		Assert.True(client.IsStandAlone);
@@ -74,11 +56,108 @@ public class ClientTests
 		Assert.NotEmpty(client.DeckList.Decks);
 		Assert.True(client.IsCurrentScene("MainMenu2"));
 		Assert.False(client.IsSceneChanging);
-		Assert.True(MainMenu2.IsInstantiated);
 		Assert.True(client.PanelStack.Contains(EPanel.PlayMenu));
 		Assert.False(client.PanelStack.Contains(EPanel.LoginOrContinueAsGuest));
+		var play = Panel<PlayBuffetPanel>();
 		Assert.True(play.PanelShown);
 		Assert.Equal(8, play.ItemContainer.childCount);
 		Assert.Equal("Play", play.InfoTitle.text);
+	}
+
+	[Fact]
+	public void NewGuestAgreesToTheTermsGetsAnAccountAndTheMainMenuShowsItsDataFromTheServer()
+	{
+		server = GameServer.Start("localhost:0");
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = TestHost.StartOnlineClient("SignInNewGuest", server);
+			Assert.False(client.IsStandAlone);
+			Assert.False(client.HasPlayerData);
+			SignInAsNewGuest(client);
+
+			Assert.True(client.IsLoggedIn);
+			Assert.StartsWith("Guest", client.PlayerName);
+			Assert.True(client.PlayerData.IsGuestAccount);
+			Assert.Equal(PlayerPrefs.GetString("GuestAccountId"), client.AccountId.ToString());
+			PlayerSaveData defaultPlayer = PlayerSaveData.LoadDefaultPlayer();
+			Assert.Equal(defaultPlayer.collection.Count, client.Collection.Count);
+			Assert.Equal(defaultPlayer.decks.Count, client.DeckList.Decks.Count);
+			Assert.True(Panel<PlayBuffetPanel>().PanelShown);
+			Assert.False(client.PanelStack.Contains(EPanel.LoginOrContinueAsGuest));
+		}));
+	}
+
+	[Fact]
+	public void SignedOutAndRestartedTheSameGuestSignsInAgainWithItsSavedCredentials()
+	{
+		server = GameServer.Start("localhost:0");
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = TestHost.StartOnlineClient("SignInAgain", server);
+			SignInAsNewGuest(client);
+			DBID account = client.AccountId;
+			MainMenu2.Instance.OnClickLogoutButton();
+			Assert.Equal(ConnectionState.LoggedOut, client.ConnectionState);
+			Assert.False(client.HasPlayerData);
+			Assert.True(client.PanelStack.Contains(EPanel.LoginOrContinueAsGuest));
+
+			EngineLoop.Reset();
+			client = TestHost.StartOnlineClient("SignInAgain", server, keep: true);
+			Click(Panel<LoginOrContinueAsGuest>().ContinueAsGuestButton);
+			TestHost.Run(() => client.HasPlayerData);
+
+			Assert.True(client.IsLoggedIn);
+			Assert.Equal(account, client.AccountId);
+			Assert.False(client.PanelStack.Contains(EPanel.TermsOfServicePrivacyPolicy));
+		}));
+	}
+
+	[Fact]
+	public void DroppedConnectionReconnectsWithItsTokenAndARequestSentMeanwhileIsAnswered()
+	{
+		server = GameServer.Start("localhost:0");
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = TestHost.StartOnlineClient("Reconnect", server);
+			SignInAsNewGuest(client);
+			// the ping's answer counts the players on line; a recent one lets a dropped connection reconnect
+			TestHost.Run(() => client.LastReportedPlayerCount == 1);
+			ulong token = client.ReconnectToken;
+			ReconnectResponseMessage reconnected = null;
+			client.OnReconnectSuccess += message => reconnected = message;
+
+			client.DropConnection();
+			XResult<string> linkCode = null;
+			client.LinkOAuthBrowser(result => linkCode = result);
+			TestHost.Run(() => linkCode != null);
+
+			Assert.NotNull(reconnected);
+			Assert.True(client.IsLoggedIn);
+			Assert.NotEqual(token, client.ReconnectToken);
+			Assert.True(linkCode.Success);
+			Assert.False(string.IsNullOrEmpty(linkCode.Result));
+		}));
+	}
+
+	[Fact]
+	public void GuestSignInWithAWrongPasswordIsRefused()
+	{
+		server = GameServer.Start("localhost:0");
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = TestHost.StartOnlineClient("WrongPassword", server);
+			SignInAsNewGuest(client);
+
+			EngineLoop.Reset();
+			client = TestHost.StartOnlineClient("WrongPassword", server, keep: true);
+			PlayerPrefs.SetString("GuestAccountPassword", "wrong");
+			Click(Panel<LoginOrContinueAsGuest>().ContinueAsGuestButton);
+			TestHost.Run(() => client.ConnectionState == ConnectionState.ConnectFailed);
+
+			Assert.False(client.IsLoggedIn);
+			Assert.False(client.HasPlayerData);
+			Assert.True(client.PanelStack.Contains(EPanel.LoginOrContinueAsGuest));
+			Assert.Equal("The account or its password is wrong.", UnityEngine.Object.FindObjectOfType<GameDialog>().Text.text);
+		}));
 	}
 }

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using BrisaTec.Ccg;
+using BrisaTec.Ccg.ServerStandIn;
 using UnityEngine;
 
 // The set-up the tests share: a data folder, the fault listener on the host's log and the stand-alone client.
@@ -40,5 +43,28 @@ internal static class TestHost
 		ClientController.ApplicationInitialize();
 		client.SetStandAlone(true);
 		return client;
+	}
+
+	// The first scene as the program starts it, online: its client signs in to the game server stand-in (started
+	// in-process on a free port, which the client's server address names), on the data folder; the main menu loaded.
+	internal static ClientController StartOnlineClient(string folder, GameServer server, bool keep = false)
+	{
+		FreshData(folder, keep);
+		ClientController client = Program.StartFirstScene(false);
+		client.SetServerAddress("localhost:" + server.Port);
+		Run(() => MainMenu2.IsInstantiated && client.PanelStack.Contains(EPanel.LoginOrContinueAsGuest));
+		EngineLoop.Step(1f / 60f);
+		return client;
+	}
+
+	// Steps the frames in real time (the server answers in its own time) until done, for at most ten seconds.
+	internal static void Run(System.Func<bool> done)
+	{
+		var clock = Stopwatch.StartNew();
+		while (!done() && clock.Elapsed.TotalSeconds < 10)
+		{
+			EngineLoop.Step(1f / 60f);
+			Thread.Sleep(2);
+		}
 	}
 }

@@ -135,9 +135,9 @@ namespace BrisaTec.Ccg
 		private void configureServerAddressInitial()
 		{
 			this.ServerAddress = "frontend.cardgame.example:5222";
-			if (SiteConfig.ServerInstance != null)
+			if (SiteConfig.Instance != null)
 			{
-				this.ServerAddress = SiteConfig.ServerInstance.FrontendServerAddress;
+				this.ServerAddress = SiteConfig.Instance.FrontendServerAddress;
 			}
 		}
 

@@ -83,10 +83,14 @@ namespace BrisaTec.Ccg
 		public event EventHandler ServerAnnouncementChanged;
 		public event EventHandler GuestAccountRegistrationStatusChanged;
 
-		/// <summary>Makes sure the client exists and is initialized (a scene started on its own plays stand-alone).</summary>
+		/// <summary>
+		/// Makes sure the client exists and is initialized: the first scene's client as the player chose (online unless
+		/// stand-alone play was chosen); a scene started on its own, with no client, plays stand-alone.
+		/// </summary>
 		public static void ApplicationInitialize()
 		{
-			GetOrCreateInstance().Init(true);
+			bool inFirstScene = IsInstantiated;
+			GetOrCreateInstance().Init(!inFirstScene);
 		}
 
 		void OnApplicationQuit()
@@ -375,65 +379,10 @@ namespace BrisaTec.Ccg
 				return;
 			}
 			PlayerSaveData save = localPlayerSave;
+			playerData.ReadFromPlayerSave(save);
 			playerData.AccountId = LocalAccountId;
-			playerData.Name = save.name;
-			playerData.Portrait = save.portrait;
-			playerData.Flags = save.flags;
-			playerData.Difficulty = save.Difficulty;
-			playerData.Level = Math.Max(1, save.Level);
-			playerData.Experience = save.Experience;
-			playerData.Maat = save.Maat;
-			playerData.Karma = save.Karma;
-			playerData.Ranking = save.Ranking ?? new Ranking();
-			playerData.Gold = save.Gold;
-			playerData.Premium = save.Premium;
-			playerData.Essence = save.Essence;
-			playerData.Emblems = save.Emblems;
-			playerData.WeeklyChestSeed = save.WeeklyChestSeed;
-			playerData.WeeklyChestLastOpen = save.WeeklyChestLastOpen;
-			playerData.WeeklyChestEnergyTimestamp = save.WeeklyChestEnergyTimestamp;
-			playerData.LastBonusRefreshTime = save.LastBonusRefreshTime;
-			playerData.PveBonusEarnedToday = save.PveBonusEarnedToday;
-			playerData.PvpBonusEarnedToday = save.PvpBonusEarnedToday;
-			playerData.PersistentBonusEarnedToday = save.PersistentBonusEarnedToday;
-			playerData.PersistentBonus = save.PersistentBonus;
-			playerData.DailyWins = save.DailyWins;
-			playerData.FavoriteCard = save.FavoriteCard;
-			playerData.FavoriteCardback = save.FavoriteCardback;
-			playerData.Collection = save.collection ?? new CardList();
-			playerData.DeckList = new DeckList();
-			playerData.DeckList.Decks = save.decks ?? new List<Deck>();
-			Deck current = save.CurrentDeckData;
-			playerData.DeckList.Equipped = current != null ? current.Dbid : DBID.Invalid;
-			playerData.RetrievedDecks.Clear();
-			foreach (var deck in playerData.DeckList.Decks)
-			{
-				playerData.RetrievedDecks.Add(deck.Dbid);
-			}
-			playerData.PlayerModifiers = save.playerModifiersUnlocked ?? new HashSet<GUID>();
-			playerData.Inventory = save.Inventory;
-			playerData.StoreSkuToLimitedOfferData = save.StoreSkuToLimitedOfferData;
-			playerData.UnlockedPlayerPortraits = save.UnlockedPlayerPortraits;
-			playerData.UnlockedCardbacks = save.UnlockedCardbacks;
-			playerData.Hints = save.Hints ?? new SHints();
-			playerData.PlayerSurvey = save.PlayerSurvey;
-			playerData.Missions = save.Missions;
-			playerData.GauntletState = save.GauntletState;
-			playerData.ArenaState = save.ArenaState;
-			playerData.PuzzleProgress = save.PuzzleProgress;
-			playerData.ClaimedLevelRewards = save.ClaimedLevelRewards;
-			playerData.ClaimedMaatRewards = save.ClaimedMaatRewards;
-			playerData.DailyMissionStateCollection = save.DailyMissionCollection;
-			playerData.AchievementStateCollection = save.AchievementStateCollection;
-			playerData.SavedGameState = save.SavedGameState;
-			playerData.SavedGameHistory = save.SavedGameHistory;
-			playerData.SavedPuzzleState = save.SavedPuzzleState;
 			// a local-only account has a history of its own, empty until its first game (the profile shows it)
 			playerData.MatchHistory = save.MatchHistory ?? new MatchHistory(LocalAccountId) { Matches = new List<MatchEntry>() };
-			playerData.PlayerLoginNotificationData = save.PlayerLoginNotificationData;
-			playerData.PlayStats = save.PlayStats;
-			playerData.UserSettings = save.UserSettings ?? new UserSettings();
-			playerData.UpdateCardCompletion();
 			if (save.DailyMissionCollection != null)
 			{
 				setDailyMissionCollection(save.DailyMissionCollection);

@@ -165,6 +165,71 @@ namespace BrisaTec.Ccg
 			}
 		}
 
+		/// <summary>
+		/// Reads the player's data from a player save: the local player's (stand-alone play), or a new account's made from
+		/// the default player (the server's). The account id is the reader's to set.
+		/// </summary>
+		public void ReadFromPlayerSave(PlayerSaveData save)
+		{
+			Name = save.name;
+			Portrait = save.portrait;
+			Flags = save.flags;
+			Difficulty = save.Difficulty;
+			Level = Math.Max(1, save.Level);
+			Experience = save.Experience;
+			Maat = save.Maat;
+			Karma = save.Karma;
+			Ranking = save.Ranking ?? new Ranking();
+			Gold = save.Gold;
+			Premium = save.Premium;
+			Essence = save.Essence;
+			Emblems = save.Emblems;
+			WeeklyChestSeed = save.WeeklyChestSeed;
+			WeeklyChestLastOpen = save.WeeklyChestLastOpen;
+			WeeklyChestEnergyTimestamp = save.WeeklyChestEnergyTimestamp;
+			LastBonusRefreshTime = save.LastBonusRefreshTime;
+			PveBonusEarnedToday = save.PveBonusEarnedToday;
+			PvpBonusEarnedToday = save.PvpBonusEarnedToday;
+			PersistentBonusEarnedToday = save.PersistentBonusEarnedToday;
+			PersistentBonus = save.PersistentBonus;
+			DailyWins = save.DailyWins;
+			FavoriteCard = save.FavoriteCard;
+			FavoriteCardback = save.FavoriteCardback;
+			Collection = save.collection ?? new CardList();
+			DeckList = new DeckList();
+			DeckList.Decks = save.decks ?? new List<Deck>();
+			Deck current = save.CurrentDeckData;
+			DeckList.Equipped = current != null ? current.Dbid : DBID.Invalid;
+			RetrievedDecks.Clear();
+			foreach (var deck in DeckList.Decks)
+			{
+				RetrievedDecks.Add(deck.Dbid);
+			}
+			PlayerModifiers = save.playerModifiersUnlocked ?? new HashSet<GUID>();
+			Inventory = save.Inventory;
+			StoreSkuToLimitedOfferData = save.StoreSkuToLimitedOfferData;
+			UnlockedPlayerPortraits = save.UnlockedPlayerPortraits;
+			UnlockedCardbacks = save.UnlockedCardbacks;
+			Hints = save.Hints ?? new SHints();
+			PlayerSurvey = save.PlayerSurvey;
+			Missions = save.Missions;
+			GauntletState = save.GauntletState;
+			ArenaState = save.ArenaState;
+			PuzzleProgress = save.PuzzleProgress;
+			ClaimedLevelRewards = save.ClaimedLevelRewards;
+			ClaimedMaatRewards = save.ClaimedMaatRewards;
+			DailyMissionStateCollection = save.DailyMissionCollection;
+			AchievementStateCollection = save.AchievementStateCollection;
+			SavedGameState = save.SavedGameState;
+			SavedGameHistory = save.SavedGameHistory;
+			SavedPuzzleState = save.SavedPuzzleState;
+			MatchHistory = save.MatchHistory;
+			PlayerLoginNotificationData = save.PlayerLoginNotificationData;
+			PlayStats = save.PlayStats;
+			UserSettings = save.UserSettings ?? new UserSettings();
+			UpdateCardCompletion();
+		}
+
 		/// <summary>Writes the player's data to the local save (stand-alone play).</summary>
 		public void WriteToPlayerSave(PlayerSaveData save)
 		{

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Reflection;
@@ -111,7 +112,9 @@ namespace BrisaTec.Ccg
 					netStream = ssl;
 				}
 				stream = netStream;
-				AddressFamily = client.Client.AddressFamily;
+				// the family of the address reached (a dual-mode socket is IPv6 even when it reaches an IPv4 address)
+				IPAddress remote = ((IPEndPoint)client.Client.RemoteEndPoint).Address;
+				AddressFamily = remote.IsIPv4MappedToIPv6 ? AddressFamily.InterNetwork : remote.AddressFamily;
 				connected = true;
 
 				using (var reader = new StreamReader(netStream, new UTF8Encoding(false)))
@@ -148,7 +151,7 @@ namespace BrisaTec.Ccg
 		{
 			while (received.TryDequeue(out string line))
 			{
-				if (tryParseFrame(line, out MessageDesc desc))
+				if (TryParseFrame(line, jsonFlags, out MessageDesc desc))
 				{
 					return desc;
 				}
@@ -156,7 +159,8 @@ namespace BrisaTec.Ccg
 			return default(MessageDesc);
 		}
 
-		private bool tryParseFrame(string line, out MessageDesc desc)
+		/// <summary>Reads a frame (a line) into its message and sequence number; false, with a warning, for a bad one.</summary>
+		public static bool TryParseFrame(string line, Json.OptionFlags jsonFlags, out MessageDesc desc)
 		{
 			desc = default(MessageDesc);
 			try
@@ -191,13 +195,7 @@ namespace BrisaTec.Ccg
 			{
 				return false;
 			}
-			var frame = new JObject
-			{
-				["Seq"] = seq,
-				["Type"] = message.GetType().FullName,
-				["Message"] = JToken.Parse(Json.Write(message, jsonFlags)),
-			};
-			byte[] bytes = Encoding.UTF8.GetBytes(frame.ToString(Newtonsoft.Json.Formatting.None) + "\n");
+			byte[] bytes = Encoding.UTF8.GetBytes(WriteFrame(seq, message, jsonFlags));
 			try
 			{
 				lock (sendLock)
@@ -218,6 +216,18 @@ namespace BrisaTec.Ccg
 				Close();
 				return false;
 			}
+		}
+
+		/// <summary>The frame of the message with its sequence number, ending in a newline.</summary>
+		public static string WriteFrame(uint seq, NetMessage message, Json.OptionFlags jsonFlags)
+		{
+			var frame = new JObject
+			{
+				["Seq"] = seq,
+				["Type"] = message.GetType().FullName,
+				["Message"] = JToken.Parse(Json.Write(message, jsonFlags)),
+			};
+			return frame.ToString(Newtonsoft.Json.Formatting.None) + "\n";
 		}
 
 		public bool SendUnreliable(NetMessage message)

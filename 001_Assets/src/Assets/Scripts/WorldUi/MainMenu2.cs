@@ -386,11 +386,24 @@ namespace BrisaTec.Ccg
 			client.ConnectAndLogin(ClientController.LoginParameters.CreateGuestAccount(null, onLoggedIn, onLoginFailed));
 		}
 
+		/// <summary>Signs in again to the guest account saved on this machine.</summary>
+		public void LoginToGuestAccount(DBID accountId, string password)
+		{
+			client.ConnectAndLogin(ClientController.LoginParameters.LoginAsGuest(accountId, password, null, onLoggedIn, onLoginFailed));
+		}
+
+		// The play menu shows the player's data: it opens when the server has sent it.
 		private void onLoggedIn()
 		{
+			Action<NetMessage> onPlayerData = null;
+			onPlayerData = message =>
+			{
+				client.MessageHandler.Unregister(EMessage.GetPlayerData, onPlayerData);
+				hideFrom(0, true);
+				ShowPanel(EPanel.PlayMenu, true, null);
+			};
+			client.MessageHandler.Register(EMessage.GetPlayerData, onPlayerData);
 			client.RetrievePlayerData(true);
-			hideFrom(0, true);
-			ShowPanel(EPanel.PlayMenu, true, null);
 		}
 
 		private void onLoginFailed(ClientController.LoginParameters loginParameters, string error)

@@ -1,0 +1,129 @@
+// The game server's stand-in (not the real server rebuilt): the accounts and signing in. Each account's data is kept in
+// memory, made from the default player (DefaultPlayer.json) through the game's own PlayerSaveData and PlayerData; the
+// answers are read from it. Guest accounts only: registering an email and OAuth are outside services, so an account has
+// no email to check and a link code is never completed here.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using BrisaTec.Util;
+
+namespace BrisaTec.Ccg.ServerStandIn
+{
+	public partial class GameServer
+	{
+		private readonly Dictionary<DBID, Account> accounts = new Dictionary<DBID, Account>();
+
+		/// <summary>An account: the player's data, the guest's password, and the session signed in to it.</summary>
+		private class Account
+		{
+			public PlayerData Data;
+			public string GuestPassword;
+			public string LinkCode;
+			public Session Session;
+		}
+
+		private void registerAccounts()
+		{
+			On<ClientHelloMessage>((session, hello) => session.Reply(hello, new GreetingsMessage { ServerTimeUtc = DateTime.UtcNow }), false);
+			On<CreateGuestAccountMessage_ClFe>(createGuestAccount, false);
+			On<LoginAsGuestMessage_ClFe>(loginAsGuest, false);
+			On<LoginWithReconnectTokenMessage>(loginWithReconnectToken, false);
+			On<PingMessage_ClFe>((session, ping) => session.SendUnreliable(new PingMessage_FeCl { Time = ping.Time, Pl = accounts.Values.Count(a => a.Session != null) }), false);
+			On<LogMessage>((session, log) => XDebug.Log("GameServer: {0} logs: {1}", session.Account.Data.AccountId, log.Message));
+			On<LogoutMessage>(logout);
+			On<GetPlayerDataMessage>((session, request) => session.Reply(request, new PlayerDataMessage(0, session.Account.Data)));
+			On<GetCollectionMessage>((session, request) => session.Reply(request, new CollectionDataMessage { Collection = session.Account.Data.Collection }));
+			On<GetDeckListMessage>((session, request) => session.Reply(request, new DeckListDataMessage { DeckList = session.Account.Data.DeckList }));
+			On<GetDeckMessage>(getDeck);
+			On<GetAllDecksMessage>((session, request) => session.Reply(request, new AllDecksDataMessage { Decks = session.Account.Data.DeckList.Decks.Where(deck => !request.Known.Contains(deck.Dbid)).ToList() }));
+			On<InventoryGet_ClFe>((session, request) => session.Reply(request, new InventoryGetResponse_FeCl(0, session.Account.Data.Inventory)));
+			// no Twitch account is linked: the answer has no id
+			On<TwitchTokenGet_ClFe>((session, request) => session.Reply(request, new TwitchTokenGetResponse_FeCl()));
+			On<EmailValidation_ClFe>((session, request) => session.Reply(request, string.IsNullOrEmpty(session.Account.Data.Email) ? (NetMessage)new ErrorMessage(0, "ErrorNoEmail") : new SuccessMessage()));
+			On<LinkOAuthProviderBrowser_ClFe>((session, request) =>
+			{
+				session.Account.LinkCode = newSecret().Substring(0, 8);
+				session.Reply(request, new LinkOAuthProviderBrowserResponse_FeCl { LinkCode = session.Account.LinkCode });
+			});
+		}
+
+		private static string newSecret()
+		{
+			return Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+		}
+
+		private void createGuestAccount(Session session, CreateGuestAccountMessage_ClFe request)
+		{
+			var data = new PlayerData();
+			PlayerSaveData save = PlayerSaveData.LoadDefaultPlayer();
+			save.fixDeckDbids();
+			data.ReadFromPlayerSave(save);
+			data.AccountId = DBID.Generate(DBID.Class.Player);
+			data.Name = "Guest" + (accounts.Count + 1);
+			data.SetFlag(PlayerDataStatusFlags.IsGuestAccount);
+			var account = new Account { Data = data, GuestPassword = newSecret() };
+			accounts[data.AccountId] = account;
+			XDebug.Log("GameServer: new guest account {0} [{1}]", data.AccountId, data.Name);
+			session.Reply(request, new CreateGuestAccountResponseMessage_FeCl { AccountId = data.AccountId, Password = account.GuestPassword });
+		}
+
+		private void loginAsGuest(Session session, LoginAsGuestMessage_ClFe request)
+		{
+			Account account;
+			if (!accounts.TryGetValue(request.AccountId, out account) || account.GuestPassword != request.Password)
+			{
+				session.Reply(request, new ErrorMessage(0, "ErrorInvalidPassword"));
+				return;
+			}
+			if (account.Session != null && account.Session != session)
+			{
+				// signed in elsewhere: that session ends
+				account.Session.Account = null;
+				account.Session.Connection?.Close();
+			}
+			session.Account = account;
+			account.Session = session;
+			session.ReconnectToken = BitConverter.ToUInt64(RandomNumberGenerator.GetBytes(8)) | 1;
+			PlayerData data = account.Data;
+			XDebug.Log("GameServer: {0} [{1}] signed in", data.AccountId, data.Name);
+			session.Reply(request, new LoginResponseMessage { Result = "Login OK", Id = data.AccountId, Name = data.Name, Portrait = data.Portrait, ReconnectToken = session.ReconnectToken });
+		}
+
+		// The connection was dropped: the new one takes the account's session on, with a new token, and gets what it missed.
+		private void loginWithReconnectToken(Session fresh, LoginWithReconnectTokenMessage request)
+		{
+			Account account;
+			if (!accounts.TryGetValue(request.AccountId, out account) || account.Session == null || account.Session.ReconnectToken != request.ReconnectToken)
+			{
+				fresh.SendUnreliable(new ReconnectResponseMessage { Status = "Reconnect InvalidToken" });
+				return;
+			}
+			Session session = account.Session;
+			Connection connection = fresh.Connection;
+			if (session.Connection != null && session.Connection != connection)
+			{
+				session.Connection.Close();
+			}
+			session.Connection = connection;
+			connection.Session = session;
+			session.ReconnectToken = BitConverter.ToUInt64(RandomNumberGenerator.GetBytes(8)) | 1;
+			XDebug.Log("GameServer: {0} reconnected", request.AccountId);
+			session.SendUnreliable(new ReconnectResponseMessage { Status = "Reconnect OK", ReconnectToken = session.ReconnectToken, AckSeq = session.ReceivedSeq });
+			session.ResendAfter(request.LastRecvSeq);
+		}
+
+		private void logout(Session session, LogoutMessage request)
+		{
+			XDebug.Log("GameServer: {0} signed out", session.Account.Data.AccountId);
+			session.Account.Session = null;
+			session.Account = null;
+		}
+
+		private void getDeck(Session session, GetDeckMessage request)
+		{
+			Deck deck = session.Account.Data.DeckList.Get(request.DeckId);
+			session.Reply(request, deck != null ? (NetMessage)new DeckDataMessage { Deck = deck } : new ErrorMessage(0, "ErrorNoDeck"));
+		}
+	}
+}

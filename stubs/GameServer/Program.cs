@@ -1,0 +1,16 @@
+// The game server's stand-in as a program: it listens at the address that the game's site config names
+// (SiteConfig.json's FrontendServerAddress) until it is stopped.
+using System.Threading;
+
+namespace BrisaTec.Ccg.ServerStandIn
+{
+	public static class Program
+	{
+		public static int Main()
+		{
+			GameServer.Start(SiteConfig.Instance.FrontendServerAddress);
+			Thread.Sleep(Timeout.Infinite);
+			return 0;
+		}
+	}
+}
