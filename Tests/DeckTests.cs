@@ -213,7 +213,7 @@ public class DeckTests
 		settings.ResetToDefault();
 		settings.Deck = client.CreateDeck("New Deck");
 		client.ShowEditor(settings);
-		BoardTests.Step(600, () => editor() != null && editor().CollectionUi != null && editor().CollectionUi.Cards.Count > 0);
+		TestHost.Run(() => editor() != null && editor().CollectionUi != null && editor().CollectionUi.Cards.Count > 0);
 		for (int click = 0; click < 10 && ModalStates.Instance.IsActive(ModalState.DeckEditorTutorial); ++click)
 		{
 			FullScreenOverlay.Instance.Click();
@@ -239,13 +239,13 @@ public class DeckTests
 				int all = collection.Cards.Count;
 				// the creature filter shows only the collection's creatures (and the paths and powers a deck takes)
 				collection.Filters.FlagToggles[0].isOn = true;
-				BoardTests.Step(600, () => collection.Cards.Count < all);
+				TestHost.Run(() => collection.Cards.Count < all);
 				Assert.All(collection.Cards, card => Assert.Contains(card.CardData.type, new[] { CardType.Creature, CardType.Path, CardType.Power }));
 				// a right click on a collection card puts a copy in the deck; the histogram counts it by kind and cost
 				var creature = collection.Cards.OfType<EditorCard>().First(card => card.CardData.type == CardType.Creature);
 				CardData whelp = creature.CardData;
 				editor.OnPointerClick(RightClick, creature);
-				BoardTests.Step(600, () => editor.Deck.Count > 0);
+				TestHost.Run(() => editor.Deck.Count > 0);
 				Assert.Equal(1u, editor.Deck.GetCardCount(whelp.guid));
 				Assert.Equal(1, editor.Histogram.CreatureBar.Count);
 				Assert.Equal(1, editor.Histogram.ManaBars[Mathf.Clamp(whelp.ConvertedManaCost, 1, 5) - 1].Count);
@@ -261,7 +261,7 @@ public class DeckTests
 				Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
 				var inDeck = editor.DeckUi.Cards.OfType<EditorCard>().Single(card => card.Guid == whelp.guid);
 				editor.OnPointerClick(RightClick, inDeck);
-				BoardTests.Step(600, () => editor.Deck.Count == 0);
+				TestHost.Run(() => editor.Deck.Count == 0);
 				Assert.Equal(0, editor.Histogram.CreatureBar.Count);
 				editor.OnImportButtonClicked();
 				Assert.Equal(1u, editor.Deck.GetCardCount(whelp.guid));
@@ -308,7 +308,7 @@ public class DeckTests
 			for (uint click = 0; click <= owned; ++click)
 			{
 				editor.OnPointerClick(RightClick, creature);
-				BoardTests.Step(600, () => editor.Deck.GetCardCount(guid) > click || click == owned);
+				TestHost.Run(() => editor.Deck.GetCardCount(guid) > click || click == owned);
 			}
 			BoardTests.Step(60, () => false);  // a card wrongly let through would land by now
 			Assert.Equal(owned, editor.Deck.GetCardCount(guid));
