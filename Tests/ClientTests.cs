@@ -1,6 +1,5 @@
 using System;
 using BrisaTec.Ccg;
-using BrisaTec.Ccg.ServerStandIn;
 using BrisaTec.Util;
 using UnityEngine;
 using Xunit;
@@ -9,7 +8,7 @@ using Xunit;
 // server's stand-in started in-process.
 public class ClientTests : IDisposable
 {
-	private GameServer server;
+	private ServerHost server;
 
 	public ClientTests()
 	{
@@ -18,7 +17,7 @@ public class ClientTests : IDisposable
 
 	public void Dispose()
 	{
-		server?.Stop();
+		server?.Dispose();
 	}
 
 	private static T Panel<T>() where T : Component
@@ -67,7 +66,7 @@ public class ClientTests : IDisposable
 	[Fact]
 	public void NewGuestAgreesToTheTermsGetsAnAccountAndTheMainMenuShowsItsDataFromTheServer()
 	{
-		server = GameServer.Start("localhost:0");
+		server = new ServerHost();
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = TestHost.StartOnlineClient("SignInNewGuest", server);
@@ -90,7 +89,7 @@ public class ClientTests : IDisposable
 	[Fact]
 	public void SignedOutAndRestartedTheSameGuestSignsInAgainWithItsSavedCredentials()
 	{
-		server = GameServer.Start("localhost:0");
+		server = new ServerHost();
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = TestHost.StartOnlineClient("SignInAgain", server);
@@ -115,7 +114,7 @@ public class ClientTests : IDisposable
 	[Fact]
 	public void DroppedConnectionReconnectsWithItsTokenAndARequestSentMeanwhileIsAnswered()
 	{
-		server = GameServer.Start("localhost:0");
+		server = new ServerHost();
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = TestHost.StartOnlineClient("Reconnect", server);
@@ -142,7 +141,7 @@ public class ClientTests : IDisposable
 	[Fact]
 	public void GuestSignInWithAWrongPasswordIsRefused()
 	{
-		server = GameServer.Start("localhost:0");
+		server = new ServerHost();
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = TestHost.StartOnlineClient("WrongPassword", server);

@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
 using System.Threading;
 using BrisaTec.Ccg;
-using BrisaTec.Ccg.ServerStandIn;
 using UnityEngine;
 
 // The set-up the tests share: a data folder, the fault listener on the host's log and the stand-alone client.
@@ -45,9 +47,9 @@ internal static class TestHost
 		return client;
 	}
 
-	// The first scene as the program starts it, online: its client signs in to the game server stand-in (started
-	// in-process on a free port, which the client's server address names), on the data folder; the main menu loaded.
-	internal static ClientController StartOnlineClient(string folder, GameServer server, bool keep = false)
+	// The first scene as the program starts it, online: its client signs in to the game server stand-in (on a free port,
+	// which the client's server address names), on the data folder; the main menu loaded.
+	internal static ClientController StartOnlineClient(string folder, ServerHost server, bool keep = false)
 	{
 		FreshData(folder, keep);
 		ClientController client = Program.StartFirstScene(false);
@@ -65,6 +67,36 @@ internal static class TestHost
 		{
 			EngineLoop.Step(1f / 60f);
 			Thread.Sleep(2);
+		}
+	}
+}
+
+// The game server's stand-in, started in this process on a free port, in a load context of its own: it runs its own copy
+// of the game's code and of the engine's stand-in, so that its statics (the databases, the scene's singletons) are its
+// own, as on a machine of its own. The tests reach it over the network, and a test's own call (Call) by name.
+internal sealed class ServerHost : IDisposable
+{
+	private static readonly AssemblyLoadContext context = new ServerContext();
+	private readonly object server;
+
+	internal ServerHost()
+	{
+		Type type = context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "GameServer.dll")).GetType("BrisaTec.Ccg.ServerStandIn.GameServer");
+		server = type.GetMethod("Start").Invoke(null, new object[] { "localhost:0" });
+	}
+
+	internal int Port => (int)Call("get_Port");
+
+	internal object Call(string method, params object[] args) => server.GetType().GetMethod(method).Invoke(server, args);
+
+	public void Dispose() => Call("Stop");
+
+	// The game's code and the engine's stand-in load anew in the context; the rest is shared.
+	private class ServerContext : AssemblyLoadContext
+	{
+		protected override Assembly Load(AssemblyName name)
+		{
+			return name.Name == "Assembly-CSharp" || name.Name == "Stubs" ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
 		}
 	}
 }

@@ -151,17 +151,7 @@ namespace BrisaTec.Ccg {
 				SGame game = SceneSingleton<GameController>.Instance.SGame;
 
 				// Set game result data
-				GameResult gameResult = new GameResult(game.GameId, game.MatchType, game.turn);
-
-				for (int i = 0; i < game.players.Count; i++) {
-					PlayerSetup playerSetup = game.GameSetup.players[i];
-					SPlayer player = game.players[i];
-					GameResultPlayer resultPlayer = new GameResultPlayer(playerSetup.id, playerSetup.flags, 
-						playerSetup.MatchType, playerSetup.name, playerSetup.portrait, playerSetup.mobGuid, 
-						playerSetup.deckId, playerSetup.RP, playerSetup.Level, 
-						player.IsWinner, player.IsLoser, false, null);
-					gameResult.Add(resultPlayer);
-				}
+				GameResult gameResult = GameResult.Build(game);
 
 				GameSetup gameSetup = GetGameSetup();
 

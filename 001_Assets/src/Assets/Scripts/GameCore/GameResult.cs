@@ -25,6 +25,23 @@ namespace BrisaTec.Ccg
 			Turns = turns;
 		}
 
+		/// <summary>The result of the game as it ended: each seat's player, as its setup names it, and whether it won or lost.</summary>
+		public static GameResult Build( SGame game )
+		{
+			GameResult gameResult = new GameResult( game.GameId, game.MatchType, game.turn );
+			for ( int i = 0; i < game.players.Count; i++ )
+			{
+				PlayerSetup playerSetup = game.GameSetup.players[i];
+				SPlayer player = game.players[i];
+				GameResultPlayer resultPlayer = new GameResultPlayer( playerSetup.id, playerSetup.flags,
+					playerSetup.MatchType, playerSetup.name, playerSetup.portrait, playerSetup.mobGuid,
+					playerSetup.deckId, playerSetup.RP, playerSetup.Level,
+					player.IsWinner, player.IsLoser, false, null );
+				gameResult.Add( resultPlayer );
+			}
+			return gameResult;
+		}
+
 		public void Add( GameResultPlayer player )
 		{
 			Players.Add( player );

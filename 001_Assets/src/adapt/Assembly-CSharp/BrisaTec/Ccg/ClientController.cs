@@ -461,15 +461,16 @@ namespace BrisaTec.Ccg
             matchMakingData.matchQueueEnterTime = XTime.Milliseconds;
 
             if (IsStandAlone) {
+                DBID matchSessionId = DBID.Generate(DBID.Class.Other);
                 this.DoAfterDelay(1f,  () => {
                     matchMakingData.matchDeckId = deckId.IsValid ? deckId : playerData.EquippedDeckId;
-                    var enterMatchmakingMessage = new EnterMatchmakingQueue_FeCl(token, DBID.Generate(DBID.Class.Other), matchType, 4500, matchMakingData.matchDeckId);
+                    var enterMatchmakingMessage = new EnterMatchmakingQueue_FeCl(token, matchSessionId, matchType, 4500, matchMakingData.matchDeckId);
                     handleMessageLoggedIn(enterMatchmakingMessage);
                     callback(enterMatchmakingMessage, new ResponseTable.CallbackContext(0, XTime.Milliseconds));
                 });
 
                 this.DoAfterDelay(2f,  () => {
-                    var onDeckMessage = new MatchOnDeck_FeCl(token, DBID.Generate(DBID.Class.Other), DBID.Generate(DBID.Class.Game), matchType, 2, 1000, true);
+                    var onDeckMessage = new MatchOnDeck_FeCl(token, matchSessionId, DBID.Generate(DBID.Class.Game), matchType, 2, 1000, true);
                     handleMessageLoggedIn(onDeckMessage);
                     callback(onDeckMessage, new ResponseTable.CallbackContext(0, XTime.Milliseconds));
                 });

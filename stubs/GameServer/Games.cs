@@ -1,0 +1,200 @@
+// The game server's stand-in (not the real server rebuilt): the games. A game is set up by the first commit's own
+// builders and played on the server's side with the project's own simulation (GameSimulator on an SGame of its own):
+// each action that a client sends is validated and applied there, a refused one answered with the game's record to
+// resync from; a seat whose controller is no signed-in player is played by the AI that its setup names (AI.Create),
+// its moves sent to the players; when the game is over, its result carries each player's rewards (BaseGameMode.GetRewards).
+using System.Collections.Generic;
+using System.Linq;
+using BrisaTec.Util;
+
+namespace BrisaTec.Ccg.ServerStandIn
+{
+	public partial class GameServer
+	{
+		private readonly Dictionary<DBID, Game> games = new Dictionary<DBID, Game>();
+		private readonly Rng rng = new Rng(Rng.GetClockSeed());
+
+		private static IServerSettings serverSettings => MTSingleton<StandaloneSettingsHandle>.Instance.ServerSettings;
+
+		/// <summary>A game on the server: its state, the moves played, and the signed-in players in it.</summary>
+		private class Game
+		{
+			public SGame SGame;
+			public readonly GameHistory History = new GameHistory();
+			public readonly List<Account> Players = new List<Account>();
+
+			public GameRecord Record => new GameRecord { GameState = SGame.Clone(false), History = History.Clone() };
+		}
+
+		// The game modes' set-up of a seat for a signed-in player, which the server's builders leave to their callers.
+		private class GameModes : BaseGameMode
+		{
+			public static PlayerSetup PlayerSeat(PlayerData data, Deck deck, MatchType matchType)
+			{
+				var seat = new PlayerSetup { id = data.AccountId, name = data.Name, portrait = data.Portrait, Level = data.Level, MatchType = matchType, deckId = deck.Dbid, cardback = deck.Cardback };
+				seat.ConfigureDeck(deck);
+				return initializePlayer(serverSettings.GameSettings, seat) ? seat : null;
+			}
+		}
+
+		private void registerGames()
+		{
+			On<StartSinglePlayerGameMessage_ClFe>(startSinglePlayerGame);
+			On<EnterGameMessage>((session, entered) => XDebug.Log("GameServer: {0} entered game {1}", session.Account.Data.AccountId, entered.GameId));
+			On<GameActionMessage>(gameAction);
+			On<ExitGameMessage_ClFe>(exitGame);
+		}
+
+		private void startSinglePlayerGame(Session session, StartSinglePlayerGameMessage_ClFe request)
+		{
+			PlayerData data = session.Account.Data;
+			string locale = MTSingleton<Localization>.Instance.language;
+			Deck deck = data.DeckList.Get(request.DeckId);
+			GameSetup setup = null;
+			if (deck != null && request.MatchType == MatchType.Practice)
+			{
+				// the practice opponent plays another of the player's decks
+				Deck opponentDeck = data.DeckList.Get(request.OpponentDeckId);
+				var opponent = new PlayerSetup { name = opponentDeck?.Name, deckId = request.OpponentDeckId };
+				opponent.ConfigureDeck(opponentDeck);
+				setup = Practice.BuildGameSetup(rng, serverSettings.GameSettings, GameModes.PlayerSeat(data, deck, MatchType.Practice), opponent, locale);
+			}
+			else if (deck != null && request.MatchType == MatchType.Brawl)
+			{
+				MobSelector.MobEntry mob = BaseGameMode.PickMob(rng, data.Level);
+				setup = new GameSetup(DBID.Generate(DBID.Class.Game), 0, MatchType.Brawl, GameMode.FreeForAll);
+				setup.players.Add(GameModes.PlayerSeat(data, deck, MatchType.Brawl));
+				setup.players.Add(BaseGameMode.GetMobPlayerSetup(data.AccountId, 1, data.Difficulty, mob.MobData, mob.Deck, Localization.Get(locale, mob.MobData.NameKey)));
+				setup.players[1].MatchType = MatchType.Brawl;
+			}
+			if (setup == null || setup.players.Contains(null))
+			{
+				session.Reply(request, new ErrorMessage(0, "ErrorCannotStartGame"));
+				return;
+			}
+			// the game's generator is set here, so that the client's game and the server's draw alike
+			setup.rngSeed = 1 + rng.GenerateUint(uint.MaxValue - 1);
+			Game game = startGame(setup, session.Account);
+			session.Reply(request, new StartSinglePlayerGameMessage_FeCl { AccountId = data.AccountId, GameSetup = game.SGame.GameSetup });
+		}
+
+		private Game startGame(GameSetup setup, params Account[] players)
+		{
+			var game = new Game { SGame = new SGame(setup, true) };
+			game.Players.AddRange(players);
+			GameSimulator.SetupGame(game.SGame, DBID.Invalid, true);
+			GameSimulator.BeginGame(game.SGame);
+			game.History.Init(0);
+			games[setup.id] = game;
+			XDebug.Log("GameServer: game {0} ({1}) begins", setup.id, setup.MatchType);
+			return game;
+		}
+
+		private void gameAction(Session session, GameActionMessage request)
+		{
+			Game game;
+			if (!games.TryGetValue(request.GameId, out game) || !game.Players.Contains(session.Account))
+			{
+				session.Reply(request, new ErrorMessage(0, "ErrorNoGame"));
+				return;
+			}
+			string error = play(game, request.Player, request.Action, request.Token);
+			if (error != null)
+			{
+				XDebug.Log("GameServer: game {0} refuses {1}: {2}", game.SGame.GameId, request.Action, error);
+				session.Reply(request, new GameErrorMessage_FeCl { GameId = game.SGame.GameId, Error = error, Index = request.Index, Player = request.Player, Action = request.Action,
+					PreChecksum = request.PreChecksum, PostChecksum = request.PostChecksum, GameRecord = game.Record, GameSyncCounter = request.GameSyncCounter });
+				return;
+			}
+			playServerSeats(game);
+		}
+
+		// The seats that no player in the game controls play their AI's moves while they may act.
+		private void playServerSeats(Game game)
+		{
+			SGame sgame = game.SGame;
+			for (int moves = 0; moves < 1000 && !sgame.IsGameOver; moves++)
+			{
+				int seat = sgame.players.FindIndex(player => sgame.CanPerformAnyAction(player.Index)
+					&& !game.Players.Exists(account => account.Data.AccountId == sgame.GameSetup.players[player.Index].controller));
+				if (seat < 0)
+				{
+					return;
+				}
+				SAIBase ai = AI.Create(sgame, seat);
+				ai.Think(1000, 0, CancellationToken.None);
+				string error = ai.HasBestAction ? play(game, seat, ai.BestAction, 0) : "no action: " + ai.ThinkError;
+				if (!XDebug.Verify(error == null, "GameServer: the AI of seat {0} in game {1}: {2}", seat, sgame.GameId, error))
+				{
+					return;
+				}
+			}
+		}
+
+		// Validates and applies a seat's action to the server's game and records it; in a game that the server decides
+		// (a multiplayer game), each player is sent the move. Null when done, else why not.
+		private string play(Game game, int playerIndex, GameAction action, ulong token)
+		{
+			SGame sgame = game.SGame;
+			if (!sgame.IsValidPlayerIndex(playerIndex))
+			{
+				return "invalid player " + playerIndex;
+			}
+			uint preChecksum = sgame.Checksum(0);
+			string error = GameSimulator.ValidateAction(sgame, playerIndex, action, out _, out uint postChecksum);
+			if (error != null)
+			{
+				return error;
+			}
+			error = GameSimulator.ApplyAction(sgame, playerIndex, action, false);
+			if (error != null)
+			{
+				return error;
+			}
+			game.History.Add(token, sgame.GameSetup.players[playerIndex].id, action, preChecksum, postChecksum, null, 0);
+			if (sgame.GameSetup.UseTrueClientServer)
+			{
+				foreach (Account account in game.Players)
+				{
+					account.Session?.Send(new GameActionMessage_FeCl { GameId = sgame.GameId, Player = playerIndex, Index = game.History.Count - 1, Action = action, PreChecksum = preChecksum, PostChecksum = postChecksum });
+				}
+			}
+			if (sgame.IsGameOver)
+			{
+				endGame(game);
+			}
+			return null;
+		}
+
+		// The result of the game to its players, each with the rewards of its mode.
+		private void endGame(Game game)
+		{
+			SGame sgame = game.SGame;
+			GameResult result = GameResult.Build(sgame);
+			foreach (Account account in game.Players)
+			{
+				GameResultPlayer player = result.GetPlayerResult(account.Data.AccountId);
+				player.Rewards = BaseGameMode.GetRewards(rng, sgame.GameSetup, serverSettings, System.DateTime.UtcNow, result, account.Data);
+			}
+			XDebug.Log("GameServer: game {0} is over, won by {1}", sgame.GameId, string.Join(", ", result.Players.Where(p => p.IsWinner).Select(p => p.Name)));
+			foreach (Account account in game.Players)
+			{
+				account.Session?.Send(new GameResultMessage_FeCl { GameResult = result });
+			}
+		}
+
+		private void exitGame(Session session, ExitGameMessage_ClFe request)
+		{
+			Game game;
+			if (games.TryGetValue(request.GameId, out game))
+			{
+				game.Players.Remove(session.Account);
+				if (game.Players.Count == 0)
+				{
+					games.Remove(request.GameId);
+				}
+			}
+			session.Reply(request, new ExitGameMessage_FeCl { AccountId = session.Account.Data.AccountId });
+		}
+	}
+}
