@@ -428,9 +428,16 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		/// <summary>Puts the card in a container both logically and visually (null: takes it out of both).</summary>
+		/// <summary>
+		/// Puts the card in a container both logically and visually (null: takes it out of both). The old container stops
+		/// showing the card while it still holds it, and the new one holds it before it shows it (a creature checks both).
+		/// </summary>
 		public void SetContainer(ICardContainer container, int index = 0)
 		{
+			if (VisualContainer != container)
+			{
+				SetVisualContainer(null);
+			}
 			SetLogicalContainer(container);
 			SetVisualContainer(container, index);
 		}

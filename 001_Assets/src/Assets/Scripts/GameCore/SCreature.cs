@@ -670,7 +670,7 @@ namespace BrisaTec.Ccg
 				return; // its card was taken elsewhere (reanimated)
 			}
 			var card = scard;
-			ReturnFromPlay( new SActivationContext( sgame, this, Trigger.LeavePlay, this ) );
+			leavePlay( new SActivationContext( sgame, this, Trigger.LeavePlay, this ) );
 			bool toGraveyard = !removeFromPlay && !card.IsEphemeral;
 			if ( toGraveyard )
 			{
@@ -705,8 +705,34 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		/// <summary>Takes the creature off the board (its card goes back to its owner's hand or elsewhere by the caller).</summary>
+		/// <summary>
+		/// Takes the creature off the board, alive (its card goes back to its owner's hand or elsewhere by the caller); the
+		/// board's creature goes with it, as a lane enchantment's does.
+		/// </summary>
 		public bool ReturnFromPlay( SActivationContext activationContext )
+		{
+			leavePlay( activationContext );
+			using ( var presentation = Presentation.Build( sgame, "SCreature.ReturnFromPlay" ) )
+			{
+				if ( presentation.IsActive )
+				{
+					IID creatureIid = iid;
+					SAbilities postReturnAbilities = Abilities.Clone();
+					presentation.Sequence( creatureIid, 0f, 0f, () =>
+					{
+						Creature creature = SceneSingleton<GameController>.Instance.GetObject<Creature>( creatureIid );
+						if ( XDebug.Verify( creature != null ) )
+						{
+							creature.ReturnFromPlay( postReturnAbilities );
+						}
+					} );
+				}
+			}
+			return true;
+		}
+
+		// The creature leaves its lane and the game's entities, without its in-play abilities.
+		void leavePlay( SActivationContext activationContext )
 		{
 			SGame sgame = activationContext.sgame;
 			if ( IsInPlay( sgame ) )
@@ -718,7 +744,6 @@ namespace BrisaTec.Ccg
 			OnAddOrRemoveAbilities( ref context );
 			damage = 0;
 			sgame.RemoveEntity( iid );
-			return true;
 		}
 
 		public SCreature Clone( SGame sgame )
