@@ -11,6 +11,9 @@ using UnityEngine.UI;
 
 public static class Program
 {
+	// The first scene's client: the main menu scene's roots are made for its run only.
+	private static ClientController firstSceneClient;
+
 	// Online, the client signs in to the game server at the address of the site config (SiteConfig.json); with the
 	// argument "standalone", the player has chosen to play without the server.
 	public static int Main(string[] args)
@@ -43,6 +46,7 @@ public static class Program
 		GameDatabase.Instance.prefabs.GameDialog = DialogPrefab();
 		ClientController.ApplicationInitialize();
 		client.SetStandAlone(standAlone);
+		firstSceneClient = client;
 
 		SceneManager.sceneLoaded -= BuildMainMenu;
 		SceneManager.sceneLoaded += BuildMainMenu;
@@ -54,7 +58,7 @@ public static class Program
 	// with its play panel and its sign-in panels, fields set before they wake (as a scene's objects are).
 	private static void BuildMainMenu(Scene scene, LoadSceneMode mode)
 	{
-		if (scene.name != "MainMenu2")
+		if (scene.name != "MainMenu2" || firstSceneClient == null)
 		{
 			return;
 		}
@@ -120,7 +124,7 @@ public static class Program
 		var dialog = Node("GameDialog", prefabs.transform).AddComponent<GameDialog>();
 		dialog.Panel = dialog.gameObject.AddComponent<XPanel>();
 		dialog.Text = Node("Text", dialog.transform).AddComponent<Text>();
-		dialog.Buttons = new[] { Node("Button0", dialog.transform).AddComponent<ProxyButton>(), Node("Button1", dialog.transform).AddComponent<ProxyButton>() };
+		dialog.Buttons = new[] { Node("Button0", dialog.transform).AddComponent<ProxyButton>(), Node("Button1", dialog.transform).AddComponent<ProxyButton>(), Node("Button2", dialog.transform).AddComponent<ProxyButton>() };
 		return dialog;
 	}
 }

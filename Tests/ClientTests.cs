@@ -26,20 +26,6 @@ public class ClientTests : IDisposable
 		return MainMenu2.Instance.GetComponentInChildren<T>(true);
 	}
 
-	private static void Click(ProxyButton button)
-	{
-		button.Instance.onClick.Invoke();
-		EngineLoop.Step(1f / 60f);
-	}
-
-	// A new guest on the main menu's sign-in panel continues as a guest and agrees to the terms.
-	private static void SignInAsNewGuest(ClientController client)
-	{
-		Click(Panel<LoginOrContinueAsGuest>().ContinueAsGuestButton);
-		Click(Panel<TermsOfServicePrivacyPolicyDialog>().AgreeButton);
-		TestHost.Run(() => client.HasPlayerData && client.PanelStack.Contains(EPanel.PlayMenu));
-	}
-
 	[Fact]
 	public void ClientStartsStandAloneWithTheLocalPlayerAndLoadsTheMainMenuOnItsPlayPanel()
 	{
@@ -73,7 +59,7 @@ public class ClientTests : IDisposable
 			var client = TestHost.StartOnlineClient("SignInNewGuest", server);
 			Assert.False(client.IsStandAlone);
 			Assert.False(client.HasPlayerData);
-			SignInAsNewGuest(client);
+			TestHost.SignInAsNewGuest(client);
 
 			Assert.True(client.IsLoggedIn);
 			Assert.StartsWith("Guest", client.PlayerName);
@@ -94,7 +80,7 @@ public class ClientTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = TestHost.StartOnlineClient("SignInAgain", server);
-			SignInAsNewGuest(client);
+			TestHost.SignInAsNewGuest(client);
 			DBID account = client.AccountId;
 			MainMenu2.Instance.OnClickLogoutButton();
 			Assert.Equal(ConnectionState.LoggedOut, client.ConnectionState);
@@ -103,7 +89,7 @@ public class ClientTests : IDisposable
 
 			EngineLoop.Reset();
 			client = TestHost.StartOnlineClient("SignInAgain", server, keep: true);
-			Click(Panel<LoginOrContinueAsGuest>().ContinueAsGuestButton);
+			TestHost.Click(Panel<LoginOrContinueAsGuest>().ContinueAsGuestButton);
 			TestHost.Run(() => client.HasPlayerData);
 
 			Assert.True(client.IsLoggedIn);
@@ -119,7 +105,7 @@ public class ClientTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = TestHost.StartOnlineClient("Reconnect", server);
-			SignInAsNewGuest(client);
+			TestHost.SignInAsNewGuest(client);
 			// the ping's answer counts the players on line; a recent one lets a dropped connection reconnect
 			TestHost.Run(() => client.LastReportedPlayerCount == 1);
 			ulong token = client.ReconnectToken;
@@ -146,12 +132,12 @@ public class ClientTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = TestHost.StartOnlineClient("WrongPassword", server);
-			SignInAsNewGuest(client);
+			TestHost.SignInAsNewGuest(client);
 
 			EngineLoop.Reset();
 			client = TestHost.StartOnlineClient("WrongPassword", server, keep: true);
 			PlayerPrefs.SetString("GuestAccountPassword", "wrong");
-			Click(Panel<LoginOrContinueAsGuest>().ContinueAsGuestButton);
+			TestHost.Click(Panel<LoginOrContinueAsGuest>().ContinueAsGuestButton);
 			TestHost.Run(() => client.ConnectionState == ConnectionState.ConnectFailed);
 
 			Assert.False(client.IsLoggedIn);

@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using BrisaTec;
 using BrisaTec.Ccg;
+using BrisaTec.Ccg.ServerStandIn;
 using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.Events;
@@ -9,11 +11,18 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-public class MenusTests
+public class MenusTests : IDisposable
 {
+	private GameServer server;
+
 	public MenusTests()
 	{
 		EngineLoop.Reset();
+	}
+
+	public void Dispose()
+	{
+		server?.Stop();
 	}
 
 	[Fact]
@@ -424,11 +433,9 @@ public class MenusTests
 		}));
 	}
 
-	// The main menu scene: MainMenu2 with the profile bar (its menu buttons animated, with their art anchors); and
 	// GameDatabase's profile details prefab with its five middle pages, pip bar, scrolls and slug prefabs.
-	private static PlayerProfilePanel BuildMainMenuWithProfile()
+	private static void ProfileDetailsPrefab(Transform prefabs)
 	{
-		var prefabs = Add<RectTransform>(null, "Prefabs");
 		var details = Add<PlayerProfileDetailsPanel>(prefabs);
 		foreach (var scroll in details.GetComponentsInChildren<ScrollRect>(true))
 		{
@@ -449,7 +456,14 @@ public class MenusTests
 		details.PlayerLevelSlugPrefab = RewardSlug(Add<PlayerLevelSlug>(prefabs));
 		details.MaatRewardSlugPrefab = RewardSlug(Add<MaatRewardSlug>(prefabs));
 		GameDatabase.Instance.prefabs.PlayerProfileDetailsPanel = details;
+	}
 
+	// The main menu scene: MainMenu2 with the profile bar (its menu buttons animated, with their art anchors); and the
+	// profile details prefab.
+	private static PlayerProfilePanel BuildMainMenuWithProfile()
+	{
+		var prefabs = Add<RectTransform>(null, "Prefabs");
+		ProfileDetailsPrefab(prefabs);
 		var menu = new GameObject("MainMenu2", typeof(RectTransform));
 		menu.SetActive(false);
 		var bar = Add<PlayerProfilePanel>(menu.transform);
@@ -558,5 +572,219 @@ public class MenusTests
 		Assert.Equal(percents, PlayerProfileData.GetCollectionCompletionPercent(CardSet.Core, PlayerProfileData.GetCollectionCompletionCount(more)));
 		Assert.True(percents[0] > 0f && percents[0] < 1f);
 		Assert.Equal(new[] { 0f, 0f, 0f }, percents.Skip(1));
+	}
+
+	// Job 13: friends, finding players, the community band with its social log, challenges and another player's profile,
+	// online: the client's player and another player of the stand-in.
+
+	// The other player (an earlier guest's account, signed in again by the test's own connection) and the client's
+	// player, a new guest on the main menu with the social data the server sent.
+	private OtherPlayer SignInTwoPlayers(string folder, out ClientController client)
+	{
+		server = GameServer.Start("localhost:0");
+		OtherPlayer other = TestHost.SignInOtherPlayer(folder + "Other", server);
+		client = TestHost.StartOnlineClient(folder, server);
+		TestHost.SignInAsNewGuest(client);
+		var signedIn = client;
+		TestHost.Run(() => signedIn.Social != null);
+		return other;
+	}
+
+	// A context menu (in a canvas) over its panel, with its item prefab.
+	private static T ContextMenuOver<T>(XPanel panel) where T : XScrollList
+	{
+		panel.gameObject.AddComponent<CanvasGroup>();
+		var menu = Add<T>(Add<Canvas>(panel.transform).transform);
+		menu.ParentPanel = panel;
+		menu.ListItemPrefab = Add<XScrollListItem>(Add<RectTransform>(null, "Prefabs"));
+		Add<Text>(menu.ListItemPrefab.Label.transform);
+		return menu;
+	}
+
+	// The main menu's community band (a prefab): the community panel, its friend entry prefab with a favourite icon and
+	// its context menu; the social log with its entry prefabs.
+	private static CommunityBandPanel CommunityBandPrefab()
+	{
+		var prefabs = Add<RectTransform>(null, "Prefabs");
+		var band = Add<CommunityBandPanel>(prefabs);
+		var community = band.CommunityPanelPrefab = Add<CommunityPanel>(prefabs);
+		community.FriendEntryPrefab = Add<CommunityFriendEntry>(prefabs);
+		community.FriendEntryPrefab.Favorite.image = community.FriendEntryPrefab.Favorite.gameObject.AddComponent<Image>();
+		community.FavoriteOn = Resources.Load<Sprite>("Art/FavoriteOn");
+		community.FavoriteOff = Resources.Load<Sprite>("Art/FavoriteOff");
+		community.ContextMenu = ContextMenuOver<SocialContextMenu>(community);
+		var log = band.SocialLogPrefab = Add<SocialLogPanel>(prefabs);
+		log.CanvasGroupLerpToggle = log.gameObject.AddComponent<LerpToggleCanvasGroup>();
+		log.ActionPrefab = log.LoginPrefab = log.LogoutPrefab = log.ChallengePrefab = Add<SocialLogEntry>(prefabs);
+		return band;
+	}
+
+	// The main menu's community button opens the band; the player follows the other (the ladder's and the match history's
+	// menus), who is then listed.
+	private static CommunityFriendEntry FollowInTheCommunityPanel(OtherPlayer other)
+	{
+		MainMenu2.Instance.CommunityBandPrefab = CommunityBandPrefab();
+		MainMenu2.Instance.CommunityMenuClick();
+		ClientSocialManager.Instance.PerformSocialAction(SocialAction.Follow, other.Name, other.AccountId, GUID.Invalid, DateTime.UtcNow);
+		RunUntilTheLogShows("You follow " + other.Name + ".");
+		return CommunityPanel.Instance.Content.GetComponentInChildren<CommunityFriendEntry>();
+	}
+
+	private static string[] SocialLog()
+	{
+		return SocialLogPanel.Instance.Content.GetComponentsInChildren<SocialLogEntry>().Select(entry => entry.Text.text).ToArray();
+	}
+
+	// The server tells of an action after it has sent the new state: once the open social log shows it, the state is in.
+	private static void RunUntilTheLogShows(string line)
+	{
+		TestHost.Run(() => SocialLog().Contains(line));
+		Assert.Contains(line, SocialLog());
+	}
+
+	[Fact]
+	public void PlayerFollowsAndFavoursTheOtherWhoIsToldThenBlocksAndUnblocksThem()
+	{
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			OtherPlayer other = SignInTwoPlayers("Follow", out ClientController client);
+			CommunityFriendEntry entry = FollowInTheCommunityPanel(other);
+			Assert.Equal(other.Name, entry.Name.text);
+			Assert.Equal("Online", entry.Status.text);
+			TestHost.Run(() => other.Last<SocialNotify_FeCl>() != null);
+			Assert.Equal((SocialNotify.FollowedBy, client.PlayerName), (other.Last<SocialNotify_FeCl>().Type, other.Last<SocialNotify_FeCl>().Other.Name));
+
+			entry.Favorite.onClick.Invoke();
+			RunUntilTheLogShows(other.Name + " is one of your favourites.");
+			entry = CommunityPanel.Instance.Content.GetComponentInChildren<CommunityFriendEntry>();
+			Assert.True(entry.IsFavorite);
+			Assert.Equal(CommunityPanel.Instance.FavoriteOn, entry.Favorite.image.sprite);
+			Assert.True(other.Last<ClientSocial_FeCl>().Social.Followers.Single().IsFavorite);
+
+			// the entry's menu blocks them: they are no friend any more, until unblocked (the ladder's menu)
+			entry.MenuButton.onClick.Invoke();
+			CommunityPanel.Instance.ContextMenu.Items[2].OnPointerClick(null);
+			RunUntilTheLogShows("You block " + other.Name + ".");
+			Assert.True(client.Social.IsBlocking(other.AccountId));
+			Assert.Null(CommunityPanel.Instance.Content.GetComponentInChildren<CommunityFriendEntry>());
+			Assert.Empty(other.Last<ClientSocial_FeCl>().Social.Followers);
+			ClientSocialManager.Instance.PerformSocialAction(SocialAction.Unblock, other.Name, other.AccountId, GUID.Invalid, DateTime.UtcNow);
+			RunUntilTheLogShows("You no longer block " + other.Name + ".");
+			Assert.False(client.Social.IsBlocking(other.AccountId) || client.Social.IsFollowing(other.AccountId));
+		}));
+	}
+
+	[Fact]
+	public void OtherPlayersProfileOpensFromTheirCommunityEntryWithTheirAccountsData()
+	{
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			OtherPlayer other = SignInTwoPlayers("OtherProfile", out ClientController client);
+			ProfileDetailsPrefab(Add<RectTransform>(null, "Prefabs"));
+			FollowInTheCommunityPanel(other).MenuButton.onClick.Invoke();
+			CommunityPanel.Instance.ContextMenu.Items[0].OnPointerClick(null);
+			TestHost.Run(() => PlayerProfileDetailsPanel.Instance != null && PlayerProfileDetailsPanel.Instance.NameField.text != string.Empty);
+
+			var details = PlayerProfileDetailsPanel.Instance;
+			Assert.False(details.IsMe);
+			Assert.Equal(other.Name, details.NameField.text);
+			Assert.Equal("1", details.LevelValue.text);
+			Assert.Equal("Unranked", details.CurrentRankValue.text);
+			Assert.Contains("Fire Bolt", details.FavoriteCardValue.text);
+			Assert.True(client.PanelStack.Contains(EPanel.PlayerProfileDetails));
+		}));
+	}
+
+	[Fact]
+	public void OtherPlayerFoundByNameFromTheTwoVersusTwoPanelIsChallengedAndAcceptsAndBothQueueForTheChallenge()
+	{
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			OtherPlayer other = SignInTwoPlayers("FindPlayer", out ClientController client);
+			// the other follows the player, who is told and knows them on line
+			other.Perform(SocialAction.Follow, client);
+			TestHost.Run(() => client.Social.Followers != null && client.Social.Followers.Count == 1);
+			// the two-versus-two panel's places, an opponent's finding a player in a dialog over the overlay camera's canvas
+			new GameObject("OverlayCamera").AddComponent<OverlayCamera>().Canvas = Add<Canvas>(null);
+			OverlayCamera.Instance.Canvas.gameObject.SetActive(true);
+			var dialog = Add<FindPlayerDialog>(Add<RectTransform>(null, "Prefabs"));
+			dialog.TabContainer.gameObject.AddComponent<ToggleGroup>();
+			Add<Text>(dialog.TabPrefab.transform);
+			dialog.PlayerScroll.content = dialog.PlayerScroll.viewport = Add<RectTransform>(dialog.PlayerScroll.transform);
+			dialog.PlayerEntryPrefab = Add<FindPlayerEntry>(dialog.transform.parent);
+			var panel = Add<Casual2v2Panel>(null);
+			panel.PlayerSlots = Enumerable.Range(0, 4).Select(i => Add<MatchPlayerSlot>(panel.transform)).ToArray();
+			Array.ForEach(panel.PlayerSlots, slot => slot.FindPlayerDialogPrefab = dialog);
+			panel.gameObject.SetActive(true);
+			Assert.False(panel.PlayerSlots[0].Button0.gameObject.activeSelf);
+			Assert.Equal("Invite", panel.PlayerSlots[1].Button0.Text);
+
+			TestHost.Click(panel.PlayerSlots[2].Button0);
+			var found = OverlayCamera.Instance.Canvas.GetComponentInChildren<FindPlayerDialog>();
+			found.TabContainer.GetComponentsInChildren<Toggle>()[3].isOn = true;
+			found.SearchInputField.Text = other.Name.ToUpperInvariant();
+			found.SearchInputField.Instance.onEndEdit.Invoke(found.SearchInputField.Text);
+			TestHost.Run(() => found.PlayerScroll.content.GetComponentInChildren<FindPlayerEntry>() != null);
+			var entry = found.PlayerScroll.content.GetComponentInChildren<FindPlayerEntry>();
+			Assert.Equal((other.AccountId, other.Name), (entry.AccountId, entry.NameText.text));
+			entry.OnPointerClick(null);
+			TestHost.Click(found.SelectButton);
+
+			TestHost.Run(() => other.Last<SocialNotify_FeCl>()?.Type == SocialNotify.Challenged2v2By);
+			other.Perform(SocialAction.AcceptChallenge, client);
+			TestHost.Run(() => client.InMatchQueue && other.Last<QueueChallengeGame_FeCl>() != null);
+			Assert.Equal(MatchType.TwoHG, client.MatchQueueMatchType);
+			Assert.Equal(client.PlayerData.EquippedDeckId, client.MatchSelectedDeckId);
+			Assert.Equal(client.Social.CurrentChallenge.MatchGroupId, other.Last<QueueChallengeGame_FeCl>().MatchGroupId);
+			Assert.Equal(client.AccountId, other.Last<QueueChallengeGame_FeCl>().ChallengerId);
+			Assert.Contains(ClientSocialManager.Instance.Notifications, n => n.Data.Type == SocialNotify.AcceptChallengeBy && n.Data.Other.Name == other.Name);
+		}));
+	}
+
+	[Fact]
+	public void ChallengeOfTheOtherPlayerAcceptedInTheSocialLogQueuesBothForItsOneVersusOneGame()
+	{
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			OtherPlayer other = SignInTwoPlayers("AcceptChallenge", out ClientController client);
+			MainMenu2.Instance.CommunityBandPrefab = CommunityBandPrefab();
+			MainMenu2.Instance.CommunityMenuClick();
+			other.Perform(SocialAction.Challenge1v1, client);
+			TestHost.Run(() => SocialLog().Length == 1);
+			Assert.Equal(other.Name + " challenges you to a 1v1 game.", SocialLog()[0]);
+			Assert.True(ClientSocialManager.Instance.TryGetChallengeInfo(other.AccountId, out MatchType type, out bool ally, out bool accepted));
+			Assert.Equal((MatchType.Versus, false), (type, accepted));
+
+			SocialLogPanel.Instance.Content.GetComponentInChildren<SocialLogEntry>().Button.onClick.Invoke();
+			TestHost.Run(() => client.InMatchQueue && other.Last<QueueChallengeGame_FeCl>() != null);
+			Assert.Equal(MatchType.Versus, client.MatchQueueMatchType);
+			Assert.True(client.Social.Challengers[other.AccountId].Accepted);
+			Assert.Equal(client.Social.Challengers[other.AccountId].MatchGroupId, other.Last<QueueChallengeGame_FeCl>().MatchGroupId);
+			Assert.Equal(SocialNotify.AcceptChallengeBy, other.Last<SocialNotify_FeCl>().Type);
+		}));
+	}
+
+	[Fact]
+	public void ChallengeChosenInTheConfirmDialogAndDeclinedByTheOtherEndsForBoth()
+	{
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			OtherPlayer other = SignInTwoPlayers("DeclineChallenge", out ClientController client);
+			// the ladder's and the match history's menus ask which challenge to send
+			ClientSocialManager.Instance.ConfirmChallenge(other.AccountId, action => ClientSocialManager.Instance.PerformSocialAction(action, other.Name, other.AccountId, GUID.Invalid, DateTime.UtcNow));
+			var dialog = UnityEngine.Object.FindObjectOfType<GameDialog>();
+			Assert.Equal(new[] { "1v1", "2v2", "Cancel" }, dialog.Buttons.Select(button => button.Text));
+			TestHost.Click(dialog.Buttons[0]);
+			TestHost.Run(() => other.Last<SocialNotify_FeCl>()?.Type == SocialNotify.Challenged1v1By && client.Social.CurrentChallenge != null);
+			Assert.Equal(MatchType.Versus, client.Social.CurrentChallenge.MatchType);
+			Assert.Equal(client.PlayerName, other.Last<ClientSocial_FeCl>().Social.Challengers[client.AccountId].Other.Name);
+
+			other.Perform(SocialAction.DeclineChallenge, client);
+			TestHost.Run(() => ClientSocialManager.Instance.Notifications.Any(n => n.Data.Type == SocialNotify.DeclineChallengeBy));
+			Assert.Equal(other.Name, ClientSocialManager.Instance.Notifications.Last().Data.Other.Name);
+			Assert.Null(client.Social.CurrentChallenge);
+			Assert.Empty(other.Last<ClientSocial_FeCl>().Social.Challengers);
+			Assert.False(client.InMatchQueue);
+		}));
 	}
 }

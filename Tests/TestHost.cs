@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using BrisaTec.Ccg;
 using BrisaTec.Ccg.ServerStandIn;
+using BrisaTec.Util;
 using UnityEngine;
 
 // The set-up the tests share: a data folder, the fault listener on the host's log and the stand-alone client.
@@ -57,6 +59,33 @@ internal static class TestHost
 		return client;
 	}
 
+	internal static void Click(ProxyButton button)
+	{
+		button.Instance.onClick.Invoke();
+		EngineLoop.Step(1f / 60f);
+	}
+
+	// A new guest on the main menu's sign-in panel continues as a guest and agrees to the terms.
+	internal static void SignInAsNewGuest(ClientController client)
+	{
+		Click(MainMenu2.Instance.GetComponentInChildren<LoginOrContinueAsGuest>(true).ContinueAsGuestButton);
+		Click(MainMenu2.Instance.GetComponentInChildren<TermsOfServicePrivacyPolicyDialog>(true).AgreeButton);
+		Run(() => client.HasPlayerData && client.PanelStack.Contains(EPanel.PlayMenu));
+	}
+
+	// Another player of the stand-in (one client runs in a process): the account of a new guest whom the program signs in
+	// on the data folder, signed in again by the test's own connection once the program has stopped.
+	internal static OtherPlayer SignInOtherPlayer(string folder, GameServer server)
+	{
+		ClientController client = StartOnlineClient(folder, server);
+		SignInAsNewGuest(client);
+		DBID accountId = client.AccountId;
+		string name = client.PlayerName;
+		string password = PlayerPrefs.GetString("GuestAccountPassword");
+		EngineLoop.Reset();
+		return new OtherPlayer(server, accountId, name, password);
+	}
+
 	// Steps the frames in real time (the server answers in its own time) until done, for at most ten seconds.
 	internal static void Run(System.Func<bool> done)
 	{
@@ -66,5 +95,51 @@ internal static class TestHost
 			EngineLoop.Step(1f / 60f);
 			Thread.Sleep(2);
 		}
+	}
+}
+
+// The other player's client as the stand-in sees it: a connection of the test's own (the game's ClientServerConnection,
+// its reliable messages numbered by NetMessageReliableBuffer) that signs in to the account, sends what the client would
+// and keeps what the server sends.
+internal class OtherPlayer
+{
+	private readonly ClientServerConnection connection = new ClientServerConnection(Json.OptionFlags.DoNotMask | Json.OptionFlags.Transmit);
+	private readonly NetMessageReliableBuffer reliable = new NetMessageReliableBuffer();
+	private readonly List<NetMessage> received = new List<NetMessage>();
+	internal readonly DBID AccountId;
+	internal readonly string Name;
+
+	internal OtherPlayer(GameServer server, DBID accountId, string name, string password)
+	{
+		AccountId = accountId;
+		Name = name;
+		connection.Connect("mythgardsecure://localhost:" + server.Port + "/ws/", ClientController.ValidateServerCertificate);
+		TestHost.Run(() => connection.IsConnected);
+		Send(new LoginAsGuestMessage_ClFe(0, accountId, password));
+		TestHost.Run(() => Last<ClientSocial_FeCl>() != null);
+	}
+
+	internal void Send(NetMessage message)
+	{
+		reliable.Send(connection, message);
+	}
+
+	// Sends the social action on the player as the other's ClientSocialManager would.
+	internal void Perform(SocialAction action, ClientController player)
+	{
+		Send(new SocialAction_ClFe(0, action, player.PlayerName, player.AccountId, player.Portrait, System.DateTime.UtcNow, DBID.Invalid));
+	}
+
+	// The last message of the class that the server has sent.
+	internal T Last<T>() where T : NetMessage
+	{
+		for (var desc = connection.ReceiveMessage(); desc.Message != null; desc = connection.ReceiveMessage())
+		{
+			if (reliable.ProcessReceivedMessageSeq(connection, desc.Seq))
+			{
+				received.Add(desc.Message);
+			}
+		}
+		return received.OfType<T>().LastOrDefault();
 	}
 }

@@ -88,6 +88,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			PlayerData data = account.Data;
 			XDebug.Log("GameServer: {0} [{1}] signed in", data.AccountId, data.Name);
 			session.Reply(request, new LoginResponseMessage { Result = "Login OK", Id = data.AccountId, Name = data.Name, Portrait = data.Portrait, ReconnectToken = session.ReconnectToken });
+			sendSocial(account);
 		}
 
 		// The connection was dropped: the new one takes the account's session on, with a new token, and gets what it missed.

@@ -684,27 +684,7 @@ namespace BrisaTec.Ccg
 				return null;
 			}
 
-			PlayerProfileData profileData = new PlayerProfileData();
-			profileData.Id = AccountId;
-			profileData.Name = PlayerName;
-			profileData.Pic = Portrait;
-			profileData.Level = PlayerLevel;
-			profileData.XP = Experience;
-			profileData.Maat = Maat;
-			profileData.Wins = playerData.PlayStats.Wins;
-			profileData.Ranking = playerData.Ranking;
-
-			if (Collection != null)
-			{
-				profileData.Cards = PlayerProfileData.GetCollectionCompletionCount(Collection);
-			}
-			else
-			{
-				profileData.Cards = playerData.CardCompletion;
-			}
-			profileData.MatchHistory = MatchHistory;
-			profileData.FavoriteCard = FavoriteCard;
-			return profileData;
+			return playerData.GetProfileData();
 		}
 
 		public void ShowPlayerProfile(PlayerProfileDetailsPanel prefab, MonoBehaviour parent, Transform parentTransform, DBID playerId, EPanel panel, ModalState modalState, bool clearHistory, bool pushed, bool immediate = false, string page = null, float scrollPos = 1.0f, PlayerProfileData profileData = null)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using BrisaTec.Util;
 
 namespace BrisaTec.Ccg
@@ -147,10 +148,25 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		/// <summary>The server sent the player's social data: the challengers become known players.</summary>
+		/// <summary>
+		/// The server sent the player's social data: the friends (followed and followers, seen when last online) and the
+		/// challengers become known players; the open community panel shows it.
+		/// </summary>
 		public void ReceiveSocial()
 		{
-			if (social == null || social.Challengers == null)
+			if (social == null)
+			{
+				return;
+			}
+			foreach (var friend in (social.Following ?? new List<ClientSocialFriend>()).Concat(social.Followers ?? new List<ClientSocialFriend>()))
+			{
+				remember(friend.AccountId, friend.Name, friend.Pic, friend.LastOnline);
+			}
+			if (CommunityPanel.IsInstantiated && CommunityPanel.Instance.IsActive())
+			{
+				CommunityPanel.Instance.Refresh();
+			}
+			if (social.Challengers == null)
 			{
 				return;
 			}
@@ -296,8 +312,14 @@ namespace BrisaTec.Ccg
 		#endregion
 
 		#region Server messages
+		/// <summary>The server did the player's action on another player: the log and the popups show it as the player's own (Follow: following them).</summary>
 		public bool HandleSocialActionMessage(SocialAction_FeCl message)
 		{
+			SocialNotify type;
+			if (XDebug.Verify(message != null) && message.Other != null && Enum.TryParse(message.Action.ToString(), out type))
+			{
+				notify(new SocialNotify_FeCl(GlobalSingleton<ClientController>.Instance.GetResponseToken(), type, message.Other), null, null);
+			}
 			return message != null;
 		}
 
@@ -359,6 +381,10 @@ namespace BrisaTec.Ccg
 				{
 					popup.AddNotification(notification, now, customText, onClick);
 				}
+			}
+			if (SocialLogPanel.IsInstantiated)
+			{
+				SocialLogPanel.Instance.AddNotification(notification, now);
 			}
 		}
 

@@ -165,6 +165,32 @@ namespace BrisaTec.Ccg
 			}
 		}
 
+		/// <summary>The player's profile as others see it (the client builds its own the same way).</summary>
+		public PlayerProfileData GetProfileData()
+		{
+			PlayerProfileData profileData = new PlayerProfileData();
+			profileData.Id = AccountId;
+			profileData.Name = Name;
+			profileData.Pic = Portrait;
+			profileData.Level = Level;
+			profileData.XP = Experience;
+			profileData.Maat = Maat;
+			profileData.Wins = PlayStats.Wins;
+			profileData.Ranking = Ranking;
+
+			if (Collection != null)
+			{
+				profileData.Cards = PlayerProfileData.GetCollectionCompletionCount(Collection);
+			}
+			else
+			{
+				profileData.Cards = CardCompletion;
+			}
+			profileData.MatchHistory = MatchHistory;
+			profileData.FavoriteCard = FavoriteCard;
+			return profileData;
+		}
+
 		/// <summary>
 		/// Reads the player's data from a player save: the local player's (stand-alone play), or a new account's made from
 		/// the default player (the server's). The account id is the reader's to set.

@@ -48,7 +48,7 @@ namespace BrisaTec.Ccg
 				instance.tab = panelParams.Tab;
 			}
 			instance.Show(false);
-			instance.refresh();
+			instance.Refresh();
 			if (panelParams != null && instance.Scroll != null)
 			{
 				instance.Scroll.verticalNormalizedPosition = panelParams.ScrollPos;
@@ -69,7 +69,8 @@ namespace BrisaTec.Ccg
 			base.OnDestroy();
 		}
 
-		private void refresh()
+		/// <summary>Lists the friends of the open tab again, from the player's social data.</summary>
+		public void Refresh()
 		{
 			foreach (var entry in entries)
 			{

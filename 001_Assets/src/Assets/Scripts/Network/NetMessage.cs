@@ -86,6 +86,13 @@ namespace BrisaTec.Ccg
 					{
 						property.Converter.WriteJson(writer, member, serializer);
 					}
+					else if (property.TypeNameHandling == TypeNameHandling.Auto && member != null && member.GetType() != property.PropertyType)
+					{
+						// a field that may hold a subclass names it, as the game's JSON does for such a field elsewhere
+						JObject fields = JObject.FromObject(member, serializer);
+						fields.AddFirst(new JProperty(TypeKey, member.GetType().FullName));
+						fields.WriteTo(writer);
+					}
 					else
 					{
 						serializer.Serialize(writer, member);

@@ -2,7 +2,7 @@ using System;
 
 namespace BrisaTec.Ccg
 {
-	/// <summary>Looks for players whose name starts with the filter.</summary>
+	/// <summary>Looks for players whose name holds the filter (any case), on line ones only when asked.</summary>
 	[Serializable]
 	public class SocialFindPlayer_ClFe : NetMessage
 	{

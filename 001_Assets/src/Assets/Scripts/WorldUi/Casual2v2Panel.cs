@@ -12,10 +12,17 @@ namespace BrisaTec.Ccg
 		protected override string MatchOnDeckUpdate => "Match_OnDeckUpdate";
 		protected override string MatchOnDeckReady => "Match_OnDeckReady";
 
+		/// <summary>The band's places: the player's own, the ally's (invite a friend) and the opponents' (challenge players).</summary>
+		public MatchPlayerSlot[] PlayerSlots = new MatchPlayerSlot[0];
+
 		protected override void Awake()
 		{
 			base.Awake();
 			init();
+			for (int i = 0; i < PlayerSlots.Length; i++)
+			{
+				PlayerSlots[i].UpdateState(i > 0, i == 0, DBID.Invalid, DBID.Invalid, DBID.Invalid, i == 1, string.Empty);
+			}
 		}
 
 		protected override void EnterQueue()

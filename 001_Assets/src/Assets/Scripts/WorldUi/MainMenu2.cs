@@ -17,6 +17,8 @@ namespace BrisaTec.Ccg
 		public Transform LoadInPanelParent;
 		public MessageBoxPanel MessageBox;
 		public XPanel ChangeEmailPanel;
+		/// <summary>The community band (friends and the social log), made in LoadInPanelParent the first time it is shown.</summary>
+		public CommunityBandPanel CommunityBandPrefab;
 
 		private readonly Dictionary<EPanel, PanelBehavior> behaviors = new Dictionary<EPanel, PanelBehavior>();
 		private readonly List<KeyValuePair<EPanel, object>> openPanels = new List<KeyValuePair<EPanel, object>>();
@@ -54,6 +56,16 @@ namespace BrisaTec.Ccg
 			}
 			registerPlayerProfile(EPanel.PlayerProfileMenu);
 			registerPlayerProfile(EPanel.PlayerProfileDetails);
+			var community = new PanelBehavior(EPanel.Community);
+			community.Show = (pushed, immediate, param) => CommunityBandPanel.InstantiateAndShow(CommunityBandPrefab, LoadInPanelParent, param, pushed, immediate);
+			community.Hide = (popped, immediate) =>
+			{
+				if (CommunityBandPanel.IsInstantiated)
+				{
+					CommunityBandPanel.Instance.Hide(immediate);
+				}
+			};
+			behaviors[EPanel.Community] = community;
 			return true;
 		}
 
