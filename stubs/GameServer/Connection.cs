@@ -54,6 +54,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			registerAccounts();
 			registerGames();
 			registerMatchmaking();
+			registerSocial();
 		}
 
 		/// <summary>Stops listening and closes every connection.</summary>
