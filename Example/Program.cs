@@ -1,6 +1,7 @@
 // The host's part of the start (what Unity does): the data folder, the scenes' objects, the player's choice, the frames.
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BrisaTec;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
@@ -55,7 +56,8 @@ public static class Program
 	}
 
 	// The main menu scene's roots, made when the scene manager loads it (Unity reads them from the scene file): MainMenu2
-	// with its play panel and its sign-in panels, fields set before they wake (as a scene's objects are).
+	// with its play panel, its sign-in panels and the panels that start games, fields set before they wake (as a scene's
+	// objects are).
 	private static void BuildMainMenu(Scene scene, LoadSceneMode mode)
 	{
 		if (scene.name != "MainMenu2" || firstSceneClient == null)
@@ -70,17 +72,26 @@ public static class Program
 		play.InfoTitle = Node("InfoTitle", play.transform).AddComponent<TextMeshProUGUI>();
 		play.InfoText = Node("InfoText", play.transform).AddComponent<TextMeshProUGUI>();
 		play.ItemPrefab = MenuItemPrefab();
-		var signIn = Node("LoginOrContinueAsGuest", menu.transform).AddComponent<LoginOrContinueAsGuest>();
-		signIn.ContinueAsGuestButton = Node("ContinueAsGuest", signIn.transform).AddComponent<ProxyButton>();
-		signIn.gameObject.SetActive(false);
-		var terms = Node("TermsOfServicePrivacyPolicyDialog", menu.transform).AddComponent<TermsOfServicePrivacyPolicyDialog>();
-		terms.TermsOfService = Node("TermsOfService", terms.transform).AddComponent<ProxyButton>();
-		terms.PrivacyPolicy = Node("PrivacyPolicy", terms.transform).AddComponent<ProxyButton>();
-		terms.BackButton = Node("Back", terms.transform).AddComponent<ProxyButton>();
-		terms.AgreeButton = Node("Agree", terms.transform).AddComponent<ProxyButton>();
-		terms.gameObject.SetActive(false);
+		Panel<LoginOrContinueAsGuest>(menu);
+		Panel<TermsOfServicePrivacyPolicyDialog>(menu);
+		Panel<BrawlPanel>(menu);
+		Panel<Casual1v1Panel>(menu);
 		menu.AddComponent<MainMenu2>();
 		menu.SetActive(true);
+	}
+
+	// A panel of the main menu, hidden until it is shown, each of its UI fields a child object of its own (as the scene
+	// file sets them).
+	private static T Panel<T>(GameObject menu) where T : Component
+	{
+		T panel = Node(typeof(T).Name, menu.transform).AddComponent<T>();
+		foreach (FieldInfo field in typeof(T).GetFields().Where(f => f.GetValue(panel) == null && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType))))
+		{
+			GameObject child = Node(field.Name, panel.transform);
+			field.SetValue(panel, field.FieldType == typeof(GameObject) ? child : child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
+		}
+		panel.gameObject.SetActive(false);
+		return panel;
 	}
 
 	// An object with a RectTransform, active under its parent; a root is made inactive (it wakes when activated).
