@@ -32,14 +32,6 @@ public class ClientTests : IDisposable
 		EngineLoop.Step(1f / 60f);
 	}
 
-	// A new guest on the main menu's sign-in panel continues as a guest and agrees to the terms.
-	private static void SignInAsNewGuest(ClientController client)
-	{
-		Click(Panel<LoginOrContinueAsGuest>().ContinueAsGuestButton);
-		Click(Panel<TermsOfServicePrivacyPolicyDialog>().AgreeButton);
-		TestHost.Run(() => client.HasPlayerData && client.PanelStack.Contains(EPanel.PlayMenu));
-	}
-
 	[Fact]
 	public void ClientStartsStandAloneWithTheLocalPlayerAndLoadsTheMainMenuOnItsPlayPanel()
 	{
@@ -73,7 +65,7 @@ public class ClientTests : IDisposable
 			var client = TestHost.StartOnlineClient("SignInNewGuest", server);
 			Assert.False(client.IsStandAlone);
 			Assert.False(client.HasPlayerData);
-			SignInAsNewGuest(client);
+			TestHost.SignInAsNewGuest(client);
 
 			Assert.True(client.IsLoggedIn);
 			Assert.StartsWith("Guest", client.PlayerName);
@@ -94,7 +86,7 @@ public class ClientTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = TestHost.StartOnlineClient("SignInAgain", server);
-			SignInAsNewGuest(client);
+			TestHost.SignInAsNewGuest(client);
 			DBID account = client.AccountId;
 			MainMenu2.Instance.OnClickLogoutButton();
 			Assert.Equal(ConnectionState.LoggedOut, client.ConnectionState);
@@ -119,7 +111,7 @@ public class ClientTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = TestHost.StartOnlineClient("Reconnect", server);
-			SignInAsNewGuest(client);
+			TestHost.SignInAsNewGuest(client);
 			// the ping's answer counts the players on line; a recent one lets a dropped connection reconnect
 			TestHost.Run(() => client.LastReportedPlayerCount == 1);
 			ulong token = client.ReconnectToken;
@@ -146,7 +138,7 @@ public class ClientTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = TestHost.StartOnlineClient("WrongPassword", server);
-			SignInAsNewGuest(client);
+			TestHost.SignInAsNewGuest(client);
 
 			EngineLoop.Reset();
 			client = TestHost.StartOnlineClient("WrongPassword", server, keep: true);

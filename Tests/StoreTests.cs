@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using BrisaTec.Ccg;
+using BrisaTec.Ccg.ServerStandIn;
 using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.Events;
@@ -9,15 +10,35 @@ using Xunit;
 
 // The store (job 12): the main menu's store band opens the store; the stand-alone client buys the store's items with gold
 // itself (ClientController.BuyStoreItem, SStore) and keeps them in its local save. Real money goes through the payment
-// handler (under the client) of the provider that the server names, or stays unpaid stand-alone.
-public class StoreTests
+// handler (under the client) of the provider that the server names, or stays unpaid stand-alone. Signed in to the game
+// server's stand-in (started in-process), the server buys, opens the packs and redeems the codes; the client's caller
+// applies the rewards that it answers with, as the level and Ma'at claims do.
+public class StoreTests : System.IDisposable
 {
+	private GameServer server;
+
 	static readonly GUID CardSku = new GUID(51001);
 	static readonly GUID Card1006 = new GUID(1006);
 
 	public StoreTests()
 	{
 		EngineLoop.Reset();
+	}
+
+	public void Dispose()
+	{
+		server?.Stop();
+	}
+
+	// A new guest signed in to the stand-in, which gives it the rewards as a game's end would.
+	ClientController SignInOnline(string folder, Rewards won)
+	{
+		server = GameServer.Start("localhost:0");
+		var client = TestHost.StartOnlineClient(folder, server);
+		TestHost.SignInAsNewGuest(client);
+		server.GiveRewards(client.AccountId, won, BrisaTec.Ccg.MatchType.Story, "won");
+		TestHost.Run(() => client.Inventory.Count == won.Count(reward => reward.type == Rewards.Type.Item) && client.PlayerData.Gold == won.Where(reward => reward.type == Rewards.Type.Gold).Sum(reward => reward.value.iValue));
+		return client;
 	}
 
 	// A scene object under the parent, with a child for each UI field of the component; inactive when its parent is none.
@@ -57,7 +78,7 @@ public class StoreTests
 	{
 		PurchaseResult result = null;
 		client.BuyStoreItem(currency, CardSku, 1, r => result = r);
-		BoardTests.Step(60, () => result != null);
+		TestHost.Run(() => result != null);
 		return result;
 	}
 
@@ -156,5 +177,67 @@ public class StoreTests
 		CoinLimitWarning.ShowIfNeeded(11, parent, answers.Add);
 		Assert.Equal(new[] { true, false, true }, answers);
 		Assert.Single(parent.GetComponentsInChildren<CoinLimitWarning>(true));
+	}
+
+	[Fact]
+	public void SignedInAGoldPurchaseIsPaidByTheServerItsCardComesAndOneWithoutEnoughGoldIsRefused()
+	{
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var won = new Rewards();
+			won.AddGold(150);
+			var client = SignInOnline("StoreOnline", won);
+			PurchaseResult bought = Buy(client, Currency.Gold);
+			Assert.Equal(PurchaseResult.ResolutionT.Succeeded, bought.Resolution);
+			Assert.Equal(50, client.PlayerData.Gold);
+			client.ApplyRewards(bought.Rewards, BrisaTec.Ccg.MatchType.None, true);
+			Assert.Equal(1u, client.Collection.GetCardCount(Card1006));
+
+			PurchaseResult refused = Buy(client, Currency.Gold);
+			Assert.Equal("NotEnoughGold", refused.Error);
+			Assert.Equal(50, client.PlayerData.Gold);
+			Assert.Equal(1u, client.Collection.GetCardCount(Card1006));
+		}));
+	}
+
+	[Fact]
+	public void SignedInAPackOfTheInventoryIsOpenedIntoTheCollectionAndUsedUp()
+	{
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var won = new Rewards();
+			won.AddItems(Item.CoreBoosterPack, 1);
+			var client = SignInOnline("PackOnline", won);
+			Assert.Equal(1, client.Inventory.CountOfTypeGuid(Item.CoreBoosterPack));
+			uint before = client.Collection.Count;
+			List<GUID> cards = null;
+			client.OpenPack(Item.CoreBoosterPack, (opened, error) => cards = opened, 0f);
+			TestHost.Run(() => cards != null && client.Inventory.Count == 0);
+
+			Assert.Equal(3, cards.Count);
+			Assert.Equal(before + 3, client.Collection.Count);
+			Assert.Equal(0, client.Inventory.CountOfTypeGuid(Item.CoreBoosterPack));
+		}));
+	}
+
+	[Fact]
+	public void SignedInACodeGivesItsLootOnceThenIsRefusedAsUsedAndAnUnknownOneAsInvalid()
+	{
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = SignInOnline("CodeOnline", new Rewards());
+			var answers = new List<(string, Rewards)>();
+			foreach (string code in new[] { "welcome", "WELCOME", "NOSUCHCODE" })
+			{
+				int asked = answers.Count;
+				client.RedeemCode(code, (error, rewards) => answers.Add((error, rewards)));
+				TestHost.Run(() => answers.Count > asked);
+			}
+
+			Assert.Equal(new[] { null, SRedemptionCode.KeyAlreadyRedeemed, SRedemptionCode.KeyCodeInvalid }, answers.Select(answer => answer.Item1));
+			Assert.Equal(new[] { Rewards.Type.Gold, Rewards.Type.Item }, answers[0].Item2.Select(reward => reward.type));
+			Assert.Equal(100, client.PlayerData.Gold);
+			Assert.Equal(1, client.Inventory.CountOfTypeGuid(Item.CoreBoosterPack));
+		}));
 	}
 }

@@ -57,6 +57,16 @@ internal static class TestHost
 		return client;
 	}
 
+	// A new guest on the main menu's sign-in panel continues as a guest and agrees to the terms.
+	internal static void SignInAsNewGuest(ClientController client)
+	{
+		MainMenu2.Instance.GetComponentInChildren<LoginOrContinueAsGuest>(true).ContinueAsGuestButton.Instance.onClick.Invoke();
+		EngineLoop.Step(1f / 60f);
+		MainMenu2.Instance.GetComponentInChildren<TermsOfServicePrivacyPolicyDialog>(true).AgreeButton.Instance.onClick.Invoke();
+		EngineLoop.Step(1f / 60f);
+		Run(() => client.HasPlayerData && client.PanelStack.Contains(EPanel.PlayMenu));
+	}
+
 	// Steps the frames in real time (the server answers in its own time) until done, for at most ten seconds.
 	internal static void Run(System.Func<bool> done)
 	{

@@ -52,6 +52,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			string folder = AppContext.BaseDirectory;
 			certificate = X509Certificate2.CreateFromPemFile(Path.Combine(folder, "localhost.pem"), Path.Combine(folder, "localhost.key"));
 			registerAccounts();
+			registerPlayerThings();
 		}
 
 		/// <summary>Stops listening and closes every connection.</summary>

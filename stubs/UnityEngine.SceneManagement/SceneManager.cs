@@ -21,9 +21,10 @@ namespace UnityEngine.SceneManagement
 
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
-		internal static void ForgetDestroyedListeners()
+		// A new run: the listeners of the last one are gone, those of objects and the host's own (a first scene's).
+		internal static void ForgetListeners()
 		{
-			sceneLoaded = EngineLoop.Alive(sceneLoaded);
+			sceneLoaded = null;
 		}
 
 		public static Scene GetActiveScene()

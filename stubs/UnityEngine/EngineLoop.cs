@@ -52,7 +52,7 @@ namespace UnityEngine
 			}
 		}
 
-		// Forgets every object, coroutine and pending Destroy, and sets the clock back to 0.
+		// Forgets every object, coroutine, pending Destroy and scene listener, and sets the clock back to 0.
 		public static void Reset()
 		{
 			foreach (GameObject go in Objects)
@@ -61,7 +61,7 @@ namespace UnityEngine
 				go.components.ForEach(component => component.destroyed = true);
 			}
 			Objects.Clear();
-			SceneManagement.SceneManager.ForgetDestroyedListeners();
+			SceneManagement.SceneManager.ForgetListeners();
 			Application.ForgetDestroyedListeners();
 			Application.quitRequested = false;
 			Behaviours.Clear();

@@ -86,8 +86,8 @@ namespace BrisaTec.Ccg
 		/// <summary>Gold for a Gauntlet run without a loss: given outright, and taken from the day's bonus pool.</summary>
 		public int PerfectGauntletExtraCoin = 50;
 		public int PerfectGauntletExtraBonusCoin = 50;
-		/// <summary>The loot table of the weekly chest.</summary>
-		public GUID WeeklyChestLootTable;
+		/// <summary>The loot table of the weekly chest (LootTableDb.json's WeeklyChest).</summary>
+		public GUID WeeklyChestLootTable = new GUID(81003UL);
 		/// <summary>Where the card gallery's art is downloaded ({0} the card's GUID, {1} its art name): this machine.</summary>
 		public string GalleryUrlFormat = "http://localhost/gallery/{1}.jpg";
 		/// <summary>The Twitch overlay's client id and its PubSub service (none set: the overlay does not connect).</summary>

@@ -349,7 +349,10 @@ namespace BrisaTec.Ccg
 				}
 				if (dailyMissionCollection == null)
 				{
-					dailyMissionCollection = new SDailyMissionCollection(XDebug.LogInstance, null, DailyMissionStateCollection);
+					// the missions hear the player's game events (a mission completed is one) through their dispatcher
+					var dispatcher = new SGameEventDispatcher();
+					dailyMissionCollection = new SDailyMissionCollection(XDebug.LogInstance, dispatcher, DailyMissionStateCollection);
+					dispatcher.GameEvent += dailyMissionCollection.OnGameEvent;
 				}
 				return dailyMissionCollection;
 			}

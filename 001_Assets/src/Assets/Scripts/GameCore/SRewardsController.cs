@@ -5,23 +5,122 @@ namespace BrisaTec.Ccg
 {
 	/// <summary>
 	/// The server side of the rewards (a stand-alone client runs its own): store purchases and daily mission claims are
-	/// validated and performed with it. It holds no state of its own yet: the rewards go into the player's data.
+	/// validated and performed with it. It holds no state of its own: the rewards go into the player's data, the stand-alone
+	/// client's or, on the server, the account's.
 	/// </summary>
 	public class SRewardsController
 	{
+		private readonly PlayerData account;
+
+		/// <summary>The stand-alone client's.</summary>
+		public SRewardsController()
+		{
+		}
+
+		/// <summary>The server's, for the account's data.</summary>
+		public SRewardsController(PlayerData account)
+		{
+			this.account = account;
+		}
+
 		/// <summary>
-		/// Gives the rewards to the stand-alone player's data and returns the tables that changed; the client's data then
-		/// holds them, so no message goes back for them.
+		/// Gives the rewards to the player's data and returns the tables that changed. The stand-alone client's data then
+		/// holds them, so no message goes back for them; the server adds to updateMessages what the client leaves to it.
 		/// </summary>
 		public PersistenceTableAsFlags Apply(Rewards rewards, ref List<NetMessage> updateMessages, MatchType matchType, string reason)
 		{
 			XDebug.Log("Rewards for {0}: {1} reward(s)", reason, rewards != null ? rewards.Count : 0);
+			if (account != null)
+			{
+				return applyToAccount(rewards, ref updateMessages);
+			}
 			var client = GlobalSingleton<ClientController>.Instance;
 			if (!XDebug.Verify(client.IsStandAlone, "SRewardsController.Apply: only stand-alone play applies its own rewards"))
 			{
 				return PersistenceTableAsFlags.None;
 			}
 			return client.ApplyRewards(rewards, matchType, false) ? PersistenceTableAsFlags.Player : PersistenceTableAsFlags.None;
+		}
+
+		/// <summary>
+		/// The account's data takes the rewards. The client applies a server's rewards itself, but for its currencies,
+		/// experience and Ma'at, which are told to it (PropertyChange_FeCl), and its inventory (InventoryGetResponse_FeCl);
+		/// a card reward carries the counts that it was added to (kValue: the collection's, the equipped deck's by 8 bits).
+		/// </summary>
+		private PersistenceTableAsFlags applyToAccount(Rewards rewards, ref List<NetMessage> updateMessages)
+		{
+			bool inventoryChanged = false;
+			for (int i = 0; rewards != null && i < rewards.Count; ++i)
+			{
+				Rewards.Reward reward = rewards[i];
+				var guid = new GUID(reward.value.ulValue);
+				int amount = reward.value.iValue;
+				switch (reward.type)
+				{
+					case Rewards.Type.Gold:
+						tell(ref updateMessages, Property.Gold, account.Gold += amount);
+						break;
+					case Rewards.Type.Essence:
+						tell(ref updateMessages, Property.Essence, account.Essence += amount);
+						break;
+					case Rewards.Type.Premium:
+						tell(ref updateMessages, Property.Mythril, account.Premium += amount);
+						break;
+					case Rewards.Type.Emblem:
+						tell(ref updateMessages, Property.Emblems, account.Emblems += amount);
+						break;
+					case Rewards.Type.Experience:
+						MTSingleton<WorldDatabase>.Instance.AddXpAndCheckPlayerLevel(ref account.Level, ref account.Experience, ref amount);
+						tell(ref updateMessages, Property.Experience, account.Experience);
+						break;
+					case Rewards.Type.Maat:
+						MTSingleton<WorldDatabase>.Instance.AddAndCheckMaat(ref account.Maat, ref amount);
+						tell(ref updateMessages, Property.Maat, account.Maat);
+						break;
+					case Rewards.Type.Cards:
+						Deck deck = account.DeckList.EquippedDeck;
+						uint inDeck = deck != null ? deck.GetCardCount(guid) : 0;
+						reward.value.kValue = (int)(System.Math.Min(account.Collection.GetCardCount(guid), 0xffu) | System.Math.Min(inDeck, 0xffu) << 8);
+						account.Collection.AddCard(guid, (uint)amount, true);
+						if (deck != null && reward.value.jValue > 0)
+						{
+							deck.AddCard(guid, (uint)reward.value.jValue, true);
+						}
+						account.UpdateCardCompletion();
+						break;
+					case Rewards.Type.Item:
+						account.Inventory.Add(new Item(guid, amount));
+						inventoryChanged = true;
+						break;
+					case Rewards.Type.Portrait:
+						account.UnlockedPlayerPortraits.Add(guid);
+						break;
+					case Rewards.Type.Cardback:
+						account.UnlockedCardbacks.Add(guid);
+						break;
+					case Rewards.Type.PlayerModifier:
+						account.PlayerModifiers.Add(guid);
+						break;
+					case Rewards.Type.DailyMissionsUnlocked:
+						account.SetFlag(PlayerDataStatusFlags.DailyMissionsUnlocked);
+						if (account.DailyMissionStateCollection == null)
+						{
+							account.DailyMissionStateCollection = new SDailyMissionStateCollection();
+							XList.GetAndCreateIfNull(ref updateMessages).Add(new DailyMissionsReset_FeCl { DailyMissionStateCollection = SDailyMissionCollection.SerializeForClient(account.DailyMissionStateCollection) });
+						}
+						break;
+				}
+			}
+			if (inventoryChanged)
+			{
+				XList.GetAndCreateIfNull(ref updateMessages).Add(new InventoryGetResponse_FeCl(0, account.Inventory));
+			}
+			return PersistenceTableAsFlags.Player;
+		}
+
+		private static void tell(ref List<NetMessage> updateMessages, Property property, int value)
+		{
+			XList.GetAndCreateIfNull(ref updateMessages).Add(new PropertyChange_FeCl<int> { Property = property, Value = value });
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace BrisaTec.Ccg
 		public WeeklyChestOpenResponse_FeCl OpenChest(IServerSettings serverSettings, IPlayerData playerData)
 		{
 			var response = new WeeklyChestOpenResponse_FeCl { LastOpen = data.LastOpen, EnergyTimestamp = data.EnergyTimestamp };
-			GameSettings gameSettings = data.GameSettings;
+			GameSettings gameSettings = serverSettings.GameSettings;
 			if (!XDebug.Verify(gameSettings != null))
 			{
 				response.Error = "InternalError";
