@@ -85,8 +85,7 @@ public class ClientTests : IDisposable
 		server = GameServer.Start("localhost:0");
 		Assert.Empty(TestHost.Faults(() =>
 		{
-			var client = TestHost.StartOnlineClient("SignInAgain", server);
-			TestHost.SignInAsNewGuest(client);
+			var client = TestHost.SignInNewGuest("SignInAgain", server);
 			DBID account = client.AccountId;
 			MainMenu2.Instance.OnClickLogoutButton();
 			Assert.Equal(ConnectionState.LoggedOut, client.ConnectionState);
@@ -94,9 +93,7 @@ public class ClientTests : IDisposable
 			Assert.True(client.PanelStack.Contains(EPanel.LoginOrContinueAsGuest));
 
 			EngineLoop.Reset();
-			client = TestHost.StartOnlineClient("SignInAgain", server, keep: true);
-			Click(Panel<LoginOrContinueAsGuest>().ContinueAsGuestButton);
-			TestHost.Run(() => client.HasPlayerData);
+			client = TestHost.SignInAgain("SignInAgain", server);
 
 			Assert.True(client.IsLoggedIn);
 			Assert.Equal(account, client.AccountId);
@@ -110,8 +107,7 @@ public class ClientTests : IDisposable
 		server = GameServer.Start("localhost:0");
 		Assert.Empty(TestHost.Faults(() =>
 		{
-			var client = TestHost.StartOnlineClient("Reconnect", server);
-			TestHost.SignInAsNewGuest(client);
+			var client = TestHost.SignInNewGuest("Reconnect", server);
 			// the ping's answer counts the players on line; a recent one lets a dropped connection reconnect
 			TestHost.Run(() => client.LastReportedPlayerCount == 1);
 			ulong token = client.ReconnectToken;
@@ -137,8 +133,7 @@ public class ClientTests : IDisposable
 		server = GameServer.Start("localhost:0");
 		Assert.Empty(TestHost.Faults(() =>
 		{
-			var client = TestHost.StartOnlineClient("WrongPassword", server);
-			TestHost.SignInAsNewGuest(client);
+			var client = TestHost.SignInNewGuest("WrongPassword", server);
 
 			EngineLoop.Reset();
 			client = TestHost.StartOnlineClient("WrongPassword", server, keep: true);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BrisaTec;
 using BrisaTec.Ccg;
+using BrisaTec.Ccg.ServerStandIn;
 using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.Events;
@@ -13,11 +14,19 @@ using Xunit;
 
 // The deck editor (job 9, area deck): the stand-alone client opens the editor on a new deck as the deck manager does,
 // the host builds the DeckEditor scene's roots, and the editor's own handlers build, name, save, export and import it.
-public class DeckTests
+// Signed in to the game server's stand-in (started in-process), the server saves the deck and crafts the cards (job 10).
+public class DeckTests : System.IDisposable
 {
+	private GameServer server;
+
 	public DeckTests()
 	{
 		EngineLoop.Reset();
+	}
+
+	public void Dispose()
+	{
+		server?.Stop();
 	}
 
 	private static GameObject Node(string name, Transform parent)
@@ -205,10 +214,13 @@ public class DeckTests
 	// The stand-alone client (new saved data) opens the editor on a new deck as the deck manager's New button does: a new
 	// deck from the client, edited with the default settings. The first time, the editor's tutorial is shown; each click
 	// on the screen moves it on.
-	private static ClientController OpenEditorOnNewDeck(System.Func<DeckEditorUi> editor)
+	private static ClientController OpenEditorOnNewDeck(System.Func<DeckEditorUi> editor, ClientController client = null)
 	{
-		TestHost.FreshData("Deck");
-		var client = TestHost.StartStandAloneClient();
+		if (client == null)
+		{
+			TestHost.FreshData("Deck");
+			client = TestHost.StartStandAloneClient();
+		}
 		var settings = new EditorSettings();
 		settings.ResetToDefault();
 		settings.Deck = client.CreateDeck("New Deck");
@@ -325,5 +337,99 @@ public class DeckTests
 		{
 			SceneManager.sceneLoaded -= onLoaded;
 		}
+	}
+
+	[Fact]
+	public void SignedInADeckSavedInTheEditorIsKeptByTheServerAndListed()
+	{
+		server = GameServer.Start("localhost:0");
+		DeckEditorUi editor = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => editor = scene.name == "DeckEditor" ? BuildDeckEditorScene() : editor;
+		SceneManager.sceneLoaded += onLoaded;
+		try
+		{
+			Assert.Empty(TestHost.Faults(() =>
+			{
+				ClientController client = OpenEditorOnNewDeck(() => editor, TestHost.SignInNewGuest("DeckOnline", server));
+				int decks = client.DeckDigests.Count;
+				var creature = editor.CollectionUi.Cards.OfType<EditorCard>().First(card => card.CardData.type == CardType.Creature);
+				GUID guid = creature.Guid;
+				editor.OnPointerClick(RightClick, creature);
+				TestHost.Run(() => editor.Deck.Count > 0);
+				// saved under the minimum size: Yes
+				editor.OnSettingsSaveAndExitButtonClicked();
+				Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
+				TestHost.Run(() => SceneManager.GetActiveScene().name == "MainMenu2");
+
+				Assert.Equal(decks + 1, client.DeckDigests.Count);
+				Deck saved = client.GetDeck(client.LastEditedDeck);
+				Assert.Equal("New Deck", saved.Name);
+				Assert.Equal(1u, saved.GetCardCount(guid));
+			}));
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
+		}
+	}
+
+	[Fact]
+	public void SignedInACardIsUnmadeAndMadeWithTheEssenceFollowingAndOneIsRefusedForWantOfEssence()
+	{
+		server = GameServer.Start("localhost:0");
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = TestHost.SignInNewGuest("CraftOnline", server);
+			GUID epic = new GUID(1005), rare = new GUID(1091);
+			string Craft(System.Action<System.Action<string>> craft)
+			{
+				string error = "none";
+				craft(e => error = e);
+				TestHost.Run(() => error != "none");
+				return error;
+			}
+
+			Assert.Null(Craft(done => client.UnmakeCard(epic, done)));
+			Assert.Equal(400, client.Essence);
+			Assert.Equal(2u, client.Collection.GetCardCount(epic));
+			Assert.Null(Craft(done => client.MakeCard(rare, false, done)));
+			Assert.Equal(0, client.Essence);
+			Assert.Equal(1u, client.Collection.GetCardCount(rare));
+			Assert.Equal("NotEnoughEssence", Craft(done => client.MakeCard(rare, false, done)));
+			Assert.Equal(1u, client.Collection.GetCardCount(rare));
+		}));
+	}
+
+	// The rules that crafting rests on: a wild card of the card's set, rarity and colour makes it instead of essence; the
+	// copies beyond what a deck holds are counted, then unmade, at the unmaking price.
+	[Fact]
+	public void SignedInAWildCardMakesACardAndAutoUnmakeUnmakesTheCopiesBeyondTheDeckMaximum()
+	{
+		server = GameServer.Start("localhost:0");
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = TestHost.SignInNewGuest("WildOnline", server);
+			GUID wild = new GUID(8003), rare = new GUID(1091), common = new GUID(1001);
+			var won = new Rewards();
+			won.AddCards(wild, 1, false);
+			won.AddCards(common, 3, false);
+			server.GiveRewards(client.AccountId, won, BrisaTec.Ccg.MatchType.Story, "won");
+			TestHost.Ask(client, token => new GetCollectionMessage(token));
+			Assert.Equal(1u, client.GetApplicableWildCardCount(CardDatabase.Instance.GetCardData(rare)));
+
+			string error = "none";
+			client.MakeCard(rare, true, e => error = e);
+			TestHost.Run(() => error != "none");
+			Assert.Null(error);
+			Assert.Equal(1u, client.Collection.GetCardCount(rare));
+			Assert.Equal(0u, client.Collection.GetCardCount(wild));
+			Assert.Equal(0, client.Essence);
+
+			var info = Assert.IsType<AutoUnmake_FeCl>(TestHost.Ask(client, token => new AutoUnmake_ClFe(token, sendInfoOnly: true)));
+			Assert.Equal((2, 10), (info.Count, info.Essence));
+			var unmade = Assert.IsType<AutoUnmake_FeCl>(TestHost.Ask(client, token => new AutoUnmake_ClFe(token)));
+			Assert.Equal((0, 10), (unmade.Essence, Assert.Single(unmade.Cards).essence));
+			Assert.Equal(4u, Assert.IsType<CollectionDataMessage>(TestHost.Ask(client, token => new GetCollectionMessage(token))).Collection.GetCardCount(common));
+		}));
 	}
 }

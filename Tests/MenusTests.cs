@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BrisaTec;
 using BrisaTec.Ccg;
+using BrisaTec.Ccg.ServerStandIn;
 using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.Events;
@@ -9,11 +10,18 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-public class MenusTests
+public class MenusTests : System.IDisposable
 {
+	private GameServer server;
+
 	public MenusTests()
 	{
 		EngineLoop.Reset();
+	}
+
+	public void Dispose()
+	{
+		server?.Stop();
 	}
 
 	[Fact]
@@ -558,5 +566,35 @@ public class MenusTests
 		Assert.Equal(percents, PlayerProfileData.GetCollectionCompletionPercent(CardSet.Core, PlayerProfileData.GetCollectionCompletionCount(more)));
 		Assert.True(percents[0] > 0f && percents[0] < 1f);
 		Assert.Equal(new[] { 0f, 0f, 0f }, percents.Skip(1));
+	}
+
+	// Signed in to the game server's stand-in (started in-process), the portrait and the options are kept in the account.
+	[Fact]
+	public void SignedInAChosenPortraitAndFavouriteCardAreKeptByTheServerOverANewSignIn()
+	{
+		GUID portrait = new GUID(51001), favourite = new GUID(2001);
+		server = GameServer.Start("localhost:0");
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = TestHost.SignInNewGuest("PortraitOnline", server);
+			var ui = Add<PortraitSelectionUi>(null);
+			ScrollParts(ui.PortraitScrollView);
+			ui.PortraitSlugPrefab = Add<PortraitSlug>(null);
+			ui.transform.SetParent(MainMenu2.Instance.transform, false);
+			ui.gameObject.SetActive(true);
+			// as the main menu shows it from the profile's portrait button
+			ui.Show();
+			ui.PortraitScrollView.Select(0);
+			Assert.Equal(portrait, ui.PortraitScrollView.CurrentSlug.Art);
+			ui.OKButton.Instance.onClick.Invoke();
+			TestHost.Run(() => client.Portrait == portrait);
+			// the card info panel's favourite button
+			TestHost.Ask(client, token => new SetOptionMessage(token, "favcard", (long)favourite.value));
+			Assert.Equal(favourite, client.FavoriteCard);
+		}));
+		EngineLoop.Reset();
+		var again = TestHost.SignInAgain("PortraitOnline", server);
+		Assert.Equal(portrait, again.Portrait);
+		Assert.Equal(favourite, again.FavoriteCard);
 	}
 }

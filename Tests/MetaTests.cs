@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BrisaTec.Ccg;
+using BrisaTec.Ccg.ServerStandIn;
 using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.Events;
@@ -11,13 +12,21 @@ using Xunit;
 // Missions, rewards and player levels (job 11, area meta): the stand-alone client plays Story002 (gold and experience) on
 // the board; one seat concedes and the game's end runs the client's own results and rewards (GameController.OnEndGame,
 // ClientController.OnGameEnd). Story001, which BoardTests plays, gives no experience: its test scene has no reward text.
-public class MetaTests
+// Signed in to the game server's stand-in (started in-process), the server keeps the daily missions and the level rewards;
+// what a game's end gives (rewards, a daily mission's progress) the test gives through the stand-in as the game's end would.
+public class MetaTests : IDisposable
 {
 	static readonly GUID Story002 = new GUID(913967330543814103);
+	private GameServer server;
 
 	public MetaTests()
 	{
 		EngineLoop.Reset();
+	}
+
+	public void Dispose()
+	{
+		server?.Stop();
 	}
 
 	// Plays Story002 until the loser concedes and the client has applied the game's results; returns the client.
@@ -97,5 +106,62 @@ public class MetaTests
 		Assert.True(mission.IsComplete);
 		Assert.True(PlayerSaveData.LoadLast().DailyMissionCollection.DailyMissions.Single().IsComplete); // saved
 		Assert.Empty(faults);
+	}
+
+	[Fact]
+	public void SignedInDailyMissionsAreGivenProgressedClaimedOnceAndRerolled()
+	{
+		server = GameServer.Start("localhost:0");
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = TestHost.SignInNewGuest("DailyOnline", server);
+			var unlocked = new Rewards();
+			unlocked.AddFlag(Rewards.Type.DailyMissionsUnlocked);
+			server.GiveRewards(client.AccountId, unlocked, BrisaTec.Ccg.MatchType.Story, "won");
+			TestHost.Run(() => client.HasDailyMissionCollection);
+			SDailyMissionCollection.RefreshDailyMissions();
+			TestHost.Run(() => client.DailyMissionCollection.DailyAndBreadcrumbMissions.Count() == SDailyMissionCollection.MaxDailyMissions);
+			var missions = client.DailyMissionCollection.DailyAndBreadcrumbMissions.ToList();
+			var given = missions.Select(mission => mission.Guid).ToList();
+			Assert.Equal(given.Count, given.Distinct().Count());
+			CDailyMission done = missions[0];
+			GUID doneGuid = given[0], otherGuid = given[1];
+			server.ProgressDailyMission(client.AccountId, doneGuid, done.Data.Threshold);
+			TestHost.Run(() => done.IsComplete);
+
+			// claimed once for its gold; a second claim is refused
+			NetMessage NewClaim(ulong token) => new DailyMissionClaim_ClFe(token, doneGuid);
+			Assert.IsType<DailyMissionClaimResponse_FeCl>(TestHost.Ask(client, NewClaim));
+			Assert.Equal(done.Data.RewardGold, client.PlayerData.Gold);
+			Assert.Null(client.DailyMissionCollection.Get(doneGuid));
+			Assert.Equal("DailyMissionNotFound", Assert.IsType<ErrorMessage>(TestHost.Ask(client, NewClaim)).Error);
+			// another rerolled into a mission that the player has not
+			var rerolled = Assert.IsType<DailyMissionRerollResponse_FeCl>(TestHost.Ask(client, token => new DailyMissionReroll_ClFe(token, otherGuid)));
+			Assert.DoesNotContain(rerolled.Mission.Guid, given);
+			Assert.NotNull(client.DailyMissionCollection.Get(rerolled.Mission.Guid));
+			Assert.Null(client.DailyMissionCollection.Get(otherGuid));
+		}));
+	}
+
+	[Fact]
+	public void SignedInALevelsRewardIsClaimedOnceItIsReached()
+	{
+		server = GameServer.Start("localhost:0");
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = TestHost.SignInNewGuest("LevelOnline", server);
+			Assert.IsType<ErrorMessage>(TestHost.Ask(client, token => new LevelUpRewardClaim_ClFe(token, 2)));
+			var won = new Rewards();
+			won.AddExperience(100);
+			server.GiveRewards(client.AccountId, won, BrisaTec.Ccg.MatchType.Story, "won");
+			TestHost.Run(() => client.PlayerLevel == 2);
+			Assert.True(client.HasLevelUpRewardsToCollect());
+
+			// as the level's slug claims it
+			var claimed = Assert.IsType<LevelUpRewardClaim_FeCl>(TestHost.Ask(client, token => new LevelUpRewardClaim_ClFe(token, 2)));
+			client.ApplyRewards(claimed.Rewards, BrisaTec.Ccg.MatchType.None, true);
+			Assert.Equal(100, client.PlayerData.Gold);
+			Assert.Equal("ErrorAlreadyClaimed", Assert.IsType<ErrorMessage>(TestHost.Ask(client, token => new LevelUpRewardClaim_ClFe(token, 2))).Error);
+		}));
 	}
 }

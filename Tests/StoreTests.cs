@@ -34,8 +34,7 @@ public class StoreTests : System.IDisposable
 	ClientController SignInOnline(string folder, Rewards won)
 	{
 		server = GameServer.Start("localhost:0");
-		var client = TestHost.StartOnlineClient(folder, server);
-		TestHost.SignInAsNewGuest(client);
+		var client = TestHost.SignInNewGuest(folder, server);
 		server.GiveRewards(client.AccountId, won, BrisaTec.Ccg.MatchType.Story, "won");
 		TestHost.Run(() => client.Inventory.Count == won.Count(reward => reward.type == Rewards.Type.Item) && client.PlayerData.Gold == won.Where(reward => reward.type == Rewards.Type.Gold).Sum(reward => reward.value.iValue));
 		return client;

@@ -67,6 +67,33 @@ internal static class TestHost
 		Run(() => client.HasPlayerData && client.PanelStack.Contains(EPanel.PlayMenu));
 	}
 
+	// The first scene online, on the data folder, and a new guest signed in to the stand-in.
+	internal static ClientController SignInNewGuest(string folder, GameServer server)
+	{
+		ClientController client = StartOnlineClient(folder, server);
+		SignInAsNewGuest(client);
+		return client;
+	}
+
+	// The first scene online again, on the kept data folder, whose saved guest continues and signs in again.
+	internal static ClientController SignInAgain(string folder, GameServer server)
+	{
+		ClientController client = StartOnlineClient(folder, server, keep: true);
+		MainMenu2.Instance.GetComponentInChildren<LoginOrContinueAsGuest>(true).ContinueAsGuestButton.Instance.onClick.Invoke();
+		EngineLoop.Step(1f / 60f);
+		Run(() => client.HasPlayerData && client.PanelStack.Contains(EPanel.PlayMenu));
+		return client;
+	}
+
+	// Sends the request with a token, as its caller does, and returns the server's answer.
+	internal static NetMessage Ask(ClientController client, System.Func<ulong, NetMessage> request)
+	{
+		NetMessage answer = null;
+		client.Send(request(client.RegisterMessageHandler(client, (message, context) => answer = message)));
+		Run(() => answer != null);
+		return answer;
+	}
+
 	// Steps the frames in real time (the server answers in its own time) until done, for at most ten seconds.
 	internal static void Run(System.Func<bool> done)
 	{
