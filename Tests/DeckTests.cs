@@ -374,28 +374,47 @@ public class DeckTests : System.IDisposable
 	}
 
 	[Fact]
-	public void SignedInACardIsUnmadeAndMadeWithTheEssenceFollowingAndOneIsRefusedForWantOfEssence()
+	public void SignedInTheCraftingPanelUnmakesAndMakesACardWithTheServersEssenceAndOneIsRefusedForWantOfIt()
 	{
 		server = GameServer.Start("localhost:0");
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = TestHost.SignInNewGuest("CraftOnline", server);
 			GUID epic = new GUID(1005), rare = new GUID(1091);
-			string Craft(System.Action<System.Action<string>> craft)
+			// the collection scene's top bar, the crafting effects' prefab and the card info's crafting panel
+			TestHost.Add<TopBar>(MainMenu2.Instance.transform);
+			GameDatabase.Instance.prefabs.MakeFx = GameDatabase.Instance.prefabs.UnmakeFx = TestHost.Add<FxRoot>(null);
+			var panel = TestHost.Add<CraftingPanel>(null);
+			panel.gameObject.AddComponent<CanvasGroup>();
+			panel.MakeButtonPanel = panel.MakeButton.gameObject;
+			panel.gameObject.SetActive(true);
+			EngineLoop.Step(1f / 60f);
+			void Show(GUID guid)
 			{
-				string error = "none";
-				craft(e => error = e);
-				TestHost.Run(() => error != "none");
-				return error;
+				var card = new GameObject("Card").AddComponent<EditorCard>();
+				card.info = CardCollectionUi.getEditorCardInfo(client.Collection, guid);
+				panel.Init(null, card, null);
 			}
 
-			Assert.Null(Craft(done => client.UnmakeCard(epic, done)));
-			Assert.Equal(400, client.Essence);
+			// the epic card's three copies are all in the starter deck: the panel asks first
+			Show(epic);
+			panel.UnmakeButton.Instance.onClick.Invoke();
+			TestHost.Run(() => Object.FindObjectOfType<GameDialog>() != null);
+			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
+			TestHost.Run(() => client.Essence == 400 && panel.Interactable);
 			Assert.Equal(2u, client.Collection.GetCardCount(epic));
-			Assert.Null(Craft(done => client.MakeCard(rare, false, done)));
+			Show(rare);
+			Assert.Contains("-400", panel.MakeButton.Text);
+			panel.MakeButton.Instance.onClick.Invoke();
+			TestHost.Run(() => client.Collection.GetCardCount(rare) == 1 && panel.Interactable);
 			Assert.Equal(0, client.Essence);
-			Assert.Equal(1u, client.Collection.GetCardCount(rare));
-			Assert.Equal("NotEnoughEssence", Craft(done => client.MakeCard(rare, false, done)));
+			Assert.False(panel.MakeButton.Instance.Interactable);
+
+			// the server refuses it too
+			string error = null;
+			client.MakeCard(rare, false, e => error = e);
+			TestHost.Run(() => error != null);
+			Assert.Equal("NotEnoughEssence", error);
 			Assert.Equal(1u, client.Collection.GetCardCount(rare));
 		}));
 	}

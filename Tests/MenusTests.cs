@@ -9,6 +9,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestHost;
 
 public class MenusTests : System.IDisposable
 {
@@ -79,24 +80,6 @@ public class MenusTests : System.IDisposable
 
 		Assert.True(SeasonInfoVersioner.Convert(11, 12, season));
 		Assert.Equal(new[] { "a" }, leagues.Keys);
-	}
-
-	// A scene object under the parent, with each UI field of the component (buttons, toggles, texts, ...) on a child of its
-	// own; panel fields are prefabs, set apart. Made inactive when its parent is none.
-	private static T Add<T>(Transform parent, string name = null) where T : Component
-	{
-		var go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
-		go.SetActive(false);
-		go.transform.SetParent(parent, false);
-		T component = go.GetComponent<T>() ?? go.AddComponent<T>();
-		foreach (var field in typeof(T).GetFields().Where(f => typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && !typeof(XPanel).IsAssignableFrom(f.FieldType)))
-		{
-			var child = new GameObject(field.Name, typeof(RectTransform));
-			child.transform.SetParent(go.transform, false);
-			field.SetValue(component, child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
-		}
-		go.SetActive(parent != null);
-		return component;
 	}
 
 	// The escape menu as a scene holds it, waiting inactive on its canvas; GameDatabase's options panel prefab with its

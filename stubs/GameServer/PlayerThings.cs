@@ -32,6 +32,8 @@ namespace BrisaTec.Ccg.ServerStandIn
 			On<MaatRewardClaim_ClFe>((session, request) => claimReward(session, request, request.Level, true));
 			On<BuyStoreItemWithGold_ClFe>((session, request) => buy(session, request, SStore.ProcessPurchaseWithGold, request.StoreItemGuid, request.Count));
 			On<BuyStoreItemWithMythril_ClFe>((session, request) => buy(session, request, SStore.ProcessPurchaseWithMythril, request.StoreItemGuid, request.Count));
+			// the test payment handler's purchase with real money: no payment is ever made here, so it stays unpaid
+			On<BuyStoreItemWithTestPayment_ClFe>((session, request) => buy(session, request, SStore.ProcessPurchaseWithUsd, request.StoreItemGuid, 1));
 			On<OpenPack_ClFe>(openPack);
 			On<WeeklyChestOpen_ClFe>(openWeeklyChest);
 			On<RedeemCodeMessage_ClFe>(redeemCode);
