@@ -147,13 +147,16 @@ public class LoggingTests : IDisposable
 			EngineLoop.Step(frame < 60 ? 1f / 30f : 1f / 60f);
 		}
 
+		// the memory in use may change meanwhile (other threads allocate, the collector runs)
+		long before = GC.GetTotalMemory(false) / 1024 / 1024;
 		GlobalSingleton<PerformanceTracker>.Instance.SetVisible(true);
+		long after = GC.GetTotalMemory(false) / 1024 / 1024;
 
 		Assert.True(tracker.IsVisible());
 		Assert.InRange(int.Parse(tracker.MinFps.text), 28, 30);
 		Assert.InRange(int.Parse(tracker.MaxFps.text), 58, 60);
 		Assert.StartsWith(tracker.MaxFps.text + "<size=12>", tracker.CurFps.text);
-		Assert.Equal((GC.GetTotalMemory(false) / 1024 / 1024).ToString(), tracker.CurMem.text);
+		Assert.InRange(long.Parse(tracker.CurMem.text), Math.Min(before, after), Math.Max(before, after));
 		Assert.Empty(errors);
 	}
 }

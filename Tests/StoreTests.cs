@@ -239,4 +239,27 @@ public class StoreTests : System.IDisposable
 			Assert.Equal(1, client.Inventory.CountOfTypeGuid(Item.CoreBoosterPack));
 		}));
 	}
+
+	[Fact]
+	public void SignedInTheWeeklyChestOpensForItsEmblemsOnceAWeek()
+	{
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var won = new Rewards();
+			won.AddEmblems(5);
+			var client = SignInOnline("ChestOnline", won);
+			TestHost.Run(() => client.PlayerData.Emblems == 5);
+			var answers = new List<(Rewards, string)>();
+			for (int open = 1; open <= 2; ++open)
+			{
+				client.OpenWeeklyChest((rewards, error) => answers.Add((rewards, error)));
+				TestHost.Run(() => answers.Count == open);
+			}
+
+			Assert.Null(answers[0].Item2);
+			Assert.Equal(Rewards.Type.Gold, answers[0].Item1[0].type);
+			Assert.Equal(100, client.PlayerData.Gold);
+			Assert.Equal("ErrorWeeklyChestNotReady", answers[1].Item2);
+		}));
+	}
 }
