@@ -78,8 +78,7 @@ public class ClientTests : IDisposable
 		server = new ServerHost();
 		Assert.Empty(TestHost.Faults(() =>
 		{
-			var client = TestHost.StartOnlineClient("SignInAgain", server);
-			TestHost.SignInAsNewGuest(client);
+			var client = TestHost.SignInNewGuest("SignInAgain", server);
 			DBID account = client.AccountId;
 			MainMenu2.Instance.OnClickLogoutButton();
 			Assert.Equal(ConnectionState.LoggedOut, client.ConnectionState);
@@ -87,9 +86,7 @@ public class ClientTests : IDisposable
 			Assert.True(client.PanelStack.Contains(EPanel.LoginOrContinueAsGuest));
 
 			EngineLoop.Reset();
-			client = TestHost.StartOnlineClient("SignInAgain", server, keep: true);
-			TestHost.Click(Panel<LoginOrContinueAsGuest>().ContinueAsGuestButton);
-			TestHost.Run(() => client.HasPlayerData);
+			client = TestHost.SignInAgain("SignInAgain", server);
 
 			Assert.True(client.IsLoggedIn);
 			Assert.Equal(account, client.AccountId);
@@ -103,8 +100,7 @@ public class ClientTests : IDisposable
 		server = new ServerHost();
 		Assert.Empty(TestHost.Faults(() =>
 		{
-			var client = TestHost.StartOnlineClient("Reconnect", server);
-			TestHost.SignInAsNewGuest(client);
+			var client = TestHost.SignInNewGuest("Reconnect", server);
 			// the ping's answer counts the players on line; a recent one lets a dropped connection reconnect
 			TestHost.Run(() => client.LastReportedPlayerCount == 1);
 			ulong token = client.ReconnectToken;
@@ -130,8 +126,7 @@ public class ClientTests : IDisposable
 		server = new ServerHost();
 		Assert.Empty(TestHost.Faults(() =>
 		{
-			var client = TestHost.StartOnlineClient("WrongPassword", server);
-			TestHost.SignInAsNewGuest(client);
+			var client = TestHost.SignInNewGuest("WrongPassword", server);
 
 			EngineLoop.Reset();
 			client = TestHost.StartOnlineClient("WrongPassword", server, keep: true);

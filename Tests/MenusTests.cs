@@ -9,6 +9,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestHost;
 
 public class MenusTests : IDisposable
 {
@@ -79,24 +80,6 @@ public class MenusTests : IDisposable
 
 		Assert.True(SeasonInfoVersioner.Convert(11, 12, season));
 		Assert.Equal(new[] { "a" }, leagues.Keys);
-	}
-
-	// A scene object under the parent, with each UI field of the component (buttons, toggles, texts, ...) on a child of its
-	// own; panel fields are prefabs, set apart. Made inactive when its parent is none.
-	private static T Add<T>(Transform parent, string name = null) where T : Component
-	{
-		var go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
-		go.SetActive(false);
-		go.transform.SetParent(parent, false);
-		T component = go.GetComponent<T>() ?? go.AddComponent<T>();
-		foreach (var field in typeof(T).GetFields().Where(f => typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && !typeof(XPanel).IsAssignableFrom(f.FieldType)))
-		{
-			var child = new GameObject(field.Name, typeof(RectTransform));
-			child.transform.SetParent(go.transform, false);
-			field.SetValue(component, child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
-		}
-		go.SetActive(parent != null);
-		return component;
 	}
 
 	// The escape menu as a scene holds it, waiting inactive on its canvas; GameDatabase's options panel prefab with its
@@ -785,5 +768,35 @@ public class MenusTests : IDisposable
 			Assert.Empty(other.Last<ClientSocial_FeCl>().Social.Challengers);
 			Assert.False(client.InMatchQueue);
 		}));
+	}
+
+	// Signed in to the game server's stand-in, the portrait and the options are kept in the account.
+	[Fact]
+	public void SignedInAChosenPortraitAndFavouriteCardAreKeptByTheServerOverANewSignIn()
+	{
+		GUID portrait = new GUID(51001), favourite = new GUID(2001);
+		server = new ServerHost();
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = TestHost.SignInNewGuest("PortraitOnline", server);
+			var ui = Add<PortraitSelectionUi>(null);
+			ScrollParts(ui.PortraitScrollView);
+			ui.PortraitSlugPrefab = Add<PortraitSlug>(null);
+			ui.transform.SetParent(MainMenu2.Instance.transform, false);
+			ui.gameObject.SetActive(true);
+			// as the main menu shows it from the profile's portrait button
+			ui.Show();
+			ui.PortraitScrollView.Select(0);
+			Assert.Equal(portrait, ui.PortraitScrollView.CurrentSlug.Art);
+			ui.OKButton.Instance.onClick.Invoke();
+			TestHost.Run(() => client.Portrait == portrait);
+			// the card info panel's favourite button
+			TestHost.Ask(client, token => new SetOptionMessage(token, "favcard", (long)favourite.value));
+			Assert.Equal(favourite, client.FavoriteCard);
+		}));
+		EngineLoop.Reset();
+		var again = TestHost.SignInAgain("PortraitOnline", server);
+		Assert.Equal(portrait, again.Portrait);
+		Assert.Equal(favourite, again.FavoriteCard);
 	}
 }

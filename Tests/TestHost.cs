@@ -10,7 +10,8 @@ using BrisaTec.Ccg;
 using BrisaTec.Util;
 using UnityEngine;
 
-// The set-up the tests share: a data folder, the fault listener on the host's log and the stand-alone client.
+// The set-up the tests share: a data folder, the fault listener on the host's log, scene objects, the stand-alone client
+// and the online one signed in to the game server's stand-in.
 internal static class TestHost
 {
 	// A fresh data folder of the test's own (kept over a restart when keep is set; the player prefs of a folder stay loaded).
@@ -38,6 +39,24 @@ internal static class TestHost
 			Application.logMessageReceived -= onLog;
 		}
 		return faults;
+	}
+
+	// A scene object under the parent, with each UI field of the component (buttons, toggles, texts, ...) on a child of its
+	// own; panel fields are prefabs, set apart. Made inactive when its parent is none.
+	internal static T Add<T>(Transform parent, string name = null) where T : Component
+	{
+		var go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
+		go.SetActive(false);
+		go.transform.SetParent(parent, false);
+		T component = go.GetComponent<T>() ?? go.AddComponent<T>();
+		foreach (var field in typeof(T).GetFields().Where(f => typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && !typeof(XPanel).IsAssignableFrom(f.FieldType)))
+		{
+			var child = new GameObject(field.Name, typeof(RectTransform));
+			child.transform.SetParent(go.transform, false);
+			field.SetValue(component, child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
+		}
+		go.SetActive(parent != null);
+		return component;
 	}
 
 	// The first scene's client, started stand-alone on the data folder.
@@ -88,6 +107,32 @@ internal static class TestHost
 		return new OtherPlayer(server, accountId, name, password);
 	}
 
+	// The first scene online, on the data folder, and a new guest signed in to the stand-in.
+	internal static ClientController SignInNewGuest(string folder, ServerHost server)
+	{
+		ClientController client = StartOnlineClient(folder, server);
+		SignInAsNewGuest(client);
+		return client;
+	}
+
+	// The first scene online again, on the kept data folder, whose saved guest continues and signs in again.
+	internal static ClientController SignInAgain(string folder, ServerHost server)
+	{
+		ClientController client = StartOnlineClient(folder, server, keep: true);
+		Click(MainMenu2.Instance.GetComponentInChildren<LoginOrContinueAsGuest>(true).ContinueAsGuestButton);
+		Run(() => client.HasPlayerData && client.PanelStack.Contains(EPanel.PlayMenu));
+		return client;
+	}
+
+	// Sends the request with a token, as its caller does, and returns the server's answer.
+	internal static NetMessage Ask(ClientController client, System.Func<ulong, NetMessage> request)
+	{
+		NetMessage answer = null;
+		client.Send(request(client.RegisterMessageHandler(client, (message, context) => answer = message)));
+		Run(() => answer != null);
+		return answer;
+	}
+
 	// Steps the frames in real time (the server answers in its own time) until done, for at most ten seconds.
 	internal static void Run(System.Func<bool> done)
 	{
@@ -116,7 +161,24 @@ internal sealed class ServerHost : IDisposable
 
 	internal int Port => (int)Call("get_Port");
 
-	internal object Call(string method, params object[] args) => server.GetType().GetMethod(method).Invoke(server, args);
+	// A test's own call on the stand-in: each argument is written in the game's JSON here and read as the server's own type.
+	internal object Call(string method, params object[] args)
+	{
+		MethodInfo call = server.GetType().GetMethod(method);
+		ParameterInfo[] parameters = call.GetParameters();
+		for (int i = 0; i < args.Length; i++)
+		{
+			Type type = parameters[i].ParameterType;
+			if (args[i] != null && !type.IsInstanceOfType(args[i]))
+			{
+				MethodInfo parse = type.Assembly.GetType("BrisaTec.Util.Json").GetMethods().First(m => m.Name == "Parse" && m.GetParameters().Length == 3).MakeGenericMethod(type);
+				var parsed = new object[] { Json.Write(args[i], Json.OptionFlags.DoNotMask), null, Enum.ToObject(parse.GetParameters()[2].ParameterType, (int)Json.OptionFlags.DoNotMask) };
+				parse.Invoke(null, parsed);
+				args[i] = parsed[1];
+			}
+		}
+		return call.Invoke(server, args);
+	}
 
 	public void Dispose() => Call("Stop");
 

@@ -55,6 +55,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			registerGames();
 			registerMatchmaking();
 			registerSocial();
+			registerPlayerThings();
 		}
 
 		/// <summary>Stops listening and closes every connection.</summary>
