@@ -2,7 +2,8 @@
 // builders and played on the server's side with the project's own simulation (GameSimulator on an SGame of its own):
 // each action that a client sends is validated and applied there, a refused one answered with the game's record to
 // resync from; a seat whose controller is no signed-in player is played by the AI that its setup names (AI.Create),
-// its moves sent to the players; when the game is over, its result carries each player's rewards (BaseGameMode.GetRewards).
+// its moves sent to the players; when the game is over, its result carries each player's rewards (BaseGameMode.GetRewards),
+// which go into the player's account (SRewardsController).
 using System.Collections.Generic;
 using System.Linq;
 using BrisaTec.Util;
@@ -175,6 +176,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			{
 				GameResultPlayer player = result.GetPlayerResult(account.Data.AccountId);
 				player.Rewards = BaseGameMode.GetRewards(rng, sgame.GameSetup, serverSettings, System.DateTime.UtcNow, result, account.Data);
+				giveRewards(account, player.Rewards, player.MatchType, sgame.MatchType + " game");
 			}
 			XDebug.Log("GameServer: game {0} is over, won by {1}", sgame.GameId, string.Join(", ", result.Players.Where(p => p.IsWinner).Select(p => p.Name)));
 			foreach (Account account in game.Players)
