@@ -799,4 +799,78 @@ public class MenusTests : IDisposable
 		Assert.Equal(portrait, again.Portrait);
 		Assert.Equal(favourite, again.FavoriteCard);
 	}
+
+	// Jobs 5 and 8: the games that the game server's stand-in runs, started from the main menu's panels as the player does
+	// and played on the board (the combat scene's roots built as it loads, with the escape menu).
+
+	// The board of the game that the client starts, until its play begins.
+	private static GameController OnTheBoard(Action start)
+	{
+		GameController board = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
+		{
+			if (scene.name == "combat")
+			{
+				board = BoardTests.BuildCombatScene();
+				board.EscapeMenu = BuildEscapeMenu(board.transform);
+				board.MatchIdText = Add<Text>(board.transform);
+				board.MatchIdPanel = Add<XPanel>(board.transform);
+			}
+		};
+		SceneManager.sceneLoaded += onLoaded;
+		start();
+		Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play && GamePerformer.Instance.PresentationQueueEmpty);
+		SceneManager.sceneLoaded -= onLoaded;
+		return board;
+	}
+
+	// The player's escape menu over the game: one of its buttons.
+	private static void EscapeMenuClick(GameController board, Func<EscapeMenu, ProxyButton> button)
+	{
+		board.EscapeMenu.ToggleEscapeMenu();
+		Click(button(board.EscapeMenu));
+	}
+
+	// The win/lose screen, once the server's result has come, back to the main menu.
+	private static void WinLoseToTheMainMenu(GameController board)
+	{
+		var winLose = board.WinLoseController;
+		Run(() => board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn);
+		Click(new[] { winLose.ButtonLeft, winLose.ButtonCenter }.Single(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu"));
+		Run(() => MainMenu2.IsInstantiated);
+	}
+
+	[Fact]
+	public void BrawlStartedFromItsPanelIsLeftInProgressResumedAndConcededForTheServersResult()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("Brawl", server);
+			MainMenu2.Instance.MenuClick(EPanel.Brawl, true, null);
+			GameController board = OnTheBoard(() => Click(MainMenu2.Instance.GetComponentInChildren<BrawlPanel>().OkButton));
+			DBID game = board.SynchedSGame.GameId;
+			Assert.Equal(BrisaTec.Ccg.MatchType.Brawl, board.SynchedSGame.MatchType);
+			Assert.True(board.SynchedSGame.GetPlayer(1).SetupData.mobGuid.IsValid);
+
+			// the escape menu's suspend leaves the brawl in progress: the brawl panel continues it where it stood
+			Run(() => GameController.CanPerformNormalTurnActions(0) && GamePerformer.Instance.PresentationQueueEmpty);
+			int played = board.History.Count;
+			EscapeMenuClick(board, menu => menu.Suspend);
+			Run(() => MainMenu2.IsInstantiated);
+			Assert.True(client.BrawlGameInProgress);
+			MainMenu2.Instance.MenuClick(EPanel.Brawl, true, null);
+			var brawl = MainMenu2.Instance.GetComponentInChildren<BrawlPanel>();
+			Assert.Equal("Continue", brawl.OkButton.Text);
+			board = OnTheBoard(() => Click(brawl.OkButton));
+			Assert.Equal(game, board.SynchedSGame.GameId);
+			Assert.Equal(played, board.History.Count);
+
+			// conceded, the game's result comes from the server; it is kept in the match history
+			Run(() => GameController.CanPerformNormalTurnActions(0) && GamePerformer.Instance.PresentationQueueEmpty);
+			EscapeMenuClick(board, menu => menu.Concede);
+			WinLoseToTheMainMenu(board);
+			Assert.False(client.BrawlGameInProgress);
+		}));
+	}
 }

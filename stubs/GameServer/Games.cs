@@ -21,6 +21,8 @@ namespace BrisaTec.Ccg.ServerStandIn
 		private class Game
 		{
 			public SGame SGame;
+			/// <summary>The game as it began, for a replay.</summary>
+			public SGame Begun;
 			public readonly GameHistory History = new GameHistory();
 			public readonly List<Account> Players = new List<Account>();
 
@@ -44,6 +46,10 @@ namespace BrisaTec.Ccg.ServerStandIn
 			On<EnterGameMessage>((session, entered) => XDebug.Log("GameServer: {0} entered game {1}", session.Account.Data.AccountId, entered.GameId));
 			On<GameActionMessage>(gameAction);
 			On<ExitGameMessage_ClFe>(exitGame);
+			On<ResumeGameMessage_ClFe>(resumeGame);
+			On<GetMatchHistoryMessage_ClFe>((session, request) => session.Reply(request, new GetMatchHistoryMessage_FeCl { Account = request.Account,
+				MatchHistory = accounts.TryGetValue(request.Account, out Account account) ? account.Data.MatchHistory : null }));
+			On<Replay_ClFe>(replay);
 		}
 
 		private void startSinglePlayerGame(Session session, StartSinglePlayerGameMessage_ClFe request)
@@ -84,9 +90,16 @@ namespace BrisaTec.Ccg.ServerStandIn
 			var game = new Game { SGame = new SGame(setup, true) };
 			game.Players.AddRange(players);
 			GameSimulator.SetupGame(game.SGame, DBID.Invalid, true);
+			game.Begun = game.SGame.Clone(false);
 			GameSimulator.BeginGame(game.SGame);
 			game.History.Init(0);
 			games[setup.id] = game;
+			foreach (Account account in players)
+			{
+				PlayerData data = account.Data;
+				(data.MatchHistory ?? (data.MatchHistory = new MatchHistory(data.AccountId) { Matches = new List<MatchEntry>() })).EnterGame(setup, data.AccountId);
+				data.SetFlag(PlayerDataStatusFlags.BrawlGameInProgress, setup.MatchType == MatchType.Brawl);
+			}
 			XDebug.Log("GameServer: game {0} ({1}) begins", setup.id, setup.MatchType);
 			return game;
 		}
@@ -177,6 +190,9 @@ namespace BrisaTec.Ccg.ServerStandIn
 				GameResultPlayer player = result.GetPlayerResult(account.Data.AccountId);
 				player.Rewards = BaseGameMode.GetRewards(rng, sgame.GameSetup, serverSettings, System.DateTime.UtcNow, result, account.Data);
 				giveRewards(account, player.Rewards, player.MatchType, sgame.MatchType + " game");
+				account.Data.MatchHistory.RecordResult(result, player);
+				account.Data.SetFlag(PlayerDataStatusFlags.BrawlGameInProgress, false);
+				account.Session?.Send(new ResetSaveStateMessage(0, sgame.MatchType));
 			}
 			XDebug.Log("GameServer: game {0} is over, won by {1}", sgame.GameId, string.Join(", ", result.Players.Where(p => p.IsWinner).Select(p => p.Name)));
 			foreach (Account account in game.Players)
@@ -185,18 +201,37 @@ namespace BrisaTec.Ccg.ServerStandIn
 			}
 		}
 
+		// The player leaves the game: one in progress waits to be resumed; one over is kept for its replays.
 		private void exitGame(Session session, ExitGameMessage_ClFe request)
 		{
-			Game game;
-			if (games.TryGetValue(request.GameId, out game))
-			{
-				game.Players.Remove(session.Account);
-				if (game.Players.Count == 0)
-				{
-					games.Remove(request.GameId);
-				}
-			}
 			session.Reply(request, new ExitGameMessage_FeCl { AccountId = session.Account.Data.AccountId });
+		}
+
+		// The player's game in progress (of the match type, or any) goes on where it stood.
+		private void resumeGame(Session session, ResumeGameMessage_ClFe request)
+		{
+			Game game = games.Values.FirstOrDefault(g => g.Players.Contains(session.Account) && !g.SGame.IsGameOver
+				&& (request.MatchType == MatchType.None || g.SGame.MatchType == request.MatchType));
+			if (game == null)
+			{
+				session.Reply(request, new ErrorMessage(0, "ErrorNoGameInProgress"));
+				return;
+			}
+			session.Reply(request, new ResumeGameMessage_FeCl { GameRecord = game.Record, GameAuxInfo = new GameAuxInfo { Turn = game.SGame.turn }, PlayerGameAuxInfo = new PlayerGameAuxInfo(),
+				TurnTimeOffset = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - game.History.BeginTime });
+		}
+
+		// A game played, to watch: the game as it began, and the moves played since (checked by the client as it replays them).
+		private void replay(Session session, Replay_ClFe request)
+		{
+			Game game;
+			if (!games.TryGetValue(request.GameId, out game))
+			{
+				session.Reply(request, new ErrorMessage(0, "ReplayError"));
+				return;
+			}
+			var begun = new GameRecord { GameState = game.Begun, History = new GameHistory { BeginTime = game.History.BeginTime } };
+			session.Reply(request, new Replay_FeCl { GameId = request.GameId, GameRecord = Json.Write(begun, JsonFlags), AdditionalHistory = game.History.history });
 		}
 	}
 }

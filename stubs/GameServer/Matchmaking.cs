@@ -32,6 +32,8 @@ namespace BrisaTec.Ccg.ServerStandIn
 		{
 			public DBID GameId;
 			public MatchType MatchType;
+			/// <summary>The challenge whose game it is (invalid for a queue's match).</summary>
+			public DBID MatchGroupId;
 			public List<QueueEntry> Entries;
 			public readonly HashSet<Account> Ready = new HashSet<Account>();
 		}
@@ -60,9 +62,20 @@ namespace BrisaTec.Ccg.ServerStandIn
 			}
 		}
 
+		// A challenge's game: its two players, queued with no session of the queue's, each with their equipped deck.
+		private void putChallengeOnDeck(MatchType matchType, DBID matchGroupId, params Account[] players)
+		{
+			putOnDeck(matchGroupId, players.Select(player => new QueueEntry { Account = player, MatchType = matchType, DeckId = player.Data.EquippedDeckId }).ToArray());
+		}
+
 		private void putOnDeck(params QueueEntry[] entries)
 		{
-			var match = new Match { GameId = DBID.Generate(DBID.Class.Game), MatchType = entries[0].MatchType, Entries = entries.ToList() };
+			putOnDeck(DBID.Invalid, entries);
+		}
+
+		private void putOnDeck(DBID matchGroupId, QueueEntry[] entries)
+		{
+			var match = new Match { GameId = DBID.Generate(DBID.Class.Game), MatchType = entries[0].MatchType, MatchGroupId = matchGroupId, Entries = entries.ToList() };
 			queue.RemoveAll(match.Entries.Contains);
 			onDeck[match.GameId] = match;
 			foreach (QueueEntry entry in entries)
@@ -123,6 +136,10 @@ namespace BrisaTec.Ccg.ServerStandIn
 				opponent.controller = opponent.id;
 				opponent.MatchType = match.MatchType;
 				setup.players.Add(opponent);
+			}
+			if (match.MatchGroupId.IsValid)
+			{
+				endChallenge(match.MatchGroupId);
 			}
 			Game game = startGame(setup, match.Entries.Select(entry => entry.Account).ToArray());
 			foreach (Account account in game.Players)

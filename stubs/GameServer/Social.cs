@@ -4,7 +4,7 @@
 // sent at sign-in); then the action is answered with the action done (SocialAction_FeCl) and the other is told
 // (SocialNotify_FeCl). The players one can find are the accounts the stand-in knows; another player's profile is built
 // from that account's data. An accepted challenge ends here: both players are told to queue for its game
-// (QueueChallengeGame_FeCl), whose match the matchmaking makes.
+// (QueueChallengeGame_FeCl), whose match the matchmaking makes (a 1v1 challenge's; a 2v2 one would need an ally each).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -162,6 +162,24 @@ namespace BrisaTec.Ccg.ServerStandIn
 				{
 					player.Session?.Send(new QueueChallengeGame_FeCl { MatchGroupId = received.MatchGroupId, DeckId = player.Data.EquippedDeckId, ChallengerId = otherId });
 				}
+				if (received.MatchType == MatchType.Versus)
+				{
+					putChallengeOnDeck(received.MatchType, received.MatchGroupId, other, me);
+				}
+			}
+		}
+
+		// The challenge's game starts: the challenge is over for both players.
+		private void endChallenge(DBID matchGroupId)
+		{
+			foreach (var pair in socials.Where(pair => pair.Value.CurrentChallenge?.MatchGroupId == matchGroupId).ToList())
+			{
+				pair.Value.CurrentChallenge = null;
+				foreach (var challenged in socials.Where(other => other.Value.Challengers.Remove(pair.Key)).ToList())
+				{
+					sendSocial(accounts[challenged.Key]);
+				}
+				sendSocial(accounts[pair.Key]);
 			}
 		}
 

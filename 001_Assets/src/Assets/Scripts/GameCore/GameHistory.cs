@@ -59,8 +59,8 @@ namespace BrisaTec.Ccg
 			} );
 		}
 
-		/// <summary>Appends a move known only by its action (a replay's moves after its record).</summary>
-		public void Add( GameAction action ) => history.Add( new Node { Index = history.Count, Action = action } );
+		/// <summary>Appends a move recorded elsewhere (a replay's moves after its record), with its checksums.</summary>
+		public void Add( Node node ) => history.Add( node );
 
 		public void Clear() => history.Clear();
 		public void RemoveAt( int index ) => history.RemoveAt( index );

@@ -100,6 +100,32 @@ namespace BrisaTec.Ccg
 					GameSetup setup = sgame.GameSetup;
 					int laneCount = sgame.LanesPerSide;
 					var handCards = hands.ConvertAll( hand => Array.ConvertAll( hand, card => new { card.Iid, card.Guid, card.BurnState, card.revealed, card.revealedStealth, card.Flags } ) );
+					// a game resumed or loaded has its mana and gems already, and its creatures and lane enchantments in play
+					var manas = sgame.players.ConvertAll( splayer => new { mana = (int[])splayer.mana.Clone(), gems = (int[])splayer.manaGems.Clone() } );
+					var inPlay = new List<Action>();
+					foreach ( var steam in sgame.teams )
+					{
+						for ( int lane = 0; lane < laneCount; lane++ )
+						{
+							SCreature screature = steam.GetCreatureFromLane( lane );
+							if ( screature != null )
+							{
+								IID iid = screature.Iid;
+								int line = screature.GetLaneLine(), attack = screature.Attack, health = screature.CurHealth, maxHealth = screature.MaxHealth;
+								ushort actions = screature.StandardActions, moves = screature.MoveActions;
+								var flags = screature.flags & SCreature.CreatureFlags.PresentMask;
+								var screenFlags = screature.GetPresentationFlags( sgame );
+								inPlay.Add( presentInPlay( screature.GetPlayerIdx( sgame ), screature.SCard, lane, ( player, card, boardLane ) =>
+									player.Summon( iid, card, boardLane, line, actions, moves, flags, screenFlags, attack, health, maxHealth ) ) );
+							}
+							SLaneEnchantment senchantment = steam.GetEnchantmentFromLane( lane );
+							if ( senchantment != null )
+							{
+								IID iid = senchantment.Iid;
+								inPlay.Add( presentInPlay( senchantment.GetPlayerIdx( sgame ), senchantment.SCard, lane, ( player, card, boardLane ) => player.Enchant( iid, card, boardLane ) ) );
+							}
+						}
+					}
 					presentation.Sequence( IID.Invalid, 0f, () =>
 					{
 						foreach ( var init in inits )
@@ -122,6 +148,11 @@ namespace BrisaTec.Ccg
 						{
 							GameController.GetTeam( t ).Init( setup, t, laneCount );
 						}
+						foreach ( var init in inits )
+						{
+							GameController.GetPlayer( init.playerIndex ).UpdateMana( ManaBarBase.RefreshCause.Refresh, manas[init.playerIndex].mana, null, manas[init.playerIndex].gems );
+						}
+						inPlay.ForEach( present => present() );
 						// the board is seen from its front player (the local one)
 						GameController.Instance.CurrentInViewPlayer = GameController.Instance.FrontPlayer;
 					} );
@@ -133,6 +164,21 @@ namespace BrisaTec.Ccg
 					}
 				}
 			}
+		}
+
+		/// <summary>A card in play on a lane (its values taken now), put there on the board: its card made, then its entity.</summary>
+		static Action presentInPlay( int playerIndex, SCard scard, int lane, Action<Player, Card, Lane> put )
+		{
+			IID cardIid = scard.Iid;
+			GUID guid = scard.Guid;
+			BurnState burnState = scard.BurnState;
+			uint revealed = scard.revealed, revealedStealth = scard.revealedStealth;
+			CardFlags flags = scard.Flags;
+			return () =>
+			{
+				Player player = GameController.GetPlayer( playerIndex );
+				put( player, player.Library.InstantiateCardAtTop( cardIid, guid, burnState, revealed, revealedStealth, flags, CardTracker.TrackedZone.InPlay ), player.GetLaneByIndex( lane ) );
+			};
 		}
 
 		/// <summary>

@@ -9,7 +9,7 @@ namespace BrisaTec.Ccg
 	{
 		public DBID GameId;
 		public string GameRecord;
-		public List<GameAction> AdditionalHistory;
+		public List<GameHistory.Node> AdditionalHistory;
 		public bool Live;
 
 		public Replay_FeCl()
