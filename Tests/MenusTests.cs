@@ -835,8 +835,9 @@ public class MenusTests : IDisposable
 	private static void WinLoseToTheMainMenu(GameController board)
 	{
 		var winLose = board.WinLoseController;
-		Run(() => board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn);
-		Click(new[] { winLose.ButtonLeft, winLose.ButtonCenter }.Single(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu"));
+		Func<ProxyButton> mainMenu = () => new[] { winLose.ButtonLeft, winLose.ButtonCenter }.SingleOrDefault(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
+		Run(() => board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn && mainMenu() != null);
+		Click(mainMenu());
 		Run(() => MainMenu2.IsInstantiated);
 	}
 
@@ -871,6 +872,53 @@ public class MenusTests : IDisposable
 			EscapeMenuClick(board, menu => menu.Concede);
 			WinLoseToTheMainMenu(board);
 			Assert.False(client.BrawlGameInProgress);
+		}));
+	}
+
+	[Fact]
+	public void CasualGameQueuedFromItsPanelIsPlayedAgainstTheServersAIWhoseGameRefusesAnIllegalMoveAndConcededForItsResult()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("Casual", server);
+			MainMenu2.Instance.MenuClick(EPanel.Casual1v1, true, null);
+			EngineLoop.Step(1f / 60f);
+			// the panel's queue finds the server's AI, and the match on deck is accepted by the panel itself
+			GameController board = OnTheBoard(() => Click(MainMenu2.Instance.GetComponentInChildren<Casual1v1Panel>().OkButton));
+			Assert.True(client.TrueClientServer);
+			Player local = GameController.GetPlayer(0), ai = GameController.GetPlayer(1);
+			Assert.True(local.IsLocal && !ai.IsLocal);
+
+			// the server's game decides each move: the player's end of turn comes back from it, the AI's moves too
+			Func<int> aiMoves = () => Enumerable.Range(0, board.History.Count).Count(i => board.History[i].AccountId == ai.AccountId);
+			int sent = -1;
+			Run(() =>
+			{
+				bool myMove = GameController.CanPerformNormalTurnActions(0) && GamePerformer.Instance.PresentationQueueEmpty && sent != board.History.Count;
+				if (myMove && aiMoves() < 2)
+				{
+					sent = board.History.Count;
+					Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+				}
+				return myMove && aiMoves() > 1;
+			});
+			Assert.True(aiMoves() > 1);
+
+			// a move that the server's game refuses (burning a card of the opponent's hand) is answered with the error
+			GameErrorMessage_FeCl refused = null;
+			client.MessageHandler.Register(EMessage.GameError, message => refused = (GameErrorMessage_FeCl)message);
+			int played = board.History.Count;
+			client.SendGameAction(played, 0, GameAction.BuildBurn(board.SynchedSGame.GetPlayer(1).hand[0]), 0, 0, 0);
+			Run(() => refused != null);
+			Assert.NotNull(refused.Error);
+			Assert.Null(refused.GameRecord);
+			Assert.Equal(played, board.History.Count);
+
+			// conceded, the game's result comes from the server
+			EscapeMenuClick(board, menu => menu.Concede);
+			WinLoseToTheMainMenu(board);
+			Assert.True(board.SynchedSGame.players[1].IsWinner);
 		}));
 	}
 }

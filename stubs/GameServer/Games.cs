@@ -116,8 +116,9 @@ namespace BrisaTec.Ccg.ServerStandIn
 			if (error != null)
 			{
 				XDebug.Log("GameServer: game {0} refuses {1}: {2}", game.SGame.GameId, request.Action, error);
+				// a client that applied the move itself (a single player game) resyncs from the server's game
 				session.Reply(request, new GameErrorMessage_FeCl { GameId = game.SGame.GameId, Error = error, Index = request.Index, Player = request.Player, Action = request.Action,
-					PreChecksum = request.PreChecksum, PostChecksum = request.PostChecksum, GameRecord = game.Record, GameSyncCounter = request.GameSyncCounter });
+					PreChecksum = request.PreChecksum, PostChecksum = request.PostChecksum, GameRecord = game.SGame.GameSetup.UseTrueClientServer ? null : game.Record, GameSyncCounter = request.GameSyncCounter });
 				return;
 			}
 			playServerSeats(game);
