@@ -76,22 +76,33 @@ public static class Program
 		Panel<TermsOfServicePrivacyPolicyDialog>(menu);
 		Panel<BrawlPanel>(menu);
 		Panel<Casual1v1Panel>(menu);
+		Panel<RankedPanel>(menu);
 		menu.AddComponent<MainMenu2>();
 		menu.SetActive(true);
 	}
 
-	// A panel of the main menu, hidden until it is shown, each of its UI fields a child object of its own (as the scene
-	// file sets them).
+	// A panel of the main menu, hidden until it is shown, each of its UI fields a child object of its own, and the game's
+	// own components among them with theirs (as the scene file sets them).
 	private static T Panel<T>(GameObject menu) where T : Component
 	{
 		T panel = Node(typeof(T).Name, menu.transform).AddComponent<T>();
-		foreach (FieldInfo field in typeof(T).GetFields().Where(f => f.GetValue(panel) == null && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType))))
-		{
-			GameObject child = Node(field.Name, panel.transform);
-			field.SetValue(panel, field.FieldType == typeof(GameObject) ? child : child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
-		}
+		Fill(panel, 2);
 		panel.gameObject.SetActive(false);
 		return panel;
+	}
+
+	private static void Fill(Component component, int depth)
+	{
+		foreach (FieldInfo field in component.GetType().GetFields().Where(f => f.GetValue(component) == null && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType))))
+		{
+			GameObject child = Node(field.Name, component.transform);
+			Component value = field.FieldType == typeof(GameObject) ? null : child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType);
+			field.SetValue(component, value != null ? value : child);
+			if (value != null && depth > 1 && field.FieldType.Namespace == typeof(MainMenu2).Namespace)
+			{
+				Fill(value, depth - 1);
+			}
+		}
 	}
 
 	// An object with a RectTransform, active under its parent; a root is made inactive (it wakes when activated).

@@ -248,6 +248,8 @@ public class BoardTests
 		rewards.EmblemAnimator = Add<Animator>(rewards.transform, "Emblem");
 		rewards.PortraitAnimator = Add<Animator>(rewards.transform, "Portrait");
 		rewards.CardbackAnimator = Add<Animator>(rewards.transform, "Cardback");
+		rewards.RewardPanel = Add<BrisaTec.LerpToggleBase>(rewards.transform, "RewardPanel");
+		rewards.RewardText = Add<TypogenicText>(rewards.RewardPanel.transform, "RewardText");
 		GameDatabase.Instance.prefabs.RewardsController = rewards;
 		Add<PerformanceTracker>(null);
 		board.SetActive(true);

@@ -838,7 +838,7 @@ public class MenusTests : IDisposable
 		Func<ProxyButton> mainMenu = () => new[] { winLose.ButtonLeft, winLose.ButtonCenter }.SingleOrDefault(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
 		Run(() => board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn && mainMenu() != null);
 		Click(mainMenu());
-		Run(() => MainMenu2.IsInstantiated);
+		Run(() => MainMenu2.IsInstantiated && ClientController.Instance.PanelStack.Contains(EPanel.PlayMenu));
 	}
 
 	[Fact]
@@ -919,6 +919,80 @@ public class MenusTests : IDisposable
 			EscapeMenuClick(board, menu => menu.Concede);
 			WinLoseToTheMainMenu(board);
 			Assert.True(board.SynchedSGame.players[1].IsWinner);
+		}));
+	}
+
+	// The main menu's ranked panel with what its scene holds beyond its fields: its tabs' images and labels, its
+	// dropdowns' captions, the match panel's loading tips (a prefab) and the context menu over the panel.
+	private static RankedPanel RankedPanelOf()
+	{
+		var ranked = MainMenu2.Instance.GetComponentInChildren<RankedPanel>(true);
+		foreach (XButton tab in new[] { ranked.OverviewButton, ranked.LaddersButton, ranked.ActionButton })
+		{
+			Add<Image>(tab.transform);
+			Add<Text>(tab.transform);
+		}
+		foreach (Dropdown dropdown in new[] { ranked.LaddersTiers, ranked.LaddersLeagues, ranked.ActionTiers, ranked.ActionLeagues })
+		{
+			dropdown.captionText = Add<Text>(dropdown.transform);
+		}
+		foreach (ScrollRect scroll in new[] { ranked.LaddersScroll, ranked.ActionScroll, ranked.MedalsScroll })
+		{
+			scroll.content = Add<RectTransform>(scroll.transform, "Content");
+			scroll.viewport = Add<RectTransform>(scroll.transform, "Viewport");
+			scroll.viewport.sizeDelta = new Vector2(400, 300);
+		}
+		ranked.MatchPanelInstance.LoadingTipsProxy.Prefab = Add<LoadingTipsController>(Add<RectTransform>(null, "Prefabs")).gameObject;
+		ranked.gameObject.AddComponent<CanvasGroup>();
+		ranked.ContextMenu.ParentPanel = ranked;
+		ranked.MovementEven = ranked.MovementUp = Resources.Load<Sprite>("Art/Movement");
+		ranked.LadderEntryPrefab.Name = Add<NestedScrollText>(ranked.LadderEntryPrefab.transform, "Name");
+		return ranked;
+	}
+
+	[Fact]
+	public void RankedPanelShowsTheSeasonQueuesARankedGameAndItsLadderHasThePlayersPointsAfterIt()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("Ranked", server);
+			// ranked play opens at level 5
+			var experience = new Rewards();
+			experience.AddExperience(700);
+			server.Call("GiveRewards", client.AccountId, experience, BrisaTec.Ccg.MatchType.Story, "won");
+			Run(() => client.PlayerLevel == 5);
+			// in its league (as the panel's promotion joins it), with rank points from earlier games
+			Assert.IsType<JoinLeague_FeCl>(Ask(client, token => new JoinLeague_ClFe(token)));
+			var points = new Rewards();
+			points.AddRp(3500, 3500);
+			server.Call("GiveRewards", client.AccountId, points, BrisaTec.Ccg.MatchType.Ranked, "earlier games");
+			Run(() => client.Ranking.Data[0].RP == 3500);
+
+			var ranked = RankedPanelOf();
+			MainMenu2.Instance.MenuClick(EPanel.Ranked, true, null);
+			Run(() => client.SeasonInfo != null);
+			EngineLoop.Step(1f / 60f);
+			Assert.Equal(client.SeasonInfo.Name, ranked.SeasonName.text);
+
+			// its match panel's enter button queues; the match on deck is accepted (the panel lets it ready itself)
+			MatchPanel match = ranked.MatchPanelInstance;
+			Run(() => match.Button1.Text == "ENTER" && match.Button1.Interactable);
+			GameController board = OnTheBoard(() => Click(match.Button1));
+			Assert.Equal(BrisaTec.Ccg.MatchType.Ranked, board.SynchedSGame.GetPlayer(0).SetupData.MatchType);
+			EscapeMenuClick(board, menu => menu.Concede);
+			Run(() => board.ReceivedGameResults);
+			board.ExitGameAfterFade();
+			Run(() => MainMenu2.IsInstantiated && client.PanelStack.Contains(EPanel.PlayMenu));
+			int rp = client.Ranking.Data[0].RP;
+			Assert.True(rp < 3500);
+
+			// the ladder of the player's league has its points after the game
+			ranked = RankedPanelOf();
+			MainMenu2.Instance.MenuClick(EPanel.Ranked, true, null);
+			ranked.LaddersButton.onClick.Invoke();
+			Run(() => ranked.LaddersScroll.content.GetComponentsInChildren<RankedLadderEntry>().Any(entry => entry.Name.text == client.PlayerName));
+			Assert.Equal($"{rp % 1000 / 10:00}.{rp % 10}", ranked.LaddersScroll.content.GetComponentsInChildren<RankedLadderEntry>().Single(entry => entry.Name.text == client.PlayerName).RP.text);
 		}));
 	}
 }

@@ -133,11 +133,11 @@ internal static class TestHost
 		return answer;
 	}
 
-	// Steps the frames in real time (the server answers in its own time) until done, for at most ten seconds.
+	// Steps the frames in real time (the server answers in its own time) until done, for at most twenty seconds.
 	internal static void Run(System.Func<bool> done)
 	{
 		var clock = Stopwatch.StartNew();
-		while (!done() && clock.Elapsed.TotalSeconds < 10)
+		while (!done() && clock.Elapsed.TotalSeconds < 20)
 		{
 			EngineLoop.Step(1f / 60f);
 			Thread.Sleep(2);

@@ -62,6 +62,10 @@ namespace BrisaTec.Ccg.ServerStandIn
 			data.AccountId = DBID.Generate(DBID.Class.Player);
 			data.Name = "Guest" + (accounts.Count + 1);
 			data.SetFlag(PlayerDataStatusFlags.IsGuestAccount);
+			foreach (Deck deck in data.DeckList.Decks)
+			{
+				deck.Validate(data.Collection, data.PlayerModifiers, false, serverSettings.GameSettings);
+			}
 			var account = new Account { Data = data, GuestPassword = newSecret() };
 			accounts[data.AccountId] = account;
 			XDebug.Log("GameServer: new guest account {0} [{1}]", data.AccountId, data.Name);

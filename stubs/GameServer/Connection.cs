@@ -54,6 +54,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			registerAccounts();
 			registerGames();
 			registerMatchmaking();
+			registerRanked();
 			registerSocial();
 			registerPlayerThings();
 		}

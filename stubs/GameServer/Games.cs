@@ -190,6 +190,10 @@ namespace BrisaTec.Ccg.ServerStandIn
 			{
 				GameResultPlayer player = result.GetPlayerResult(account.Data.AccountId);
 				player.Rewards = BaseGameMode.GetRewards(rng, sgame.GameSetup, serverSettings, System.DateTime.UtcNow, result, account.Data);
+				if (player.MatchType == MatchType.Ranked)
+				{
+					player.Rewards = Rewards.Merge(player.Rewards, rankedRewards(account, sgame));
+				}
 				giveRewards(account, player.Rewards, player.MatchType, sgame.MatchType + " game");
 				account.Data.MatchHistory.RecordResult(result, player);
 				account.Data.SetFlag(PlayerDataStatusFlags.BrawlGameInProgress, false);

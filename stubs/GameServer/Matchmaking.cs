@@ -50,6 +50,10 @@ namespace BrisaTec.Ccg.ServerStandIn
 			queue.RemoveAll(waiting => waiting.Account == session.Account);
 			var entry = new QueueEntry { Account = session.Account, SessionId = DBID.Generate(DBID.Class.Other), MatchType = request.MatchType, DeckId = request.DeckId, Flags = request.MatchFlags, Token = request.Token };
 			session.Reply(request, new EnterMatchmakingQueue_FeCl(0, entry.SessionId, entry.MatchType, 0, entry.DeckId));
+			if (entry.MatchType == MatchType.Ranked && !Ranking.HasRanking(session.Account.Data.Ranking, currentSeason.Index))
+			{
+				session.Send(joinLeague(session.Account));
+			}
 			QueueEntry other = queue.Find(waiting => waiting.MatchType == entry.MatchType);
 			queue.Add(entry);
 			if (other != null)
@@ -116,7 +120,8 @@ namespace BrisaTec.Ccg.ServerStandIn
 
 		private void startMatch(Match match)
 		{
-			var setup = new GameSetup(match.GameId, 1 + rng.GenerateUint(uint.MaxValue - 1), match.MatchType, GameMode.FreeForAll);
+			// a ranked game is a versus game whose players play for rank points
+			var setup = new GameSetup(match.GameId, 1 + rng.GenerateUint(uint.MaxValue - 1), match.MatchType == MatchType.Ranked ? MatchType.Versus : match.MatchType, GameMode.FreeForAll);
 			foreach (QueueEntry entry in match.Entries)
 			{
 				PlayerData data = entry.Account.Data;

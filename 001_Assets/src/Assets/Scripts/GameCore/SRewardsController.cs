@@ -77,6 +77,15 @@ namespace BrisaTec.Ccg
 						MTSingleton<WorldDatabase>.Instance.AddAndCheckMaat(ref account.Maat, ref amount);
 						tell(ref updateMessages, Property.Maat, account.Maat);
 						break;
+					case Rewards.Type.RP:
+						Ranking.Node node = account.Ranking.Data[0];
+						node.RP = reward.value.jValue;
+						node.HighestRP = System.Math.Max(node.HighestRP, node.RP);
+						tell(ref updateMessages, Property.RP, node.RP);
+						break;
+					case Rewards.Type.MMR:
+						tell(ref updateMessages, Property.MMR, account.Ranking.MMR = reward.value.jValue);
+						break;
 					case Rewards.Type.Cards:
 						Deck deck = account.DeckList.EquippedDeck;
 						uint inDeck = deck != null ? deck.GetCardCount(guid) : 0;

@@ -15,7 +15,8 @@ namespace BrisaTec.Ccg
 			this.onDone = onDone;
 			ModalStates.Instance.Set(ModalState.Intro, null, null);
 			gameObject.SetActive(true);
-			Finish();
+			// it plays at least a frame: the board is set up under it (the game's first moves may wait for it)
+			this.DoNextFrame(Finish);
 		}
 
 		// Called when the intro animation ends.
