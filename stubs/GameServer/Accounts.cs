@@ -1,7 +1,8 @@
 // The game server's stand-in (not the real server rebuilt): the accounts and signing in. Each account's data is kept in
 // memory, made from the default player (DefaultPlayer.json) through the game's own PlayerSaveData and PlayerData; the
 // answers are read from it. Guest accounts only: registering an email and OAuth are outside services, so an account has
-// no email to check and a link code is never completed here.
+// no email to check and a link code is never completed here; an account is linked to Twitch only by a test's own call
+// (LinkTwitch), as the browser's OAuth step would. The server's game settings go to the player at sign-in.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +22,9 @@ namespace BrisaTec.Ccg.ServerStandIn
 			public string GuestPassword;
 			public string LinkCode;
 			public Session Session;
+			public string TwitchId;
+			public string TwitchToken;
+			public DateTime TwitchTokenExpiry;
 		}
 
 		private void registerAccounts()
@@ -38,8 +42,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			On<GetDeckMessage>(getDeck);
 			On<GetAllDecksMessage>((session, request) => session.Reply(request, new AllDecksDataMessage { Decks = session.Account.Data.DeckList.Decks.Where(deck => !request.Known.Contains(deck.Dbid)).ToList() }));
 			On<InventoryGet_ClFe>((session, request) => session.Reply(request, new InventoryGetResponse_FeCl(0, session.Account.Data.Inventory)));
-			// no Twitch account is linked: the answer has no id
-			On<TwitchTokenGet_ClFe>((session, request) => session.Reply(request, new TwitchTokenGetResponse_FeCl()));
+			On<TwitchTokenGet_ClFe>(twitchToken);
 			On<EmailValidation_ClFe>((session, request) => session.Reply(request, string.IsNullOrEmpty(session.Account.Data.Email) ? (NetMessage)new ErrorMessage(0, "ErrorNoEmail") : new SuccessMessage()));
 			On<LinkOAuthProviderBrowser_ClFe>((session, request) =>
 			{
@@ -88,6 +91,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			PlayerData data = account.Data;
 			XDebug.Log("GameServer: {0} [{1}] signed in", data.AccountId, data.Name);
 			session.Reply(request, new LoginResponseMessage { Result = "Login OK", Id = data.AccountId, Name = data.Name, Portrait = data.Portrait, ReconnectToken = session.ReconnectToken });
+			session.Send(new GameSettingsMessage(0, serverSettings.GameSettings));
 			sendSocial(account);
 		}
 
@@ -119,6 +123,45 @@ namespace BrisaTec.Ccg.ServerStandIn
 			XDebug.Log("GameServer: {0} signed out", session.Account.Data.AccountId);
 			session.Account.Session = null;
 			session.Account = null;
+		}
+
+		// The linked Twitch account's id and an access token (a new one once it has expired); no id when none is linked.
+		private void twitchToken(Session session, TwitchTokenGet_ClFe request)
+		{
+			Account account = session.Account;
+			if (account.TwitchId != null && DateTime.UtcNow >= account.TwitchTokenExpiry)
+			{
+				newTwitchToken(account);
+			}
+			session.Reply(request, account.TwitchId == null ? new TwitchTokenGetResponse_FeCl() : new TwitchTokenGetResponse_FeCl { Id = account.TwitchId, AccessToken = account.TwitchToken, Expiry = account.TwitchTokenExpiry - DateTime.UtcNow });
+		}
+
+		private static void newTwitchToken(Account account)
+		{
+			account.TwitchToken = newSecret();
+			account.TwitchTokenExpiry = DateTime.UtcNow + TimeSpan.FromHours(4);
+		}
+
+		/// <summary>Only a test calls this: the account is linked to a Twitch account of its own, as the browser's OAuth step
+		/// would, and its player told (the link, then the player's data that holds it).</summary>
+		public void LinkTwitch(DBID accountId)
+		{
+			post(() =>
+			{
+				Account account = accounts[accountId];
+				account.TwitchId = BitConverter.ToUInt32(RandomNumberGenerator.GetBytes(4)).ToString();
+				newTwitchToken(account);
+				XHashSet.GetOrCreate(ref account.Data.LinkedOAuthProviders).Add(OAuthProvider.Twitch);
+				account.Data.SetFlag(PlayerDataStatusFlags.IsGuestAccount, false);
+				account.Session?.Send(new LinkOAuthProviderBrowserLinked_FeCl { OAuthProvider = OAuthProvider.Twitch });
+				account.Session?.Send(new PlayerDataMessage(0, account.Data));
+			});
+		}
+
+		/// <summary>Only a test calls this: the Twitch extension's pub-sub that the game settings name (a listener of the test's).</summary>
+		public void SetTwitchOverlayPubSubUrlBase(string urlBase)
+		{
+			post(() => serverSettings.GameSettings.TwitchOverlayPubSubUrlBase = urlBase);
 		}
 
 		private void getDeck(Session session, GetDeckMessage request)

@@ -129,7 +129,7 @@ namespace BrisaTec.Ccg
                 TwitchOverlayGameState gameState = null;
 
                 Scene activeScene = SceneManager.GetActiveScene();
-                if (SceneSingleton<GameController>.IsInstantiated)
+                if (GameController.IsGameValid)
                 {
                     Camera camera = Camera.main;
                     gameState = new TwitchOverlayGameState(Version, TwitchOverlayGameStateScene.Combat);
