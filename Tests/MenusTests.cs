@@ -995,4 +995,40 @@ public class MenusTests : IDisposable
 			Assert.Equal($"{rp % 1000 / 10:00}.{rp % 10}", ranked.LaddersScroll.content.GetComponentsInChildren<RankedLadderEntry>().Single(entry => entry.Name.text == client.PlayerName).RP.text);
 		}));
 	}
+
+	[Fact]
+	public void GamePlayedIsListedInTheProfilesMatchHistoryAndReplayedFromIt()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("Replay", server);
+			MainMenu2.Instance.MenuClick(EPanel.Casual1v1, true, null);
+			EngineLoop.Step(1f / 60f);
+			GameController board = OnTheBoard(() => Click(MainMenu2.Instance.GetComponentInChildren<Casual1v1Panel>().OkButton));
+			DBID game = board.SynchedSGame.GameId;
+			EscapeMenuClick(board, menu => menu.Concede);
+			WinLoseToTheMainMenu(board);
+			int moves = board.History.Count;
+
+			// the player's profile asks the server for its match history, which lists the game (its entries' panels and
+			// clickable names as the prefab holds them)
+			ProfileDetailsPrefab(Add<RectTransform>(null, "Prefabs"));
+			var entry = GameDatabase.Instance.prefabs.PlayerProfileDetailsPanel.MatchHistoryEntryPrefab;
+			entry.OnePanel = Add<RectTransform>(entry.transform, "OnePanel").gameObject;
+			entry.TwoPanel = Add<RectTransform>(entry.transform, "TwoPanel").gameObject;
+			entry.Player = Add<NestedScrollText>(entry.OnePanel.transform, "Player");
+			MainMenu2.Instance.ProfileClick();
+			var details = PlayerProfileDetailsPanel.Instance;
+			Run(() => details.MatchHistoryScroll.content.GetComponentsInChildren<MatchHistoryEntry>().Any());
+			Assert.Equal(game, client.MatchHistory.Matches.Single().GameId);
+
+			// watched from it, the game is replayed on the board, not played
+			board = OnTheBoard(() => details.OnClickContextWatch(new MatchEntryContext(BrisaTec.Ccg.MatchType.Versus, game, client.MatchHistory.Matches[0].Result, DateTime.UtcNow), client.AccountId));
+			Assert.True(board.IsReplay);
+			Assert.Equal(game, board.SynchedSGame.GameId);
+			Run(() => board.SynchedSGame.IsGameOver);
+			Assert.Equal(moves, board.History.Count);
+		}));
+	}
 }

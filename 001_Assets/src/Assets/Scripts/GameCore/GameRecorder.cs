@@ -98,15 +98,23 @@ namespace BrisaTec.Ccg
 			broadcastEnded = true;
 		}
 
-		/// <summary>Performs the next recorded move when its time has come.</summary>
+		/// <summary>
+		/// Performs the next recorded move when its time has come: the one after those the board has played (a replay
+		/// from the start plays them all, one resumed from a move goes on from there).
+		/// </summary>
 		public void Update()
 		{
-			if ( replayType == ReplayType.Live || history == null || nextAction >= stopAction || Time.time < nextStepTime )
+			if ( replayType == ReplayType.Live || history == null || Time.time < nextStepTime )
 			{
 				return;
 			}
 			var gameController = SceneSingleton<GameController>.Instance;
-			if ( gameController == null || gameController.SGame == null )
+			if ( gameController == null || gameController.SGame == null || gameController.History == null || !gameController.IsGameStarted )
+			{
+				return;
+			}
+			nextAction = gameController.History.Count;
+			if ( nextAction >= stopAction )
 			{
 				return;
 			}
