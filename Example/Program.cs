@@ -77,6 +77,9 @@ public static class Program
 		Panel<BrawlPanel>(menu);
 		Panel<Casual1v1Panel>(menu);
 		Panel<RankedPanel>(menu);
+		XScrollList puzzles = Panel<PuzzlePanel>(menu).ScrollList;
+		puzzles.Content = Node("Content", puzzles.transform).GetComponent<RectTransform>();
+		puzzles.ListItemPrefab = Node("PuzzleSlug", Node("Prefabs", null).transform).AddComponent<PuzzleSlug>();
 		menu.AddComponent<MainMenu2>();
 		menu.SetActive(true);
 	}

@@ -1031,4 +1031,40 @@ public class MenusTests : IDisposable
 			Assert.Equal(moves, board.History.Count);
 		}));
 	}
+
+	[Fact]
+	public void PuzzleChosenInItsPanelIsSolvedInOneTurnForItsRewardAndTheNextPuzzleItUnlocksFollows()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("Puzzler", server);
+			MainMenu2.Instance.MenuClick(EPanel.Puzzle, true, null);
+			EngineLoop.Step(1f / 60f);
+			var panel = MainMenu2.Instance.GetComponentInChildren<PuzzlePanel>();
+			// the second puzzle's group needs one puzzle of the first solved
+			Assert.Equal(new[] { false, true }, panel.ScrollList.Items.Cast<PuzzleSlug>().Select(slug => slug.IsLocked));
+			int gold = client.Gold;
+			GameController board = OnTheBoard(() => Click(panel.OKButton));
+			Assert.Equal(BrisaTec.Ccg.MatchType.Puzzle, board.SynchedSGame.MatchType);
+			Assert.Equal(3, board.SynchedSGame.GetPlayer(1).CurHealth);
+
+			// a burnt red card pays for the Fire Bolt that finishes the Bandit
+			Player local = GameController.GetPlayer(0);
+			Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildBurn(board.SGame.GetPlayer(0).hand.First(card => card.CardData.guid == new GUID(1001)))));
+			Run(() => GamePerformer.Instance.PresentationQueueEmpty);
+			Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildCastSpell(board.SGame.GetPlayer(0).hand.First(card => card.CardData.guid == new GUID(2001)), board.SGame.GetPlayer(1).BuildActionTarget())));
+			var winLose = board.WinLoseController;
+			Run(() => board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn && winLose.ButtonRight.gameObject.activeSelf);
+			Assert.True(board.SynchedSGame.players[0].IsWinner);
+			Assert.Equal(gold + 25, client.Gold);
+			Assert.True(Puzzle.IsCompleted(client.PuzzleProgress, new GUID(43001)));
+
+			// the win/lose screen's next puzzle: the server starts the puzzle that the first unlocked
+			Assert.Equal("WinLose_Puzzle", winLose.ButtonRight.Text);
+			board = OnTheBoard(() => Click(winLose.ButtonRight));
+			Assert.Equal(new GUID(43002), board.SynchedSGame.GameSetup.MissionGuid);
+			Assert.Equal(5, board.SynchedSGame.GetPlayer(1).CurHealth);
+		}));
+	}
 }

@@ -56,6 +56,21 @@ namespace BrisaTec.Ccg.ServerStandIn
 		{
 			PlayerData data = session.Account.Data;
 			string locale = MTSingleton<Localization>.Instance.language;
+			if (request.MatchType == MatchType.Puzzle)
+			{
+				// a puzzle is a game under way, from its file (Puzzles/), once the player has unlocked it
+				PuzzleData puzzle = WorldDatabase.GetPuzzleData(request.MissionGuid);
+				SGame sgame = puzzle != null && Puzzle.IsUnlocked(data.PuzzleProgress, puzzle.guid) ? Puzzle.BuildGame(rng, puzzle, data.AccountId, locale) : null;
+				if (sgame == null)
+				{
+					session.Reply(request, new ErrorMessage(0, "ErrorCannotStartGame"));
+					return;
+				}
+				sgame.IsSimulation = true;
+				startGame(sgame, session.Account);
+				session.Reply(request, new StartSinglePlayerGameMessage_FeCl { AccountId = data.AccountId, Game = sgame.Clone(false) });
+				return;
+			}
 			Deck deck = data.DeckList.Get(request.DeckId);
 			GameSetup setup = null;
 			if (deck != null && request.MatchType == MatchType.Practice)
@@ -87,7 +102,14 @@ namespace BrisaTec.Ccg.ServerStandIn
 
 		private Game startGame(GameSetup setup, params Account[] players)
 		{
-			var game = new Game { SGame = new SGame(setup, true) };
+			return startGame(new SGame(setup, true), players);
+		}
+
+		// A game set up from its setup, or one under way (a puzzle's), begins on the server.
+		private Game startGame(SGame sgame, params Account[] players)
+		{
+			GameSetup setup = sgame.GameSetup;
+			var game = new Game { SGame = sgame };
 			game.Players.AddRange(players);
 			GameSimulator.SetupGame(game.SGame, DBID.Invalid, true);
 			game.Begun = game.SGame.Clone(false);

@@ -80,7 +80,7 @@ namespace BrisaTec.Ccg
 			this.playerIndex = playerIndex;
 			foreach ( var card in cards )
 			{
-				if ( !XDebug.Verify( card != null ) || !card.OnAfterJsonDeserialize1Self( sgame, this, sgame.AllPlayersRevealedFlags, 0 ) )
+				if ( !XDebug.Verify( card != null ) || !card.OnAfterJsonDeserialize1Self( sgame, null, sgame.AllPlayersRevealedFlags, 0 ) )
 				{
 					return false;
 				}

@@ -767,7 +767,7 @@ namespace BrisaTec.Ccg
 			sgame.RestoreEntity( graveyard.Iid, graveyard );
 			foreach ( var card in hand )
 			{
-				if ( !XDebug.Verify( card != null ) || !card.OnAfterJsonDeserialize1Self( sgame, this, sgame.RevealMask( index ), 0 ) )
+				if ( !XDebug.Verify( card != null ) || !card.OnAfterJsonDeserialize1Self( sgame, null, sgame.RevealMask( index ), 0 ) )
 				{
 					return false;
 				}

@@ -110,6 +110,12 @@ namespace BrisaTec.Ccg
 					case Rewards.Type.PlayerModifier:
 						account.PlayerModifiers.Add(guid);
 						break;
+					case Rewards.Type.PuzzleGuid:
+						if (amount != 0)
+						{
+							Puzzle.Complete(account, guid);
+						}
+						break;
 					case Rewards.Type.DailyMissionsUnlocked:
 						account.SetFlag(PlayerDataStatusFlags.DailyMissionsUnlocked);
 						if (account.DailyMissionStateCollection == null)
