@@ -1067,4 +1067,34 @@ public class MenusTests : IDisposable
 			Assert.Equal(5, board.SynchedSGame.GetPlayer(1).CurHealth);
 		}));
 	}
+
+	[Fact]
+	public void PracticeAgainstTheChosenDeckIsResyncedFromTheServersGameAfterAMoveItRefusesAndConcededForItsResult()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("Practice", server);
+			// begun as the deck manager's Practice button begins it, against the deck chosen there
+			GameController board = OnTheBoard(() => client.BeginSinglePlayerPractice(client.PlayerData.DeckList.Equipped));
+			Assert.Equal(BrisaTec.Ccg.MatchType.Practice, board.SynchedSGame.MatchType);
+			Run(() => GameController.CanPerformNormalTurnActions(0) && GamePerformer.Instance.PresentationQueueEmpty);
+			Player local = GameController.GetPlayer(0);
+			Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildBurn(board.SGame.GetPlayer(0).hand[0])));
+			Run(() => GamePerformer.Instance.PresentationQueueEmpty);
+			int played = board.History.Count;
+
+			// the client plays a single player game itself: a move that the server's game refuses (burning a card of
+			// the opponent's hand) brings the server's game back to the board, as the server has it
+			GameController resynced = OnTheBoard(() => client.SendGameAction(played, 0, GameAction.BuildBurn(board.SynchedSGame.GetPlayer(1).hand[0]), 0, 0, 0));
+			Assert.NotSame(board, resynced);
+			Assert.Equal(played, resynced.History.Count);
+			Assert.Equal(board.SynchedSGame.Checksum(0), resynced.SynchedSGame.Checksum(0));
+
+			// conceded, for the server's result
+			EscapeMenuClick(resynced, menu => menu.Concede);
+			WinLoseToTheMainMenu(resynced);
+			Assert.True(resynced.SynchedSGame.players[1].IsWinner);
+		}));
+	}
 }

@@ -83,11 +83,13 @@ namespace BrisaTec.Ccg
 
 			var inits = new List<PlayerInit>();
 			var hands = new List<SCard[]>();
+			var graveyards = new List<SCard[]>();
 			foreach ( var splayer in sgame.players )
 			{
 				var init = new PlayerInit( splayer.Index, splayer, localController );
 				inits.Add( init );
 				hands.Add( splayer.Hand.ToArray() );
+				graveyards.Add( System.Linq.Enumerable.ToArray( splayer.Graveyard.Cards ) );
 				XDebug.Log( "SetupGame {0}: player {1} {2}{3} library:{4} health:{5}", sgame.GameId, init.playerIndex, init.setupData != null ? init.setupData.name : "",
 					init.isLocal ? " (local)" : init.isAi ? " (AI)" : "", init.libraryCount, init.curHealth );
 			}
@@ -99,7 +101,11 @@ namespace BrisaTec.Ccg
 				{
 					GameSetup setup = sgame.GameSetup;
 					int laneCount = sgame.LanesPerSide;
-					var handCards = hands.ConvertAll( hand => Array.ConvertAll( hand, card => new { card.Iid, card.Guid, card.BurnState, card.revealed, card.revealedStealth, card.Flags } ) );
+					Converter<SCard[], (IID Iid, GUID Guid, BurnState BurnState, uint revealed, uint revealedStealth, CardFlags Flags)[]> shown =
+						cards => Array.ConvertAll( cards, card => (card.Iid, card.Guid, card.BurnState, card.revealed, card.revealedStealth, card.Flags) );
+					var handCards = hands.ConvertAll( shown );
+					// and a game under way its graveyards
+					var graveyardCards = graveyards.ConvertAll( shown );
 					// a game resumed or loaded has its mana and gems already, and its creatures and lane enchantments in play
 					var manas = sgame.players.ConvertAll( splayer => new { mana = (int[])splayer.mana.Clone(), gems = (int[])splayer.manaGems.Clone() } );
 					var inPlay = new List<Action>();
@@ -142,6 +148,11 @@ namespace BrisaTec.Ccg
 							{
 								player.Hand.PutCardInHand( player.Library.InstantiateCardAtTop( card.Iid, card.Guid, card.BurnState, card.revealed, card.revealedStealth,
 									card.Flags, CardTracker.TrackedZone.Hand ), 0f );
+							}
+							foreach ( var card in graveyardCards[init.playerIndex] )
+							{
+								player.Graveyard.Add( player.Library.InstantiateCardAtTop( card.Iid, card.Guid, card.BurnState, card.revealed, card.revealedStealth,
+									card.Flags, CardTracker.TrackedZone.Graveyard ), 0f );
 							}
 						}
 						for ( int t = 0; t < 2; t++ )
