@@ -76,6 +76,17 @@ public static class Program
 		Panel<TermsOfServicePrivacyPolicyDialog>(menu);
 		Panel<BrawlPanel>(menu);
 		Panel<Casual1v1Panel>(menu);
+		var arena = Panel<ArenaPanel>(menu);
+		Fields(arena.MatchPanelInstance);
+		Fields(arena.MatchPanelInstance.LoadingTipsProxy.gameObject.AddComponent<LoadingTipsController>());
+		GauntletNode stageNode = StageNodePrefab();
+		StageList(arena.StagesScrollList, stageNode);
+		var gauntlet = Panel<GauntletPanel>(menu);
+		StageList(gauntlet.StagesScrollList, stageNode);
+		for (int pip = 0; pip < 3; ++pip)
+		{
+			Node("Pip" + pip, gauntlet.PipsPanel.transform).AddComponent<Image>();
+		}
 		menu.AddComponent<MainMenu2>();
 		menu.SetActive(true);
 	}
@@ -85,13 +96,42 @@ public static class Program
 	private static T Panel<T>(GameObject menu) where T : Component
 	{
 		T panel = Node(typeof(T).Name, menu.transform).AddComponent<T>();
-		foreach (FieldInfo field in typeof(T).GetFields().Where(f => f.GetValue(panel) == null && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType))))
-		{
-			GameObject child = Node(field.Name, panel.transform);
-			field.SetValue(panel, field.FieldType == typeof(GameObject) ? child : child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
-		}
+		Fields(panel);
 		panel.gameObject.SetActive(false);
 		return panel;
+	}
+
+	// The UI fields of a scene object (or prefab) that its scene sets: each a child object of its own with that component;
+	// its images blank placeholders.
+	private static void Fields(Component component)
+	{
+		foreach (FieldInfo field in component.GetType().GetFields().Where(f => f.GetValue(component) == null && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType))))
+		{
+			GameObject child = Node(field.Name, component.transform);
+			field.SetValue(component, field.FieldType == typeof(GameObject) ? child : child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
+		}
+		foreach (FieldInfo field in component.GetType().GetFields().Where(f => f.FieldType == typeof(Texture2D) || f.FieldType == typeof(Texture2D[])))
+		{
+			var blank = new Texture2D(1, 1);
+			field.SetValue(component, field.FieldType == typeof(Texture2D) ? blank : Enumerable.Repeat(blank, ((Texture2D[])field.GetValue(component)).Length).ToArray());
+		}
+	}
+
+	// The arena's and the Gauntlet's list of stages: its nodes under its content.
+	private static void StageList(XScrollList list, GauntletNode nodePrefab)
+	{
+		list.ListItemPrefab = nodePrefab;
+		list.Content = Node("Content", list.transform).GetComponent<RectTransform>();
+	}
+
+	// The arena's and the Gauntlet's stage node (a prefab: kept under an inactive holder): its button, image, icons,
+	// label and highlight.
+	private static GauntletNode StageNodePrefab()
+	{
+		var node = Node("GauntletNode", Node("Prefabs", null).transform).AddComponent<GauntletNode>();
+		Fields(node);
+		node.Label.gameObject.AddComponent<Text>();
+		return node;
 	}
 
 	// An object with a RectTransform, active under its parent; a root is made inactive (it wakes when activated).

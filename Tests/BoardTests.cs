@@ -242,16 +242,24 @@ public class BoardTests
 		winLose.Animator = winLose.gameObject.AddComponent<Animator>();
 		winLose.Animator.runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip { name = "ClickOff", length = 0.5f }, new AnimationClip { name = "ClickOffLose", length = 0.5f });
 		winLose.SocialNotification = Add<SocialNotification>(winLose.transform);
-		// the rewards panel prefab (GameDatabase's) that the win/lose screen shows: its fireworks and reveal animators
-		var rewards = Add<RewardsController>(creature.transform.parent, "RewardsController");
-		rewards.Fireworks = Node("Fireworks", rewards.transform);
-		rewards.EmblemAnimator = Add<Animator>(rewards.transform, "Emblem");
-		rewards.PortraitAnimator = Add<Animator>(rewards.transform, "Portrait");
-		rewards.CardbackAnimator = Add<Animator>(rewards.transform, "Cardback");
-		GameDatabase.Instance.prefabs.RewardsController = rewards;
+		// the rewards panel prefab (GameDatabase's) that the win/lose screen shows
+		GameDatabase.Instance.prefabs.RewardsController = RewardsPrefab(creature.transform.parent);
 		Add<PerformanceTracker>(null);
 		board.SetActive(true);
 		return controller;
+	}
+
+	// The rewards panel prefab: its fireworks, reward text on its panel and reveal animators.
+	internal static RewardsController RewardsPrefab(Transform prefabs)
+	{
+		var rewards = Add<RewardsController>(prefabs, "RewardsController");
+		rewards.Fireworks = Node("Fireworks", rewards.transform);
+		rewards.RewardPanel = Add<LerpToggle>(rewards.transform, "RewardPanel");
+		rewards.RewardText = Add<TypogenicText>(rewards.RewardPanel.transform, "RewardText");
+		rewards.EmblemAnimator = Add<Animator>(rewards.transform, "Emblem");
+		rewards.PortraitAnimator = Add<Animator>(rewards.transform, "Portrait");
+		rewards.CardbackAnimator = Add<Animator>(rewards.transform, "Cardback");
+		return rewards;
 	}
 
 	internal static void Step(int frames, Func<bool> done)

@@ -60,56 +60,22 @@ public class DeckTests : System.IDisposable
 		return view;
 	}
 
-	// The DeckEditor scene's roots: DeckEditorUi with its horizontal layout (collection with its filters, deck, histogram
-	// with its bars, toggle and tooltip, tutorials), the vertical layout, the top bar, the gallery, the editor's buttons,
-	// the naming screen (ArtSelectorUi), the tooltip canvases and the dialog prefab.
-	internal static DeckEditorUi BuildDeckEditorScene()
+	// A scene's top bar: its back and settings buttons, title, canvas group and battery indicator.
+	internal static TopBar BuildTopBar(Transform parent)
 	{
-		// the dispatcher that the collection's filter thread hands its results to
-		new GameObject("MainThreadDispatcher").AddComponent<MainThreadDispatcher>();
-		GameObject root = new GameObject("DeckEditor", typeof(RectTransform), typeof(Canvas));
-		root.SetActive(false);
-		var topBar = Add<TopBar>(root.transform);
+		var topBar = Add<TopBar>(parent);
 		topBar.BackButton = Add<XButton>(topBar.transform, "BackButton");
 		topBar.SettingsButton = Add<XButton>(topBar.transform, "SettingsButton");
 		topBar.Title = Add<TypogenicText>(topBar.transform, "Title");
 		topBar.CanvasGroup = topBar.gameObject.AddComponent<CanvasGroup>();
 		topBar.BatteryIndicator = Node("BatteryIndicator", topBar.transform);
-		var gallery = Add<GalleryController>(root.transform);
-		gallery.GalleryArt = Add<MeshRenderer>(gallery.transform, "GalleryArt");
-		gallery.GalleryArt.gameObject.AddComponent<LerpToggle>();
-		gallery.GalleryFrame = Add<LerpToggle>(gallery.transform, "GalleryFrame");
-		gallery.overlayCamera = Add<Camera>(gallery.transform);
-		var editor = root.AddComponent<DeckEditorUi>();
-		var layout = editor.HorizontalEditorLayout = Node("HorizontalEditorLayout", root.transform);
-		editor.VerticalEditorLayout = Node("VerticalEditorLayout", root.transform);
+		return topBar;
+	}
 
-		var collection = Add<DeckEditorCollectionUi>(layout.transform);
-		collection.DeckEditor = editor;
-		collection.scrollrect = Scroll(collection.transform);
-		collection.Panel = editor.collectionPanelH = editor.collectionPanelV = Node("CollectionPanel", collection.transform);
-		collection.Panel.AddComponent<CanvasGroup>();
-		collection.filters = Add<CardFilters>(collection.transform);
-		collection.filters.SearchField = Add<InputField>(collection.filters.transform, "Search");
-		collection.filters.FlagToggles = new[] { Add<Toggle>(collection.filters.transform, "Creatures") };
-		collection.filters.filterUnownedCards = Add<Toggle>(collection.filters.transform, "Unowned");
-		collection.filters.FlagToggleFlags = new[] { EditorFilterFlags.ShowCreatures };
-
-		var deck = Add<DeckEditorDeckUi>(layout.transform);
-		deck.DeckEditor = editor;
-		deck.scrollrect = Scroll(deck.transform);
-		deck.Panel = editor.deckPanelH = editor.deckPanelV = Node("DeckPanel", deck.transform);
-		deck.Panel.AddComponent<CanvasGroup>();
-		deck.NameLabel = Add<Text>(deck.transform, "Name");
-		deck.DeckCount = Add<Text>(deck.transform, "Count");
-		deck.DeckCount.gameObject.AddComponent<EventTrigger>();
-		deck.FilterPanel = Add<RectTransform>(deck.transform, "FilterPanel");
-		deck.ScrollPrevButton = Add<Button>(deck.transform, "Prev");
-		deck.ScrollNextButton = Add<Button>(deck.transform, "Next");
-		deck.ScrollPrevButton.gameObject.AddComponent<LerpToggleCanvasGroup>();
-		deck.ScrollNextButton.gameObject.AddComponent<LerpToggleCanvasGroup>();
-
-		var histogram = Add<CardHistogram>(layout.transform);
+	// A card histogram: its bars (mana costs, kinds, totals), the kind bars' tooltip and its toggles.
+	internal static CardHistogram BuildHistogram(Transform parent)
+	{
+		var histogram = Add<CardHistogram>(parent);
 		histogram.RectTransform = histogram.GetComponent<RectTransform>();
 		histogram.Background = Add<RectTransform>(histogram.transform, "Background");
 		histogram.LayoutElement = histogram.gameObject.AddComponent<LayoutElement>();
@@ -152,6 +118,54 @@ public class DeckTests : System.IDisposable
 		histogram.ToggleV = Add<SpriteToggle>(histogram.transform, "ToggleV");
 		histogram.ToggleH.TargetGraphic = histogram.ToggleH.gameObject.AddComponent<Image>();
 		histogram.ToggleV.TargetGraphic = histogram.ToggleV.gameObject.AddComponent<Image>();
+		return histogram;
+	}
+
+	// The DeckEditor scene's roots: DeckEditorUi with its horizontal layout (collection with its filters, deck, histogram
+	// with its bars, toggle and tooltip, tutorials), the vertical layout, the top bar, the gallery, the editor's buttons,
+	// the naming screen (ArtSelectorUi), the tooltip canvases and the dialog prefab.
+	internal static DeckEditorUi BuildDeckEditorScene()
+	{
+		// the dispatcher that the collection's filter thread hands its results to
+		new GameObject("MainThreadDispatcher").AddComponent<MainThreadDispatcher>();
+		GameObject root = new GameObject("DeckEditor", typeof(RectTransform), typeof(Canvas));
+		root.SetActive(false);
+		BuildTopBar(root.transform);
+		var gallery = Add<GalleryController>(root.transform);
+		gallery.GalleryArt = Add<MeshRenderer>(gallery.transform, "GalleryArt");
+		gallery.GalleryArt.gameObject.AddComponent<LerpToggle>();
+		gallery.GalleryFrame = Add<LerpToggle>(gallery.transform, "GalleryFrame");
+		gallery.overlayCamera = Add<Camera>(gallery.transform);
+		var editor = root.AddComponent<DeckEditorUi>();
+		var layout = editor.HorizontalEditorLayout = Node("HorizontalEditorLayout", root.transform);
+		editor.VerticalEditorLayout = Node("VerticalEditorLayout", root.transform);
+
+		var collection = Add<DeckEditorCollectionUi>(layout.transform);
+		collection.DeckEditor = editor;
+		collection.scrollrect = Scroll(collection.transform);
+		collection.Panel = editor.collectionPanelH = editor.collectionPanelV = Node("CollectionPanel", collection.transform);
+		collection.Panel.AddComponent<CanvasGroup>();
+		collection.filters = Add<CardFilters>(collection.transform);
+		collection.filters.SearchField = Add<InputField>(collection.filters.transform, "Search");
+		collection.filters.FlagToggles = new[] { Add<Toggle>(collection.filters.transform, "Creatures") };
+		collection.filters.filterUnownedCards = Add<Toggle>(collection.filters.transform, "Unowned");
+		collection.filters.FlagToggleFlags = new[] { EditorFilterFlags.ShowCreatures };
+
+		var deck = Add<DeckEditorDeckUi>(layout.transform);
+		deck.DeckEditor = editor;
+		deck.scrollrect = Scroll(deck.transform);
+		deck.Panel = editor.deckPanelH = editor.deckPanelV = Node("DeckPanel", deck.transform);
+		deck.Panel.AddComponent<CanvasGroup>();
+		deck.NameLabel = Add<Text>(deck.transform, "Name");
+		deck.DeckCount = Add<Text>(deck.transform, "Count");
+		deck.DeckCount.gameObject.AddComponent<EventTrigger>();
+		deck.FilterPanel = Add<RectTransform>(deck.transform, "FilterPanel");
+		deck.ScrollPrevButton = Add<Button>(deck.transform, "Prev");
+		deck.ScrollNextButton = Add<Button>(deck.transform, "Next");
+		deck.ScrollPrevButton.gameObject.AddComponent<LerpToggleCanvasGroup>();
+		deck.ScrollNextButton.gameObject.AddComponent<LerpToggleCanvasGroup>();
+
+		BuildHistogram(layout.transform);
 		Add<DraftPicksContainerResizer>(layout.transform).RectTransform = layout.GetComponent<RectTransform>();
 		editor.tutorialsH = editor.tutorialsV = Node("Tutorials", layout.transform).transform;
 		foreach (string tutorial in new[] { "TopPanelTutorial", "BottomPanelTutorial", "FilterPanelTutorial", "RenameDeckTutorial", "HistogramTutorial", "PageTutorial" })

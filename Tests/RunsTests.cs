@@ -1,19 +1,29 @@
+using System;
 using System.Linq;
 using BrisaTec.Ccg;
+using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Crucible and Gauntlet runs (job 7). The Gauntlet asks the game server for its start and each bout
-// (ClientController.StartGauntlet and BeginGauntletBout send GauntletAction_ClFe); the Crucible runs stand-alone
+// Arena runs (job 6), Crucible and Gauntlet runs (job 7). The Arena and the Gauntlet are played through the game
+// server's stand-in (in-process): their panels of the main menu start a run, its draft (the Draft scene) makes its deck
+// (the DeckEditor scene), its bouts are games on the board (the combat scene); the Crucible runs stand-alone
 // (ClientController.StartCrucible, StartCrucibleMatch and EndCombat play it on SCrucible).
-public class RunsTests
+public class RunsTests : IDisposable
 {
+	private ServerHost server;
+
 	public RunsTests()
 	{
 		EngineLoop.Reset();
+	}
+
+	public void Dispose()
+	{
+		server?.Dispose();
 	}
 
 	private static T Add<T>(Transform parent, string name) where T : Component
@@ -99,6 +109,191 @@ public class RunsTests
 		finally
 		{
 			SceneManager.sceneLoaded -= onLoaded;
+		}
+	}
+
+	// The Draft scene's roots: Draft on its canvas with its options, its picks (their scroll, content, count text and drop
+	// target), its stats toggle, zoom target, histogram and top bar; the camera.
+	private static Draft BuildDraftScene()
+	{
+		var root = new GameObject("Draft", typeof(RectTransform), typeof(Canvas));
+		root.SetActive(false);
+		Add<Camera>(root.transform, "Main Camera").tag = "MainCamera";
+		var draft = root.AddComponent<Draft>();
+		draft.DraftOptionContainer = Add<DraftOptionContainer>(root.transform, "Options");
+		draft.DraftOptionContainer.Draft = draft;
+		var picks = draft.DraftPicksContainer = Add<DraftPicksContainer>(root.transform, "Picks");
+		picks.Draft = draft;
+		picks.RowCount = 2;
+		picks.CountText = Add<TypogenicText>(picks.transform, "Count");
+		picks.ScrollRect = Add<ScrollRect>(picks.transform, "Scroll");
+		picks.ScrollRect.viewport = Add<RectTransform>(picks.ScrollRect.transform, "Viewport");
+		picks.Content = picks.ScrollRect.content = Add<RectTransform>(picks.ScrollRect.viewport, "Content");
+		picks.DropTarget = TestHost.Add<Image>(picks.transform, "DropTarget");
+		// the picks' slug prefab (GameDatabase's), with its texts and images
+		GameDatabase.Instance.prefabs.CardSlug = TestHost.Add<CardSlug>(TestHost.Add<RectTransform>(null, "Prefabs"));
+		GameDatabase.Instance.prefabs.CardSlug.gameObject.AddComponent<LerpToggleEditorCard>();
+		draft.StatsToggle = Add<DraftPicksContainerResizer>(root.transform, "Stats");
+		draft.StatsToggle.RectTransform = draft.StatsToggle.gameObject.AddComponent<RectTransform>();
+		draft.ZoomTarget = Add<Transform>(root.transform, "ZoomTarget");
+		draft.CardHistogram = DeckTests.BuildHistogram(root.transform);
+		DeckTests.BuildTopBar(root.transform);
+		root.SetActive(true);
+		return draft;
+	}
+
+	// The scenes that a run loads: the Draft scene, the deck editor (the first scene's dialog kept), the combat scene.
+	private GameController board;
+
+	private void BuildRunScenes(Scene scene, LoadSceneMode mode)
+	{
+		switch (scene.name)
+		{
+			case "Draft":
+				BuildDraftScene();
+				break;
+			case "DeckEditor":
+				GameDialog dialog = GameDatabase.Instance.prefabs.GameDialog;
+				DeckTests.BuildDeckEditorScene();
+				GameDatabase.Instance.prefabs.GameDialog = dialog;
+				break;
+			case "combat":
+				board = BoardTests.BuildCombatScene();
+				break;
+			case "MainMenu2":
+				// the rewards panel that a run's end shows on the overlay camera's canvas
+				GameDatabase.Instance.prefabs.RewardsController = BoardTests.RewardsPrefab(TestHost.Add<RectTransform>(null, "Prefabs"));
+				new GameObject("OverlayCamera").AddComponent<OverlayCamera>().Canvas = TestHost.Add<Canvas>(new GameObject("OverlayCanvas").transform);
+				break;
+		}
+	}
+
+	// A signed-in new guest who has won the gold of a run's fee.
+	private ClientController SignInWithGold(string folder, int gold)
+	{
+		server = new ServerHost();
+		var client = TestHost.SignInNewGuest(folder, server);
+		var won = new Rewards();
+		won.AddGold(gold);
+		server.Call("GiveRewards", client.AccountId, won, BrisaTec.Ccg.MatchType.Story, "won");
+		TestHost.Run(() => client.Gold == gold);
+		return client;
+	}
+
+	// The draft, pick by pick of the first option offered, until the deck editor shows its deck; its back button sends
+	// the deck and goes back to the main menu.
+	private static void DraftAndSendDeck(ClientController client)
+	{
+		for (int picks = 0; picks < 100 && !DeckEditorUi.IsInstantiated; ++picks)
+		{
+			TestHost.Run(() => DeckEditorUi.IsInstantiated || (UnityEngine.Object.FindObjectOfType<Draft>() is Draft draft && draft.NetworkPendingDraftPickRequests == 0
+				&& draft.DraftOptionContainer.GetComponentsInChildren<BaseEditorCard>().Any(card => card.IsIdle)));
+			Draft shown = UnityEngine.Object.FindObjectOfType<Draft>();
+			if (shown != null && !DeckEditorUi.IsInstantiated)
+			{
+				shown.DraftOptionContainer.GetComponentsInChildren<BaseEditorCard>().First(card => card.IsIdle).OnPointerClick(null);
+			}
+		}
+		TestHost.Run(() => DeckEditorUi.IsInstantiated && DeckEditorUi.Instance.CollectionUi != null && DeckEditorUi.Instance.CollectionUi.Cards.Count > 0);
+		for (int click = 0; click < 10 && ModalStates.Instance.IsActive(ModalState.DeckEditorTutorial); ++click)
+		{
+			FullScreenOverlay.Instance.Click();
+		}
+		Assert.True(TopBar.Instance.TryPressBackButton());
+		WaitForTheMainMenu();
+	}
+
+	// A bout of the run: the run's panel (the main menu's) is opened and its button starts the bout, a game on the board;
+	// a side concedes it; the win/lose screen's main menu button goes back to the main menu.
+	private void PlayBout(Func<ProxyButton> next, EPanel panel, Action concede)
+	{
+		board = null;
+		MainMenu2.Instance.MenuClick(panel, false, null);
+		TestHost.Run(() => next().Instance.Interactable);
+		TestHost.Click(next());
+		TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+		concede();
+		var winLose = board.WinLoseController;
+		Func<ProxyButton> mainMenu = () => new[] { winLose.ButtonLeft, winLose.ButtonCenter }.FirstOrDefault(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
+		// each reward shown is clicked on
+		TestHost.Run(() =>
+		{
+			if (ModalStates.Instance.IsActive(ModalState.DisplayReward))
+			{
+				FullScreenOverlay.Instance.Click();
+			}
+			return mainMenu() != null;
+		});
+		TestHost.Click(mainMenu());
+		WaitForTheMainMenu();
+	}
+
+	// A seat on the board that its client plays concedes: the player's own, or an AI that the client plays.
+	private static void Concede(int seat)
+	{
+		Player player = GameController.GetPlayer(seat);
+		Assert.Null(GamePerformer.Instance.Perform(player, GameAction.BuildConcede(player, 0)));
+	}
+
+	// The run's panel's collect (or abandon) button, and each reward shown clicked on until the run is over.
+	private static void CollectRewards(ProxyButton collect, Func<bool> over)
+	{
+		TestHost.Click(collect);
+		GameDialog dialog = UnityEngine.Object.FindObjectOfType<GameDialog>();
+		if (dialog != null && dialog.gameObject.activeInHierarchy)
+		{
+			TestHost.Click(dialog.Buttons[0]);
+		}
+		for (int click = 0; click < 20 && !over(); ++click)
+		{
+			TestHost.Run(() => over() || (RewardsController.Instance != null && ModalStates.Instance.IsActive(ModalState.DisplayReward)));
+			FullScreenOverlay.Instance.Click();
+		}
+		TestHost.Run(over);
+	}
+
+	// Back in the main menu, its play menu shown.
+	private static void WaitForTheMainMenu()
+	{
+		TestHost.Run(() => SceneManager.GetActiveScene().name == "MainMenu2" && GlobalSingleton<ClientController>.Instance.PanelStack.Contains(EPanel.PlayMenu));
+	}
+
+	[Fact]
+	public void ArenaRunIsPaidForDraftedToADeckPlayedOverTwoBoutsOnTheBoardAndItsRewardsCollected()
+	{
+		SceneManager.sceneLoaded += BuildRunScenes;
+		try
+		{
+			var faults = TestHost.Faults(() =>
+			{
+				var client = SignInWithGold("Arena", 150);
+				MainMenu2.Instance.MenuClick(EPanel.Arena, false, null);
+				TestHost.Run(() => ArenaPanel.Instance.ButtonA.Instance.Interactable);
+				TestHost.Click(ArenaPanel.Instance.ButtonA);
+				TestHost.Run(() => SceneManager.GetActiveScene().name == "Draft");
+				Assert.Equal(0, client.Gold);
+				DraftAndSendDeck(client);
+				Assert.Equal(ArenaState.EState.OnDeck, client.ArenaState.State);
+				// the first bout conceded by the player; in the second the stand-in's AI concedes (a test's own call)
+				PlayBout(() => ArenaPanel.Instance.ButtonA, EPanel.Arena, () => Concede(0));
+				Assert.Equal((1, 0, 1), (client.ArenaState.Stage, client.ArenaState.Wins, client.ArenaState.Losses));
+				PlayBout(() => ArenaPanel.Instance.ButtonA, EPanel.Arena, () => server.Call("AiConcedes", client.AccountId));
+				Assert.Equal((2, 1, 1), (client.ArenaState.Stage, client.ArenaState.Wins, client.ArenaState.Losses));
+				Assert.Equal(new[] { ArenaState.ArenaStage.EState.Lost, ArenaState.ArenaStage.EState.Won }, client.ArenaState.Stages.Take(2).Select(stage => stage.State));
+
+				// the run is abandoned (asked first) for its rewards: the gold won in its bouts and the loot of one win
+				MainMenu2.Instance.MenuClick(EPanel.Arena, false, null);
+				var arena = ArenaPanel.Instance;
+				TestHost.Run(() => arena.RewardsButton.gameObject.activeSelf && arena.RewardsButton.Instance.Interactable);
+				int gold = client.Gold;
+				CollectRewards(arena.RewardsButton, () => client.ArenaState.State == ArenaState.EState.None && !client.ArenaInProgress);
+				Assert.True(client.Gold >= gold + 50, client.Gold + " gold");
+			});
+			Assert.True(faults.Count == 0, string.Join("\n", faults));
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= BuildRunScenes;
 		}
 	}
 }

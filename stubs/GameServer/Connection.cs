@@ -56,6 +56,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			registerMatchmaking();
 			registerSocial();
 			registerPlayerThings();
+			registerRuns();
 		}
 
 		/// <summary>Stops listening and closes every connection.</summary>

@@ -177,6 +177,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 				GameResultPlayer player = result.GetPlayerResult(account.Data.AccountId);
 				player.Rewards = BaseGameMode.GetRewards(rng, sgame.GameSetup, serverSettings, System.DateTime.UtcNow, result, account.Data);
 				giveRewards(account, player.Rewards, player.MatchType, sgame.MatchType + " game");
+				runBoutOver(account, sgame.GameSetup, player);
 			}
 			XDebug.Log("GameServer: game {0} is over, won by {1}", sgame.GameId, string.Join(", ", result.Players.Where(p => p.IsWinner).Select(p => p.Name)));
 			foreach (Account account in game.Players)

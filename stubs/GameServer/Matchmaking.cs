@@ -107,7 +107,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			foreach (QueueEntry entry in match.Entries)
 			{
 				PlayerData data = entry.Account.Data;
-				PlayerSetup seat = GameModes.PlayerSeat(data, data.DeckList.Get(entry.DeckId), match.MatchType);
+				PlayerSetup seat = GameModes.PlayerSeat(data, match.MatchType == MatchType.Arena ? beginArenaBout(data, match.GameId) : data.DeckList.Get(entry.DeckId), match.MatchType);
 				if (data.Ranking != null && data.Ranking.Data.Count > 0)
 				{
 					seat.RP = data.Ranking.Data[0].RP;

@@ -15,7 +15,8 @@ namespace BrisaTec.Ccg
 			this.onDone = onDone;
 			ModalStates.Instance.Set(ModalState.Intro, null, null);
 			gameObject.SetActive(true);
-			Finish();
+			// no animation plays here: it ends on the next frame (the board has shown the game's setup by then)
+			MonoBehaviourUtil.DoNextFrame(this, Finish);
 		}
 
 		// Called when the intro animation ends.

@@ -99,6 +99,8 @@ namespace BrisaTec.Ccg
 			behavior.Show = (pushed, immediate, param) =>
 			{
 				panel.gameObject.SetActive(true);
+				// while up it is the main menu's load-in panel, as a band panel made from its prefab is
+				ClientController.SetModalStateForPanel(id, ModalState.MainMenuLoadInPanel, panel, pushed);
 				if (showWithParam != null)
 				{
 					showWithParam.Invoke(panel, new object[] { immediate, param });
@@ -108,7 +110,11 @@ namespace BrisaTec.Ccg
 					panel.Show(immediate);
 				}
 			};
-			behavior.Hide = (popped, immediate) => panel.Hide(immediate);
+			behavior.Hide = (popped, immediate) =>
+			{
+				ClientController.ClearOrSuppressModalStateForPanel(ModalState.MainMenuLoadInPanel, panel, popped);
+				panel.Hide(immediate);
+			};
 			behaviors[id] = behavior;
 		}
 
@@ -179,12 +185,14 @@ namespace BrisaTec.Ccg
 		{
 			for (int i = openPanels.Count - 1; i >= index; --i)
 			{
+				// out of the list before it hides (the end of its modal state pops it again)
+				EPanel hidden = openPanels[i].Key;
+				openPanels.RemoveAt(i);
 				PanelBehavior behavior;
-				if (behaviors.TryGetValue(openPanels[i].Key, out behavior))
+				if (behaviors.TryGetValue(hidden, out behavior))
 				{
 					behavior.Hide?.Invoke(true, immediate);
 				}
-				openPanels.RemoveAt(i);
 			}
 			client.ResetPanelStack();
 			foreach (var entry in openPanels)

@@ -164,6 +164,8 @@ namespace BrisaTec.Ccg
             }
 
             AddCard( response.PickedCard );
+
+            onPickAction?.Invoke();
         }
 
         private void AddCard( GUID pickedGuid )

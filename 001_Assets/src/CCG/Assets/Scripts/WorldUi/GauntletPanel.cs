@@ -633,13 +633,11 @@ public class GauntletPanel : XBandPanel<GauntletPanel> {
         }
     }
 
+    // Online the server keeps the run's draft (the draft sends each pick).
     private static void draftPick() {
         if ( ClientController.Instance.IsStandAlone ) {
             _ = ClientController.Instance.GauntletState;
             ClientController.Instance.SaveLocal( false, true );
-        }
-        else {
-            XDebug.LogError( "NYI" );
         }
     }
 

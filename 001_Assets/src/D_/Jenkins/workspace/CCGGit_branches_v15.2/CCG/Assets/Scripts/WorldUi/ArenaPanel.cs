@@ -537,8 +537,12 @@ namespace BrisaTec.Ccg
             var eMessage = untypedResponse.EMessage;
             switch (eMessage)
             {
-            case EMessage.EndPlayResults:
+            case EMessage.Error:
                 cancelMatch();
+                break;
+            default:
+                // the queue's answers (in the queue, on deck) come with the bout's token
+                reregisterMatchHandler();
                 break;
             }
         }
@@ -703,8 +707,13 @@ namespace BrisaTec.Ccg
             }
         }
 
+        // Online the server keeps the run's draft (the draft sends each pick); stand-alone the local player holds it.
         private static void draftPick()
         {
+            if (GlobalSingleton<ClientController>.Instance.IsStandAlone)
+            {
+                GlobalSingleton<ClientController>.Instance.SaveLocal(false, true);
+            }
         }
 
         private void draft(bool success)
