@@ -799,4 +799,28 @@ public class MenusTests : IDisposable
 		Assert.Equal(portrait, again.Portrait);
 		Assert.Equal(favourite, again.FavoriteCard);
 	}
+
+	// Signed in, a new guest has no gold: the arena's and the Gauntlet's entry buttons are locked, and a start sent anyway
+	// is refused by the server.
+	[Fact]
+	public void ArenaAndGauntletStartsAreRefusedForWantOfGold()
+	{
+		server = new ServerHost();
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = TestHost.SignInNewGuest("RunFee", server);
+			MainMenu2.Instance.MenuClick(EPanel.Arena, false, null);
+			TestHost.Run(() => client.HasArenaState);
+			Assert.False(ArenaPanel.Instance.ButtonA.Instance.Interactable || ArenaPanel.Instance.ButtonB.Instance.Interactable);
+			var refused = (ErrorMessage)TestHost.Ask(client, token => new ArenaAction_ClFe(token, ArenaState.EAction.Start, 0));
+			Assert.Equal("NotEnoughGold", refused.Error);
+
+			MainMenu2.Instance.MenuClick(EPanel.Gauntlet, false, null);
+			TestHost.Run(() => client.HasGauntletState);
+			Assert.False(GauntletPanel.Instance.ButtonA.Instance.Interactable);
+			refused = (ErrorMessage)TestHost.Ask(client, token => new GauntletAction_ClFe(token, GauntletState.EAction.Start, 0));
+			Assert.Equal("NotEnoughGold", refused.Error);
+			Assert.Equal(GauntletState.EState.None, ((GetGauntletState_FeCl)TestHost.Ask(client, token => new GetGauntletState_ClFe(token))).GauntletState.State);
+		}));
+	}
 }

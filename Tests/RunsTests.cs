@@ -296,4 +296,50 @@ public class RunsTests : IDisposable
 			SceneManager.sceneLoaded -= BuildRunScenes;
 		}
 	}
+
+	[Fact]
+	public void GauntletRunIsPaidForDraftedToADeckPlayedThroughItsStagesOnTheBoardAndItsRewardsRaiseItsLevel()
+	{
+		SceneManager.sceneLoaded += BuildRunScenes;
+		try
+		{
+			var faults = TestHost.Faults(() =>
+			{
+				var client = SignInWithGold("Gauntlet", 100);
+				MainMenu2.Instance.MenuClick(EPanel.Gauntlet, false, null);
+				TestHost.Run(() => GauntletPanel.Instance.ButtonA.Instance.Interactable);
+				TestHost.Click(GauntletPanel.Instance.ButtonA);
+				TestHost.Run(() => SceneManager.GetActiveScene().name == "Draft");
+				Assert.Equal(0, client.Gold);
+				DraftAndSendDeck(client);
+				Assert.Equal(GauntletState.EState.OnDeck, client.GauntletState.State);
+
+				// the first stage's bout is conceded by the player (a life lost), then each stage's mob (an AI that the client
+				// plays) concedes
+				PlayBout(() => GauntletPanel.Instance.ButtonA, EPanel.Gauntlet, () => Concede(0));
+				Assert.Equal((0, 2), (client.GauntletState.Stage, client.GauntletState.Lives));
+				for (int stage = 0; stage < 3; ++stage)
+				{
+					PlayBout(() => GauntletPanel.Instance.ButtonA, EPanel.Gauntlet, () => Concede(1));
+				}
+				Assert.Equal(GauntletState.EState.Complete, client.GauntletState.State);
+
+				// a perfect Gauntlet's rewards: the gold won in its bouts, and the next level, kept for the next run
+				MainMenu2.Instance.MenuClick(EPanel.Gauntlet, false, null);
+				var gauntlet = GauntletPanel.Instance;
+				TestHost.Run(() => gauntlet.RewardsButton.gameObject.activeSelf && gauntlet.RewardsButton.Instance.Interactable);
+				int gold = client.Gold;
+				CollectRewards(gauntlet.RewardsButton, () => client.GauntletState.State == GauntletState.EState.None && !client.GauntletInProgress);
+				Assert.True(client.Gold > gold, client.Gold + " gold");
+				Assert.Equal(2, client.GauntletState.Level);
+				var state = (GetGauntletState_FeCl)TestHost.Ask(client, token => new GetGauntletState_ClFe(token));
+				Assert.Equal((GauntletState.EState.None, 2), (state.GauntletState.State, state.GauntletState.Level));
+			});
+			Assert.True(faults.Count == 0, string.Join("\n", faults));
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= BuildRunScenes;
+		}
+	}
 }

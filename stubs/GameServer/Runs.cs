@@ -205,7 +205,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			{
 				return null;
 			}
-			var setup = new GameSetup(DBID.Generate(DBID.Class.Game, gauntlet.Stage), 1 + rng.GenerateUint(uint.MaxValue - 1), MatchType.Gauntlet, GameMode.FreeForAll);
+			var setup = new GameSetup(DBID.Generate(DBID.Class.Game), 1 + rng.GenerateUint(uint.MaxValue - 1), MatchType.Gauntlet, GameMode.FreeForAll);
 			setup.players.Add(GameModes.PlayerSeat(data, gauntlet.Deck, MatchType.Gauntlet));
 			setup.players.Add(BaseGameMode.GetMobPlayerSetup(data.AccountId, 1, data.Difficulty, mobData, mobDeck, Localization.Get(MTSingleton<Localization>.Instance.language, mobData.NameKey)));
 			setup.players[1].MatchType = MatchType.Gauntlet;
