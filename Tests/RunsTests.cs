@@ -168,21 +168,40 @@ public class RunsTests : IDisposable
 		}
 	}
 
-	// A signed-in new guest who has won the gold of a run's fee.
-	private ClientController SignInWithGold(string folder, int gold)
+	// A signed-in new guest who has won the gold of a run's fee pays it on the run's panel (the main menu's) and drafts
+	// the run's deck; with the scenes of the run built as they load, and no fault logged.
+	private void DraftedRun(EPanel panel, Func<ProxyButton> enter, int fee, Action<ClientController> run)
 	{
-		server = new ServerHost();
-		var client = TestHost.SignInNewGuest(folder, server);
-		var won = new Rewards();
-		won.AddGold(gold);
-		server.Call("GiveRewards", client.AccountId, won, BrisaTec.Ccg.MatchType.Story, "won");
-		TestHost.Run(() => client.Gold == gold);
-		return client;
+		SceneManager.sceneLoaded += BuildRunScenes;
+		try
+		{
+			var faults = TestHost.Faults(() =>
+			{
+				server = new ServerHost();
+				var client = TestHost.SignInNewGuest(panel.ToString(), server);
+				var won = new Rewards();
+				won.AddGold(fee);
+				server.Call("GiveRewards", client.AccountId, won, BrisaTec.Ccg.MatchType.Story, "won");
+				TestHost.Run(() => client.Gold == fee);
+				MainMenu2.Instance.MenuClick(panel, false, null);
+				TestHost.Run(() => enter().Instance.Interactable);
+				TestHost.Click(enter());
+				TestHost.Run(() => SceneManager.GetActiveScene().name == "Draft");
+				Assert.Equal(0, client.Gold);
+				DraftAndSendDeck();
+				run(client);
+			});
+			Assert.True(faults.Count == 0, string.Join("\n", faults));
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= BuildRunScenes;
+		}
 	}
 
 	// The draft, pick by pick of the first option offered, until the deck editor shows its deck; its back button sends
 	// the deck and goes back to the main menu.
-	private static void DraftAndSendDeck(ClientController client)
+	private static void DraftAndSendDeck()
 	{
 		for (int picks = 0; picks < 100 && !DeckEditorUi.IsInstantiated; ++picks)
 		{
@@ -261,85 +280,52 @@ public class RunsTests : IDisposable
 	[Fact]
 	public void ArenaRunIsPaidForDraftedToADeckPlayedOverTwoBoutsOnTheBoardAndItsRewardsCollected()
 	{
-		SceneManager.sceneLoaded += BuildRunScenes;
-		try
+		DraftedRun(EPanel.Arena, () => ArenaPanel.Instance.ButtonA, 150, client =>
 		{
-			var faults = TestHost.Faults(() =>
-			{
-				var client = SignInWithGold("Arena", 150);
-				MainMenu2.Instance.MenuClick(EPanel.Arena, false, null);
-				TestHost.Run(() => ArenaPanel.Instance.ButtonA.Instance.Interactable);
-				TestHost.Click(ArenaPanel.Instance.ButtonA);
-				TestHost.Run(() => SceneManager.GetActiveScene().name == "Draft");
-				Assert.Equal(0, client.Gold);
-				DraftAndSendDeck(client);
-				Assert.Equal(ArenaState.EState.OnDeck, client.ArenaState.State);
-				// the first bout conceded by the player; in the second the stand-in's AI concedes (a test's own call)
-				PlayBout(() => ArenaPanel.Instance.ButtonA, EPanel.Arena, () => Concede(0));
-				Assert.Equal((1, 0, 1), (client.ArenaState.Stage, client.ArenaState.Wins, client.ArenaState.Losses));
-				PlayBout(() => ArenaPanel.Instance.ButtonA, EPanel.Arena, () => server.Call("AiConcedes", client.AccountId));
-				Assert.Equal((2, 1, 1), (client.ArenaState.Stage, client.ArenaState.Wins, client.ArenaState.Losses));
-				Assert.Equal(new[] { ArenaState.ArenaStage.EState.Lost, ArenaState.ArenaStage.EState.Won }, client.ArenaState.Stages.Take(2).Select(stage => stage.State));
+			Assert.Equal(ArenaState.EState.OnDeck, client.ArenaState.State);
+			// the first bout conceded by the player; in the second the stand-in's AI concedes (a test's own call)
+			PlayBout(() => ArenaPanel.Instance.ButtonA, EPanel.Arena, () => Concede(0));
+			Assert.Equal((1, 0, 1), (client.ArenaState.Stage, client.ArenaState.Wins, client.ArenaState.Losses));
+			PlayBout(() => ArenaPanel.Instance.ButtonA, EPanel.Arena, () => server.Call("AiConcedes", client.AccountId));
+			Assert.Equal((2, 1, 1), (client.ArenaState.Stage, client.ArenaState.Wins, client.ArenaState.Losses));
+			Assert.Equal(new[] { ArenaState.ArenaStage.EState.Lost, ArenaState.ArenaStage.EState.Won }, client.ArenaState.Stages.Take(2).Select(stage => stage.State));
 
-				// the run is abandoned (asked first) for its rewards: the gold won in its bouts and the loot of one win
-				MainMenu2.Instance.MenuClick(EPanel.Arena, false, null);
-				var arena = ArenaPanel.Instance;
-				TestHost.Run(() => arena.RewardsButton.gameObject.activeSelf && arena.RewardsButton.Instance.Interactable);
-				int gold = client.Gold;
-				CollectRewards(arena.RewardsButton, () => client.ArenaState.State == ArenaState.EState.None && !client.ArenaInProgress);
-				Assert.True(client.Gold >= gold + 50, client.Gold + " gold");
-			});
-			Assert.True(faults.Count == 0, string.Join("\n", faults));
-		}
-		finally
-		{
-			SceneManager.sceneLoaded -= BuildRunScenes;
-		}
+			// the run is abandoned (asked first) for its rewards: the gold won in its bouts and the loot of one win
+			MainMenu2.Instance.MenuClick(EPanel.Arena, false, null);
+			var arena = ArenaPanel.Instance;
+			TestHost.Run(() => arena.RewardsButton.gameObject.activeSelf && arena.RewardsButton.Instance.Interactable);
+			int gold = client.Gold;
+			CollectRewards(arena.RewardsButton, () => client.ArenaState.State == ArenaState.EState.None && !client.ArenaInProgress);
+			Assert.True(client.Gold >= gold + 50, client.Gold + " gold");
+		});
 	}
 
 	[Fact]
 	public void GauntletRunIsPaidForDraftedToADeckPlayedThroughItsStagesOnTheBoardAndItsRewardsRaiseItsLevel()
 	{
-		SceneManager.sceneLoaded += BuildRunScenes;
-		try
+		DraftedRun(EPanel.Gauntlet, () => GauntletPanel.Instance.ButtonA, 100, client =>
 		{
-			var faults = TestHost.Faults(() =>
+			Assert.Equal(GauntletState.EState.OnDeck, client.GauntletState.State);
+			// the first stage's bout is conceded by the player (a life lost), then each stage's mob (an AI that the client
+			// plays) concedes
+			PlayBout(() => GauntletPanel.Instance.ButtonA, EPanel.Gauntlet, () => Concede(0));
+			Assert.Equal((0, 2), (client.GauntletState.Stage, client.GauntletState.Lives));
+			for (int stage = 0; stage < 3; ++stage)
 			{
-				var client = SignInWithGold("Gauntlet", 100);
-				MainMenu2.Instance.MenuClick(EPanel.Gauntlet, false, null);
-				TestHost.Run(() => GauntletPanel.Instance.ButtonA.Instance.Interactable);
-				TestHost.Click(GauntletPanel.Instance.ButtonA);
-				TestHost.Run(() => SceneManager.GetActiveScene().name == "Draft");
-				Assert.Equal(0, client.Gold);
-				DraftAndSendDeck(client);
-				Assert.Equal(GauntletState.EState.OnDeck, client.GauntletState.State);
+				PlayBout(() => GauntletPanel.Instance.ButtonA, EPanel.Gauntlet, () => Concede(1));
+			}
+			Assert.Equal(GauntletState.EState.Complete, client.GauntletState.State);
 
-				// the first stage's bout is conceded by the player (a life lost), then each stage's mob (an AI that the client
-				// plays) concedes
-				PlayBout(() => GauntletPanel.Instance.ButtonA, EPanel.Gauntlet, () => Concede(0));
-				Assert.Equal((0, 2), (client.GauntletState.Stage, client.GauntletState.Lives));
-				for (int stage = 0; stage < 3; ++stage)
-				{
-					PlayBout(() => GauntletPanel.Instance.ButtonA, EPanel.Gauntlet, () => Concede(1));
-				}
-				Assert.Equal(GauntletState.EState.Complete, client.GauntletState.State);
-
-				// a perfect Gauntlet's rewards: the gold won in its bouts, and the next level, kept for the next run
-				MainMenu2.Instance.MenuClick(EPanel.Gauntlet, false, null);
-				var gauntlet = GauntletPanel.Instance;
-				TestHost.Run(() => gauntlet.RewardsButton.gameObject.activeSelf && gauntlet.RewardsButton.Instance.Interactable);
-				int gold = client.Gold;
-				CollectRewards(gauntlet.RewardsButton, () => client.GauntletState.State == GauntletState.EState.None && !client.GauntletInProgress);
-				Assert.True(client.Gold > gold, client.Gold + " gold");
-				Assert.Equal(2, client.GauntletState.Level);
-				var state = (GetGauntletState_FeCl)TestHost.Ask(client, token => new GetGauntletState_ClFe(token));
-				Assert.Equal((GauntletState.EState.None, 2), (state.GauntletState.State, state.GauntletState.Level));
-			});
-			Assert.True(faults.Count == 0, string.Join("\n", faults));
-		}
-		finally
-		{
-			SceneManager.sceneLoaded -= BuildRunScenes;
-		}
+			// a perfect Gauntlet's rewards: the gold won in its bouts, and the next level, kept for the next run
+			MainMenu2.Instance.MenuClick(EPanel.Gauntlet, false, null);
+			var gauntlet = GauntletPanel.Instance;
+			TestHost.Run(() => gauntlet.RewardsButton.gameObject.activeSelf && gauntlet.RewardsButton.Instance.Interactable);
+			int gold = client.Gold;
+			CollectRewards(gauntlet.RewardsButton, () => client.GauntletState.State == GauntletState.EState.None && !client.GauntletInProgress);
+			Assert.True(client.Gold > gold, client.Gold + " gold");
+			Assert.Equal(2, client.GauntletState.Level);
+			var state = (GetGauntletState_FeCl)TestHost.Ask(client, token => new GetGauntletState_ClFe(token));
+			Assert.Equal((GauntletState.EState.None, 2), (state.GauntletState.State, state.GauntletState.Level));
+		});
 	}
 }

@@ -5,6 +5,7 @@
 // draft parameters' card pool of the round (CardPool.GenerateOptions) and a pick goes into the run through
 // SDraft.HandlePickResponse; an arena bout is a match of the queue (against the AI when no other arena player waits); a
 // Gauntlet bout is set up as a practice game is, against a mob of GauntletMobDb.json whose AI the client plays.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -58,23 +59,32 @@ namespace BrisaTec.Ccg.ServerStandIn
 			return account.Data.GauntletState ?? (account.Data.GauntletState = new GauntletState());
 		}
 
-		// A run's entry fee, in gold or mythril: null when paid (the client told its currencies), else why not.
-		private static string payFee(Session session, bool gold, int fee)
+		// A run begins, once its fee is paid (gold or mythril; the client told its currencies) and its state has begun: its
+		// draft's first options are drawn, and the player is in the run. Null when begun, else why not.
+		private static string beginRun(Session session, bool inProgress, bool gold, int fee, Func<SDraft> begin, PlayerDataStatusFlags inRun)
 		{
 			PlayerData data = session.Account.Data;
-			if ((gold ? data.Gold : data.Premium) < fee)
+			if (inProgress || (gold ? data.Gold : data.Premium) < fee)
 			{
-				return gold ? "NotEnoughGold" : "NotEnoughMythril";
+				return inProgress ? "ErrorRunInProgress" : gold ? "NotEnoughGold" : "NotEnoughMythril";
 			}
-			if (gold)
+			session.Send(gold ? propertyChange(Property.Gold, data.Gold -= fee) : propertyChange(Property.Mythril, data.Premium -= fee));
+			SDraft draft = begin();
+			if (draft == null)
 			{
-				session.Send(propertyChange(Property.Gold, data.Gold -= fee));
+				return "InternalError";
 			}
-			else
-			{
-				session.Send(propertyChange(Property.Mythril, data.Premium -= fee));
-			}
+			drawOptions(draft, "DraftParameters");
+			data.SetFlag(inRun);
 			return null;
+		}
+
+		// A run is over: its rewards go into the account and the player is no longer in it (the state is made anew by the
+		// caller: the state's Reset would save a stand-alone client's player).
+		private void endRun(Session session, Rewards rewards, MatchType matchType, PlayerDataStatusFlags inRun)
+		{
+			giveRewards(session.Account, rewards, matchType, matchType + "Rewards");
+			session.Account.Data.SetFlag(inRun, false);
 		}
 
 		private void arenaAction(Session session, ArenaAction_ClFe request)
@@ -82,46 +92,27 @@ namespace BrisaTec.Ccg.ServerStandIn
 			PlayerData data = session.Account.Data;
 			ArenaState arena = arenaOf(session.Account);
 			GameSettings settings = serverSettings.GameSettings;
-			string error = null;
+			NetMessage reply = null;
+			string error = "ErrorInvalidAction";
 			switch (request.Action)
 			{
 				case ArenaState.EAction.Start:
-					error = arena.InProgress ? "ErrorRunInProgress" : payFee(session, request.Value == 0, request.Value == 0 ? settings.ArenaEntryFeeGold : settings.ArenaEntryFeeMythril);
-					if (error == null && arena.Begin(rng))
-					{
-						drawOptions(arena.DraftState, "DraftParameters");
-						data.SetFlag(PlayerDataStatusFlags.ArenaInProgress);
-						session.Reply(request, new GetArenaState_FeCl { ArenaState = arena });
-						return;
-					}
+					bool gold = request.Value == 0;
+					error = beginRun(session, arena.InProgress, gold, gold ? settings.ArenaEntryFeeGold : settings.ArenaEntryFeeMythril, () => arena.Begin(rng) ? arena.DraftState : null, PlayerDataStatusFlags.ArenaInProgress);
+					reply = error == null ? new GetArenaState_FeCl { ArenaState = arena } : null;
 					break;
-				case ArenaState.EAction.Next:
-					if (arena.IsReady && arena.Stage < 9)
-					{
-						// the bout is a match of the arena's queue, with the AI when no other arena player waits
-						enterQueue(session, new EnterMatchmakingQueue_ClFe(request.Token, MatchType.Arena, DBID.Invalid, MatchFlags.AllowAi));
-						return;
-					}
-					error = "ErrorNoBout";
-					break;
-				case ArenaState.EAction.CollectReward:
-					if (arena.InProgress)
-					{
-						Rewards rewards = (arena.State >= ArenaState.EState.BonusDraft ? arena.GetFinalRewards(serverSettings, data, rng) : null) ?? new Rewards();
-						giveRewards(session.Account, rewards, MatchType.Arena, "ArenaRewards");
-						// the run is over (ArenaState.Reset would save a stand-alone client's player)
-						data.ArenaState = new ArenaState();
-						data.SetFlag(PlayerDataStatusFlags.ArenaInProgress, false);
-						session.Reply(request, new ArenaActionRewards_FeCl { Action = request.Action, Rewards = rewards });
-						return;
-					}
-					error = "ErrorNoRun";
-					break;
-				default:
-					error = "ErrorInvalidAction";
+				case ArenaState.EAction.Next when arena.IsReady && arena.Stage < 9:
+					// the bout is a match of the arena's queue, with the AI when no other arena player waits
+					enterQueue(session, new EnterMatchmakingQueue_ClFe(request.Token, MatchType.Arena, DBID.Invalid, MatchFlags.AllowAi));
+					return;
+				case ArenaState.EAction.CollectReward when arena.InProgress:
+					Rewards rewards = (arena.State >= ArenaState.EState.BonusDraft ? arena.GetFinalRewards(serverSettings, data, rng) : null) ?? new Rewards();
+					endRun(session, rewards, MatchType.Arena, PlayerDataStatusFlags.ArenaInProgress);
+					data.ArenaState = new ArenaState();
+					reply = new ArenaActionRewards_FeCl { Action = request.Action, Rewards = rewards };
 					break;
 			}
-			session.Reply(request, new ErrorMessage(0, error ?? "InternalError"));
+			session.Reply(request, reply ?? new ErrorMessage(0, error));
 		}
 
 		/// <summary>An arena match starts (matchmaking's): the run's next bout is that game; the player plays the run's deck.</summary>
@@ -136,61 +127,45 @@ namespace BrisaTec.Ccg.ServerStandIn
 		{
 			PlayerData data = session.Account.Data;
 			GauntletState gauntlet = gauntletOf(session.Account);
-			string error = null;
+			NetMessage reply = null;
+			string error = "ErrorInvalidAction";
 			switch (request.Action)
 			{
 				case GauntletState.EAction.Start:
-					error = gauntlet.InProgress ? "ErrorRunInProgress" : payFee(session, request.Value == 0, request.Value == 0 ? serverSettings.GameSettings.GauntletEntryFeeGold : int.MaxValue);
-					if (error == null && gauntlet.Begin(rng, false))
-					{
-						drawOptions(gauntlet.DraftState, "DraftParameters");
-						data.SetFlag(PlayerDataStatusFlags.GauntletInProgress);
-						session.Reply(request, new GetGauntletState_FeCl { GauntletState = gauntlet });
-						return;
-					}
+					// its fee is gold only
+					error = beginRun(session, gauntlet.InProgress, true, request.Value == 0 ? serverSettings.GameSettings.GauntletEntryFeeGold : int.MaxValue,
+						() => gauntlet.Begin(rng, false) ? gauntlet.DraftState : null, PlayerDataStatusFlags.GauntletInProgress);
+					reply = error == null ? new GetGauntletState_FeCl { GauntletState = gauntlet } : null;
 					break;
-				case GauntletState.EAction.Next:
-					GameSetup setup = gauntlet.State == GauntletState.EState.OnDeck && gauntlet.IsDeckValid ? gauntletBout(data, gauntlet) : null;
-					if (setup != null)
+				case GauntletState.EAction.Next when gauntlet.State == GauntletState.EState.OnDeck && gauntlet.IsDeckValid:
+					GameSetup setup = gauntletBout(data, gauntlet);
+					var stage = setup != null ? new GauntletState.GauntletStage(gauntlet.Level, gauntlet.Stage, setup.id)
 					{
-						GauntletState.GauntletStage stage = new GauntletState.GauntletStage(gauntlet.Level, gauntlet.Stage, setup.id)
-						{
-							Name = setup.players[1].name,
-							Art = setup.players[1].portrait,
-							State = GauntletState.GauntletStage.EState.InProgress,
-						};
-						if (gauntlet.HandleNextBout(stage))
-						{
-							Game game = startGame(setup, session.Account);
-							session.Reply(request, new GauntletActionNextBout_FeCl { Action = request.Action, Value = gauntlet.Stage, GameSetup = game.SGame.GameSetup, Stage = stage });
-							return;
-						}
-					}
+						Name = setup.players[1].name,
+						Art = setup.players[1].portrait,
+						State = GauntletState.GauntletStage.EState.InProgress,
+					} : null;
 					error = "ErrorNoBout";
-					break;
-				case GauntletState.EAction.CollectReward:
-					if (gauntlet.State == GauntletState.EState.Complete || gauntlet.State == GauntletState.EState.OnDeck)
+					if (stage != null && gauntlet.HandleNextBout(stage))
 					{
-						Rewards rewards = gauntlet.GetFinalRewards(serverSettings, data, rng) ?? new Rewards();
-						Rewards.Reward level = rewards.rewards.Find(reward => reward.type == Rewards.Type.GauntletLevel);
-						if (level != null)
-						{
-							gauntlet.CompleteLevel(level.value.iValue, new DBID(level.value.ulValue));
-						}
-						giveRewards(session.Account, rewards, MatchType.Gauntlet, "GauntletRewards");
-						// the run is over, its level kept (GauntletState.Reset would save a stand-alone client's player)
-						data.GauntletState = new GauntletState { Level = gauntlet.Level };
-						data.SetFlag(PlayerDataStatusFlags.GauntletInProgress, false);
-						session.Reply(request, new GauntletActionRewards_FeCl { Action = request.Action, Rewards = rewards });
-						return;
+						Game game = startGame(setup, session.Account);
+						reply = new GauntletActionNextBout_FeCl { Action = request.Action, Value = gauntlet.Stage, GameSetup = game.SGame.GameSetup, Stage = stage };
 					}
-					error = "ErrorNoRun";
 					break;
-				default:
-					error = "ErrorInvalidAction";
+				case GauntletState.EAction.CollectReward when gauntlet.State == GauntletState.EState.Complete || gauntlet.State == GauntletState.EState.OnDeck:
+					Rewards rewards = gauntlet.GetFinalRewards(serverSettings, data, rng) ?? new Rewards();
+					Rewards.Reward level = rewards.rewards.Find(reward => reward.type == Rewards.Type.GauntletLevel);
+					if (level != null)
+					{
+						gauntlet.CompleteLevel(level.value.iValue, new DBID(level.value.ulValue));
+					}
+					endRun(session, rewards, MatchType.Gauntlet, PlayerDataStatusFlags.GauntletInProgress);
+					// the level is kept for the next run
+					data.GauntletState = new GauntletState { Level = gauntlet.Level };
+					reply = new GauntletActionRewards_FeCl { Action = request.Action, Rewards = rewards };
 					break;
 			}
-			session.Reply(request, new ErrorMessage(0, error ?? "InternalError"));
+			session.Reply(request, reply ?? new ErrorMessage(0, error));
 		}
 
 		// A Gauntlet bout, set up as a practice game is: the run's deck against a mob of the run's level (GauntletMobDb.json)
