@@ -80,6 +80,17 @@ public static class Program
 		XScrollList puzzles = Panel<PuzzlePanel>(menu).ScrollList;
 		puzzles.Content = Node("Content", puzzles.transform).GetComponent<RectTransform>();
 		puzzles.ListItemPrefab = Node("PuzzleSlug", Node("Prefabs", null).transform).AddComponent<PuzzleSlug>();
+		var arena = Panel<ArenaPanel>(menu);
+		Fill(arena.MatchPanelInstance, 1);
+		Fill(arena.MatchPanelInstance.LoadingTipsProxy.gameObject.AddComponent<LoadingTipsController>(), 1);
+		GauntletNode stageNode = StageNodePrefab();
+		StageList(arena.StagesScrollList, stageNode);
+		var gauntlet = Panel<GauntletPanel>(menu);
+		StageList(gauntlet.StagesScrollList, stageNode);
+		for (int pip = 0; pip < 3; ++pip)
+		{
+			Node("Pip" + pip, gauntlet.PipsPanel.transform).AddComponent<Image>();
+		}
 		menu.AddComponent<MainMenu2>();
 		menu.SetActive(true);
 	}
@@ -94,6 +105,8 @@ public static class Program
 		return panel;
 	}
 
+	// The UI fields of a scene object (or prefab) that its scene sets: each a child object of its own with that component
+	// (the game's own components among them with theirs, to the depth given); its images blank placeholders.
 	private static void Fill(Component component, int depth)
 	{
 		foreach (FieldInfo field in component.GetType().GetFields().Where(f => f.GetValue(component) == null && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType))))
@@ -106,6 +119,28 @@ public static class Program
 				Fill(value, depth - 1);
 			}
 		}
+		foreach (FieldInfo field in component.GetType().GetFields().Where(f => f.FieldType == typeof(Texture2D) || f.FieldType == typeof(Texture2D[]) && f.GetValue(component) != null))
+		{
+			var blank = new Texture2D(1, 1);
+			field.SetValue(component, field.FieldType == typeof(Texture2D) ? blank : Enumerable.Repeat(blank, ((Texture2D[])field.GetValue(component)).Length).ToArray());
+		}
+	}
+
+	// The arena's and the Gauntlet's list of stages: its nodes under its content.
+	private static void StageList(XScrollList list, GauntletNode nodePrefab)
+	{
+		list.ListItemPrefab = nodePrefab;
+		list.Content = Node("Content", list.transform).GetComponent<RectTransform>();
+	}
+
+	// The arena's and the Gauntlet's stage node (a prefab: kept under an inactive holder): its button, image, icons,
+	// label and highlight.
+	private static GauntletNode StageNodePrefab()
+	{
+		var node = Node("GauntletNode", Node("Prefabs", null).transform).AddComponent<GauntletNode>();
+		Fill(node, 1);
+		node.Label.gameObject.AddComponent<Text>();
+		return node;
 	}
 
 	// An object with a RectTransform, active under its parent; a root is made inactive (it wakes when activated).

@@ -57,6 +57,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			registerRanked();
 			registerSocial();
 			registerPlayerThings();
+			registerRuns();
 		}
 
 		/// <summary>Stops listening and closes every connection.</summary>

@@ -219,7 +219,12 @@ namespace BrisaTec.Ccg.ServerStandIn
 				giveRewards(account, player.Rewards, player.MatchType, sgame.MatchType + " game");
 				account.Data.MatchHistory.RecordResult(result, player);
 				account.Data.SetFlag(PlayerDataStatusFlags.BrawlGameInProgress, false);
-				account.Session?.Send(new ResetSaveStateMessage(0, sgame.MatchType));
+				if (sgame.MatchType == MatchType.Brawl || sgame.MatchType == MatchType.Story || sgame.MatchType == MatchType.Puzzle)
+				{
+					// the single player game that the client kept in progress is over (a reset of any other also ends the runs)
+					account.Session?.Send(new ResetSaveStateMessage(0, sgame.MatchType));
+				}
+				runBoutOver(account, sgame.GameSetup, player);
 			}
 			XDebug.Log("GameServer: game {0} is over, won by {1}", sgame.GameId, string.Join(", ", result.Players.Where(p => p.IsWinner).Select(p => p.Name)));
 			foreach (Account account in game.Players)

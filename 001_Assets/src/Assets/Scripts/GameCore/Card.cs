@@ -94,7 +94,7 @@ namespace BrisaTec.Ccg
 			var card = obj.AddComponent<Card>();
 			card.Collider = obj.GetComponent<BoxCollider>();
 			card.HighlightSelector = obj.AddComponent<HighlightSelector>();
-			card.LerpToggleCard = obj.AddComponent<LerpToggle>();
+			card.LerpToggle = card.LerpToggleCard = obj.AddComponent<LerpToggle>();
 			if (cardData != null)
 			{
 				card.SetData(cardData);
