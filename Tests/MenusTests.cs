@@ -724,7 +724,7 @@ public class MenusTests : IDisposable
 	}
 
 	[Fact]
-	public void ChallengeOfTheOtherPlayerAcceptedInTheSocialLogQueuesBothForItsOneVersusOneGame()
+	public void ChallengeOfTheOtherPlayerAcceptedInTheSocialLogQueuesBothForItsOneVersusOneGameWhichStarts()
 	{
 		Assert.Empty(TestHost.Faults(() =>
 		{
@@ -743,6 +743,16 @@ public class MenusTests : IDisposable
 			Assert.True(client.Social.Challengers[other.AccountId].Accepted);
 			Assert.Equal(client.Social.Challengers[other.AccountId].MatchGroupId, other.Last<QueueChallengeGame_FeCl>().MatchGroupId);
 			Assert.Equal(SocialNotify.AcceptChallengeBy, other.Last<SocialNotify_FeCl>().Type);
+
+			// its match on deck is accepted by the casual 1v1 panel and by the other player: the game of the two starts
+			MainMenu2.Instance.MenuClick(EPanel.Casual1v1, true, null);
+			GameController board = OnTheBoard(() =>
+			{
+				TestHost.Run(() => other.Last<MatchOnDeck_FeCl>() != null);
+				other.Send(new MatchOnDeck_ClFe(other.Last<MatchOnDeck_FeCl>().GameId, true));
+			});
+			Assert.Equal(new HashSet<DBID> { client.AccountId, other.AccountId }, board.SynchedSGame.GameSetup.players.Select(player => player.id).ToHashSet());
+			Assert.Equal(board.SynchedSGame.GameId, other.Last<StartMultiplayerGame_FeCl>().GameSetup.id);
 		}));
 	}
 
