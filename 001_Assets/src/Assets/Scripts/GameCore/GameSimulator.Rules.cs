@@ -593,17 +593,20 @@ namespace BrisaTec.Ccg
 			return null;
 		}
 
-		/// <summary>The board moves the creature from one lane of its side to another.</summary>
+		/// <summary>
+		/// The board moves the creature from one lane of its side to another. The creature is idle again only once its move
+		/// has ended, in a frame after the move's time: its next sequence (an attack needs it idle) waits for that too.
+		/// </summary>
 		static void presentMove( Presentation presentation, SCreature screature, int from, int to )
 		{
 			if ( !presentation.IsActive )
 			{
 				return;
 			}
-			const float moveTime = 0.5f;
+			const float moveTime = 0.5f, settleTime = 0.1f;
 			IID creatureIid = screature.Iid;
 			int teamIndex = screature.TeamIndex;
-			presentation.Sequence( creatureIid, PresentationChannel.Position, 0f, moveTime, () =>
+			presentation.Sequence( creatureIid, PresentationChannel.Position, 0f, moveTime + settleTime, () =>
 			{
 				Creature creature = SceneSingleton<GameController>.Instance.TryGetObject<Creature>( creatureIid );
 				Team team = GameController.GetTeam( teamIndex );
