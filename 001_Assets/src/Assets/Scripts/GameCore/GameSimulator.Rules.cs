@@ -606,12 +606,17 @@ namespace BrisaTec.Ccg
 			const float moveTime = 0.5f, settleTime = 0.1f;
 			IID creatureIid = screature.Iid;
 			int teamIndex = screature.TeamIndex;
+			var flags = screature.flags;
+			ushort moveActions = screature.MoveActions;
 			presentation.Sequence( creatureIid, PresentationChannel.Position, 0f, moveTime + settleTime, () =>
 			{
 				Creature creature = SceneSingleton<GameController>.Instance.TryGetObject<Creature>( creatureIid );
 				Team team = GameController.GetTeam( teamIndex );
 				if ( creature != null && team != null )
 				{
+					// its flags and move actions as the move leaves them
+					creature.Flags = flags;
+					creature.MoveActions = moveActions;
 					creature.MoveToLane( team.GetLaneByIndex( from ), team.GetLaneByIndex( to ), to, moveTime, null );
 				}
 			} );
