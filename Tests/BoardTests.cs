@@ -291,6 +291,90 @@ public class BoardTests
 		return board;
 	}
 
+	internal static bool LocalPlayerMayAct(SGame game)
+	{
+		return GameController.CanPerformNormalTurnActions(0) && !game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty;
+	}
+
+	// The local player's move: the default AI's choice on the game as the board has it; an artifact is cast as soon as it
+	// may be (the default AI sees no worth in one without abilities).
+	internal static GameAction LocalPlayersChoice(SGame game)
+	{
+		SPlayer me = game.GetPlayer(0);
+		GameAction action = me.hand.Where(card => card.CardData.type == CardType.Artifact)
+			.Select(card => GameAction.BuildCastArtifact(card, me.PlayerModifierSlots[Math.Max(0, me.GetCastPlayerModifierSlotIndex(card))]))
+			.Where(cast => GameSimulator.ValidateAction(game, 0, cast, out _, out _) == null).DefaultIfEmpty(GameAction.Invalid).First();
+		if (action == GameAction.Invalid)
+		{
+			var sai = new SAIDefault(AIData.Default, game, 0, (ulong)game.turn);
+			sai.Think(1000, 0, CancellationToken.None);
+			Assert.True(sai.HasBestAction);
+			action = sai.BestAction;
+		}
+		return action;
+	}
+
+	// A move of a local creature to a lane from which it may then attack the creature across, and that attack; none when
+	// no creature may.
+	private static (GameAction, GameAction) MoveAndAttack(SGame game)
+	{
+		SPlayer me = game.GetPlayer(0), opponent = game.GetPlayer(1);
+		var creatures = Enumerable.Range(0, game.LanesPerSide).Select(lane => me.Team.GetCreatureFromLane(lane)).Where(creature => creature != null);
+		foreach (SCreature creature in creatures.Where(creature => creature.CanMove(game)))
+		{
+			foreach (int lane in creature.GetMoveDestinations(game))
+			{
+				GameAction move = GameAction.BuildMove(creature, creature.TeamIndex, lane);
+				if (opponent.Team.GetCreatureFromLane(lane) != null && GameSimulator.ValidateAction(game, 0, move, out SGame moved, out _) == null)
+				{
+					GameAction attack = GameAction.BuildAttack(moved.GetEntity<SCreature>(creature.Iid), SGame.GetAttackTarget(opponent, lane));
+					if (GameSimulator.ValidateAction(moved, 0, attack, out _, out _) == null)
+					{
+						return (move, attack);
+					}
+				}
+			}
+		}
+		return (GameAction.Invalid, GameAction.Invalid);
+	}
+
+	[Fact]
+	public void ACreatureMovedOnTheBoardShowsItsSpentMoveAndAttacksAtOnceFromItsNewLane()
+	{
+		TestHost.FreshData("BoardMove");
+		bool attacked = false;
+		var faults = TestHost.Faults(() =>
+		{
+			// a game whose seed gives the local player such a creature early (on its fourth turn)
+			var board = BeginStoryOnTheBoard(built => CombatSceneParameters.Instance.GameSetup.rngSeed = 1);
+			Player local = GameController.GetPlayer(0);
+			// the local player plays the default AI's choice until one of its creatures may move and attack from its new lane
+			Step(60000, () =>
+			{
+				SGame game = board.SynchedSGame;
+				if (!attacked && LocalPlayerMayAct(game))
+				{
+					var (move, attack) = MoveAndAttack(game);
+					if (move == GameAction.Invalid)
+					{
+						Assert.Null(GamePerformer.Instance.Perform(local, LocalPlayersChoice(game)));
+						return false;
+					}
+					// once the board shows the move, its creature has spent its move; the attack is performed while it moves
+					Assert.Null(GamePerformer.Instance.Perform(local, move));
+					Creature creature = board.GetObject<Creature>(move.actor.iid);
+					Step(600, () => creature.Lane == move.Target.index);
+					Assert.Equal(board.SynchedSGame.GetEntity<SCreature>(creature.Iid).MoveActions, creature.MoveActions);
+					Assert.Null(GamePerformer.Instance.Perform(local, attack));
+					attacked = true;
+				}
+				return (attacked || game.IsGameOver) && GamePerformer.Instance.PresentationQueueEmpty;
+			});
+		});
+		Assert.True(attacked);
+		Assert.Empty(faults);
+	}
+
 	[Fact]
 	public void AFullHandsDrawGoesToTheGraveyardOnTheBoardAsInTheGame()
 	{
@@ -333,21 +417,9 @@ public class BoardTests
 			Step(60000, () =>
 			{
 				SGame game = board.SynchedSGame;
-				if (GameController.CanPerformNormalTurnActions(0) && !game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty)
+				if (LocalPlayerMayAct(game))
 				{
-					// an artifact is cast as soon as it may be (the default AI sees no worth in one without abilities)
-					SPlayer me = game.GetPlayer(0);
-					GameAction action = me.hand.Where(card => card.CardData.type == CardType.Artifact)
-						.Select(card => GameAction.BuildCastArtifact(card, me.PlayerModifierSlots[Math.Max(0, me.GetCastPlayerModifierSlotIndex(card))]))
-						.Where(cast => GameSimulator.ValidateAction(game, 0, cast, out _, out _) == null).DefaultIfEmpty(GameAction.Invalid).First();
-					if (action == GameAction.Invalid)
-					{
-						var sai = new SAIDefault(AIData.Default, game, 0, (ulong)game.turn);
-						sai.Think(1000, 0, CancellationToken.None);
-						Assert.True(sai.HasBestAction);
-						action = sai.BestAction;
-					}
-					Assert.Null(GamePerformer.Instance.Perform(local, action));
+					Assert.Null(GamePerformer.Instance.Perform(local, LocalPlayersChoice(game)));
 				}
 				return game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty;
 			});
