@@ -77,12 +77,17 @@ namespace BrisaTec.Ccg
 			}
 		}
 
+		// its player may act: in its turn, or on a decision that the game waits for from it (a target for a triggered ability,
+		// a card to play out of turn, a discard, ...), which the AI's ListActions chooses too
+		private bool mayAct => GameController.IsGameValid && SceneSingleton<GameController>.Instance.HasTurnBegun
+			&& SceneSingleton<GameController>.Instance.SGame.CanPerformAnyAction( player.Index );
+
 		// when its player may act, the AI thinks over some frames, then its action is performed like the player's own; once
 		// the game is over (the rules still let its winner act) it has nothing to do
 		private void Update()
 		{
 			SGame sgame = SceneSingleton<GameController>.Instance.SynchedSGame;
-			if ( !IsActive || isThinking || !player.IsAi || !GameController.CanPerformNormalTurnActions( player.Index ) || sgame.IsGameOver )
+			if ( !IsActive || isThinking || !player.IsAi || !mayAct || sgame.IsGameOver )
 			{
 				return;
 			}
@@ -105,7 +110,7 @@ namespace BrisaTec.Ccg
 			yield return ai.ThinkCoroutine( thinkTime, 0, timeSlice );
 			isThinking = false;
 			// an action performed while it thought made a new AI: this one's choice is stale
-			if ( ai != sai || !GameController.CanPerformNormalTurnActions( player.Index ) )
+			if ( ai != sai || !mayAct )
 			{
 				yield break;
 			}
