@@ -39,6 +39,10 @@ namespace BrisaTec.Ccg
 			{
 				return new ActivationResult(ActivationResultType.Fizzled);
 			}
+			if (team.GetCreatureFromLane(targetedLane.Lane) != null)
+			{
+				return new ActivationResult(ActivationResultType.Blocked);
+			}
 			ActivationResult result = InitializeAndTryRevealStealthAndPresent(context.sgame, context.sactor, ability, context.STarget, null, perform);
 			if (perform)
 			{
