@@ -638,7 +638,8 @@ namespace BrisaTec.Ccg
 
 		/// <summary>
 		/// The creature changes sides: it leaves its lane and takes the lane of that index on the new controller's side, as
-		/// a creature that has just come under control (no actions this turn), and its change of controller abilities fire.
+		/// a creature that has just come under control (no actions this turn), and its change of controller abilities fire;
+		/// it is entering play until the action is done (FinalizeEnterPlay, as for a summon).
 		/// </summary>
 		public void ChangeController( SGame sgame, SPlayer newController, int laneIndex )
 		{
@@ -648,6 +649,7 @@ namespace BrisaTec.Ccg
 			StandardActions = (ushort)(Haste ? 1 : 0);
 			MoveActions = (ushort)(Haste ? 1 : 0);
 			SAbilities.TriggerAbilities( new SActivationContext( sgame, this, Trigger.ChangeController, this ) );
+			sgame.Schedule( TriggerQueueNode.Type.FinalizeEnterPlay, new SActivationContext( sgame, this, TriggerSet.None, NullSEntity.Instance ) );
 		}
 
 		/// <summary>The action that brought the creature into play (and fired its enter play abilities) is done: it is no longer entering play.</summary>
