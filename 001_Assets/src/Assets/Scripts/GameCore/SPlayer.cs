@@ -243,7 +243,9 @@ namespace BrisaTec.Ccg
 			if ( !library.DrawCard( out libCard ) )
 			{
 				EmptyDrawDamage++;
+				int healthBefore = CurHealth;
 				TakeDamage( EmptyDrawDamage );
+				presentHealthLoss( healthBefore );
 				SAbilities.TriggerAbilities( new SActivationContext( sgame, this, Trigger.HealthLost, this ) );
 				return null;
 			}
@@ -275,6 +277,20 @@ namespace BrisaTec.Ccg
 			if ( phaseState != null && phaseState.actingPlayerIndex == index )
 			{
 				phaseState.Present( sgame, presentation, isReload );
+			}
+		}
+
+		/// <summary>The board shows the player's health after a loss (a draw from its empty library), as a harm's is shown.</summary>
+		void presentHealthLoss( int healthBefore )
+		{
+			int health = CurHealth, playerIndex = index;
+			using ( var presentation = Presentation.Build( sgame, "SPlayer.DrawCard" ) )
+			{
+				if ( presentation.IsActive && health != healthBefore )
+				{
+					presentation.Sequence( Iid, PresentationChannel.PlayerHealth, 0f, 0.5f, () =>
+						GameController.GetPlayer( playerIndex )?.ModifyHealth( health, health - healthBefore ) );
+				}
 			}
 		}
 
