@@ -291,14 +291,14 @@ public class BoardTests
 		return board;
 	}
 
-	internal static bool LocalPlayerMayAct(SGame game)
+	private static bool LocalPlayerMayAct(SGame game)
 	{
 		return GameController.CanPerformNormalTurnActions(0) && !game.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty;
 	}
 
 	// The local player's move: the default AI's choice on the game as the board has it; an artifact is cast as soon as it
 	// may be (the default AI sees no worth in one without abilities).
-	internal static GameAction LocalPlayersChoice(SGame game)
+	private static GameAction LocalPlayersChoice(SGame game)
 	{
 		SPlayer me = game.GetPlayer(0);
 		GameAction action = me.hand.Where(card => card.CardData.type == CardType.Artifact)
@@ -397,6 +397,43 @@ public class BoardTests
 		});
 		Assert.Equal(game.GetPlayer(0).HandCountMax, game.GetPlayer(0).hand.Count);
 		Assert.NotEmpty(game.GetPlayer(0).graveyard.cards);
+		Assert.Empty(faults);
+	}
+
+	[Fact]
+	public void ADrawFromAnEmptyLibraryShowsItsDamageOnTheBoard()
+	{
+		TestHost.FreshData("BoardDepletion");
+		SGame game = null;
+		var faults = TestHost.Faults(() =>
+		{
+			// the local player's library holds eight cards (its opening hand and one draw); the AI only burns its
+			// Smouldering Fields (it sees no worth in enchanting a lane with one) and never harms the local player
+			var board = BeginStoryOnTheBoard(built =>
+			{
+				var players = CombatSceneParameters.Instance.GameSetup.players;
+				foreach (var (seat, card, count) in new[] { (0, 1002ul, 8u), (1, 4003ul, 20u) })
+				{
+					var deck = new Deck();
+					deck.SetCardCount(new GUID(card), count);
+					players[seat].ConfigureDeck(deck);
+					players[seat].deckOrdered = null;
+				}
+			});
+			Player local = GameController.GetPlayer(0);
+			// the local player only ends its turns until a draw from its empty library has dealt its damage
+			Step(20000, () =>
+			{
+				game = board.SynchedSGame;
+				if (LocalPlayerMayAct(game))
+				{
+					Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+				}
+				return game.GetPlayer(0).EmptyDrawDamage > 0 && GamePerformer.Instance.PresentationQueueEmpty;
+			});
+			Assert.True(game.GetPlayer(0).CurHealth < game.GameSetup.players[0].health);
+			Assert.True(local.Validate(game.GetPlayer(0)));
+		});
 		Assert.Empty(faults);
 	}
 
