@@ -17,7 +17,6 @@ namespace BrisaTec.Ccg
 		ReplayType replayType = ReplayType.Live;
 		ReplaySpeed replaySpeed = ReplaySpeed.Original;
 		GameHistory history;
-		int nextAction;
 		int stopAction;
 		int replayToTurn = -1;
 		bool ignoreChecksums;
@@ -50,22 +49,20 @@ namespace BrisaTec.Ccg
 			replayType = ReplayType.Live;
 			replaySpeed = ReplaySpeed.Original;
 			history = null;
-			nextAction = 0;
 			stopAction = 0;
 			replayToTurn = -1;
 			broadcastEnded = false;
 		}
 
 		/// <summary>
-		/// Starts playing the history back from the move resumeAction (a spectator follows the moves as they come);
-		/// returns the game to show.
+		/// Starts playing the history back from the move resumeAction, the first that the board does not hold (a spectator
+		/// follows the moves as they come); returns the game to show.
 		/// </summary>
 		public SGame BeginReplay( SGame sgame, GameHistory history, ReplayType replayType, ReplaySpeed replaySpeed, int resumeAction, int replayToTurn, DBID accountId, bool ignoreChecksums )
 		{
 			this.replayType = replayType;
 			this.replaySpeed = replaySpeed;
 			this.history = history ?? new GameHistory();
-			this.nextAction = resumeAction < 0 ? 0 : resumeAction;
 			this.stopAction = this.history.Count;
 			this.replayToTurn = replayToTurn;
 			this.ignoreChecksums = ignoreChecksums;
@@ -113,7 +110,7 @@ namespace BrisaTec.Ccg
 			{
 				return;
 			}
-			nextAction = gameController.History.Count;
+			int nextAction = gameController.History.Count;
 			if ( nextAction >= stopAction )
 			{
 				return;
@@ -123,24 +120,24 @@ namespace BrisaTec.Ccg
 			{
 				return;
 			}
-			var node = history[nextAction++];
+			var node = history[nextAction];
 			int playerIndex = sgame.GetPlayer( node.AccountId );
 			var player = GameController.GetPlayer( playerIndex );
 			if ( XDebug.Verify( player != null, "GameRecorder: no player for account {0}", node.AccountId ) )
 			{
 				GamePerformer.Instance.Perform( player, node.Action, false, false, ignoreChecksums ? 0 : node.PreChecksum, ignoreChecksums ? 0 : node.PostChecksum, true );
 			}
-			nextStepTime = Time.time + stepSeconds( node );
+			nextStepTime = Time.time + stepSeconds( node, nextAction + 1 );
 		}
 
-		float stepSeconds( GameHistory.Node node )
+		float stepSeconds( GameHistory.Node node, int following )
 		{
 			switch ( replaySpeed )
 			{
 				case ReplaySpeed.Fast: return FastStepSeconds;
 				case ReplaySpeed.Short: return ShortStepSeconds;
 				default:
-					return nextAction < history.Count ? (history[nextAction].Time - node.Time) / 1000f : 0f;
+					return following < history.Count ? (history[following].Time - node.Time) / 1000f : 0f;
 			}
 		}
 	}
