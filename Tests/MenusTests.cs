@@ -415,7 +415,8 @@ public class MenusTests : IDisposable
 		}));
 	}
 
-	// GameDatabase's profile details prefab with its five middle pages, pip bar, scrolls and slug prefabs.
+	// GameDatabase's profile details prefab with its five middle pages, pip bar, scrolls and slug prefabs (the match
+	// history entry's panels and clickable name among them).
 	private static void ProfileDetailsPrefab(Transform prefabs)
 	{
 		var details = Add<PlayerProfileDetailsPanel>(prefabs);
@@ -435,6 +436,9 @@ public class MenusTests : IDisposable
 		details._Portrait.portraitImage = Add<RawImage>(details._Portrait.transform);
 		details.RewardCoin = Resources.Load<Sprite>("Art/Coin");
 		details.MatchHistoryEntryPrefab = Add<MatchHistoryEntry>(prefabs);
+		details.MatchHistoryEntryPrefab.OnePanel = Add<RectTransform>(details.MatchHistoryEntryPrefab.transform, "OnePanel").gameObject;
+		details.MatchHistoryEntryPrefab.TwoPanel = Add<RectTransform>(details.MatchHistoryEntryPrefab.transform, "TwoPanel").gameObject;
+		details.MatchHistoryEntryPrefab.Player = Add<NestedScrollText>(details.MatchHistoryEntryPrefab.OnePanel.transform, "Player");
 		details.PlayerLevelSlugPrefab = RewardSlug(Add<PlayerLevelSlug>(prefabs));
 		details.MaatRewardSlugPrefab = RewardSlug(Add<MaatRewardSlug>(prefabs));
 		GameDatabase.Instance.prefabs.PlayerProfileDetailsPanel = details;
@@ -1021,13 +1025,8 @@ public class MenusTests : IDisposable
 			WinLoseToTheMainMenu(board);
 			int moves = board.History.Count;
 
-			// the player's profile asks the server for its match history, which lists the game (its entries' panels and
-			// clickable names as the prefab holds them)
+			// the player's profile asks the server for its match history, which lists the game
 			ProfileDetailsPrefab(Add<RectTransform>(null, "Prefabs"));
-			var entry = GameDatabase.Instance.prefabs.PlayerProfileDetailsPanel.MatchHistoryEntryPrefab;
-			entry.OnePanel = Add<RectTransform>(entry.transform, "OnePanel").gameObject;
-			entry.TwoPanel = Add<RectTransform>(entry.transform, "TwoPanel").gameObject;
-			entry.Player = Add<NestedScrollText>(entry.OnePanel.transform, "Player");
 			MainMenu2.Instance.ProfileClick();
 			var details = PlayerProfileDetailsPanel.Instance;
 			Run(() => details.MatchHistoryScroll.content.GetComponentsInChildren<MatchHistoryEntry>().Any());
