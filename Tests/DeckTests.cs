@@ -342,7 +342,7 @@ public class DeckTests : System.IDisposable
 			GUIUtility.systemCopyBuffer = "name: Ghosts\r\n2 No Such Card\r\n";
 			editor.OnImportButtonClicked();
 			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
-			Assert.Equal(Localization.Get("DeckImportError"), Object.FindObjectOfType<GameDialog>().Text.text);
+			Assert.Equal("The clipboard does not hold a deck.", Object.FindObjectOfType<GameDialog>().Text.text);
 			Assert.Equal("New Deck", editor.Deck.Name);
 			Assert.Equal(owned, editor.Deck.GetCardCount(guid));
 		}
@@ -417,7 +417,7 @@ public class DeckTests : System.IDisposable
 			TestHost.Run(() => client.Essence == 400 && panel.Interactable);
 			Assert.Equal(2u, client.Collection.GetCardCount(epic));
 			Show(rare);
-			Assert.Contains("-400", panel.MakeButton.Text);
+			Assert.Matches("^Make\n.*>-400<", panel.MakeButton.Text);
 			panel.MakeButton.Instance.onClick.Invoke();
 			TestHost.Run(() => client.Collection.GetCardCount(rare) == 1 && panel.Interactable);
 			Assert.Equal(0, client.Essence);

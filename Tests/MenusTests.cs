@@ -198,7 +198,7 @@ public class MenusTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			GameController board = StartStoryGameWithEscapeMenu("Concede");
-			Assert.Equal("Concede", board.EscapeMenu.Concede.Text);
+			Assert.Equal("Concede", Localization.Get(board.EscapeMenu.Concede.Text));
 			board.EscapeMenu.Concede.Instance.onClick.Invoke();
 			BoardTests.Step(3000, () => board.SynchedSGame.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty && !board.EscapeMenu.gameObject.activeSelf);
 
@@ -347,14 +347,14 @@ public class MenusTests : IDisposable
 			// the collection's card info shows the card with its crafting panel
 			panel.Init(null, card, null);
 			Assert.False(panel.MakeButton.Instance.Interactable);
-			Assert.Contains("+100", panel.UnmakeButton.Text);
+			Assert.Matches("^Unmake\n.*>\\+100<", panel.UnmakeButton.Text);
 
 			var rewards = new Rewards();
 			rewards.AddEssence(400);
 			client.ApplyRewards(rewards, BrisaTec.Ccg.MatchType.Story, false);
 			panel.Init(null, card, null);
 			Assert.True(panel.MakeButton.Instance.Interactable);
-			Assert.Contains("-400", panel.MakeButton.Text);
+			Assert.Matches("^Make\n.*>-400<", panel.MakeButton.Text);
 			panel.MakeButton.Instance.onClick.Invoke();
 			BoardTests.Step(5, () => false);
 
@@ -526,7 +526,7 @@ public class MenusTests : IDisposable
 			Assert.Equal("1", details.CareerWinsValue.text);
 			Assert.Equal((50, 150), (details.ExperienceBar.CurrentValue, details.ExperienceBar.MaximumValue));
 			Assert.Equal("Unranked", details.CurrentRankValue.text);
-			Assert.Contains("Fire Bolt", details.FavoriteCardValue.text);
+			Assert.Equal("Fire Bolt", details.FavoriteCardValue.text);
 			Assert.NotNull(details._Portrait.portraitImage.texture);
 
 			// the player's portrait opens the portrait selection; the reward portrait chosen there is the player's
@@ -676,7 +676,7 @@ public class MenusTests : IDisposable
 			Assert.Equal(other.Name, details.NameField.text);
 			Assert.Equal("1", details.LevelValue.text);
 			Assert.Equal("Unranked", details.CurrentRankValue.text);
-			Assert.Contains("Fire Bolt", details.FavoriteCardValue.text);
+			Assert.Equal("Fire Bolt", details.FavoriteCardValue.text);
 			Assert.True(client.PanelStack.Contains(EPanel.PlayerProfileDetails));
 		}));
 	}
@@ -876,7 +876,7 @@ public class MenusTests : IDisposable
 			Assert.True(client.BrawlGameInProgress);
 			MainMenu2.Instance.MenuClick(EPanel.Brawl, true, null);
 			var brawl = MainMenu2.Instance.GetComponentInChildren<BrawlPanel>();
-			Assert.Equal("Continue", brawl.OkButton.Text);
+			Assert.Equal("Continue", Localization.Get(brawl.OkButton.Text));
 			board = OnTheBoard(() => Click(brawl.OkButton));
 			Assert.Equal(game, board.SynchedSGame.GameId);
 			Assert.Equal(played, board.History.Count);
@@ -1070,7 +1070,7 @@ public class MenusTests : IDisposable
 			Assert.True(Puzzle.IsCompleted(client.PuzzleProgress, new GUID(43001)));
 
 			// the win/lose screen's next puzzle: the server starts the puzzle that the first unlocked
-			Assert.Equal("WinLose_Puzzle", winLose.ButtonRight.Text);
+			Assert.Equal("Next puzzle", Localization.Get(winLose.ButtonRight.Text));
 			board = OnTheBoard(() => Click(winLose.ButtonRight));
 			Assert.Equal(new GUID(43002), board.SynchedSGame.GameSetup.MissionGuid);
 			Assert.Equal(5, board.SynchedSGame.GetPlayer(1).CurHealth);
