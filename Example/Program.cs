@@ -10,9 +10,9 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-public static class Program
+public static partial class Program
 {
-	// The first scene's client: the main menu scene's roots are made for its run only.
+	// The first scene's client: the scenes' roots are made for its run only.
 	private static ClientController firstSceneClient;
 
 	// Online, the client signs in to the game server at the address of the site config (SiteConfig.json); with the
@@ -36,9 +36,11 @@ public static class Program
 	// The first scene: it holds the client with its payment handler (real money through Steam, whose stand-in answers
 	// unpaid), the graphics settings (applied from the player prefs as it starts), the main thread's dispatcher (worker
 	// threads hand it their work), the Twitch overlay (it posts only for a signed-in account linked to Twitch) and the
-	// game's dialog. The client starts as the player chose, then loads the main menu.
+	// game's dialog. The client starts as the player chose (the choice saved first, where the client reads it as it
+	// starts), then loads the main menu.
 	public static ClientController StartFirstScene(bool standAlone)
 	{
+		PlayerPrefs.SetInt("IsStandAlone", standAlone ? 1 : 0);
 		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
 		new GameObject("MainThreadDispatcher").AddComponent<MainThreadDispatcher>();
 		var client = new GameObject("ClientController").AddComponent<ClientController>();
@@ -46,24 +48,46 @@ public static class Program
 		new GameObject("TwitchOverlayController").AddComponent<TwitchOverlayController>();
 		GameDatabase.Instance.prefabs.GameDialog = DialogPrefab();
 		ClientController.ApplicationInitialize();
-		client.SetStandAlone(standAlone);
 		firstSceneClient = client;
 
-		SceneManager.sceneLoaded -= BuildMainMenu;
-		SceneManager.sceneLoaded += BuildMainMenu;
+		SceneManager.sceneLoaded -= BuildScene;
+		SceneManager.sceneLoaded += BuildScene;
 		client.LoadMainMenu();
 		return client;
 	}
 
-	// The main menu scene's roots, made when the scene manager loads it (Unity reads them from the scene file): MainMenu2
-	// with its play panel, its sign-in panels and the panels that start games, fields set before they wake (as a scene's
-	// objects are).
-	private static void BuildMainMenu(Scene scene, LoadSceneMode mode)
+	// Each scene's roots, made when the scene manager loads it (Unity reads them from the scene file): the main menu, the
+	// combat scene, the deck editor, the Draft and the Crucible scenes.
+	private static void BuildScene(Scene scene, LoadSceneMode mode)
 	{
-		if (scene.name != "MainMenu2" || firstSceneClient == null)
+		if (firstSceneClient == null)
 		{
 			return;
 		}
+		switch (scene.name)
+		{
+			case "MainMenu2":
+				BuildMainMenu();
+				break;
+			case "combat":
+				BuildCombatScene();
+				break;
+			case "DeckEditor":
+				BuildDeckEditorScene();
+				break;
+			case "Draft":
+				BuildDraftScene();
+				break;
+			case "Crucible":
+				BuildCrucibleScene();
+				break;
+		}
+	}
+
+	// The main menu scene's roots: MainMenu2 with its play panel, its sign-in panels, the panels that start games and the
+	// others of BuildMainMenuPanels, fields set before they wake (as a scene's objects are).
+	private static void BuildMainMenu()
+	{
 		GameObject menu = Node("MainMenu2", null);
 		var play = Node("PlayBuffetPanel", menu.transform).AddComponent<PlayBuffetPanel>();
 		play.gameObject.SetActive(false);
@@ -91,7 +115,8 @@ public static class Program
 		{
 			Node("Pip" + pip, gauntlet.PipsPanel.transform).AddComponent<Image>();
 		}
-		menu.AddComponent<MainMenu2>();
+		BuildMainMenuPanels(menu);
+		menu.AddComponent<MainMenu2>().CommunityBandPrefab = CommunityBandPrefab();
 		menu.SetActive(true);
 	}
 

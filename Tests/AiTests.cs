@@ -101,7 +101,7 @@ public class AiTests
 	}
 
 	// a player at tutorial level lesson-1 presses the tutorial menu's Play: the lesson's game loads in the combat scene,
-	// whose roots the host builds, and begins
+	// whose roots the start builds, and begins
 	static GameController startTutorial( int lesson )
 	{
 		EngineLoop.Reset();
@@ -109,7 +109,7 @@ public class AiTests
 		var client = TestHost.StartStandAloneClient();
 		TutorialMenuController.SetTutorialLevel( (TutorialLevel)( lesson - 1 ) );
 		GameController board = null;
-		UnityAction<Scene, LoadSceneMode> onLoaded = ( scene, mode ) => board = scene.name == "combat" ? BoardTests.BuildCombatScene() : board;
+		UnityAction<Scene, LoadSceneMode> onLoaded = ( scene, mode ) => board = scene.name == "combat" ? GameController.Instance : board;
 		SceneManager.sceneLoaded += onLoaded;
 		try
 		{

@@ -5,264 +5,16 @@ using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using TMPro;
 using Xunit;
 
-// A game against the AI on the board (job 3, area board): the client starts a stand-alone game, the host builds the
-// combat scene's roots, GameController sets the game up and the AI component plays its player's turns.
+// A game against the AI on the board (job 3, area board): the client starts a stand-alone game, the start builds the
+// combat scene's roots (Program.BuildCombatScene), GameController sets the game up and the AI component plays its
+// player's turns.
 public class BoardTests
 {
 	public BoardTests()
 	{
 		EngineLoop.Reset();
-	}
-
-	private static GameObject Node(string name, Transform parent)
-	{
-		var go = new GameObject(name);
-		go.transform.SetParent(parent, false);
-		return go;
-	}
-
-	private static T Add<T>(Transform parent, string name = null) where T : Component
-	{
-		return Node(name ?? typeof(T).Name, parent).AddComponent<T>();
-	}
-
-	// A card model: its renderer's second material is the card back.
-	private static GameObject CardModel(Transform parent)
-	{
-		var model = Node("Model", parent);
-		model.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material((Shader)null), new Material((Shader)null) };
-		return model;
-	}
-
-	// A seat's Player object with its zones: portrait (and the player modifier slots, emotes), battlemat (library and
-	// graveyard), hand, mana bar (bubble and gems), path, power, the targets cards fly to, shield and end turn button.
-	private static Player BuildPlayer(Transform board, string name)
-	{
-		var player = Node(name, board).AddComponent<Player>();
-		player.portraitZone = Node("PortraitZone", player.transform);
-		Add<Portrait>(player.portraitZone.transform);
-		Node("CombatPreviewTarget", player.portraitZone.transform);
-		for (int slot = 0; slot < 4; slot++)
-		{
-			var modifierSlot = Add<PlayerModifierSlot>(player.portraitZone.transform);
-			modifierSlot.SlotIndex = slot;
-			modifierSlot.HighlightSelector = modifierSlot.gameObject.AddComponent<HighlightSelector>();
-		}
-		Add<Emote>(player.portraitZone.transform).EmoteText = Add<TypogenicText>(player.portraitZone.transform, "EmoteText");
-		player.battlematZone = Node("BattlematZone", player.transform);
-		var library = Add<Library>(player.battlematZone.transform);
-		library.Stack = Node("Stack", library.transform).transform;
-		library.Model = CardModel(library.Stack);
-		library.DrawTopCardTarget = Node("DrawTopCardTarget", library.transform).transform;
-		library.countText = Add<TypogenicText>(library.transform);
-		library.CountTextLerpToggle = library.countText.gameObject.AddComponent<LerpToggle>();
-		library.gameObject.AddComponent<TargetableObject>();
-		var graveyard = Add<Graveyard>(player.battlematZone.transform);
-		graveyard.Stack = Node("Stack", graveyard.transform).transform;
-		graveyard.Model = CardModel(graveyard.transform);
-		graveyard.topCardTarget = Node("TopCardTarget", graveyard.transform).transform;
-		graveyard.CountText = Add<TypogenicText>(graveyard.transform);
-		graveyard.gameObject.AddComponent<BoxCollider>();
-		graveyard.gameObject.AddComponent<TargetableObject>();
-		player.handZone = Node("HandZone", player.transform);
-		var hand = new GameObject("Hand", typeof(RectTransform));
-		hand.transform.SetParent(player.handZone.transform, false);
-		hand.AddComponent<TouchableGraphic>();
-		hand.AddComponent<Hand>();
-		player.manaBarZone = Node("ManaBarZone", player.transform);
-		var bubble = Add<ManaBubble>(player.manaBarZone.transform);
-		bubble.Text = Add<Text>(bubble.transform);
-		bubble.MaxText = Add<Text>(bubble.transform, "MaxText");
-		bubble.touchable = Add<TouchableGraphic>(bubble.transform);
-		bubble.MaxRing = Add<RectTransform>(bubble.transform, "MaxRing");
-		bubble.Animator = bubble.gameObject.AddComponent<Animator>();
-		var manaBar = Add<ManaBar>(player.manaBarZone.transform);
-		// the gem prefab waits inactive, its Animator's controller with the glow clip
-		var gem = Add<ManaBarGem>(Node("Prefabs", manaBar.transform).transform);
-		gem.transform.parent.gameObject.SetActive(false);
-		gem.Gem = Add<Image>(gem.transform);
-		gem.LerpGem = Add<Image>(gem.transform, "LerpGem");
-		gem.Glow = Add<Image>(gem.transform, "Glow");
-		gem.Animator = gem.gameObject.AddComponent<Animator>();
-		gem.Animator.runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip { name = "ManaBarGemGlowing", length = 0.5f });
-		manaBar.GemPrefab = gem;
-		manaBar.GlowSprite = Resources.Load<Sprite>("GemGlow");
-		// a socket for each gem a player may burn in a long game
-		manaBar.gemSockets = Enumerable.Range(0, 30).Select(i => Add<RectTransform>(manaBar.transform, "GemSocket")).ToArray();
-		player.pathZone = Node("PathZone", player.transform);
-		Add<PathObject>(player.pathZone.transform).PathTargetTransform = Node("PathTarget", player.pathZone.transform).transform;
-		player.PathCardTooltipTarget = Node("PathCardTooltipTarget", player.transform).transform;
-		player.powerZone = Node("PowerZone", player.transform);
-		var power = Add<PowerObject>(player.powerZone.transform);
-		power.touchable = power.gameObject.AddComponent<TouchableGraphic>();
-		player.cameraTargetZone1v1 = Node("CameraTargetZone", player.transform);
-		foreach (string target in new[] { "DrawTarget", "InitialDrawTarget", "DrawRevealTarget", "SideTarget", "SideCenterTarget", "BanishTarget", "BanishLibraryCardTarget", "AddToHandTarget", "DepletionTarget" })
-		{
-			Node(target, player.cameraTargetZone1v1.transform);
-		}
-		Add<CardTarget>(player.cameraTargetZone1v1.transform, "BurnTarget");
-		Add<CardTarget>(player.cameraTargetZone1v1.transform, "CastTarget");
-		player.PlayerShieldTarget = Add<PlayerShieldTarget>(player.transform);
-		player.endTurnButtonZone1v1 = Node("EndTurnButtonZone", player.transform);
-		var endTurn = Add<EndTurnButton>(player.endTurnButtonZone1v1.transform);
-		endTurn.gameObject.AddComponent<XButton>();
-		endTurn.gameObject.AddComponent<Animator>();
-		endTurn.Text = Add<TextMeshProUGUI>(endTurn.transform);
-		Add<GameTimer>(endTurn.transform);
-		return player;
-	}
-
-	// The combat scene's roots: the camera, and GameController with a Player object per seat, the two Teams, the
-	// battle mat, zoom targets, portrait canvases, the game's panels (intro, story, hints, history, replay, gallery,
-	// ...), the targeting controller, the creature prefab and the performance tracker.
-	internal static GameController BuildCombatScene()
-	{
-		Node("Main Camera", null).AddComponent<Camera>().tag = "MainCamera";
-		GameObject board = new GameObject("GameController");
-		board.SetActive(false);
-		BuildPlayer(board.transform, "Player0");
-		BuildPlayer(board.transform, "Player1").gameObject.AddComponent<AI>();
-		for (int t = 0; t < 2; t++)
-		{
-			var team = Node("Team" + t, board.transform).AddComponent<Team>();
-			team.lanesZone1v1 = Node("Lanes", team.transform);
-			team.lanesZone1v1.AddComponent<Lanes>().Front = t == 0;
-			team.lanesZone2v2 = Node("Lanes2v2", team.transform);
-			for (int lane = 0; lane < 7; lane++)
-			{
-				var laneObject = Node("Lane" + lane, team.lanesZone1v1.transform).AddComponent<Lane>();
-				laneObject.PlayerAttackTarget = Node("PlayerAttackTarget", laneObject.transform).transform;
-			}
-		}
-		var controller = board.AddComponent<GameController>();
-		controller.IntroController = Add<Intro>(board.transform);
-		controller.battleMat = Node("BattleMat", board.transform);
-		controller.battleMat.AddComponent<MeshRenderer>();
-		controller.zoomTarget1v1 = Add<ZoomTarget>(board.transform);
-		controller.zoomTarget2v2 = Add<ZoomTarget>(board.transform);
-		controller.FrontPortraitCanvas = Add<Canvas>(board.transform);
-		controller.BackPortraitCanvas = Add<Canvas>(board.transform);
-		controller.StoryController = Add<StorySequencePlayer>(board.transform);
-		controller.marquee = Add<Marquee>(board.transform);
-		controller.Hints = Add<Hints>(board.transform);
-		var safeArea = new GameObject("SafeArea", typeof(RectTransform), typeof(SafeAreaFitter));
-		safeArea.transform.SetParent(board.transform, false);
-		var history = controller.VisualHistory = Add<VisualHistory>(safeArea.transform);
-		history.gameObject.AddComponent<RectTransform>();
-		history.Canvas = history.gameObject.AddComponent<Canvas>();
-		history.ScrollRect = Add<RectTransform>(history.transform, "ScrollRect").gameObject.AddComponent<XScrollRect>();
-		history.ScrollRect.viewport = Add<RectTransform>(history.ScrollRect.transform, "Viewport");
-		history.ScrollRect.content = Add<RectTransform>(history.ScrollRect.viewport, "Content");
-		foreach (var sprite in typeof(VisualHistory).GetFields().Where(field => field.FieldType == typeof(Sprite)))
-		{
-			sprite.SetValue(history, Resources.Load<Sprite>(sprite.Name));
-		}
-		var tile = history.TilePrefab = Add<VisualHistoryTile>(Node("Prefabs", history.transform).transform);
-		tile.transform.parent.gameObject.SetActive(false);
-		tile.gameObject.AddComponent<RectTransform>();
-		tile.Bar = Add<Image>(tile.transform, "Bar");
-		tile.Icon = Add<Image>(tile.transform, "Icon");
-		tile.Art = Add<RawImage>(tile.transform);
-		tile.Lerp = tile.gameObject.AddComponent<LerpToggle>();
-		controller.ReplayUi = Add<ReplayUi>(board.transform);
-		controller.SocialNotification1v1 = Node("SocialNotification1v1", board.transform);
-		Add<SocialNotification>(controller.SocialNotification1v1.transform);
-		controller.SocialNotification2v2 = Node("SocialNotification2v2", board.transform);
-		controller.Clock = Node("Clock", board.transform);
-		controller.BatteryIndicator = Node("BatteryIndicator", board.transform);
-		Add<TargetingController>(board.transform);
-		// the creature prefab (GameDatabase's) that a summon instantiates
-		var creature = Add<Creature>(Node("Prefabs", board.transform).transform);
-		creature.transform.parent.gameObject.SetActive(false);
-		creature.art = Add<MeshRenderer>(creature.transform, "Art");
-		creature.background = Add<MeshRenderer>(creature.transform, "Background");
-		creature.background.gameObject.AddComponent<MeshFilter>();
-		creature.meshCollider = creature.gameObject.AddComponent<MeshCollider>();
-		creature.gameObject.AddComponent<TargetableObject>();
-		creature.Canvas = Add<Canvas>(creature.transform);
-		creature.PowerText = Add<PowerHealthText>(creature.transform, "Power");
-		creature.HealthText = Add<PowerHealthText>(creature.transform, "Health");
-		foreach (var text in new[] { creature.PowerText, creature.HealthText })
-		{
-			text.Text = text.gameObject.AddComponent<TypogenicText>();
-			text.Animator = text.gameObject.AddComponent<Animator>();
-			text.Animator.runtimeAnimatorController = new RuntimeAnimatorController();
-		}
-		creature.PowerTextAnchor = Node("PowerAnchor", creature.transform).transform;
-		creature.HealthTextAnchor = Node("HealthAnchor", creature.transform).transform;
-		creature.AnimationRoot = Add<Animation>(creature.transform);
-		creature.AttackProngLeft = Node("ProngLeft", creature.transform).transform;
-		creature.AttackProngRight = Node("ProngRight", creature.transform).transform;
-		GameDatabase.Instance.prefabs.creature = creature.gameObject;
-		// a lane enchantment with its art, and the creature's cycling ability icon with its animator
-		var enchantment = Add<LaneEnchantment>(creature.transform.parent, "LaneEnchantment");
-		enchantment.art = Add<MeshRenderer>(enchantment.transform, "Art");
-		GameDatabase.Instance.prefabs.laneEnchantment = enchantment.gameObject;
-		var icon = Add<CreatureCyclingIcon>(creature.transform.parent, "AbilityIcon");
-		icon.Animator = icon.gameObject.AddComponent<Animator>();
-		icon.LerpToggle = icon.gameObject.AddComponent<LerpToggle>();
-		GameDatabase.Instance.prefabs.abilityIcon = icon.gameObject;
-		// an artifact in its slot: its art, durability, energy and stack count, and its combat preview target
-		var modifier = Add<PlayerModifier>(creature.transform.parent, "PlayerModifier");
-		modifier.Art = Add<RawImage>(modifier.transform, "Art");
-		modifier.DurabilityBackground = Node("DurabilityBackground", modifier.transform);
-		modifier.DurabilityText = Add<Text>(modifier.transform, "DurabilityText");
-		modifier.EnergyBackground = Node("EnergyBackground", modifier.transform);
-		modifier.EnergyText = Add<Text>(modifier.transform, "EnergyText");
-		modifier.StackCountBackground = Node("StackCountBackground", modifier.transform);
-		modifier.StackCountText = Add<Text>(modifier.transform, "StackCountText");
-		modifier.TargetableObject = modifier.gameObject.AddComponent<TargetableObject>();
-		Node("CombatPreviewTarget", modifier.transform);
-		GameDatabase.Instance.prefabs.PlayerModifier = modifier;
-		var gallery = Add<GalleryController>(board.transform);
-		gallery.GalleryArt = Add<MeshRenderer>(gallery.transform, "GalleryArt");
-		gallery.GalleryArt.gameObject.AddComponent<LerpToggle>();
-		gallery.GalleryFrame = Add<LerpToggle>(gallery.transform, "GalleryFrame");
-		gallery.overlayCamera = Add<Camera>(gallery.transform, "OverlayCamera");
-		gallery.overlayCamera.gameObject.AddComponent<OverlayCamera>().Canvas = Add<Canvas>(gallery.overlayCamera.transform);
-		gallery.LeftButton = Add<Button>(gallery.transform, "LeftButton");
-		gallery.RightButton = Add<Button>(gallery.transform, "RightButton");
-		// the win/lose screen, waiting inactive: its text, buttons (the hide and good game buttons each on a panel) and
-		// lerps, and its Animator with the click off clips
-		var winLose = controller.WinLoseController = Add<WinLoseController>(board.transform);
-		winLose.gameObject.SetActive(false);
-		winLose.Text = Add<TextMeshProUGUI>(winLose.transform);
-		winLose.TapToContinueText = Add<LerpToggleTypogenic>(winLose.transform);
-		winLose.LerpToggleButtonPanel = Add<LerpToggle>(winLose.transform, "ButtonPanel");
-		winLose.LerpToggleButtonBackground = Add<LerpToggle>(winLose.transform, "ButtonBackground");
-		winLose.ButtonLeft = Add<ProxyButton>(winLose.LerpToggleButtonPanel.transform, "ButtonLeft");
-		winLose.ButtonRight = Add<ProxyButton>(winLose.LerpToggleButtonPanel.transform, "ButtonRight");
-		winLose.ButtonCenter = Add<ProxyButton>(winLose.LerpToggleButtonPanel.transform, "ButtonCenter");
-		winLose.HideButton = Add<ProxyButton>(Node("HidePanel", winLose.transform).transform, "HideButton");
-		winLose.GoodGameButton = Add<ProxyButton>(Node("GoodGamePanel", winLose.transform).transform, "GoodGameButton");
-		winLose.Animator = winLose.gameObject.AddComponent<Animator>();
-		winLose.Animator.runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip { name = "ClickOff", length = 0.5f }, new AnimationClip { name = "ClickOffLose", length = 0.5f });
-		winLose.SocialNotification = Add<SocialNotification>(winLose.transform);
-		// the rewards panel prefab (GameDatabase's) that the win/lose screen shows
-		GameDatabase.Instance.prefabs.RewardsController = RewardsPrefab(creature.transform.parent);
-		Add<PerformanceTracker>(null);
-		board.SetActive(true);
-		return controller;
-	}
-
-	// The rewards panel prefab: its fireworks, reward text on its panel, reveal animators and the card reward's spot.
-	internal static RewardsController RewardsPrefab(Transform prefabs)
-	{
-		var rewards = Add<RewardsController>(prefabs, "RewardsController");
-		rewards.Fireworks = Node("Fireworks", rewards.transform);
-		rewards.RewardPanel = Add<LerpToggle>(rewards.transform, "RewardPanel");
-		rewards.RewardText = Add<TypogenicText>(rewards.RewardPanel.transform, "RewardText");
-		rewards.EmblemAnimator = Add<Animator>(rewards.transform, "Emblem");
-		rewards.PortraitAnimator = Add<Animator>(rewards.transform, "Portrait");
-		rewards.CardbackAnimator = Add<Animator>(rewards.transform, "Cardback");
-		rewards.CardCount = Add<TypogenicText>(rewards.transform, "CardCount");
-		rewards.AddedToDeck = Add<TypogenicText>(rewards.transform, "AddedToDeck");
-		rewards.CardTarget = Node("CardTarget", rewards.transform).transform;
-		return rewards;
 	}
 
 	internal static void Step(int frames, Func<bool> done)
@@ -273,23 +25,23 @@ public class BoardTests
 		}
 	}
 
-	// The stand-alone client begins the story mission Story001; the host builds the combat scene's roots (and the test's
-	// own scene objects, when it names them) when it loads; until its play begins.
+	// The stand-alone client begins the story mission Story001; the start builds the combat scene's roots as it loads (then
+	// the test's own step, when it names one); until its play begins.
 	internal static GameController BeginStoryOnTheBoard(Action<GameController> buildMore = null)
 	{
+		var client = TestHost.StartStandAloneClient();
 		GameController board = null;
 		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
 		{
 			if (scene.name == "combat")
 			{
-				board = BuildCombatScene();
+				board = GameController.Instance;
 				buildMore?.Invoke(board);
 			}
 		};
 		SceneManager.sceneLoaded += onLoaded;
 		try
 		{
-			var client = TestHost.StartStandAloneClient();
 			var mission = new GUID(913967330543814102);
 			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
 			Assert.True(client.BeginStoryMission(mission, 0));

@@ -82,44 +82,17 @@ public class MenusTests : IDisposable
 		Assert.Equal(new[] { "a" }, leagues.Keys);
 	}
 
-	// The escape menu as a scene holds it, waiting inactive on its canvas; GameDatabase's options panel prefab with its
-	// pages (audio with a music slider, graphics with its resolution list, game, dev) and the guide panel prefab.
-	private static EscapeMenu BuildEscapeMenu(Transform parent)
-	{
-		var prefabs = Add<RectTransform>(null, "Prefabs");
-		var options = Add<OptionsPanel>(prefabs);
-		var audio = Add<OptionsAudioPanel>(options.transform);
-		var music = Add<Slider>(audio.transform, "Music");
-		Add<Text>(music.transform);
-		audio.Settings.Add(new OptionsAudioPanel.AudioSetting { SliderObject = music.gameObject, Toggle = Add<ProxyToggle>(music.transform), AudioEnum = SettingsController.EAudio.Music });
-		Add<OptionsGraphicsPanel>(options.transform).ResolutionDropdown.template = Add<Canvas>(options.transform).GetComponent<RectTransform>();
-		Add<OptionsGamePanel>(options.transform);
-		Add<OptionsDevPanel>(options.transform);
-		GameDatabase.Instance.prefabs.OptionsPanel = options;
-		var menu = Add<EscapeMenu>(null);
-		menu.transform.SetParent(parent, false);
-		menu.gameObject.AddComponent<Canvas>();
-		menu.GuidePrefab = Add<GuidePanel>(prefabs);
-		return menu;
-	}
-
-	// The first scene's objects on the test's data folder: the stand-alone client and the graphics settings.
+	// The first scene's objects on the test's data folder (the stand-alone client and the graphics settings), on the main menu.
 	private static ClientController StartClient(string folder, bool keep = false)
 	{
 		TestHost.FreshData(folder, keep);
-		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
 		return TestHost.StartStandAloneClient();
 	}
 
-	// The client loads the main menu, whose scene holds MainMenu2 and the escape menu that its menu button opens.
+	// The main menu, whose scene holds MainMenu2 and the escape menu that its menu button opens.
 	private static EscapeMenu OpenMainMenuEscapeMenu(ClientController client)
 	{
-		EscapeMenu menu = null;
-		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => menu = BuildEscapeMenu(new GameObject("MainMenu2").AddComponent<MainMenu2>().transform);
-		SceneManager.sceneLoaded += onLoaded;
-		client.LoadMainMenu();
-		BoardTests.Step(10, () => false);
-		SceneManager.sceneLoaded -= onLoaded;
+		EscapeMenu menu = MainMenu2.Instance.GetComponentInChildren<EscapeMenu>(true);
 		menu.ToggleEscapeMenu();
 		return menu;
 	}
@@ -128,13 +101,7 @@ public class MenusTests : IDisposable
 	private static GameController StartStoryGameWithEscapeMenu(string folder)
 	{
 		TestHost.FreshData(folder);
-		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
-		var board = BoardTests.BeginStoryOnTheBoard(built =>
-		{
-			built.EscapeMenu = BuildEscapeMenu(built.transform);
-			built.MatchIdText = Add<Text>(built.transform);
-			built.MatchIdPanel = Add<XPanel>(built.transform);
-		});
+		var board = BoardTests.BeginStoryOnTheBoard();
 		// the escape key's handler opens the escape menu over the game
 		board.EscapeMenu.ToggleEscapeMenu();
 		return board;
@@ -280,15 +247,6 @@ public class MenusTests : IDisposable
 
 	// Job 10: crafting, card back and portrait selection.
 
-	// A scene's scroll view holds its scroll rect's content and its page up and down buttons.
-	private static void ScrollParts(BaseScrollView view)
-	{
-		view.ScrollRect = Add<ScrollRect>(view.transform);
-		view.ScrollRect.content = view.ScrollRect.viewport = Add<RectTransform>(view.ScrollRect.transform);
-		view.ScrollUpButtonLerpToggle = Add<Button>(view.transform).gameObject.AddComponent<LerpToggleCanvasGroup>();
-		view.ScrollDownButtonLerpToggle = Add<Button>(view.transform).gameObject.AddComponent<LerpToggleCanvasGroup>();
-	}
-
 	[Fact]
 	public void PortraitChosenFromTheMainMenuIsTheStandAlonePlayersOverARestartAndLockedOnesCannotBeChosen()
 	{
@@ -296,19 +254,7 @@ public class MenusTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = StartClient("Portrait");
-			PortraitSelectionUi ui = null;
-			UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
-			{
-				ui = Add<PortraitSelectionUi>(null);
-				ScrollParts(ui.PortraitScrollView);
-				ui.PortraitSlugPrefab = Add<PortraitSlug>(null);
-				ui.transform.SetParent(new GameObject("MainMenu2").transform, false);
-				ui.transform.parent.gameObject.AddComponent<MainMenu2>();
-			};
-			SceneManager.sceneLoaded += onLoaded;
-			client.LoadMainMenu();
-			BoardTests.Step(10, () => false);
-			SceneManager.sceneLoaded -= onLoaded;
+			var ui = MainMenu2.Instance.GetComponentInChildren<PortraitSelectionUi>(true);
 			// the profile's portrait button; the reward portrait is shown locked until the player wins it
 			MainMenu2.Instance.ShowPanel(EPanel.PortraitSelect);
 			ui.PortraitScrollView.Select(1);
@@ -337,9 +283,7 @@ public class MenusTests : IDisposable
 		{
 			var client = StartClient("Crafting");
 			var rare = new GUID(5001);
-			var panel = Add<CraftingPanel>(null);
-			panel.gameObject.AddComponent<CanvasGroup>();
-			panel.MakeButtonPanel = panel.MakeButton.gameObject;
+			var panel = MainMenu2.Instance.GetComponentInChildren<CraftingPanel>(true);
 			panel.gameObject.SetActive(true);
 			BoardTests.Step(1, () => false);
 			var card = new GameObject("Card").AddComponent<EditorCard>();
@@ -369,20 +313,13 @@ public class MenusTests : IDisposable
 	{
 		Assert.Empty(TestHost.Faults(() =>
 		{
-			var client = StartClient("Cardback");
-			var ui = Add<CardbackSelectionUi>(null);
-			ScrollParts(ui.ScrollView);
-			ui.CardbackSlugPrefab = Add<CardbackSlug>(null);
-			ui.CardbackSlugPrefab.Lock = new GameObject("Lock");
-			foreach (var slug in new[] { ui.CardbackSlugPrefab, ui.PreviewSlug })
-			{
-				slug.Art = slug.gameObject.AddComponent<MeshRenderer>();
-				slug.Art.sharedMaterial = new Material(Shader.Find("Cardback"));
-			}
-			// the deck's art selector shows its deck's card back and its card materials
-			var deck = client.GetDeck(client.EquippedDigest.Dbid);
-			ui.SetSelectedCardback(deck.Cardback);
-			ui.Show(CardbackType.Background);
+			// the deck editor's naming screen shows its deck's card back and, on its card back page, its card materials
+			DeckTests.OpenEditorOnNewDeck(StartClient("Cardback"));
+			DeckEditorUi editor = DeckEditorUi.Instance;
+			Deck deck = editor.Deck;
+			editor.OnSettingsNameButtonClicked();
+			editor.ArtSelectorUi.SelectCardBackButton.isOn = true;
+			var ui = editor.ArtSelectorUi.CardbackSelection;
 			BoardTests.Step(1, () => false);
 
 			ui.ScrollView.Select(2);
@@ -415,83 +352,6 @@ public class MenusTests : IDisposable
 		}));
 	}
 
-	// GameDatabase's profile details prefab with its five middle pages, pip bar, scrolls and slug prefabs (the match
-	// history entry's panels and clickable name among them).
-	private static void ProfileDetailsPrefab(Transform prefabs)
-	{
-		var details = Add<PlayerProfileDetailsPanel>(prefabs);
-		foreach (var scroll in details.GetComponentsInChildren<ScrollRect>(true))
-		{
-			scroll.viewport = Add<RectTransform>(scroll.transform, "Viewport");
-			scroll.content = Add<RectTransform>(scroll.viewport, "Content");
-		}
-		details.MiddlePanels = new[] { "CollectionPanel", "MatchHistoryPanel", "LorePanel", "PlayerLevelPanel", "MaatPanel" }
-			.Select(page => Add<RectTransform>(details.MiddlePanelScroll.content, page)).ToArray();
-		details.Pipbar.gameObject.AddComponent<HorizontalLayoutGroup>();
-		var pip = Add<Pip>(details.Pipbar);
-		pip.Graphic = pip.gameObject.AddComponent<Image>();
-		details.ContextMenu = Add<MatchHistoryContextMenu>(details.transform);
-		details.ContextMenu.ParentPanel = details;
-		details.gameObject.AddComponent<CanvasGroup>();
-		details._Portrait.portraitImage = Add<RawImage>(details._Portrait.transform);
-		details.RewardCoin = Resources.Load<Sprite>("Art/Coin");
-		details.MatchHistoryEntryPrefab = Add<MatchHistoryEntry>(prefabs);
-		details.MatchHistoryEntryPrefab.OnePanel = Add<RectTransform>(details.MatchHistoryEntryPrefab.transform, "OnePanel").gameObject;
-		details.MatchHistoryEntryPrefab.TwoPanel = Add<RectTransform>(details.MatchHistoryEntryPrefab.transform, "TwoPanel").gameObject;
-		details.MatchHistoryEntryPrefab.Player = Add<NestedScrollText>(details.MatchHistoryEntryPrefab.OnePanel.transform, "Player");
-		details.PlayerLevelSlugPrefab = RewardSlug(Add<PlayerLevelSlug>(prefabs));
-		details.MaatRewardSlugPrefab = RewardSlug(Add<MaatRewardSlug>(prefabs));
-		GameDatabase.Instance.prefabs.PlayerProfileDetailsPanel = details;
-	}
-
-	// The main menu scene: MainMenu2 with the profile bar (its menu buttons animated, with their art anchors); and the
-	// profile details prefab.
-	private static PlayerProfilePanel BuildMainMenuWithProfile()
-	{
-		var prefabs = Add<RectTransform>(null, "Prefabs");
-		ProfileDetailsPrefab(prefabs);
-		var menu = new GameObject("MainMenu2", typeof(RectTransform));
-		menu.SetActive(false);
-		var bar = Add<PlayerProfilePanel>(menu.transform);
-		foreach (var button in bar.GetComponentsInChildren<ProxyButton>(true))
-		{
-			button.gameObject.AddComponent<Animator>();
-			var anchor = Add<RectTransform>(button.transform, "Anchor");
-			foreach (string graphic in new[] { "ArtDisabled", "Art", "ArtHighlight", "BorderGlow", "BorderGlowHover", "Border", "TagIcon" })
-			{
-				Add<Image>(anchor, graphic);
-			}
-		}
-		bar.ExperienceFrame = Add<XPanel>(bar.transform);
-		bar.ExperienceBar = Add<XPanel>(bar.ExperienceFrame.transform);
-		bar.RankPanel = Add<XPanel>(bar.transform);
-		bar.RankPointsPanel = Add<XPanel>(bar.transform);
-		bar.RankPointsBar = Add<XPanel>(bar.transform);
-		bar.LegalDeckArtMaterial = bar.InvalidDeckArtMaterial = new Material((Shader)null);
-		var portraits = Add<PortraitSelectionUi>(menu.transform);
-		var view = portraits.PortraitScrollView;
-		view.ScrollRect = Add<ScrollRect>(view.transform);
-		view.ScrollRect.content = Add<RectTransform>(view.ScrollRect.transform, "Content");
-		view.ScrollUpButtonLerpToggle = Add<Button>(view.transform).gameObject.AddComponent<LerpToggleBase>();
-		view.ScrollDownButtonLerpToggle = Add<Button>(view.transform).gameObject.AddComponent<LerpToggleBase>();
-		portraits.PortraitSlugPrefab = Add<PortraitSlug>(prefabs);
-		portraits.gameObject.SetActive(false);
-		menu.AddComponent<MainMenu2>();
-		menu.SetActive(true);
-		return bar;
-	}
-
-	// A reward slug prefab: its panels and a reward socket with its icon and count.
-	private static T RewardSlug<T>(T slug) where T : BaseRewardSlug
-	{
-		slug.RewardsPanel = Add<RectTransform>(slug.transform, "RewardsPanel").gameObject;
-		slug.ClaimPanel = Add<RectTransform>(slug.transform, "ClaimPanel").gameObject;
-		slug.CompletePanel = Add<RectTransform>(slug.transform, "CompletePanel").gameObject;
-		slug.Rewards = new[] { Add<PlayerLevelSlugReward>(slug.RewardsPanel.transform) };
-		slug.Rewards[0].gameObject.AddComponent<LayoutElement>();
-		return slug;
-	}
-
 	[Fact]
 	public void MainMenuPortraitOpensThePlayersProfileFromTheLocalSaveAndAChosenPortraitIsSaved()
 	{
@@ -506,12 +366,8 @@ public class MenusTests : IDisposable
 			client.LocalPlayerSave.SaveLocal();
 			EngineLoop.Reset();
 			client = StartClient("Profile", keep: true);
-			PlayerProfilePanel bar = null;
-			UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => bar = BuildMainMenuWithProfile();
-			SceneManager.sceneLoaded += onLoaded;
-			client.LoadMainMenu();
 			BoardTests.Step(10, () => false);
-			SceneManager.sceneLoaded -= onLoaded;
+			var bar = MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>();
 			Assert.Equal(client.PlayerName, bar.Name.text);
 			Assert.Equal("2", bar.Level.text);
 			Assert.Equal("150", bar.Experience.text);
@@ -576,40 +432,10 @@ public class MenusTests : IDisposable
 		return other;
 	}
 
-	// A context menu (in a canvas) over its panel, with its item prefab.
-	private static T ContextMenuOver<T>(XPanel panel) where T : XScrollList
-	{
-		panel.gameObject.AddComponent<CanvasGroup>();
-		var menu = Add<T>(Add<Canvas>(panel.transform).transform);
-		menu.ParentPanel = panel;
-		menu.ListItemPrefab = Add<XScrollListItem>(Add<RectTransform>(null, "Prefabs"));
-		Add<Text>(menu.ListItemPrefab.Label.transform);
-		return menu;
-	}
-
-	// The main menu's community band (a prefab): the community panel, its friend entry prefab with a favourite icon and
-	// its context menu; the social log with its entry prefabs.
-	private static CommunityBandPanel CommunityBandPrefab()
-	{
-		var prefabs = Add<RectTransform>(null, "Prefabs");
-		var band = Add<CommunityBandPanel>(prefabs);
-		var community = band.CommunityPanelPrefab = Add<CommunityPanel>(prefabs);
-		community.FriendEntryPrefab = Add<CommunityFriendEntry>(prefabs);
-		community.FriendEntryPrefab.Favorite.image = community.FriendEntryPrefab.Favorite.gameObject.AddComponent<Image>();
-		community.FavoriteOn = Resources.Load<Sprite>("Art/FavoriteOn");
-		community.FavoriteOff = Resources.Load<Sprite>("Art/FavoriteOff");
-		community.ContextMenu = ContextMenuOver<SocialContextMenu>(community);
-		var log = band.SocialLogPrefab = Add<SocialLogPanel>(prefabs);
-		log.CanvasGroupLerpToggle = log.gameObject.AddComponent<LerpToggleCanvasGroup>();
-		log.ActionPrefab = log.LoginPrefab = log.LogoutPrefab = log.ChallengePrefab = Add<SocialLogEntry>(prefabs);
-		return band;
-	}
-
 	// The main menu's community button opens the band; the player follows the other (the ladder's and the match history's
 	// menus), who is then listed.
 	private static CommunityFriendEntry FollowInTheCommunityPanel(OtherPlayer other)
 	{
-		MainMenu2.Instance.CommunityBandPrefab = CommunityBandPrefab();
 		MainMenu2.Instance.CommunityMenuClick();
 		ClientSocialManager.Instance.PerformSocialAction(SocialAction.Follow, other.Name, other.AccountId, GUID.Invalid, DateTime.UtcNow);
 		RunUntilTheLogShows("You follow " + other.Name + ".");
@@ -666,7 +492,6 @@ public class MenusTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			OtherPlayer other = SignInTwoPlayers("OtherProfile", out ClientController client);
-			ProfileDetailsPrefab(Add<RectTransform>(null, "Prefabs"));
 			FollowInTheCommunityPanel(other).MenuButton.onClick.Invoke();
 			CommunityPanel.Instance.ContextMenu.Items[0].OnPointerClick(null);
 			TestHost.Run(() => PlayerProfileDetailsPanel.Instance != null && PlayerProfileDetailsPanel.Instance.NameField.text != string.Empty);
@@ -691,17 +516,8 @@ public class MenusTests : IDisposable
 			other.Perform(SocialAction.Follow, client);
 			TestHost.Run(() => client.Social.Followers != null && client.Social.Followers.Count == 1);
 			// the two-versus-two panel's places, an opponent's finding a player in a dialog over the overlay camera's canvas
-			new GameObject("OverlayCamera").AddComponent<OverlayCamera>().Canvas = Add<Canvas>(null);
-			OverlayCamera.Instance.Canvas.gameObject.SetActive(true);
-			var dialog = Add<FindPlayerDialog>(Add<RectTransform>(null, "Prefabs"));
-			dialog.TabContainer.gameObject.AddComponent<ToggleGroup>();
-			Add<Text>(dialog.TabPrefab.transform);
-			dialog.PlayerScroll.content = dialog.PlayerScroll.viewport = Add<RectTransform>(dialog.PlayerScroll.transform);
-			dialog.PlayerEntryPrefab = Add<FindPlayerEntry>(dialog.transform.parent);
-			var panel = Add<Casual2v2Panel>(null);
-			panel.PlayerSlots = Enumerable.Range(0, 4).Select(i => Add<MatchPlayerSlot>(panel.transform)).ToArray();
-			Array.ForEach(panel.PlayerSlots, slot => slot.FindPlayerDialogPrefab = dialog);
-			panel.gameObject.SetActive(true);
+			MainMenu2.Instance.MenuClick(EPanel.Casual2v2, true, null);
+			var panel = MainMenu2.Instance.GetComponentInChildren<Casual2v2Panel>();
 			Assert.False(panel.PlayerSlots[0].Button0.gameObject.activeSelf);
 			Assert.Equal("Invite", panel.PlayerSlots[1].Button0.Text);
 
@@ -733,7 +549,6 @@ public class MenusTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			OtherPlayer other = SignInTwoPlayers("AcceptChallenge", out ClientController client);
-			MainMenu2.Instance.CommunityBandPrefab = CommunityBandPrefab();
 			MainMenu2.Instance.CommunityMenuClick();
 			other.Perform(SocialAction.Challenge1v1, client);
 			TestHost.Run(() => SocialLog().Length == 1);
@@ -793,13 +608,9 @@ public class MenusTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = TestHost.SignInNewGuest("PortraitOnline", server);
-			var ui = Add<PortraitSelectionUi>(null);
-			ScrollParts(ui.PortraitScrollView);
-			ui.PortraitSlugPrefab = Add<PortraitSlug>(null);
-			ui.transform.SetParent(MainMenu2.Instance.transform, false);
-			ui.gameObject.SetActive(true);
 			// as the main menu shows it from the profile's portrait button
-			ui.Show();
+			MainMenu2.Instance.ShowPanel(EPanel.PortraitSelect);
+			var ui = PortraitSelectionUi.Instance;
 			ui.PortraitScrollView.Select(0);
 			Assert.Equal(portrait, ui.PortraitScrollView.CurrentSlug.Art);
 			ui.OKButton.Instance.onClick.Invoke();
@@ -817,7 +628,8 @@ public class MenusTests : IDisposable
 	// Jobs 5 and 8: the games that the game server's stand-in runs, started from the main menu's panels as the player does
 	// and played on the board (the combat scene's roots built as it loads, with the escape menu).
 
-	// The board of the game that the client starts, until its play begins.
+	// The board of the game that the client starts (the combat scene that the start builds as it loads), until its play
+	// begins.
 	private static GameController OnTheBoard(Action start)
 	{
 		GameController board = null;
@@ -825,10 +637,7 @@ public class MenusTests : IDisposable
 		{
 			if (scene.name == "combat")
 			{
-				board = BoardTests.BuildCombatScene();
-				board.EscapeMenu = BuildEscapeMenu(board.transform);
-				board.MatchIdText = Add<Text>(board.transform);
-				board.MatchIdPanel = Add<XPanel>(board.transform);
+				board = GameController.Instance;
 			}
 		};
 		SceneManager.sceneLoaded += onLoaded;
@@ -936,34 +745,6 @@ public class MenusTests : IDisposable
 		}));
 	}
 
-	// The main menu's ranked panel with what its scene holds beyond its fields: its tabs' images and labels, its
-	// dropdowns' captions, the match panel's loading tips (a prefab) and the context menu over the panel.
-	private static RankedPanel RankedPanelOf()
-	{
-		var ranked = MainMenu2.Instance.GetComponentInChildren<RankedPanel>(true);
-		foreach (XButton tab in new[] { ranked.OverviewButton, ranked.LaddersButton, ranked.ActionButton })
-		{
-			Add<Image>(tab.transform);
-			Add<Text>(tab.transform);
-		}
-		foreach (Dropdown dropdown in new[] { ranked.LaddersTiers, ranked.LaddersLeagues, ranked.ActionTiers, ranked.ActionLeagues })
-		{
-			dropdown.captionText = Add<Text>(dropdown.transform);
-		}
-		foreach (ScrollRect scroll in new[] { ranked.LaddersScroll, ranked.ActionScroll, ranked.MedalsScroll })
-		{
-			scroll.content = Add<RectTransform>(scroll.transform, "Content");
-			scroll.viewport = Add<RectTransform>(scroll.transform, "Viewport");
-			scroll.viewport.sizeDelta = new Vector2(400, 300);
-		}
-		ranked.MatchPanelInstance.LoadingTipsProxy.Prefab = Add<LoadingTipsController>(Add<RectTransform>(null, "Prefabs")).gameObject;
-		ranked.gameObject.AddComponent<CanvasGroup>();
-		ranked.ContextMenu.ParentPanel = ranked;
-		ranked.MovementEven = ranked.MovementUp = Resources.Load<Sprite>("Art/Movement");
-		ranked.LadderEntryPrefab.Name = Add<NestedScrollText>(ranked.LadderEntryPrefab.transform, "Name");
-		return ranked;
-	}
-
 	[Fact]
 	public void RankedPanelShowsTheSeasonQueuesARankedGameAndItsLadderHasThePlayersPointsAfterIt()
 	{
@@ -983,7 +764,7 @@ public class MenusTests : IDisposable
 			server.Call("GiveRewards", client.AccountId, points, BrisaTec.Ccg.MatchType.Ranked, "earlier games");
 			Run(() => client.Ranking.Data[0].RP == 3500);
 
-			var ranked = RankedPanelOf();
+			var ranked = MainMenu2.Instance.GetComponentInChildren<RankedPanel>(true);
 			MainMenu2.Instance.MenuClick(EPanel.Ranked, true, null);
 			Run(() => client.SeasonInfo != null);
 			EngineLoop.Step(1f / 60f);
@@ -1002,7 +783,7 @@ public class MenusTests : IDisposable
 			Assert.True(rp < 3500);
 
 			// the ladder of the player's league has its points after the game
-			ranked = RankedPanelOf();
+			ranked = MainMenu2.Instance.GetComponentInChildren<RankedPanel>(true);
 			MainMenu2.Instance.MenuClick(EPanel.Ranked, true, null);
 			ranked.LaddersButton.onClick.Invoke();
 			Run(() => ranked.LaddersScroll.content.GetComponentsInChildren<RankedLadderEntry>().Any(entry => entry.Name.text == client.PlayerName));
@@ -1026,7 +807,6 @@ public class MenusTests : IDisposable
 			int moves = board.History.Count;
 
 			// the player's profile asks the server for its match history, which lists the game
-			ProfileDetailsPrefab(Add<RectTransform>(null, "Prefabs"));
 			MainMenu2.Instance.ProfileClick();
 			var details = PlayerProfileDetailsPanel.Instance;
 			Run(() => details.MatchHistoryScroll.content.GetComponentsInChildren<MatchHistoryEntry>().Any());

@@ -34,8 +34,7 @@ public class MetaTests : IDisposable
 		// a folder of its own for each test: PlayerPrefs keeps what it read from its folder
 		TestHost.FreshData(localWins ? "MetaWon" : "MetaLost");
 		GameController board = null;
-		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BoardTests.BuildCombatScene() : board;
-		SceneManager.sceneLoaded += onLoaded;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? GameController.Instance : board;
 		try
 		{
 			if (dailyMissions != null)
@@ -46,6 +45,7 @@ public class MetaTests : IDisposable
 				save.Save(false);
 			}
 			var client = TestHost.StartStandAloneClient();
+			SceneManager.sceneLoaded += onLoaded;
 			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, Story002));
 			Assert.True(client.BeginStoryMission(Story002, 0));
 			BoardTests.Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);

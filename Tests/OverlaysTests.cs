@@ -9,9 +9,10 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// In-game overlays (job 16, area overlays) over a stand-alone story game on the board (BoardTests' combat scene): the
-// deck tracker, card and UI tooltips and emotes, each driven through its own handlers, without a fault. (A replay
-// needs a game server: its game record comes only from the server's answer, Replay_FeCl.)
+// In-game overlays (job 16, area overlays) over a stand-alone story game on the board (the combat scene that the start
+// builds, Program.BuildCombatScene, holds them): the deck tracker, card and UI tooltips and emotes, each driven through
+// its own handlers, without a fault. (A replay needs a game server: its game record comes only from the server's answer,
+// Replay_FeCl.)
 public class OverlaysTests : IDisposable
 {
 	private readonly List<string> faults = new List<string>();
@@ -36,63 +37,8 @@ public class OverlaysTests : IDisposable
 		}
 	}
 
-	// A scene object under the parent with each UI field of the component (texts, images, buttons, ...) on a child.
-	private static T Add<T>(Transform parent, string name = null) where T : Component
-	{
-		var go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
-		go.transform.SetParent(parent, false);
-		T component = go.GetComponent<T>() ?? go.AddComponent<T>();
-		foreach (var field in typeof(T).GetFields().Where(f => typeof(Component).IsAssignableFrom(f.FieldType) && f.GetValue(component) == null && !f.FieldType.IsAbstract && !f.Name.EndsWith("Prefab")))
-		{
-			var child = new GameObject(field.Name, typeof(RectTransform));
-			child.transform.SetParent(go.transform, false);
-			field.SetValue(component, child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
-		}
-		return component;
-	}
-
-	// The combat scene's overlays besides BoardTests': the deck tracker with its slug and section header prefabs, the UI
-	// tooltip manager on its canvases with its tooltip prefab, the card tooltip controller (the visual history's text
-	// hides while it shows a card) with the targets where the library and graveyard show their cards, each seat's emote
-	// speaker for its character, and the local player's emote menu with its item prefab.
-	private static void BuildOverlays(GameController controller)
-	{
-		var prefabs = new GameObject("Prefabs");
-		prefabs.SetActive(false);
-		var tracker = controller.CardTracker = Add<CardTracker>(controller.transform);
-		tracker.ScrollRect.viewport = Add<RectTransform>(tracker.ScrollRect.transform, "Viewport");
-		tracker.ScrollRect.content = Add<RectTransform>(tracker.ScrollRect.viewport, "Content");
-		tracker.ScrollUpButtonLerpToggle = Add<LerpToggle>(tracker.transform, "ScrollUp");
-		Add<Button>(tracker.ScrollUpButtonLerpToggle.transform);
-		tracker.ScrollDownButtonLerpToggle = Add<LerpToggle>(tracker.transform, "ScrollDown");
-		Add<Button>(tracker.ScrollDownButtonLerpToggle.transform);
-		tracker.SideButton.image = tracker.SideButton.gameObject.AddComponent<Image>();
-		var slug = tracker.CardTrackerCardSlugPrefab = Add<CardTrackerCardSlug>(prefabs.transform);
-		slug.PipColorAvailable = Color.green;
-		slug.PipColorBurnt = Color.red;
-		slug.PipColorUnavailable = Color.gray;
-		slug.StatusPips = Enumerable.Range(0, 6).Select(i => (Graphic)Add<Image>(slug.transform, "Pip")).ToList();
-		tracker.SectionHeaderPrefab = Add<CardTrackerSectionHeader>(prefabs.transform);
-		Add<CardTooltipController>(controller.transform);
-		var tooltips = Add<UITooltipManager>(controller.transform);
-		tooltips.DefaultCanvas.worldCamera = tooltips.AboveOverlayCanvas.worldCamera = Camera.main;
-		tooltips.DefaultCanvasContent = tooltips.DefaultCanvas.GetComponent<RectTransform>();
-		tooltips.AboveOverlayCanvasContent = tooltips.AboveOverlayCanvas.GetComponent<RectTransform>();
-		tooltips.TooltipPrefab = Add<UITooltip>(prefabs.transform);
-		controller.VisualHistory.LerpText = Add<LerpToggle>(controller.VisualHistory.transform, "LerpText");
-		var emote = controller.transform.Find("Player0").GetComponentInChildren<Emote>();
-		emote.EmoteList = Add<XScrollList>(emote.transform, "EmoteList");
-		emote.EmoteList.ListItemPrefab = Add<XScrollListItem>(prefabs.transform);
-		emote.EmoteList.gameObject.SetActive(false);
-		Add<Text>(emote.EmoteList.ListItemPrefab.Label.transform);
-		foreach (var player in controller.GetComponentsInChildren<Player>())
-		{
-			player.gameObject.AddComponent<AIConverser>();
-			player.GetComponentInChildren<Library>().CardTooltipTarget = player.GetComponentInChildren<Graveyard>().CardTooltipTarget = player.transform;
-		}
-	}
-
-	// The stand-alone client begins a story mission; the combat scene is built as it loads, until the local player may act.
+	// The stand-alone client begins a story mission; the start builds the combat scene (with its overlays) as it loads, until
+	// the local player may act.
 	private GameController StartGame([System.Runtime.CompilerServices.CallerMemberName] string test = null)
 	{
 		// a data folder of the test's own (the player prefs of a folder stay loaded)
@@ -101,14 +47,13 @@ public class OverlaysTests : IDisposable
 		{
 			if (scene.name == "combat")
 			{
-				board = BoardTests.BuildCombatScene();
-				BuildOverlays(board);
+				board = GameController.Instance;
 			}
 		};
-		SceneManager.sceneLoaded += onLoaded;
 		try
 		{
 			var client = TestHost.StartStandAloneClient();
+			SceneManager.sceneLoaded += onLoaded;
 			var mission = new GUID(913967330543814102);
 			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
 			Assert.True(client.BeginStoryMission(mission, 0));

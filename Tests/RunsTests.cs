@@ -26,63 +26,27 @@ public class RunsTests : IDisposable
 		server?.Dispose();
 	}
 
-	private static T Add<T>(Transform parent, string name) where T : Component
-	{
-		var go = new GameObject(name);
-		go.transform.SetParent(parent, false);
-		return go.AddComponent<T>();
-	}
-
-	// The Crucible scene's roots: the camera on its target, CrucibleController with its node and connector parents, the
-	// zoom target and occlusion volume, the engage and back buttons (wired as the scene wires them), and the node and
-	// connector prefabs (GameDatabase's).
-	private static CrucibleController BuildCrucibleScene()
-	{
-		var root = new GameObject("CrucibleController");
-		root.SetActive(false);
-		var controller = root.AddComponent<CrucibleController>();
-		controller.MainCameraTarget = Add<Transform>(root.transform, "MainCameraTarget");
-		Add<Camera>(controller.MainCameraTarget, "Main Camera").tag = "MainCamera";
-		controller.NodeZoomTarget = Add<Transform>(root.transform, "NodeZoomTarget");
-		controller.ConnectorsParent = Add<Transform>(root.transform, "Connectors");
-		controller.NodeParent = Add<Transform>(root.transform, "Nodes");
-		controller.RewardTarget = Add<Transform>(root.transform, "RewardTarget");
-		controller.ZoomOcclusionVolumeScalar = Add<Transform>(root.transform, "ZoomOcclusionVolumeScalar");
-		controller.ZoomOcclusionVolume = Add<BoxCollider>(controller.ZoomOcclusionVolumeScalar, "ZoomOcclusionVolume");
-		controller.EngageButton = Add<Button>(root.transform, "EngageButton");
-		controller.EngageButton.gameObject.AddComponent<Animator>();
-		controller.EngageButton.onClick.AddListener(controller.OnEngageButtonClicked);
-		controller.BackButton = Add<Button>(root.transform, "BackButton");
-		controller.BackButton.onClick.AddListener(controller.OnBackeButtonClicked);
-		var prefabs = Add<Transform>(root.transform, "Prefabs");
-		prefabs.gameObject.SetActive(false);
-		var node = Add<CrucibleNode>(prefabs, "CrucibleNode");
-		node.NodeDescriptionText = Add<TypogenicText>(node.transform, "NodeDescriptionText");
-		GameDatabase.Instance.prefabs.CrucibleNode = node;
-		GameDatabase.Instance.prefabs.CrucibleNodeConnector = Add<CrucibleNodeConnector>(prefabs, "CrucibleNodeConnector");
-		root.SetActive(true);
-		return controller;
-	}
-
 	[Fact]
 	public void StandAloneCrucibleNodeWonOnTheBoardIsCompleteInThePlayersSaveWithoutAFault()
 	{
 		TestHost.FreshData("Runs");
 		GameController board = null;
-		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BoardTests.BuildCombatScene() : board;
-		SceneManager.sceneLoaded += onLoaded;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? GameController.Instance : board;
 		try
 		{
 			var faults = TestHost.Faults(() =>
 			{
 				var client = TestHost.StartStandAloneClient();
+				SceneManager.sceneLoaded += onLoaded;
 				CrucibleState run = null;
 				client.StartCrucible(client.LocalPlayerSave.decks[0].Dbid, (state, error) => run = state);
 				Assert.NotNull(run);
 
-				// the map shows the run's nodes; a click on the node next to the entrance zooms onto it, then Engage
-				var crucible = BuildCrucibleScene();
+				// the Crucible scene, which the start builds as it loads: the map shows the run's nodes; a click on the node next
+				// to the entrance zooms onto it, then Engage
+				client.LoadScene("Crucible");
 				BoardTests.Step(10, () => false);
+				var crucible = CrucibleController.Instance;
 				CrucibleNode node = crucible.NodeParent.GetComponentsInChildren<CrucibleNode>().Single(found => found.Id == 1);
 				Assert.True(node.IsReachable && !node.IsComplete);
 				node.OnPointerClick(null);
@@ -112,73 +76,26 @@ public class RunsTests : IDisposable
 		}
 	}
 
-	// The Draft scene's roots: Draft on its canvas with its options, its picks (their scroll, content, count text and drop
-	// target), its stats toggle, zoom target, histogram and top bar; the camera.
-	private static Draft BuildDraftScene()
-	{
-		var root = new GameObject("Draft", typeof(RectTransform), typeof(Canvas));
-		root.SetActive(false);
-		Add<Camera>(root.transform, "Main Camera").tag = "MainCamera";
-		var draft = root.AddComponent<Draft>();
-		draft.DraftOptionContainer = Add<DraftOptionContainer>(root.transform, "Options");
-		draft.DraftOptionContainer.Draft = draft;
-		var picks = draft.DraftPicksContainer = Add<DraftPicksContainer>(root.transform, "Picks");
-		picks.Draft = draft;
-		picks.RowCount = 2;
-		picks.CountText = Add<TypogenicText>(picks.transform, "Count");
-		picks.ScrollRect = Add<ScrollRect>(picks.transform, "Scroll");
-		picks.ScrollRect.viewport = Add<RectTransform>(picks.ScrollRect.transform, "Viewport");
-		picks.Content = picks.ScrollRect.content = Add<RectTransform>(picks.ScrollRect.viewport, "Content");
-		picks.DropTarget = TestHost.Add<Image>(picks.transform, "DropTarget");
-		// the picks' slug prefab (GameDatabase's), with its texts and images
-		GameDatabase.Instance.prefabs.CardSlug = TestHost.Add<CardSlug>(TestHost.Add<RectTransform>(null, "Prefabs"));
-		GameDatabase.Instance.prefabs.CardSlug.gameObject.AddComponent<LerpToggleEditorCard>();
-		draft.StatsToggle = Add<DraftPicksContainerResizer>(root.transform, "Stats");
-		draft.StatsToggle.RectTransform = draft.StatsToggle.gameObject.AddComponent<RectTransform>();
-		draft.ZoomTarget = Add<Transform>(root.transform, "ZoomTarget");
-		draft.CardHistogram = DeckTests.BuildHistogram(root.transform);
-		DeckTests.BuildTopBar(root.transform);
-		root.SetActive(true);
-		return draft;
-	}
-
-	// The scenes that a run loads: the Draft scene, the deck editor (the first scene's dialog kept), the combat scene.
+	// The board of the run's bout, which the start builds as the combat scene loads (the Draft scene, the deck editor, the
+	// main menu's rewards prefab and overlay camera too).
 	private GameController board;
 
-	private void BuildRunScenes(Scene scene, LoadSceneMode mode)
+	private void OnCombatScene(Scene scene, LoadSceneMode mode)
 	{
-		switch (scene.name)
-		{
-			case "Draft":
-				BuildDraftScene();
-				break;
-			case "DeckEditor":
-				GameDialog dialog = GameDatabase.Instance.prefabs.GameDialog;
-				DeckTests.BuildDeckEditorScene();
-				GameDatabase.Instance.prefabs.GameDialog = dialog;
-				break;
-			case "combat":
-				board = BoardTests.BuildCombatScene();
-				break;
-			case "MainMenu2":
-				// the rewards panel that a run's end shows on the overlay camera's canvas
-				GameDatabase.Instance.prefabs.RewardsController = BoardTests.RewardsPrefab(TestHost.Add<RectTransform>(null, "Prefabs"));
-				new GameObject("OverlayCamera").AddComponent<OverlayCamera>().Canvas = TestHost.Add<Canvas>(new GameObject("OverlayCanvas").transform);
-				break;
-		}
+		board = scene.name == "combat" ? GameController.Instance : board;
 	}
 
 	// A signed-in new guest who has won the gold of a run's fee pays it on the run's panel (the main menu's) and drafts
-	// the run's deck; with the scenes of the run built as they load, and no fault logged.
+	// the run's deck; the start builds the scenes of the run as they load; no fault logged.
 	private void DraftedRun(EPanel panel, Func<ProxyButton> enter, int fee, Action<ClientController> run)
 	{
-		SceneManager.sceneLoaded += BuildRunScenes;
 		try
 		{
 			var faults = TestHost.Faults(() =>
 			{
 				server = new ServerHost();
 				var client = TestHost.SignInNewGuest(panel.ToString(), server);
+				SceneManager.sceneLoaded += OnCombatScene;
 				var won = new Rewards();
 				won.AddGold(fee);
 				server.Call("GiveRewards", client.AccountId, won, BrisaTec.Ccg.MatchType.Story, "won");
@@ -195,7 +112,7 @@ public class RunsTests : IDisposable
 		}
 		finally
 		{
-			SceneManager.sceneLoaded -= BuildRunScenes;
+			SceneManager.sceneLoaded -= OnCombatScene;
 		}
 	}
 

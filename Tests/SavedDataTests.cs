@@ -122,13 +122,13 @@ public class SavedDataTests
 	{
 		TestHost.FreshData("SavedGame");
 		GameController board = null;
-		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BoardTests.BuildCombatScene() : board;
-		SceneManager.sceneLoaded += onLoaded;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? GameController.Instance : board;
 		try
 		{
 			var faults = TestHost.Faults(() =>
 			{
 				var client = TestHost.StartStandAloneClient();
+				SceneManager.sceneLoaded += onLoaded;
 				var mission = new GUID(913967330543814102);
 				Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
 				Assert.True(client.BeginStoryMission(mission, 0));

@@ -59,12 +59,12 @@ internal static class TestHost
 		return component;
 	}
 
-	// The first scene's client, started stand-alone on the data folder.
+	// The first scene as the program starts it, stand-alone, on the data folder: its client on the main menu's play panel.
+	// The start builds each scene that the client loads then (the combat scene, the deck editor, ...).
 	internal static ClientController StartStandAloneClient()
 	{
-		var client = new GameObject("ClientController").AddComponent<ClientController>();
-		ClientController.ApplicationInitialize();
-		client.SetStandAlone(true);
+		ClientController client = Program.StartFirstScene(true);
+		Run(() => MainMenu2.IsInstantiated && client.PanelStack.Contains(EPanel.PlayMenu));
 		return client;
 	}
 

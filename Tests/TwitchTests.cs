@@ -45,16 +45,13 @@ public class TwitchTests : IDisposable
 			(type != LogType.Log && type != LogType.Warning ? faults : sent).Add(text);
 		};
 		GameController board = null;
-		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BoardTests.BuildCombatScene() : board;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? GameController.Instance : board;
 		Application.logMessageReceived += onLog;
-		SceneManager.sceneLoaded += onLoaded;
 		try
 		{
-			// the first scene holds the client and the overlay, as the Example's does
-			var client = new GameObject("ClientController").AddComponent<ClientController>();
-			new GameObject("TwitchOverlayController").AddComponent<TwitchOverlayController>();
-			ClientController.ApplicationInitialize();
-			client.SetStandAlone(true);
+			// the first scene holds the client and the overlay
+			var client = TestHost.StartStandAloneClient();
+			SceneManager.sceneLoaded += onLoaded;
 			var mission = new GUID(913967330543814102);
 			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
 			Assert.True(client.BeginStoryMission(mission, 0));
@@ -166,8 +163,10 @@ public class TwitchTests : IDisposable
 		return client;
 	}
 
-	// A practice game against the player's own deck, begun as the deck manager's Practice button begins it; the combat
-	// scene is built as it loads (then the test's own step, when it names one), until its play begins.
+	// A practice game against the player's own deck, begun as the deck manager's Practice button begins it; the start
+	// builds the combat scene as it loads (with what the overlay reads of its spots: the path's collider, and the rects
+	// that the power, library, graveyard, artifacts and lanes are hit in), then the test's own step when it names one;
+	// until its play begins.
 	private static GameController BeginPractice(ClientController client, Action loaded = null)
 	{
 		GameController board = null;
@@ -175,7 +174,7 @@ public class TwitchTests : IDisposable
 		{
 			if (scene.name == "combat")
 			{
-				board = BuildCombatScene();
+				board = GameController.Instance;
 				loaded?.Invoke();
 			}
 		};
@@ -190,36 +189,6 @@ public class TwitchTests : IDisposable
 			SceneManager.sceneLoaded -= onLoaded;
 		}
 		return board;
-	}
-
-	// BoardTests' combat scene, with what the overlay reads of its spots: the path's collider, and the rects that the
-	// power, library, graveyard, artifacts and lanes are hit in.
-	private static GameController BuildCombatScene()
-	{
-		GameController board = BoardTests.BuildCombatScene();
-		foreach (Player player in board.GetComponentsInChildren<Player>(true))
-		{
-			PathObject path = player.pathZone.GetComponentInChildren<PathObject>(true);
-			path.Collider = path.gameObject.AddComponent<BoxCollider>();
-			player.powerZone.GetComponentInChildren<PowerObject>(true).gameObject.AddComponent<RectTransform>();
-			foreach (TargetableObject pile in player.battlematZone.GetComponentsInChildren<TargetableObject>(true))
-			{
-				pile.modalSelectionCanvas = HitRect(pile.transform).gameObject.AddComponent<Canvas>();
-			}
-		}
-		GameDatabase.Instance.prefabs.PlayerModifier.TargetableObject.modalSelectionCanvas = HitRect(GameDatabase.Instance.prefabs.PlayerModifier.transform).gameObject.AddComponent<Canvas>();
-		foreach (Lane lane in board.GetComponentsInChildren<Lane>(true))
-		{
-			lane.PointerHitRect = HitRect(lane.transform);
-		}
-		return board;
-	}
-
-	private static RectTransform HitRect(Transform parent)
-	{
-		var rect = new GameObject("PointerHitRect", typeof(RectTransform));
-		rect.transform.SetParent(parent, false);
-		return rect.GetComponent<RectTransform>();
 	}
 
 	// The Twitch extension's pub-sub, an outside service: a listener of the test's on this machine (a free port) that

@@ -1,0 +1,357 @@
+// The host's part for the combat scene (what Unity reads from its scene file): the board, its players, overlays and menus.
+using System.Linq;
+using BrisaTec.Ccg;
+using BrisaTec.Util;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Program
+{
+	// A plain scene object (a Transform, no RectTransform) under the parent.
+	private static GameObject Part(string name, Transform parent)
+	{
+		var go = new GameObject(name);
+		go.transform.SetParent(parent, false);
+		return go;
+	}
+
+	private static T Part<T>(Transform parent, string name = null) where T : Component
+	{
+		return Part(name ?? typeof(T).Name, parent).AddComponent<T>();
+	}
+
+	// A UI object under the parent with each UI field of the component (buttons, toggles, texts, ...) that is not set, not
+	// a panel and not a prefab on a child of its own, made inactive when its parent is none.
+	private static T Filled<T>(Transform parent, string name = null) where T : Component
+	{
+		var go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
+		go.SetActive(false);
+		go.transform.SetParent(parent, false);
+		T component = go.GetComponent<T>() ?? go.AddComponent<T>();
+		foreach (var field in typeof(T).GetFields().Where(f => typeof(Component).IsAssignableFrom(f.FieldType) && f.GetValue(component) == null && !f.FieldType.IsAbstract
+			&& !typeof(XPanel).IsAssignableFrom(f.FieldType) && !f.Name.EndsWith("Prefab")))
+		{
+			var child = new GameObject(field.Name, typeof(RectTransform));
+			child.transform.SetParent(go.transform, false);
+			field.SetValue(component, child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
+		}
+		go.SetActive(parent != null);
+		return component;
+	}
+
+	// A rect under the parent that the pointer (and the Twitch overlay) hits it in.
+	private static RectTransform HitRect(Transform parent)
+	{
+		return Part<RectTransform>(parent, "PointerHitRect");
+	}
+
+	// A card model: its renderer's second material is the card back.
+	private static GameObject CardModel(Transform parent)
+	{
+		var model = Part("Model", parent);
+		model.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material((Shader)null), new Material((Shader)null) };
+		return model;
+	}
+
+	// A seat's Player object with its zones: portrait (and the player modifier slots, emotes, the local player's emote menu
+	// with its item prefab), battlemat (library and graveyard, their hit rects and the spot where they show their cards),
+	// hand, mana bar (bubble and gems), path (its collider), power (its rect), the targets cards fly to, shield and end
+	// turn button; the AI's chat for its character.
+	private static Player BuildPlayer(Transform board, string name, Transform prefabs, bool local)
+	{
+		var player = Part(name, board).AddComponent<Player>();
+		player.gameObject.AddComponent<AIConverser>();
+		player.portraitZone = Part("PortraitZone", player.transform);
+		Part<Portrait>(player.portraitZone.transform);
+		Part("CombatPreviewTarget", player.portraitZone.transform);
+		for (int slot = 0; slot < 4; slot++)
+		{
+			var modifierSlot = Part<PlayerModifierSlot>(player.portraitZone.transform);
+			modifierSlot.SlotIndex = slot;
+			modifierSlot.HighlightSelector = modifierSlot.gameObject.AddComponent<HighlightSelector>();
+		}
+		var emote = Part<Emote>(player.portraitZone.transform);
+		emote.EmoteText = Part<TypogenicText>(player.portraitZone.transform, "EmoteText");
+		if (local)
+		{
+			emote.EmoteList = Filled<XScrollList>(emote.transform, "EmoteList");
+			emote.EmoteList.ListItemPrefab = Filled<XScrollListItem>(prefabs);
+			emote.EmoteList.gameObject.SetActive(false);
+			Filled<Text>(emote.EmoteList.ListItemPrefab.Label.transform);
+		}
+		player.battlematZone = Part("BattlematZone", player.transform);
+		var library = Part<Library>(player.battlematZone.transform);
+		library.Stack = Part("Stack", library.transform).transform;
+		library.Model = CardModel(library.Stack);
+		library.DrawTopCardTarget = Part("DrawTopCardTarget", library.transform).transform;
+		library.countText = Part<TypogenicText>(library.transform);
+		library.CountTextLerpToggle = library.countText.gameObject.AddComponent<LerpToggle>();
+		library.CardTooltipTarget = player.transform;
+		library.gameObject.AddComponent<TargetableObject>().modalSelectionCanvas = HitRect(library.transform).gameObject.AddComponent<Canvas>();
+		var graveyard = Part<Graveyard>(player.battlematZone.transform);
+		graveyard.Stack = Part("Stack", graveyard.transform).transform;
+		graveyard.Model = CardModel(graveyard.transform);
+		graveyard.topCardTarget = Part("TopCardTarget", graveyard.transform).transform;
+		graveyard.CountText = Part<TypogenicText>(graveyard.transform);
+		graveyard.CardTooltipTarget = player.transform;
+		graveyard.gameObject.AddComponent<BoxCollider>();
+		graveyard.gameObject.AddComponent<TargetableObject>().modalSelectionCanvas = HitRect(graveyard.transform).gameObject.AddComponent<Canvas>();
+		player.handZone = Part("HandZone", player.transform);
+		var hand = new GameObject("Hand", typeof(RectTransform));
+		hand.transform.SetParent(player.handZone.transform, false);
+		hand.AddComponent<TouchableGraphic>();
+		hand.AddComponent<Hand>();
+		player.manaBarZone = Part("ManaBarZone", player.transform);
+		var bubble = Part<ManaBubble>(player.manaBarZone.transform);
+		bubble.Text = Part<Text>(bubble.transform);
+		bubble.MaxText = Part<Text>(bubble.transform, "MaxText");
+		bubble.touchable = Part<TouchableGraphic>(bubble.transform);
+		bubble.MaxRing = Part<RectTransform>(bubble.transform, "MaxRing");
+		bubble.Animator = bubble.gameObject.AddComponent<Animator>();
+		var manaBar = Part<ManaBar>(player.manaBarZone.transform);
+		// the gem prefab waits inactive, its Animator's controller with the glow clip
+		var gem = Part<ManaBarGem>(Part("Prefabs", manaBar.transform).transform);
+		gem.transform.parent.gameObject.SetActive(false);
+		gem.Gem = Part<Image>(gem.transform);
+		gem.LerpGem = Part<Image>(gem.transform, "LerpGem");
+		gem.Glow = Part<Image>(gem.transform, "Glow");
+		gem.Animator = gem.gameObject.AddComponent<Animator>();
+		gem.Animator.runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip { name = "ManaBarGemGlowing", length = 0.5f });
+		manaBar.GemPrefab = gem;
+		manaBar.GlowSprite = Resources.Load<Sprite>("GemGlow");
+		// a socket for each gem a player may burn in a long game
+		manaBar.gemSockets = Enumerable.Range(0, 30).Select(i => Part<RectTransform>(manaBar.transform, "GemSocket")).ToArray();
+		player.pathZone = Part("PathZone", player.transform);
+		var path = Part<PathObject>(player.pathZone.transform);
+		path.PathTargetTransform = Part("PathTarget", player.pathZone.transform).transform;
+		path.Collider = path.gameObject.AddComponent<BoxCollider>();
+		player.PathCardTooltipTarget = Part("PathCardTooltipTarget", player.transform).transform;
+		player.powerZone = Part("PowerZone", player.transform);
+		var power = Part<PowerObject>(player.powerZone.transform);
+		power.touchable = power.gameObject.AddComponent<TouchableGraphic>();
+		power.gameObject.AddComponent<RectTransform>();
+		player.cameraTargetZone1v1 = Part("CameraTargetZone", player.transform);
+		foreach (string target in new[] { "DrawTarget", "InitialDrawTarget", "DrawRevealTarget", "SideTarget", "SideCenterTarget", "BanishTarget", "BanishLibraryCardTarget", "AddToHandTarget", "DepletionTarget" })
+		{
+			Part(target, player.cameraTargetZone1v1.transform);
+		}
+		Part<CardTarget>(player.cameraTargetZone1v1.transform, "BurnTarget");
+		Part<CardTarget>(player.cameraTargetZone1v1.transform, "CastTarget");
+		player.PlayerShieldTarget = Part<PlayerShieldTarget>(player.transform);
+		player.endTurnButtonZone1v1 = Part("EndTurnButtonZone", player.transform);
+		var endTurn = Part<EndTurnButton>(player.endTurnButtonZone1v1.transform);
+		endTurn.gameObject.AddComponent<XButton>();
+		endTurn.gameObject.AddComponent<Animator>();
+		endTurn.Text = Part<TextMeshProUGUI>(endTurn.transform);
+		Part<GameTimer>(endTurn.transform);
+		return player;
+	}
+
+	// The combat scene's roots: the camera, and GameController with a Player object per seat, the two Teams (their lanes'
+	// hit rects), the battle mat, zoom targets, portrait canvases, the game's panels (intro, story, hints, history, replay,
+	// gallery, ...), the targeting controller, the creature prefab, the win/lose screen and the performance tracker; its
+	// overlays (deck tracker, tooltips), the escape menu and the match id panel.
+	private static GameController BuildCombatScene()
+	{
+		Part("Main Camera", null).AddComponent<Camera>().tag = "MainCamera";
+		GameObject board = new GameObject("GameController");
+		board.SetActive(false);
+		var overlayPrefabs = new GameObject("Prefabs");
+		overlayPrefabs.SetActive(false);
+		BuildPlayer(board.transform, "Player0", overlayPrefabs.transform, true);
+		BuildPlayer(board.transform, "Player1", overlayPrefabs.transform, false).gameObject.AddComponent<AI>();
+		for (int t = 0; t < 2; t++)
+		{
+			var team = Part("Team" + t, board.transform).AddComponent<Team>();
+			team.lanesZone1v1 = Part("Lanes", team.transform);
+			team.lanesZone1v1.AddComponent<Lanes>().Front = t == 0;
+			team.lanesZone2v2 = Part("Lanes2v2", team.transform);
+			for (int lane = 0; lane < 7; lane++)
+			{
+				var laneObject = Part("Lane" + lane, team.lanesZone1v1.transform).AddComponent<Lane>();
+				laneObject.PlayerAttackTarget = Part("PlayerAttackTarget", laneObject.transform).transform;
+				laneObject.PointerHitRect = HitRect(laneObject.transform);
+			}
+		}
+		var controller = board.AddComponent<GameController>();
+		controller.IntroController = Part<Intro>(board.transform);
+		controller.battleMat = Part("BattleMat", board.transform);
+		controller.battleMat.AddComponent<MeshRenderer>();
+		controller.zoomTarget1v1 = Part<ZoomTarget>(board.transform);
+		controller.zoomTarget2v2 = Part<ZoomTarget>(board.transform);
+		controller.FrontPortraitCanvas = Part<Canvas>(board.transform);
+		controller.BackPortraitCanvas = Part<Canvas>(board.transform);
+		controller.StoryController = Part<StorySequencePlayer>(board.transform);
+		controller.marquee = Part<Marquee>(board.transform);
+		controller.Hints = Part<Hints>(board.transform);
+		var safeArea = new GameObject("SafeArea", typeof(RectTransform), typeof(SafeAreaFitter));
+		safeArea.transform.SetParent(board.transform, false);
+		var history = controller.VisualHistory = Part<VisualHistory>(safeArea.transform);
+		history.gameObject.AddComponent<RectTransform>();
+		history.Canvas = history.gameObject.AddComponent<Canvas>();
+		history.ScrollRect = Part<RectTransform>(history.transform, "ScrollRect").gameObject.AddComponent<XScrollRect>();
+		history.ScrollRect.viewport = Part<RectTransform>(history.ScrollRect.transform, "Viewport");
+		history.ScrollRect.content = Part<RectTransform>(history.ScrollRect.viewport, "Content");
+		foreach (var sprite in typeof(VisualHistory).GetFields().Where(field => field.FieldType == typeof(Sprite)))
+		{
+			sprite.SetValue(history, Resources.Load<Sprite>(sprite.Name));
+		}
+		var tile = history.TilePrefab = Part<VisualHistoryTile>(Part("Prefabs", history.transform).transform);
+		tile.transform.parent.gameObject.SetActive(false);
+		tile.gameObject.AddComponent<RectTransform>();
+		tile.Bar = Part<Image>(tile.transform, "Bar");
+		tile.Icon = Part<Image>(tile.transform, "Icon");
+		tile.Art = Part<RawImage>(tile.transform);
+		tile.Lerp = tile.gameObject.AddComponent<LerpToggle>();
+		// the history's text hides while the card tooltip shows a card
+		history.LerpText = Filled<LerpToggle>(history.transform, "LerpText");
+		controller.ReplayUi = Part<ReplayUi>(board.transform);
+		controller.SocialNotification1v1 = Part("SocialNotification1v1", board.transform);
+		Part<SocialNotification>(controller.SocialNotification1v1.transform);
+		controller.SocialNotification2v2 = Part("SocialNotification2v2", board.transform);
+		controller.Clock = Part("Clock", board.transform);
+		controller.BatteryIndicator = Part("BatteryIndicator", board.transform);
+		Part<TargetingController>(board.transform);
+		// the creature prefab (GameDatabase's) that a summon instantiates
+		var creature = Part<Creature>(Part("Prefabs", board.transform).transform);
+		creature.transform.parent.gameObject.SetActive(false);
+		creature.art = Part<MeshRenderer>(creature.transform, "Art");
+		creature.background = Part<MeshRenderer>(creature.transform, "Background");
+		creature.background.gameObject.AddComponent<MeshFilter>();
+		creature.meshCollider = creature.gameObject.AddComponent<MeshCollider>();
+		creature.gameObject.AddComponent<TargetableObject>();
+		creature.Canvas = Part<Canvas>(creature.transform);
+		creature.PowerText = Part<PowerHealthText>(creature.transform, "Power");
+		creature.HealthText = Part<PowerHealthText>(creature.transform, "Health");
+		foreach (var text in new[] { creature.PowerText, creature.HealthText })
+		{
+			text.Text = text.gameObject.AddComponent<TypogenicText>();
+			text.Animator = text.gameObject.AddComponent<Animator>();
+			text.Animator.runtimeAnimatorController = new RuntimeAnimatorController();
+		}
+		creature.PowerTextAnchor = Part("PowerAnchor", creature.transform).transform;
+		creature.HealthTextAnchor = Part("HealthAnchor", creature.transform).transform;
+		creature.AnimationRoot = Part<Animation>(creature.transform);
+		creature.AttackProngLeft = Part("ProngLeft", creature.transform).transform;
+		creature.AttackProngRight = Part("ProngRight", creature.transform).transform;
+		GameDatabase.Instance.prefabs.creature = creature.gameObject;
+		// a lane enchantment with its art, and the creature's cycling ability icon with its animator
+		var enchantment = Part<LaneEnchantment>(creature.transform.parent, "LaneEnchantment");
+		enchantment.art = Part<MeshRenderer>(enchantment.transform, "Art");
+		GameDatabase.Instance.prefabs.laneEnchantment = enchantment.gameObject;
+		var icon = Part<CreatureCyclingIcon>(creature.transform.parent, "AbilityIcon");
+		icon.Animator = icon.gameObject.AddComponent<Animator>();
+		icon.LerpToggle = icon.gameObject.AddComponent<LerpToggle>();
+		GameDatabase.Instance.prefabs.abilityIcon = icon.gameObject;
+		// an artifact in its slot: its art, durability, energy and stack count, and its combat preview target and hit rect
+		var modifier = Part<PlayerModifier>(creature.transform.parent, "PlayerModifier");
+		modifier.Art = Part<RawImage>(modifier.transform, "Art");
+		modifier.DurabilityBackground = Part("DurabilityBackground", modifier.transform);
+		modifier.DurabilityText = Part<Text>(modifier.transform, "DurabilityText");
+		modifier.EnergyBackground = Part("EnergyBackground", modifier.transform);
+		modifier.EnergyText = Part<Text>(modifier.transform, "EnergyText");
+		modifier.StackCountBackground = Part("StackCountBackground", modifier.transform);
+		modifier.StackCountText = Part<Text>(modifier.transform, "StackCountText");
+		modifier.TargetableObject = modifier.gameObject.AddComponent<TargetableObject>();
+		modifier.TargetableObject.modalSelectionCanvas = HitRect(modifier.transform).gameObject.AddComponent<Canvas>();
+		Part("CombatPreviewTarget", modifier.transform);
+		GameDatabase.Instance.prefabs.PlayerModifier = modifier;
+		var gallery = Part<GalleryController>(board.transform);
+		gallery.GalleryArt = Part<MeshRenderer>(gallery.transform, "GalleryArt");
+		gallery.GalleryArt.gameObject.AddComponent<LerpToggle>();
+		gallery.GalleryFrame = Part<LerpToggle>(gallery.transform, "GalleryFrame");
+		gallery.overlayCamera = Part<Camera>(gallery.transform, "OverlayCamera");
+		gallery.overlayCamera.gameObject.AddComponent<OverlayCamera>().Canvas = Part<Canvas>(gallery.overlayCamera.transform);
+		gallery.LeftButton = Part<Button>(gallery.transform, "LeftButton");
+		gallery.RightButton = Part<Button>(gallery.transform, "RightButton");
+		// the win/lose screen, waiting inactive: its text, buttons (the hide and good game buttons each on a panel) and
+		// lerps, and its Animator with the click off clips
+		var winLose = controller.WinLoseController = Part<WinLoseController>(board.transform);
+		winLose.gameObject.SetActive(false);
+		winLose.Text = Part<TextMeshProUGUI>(winLose.transform);
+		winLose.TapToContinueText = Part<LerpToggleTypogenic>(winLose.transform);
+		winLose.LerpToggleButtonPanel = Part<LerpToggle>(winLose.transform, "ButtonPanel");
+		winLose.LerpToggleButtonBackground = Part<LerpToggle>(winLose.transform, "ButtonBackground");
+		winLose.ButtonLeft = Part<ProxyButton>(winLose.LerpToggleButtonPanel.transform, "ButtonLeft");
+		winLose.ButtonRight = Part<ProxyButton>(winLose.LerpToggleButtonPanel.transform, "ButtonRight");
+		winLose.ButtonCenter = Part<ProxyButton>(winLose.LerpToggleButtonPanel.transform, "ButtonCenter");
+		winLose.HideButton = Part<ProxyButton>(Part("HidePanel", winLose.transform).transform, "HideButton");
+		winLose.GoodGameButton = Part<ProxyButton>(Part("GoodGamePanel", winLose.transform).transform, "GoodGameButton");
+		winLose.Animator = winLose.gameObject.AddComponent<Animator>();
+		winLose.Animator.runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip { name = "ClickOff", length = 0.5f }, new AnimationClip { name = "ClickOffLose", length = 0.5f });
+		winLose.SocialNotification = Part<SocialNotification>(winLose.transform);
+		// the rewards panel prefab (GameDatabase's) that the win/lose screen shows
+		GameDatabase.Instance.prefabs.RewardsController = RewardsPrefab(creature.transform.parent);
+		Part<PerformanceTracker>(null);
+		BuildOverlays(controller, overlayPrefabs.transform);
+		controller.EscapeMenu = BuildEscapeMenu(board.transform);
+		controller.MatchIdText = Filled<Text>(board.transform);
+		controller.MatchIdPanel = Filled<XPanel>(board.transform);
+		board.SetActive(true);
+		return controller;
+	}
+
+	// The combat scene's overlays: the deck tracker with its slug and section header prefabs, the UI tooltip manager on
+	// its canvases with its tooltip prefab and the card tooltip controller.
+	private static void BuildOverlays(GameController controller, Transform prefabs)
+	{
+		var tracker = controller.CardTracker = Filled<CardTracker>(controller.transform);
+		tracker.ScrollRect.viewport = Filled<RectTransform>(tracker.ScrollRect.transform, "Viewport");
+		tracker.ScrollRect.content = Filled<RectTransform>(tracker.ScrollRect.viewport, "Content");
+		tracker.ScrollUpButtonLerpToggle = Filled<LerpToggle>(tracker.transform, "ScrollUp");
+		Filled<Button>(tracker.ScrollUpButtonLerpToggle.transform);
+		tracker.ScrollDownButtonLerpToggle = Filled<LerpToggle>(tracker.transform, "ScrollDown");
+		Filled<Button>(tracker.ScrollDownButtonLerpToggle.transform);
+		tracker.SideButton.image = tracker.SideButton.gameObject.AddComponent<Image>();
+		var slug = tracker.CardTrackerCardSlugPrefab = Filled<CardTrackerCardSlug>(prefabs);
+		slug.PipColorAvailable = Color.green;
+		slug.PipColorBurnt = Color.red;
+		slug.PipColorUnavailable = Color.gray;
+		slug.StatusPips = Enumerable.Range(0, 6).Select(i => (Graphic)Filled<Image>(slug.transform, "Pip")).ToList();
+		tracker.SectionHeaderPrefab = Filled<CardTrackerSectionHeader>(prefabs);
+		Filled<CardTooltipController>(controller.transform);
+		var tooltips = Filled<UITooltipManager>(controller.transform);
+		tooltips.DefaultCanvas.worldCamera = tooltips.AboveOverlayCanvas.worldCamera = Camera.main;
+		tooltips.DefaultCanvasContent = tooltips.DefaultCanvas.GetComponent<RectTransform>();
+		tooltips.AboveOverlayCanvasContent = tooltips.AboveOverlayCanvas.GetComponent<RectTransform>();
+		tooltips.TooltipPrefab = Filled<UITooltip>(prefabs);
+	}
+
+	// The escape menu as a scene holds it, waiting inactive on its canvas; GameDatabase's options panel prefab with its
+	// pages (audio with a music slider, graphics with its resolution list, game, dev) and the guide panel prefab.
+	private static EscapeMenu BuildEscapeMenu(Transform parent)
+	{
+		var prefabs = Filled<RectTransform>(null, "Prefabs");
+		var options = Filled<OptionsPanel>(prefabs);
+		var audio = Filled<OptionsAudioPanel>(options.transform);
+		var music = Filled<Slider>(audio.transform, "Music");
+		Filled<Text>(music.transform);
+		audio.Settings.Add(new OptionsAudioPanel.AudioSetting { SliderObject = music.gameObject, Toggle = Filled<ProxyToggle>(music.transform), AudioEnum = SettingsController.EAudio.Music });
+		Filled<OptionsGraphicsPanel>(options.transform).ResolutionDropdown.template = Filled<Canvas>(options.transform).GetComponent<RectTransform>();
+		Filled<OptionsGamePanel>(options.transform);
+		Filled<OptionsDevPanel>(options.transform);
+		GameDatabase.Instance.prefabs.OptionsPanel = options;
+		var menu = Filled<EscapeMenu>(null);
+		menu.transform.SetParent(parent, false);
+		menu.gameObject.AddComponent<Canvas>();
+		menu.GuidePrefab = Filled<GuidePanel>(prefabs);
+		return menu;
+	}
+
+	// The rewards panel prefab: its fireworks, reward text on its panel, reveal animators and the card reward's spot.
+	private static RewardsController RewardsPrefab(Transform prefabs)
+	{
+		var rewards = Part<RewardsController>(prefabs, "RewardsController");
+		rewards.Fireworks = Part("Fireworks", rewards.transform);
+		rewards.RewardPanel = Part<LerpToggle>(rewards.transform, "RewardPanel");
+		rewards.RewardText = Part<TypogenicText>(rewards.RewardPanel.transform, "RewardText");
+		rewards.EmblemAnimator = Part<Animator>(rewards.transform, "Emblem");
+		rewards.PortraitAnimator = Part<Animator>(rewards.transform, "Portrait");
+		rewards.CardbackAnimator = Part<Animator>(rewards.transform, "Cardback");
+		rewards.CardCount = Part<TypogenicText>(rewards.transform, "CardCount");
+		rewards.AddedToDeck = Part<TypogenicText>(rewards.transform, "AddedToDeck");
+		rewards.CardTarget = Part("CardTarget", rewards.transform).transform;
+		return rewards;
+	}
+}

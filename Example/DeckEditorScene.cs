@@ -1,0 +1,202 @@
+// The host's part for the DeckEditor scene (what Unity reads from its scene file): the editor, its collection, deck,
+// histogram, top bar and naming screen; the top bar and the histogram that the Draft scene holds too.
+using System.Collections.Generic;
+using BrisaTec;
+using BrisaTec.Ccg;
+using BrisaTec.Util;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public static partial class Program
+{
+	// A UI object (with a RectTransform) under the parent, with the component.
+	private static T Ui<T>(Transform parent, string name = null) where T : Component
+	{
+		return Node(name ?? typeof(T).Name, parent).AddComponent<T>();
+	}
+
+	// A scroll rect with its viewport and content.
+	private static ScrollRect Scroll(Transform parent)
+	{
+		var scroll = Ui<ScrollRect>(parent);
+		scroll.viewport = Ui<RectTransform>(scroll.transform, "Viewport");
+		scroll.content = Ui<RectTransform>(scroll.viewport, "Content");
+		return scroll;
+	}
+
+	// A slug scroll view with its scroll rect and page buttons.
+	private static T SlugScroll<T>(Transform parent) where T : BaseScrollView
+	{
+		var view = Ui<T>(parent);
+		view.ScrollRect = Scroll(view.transform);
+		view.ScrollUpButtonLerpToggle = Ui<LerpToggleCanvasGroup>(view.transform, "Up");
+		view.ScrollDownButtonLerpToggle = Ui<LerpToggleCanvasGroup>(view.transform, "Down");
+		view.ScrollUpButtonLerpToggle.gameObject.AddComponent<Button>();
+		view.ScrollDownButtonLerpToggle.gameObject.AddComponent<Button>();
+		return view;
+	}
+
+	// A scene's top bar: its back and settings buttons, title, canvas group and battery indicator.
+	private static TopBar BuildTopBar(Transform parent)
+	{
+		var topBar = Ui<TopBar>(parent);
+		topBar.BackButton = Ui<XButton>(topBar.transform, "BackButton");
+		topBar.SettingsButton = Ui<XButton>(topBar.transform, "SettingsButton");
+		topBar.Title = Ui<TypogenicText>(topBar.transform, "Title");
+		topBar.CanvasGroup = topBar.gameObject.AddComponent<CanvasGroup>();
+		topBar.BatteryIndicator = Node("BatteryIndicator", topBar.transform);
+		return topBar;
+	}
+
+	// A card histogram: its bars (mana costs, kinds, totals), the kind bars' tooltip and its toggles.
+	private static CardHistogram BuildHistogram(Transform parent)
+	{
+		var histogram = Ui<CardHistogram>(parent);
+		histogram.RectTransform = histogram.GetComponent<RectTransform>();
+		histogram.Background = Ui<RectTransform>(histogram.transform, "Background");
+		histogram.LayoutElement = histogram.gameObject.AddComponent<LayoutElement>();
+		var bars = new List<CardHistogramBar>();
+		foreach (string bar in new[] { "Mana1", "Mana2", "Mana3", "Mana4", "Mana5", "Creature", "Spell", "Enchantment", "Artifact", "Totals" })
+		{
+			var histogramBar = Ui<CardHistogramBar>(histogram.transform, bar);
+			histogramBar.CardHistogram = histogram;
+			histogramBar.CountText = Ui<Text>(histogramBar.transform, "Count");
+			bars.Add(histogramBar);
+		}
+		histogram.ManaBars = bars.GetRange(0, 5).ToArray();
+		histogram.CreatureBar = bars[5];
+		histogram.SpellBar = bars[6];
+		histogram.EnchantmentBar = bars[7];
+		histogram.ArtifactBar = bars[8];
+		histogram.TotalsBar = bars[9];
+		// the kind bars' tooltip: the gem pie and the cost curve of the bar's cards
+		var tooltip = Ui<CardHistogramTooltipType>(Node("Prefabs", histogram.transform).transform);
+		histogram.CreatureBar.TooltipPrefab = tooltip;
+		tooltip.transform.parent.gameObject.SetActive(false);
+		tooltip.Text = Ui<Text>(tooltip.transform);
+		tooltip.LerpToggle = tooltip.gameObject.AddComponent<LerpToggleCanvasGroup>();
+		tooltip.GemsPie = Ui<CardHistogramPieGems>(tooltip.transform);
+		var wedge = tooltip.GemsPie.WedgePrefab = Ui<CardHistogramPieWedgeGems>(Node("Prefabs", tooltip.transform).transform);
+		wedge.transform.parent.gameObject.SetActive(false);
+		wedge.Wedge = Ui<Image>(wedge.transform, "Wedge");
+		wedge.InnerWedge = Ui<Image>(wedge.transform, "InnerWedge");
+		wedge.Label = Ui<RectTransform>(wedge.transform, "Label");
+		wedge.Text = Ui<Text>(wedge.Label);
+		wedge.Gems = new[] { Ui<Image>(wedge.transform, "Gem0"), Ui<Image>(wedge.transform, "Gem1"), Ui<Image>(wedge.transform, "Gem2") };
+		tooltip.CostCurve = Ui<CardHistogramCostCurve>(tooltip.transform);
+		for (int cost = 0; cost < tooltip.CostCurve.Bars.Length; ++cost)
+		{
+			var costBar = tooltip.CostCurve.Bars[cost] = Ui<CardHistogramCostCurveBar>(tooltip.CostCurve.transform);
+			costBar.Background = costBar.GetComponent<RectTransform>();
+			costBar.CountText = Ui<Text>(costBar.transform);
+		}
+		histogram.ToggleH = Ui<SpriteToggle>(histogram.transform, "ToggleH");
+		histogram.ToggleV = Ui<SpriteToggle>(histogram.transform, "ToggleV");
+		histogram.ToggleH.TargetGraphic = histogram.ToggleH.gameObject.AddComponent<Image>();
+		histogram.ToggleV.TargetGraphic = histogram.ToggleV.gameObject.AddComponent<Image>();
+		return histogram;
+	}
+
+	// The DeckEditor scene's roots: DeckEditorUi with its horizontal layout (collection with its filters, deck, histogram
+	// with its bars, toggle and tooltip, tutorials), the vertical layout, the top bar, the gallery, the editor's buttons,
+	// the naming screen (ArtSelectorUi, with the card back selection and its slug prefab) and the tooltip canvases (the
+	// game's dialog is the first scene's).
+	private static DeckEditorUi BuildDeckEditorScene()
+	{
+		GameObject root = new GameObject("DeckEditor", typeof(RectTransform), typeof(Canvas));
+		root.SetActive(false);
+		BuildTopBar(root.transform);
+		var gallery = Ui<GalleryController>(root.transform);
+		gallery.GalleryArt = Ui<MeshRenderer>(gallery.transform, "GalleryArt");
+		gallery.GalleryArt.gameObject.AddComponent<LerpToggle>();
+		gallery.GalleryFrame = Ui<LerpToggle>(gallery.transform, "GalleryFrame");
+		gallery.overlayCamera = Ui<Camera>(gallery.transform);
+		var editor = root.AddComponent<DeckEditorUi>();
+		var layout = editor.HorizontalEditorLayout = Node("HorizontalEditorLayout", root.transform);
+		editor.VerticalEditorLayout = Node("VerticalEditorLayout", root.transform);
+
+		var collection = Ui<DeckEditorCollectionUi>(layout.transform);
+		collection.DeckEditor = editor;
+		collection.scrollrect = Scroll(collection.transform);
+		collection.Panel = editor.collectionPanelH = editor.collectionPanelV = Node("CollectionPanel", collection.transform);
+		collection.Panel.AddComponent<CanvasGroup>();
+		collection.filters = Ui<CardFilters>(collection.transform);
+		collection.filters.SearchField = Ui<InputField>(collection.filters.transform, "Search");
+		collection.filters.FlagToggles = new[] { Ui<Toggle>(collection.filters.transform, "Creatures") };
+		collection.filters.filterUnownedCards = Ui<Toggle>(collection.filters.transform, "Unowned");
+		collection.filters.FlagToggleFlags = new[] { EditorFilterFlags.ShowCreatures };
+
+		var deck = Ui<DeckEditorDeckUi>(layout.transform);
+		deck.DeckEditor = editor;
+		deck.scrollrect = Scroll(deck.transform);
+		deck.Panel = editor.deckPanelH = editor.deckPanelV = Node("DeckPanel", deck.transform);
+		deck.Panel.AddComponent<CanvasGroup>();
+		deck.NameLabel = Ui<Text>(deck.transform, "Name");
+		deck.DeckCount = Ui<Text>(deck.transform, "Count");
+		deck.DeckCount.gameObject.AddComponent<EventTrigger>();
+		deck.FilterPanel = Ui<RectTransform>(deck.transform, "FilterPanel");
+		deck.ScrollPrevButton = Ui<Button>(deck.transform, "Prev");
+		deck.ScrollNextButton = Ui<Button>(deck.transform, "Next");
+		deck.ScrollPrevButton.gameObject.AddComponent<LerpToggleCanvasGroup>();
+		deck.ScrollNextButton.gameObject.AddComponent<LerpToggleCanvasGroup>();
+
+		BuildHistogram(layout.transform);
+		Ui<DraftPicksContainerResizer>(layout.transform).RectTransform = layout.GetComponent<RectTransform>();
+		editor.tutorialsH = editor.tutorialsV = Node("Tutorials", layout.transform).transform;
+		foreach (string tutorial in new[] { "TopPanelTutorial", "BottomPanelTutorial", "FilterPanelTutorial", "RenameDeckTutorial", "HistogramTutorial", "PageTutorial" })
+		{
+			Ui<LerpToggleCanvasGroup>(editor.tutorialsH, tutorial);
+		}
+
+		editor.TopBarOverlay = Node("TopBarOverlay", root.transform);
+		editor.BackPanel = Ui<Canvas>(root.transform, "BackPanel");
+		editor.BackPanel.gameObject.AddComponent<CanvasGroup>();
+		editor.NameButton = Ui<XButton>(root.transform, "NameButton");
+		editor.EditNameButton = Ui<ProxyButton>((editor.EditNameButtonObject = Node("EditName", root.transform)).transform);
+		editor.ExportButton = Ui<ProxyButton>((editor.ExportButtonObject = Node("Export", root.transform)).transform);
+		editor.ImportButton = Ui<ProxyButton>((editor.ImportButtonObject = Node("Import", root.transform)).transform);
+		editor.SnapshotButton = Ui<ProxyButton>((editor.SnapshotButtonObject = Node("Snapshot", root.transform)).transform);
+		editor.PurchaseEssenceButton = Ui<ProxyButton>((editor.PurchaseEssenceObject = Node("PurchaseEssence", root.transform)).transform);
+		editor.HelpButton = Ui<XButton>(root.transform, "Help");
+		editor.Marquee = Ui<Marquee>(root.transform);
+		var names = editor.ArtSelectorUi = Ui<ArtSelectorUi>(root.transform);
+		names.DeckEditorUi = editor;
+		names.NamePanel = Node("NamePanel", names.transform);
+		names.NameField = Ui<ProxyInputField>(names.NamePanel.transform, "NameField");
+		names.TopBarOverlay = Node("TopBarOverlay", names.transform);
+		names.ScrollView = SlugScroll<DeckManagerScrollView>(names.transform);
+		names.DeckSlugPrefab = Ui<DeckSlug>(Node("Prefabs", names.transform).transform);
+		names.DeckSlugPrefab.transform.parent.gameObject.SetActive(false);
+		names.OKButton = Ui<ProxyButton>(names.transform, "OK");
+		names.CancelButton = Ui<ProxyButton>(names.transform, "Cancel");
+		names.SelectDeckArtButton = Ui<ProxyToggle>(names.transform, "DeckArt");
+		names.SelectCardBackButton = Ui<ProxyToggle>(names.transform, "CardBack");
+		names.SelectCardTrimButton = Ui<ProxyToggle>(names.transform, "CardTrim");
+		names.DeckArtPreview = Ui<RawImage>(names.transform, "Preview");
+		names.LayoutParent = Node("Layout", names.transform);
+		names.CardbackSelection = Ui<CardbackSelectionUi>(names.transform);
+		names.CardbackSelection.ScrollView = SlugScroll<CardbackScrollView>(names.CardbackSelection.transform);
+		names.CardbackSelection.PreviewSlug = Ui<CardbackSlug>(names.CardbackSelection.transform, "Preview");
+		names.CardbackSelection.CardbackSlugPrefab = Ui<CardbackSlug>(names.DeckSlugPrefab.transform.parent);
+		names.CardbackSelection.CardbackSlugPrefab.Lock = Node("Lock", names.CardbackSelection.CardbackSlugPrefab.transform);
+		foreach (var slug in new[] { names.CardbackSelection.CardbackSlugPrefab, names.CardbackSelection.PreviewSlug })
+		{
+			slug.Art = slug.gameObject.AddComponent<MeshRenderer>();
+			slug.Art.sharedMaterial = new Material(Shader.Find("Cardback"));
+		}
+		names.CardbackSelection.FavoriteToggle = Ui<XToggle>(names.CardbackSelection.transform, "FavoriteToggle");
+		names.CardbackSelection.FavoriteText = Ui<Text>(names.CardbackSelection.transform, "FavoriteText");
+		names.CardbackSelection.FavoriteCanvasToggle = Ui<LerpToggleCanvasGroup>(names.CardbackSelection.transform, "Favorite");
+		// the tooltip canvases
+		var tooltips = Ui<TooltipManager<UITooltip>>(root.transform);
+		var camera = Ui<Camera>(tooltips.transform);
+		tooltips.DefaultCanvas = Ui<Canvas>(tooltips.transform, "Tooltips");
+		tooltips.AboveOverlayCanvas = Ui<Canvas>(tooltips.transform, "AboveOverlay");
+		tooltips.DefaultCanvas.worldCamera = tooltips.AboveOverlayCanvas.worldCamera = camera;
+		tooltips.DefaultCanvasContent = Ui<RectTransform>(tooltips.DefaultCanvas.transform, "Content");
+		tooltips.AboveOverlayCanvasContent = Ui<RectTransform>(tooltips.AboveOverlayCanvas.transform, "Content");
+		root.SetActive(true);
+		return editor;
+	}
+}

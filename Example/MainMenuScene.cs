@@ -1,0 +1,181 @@
+// The host's part for the main menu's panels and prefabs beyond its play, sign-in and game panels (what Unity reads from
+// the main menu's scene and its prefab files).
+using System.Linq;
+using BrisaTec;
+using BrisaTec.Ccg;
+using BrisaTec.Util;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Program
+{
+	// The main menu's other panels and prefabs: the ranked panel's layout, the player's bar and the portrait selection,
+	// the profile details prefab, the two-versus-two panel with the find-player dialog on the overlay camera's canvas, the
+	// rewards prefab, the escape menu, the top bar, the crafting panel and its effects' prefab.
+	private static void BuildMainMenuPanels(GameObject menu)
+	{
+		Transform prefabs = Node("Prefabs", null).transform;
+		RankedPanelLayout(menu.GetComponentInChildren<RankedPanel>(true), prefabs);
+		PlayerProfileBar(menu.transform, prefabs);
+		ProfileDetailsPrefab(prefabs);
+		var overlay = new GameObject("OverlayCamera");
+		overlay.AddComponent<OverlayCamera>().Canvas = Filled<Canvas>(overlay.transform);
+		TwoVersusTwoPanel(menu.transform, prefabs);
+		// the rewards panel that a run's end shows on the overlay camera's canvas
+		GameDatabase.Instance.prefabs.RewardsController = RewardsPrefab(prefabs);
+		BuildEscapeMenu(menu.transform);
+		Filled<TopBar>(menu.transform);
+		GameDatabase.Instance.prefabs.MakeFx = GameDatabase.Instance.prefabs.UnmakeFx = Filled<FxRoot>(prefabs);
+		var crafting = Filled<CraftingPanel>(menu.transform);
+		crafting.gameObject.AddComponent<CanvasGroup>();
+		crafting.MakeButtonPanel = crafting.MakeButton.gameObject;
+		crafting.gameObject.SetActive(false);
+	}
+
+	// The ranked panel's layout beyond its fields: its tabs' images and labels, its dropdowns' captions, its scrolls'
+	// content, the match panel's loading tips (a prefab), the context menu over the panel, the movement sprites and the
+	// ladder entry's name.
+	private static void RankedPanelLayout(RankedPanel ranked, Transform prefabs)
+	{
+		foreach (XButton tab in new[] { ranked.OverviewButton, ranked.LaddersButton, ranked.ActionButton })
+		{
+			Filled<Image>(tab.transform);
+			Filled<Text>(tab.transform);
+		}
+		foreach (Dropdown dropdown in new[] { ranked.LaddersTiers, ranked.LaddersLeagues, ranked.ActionTiers, ranked.ActionLeagues })
+		{
+			dropdown.captionText = Filled<Text>(dropdown.transform);
+		}
+		foreach (ScrollRect scroll in new[] { ranked.LaddersScroll, ranked.ActionScroll, ranked.MedalsScroll })
+		{
+			scroll.content = Filled<RectTransform>(scroll.transform, "Content");
+			scroll.viewport = Filled<RectTransform>(scroll.transform, "Viewport");
+			scroll.viewport.sizeDelta = new Vector2(400, 300);
+		}
+		ranked.MatchPanelInstance.LoadingTipsProxy.Prefab = Filled<LoadingTipsController>(prefabs).gameObject;
+		ranked.gameObject.AddComponent<CanvasGroup>();
+		ranked.ContextMenu.ParentPanel = ranked;
+		ranked.MovementEven = ranked.MovementUp = Resources.Load<Sprite>("Art/Movement");
+		ranked.LadderEntryPrefab.Name = Filled<NestedScrollText>(ranked.LadderEntryPrefab.transform, "Name");
+	}
+
+	// A scroll view's scroll rect with its content and its page up and down buttons.
+	private static void ScrollParts(BaseScrollView view)
+	{
+		view.ScrollRect = Filled<ScrollRect>(view.transform);
+		view.ScrollRect.content = view.ScrollRect.viewport = Filled<RectTransform>(view.ScrollRect.transform);
+		view.ScrollUpButtonLerpToggle = Filled<Button>(view.transform).gameObject.AddComponent<LerpToggleCanvasGroup>();
+		view.ScrollDownButtonLerpToggle = Filled<Button>(view.transform).gameObject.AddComponent<LerpToggleCanvasGroup>();
+	}
+
+	// The player's bar (its menu buttons animated, with their art anchors; experience and rank bars; deck art materials)
+	// and the portrait selection that its portrait opens, with its slug prefab.
+	private static void PlayerProfileBar(Transform menu, Transform prefabs)
+	{
+		var bar = Filled<PlayerProfilePanel>(menu);
+		foreach (var button in bar.GetComponentsInChildren<ProxyButton>(true))
+		{
+			button.gameObject.AddComponent<Animator>();
+			var anchor = Filled<RectTransform>(button.transform, "Anchor");
+			foreach (string graphic in new[] { "ArtDisabled", "Art", "ArtHighlight", "BorderGlow", "BorderGlowHover", "Border", "TagIcon" })
+			{
+				Filled<Image>(anchor, graphic);
+			}
+		}
+		bar.ExperienceFrame = Filled<XPanel>(bar.transform);
+		bar.ExperienceBar = Filled<XPanel>(bar.ExperienceFrame.transform);
+		bar.RankPanel = Filled<XPanel>(bar.transform);
+		bar.RankPointsPanel = Filled<XPanel>(bar.transform);
+		bar.RankPointsBar = Filled<XPanel>(bar.transform);
+		bar.LegalDeckArtMaterial = bar.InvalidDeckArtMaterial = new Material((Shader)null);
+		var portraits = Filled<PortraitSelectionUi>(menu);
+		ScrollParts(portraits.PortraitScrollView);
+		portraits.PortraitSlugPrefab = Filled<PortraitSlug>(prefabs);
+		portraits.gameObject.SetActive(false);
+	}
+
+	// GameDatabase's profile details prefab with its five middle pages, pip bar, scrolls and slug prefabs (the match
+	// history entry's panels and clickable name among them).
+	private static void ProfileDetailsPrefab(Transform prefabs)
+	{
+		var details = Filled<PlayerProfileDetailsPanel>(prefabs);
+		foreach (var scroll in details.GetComponentsInChildren<ScrollRect>(true))
+		{
+			scroll.viewport = Filled<RectTransform>(scroll.transform, "Viewport");
+			scroll.content = Filled<RectTransform>(scroll.viewport, "Content");
+		}
+		details.MiddlePanels = new[] { "CollectionPanel", "MatchHistoryPanel", "LorePanel", "PlayerLevelPanel", "MaatPanel" }
+			.Select(page => Filled<RectTransform>(details.MiddlePanelScroll.content, page)).ToArray();
+		details.Pipbar.gameObject.AddComponent<HorizontalLayoutGroup>();
+		var pip = Filled<Pip>(details.Pipbar);
+		pip.Graphic = pip.gameObject.AddComponent<Image>();
+		details.ContextMenu = Filled<MatchHistoryContextMenu>(details.transform);
+		details.ContextMenu.ParentPanel = details;
+		details.gameObject.AddComponent<CanvasGroup>();
+		details._Portrait.portraitImage = Filled<RawImage>(details._Portrait.transform);
+		details.RewardCoin = Resources.Load<Sprite>("Art/Coin");
+		details.MatchHistoryEntryPrefab = Filled<MatchHistoryEntry>(prefabs);
+		details.MatchHistoryEntryPrefab.OnePanel = Filled<RectTransform>(details.MatchHistoryEntryPrefab.transform, "OnePanel").gameObject;
+		details.MatchHistoryEntryPrefab.TwoPanel = Filled<RectTransform>(details.MatchHistoryEntryPrefab.transform, "TwoPanel").gameObject;
+		details.MatchHistoryEntryPrefab.Player = Filled<NestedScrollText>(details.MatchHistoryEntryPrefab.OnePanel.transform, "Player");
+		details.PlayerLevelSlugPrefab = RewardSlug(Filled<PlayerLevelSlug>(prefabs));
+		details.MaatRewardSlugPrefab = RewardSlug(Filled<MaatRewardSlug>(prefabs));
+		GameDatabase.Instance.prefabs.PlayerProfileDetailsPanel = details;
+	}
+
+	// A reward slug prefab: its panels and a reward socket with its icon and count.
+	private static T RewardSlug<T>(T slug) where T : BaseRewardSlug
+	{
+		slug.RewardsPanel = Filled<RectTransform>(slug.transform, "RewardsPanel").gameObject;
+		slug.ClaimPanel = Filled<RectTransform>(slug.transform, "ClaimPanel").gameObject;
+		slug.CompletePanel = Filled<RectTransform>(slug.transform, "CompletePanel").gameObject;
+		slug.Rewards = new[] { Filled<PlayerLevelSlugReward>(slug.RewardsPanel.transform) };
+		slug.Rewards[0].gameObject.AddComponent<LayoutElement>();
+		return slug;
+	}
+
+	// A context menu (in a canvas) over its panel, with its item prefab.
+	private static T ContextMenuOver<T>(XPanel panel, Transform prefabs) where T : XScrollList
+	{
+		panel.gameObject.AddComponent<CanvasGroup>();
+		var menu = Filled<T>(Filled<Canvas>(panel.transform).transform);
+		menu.ParentPanel = panel;
+		menu.ListItemPrefab = Filled<XScrollListItem>(prefabs);
+		Filled<Text>(menu.ListItemPrefab.Label.transform);
+		return menu;
+	}
+
+	// The main menu's community band (a prefab): the community panel, its friend entry prefab with a favourite icon and
+	// its context menu; the social log with its entry prefabs.
+	private static CommunityBandPanel CommunityBandPrefab()
+	{
+		Transform prefabs = Node("Prefabs", null).transform;
+		var band = Filled<CommunityBandPanel>(prefabs);
+		var community = band.CommunityPanelPrefab = Filled<CommunityPanel>(prefabs);
+		community.FriendEntryPrefab = Filled<CommunityFriendEntry>(prefabs);
+		community.FriendEntryPrefab.Favorite.image = community.FriendEntryPrefab.Favorite.gameObject.AddComponent<Image>();
+		community.FavoriteOn = Resources.Load<Sprite>("Art/FavoriteOn");
+		community.FavoriteOff = Resources.Load<Sprite>("Art/FavoriteOff");
+		community.ContextMenu = ContextMenuOver<SocialContextMenu>(community, prefabs);
+		var log = band.SocialLogPrefab = Filled<SocialLogPanel>(prefabs);
+		log.CanvasGroupLerpToggle = log.gameObject.AddComponent<LerpToggleCanvasGroup>();
+		log.ActionPrefab = log.LoginPrefab = log.LogoutPrefab = log.ChallengePrefab = Filled<SocialLogEntry>(prefabs);
+		return band;
+	}
+
+	// The two-versus-two panel, hidden until shown, with its four players' places, each finding a player in the
+	// find-player dialog (a prefab: its tabs, search and player entry prefab).
+	private static void TwoVersusTwoPanel(Transform menu, Transform prefabs)
+	{
+		var dialog = Filled<FindPlayerDialog>(prefabs);
+		dialog.TabContainer.gameObject.AddComponent<ToggleGroup>();
+		dialog.TabPrefab = Node("TabPrefab", dialog.transform).AddComponent<Toggle>();
+		Filled<Text>(dialog.TabPrefab.transform);
+		dialog.PlayerScroll.content = dialog.PlayerScroll.viewport = Filled<RectTransform>(dialog.PlayerScroll.transform);
+		dialog.PlayerEntryPrefab = Filled<FindPlayerEntry>(prefabs);
+		var panel = Filled<Casual2v2Panel>(menu);
+		panel.PlayerSlots = Enumerable.Range(0, 4).Select(i => Filled<MatchPlayerSlot>(panel.transform)).ToArray();
+		System.Array.ForEach(panel.PlayerSlots, slot => slot.FindPlayerDialogPrefab = dialog);
+		panel.gameObject.SetActive(false);
+	}
+}
