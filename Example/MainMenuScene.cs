@@ -11,7 +11,8 @@ public static partial class Program
 {
 	// The main menu's other panels and prefabs: the ranked panel's layout, the player's bar and the portrait selection,
 	// the profile details prefab, the two-versus-two panel with the find-player dialog on the overlay camera's canvas, the
-	// rewards prefab, the escape menu, the top bar, the crafting panel and its effects' prefab.
+	// rewards prefab, the escape menu, the top bar, the crafting panel and its effects' prefab, the store band with the
+	// store's prefab.
 	private static void BuildMainMenuPanels(GameObject menu)
 	{
 		Transform prefabs = Node("Prefabs", null).transform;
@@ -30,6 +31,9 @@ public static partial class Program
 		crafting.gameObject.AddComponent<CanvasGroup>();
 		crafting.MakeButtonPanel = crafting.MakeButton.gameObject;
 		crafting.gameObject.SetActive(false);
+		// the store band, and the store (a prefab) that it holds
+		Panel<StoreBandPanel>(menu);
+		GameDatabase.Instance.prefabs.StorePanel = Filled<StorePanel>(prefabs);
 	}
 
 	// The ranked panel's layout beyond its fields: its tabs' images and labels, its dropdowns' captions, its scrolls'

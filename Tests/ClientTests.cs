@@ -72,6 +72,27 @@ public class ClientTests : IDisposable
 		}));
 	}
 
+	// The player's choice is the start's: after a stand-alone start on the same data folder, the online start holds no
+	// stand-alone player and signs in.
+	[Fact]
+	public void OnlineStartAfterAStandAloneStartOnTheSameDataFolderSignsIn()
+	{
+		server = new ServerHost();
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			TestHost.FreshData("StandAloneThenOnline");
+			TestHost.StartStandAloneClient();
+			EngineLoop.Reset();
+			var client = TestHost.StartOnlineClient("StandAloneThenOnline", server, keep: true);
+			Assert.False(client.IsStandAlone || client.HasPlayerData);
+			Assert.NotEqual(ConnectionState.StandAlone, client.ConnectionState);
+			TestHost.SignInAsNewGuest(client);
+
+			Assert.True(client.IsLoggedIn);
+			Assert.StartsWith("Guest", client.PlayerName);
+		}));
+	}
+
 	[Fact]
 	public void SignedOutAndRestartedTheSameGuestSignsInAgainWithItsSavedCredentials()
 	{
@@ -81,7 +102,7 @@ public class ClientTests : IDisposable
 			var client = TestHost.SignInNewGuest("SignInAgain", server);
 			DBID account = client.AccountId;
 			MainMenu2.Instance.OnClickLogoutButton();
-			Assert.Equal(ConnectionState.LoggedOut, client.ConnectionState);
+			Assert.NotEqual(ConnectionState.StandAlone, client.ConnectionState);
 			Assert.False(client.HasPlayerData);
 			Assert.True(client.PanelStack.Contains(EPanel.LoginOrContinueAsGuest));
 

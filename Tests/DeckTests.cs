@@ -4,10 +4,8 @@ using BrisaTec;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using Xunit;
 

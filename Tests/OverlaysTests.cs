@@ -6,7 +6,6 @@ using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 // In-game overlays (job 16, area overlays) over a stand-alone story game on the board (the combat scene that the start

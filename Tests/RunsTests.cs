@@ -5,7 +5,6 @@ using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 // Arena runs (job 6), Crucible and Gauntlet runs (job 7). The Arena and the Gauntlet are played through the game
@@ -67,6 +66,9 @@ public class RunsTests : IDisposable
 
 				Assert.True(client.LocalPlayerSave.CrucibleState.Nodes[1].IsComplete);
 				Assert.False(client.LocalPlayerSave.CrucibleState.Nodes[2].IsComplete);
+				// the map, built again as its scene loads, shows the node complete
+				BoardTests.Step(10, () => false);
+				Assert.True(CrucibleController.Instance.NodeParent.GetComponentsInChildren<CrucibleNode>().Single(found => found.Id == 1).IsComplete);
 			});
 			Assert.True(faults.Count == 0, string.Join("\n", faults));
 		}

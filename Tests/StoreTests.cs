@@ -3,8 +3,6 @@ using System.Linq;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
 using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The store (job 12): the main menu's store band opens the store; the stand-alone client buys the store's items with gold
@@ -56,19 +54,13 @@ public class StoreTests : System.IDisposable
 		return component;
 	}
 
-	// The first scene's stand-alone client on a data folder of the test's own, with its payment handler and the Steam and
-	// test payment handlers under it.
+	// The first scene's stand-alone client (the start's) on a data folder of the test's own, on the main menu; the test's
+	// payment handler beside Steam's under its payment handler.
 	static ClientController StartClient(string folder, bool keep = false)
 	{
 		TestHost.FreshData(folder, keep);
-		var go = new GameObject("ClientController");
-		var payment = Add<PaymentHandler>(go.transform);
-		Add<SteamPaymentHandler>(payment.transform);
-		Add<TestPaymentHandler>(payment.transform);
-		var client = go.AddComponent<ClientController>();
-		ClientController.ApplicationInitialize();
-		client.SetStandAlone(true);
-		BoardTests.Step(1, () => false);
+		var client = TestHost.StartStandAloneClient();
+		Add<TestPaymentHandler>(client.GetComponentInChildren<PaymentHandler>().transform);
 		return client;
 	}
 
@@ -86,19 +78,7 @@ public class StoreTests : System.IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = StartClient("StoreGold");
-			StoreBandPanel band = null;
-			UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
-			{
-				var menu = new GameObject("MainMenu2");
-				GameDatabase.Instance.prefabs.StorePanel = Add<StorePanel>(Add<RectTransform>(null).transform);
-				band = Add<StoreBandPanel>(menu.transform);
-				menu.AddComponent<MainMenu2>();
-			};
-			SceneManager.sceneLoaded += onLoaded;
-			client.LoadMainMenu();
-			BoardTests.Step(10, () => false);
-			SceneManager.sceneLoaded -= onLoaded;
-
+			var band = MainMenu2.Instance.GetComponentInChildren<StoreBandPanel>(true);
 			MainMenu2.Instance.StoreMenuClick();
 			Assert.True(client.PanelStack.Contains(EPanel.Store));
 			Assert.True(StorePanel.Instance.IsActive() && StorePanel.Instance.transform.parent == band.Container);
