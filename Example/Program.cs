@@ -77,6 +77,8 @@ public static class Program
 		Panel<BrawlPanel>(menu);
 		Panel<Casual1v1Panel>(menu);
 		Panel<RankedPanel>(menu);
+		StoryPanel story = Panel<StoryPanel>(menu, panel => panel.StorySlugPrefab = StorySlugPrefab());
+		ScrollView(story.StorySlugScrollView);
 		XScrollList puzzles = Panel<PuzzlePanel>(menu).ScrollList;
 		puzzles.Content = Node("Content", puzzles.transform).GetComponent<RectTransform>();
 		puzzles.ListItemPrefab = Node("PuzzleSlug", Node("Prefabs", null).transform).AddComponent<PuzzleSlug>();
@@ -96,10 +98,11 @@ public static class Program
 	}
 
 	// A panel of the main menu, hidden until it is shown, each of its UI fields a child object of its own, and the game's
-	// own components among them with theirs (as the scene file sets them).
-	private static T Panel<T>(GameObject menu) where T : Component
+	// own components among them with theirs (as the scene file sets them); its prefabs set first.
+	private static T Panel<T>(GameObject menu, System.Action<T> prefabs = null) where T : Component
 	{
 		T panel = Node(typeof(T).Name, menu.transform).AddComponent<T>();
+		prefabs?.Invoke(panel);
 		Fill(panel, 2);
 		panel.gameObject.SetActive(false);
 		return panel;
@@ -141,6 +144,26 @@ public static class Program
 		Fill(node, 1);
 		node.Label.gameObject.AddComponent<Text>();
 		return node;
+	}
+
+	// A slug scroll view's scroll rect (its viewport and content) and page buttons.
+	private static void ScrollView(BaseScrollView view)
+	{
+		view.ScrollRect.viewport = Node("Viewport", view.ScrollRect.transform).GetComponent<RectTransform>();
+		view.ScrollRect.content = Node("Content", view.ScrollRect.viewport).GetComponent<RectTransform>();
+		view.ScrollUpButtonLerpToggle.gameObject.AddComponent<Button>();
+		view.ScrollDownButtonLerpToggle.gameObject.AddComponent<Button>();
+	}
+
+	// The story panel's mission slug (a prefab: kept under an inactive holder): its art, check mark, animator and borders.
+	private static StorySlug StorySlugPrefab()
+	{
+		var slug = Node("StorySlug", Node("Prefabs", null).transform).AddComponent<StorySlug>();
+		slug.Border = Node("Border", slug.transform).AddComponent<Image>();
+		slug.BorderGlow = Node("BorderGlow", slug.transform).AddComponent<Image>();
+		slug.BorderGlowInner = Node("BorderGlowInner", slug.transform).AddComponent<Image>();
+		Fill(slug, 1);
+		return slug;
 	}
 
 	// An object with a RectTransform, active under its parent; a root is made inactive (it wakes when activated).

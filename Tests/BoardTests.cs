@@ -291,7 +291,6 @@ public class BoardTests
 		{
 			var client = TestHost.StartStandAloneClient();
 			var mission = new GUID(913967330543814102);
-			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
 			Assert.True(client.BeginStoryMission(mission, 0));
 			Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
 		}

@@ -11,8 +11,9 @@ using Xunit;
 // Missions, rewards and player levels (job 11, area meta): the stand-alone client plays Story002 (gold and experience) on
 // the board; one seat concedes and the game's end runs the client's own results and rewards (GameController.OnEndGame,
 // ClientController.OnGameEnd). Story001, which BoardTests plays, gives no experience: its test scene has no reward text.
-// Signed in to the game server's stand-in (started in-process), the server keeps the daily missions and the level rewards;
-// what a game's end gives (rewards, a daily mission's progress) the test gives through the stand-in as the game's end would.
+// Signed in to the game server's stand-in (started in-process), the server keeps the story missions, the daily missions
+// and the level rewards; games played on the board progress them, and a reward given (the test's own call) stands for the
+// end of a game not played here.
 public class MetaTests : IDisposable
 {
 	static readonly GUID Story002 = new GUID(913967330543814103);
@@ -107,39 +108,102 @@ public class MetaTests : IDisposable
 		Assert.Empty(faults);
 	}
 
+	// Signed in (the server's stand-in started in-process), the story panel of the main menu begins the player's current
+	// mission, Story001 for a new guest; it is played on the board, its AI seat (the client plays it) concedes, and the
+	// server's result completes the mission and gives its gold, which the account keeps over a new sign-in.
 	[Fact]
-	public void SignedInDailyMissionsAreGivenProgressedClaimedOnceAndRerolled()
+	public void SignedInStoryMissionBegunFromTheStoryPanelAndWonIsCompleteWithItsGoldOverANewSignIn()
 	{
 		server = new ServerHost();
-		Assert.Empty(TestHost.Faults(() =>
+		var story001 = new GUID(913967330543814102);
+		GameController board = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BoardTests.BuildCombatScene() : board;
+		SceneManager.sceneLoaded += onLoaded;
+		try
 		{
-			var client = TestHost.SignInNewGuest("DailyOnline", server);
-			var unlocked = new Rewards();
-			unlocked.AddFlag(Rewards.Type.DailyMissionsUnlocked);
-			server.Call("GiveRewards", client.AccountId, unlocked, BrisaTec.Ccg.MatchType.Story, "won");
-			TestHost.Run(() => client.HasDailyMissionCollection);
-			SDailyMissionCollection.RefreshDailyMissions();
-			TestHost.Run(() => client.DailyMissionCollection.DailyAndBreadcrumbMissions.Count() == SDailyMissionCollection.MaxDailyMissions);
-			var missions = client.DailyMissionCollection.DailyAndBreadcrumbMissions.ToList();
-			var given = missions.Select(mission => mission.Guid).ToList();
-			Assert.Equal(given.Count, given.Distinct().Count());
-			CDailyMission done = missions[0];
-			GUID doneGuid = given[0], otherGuid = given[1];
-			server.Call("ProgressDailyMission", client.AccountId, doneGuid, done.Data.Threshold);
-			TestHost.Run(() => done.IsComplete);
+			var faults = TestHost.Faults(() =>
+			{
+				var client = TestHost.SignInNewGuest("StoryOnline", server);
+				MainMenu2.Instance.MenuClick(EPanel.Story, false, null);
+				var story = StoryPanel.Instance;
+				TestHost.Run(() => story.OKButton.Instance.Interactable);
+				Assert.Equal(story001, story.StorySlugScrollView.CurrentSlug.MissionData.Guid);
+				TestHost.Click(story.OKButton);
+				TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+				Assert.Equal(BrisaTec.Ccg.MatchType.Story, board.SynchedSGame.GameSetup.MatchType);
+				Player ai = GameController.GetPlayer(1);
+				Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));
+				TestHost.Run(() => board.ReceivedGameResults && client.Gold == 50);
+				Assert.True(client.MissionState.IsComplete(story001));
 
-			// claimed once for its gold; a second claim is refused
-			NetMessage NewClaim(ulong token) => new DailyMissionClaim_ClFe(token, doneGuid);
-			Assert.IsType<DailyMissionClaimResponse_FeCl>(TestHost.Ask(client, NewClaim));
-			Assert.Equal(done.Data.RewardGold, client.PlayerData.Gold);
-			Assert.Null(client.DailyMissionCollection.Get(doneGuid));
-			Assert.Equal("DailyMissionNotFound", Assert.IsType<ErrorMessage>(TestHost.Ask(client, NewClaim)).Error);
-			// another rerolled into a mission that the player has not
-			var rerolled = Assert.IsType<DailyMissionRerollResponse_FeCl>(TestHost.Ask(client, token => new DailyMissionReroll_ClFe(token, otherGuid)));
-			Assert.DoesNotContain(rerolled.Mission.Guid, given);
-			Assert.NotNull(client.DailyMissionCollection.Get(rerolled.Mission.Guid));
-			Assert.Null(client.DailyMissionCollection.Get(otherGuid));
-		}));
+				EngineLoop.Reset();
+				client = TestHost.SignInAgain("StoryOnline", server);
+				Assert.True(client.MissionState.IsComplete(story001));
+				Assert.Equal(50, client.Gold);
+			});
+			Assert.True(faults.Count == 0, string.Join("\n", faults));
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
+		}
+	}
+
+	// Signed in, the daily missions that the server gives progress by the games played: a brawl begun from its panel and
+	// won (its AI seat, which the client plays, concedes) counts for each mission of any match type (a game played, a
+	// game won), each told to the client before the result and shown with it; the mission done is claimed once.
+	[Fact]
+	public void SignedInDailyMissionsAreGivenProgressedByAGameWonClaimedOnceAndRerolled()
+	{
+		server = new ServerHost();
+		GameController board = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BoardTests.BuildCombatScene() : board;
+		SceneManager.sceneLoaded += onLoaded;
+		try
+		{
+			var faults = TestHost.Faults(() =>
+			{
+				var client = TestHost.SignInNewGuest("DailyOnline", server);
+				var unlocked = new Rewards();
+				unlocked.AddFlag(Rewards.Type.DailyMissionsUnlocked);
+				server.Call("GiveRewards", client.AccountId, unlocked, BrisaTec.Ccg.MatchType.Story, "won");
+				TestHost.Run(() => client.HasDailyMissionCollection);
+				SDailyMissionCollection.RefreshDailyMissions();
+				TestHost.Run(() => client.DailyMissionCollection.DailyAndBreadcrumbMissions.Count() == SDailyMissionCollection.MaxDailyMissions);
+				var missions = client.DailyMissionCollection.DailyAndBreadcrumbMissions.ToList();
+				var given = missions.Select(mission => mission.Guid).ToList();
+				Assert.Equal(given.Count, given.Distinct().Count());
+
+				MainMenu2.Instance.MenuClick(EPanel.Brawl, true, null);
+				TestHost.Click(BrawlPanel.Instance.OkButton);
+				TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+				Player ai = GameController.GetPlayer(1);
+				Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));
+				TestHost.Run(() => board.ReceivedGameResults);
+				Assert.Equal(missions.Select(mission => mission.Data.ConditionContext == "" ? 1L : 0L), missions.Select(mission => mission.CurrentValue));
+				CDailyMission done = missions.First(mission => mission.IsComplete);
+				GUID doneGuid = done.Guid, otherGuid = given.First(guid => guid != doneGuid);
+				Assert.Contains(board.GetRewards().rewards, reward => reward.type == Rewards.Type.DailyMissionProgress && reward.value.ulValue == doneGuid.value && reward.value.kValue == 1);
+
+				// claimed once for its gold; a second claim is refused
+				int gold = client.Gold;
+				NetMessage NewClaim(ulong token) => new DailyMissionClaim_ClFe(token, doneGuid);
+				Assert.IsType<DailyMissionClaimResponse_FeCl>(TestHost.Ask(client, NewClaim));
+				Assert.Equal(gold + done.Data.RewardGold, client.PlayerData.Gold);
+				Assert.Null(client.DailyMissionCollection.Get(doneGuid));
+				Assert.Equal("DailyMissionNotFound", Assert.IsType<ErrorMessage>(TestHost.Ask(client, NewClaim)).Error);
+				// another rerolled into a mission that the player has not
+				var rerolled = Assert.IsType<DailyMissionRerollResponse_FeCl>(TestHost.Ask(client, token => new DailyMissionReroll_ClFe(token, otherGuid)));
+				Assert.DoesNotContain(rerolled.Mission.Guid, given);
+				Assert.NotNull(client.DailyMissionCollection.Get(rerolled.Mission.Guid));
+				Assert.Null(client.DailyMissionCollection.Get(otherGuid));
+			});
+			Assert.True(faults.Count == 0, string.Join("\n", faults));
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
+		}
 	}
 
 	[Fact]

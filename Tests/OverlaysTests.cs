@@ -110,7 +110,6 @@ public class OverlaysTests : IDisposable
 		{
 			var client = TestHost.StartStandAloneClient();
 			var mission = new GUID(913967330543814102);
-			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
 			Assert.True(client.BeginStoryMission(mission, 0));
 			BoardTests.Step(600, () => board != null && board.SynchedSGame != null && GameController.CanPerformNormalTurnActions(0) && GamePerformer.Instance.PresentationQueueEmpty);
 		}

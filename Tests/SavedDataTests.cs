@@ -130,7 +130,6 @@ public class SavedDataTests
 			{
 				var client = TestHost.StartStandAloneClient();
 				var mission = new GUID(913967330543814102);
-				Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
 				Assert.True(client.BeginStoryMission(mission, 0));
 				BoardTests.Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
 				// the local player makes one move (the default AI's choice), so the game is saved after it

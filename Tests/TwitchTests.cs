@@ -56,7 +56,6 @@ public class TwitchTests : IDisposable
 			ClientController.ApplicationInitialize();
 			client.SetStandAlone(true);
 			var mission = new GUID(913967330543814102);
-			Assert.True(MissionController.TryAddMission(client.PlayerData.Missions, mission));
 			Assert.True(client.BeginStoryMission(mission, 0));
 			BoardTests.Step(600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
 			// a few of the overlay's one-second updates in the game: the stand-alone player is not signed in, so it asks

@@ -89,6 +89,10 @@ namespace BrisaTec.Ccg.ServerStandIn
 				setup.players.Add(BaseGameMode.GetMobPlayerSetup(data.AccountId, 1, data.Difficulty, mob.MobData, mob.Deck, Localization.Get(locale, mob.MobData.NameKey)));
 				setup.players[1].MatchType = MatchType.Brawl;
 			}
+			else if (request.MatchType == MatchType.Story)
+			{
+				setup = storySetup(data, request.MissionGuid, locale);
+			}
 			if (setup == null || setup.players.Contains(null))
 			{
 				session.Reply(request, new ErrorMessage(0, "ErrorCannotStartGame"));
@@ -109,6 +113,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 		private Game startGame(SGame sgame, params Account[] players)
 		{
 			GameSetup setup = sgame.GameSetup;
+			addDailyMissions(sgame, players);
 			var game = new Game { SGame = sgame };
 			game.Players.AddRange(players);
 			GameSimulator.SetupGame(game.SGame, DBID.Invalid, true);
@@ -217,6 +222,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 					player.Rewards = Rewards.Merge(player.Rewards, rankedRewards(account, sgame));
 				}
 				giveRewards(account, player.Rewards, player.MatchType, sgame.MatchType + " game");
+				progressDailyMissions(account, sgame);
 				account.Data.MatchHistory.RecordResult(result, player);
 				account.Data.SetFlag(PlayerDataStatusFlags.BrawlGameInProgress, false);
 				if (sgame.MatchType == MatchType.Brawl || sgame.MatchType == MatchType.Story || sgame.MatchType == MatchType.Puzzle)

@@ -66,11 +66,6 @@ namespace BrisaTec.Ccg.ServerStandIn
 			post(() => giveRewards(accounts[accountId], rewards, matchType, reason));
 		}
 
-		public void ProgressDailyMission(DBID accountId, GUID dailyMissionGuid, long amount)
-		{
-			post(() => progressDailyMission(accounts[accountId], dailyMissionGuid, amount));
-		}
-
 		private static void send(Session session, List<NetMessage> messages)
 		{
 			foreach (NetMessage message in messages ?? new List<NetMessage>())

@@ -4,7 +4,8 @@ namespace BrisaTec.Ccg
 {
 	/// <summary>
 	/// The action of a daily mission's trigger: adds the mission's value for the event to the player's progress (the
-	/// script variable of the mission); in stand-alone play the client's saved progress of the shown game as well.
+	/// script variable of the mission, which the server reads at the game's end); in stand-alone play the client's saved
+	/// progress of the shown game as well.
 	/// </summary>
 	public class GameScriptActionDailyMissionProgressIncrement : IGameScriptAction
 	{
@@ -30,9 +31,15 @@ namespace BrisaTec.Ccg
 			{
 				return;
 			}
+			// an event of a player (a card played, a match won) counts for that player's missions only
+			int playerIndex = context.SGame.GameSetup.FindPlayerIndex(PlayerSetup.id);
+			if (context.Player != null && context.Player.Index != playerIndex)
+			{
+				return;
+			}
 			if (context.KeyValueStore != null)
 			{
-				string name = SDailyMissionState.GetProgressVariableName(context.SGame.GameSetup.FindPlayerIndex(PlayerSetup.id), DailyMissionGuid);
+				string name = SDailyMissionState.GetProgressVariableName(playerIndex, DailyMissionGuid);
 				object progress;
 				context.KeyValueStore[name] = (context.KeyValueStore.TryGetValue(name, out progress) && progress is long ? (long)progress : 0) + amount;
 			}

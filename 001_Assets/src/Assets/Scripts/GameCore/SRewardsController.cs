@@ -110,6 +110,12 @@ namespace BrisaTec.Ccg
 					case Rewards.Type.PlayerModifier:
 						account.PlayerModifiers.Add(guid);
 						break;
+					case Rewards.Type.MissionGuid:
+						if (amount != 0 && guid.IsValid && !account.Missions.IsComplete(guid))
+						{
+							MissionController.Complete(account.Missions, guid);
+						}
+						break;
 					case Rewards.Type.PuzzleGuid:
 						if (amount != 0)
 						{

@@ -13,6 +13,10 @@ namespace BrisaTec.Ccg
 	{
 		public List<GameScriptTrigger> Triggers = new List<GameScriptTrigger>();
 
+		/// <summary>The script's variables in this game (what its triggers counted, such as a daily mission's progress).</summary>
+		[NonSerialized]
+		public Dictionary<string, object> KeyValueStore = new Dictionary<string, object>();
+
 		/// <summary>Fires a game event on the script of the context's game: every trigger of that event is tried.</summary>
 		public static void FireEvent( GameScriptContext context )
 		{
@@ -21,6 +25,7 @@ namespace BrisaTec.Ccg
 			{
 				return;
 			}
+			context.KeyValueStore = script.KeyValueStore;
 			foreach ( var trigger in script.Triggers.ToArray() )
 			{
 				if ( trigger.HandlesEvent( context.Event ) )
@@ -60,7 +65,7 @@ namespace BrisaTec.Ccg
 
 		public ScenarioScript Clone()
 		{
-			return new ScenarioScript { Triggers = new List<GameScriptTrigger>( Triggers ) };
+			return new ScenarioScript { Triggers = new List<GameScriptTrigger>( Triggers ), KeyValueStore = new Dictionary<string, object>( KeyValueStore ) };
 		}
 
 		public void OnBeforeJsonSerialize( Json.OptionFlags flags )

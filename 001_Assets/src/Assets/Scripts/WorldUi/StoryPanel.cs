@@ -1,28 +1,112 @@
 using System;
+using System.Collections.Generic;
 using BrisaTec.Util;
 using UnityEngine;
 
 namespace BrisaTec.Ccg
 {
-	/// <summary>The main menu's panel of the story missions.</summary>
+	/// <summary>
+	/// The main menu's panel of the story missions: a slug for each mission of the story (complete, in progress, or not
+	/// yet available), the player's current one first shown; its OK button begins the mission of the current slug, once it
+	/// is available.
+	/// </summary>
 	public class StoryPanel : XBandPanel<StoryPanel>
 	{
+		public StorySlug StorySlugPrefab;
+		public StorySlugScrollView StorySlugScrollView;
+		public ProxyButton OKButton;
+		private List<StorySlug> storySlugs = new List<StorySlug>();
+		private bool initialized;
+
+		private void init()
+		{
+			if (!initialized)
+			{
+				if (XDebug.Verify(StorySlugScrollView != null))
+				{
+					StorySlugScrollView.AutoSelectOnScroll = false;
+					StorySlugScrollView.OnCurrentChanged += onCurrentScrollChanged;
+					StorySlugScrollView.Init(storySlugs);
+				}
+				ProxyButton.VerifySetButtonClickHandler(OKButton, ClickOk);
+				initialized = true;
+			}
+		}
+
+		public override void Show(bool immediate = false, object param = null)
+		{
+			Interactable = true;
+			init();
+			initSlugs();
+			base.Show(immediate, param);
+		}
+
+		private void initSlugs()
+		{
+			var client = GlobalSingleton<ClientController>.Instance;
+			if (!XDebug.Verify(StorySlugScrollView != null) || !client.HasMissionState)
+			{
+				return;
+			}
+			StorySlugScrollView.Clear();
+			int index = 0;
+			foreach (var missionData in MTSingleton<WorldDatabase>.Instance.Missions)
+			{
+				if (missionData.IsParent && !missionData.Hide && !missionData.DevOnly)
+				{
+					var slug = StorySlugScrollView.AddSlug(StorySlugPrefab);
+					if (XDebug.Verify(slug != null))
+					{
+						slug.Init(this, index++, missionData, client.MissionState.IsComplete(missionData.Guid), client.MissionState.IsInProgress(missionData.Guid));
+					}
+				}
+			}
+			StorySlugScrollView.Show(true);
+			MissionData current = client.GetCurrentStoryMission();
+			int currentIndex = current != null ? storySlugs.FindIndex(slug => slug.MissionData == current) : storySlugs.FindLastIndex(slug => slug.Available);
+			if (currentIndex >= 0)
+			{
+				StorySlugScrollView.Select(currentIndex);
+			}
+			onCurrentScrollChanged();
+		}
+
+		private void onCurrentScrollChanged()
+		{
+			var slug = StorySlugScrollView.CurrentSlug;
+			if (XDebug.Verify(OKButton != null))
+			{
+				OKButton.Instance.Interactable = slug != null && slug.Available;
+			}
+		}
+
+		private void ClickOk()
+		{
+			var slug = StorySlugScrollView.CurrentSlug;
+			if (!XDebug.Verify(slug != null && slug.Available))
+			{
+				return;
+			}
+			MissionData missionData = slug.MissionData;
+			ShowCoinLimitWarningIfNeeded(missionData.Guid, SceneSingleton<MainMenu2>.Instance.LoadInPanelParent, continueAnyway =>
+			{
+				if (continueAnyway)
+				{
+					Interactable = false;
+					GlobalSingleton<ClientController>.Instance.BeginStoryMission(missionData);
+				}
+			});
+		}
+
 		/// <summary>
-		/// Warns, before a story mission, when the player has reached today's coin limit; callback(true) goes on with the
-		/// mission, callback(false) gives it up.
+		/// Warns, before a story mission, when its gold would pass today's coin limit (as a puzzle's does: the mission's
+		/// gold rewards); callback(true) goes on with the mission, callback(false) gives it up.
 		/// </summary>
 		public static void ShowCoinLimitWarningIfNeeded(GUID mission, Transform parent, Action<bool> callback)
 		{
 			XDebug.Verify(mission != GUID.Invalid, "StoryPanel.ShowCoinLimitWarningIfNeeded: no mission");
-			int coinLimit;
-			bool gotAnyRewards;
-			int gemRewards;
-			int emblemRewards;
-			int cardRewards;
-			BaseGameMode.GetRewardsPreview(StandaloneSettingsHandle.Instance.ServerSettings, MatchType.Story,
-				ClientController.Instance.PlayerData,
-				false, out coinLimit, out gotAnyRewards, out gemRewards, out emblemRewards, out cardRewards);
-			CoinLimitWarning.ShowIfNeeded(coinLimit, parent, callback);
+			MissionData missionData = MTSingleton<WorldDatabase>.Instance.GetMission(mission);
+			CoinLimitWarning.ShowIfNeeded(CoinLimitWarning.CalculateGoldRewardMax(missionData?.Rewards), parent, callback);
 		}
 	}
 }
