@@ -11,7 +11,8 @@ using Xunit;
 // Arena runs (job 6), Crucible and Gauntlet runs (job 7). The Arena and the Gauntlet are played through the game
 // server's stand-in (in-process): their panels of the main menu start a run, its draft (the Draft scene) makes its deck
 // (the DeckEditor scene), its bouts are games on the board (the combat scene); the Crucible runs stand-alone
-// (ClientController.StartCrucible, StartCrucibleMatch and EndCombat play it on SCrucible).
+// (ClientController.StartCrucible, StartCrucibleMatch and EndCombat play it on SCrucible) and signed in (the stand-in
+// plays it on SCrucible).
 public class RunsTests : IDisposable
 {
 	private ServerHost server;
@@ -34,8 +35,8 @@ public class RunsTests : IDisposable
 	}
 
 	// The Crucible scene's roots: the camera on its target, CrucibleController with its node and connector parents, the
-	// zoom target and occlusion volume, the engage and back buttons (wired as the scene wires them), and the node and
-	// connector prefabs (GameDatabase's).
+	// zoom target and occlusion volume, the engage and back buttons (wired as the scene wires them), and the node,
+	// connector and gold reward prefabs (GameDatabase's).
 	private static CrucibleController BuildCrucibleScene()
 	{
 		var root = new GameObject("CrucibleController");
@@ -60,8 +61,15 @@ public class RunsTests : IDisposable
 		node.NodeDescriptionText = Add<TypogenicText>(node.transform, "NodeDescriptionText");
 		GameDatabase.Instance.prefabs.CrucibleNode = node;
 		GameDatabase.Instance.prefabs.CrucibleNodeConnector = Add<CrucibleNodeConnector>(prefabs, "CrucibleNodeConnector");
+		GameDatabase.Instance.prefabs.CrucibleRewardGoldPieces = Add<CrucibleRewardGoldPieces>(prefabs, "CrucibleRewardGoldPieces");
 		root.SetActive(true);
 		return controller;
+	}
+
+	// The map's run (CrucibleController keeps it in a static over scene loads) forgotten, as in a new run of the program.
+	private static void ForgetTheMapsRun()
+	{
+		typeof(CrucibleController).GetField("crucibleState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 	}
 
 	[Fact]
@@ -75,6 +83,7 @@ public class RunsTests : IDisposable
 		{
 			var faults = TestHost.Faults(() =>
 			{
+				ForgetTheMapsRun();
 				var client = TestHost.StartStandAloneClient();
 				CrucibleState run = null;
 				client.StartCrucible(client.LocalPlayerSave.decks[0].Dbid, (state, error) => run = state);
@@ -103,6 +112,64 @@ public class RunsTests : IDisposable
 
 				Assert.True(client.LocalPlayerSave.CrucibleState.Nodes[1].IsComplete);
 				Assert.False(client.LocalPlayerSave.CrucibleState.Nodes[2].IsComplete);
+				Assert.Equal(25, client.LocalPlayerSave.Gold);
+			});
+			Assert.True(faults.Count == 0, string.Join("\n", faults));
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
+		}
+	}
+
+	// Signed in, a Crucible run is begun with the player's deck; on its map (the Crucible scene) the node next to the
+	// entrance is engaged, its game (the server's) won on the board (its AI seat, which the client plays, concedes); back on
+	// the map the node is complete, as it is in the account's run, and its gold is the player's.
+	[Fact]
+	public void SignedInCrucibleNodeWonOnTheBoardIsCompleteOnTheMapAndInTheAccountsRunWithItsGold()
+	{
+		server = new ServerHost();
+		GameController board = null;
+		CrucibleController crucible = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
+		{
+			board = scene.name == "combat" ? BoardTests.BuildCombatScene() : board;
+			crucible = scene.name == "Crucible" ? BuildCrucibleScene() : crucible;
+		};
+		SceneManager.sceneLoaded += onLoaded;
+		try
+		{
+			var faults = TestHost.Faults(() =>
+			{
+				ForgetTheMapsRun();
+				var client = TestHost.SignInNewGuest("CrucibleOnline", server);
+				CrucibleState run = null;
+				client.StartCrucible(client.PlayerData.DeckList.Equipped, (state, error) => run = state);
+				TestHost.Run(() => run != null);
+				// a node beyond the reachable ones is refused
+				var refused = (CrucibleStartMatchResponse_ClFe)TestHost.Ask(client, token => new CrucibleStartMatch_ClFe(token, run.Id, 3));
+				Assert.Equal(("Crucible_NodeUnreachable", null), (refused.Error, refused.GameSetup));
+
+				crucible = BuildCrucibleScene();
+				TestHost.Run(() => crucible.NodeParent.childCount == run.Nodes.Count);
+				CrucibleNode node = crucible.NodeParent.GetComponentsInChildren<CrucibleNode>().Single(found => found.Id == 1);
+				node.OnPointerClick(null);
+				TestHost.Run(() => crucible.EngageButton.gameObject.activeSelf);
+				crucible.EngageButton.onClick.Invoke();
+				TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+				Concede(1);
+				var winLose = board.WinLoseController;
+				Func<ProxyButton> mainMenu = () => new[] { winLose.ButtonLeft, winLose.ButtonCenter }.FirstOrDefault(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
+				TestHost.Run(() => board.ReceivedGameResults && mainMenu() != null);
+				TestHost.Click(mainMenu());
+				Func<CrucibleNode> shown = () => crucible.NodeParent.GetComponentsInChildren<CrucibleNode>().FirstOrDefault(found => found.Id == 1);
+				TestHost.Run(() => SceneManager.GetActiveScene().name == "Crucible" && shown() != null && shown().IsComplete);
+				Assert.True(shown().IsComplete);
+				Assert.Equal(25, client.Gold);
+
+				var state = Assert.IsType<CrucibleGetStateResponse_FeCl>(TestHost.Ask(client, token => new CrucibleGetState_ClFe(token))).CrucibleState;
+				Assert.Equal(run.Id, state.Id);
+				Assert.Equal(new[] { true, true, false, false }, state.Nodes.Select(found => found.IsComplete));
 			});
 			Assert.True(faults.Count == 0, string.Join("\n", faults));
 		}

@@ -58,6 +58,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			registerSocial();
 			registerPlayerThings();
 			registerRuns();
+			registerCrucible();
 		}
 
 		/// <summary>Stops listening and closes every connection.</summary>

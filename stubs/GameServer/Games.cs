@@ -223,6 +223,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 				}
 				giveRewards(account, player.Rewards, player.MatchType, sgame.MatchType + " game");
 				progressDailyMissions(account, sgame);
+				crucibleGameOver(account, sgame);
 				account.Data.MatchHistory.RecordResult(result, player);
 				account.Data.SetFlag(PlayerDataStatusFlags.BrawlGameInProgress, false);
 				if (sgame.MatchType == MatchType.Brawl || sgame.MatchType == MatchType.Story || sgame.MatchType == MatchType.Puzzle)

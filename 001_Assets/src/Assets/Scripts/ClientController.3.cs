@@ -124,6 +124,11 @@ namespace BrisaTec.Ccg {
 				var id = RegisterMessageHandler(this, (NetMessage untypedResponse, ResponseTable.CallbackContext callbackContext) => {
 					if (XDebug.Verify(untypedResponse is CrucibleStartMatchResponse_ClFe)) {
 						var response = (CrucibleStartMatchResponse_ClFe) untypedResponse;
+						if (response.GameSetup != null) {
+							// the node's game is the server's: the client's game, whose moves go to it
+							SetGameSetup(response.GameSetup);
+							gameState = GameState.InGame;
+						}
 						PushScene("Crucible");
 						callback(response.GameSetup, response.Error);
 					}

@@ -5,8 +5,8 @@ using BrisaTec.Util;
 namespace BrisaTec.Ccg
 {
 	/// <summary>
-	/// The layouts of Crucible runs: which nodes (by index in CrucibleState.Nodes) are connected. Read from
-	/// Resources/GameData/CrucibleLayoutDb.json.
+	/// The layouts of Crucible runs: which nodes (by index in CrucibleState.Nodes) are connected, and the gold that a node
+	/// won gives. Read from Resources/GameData/CrucibleLayoutDb.json.
 	/// </summary>
 	[Serializable]
 	public class CrucibleLayoutDatabase : ISingleton
@@ -23,6 +23,8 @@ namespace BrisaTec.Ccg
 		{
 			public GUID Guid;
 			public List<Connection> Connections = new List<Connection>();
+			/// <summary>The gold that each node won gives.</summary>
+			public int RewardGold;
 		}
 
 		[NonSerialized][OmitFromChecksum]

@@ -4,8 +4,8 @@ namespace BrisaTec.Ccg
 {
 	/// <summary>
 	/// The rules of a Crucible run (shared by the server and the stand-alone client): a new run on a map of the layout
-	/// database with a deck, the games of its nodes against the AI, and the nodes a won game completes. Its events go to
-	/// the context as messages. A run is over (expired) once its exit node is complete.
+	/// database with a deck, the games of its nodes against the AI, and the nodes a won game completes (with the layout's
+	/// gold). Its events go to the context as messages. A run is over (expired) once its exit node is complete.
 	/// </summary>
 	public class SCrucible : BaseGameMode
 	{
@@ -110,7 +110,10 @@ namespace BrisaTec.Ccg
 			return response;
 		}
 
-		/// <summary>The current node's game ended: a win completes the node (CrucibleNodeComplete_FeCl to the context).</summary>
+		/// <summary>
+		/// The current node's game ended: a win completes the node (CrucibleNodeComplete_FeCl to the context) and gives the
+		/// layout's gold to the player (CrucibleEventRewardGold_FeCl).
+		/// </summary>
 		public void OnSGameEnd(SGame sgame)
 		{
 			if (!XDebug.Verify(sgame != null && sgame.GameId == State.CurrentSGameId && State.Nodes.IsValidIdx(State.CurrentNodeId)))
@@ -128,6 +131,14 @@ namespace BrisaTec.Ccg
 			var message = new CrucibleNodeComplete_FeCl();
 			message.NodeId = nodeId;
 			context.SendMessage(message);
+			var layout = MTSingleton<CrucibleLayoutDatabase>.Instance.Get(State.LayoutGuid);
+			if (layout != null && layout.RewardGold > 0)
+			{
+				context.Gold += layout.RewardGold;
+				var reward = new CrucibleEventRewardGold_FeCl();
+				reward.Amount = layout.RewardGold;
+				context.SendMessage(reward);
+			}
 		}
 	}
 }

@@ -15,6 +15,7 @@ namespace BrisaTec.Ccg
 
 		private CrucibleController controller;
 		private CrucibleChest chest;
+		private CrucibleNodeState state;
 
 		public int Id { get; private set; }
 		public bool IsComplete { get; private set; }
@@ -25,6 +26,7 @@ namespace BrisaTec.Ccg
 		public void Initialize(CrucibleController controller, int id, CrucibleNodeState state)
 		{
 			this.controller = controller;
+			this.state = state;
 			Id = id;
 			if (XDebug.Verify(state != null))
 			{
@@ -42,10 +44,14 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		/// <summary>Marks the node complete: the nodes and connectors it links to become reachable.</summary>
+		/// <summary>Marks the node complete (in the run's state too): the nodes and connectors it links to become reachable.</summary>
 		public void SetIsComplete(System.Action callback)
 		{
 			IsComplete = true;
+			if (state != null)
+			{
+				state.IsComplete = true;
+			}
 			IsReachable = true;
 			foreach (var connection in Connections)
 			{
