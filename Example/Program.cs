@@ -101,6 +101,8 @@ public static partial class Program
 		Panel<BrawlPanel>(menu);
 		Panel<Casual1v1Panel>(menu);
 		Panel<RankedPanel>(menu);
+		StoryPanel story = Panel<StoryPanel>(menu, panel => panel.StorySlugPrefab = StorySlugPrefab());
+		ScrollParts(story.StorySlugScrollView);
 		XScrollList puzzles = Panel<PuzzlePanel>(menu).ScrollList;
 		puzzles.Content = Node("Content", puzzles.transform).GetComponent<RectTransform>();
 		puzzles.ListItemPrefab = Node("PuzzleSlug", Node("Prefabs", null).transform).AddComponent<PuzzleSlug>();
@@ -121,10 +123,11 @@ public static partial class Program
 	}
 
 	// A panel of the main menu, hidden until it is shown, each of its UI fields a child object of its own, and the game's
-	// own components among them with theirs (as the scene file sets them).
-	private static T Panel<T>(GameObject menu) where T : Component
+	// own components among them with theirs (as the scene file sets them); its prefabs set first.
+	private static T Panel<T>(GameObject menu, System.Action<T> prefabs = null) where T : Component
 	{
 		T panel = Node(typeof(T).Name, menu.transform).AddComponent<T>();
+		prefabs?.Invoke(panel);
 		Fill(panel, 2);
 		panel.gameObject.SetActive(false);
 		return panel;
@@ -166,6 +169,17 @@ public static partial class Program
 		Fill(node, 1);
 		node.Label.gameObject.AddComponent<Text>();
 		return node;
+	}
+
+	// The story panel's mission slug (a prefab: kept under an inactive holder): its art, check mark, animator and borders.
+	private static StorySlug StorySlugPrefab()
+	{
+		var slug = Node("StorySlug", Node("Prefabs", null).transform).AddComponent<StorySlug>();
+		slug.Border = Node("Border", slug.transform).AddComponent<Image>();
+		slug.BorderGlow = Node("BorderGlow", slug.transform).AddComponent<Image>();
+		slug.BorderGlowInner = Node("BorderGlowInner", slug.transform).AddComponent<Image>();
+		Fill(slug, 1);
+		return slug;
 	}
 
 	// An object with a RectTransform, active under its parent; a root is made inactive (it wakes when activated).

@@ -37,8 +37,8 @@ public static partial class Program
 	}
 
 	// The Crucible scene's roots: the camera on its target, CrucibleController with its node and connector parents, the
-	// zoom target and occlusion volume, the engage and back buttons (wired as the scene wires them), and the node and
-	// connector prefabs (GameDatabase's).
+	// zoom target and occlusion volume, the engage and back buttons (wired as the scene wires them), and the node,
+	// connector and gold reward prefabs (GameDatabase's).
 	private static CrucibleController BuildCrucibleScene()
 	{
 		var root = new GameObject("CrucibleController");
@@ -63,6 +63,7 @@ public static partial class Program
 		node.NodeDescriptionText = Part<TypogenicText>(node.transform, "NodeDescriptionText");
 		GameDatabase.Instance.prefabs.CrucibleNode = node;
 		GameDatabase.Instance.prefabs.CrucibleNodeConnector = Part<CrucibleNodeConnector>(prefabs, "CrucibleNodeConnector");
+		GameDatabase.Instance.prefabs.CrucibleRewardGoldPieces = Part<CrucibleRewardGoldPieces>(prefabs, "CrucibleRewardGoldPieces");
 		root.SetActive(true);
 		return controller;
 	}

@@ -10,7 +10,8 @@ using Xunit;
 // Arena runs (job 6), Crucible and Gauntlet runs (job 7). The Arena and the Gauntlet are played through the game
 // server's stand-in (in-process): their panels of the main menu start a run, its draft (the Draft scene) makes its deck
 // (the DeckEditor scene), its bouts are games on the board (the combat scene); the Crucible runs stand-alone
-// (ClientController.StartCrucible, StartCrucibleMatch and EndCombat play it on SCrucible).
+// (ClientController.StartCrucible, StartCrucibleMatch and EndCombat play it on SCrucible) and signed in (the stand-in
+// plays it on SCrucible).
 public class RunsTests : IDisposable
 {
 	private ServerHost server;
@@ -25,6 +26,12 @@ public class RunsTests : IDisposable
 		server?.Dispose();
 	}
 
+	// The map's run (CrucibleController keeps it in a static over scene loads) forgotten, as in a new run of the program.
+	private static void ForgetTheMapsRun()
+	{
+		typeof(CrucibleController).GetField("crucibleState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+	}
+
 	[Fact]
 	public void StandAloneCrucibleNodeWonOnTheBoardIsCompleteInThePlayersSaveWithoutAFault()
 	{
@@ -35,6 +42,7 @@ public class RunsTests : IDisposable
 		{
 			var faults = TestHost.Faults(() =>
 			{
+				ForgetTheMapsRun();
 				var client = TestHost.StartStandAloneClient();
 				SceneManager.sceneLoaded += onLoaded;
 				CrucibleState run = null;
@@ -69,6 +77,61 @@ public class RunsTests : IDisposable
 				// the map, built again as its scene loads, shows the node complete
 				BoardTests.Step(10, () => false);
 				Assert.True(CrucibleController.Instance.NodeParent.GetComponentsInChildren<CrucibleNode>().Single(found => found.Id == 1).IsComplete);
+				Assert.Equal(25, client.LocalPlayerSave.Gold);
+			});
+			Assert.True(faults.Count == 0, string.Join("\n", faults));
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
+		}
+	}
+
+	// Signed in, a Crucible run is begun with the player's deck; on its map (the Crucible scene) the node next to the
+	// entrance is engaged, its game (the server's) won on the board (its AI seat, which the client plays, concedes); back on
+	// the map the node is complete, as it is in the account's run, and its gold is the player's.
+	[Fact]
+	public void SignedInCrucibleNodeWonOnTheBoardIsCompleteOnTheMapAndInTheAccountsRunWithItsGold()
+	{
+		server = new ServerHost();
+		GameController board = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? GameController.Instance : board;
+		try
+		{
+			var faults = TestHost.Faults(() =>
+			{
+				ForgetTheMapsRun();
+				var client = TestHost.SignInNewGuest("CrucibleOnline", server);
+				SceneManager.sceneLoaded += onLoaded;
+				CrucibleState run = null;
+				client.StartCrucible(client.PlayerData.DeckList.Equipped, (state, error) => run = state);
+				TestHost.Run(() => run != null);
+				// a node beyond the reachable ones is refused
+				var refused = (CrucibleStartMatchResponse_ClFe)TestHost.Ask(client, token => new CrucibleStartMatch_ClFe(token, run.Id, 3));
+				Assert.Equal(("Crucible_NodeUnreachable", null), (refused.Error, refused.GameSetup));
+
+				client.LoadScene("Crucible");
+				BoardTests.Step(10, () => false);
+				var crucible = CrucibleController.Instance;
+				TestHost.Run(() => crucible.NodeParent.childCount == run.Nodes.Count);
+				CrucibleNode node = crucible.NodeParent.GetComponentsInChildren<CrucibleNode>().Single(found => found.Id == 1);
+				node.OnPointerClick(null);
+				TestHost.Run(() => crucible.EngageButton.gameObject.activeSelf);
+				crucible.EngageButton.onClick.Invoke();
+				TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+				Concede(1);
+				var winLose = board.WinLoseController;
+				Func<ProxyButton> mainMenu = () => new[] { winLose.ButtonLeft, winLose.ButtonCenter }.FirstOrDefault(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
+				TestHost.Run(() => board.ReceivedGameResults && mainMenu() != null);
+				TestHost.Click(mainMenu());
+				Func<CrucibleNode> shown = () => CrucibleController.Instance.NodeParent.GetComponentsInChildren<CrucibleNode>().FirstOrDefault(found => found.Id == 1);
+				TestHost.Run(() => SceneManager.GetActiveScene().name == "Crucible" && shown() != null && shown().IsComplete);
+				Assert.True(shown().IsComplete);
+				Assert.Equal(25, client.Gold);
+
+				var state = Assert.IsType<CrucibleGetStateResponse_FeCl>(TestHost.Ask(client, token => new CrucibleGetState_ClFe(token))).CrucibleState;
+				Assert.Equal(run.Id, state.Id);
+				Assert.Equal(new[] { true, true, false, false }, state.Nodes.Select(found => found.IsComplete));
 			});
 			Assert.True(faults.Count == 0, string.Join("\n", faults));
 		}
