@@ -276,6 +276,7 @@ public static partial class Program
 		winLose.ButtonLeft = Part<ProxyButton>(winLose.LerpToggleButtonPanel.transform, "ButtonLeft");
 		winLose.ButtonRight = Part<ProxyButton>(winLose.LerpToggleButtonPanel.transform, "ButtonRight");
 		winLose.ButtonCenter = Part<ProxyButton>(winLose.LerpToggleButtonPanel.transform, "ButtonCenter");
+		KeyLabelled(winLose.ButtonLeft, winLose.ButtonRight, winLose.ButtonCenter);
 		winLose.HideButton = Part<ProxyButton>(Part("HidePanel", winLose.transform).transform, "HideButton");
 		winLose.GoodGameButton = Part<ProxyButton>(Part("GoodGamePanel", winLose.transform).transform, "GoodGameButton");
 		winLose.Animator = winLose.gameObject.AddComponent<Animator>();
@@ -333,6 +334,7 @@ public static partial class Program
 		Filled<OptionsDevPanel>(options.transform);
 		GameDatabase.Instance.prefabs.OptionsPanel = options;
 		var menu = Filled<EscapeMenu>(null);
+		KeyLabelled(menu.Concede, menu.Suspend);
 		menu.transform.SetParent(parent, false);
 		menu.gameObject.AddComponent<Canvas>();
 		menu.GuidePrefab = Filled<GuidePanel>(prefabs);

@@ -30,6 +30,7 @@ public static partial class Program
 		var crafting = Filled<CraftingPanel>(menu.transform);
 		crafting.gameObject.AddComponent<CanvasGroup>();
 		crafting.MakeButtonPanel = crafting.MakeButton.gameObject;
+		KeyLabelled(crafting.CraftingTooltipsToggleButton);
 		crafting.gameObject.SetActive(false);
 		// the store band, and the store (a prefab) that it holds
 		Panel<StoreBandPanel>(menu);
@@ -116,6 +117,7 @@ public static partial class Program
 		details.ContextMenu = Filled<MatchHistoryContextMenu>(details.transform);
 		details.ContextMenu.ParentPanel = details;
 		details.gameObject.AddComponent<CanvasGroup>();
+		KeyLabelled(details.LinkToGoogleButton, details.LinkToFacebookButton, details.LinkToObvaBexButton);
 		details._Portrait.portraitImage = Filled<RawImage>(details._Portrait.transform);
 		details.RewardCoin = Resources.Load<Sprite>("Art/Coin");
 		details.MatchHistoryEntryPrefab = Filled<MatchHistoryEntry>(prefabs);
@@ -178,6 +180,7 @@ public static partial class Program
 		dialog.PlayerScroll.content = dialog.PlayerScroll.viewport = Filled<RectTransform>(dialog.PlayerScroll.transform);
 		dialog.PlayerEntryPrefab = Filled<FindPlayerEntry>(prefabs);
 		var panel = Filled<Casual2v2Panel>(menu);
+		KeyLabelled(panel.OkButton, panel.CancelButton);
 		panel.PlayerSlots = Enumerable.Range(0, 4).Select(i => Filled<MatchPlayerSlot>(panel.transform)).ToArray();
 		System.Array.ForEach(panel.PlayerSlots, slot => slot.FindPlayerDialogPrefab = dialog);
 		panel.gameObject.SetActive(false);

@@ -98,18 +98,22 @@ public static partial class Program
 		play.ItemPrefab = MenuItemPrefab();
 		Panel<LoginOrContinueAsGuest>(menu);
 		Panel<TermsOfServicePrivacyPolicyDialog>(menu);
-		Panel<BrawlPanel>(menu);
-		Panel<Casual1v1Panel>(menu);
-		Panel<RankedPanel>(menu);
+		KeyLabelled(Panel<BrawlPanel>(menu).OkButton);
+		var casual = Panel<Casual1v1Panel>(menu);
+		KeyLabelled(casual.OkButton, casual.CancelButton);
+		MatchPanel match = Panel<RankedPanel>(menu).MatchPanelInstance;
+		KeyLabelled(match.Button0, match.Button1);
 		XScrollList puzzles = Panel<PuzzlePanel>(menu).ScrollList;
 		puzzles.Content = Node("Content", puzzles.transform).GetComponent<RectTransform>();
 		puzzles.ListItemPrefab = Node("PuzzleSlug", Node("Prefabs", null).transform).AddComponent<PuzzleSlug>();
 		var arena = Panel<ArenaPanel>(menu);
 		Fill(arena.MatchPanelInstance, 1);
 		Fill(arena.MatchPanelInstance.LoadingTipsProxy.gameObject.AddComponent<LoadingTipsController>(), 1);
+		KeyLabelled(arena.MatchPanelInstance.Button0, arena.MatchPanelInstance.Button1, arena.RewardsButton);
 		GauntletNode stageNode = StageNodePrefab();
 		StageList(arena.StagesScrollList, stageNode);
 		var gauntlet = Panel<GauntletPanel>(menu);
+		KeyLabelled(gauntlet.RewardsButton);
 		StageList(gauntlet.StagesScrollList, stageNode);
 		for (int pip = 0; pip < 3; ++pip)
 		{
@@ -148,6 +152,17 @@ public static partial class Program
 		{
 			var blank = new Texture2D(1, 1);
 			field.SetValue(component, field.FieldType == typeof(Texture2D) ? blank : Enumerable.Repeat(blank, ((Texture2D[])field.GetValue(component)).Length).ToArray());
+		}
+	}
+
+	// Buttons whose panels set their text to a string key: the prefab has the proxy show the key's localized text
+	// (ProxyButton.LocalizeText) on the button's label.
+	private static void KeyLabelled(params ProxyButton[] buttons)
+	{
+		foreach (ProxyButton button in buttons)
+		{
+			button.LocalizeText = true;
+			Node("Label", button.transform).AddComponent<Text>();
 		}
 	}
 

@@ -154,6 +154,7 @@ public class MenusTests : IDisposable
 			guide.CloseButton.Instance.onClick.Invoke();
 			Assert.False(guide.gameObject.activeSelf);
 			Assert.True(menu.LerpToggleCanvasGroup.IsOn);
+			Assert.Equal("Quit", Label(menu.Suspend));
 			menu.Suspend.Instance.onClick.Invoke();
 			Assert.True(Application.quitRequested);
 		}));
@@ -165,7 +166,7 @@ public class MenusTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			GameController board = StartStoryGameWithEscapeMenu("Concede");
-			Assert.Equal("Concede", Localization.Get(board.EscapeMenu.Concede.Text));
+			Assert.Equal("Concede", Label(board.EscapeMenu.Concede));
 			board.EscapeMenu.Concede.Instance.onClick.Invoke();
 			BoardTests.Step(3000, () => board.SynchedSGame.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty && !board.EscapeMenu.gameObject.activeSelf);
 
@@ -654,6 +655,12 @@ public class MenusTests : IDisposable
 		Click(button(board.EscapeMenu));
 	}
 
+	// The words that a button shows (its label's text).
+	private static string Label(ProxyButton button)
+	{
+		return button.Instance.GetComponentInChildren<Text>(true).text;
+	}
+
 	// The win/lose screen, once the server's result has come, back to the main menu.
 	private static void WinLoseToTheMainMenu(GameController board)
 	{
@@ -672,6 +679,7 @@ public class MenusTests : IDisposable
 		{
 			var client = SignInNewGuest("Brawl", server);
 			MainMenu2.Instance.MenuClick(EPanel.Brawl, true, null);
+			Assert.Equal("Play", Label(MainMenu2.Instance.GetComponentInChildren<BrawlPanel>().OkButton));
 			GameController board = OnTheBoard(() => Click(MainMenu2.Instance.GetComponentInChildren<BrawlPanel>().OkButton));
 			DBID game = board.SynchedSGame.GameId;
 			Assert.Equal(BrisaTec.Ccg.MatchType.Brawl, board.SynchedSGame.MatchType);
@@ -685,7 +693,7 @@ public class MenusTests : IDisposable
 			Assert.True(client.BrawlGameInProgress);
 			MainMenu2.Instance.MenuClick(EPanel.Brawl, true, null);
 			var brawl = MainMenu2.Instance.GetComponentInChildren<BrawlPanel>();
-			Assert.Equal("Continue", Localization.Get(brawl.OkButton.Text));
+			Assert.Equal("Continue", Label(brawl.OkButton));
 			board = OnTheBoard(() => Click(brawl.OkButton));
 			Assert.Equal(game, board.SynchedSGame.GameId);
 			Assert.Equal(played, board.History.Count);
@@ -850,7 +858,7 @@ public class MenusTests : IDisposable
 			Assert.True(Puzzle.IsCompleted(client.PuzzleProgress, new GUID(43001)));
 
 			// the win/lose screen's next puzzle: the server starts the puzzle that the first unlocked
-			Assert.Equal("Next puzzle", Localization.Get(winLose.ButtonRight.Text));
+			Assert.Equal("Next puzzle", Label(winLose.ButtonRight));
 			board = OnTheBoard(() => Click(winLose.ButtonRight));
 			Assert.Equal(new GUID(43002), board.SynchedSGame.GameSetup.MissionGuid);
 			Assert.Equal(5, board.SynchedSGame.GetPlayer(1).CurHealth);
