@@ -98,9 +98,11 @@ public static partial class Program
 		play.ItemPrefab = MenuItemPrefab();
 		Panel<LoginOrContinueAsGuest>(menu);
 		Panel<TermsOfServicePrivacyPolicyDialog>(menu);
-		Panel<BrawlPanel>(menu);
-		Panel<Casual1v1Panel>(menu);
-		Panel<RankedPanel>(menu);
+		KeyLabelled(Panel<BrawlPanel>(menu).OkButton);
+		var casual = Panel<Casual1v1Panel>(menu);
+		KeyLabelled(casual.OkButton, casual.CancelButton);
+		MatchPanel match = Panel<RankedPanel>(menu).MatchPanelInstance;
+		KeyLabelled(match.Button0, match.Button1);
 		StoryPanel story = Panel<StoryPanel>(menu, panel => panel.StorySlugPrefab = StorySlugPrefab());
 		ScrollParts(story.StorySlugScrollView);
 		XScrollList puzzles = Panel<PuzzlePanel>(menu).ScrollList;
@@ -109,9 +111,11 @@ public static partial class Program
 		var arena = Panel<ArenaPanel>(menu);
 		Fill(arena.MatchPanelInstance, 1);
 		Fill(arena.MatchPanelInstance.LoadingTipsProxy.gameObject.AddComponent<LoadingTipsController>(), 1);
+		KeyLabelled(arena.MatchPanelInstance.Button0, arena.MatchPanelInstance.Button1, arena.RewardsButton);
 		GauntletNode stageNode = StageNodePrefab();
 		StageList(arena.StagesScrollList, stageNode);
 		var gauntlet = Panel<GauntletPanel>(menu);
+		KeyLabelled(gauntlet.RewardsButton);
 		StageList(gauntlet.StagesScrollList, stageNode);
 		for (int pip = 0; pip < 3; ++pip)
 		{
@@ -151,6 +155,17 @@ public static partial class Program
 		{
 			var blank = new Texture2D(1, 1);
 			field.SetValue(component, field.FieldType == typeof(Texture2D) ? blank : Enumerable.Repeat(blank, ((Texture2D[])field.GetValue(component)).Length).ToArray());
+		}
+	}
+
+	// Buttons whose panels set their text to a string key: the prefab has the proxy show the key's localized text
+	// (ProxyButton.LocalizeText) on the button's label.
+	private static void KeyLabelled(params ProxyButton[] buttons)
+	{
+		foreach (ProxyButton button in buttons)
+		{
+			button.LocalizeText = true;
+			Node("Label", button.transform).AddComponent<Text>();
 		}
 	}
 
