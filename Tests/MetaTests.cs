@@ -10,7 +10,7 @@ using Xunit;
 
 // Missions, rewards and player levels (job 11, area meta): the stand-alone client plays Story002 (gold and experience) on
 // the board; one seat concedes and the game's end runs the client's own results and rewards (GameController.OnEndGame,
-// ClientController.OnGameEnd). Story001, which BoardTests plays, gives no experience: its test scene has no reward text.
+// ClientController.OnGameEnd).
 // Signed in to the game server's stand-in (started in-process), the server keeps the story missions, the daily missions
 // and the level rewards; games played on the board progress them, and a reward given (the test's own call) stands for the
 // end of a game not played here.
@@ -110,9 +110,9 @@ public class MetaTests : IDisposable
 
 	// Signed in (the server's stand-in started in-process), the story panel of the main menu begins the player's current
 	// mission, Story001 for a new guest; it is played on the board, its AI seat (the client plays it) concedes, and the
-	// server's result completes the mission and gives its gold, which the account keeps over a new sign-in.
+	// server's result completes the mission and gives its gold and experience, which the account keeps over a new sign-in.
 	[Fact]
-	public void SignedInStoryMissionBegunFromTheStoryPanelAndWonIsCompleteWithItsGoldOverANewSignIn()
+	public void SignedInStoryMissionBegunFromTheStoryPanelAndWonIsCompleteWithItsGoldAndExperienceOverANewSignIn()
 	{
 		server = new ServerHost();
 		var story001 = new GUID(913967330543814102);
@@ -139,7 +139,7 @@ public class MetaTests : IDisposable
 				EngineLoop.Reset();
 				client = TestHost.SignInAgain("StoryOnline", server);
 				Assert.True(client.MissionState.IsComplete(story001));
-				Assert.Equal(50, client.Gold);
+				Assert.Equal((50, 50), (client.Gold, client.Experience));
 			});
 			Assert.True(faults.Count == 0, string.Join("\n", faults));
 		}
