@@ -784,34 +784,85 @@ public class MenusTests : IDisposable
 		}));
 	}
 
-	// Signed in to the game server's stand-in, the portrait and the options are kept in the account.
+	// Signed in to the game server's stand-in, the player's changes are kept in the account: a portrait won (told to the
+	// client at once, as the rewards' currencies are) chosen, the favourite card, a deck deleted and another equipped,
+	// the difficulty, the name (a name that the profile would refuse is refused).
 	[Fact]
-	public void SignedInAChosenPortraitAndFavouriteCardAreKeptByTheServerOverANewSignIn()
+	public void SignedInAPortraitWonIsSelectableAtOnceAndThePlayersChangesAreKeptByTheServerOverANewSignIn()
 	{
-		GUID portrait = new GUID(51001), favourite = new GUID(2001);
+		GUID portrait = new GUID(51002), favourite = new GUID(2001);
+		DBID second = DBID.Invalid;
 		server = new ServerHost();
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = TestHost.SignInNewGuest("PortraitOnline", server);
+			// a game's end gives the reward portrait (the games' concern gives its rewards so)
+			var won = new Rewards();
+			won.AddPortrait(portrait);
+			server.Call("GiveRewards", client.AccountId, won, BrisaTec.Ccg.MatchType.Brawl, "Brawl game");
 			var ui = Add<PortraitSelectionUi>(null);
 			ScrollParts(ui.PortraitScrollView);
 			ui.PortraitSlugPrefab = Add<PortraitSlug>(null);
 			ui.transform.SetParent(MainMenu2.Instance.transform, false);
 			ui.gameObject.SetActive(true);
 			// as the main menu shows it from the profile's portrait button
+			Run(() => client.PlayerData.UnlockedPlayerPortraits.Contains(portrait));
 			ui.Show();
-			ui.PortraitScrollView.Select(0);
+			ui.PortraitScrollView.Select(ui.PortraitScrollView.Content.GetComponentsInChildren<PortraitSlug>().ToList().FindIndex(slug => slug.Art == portrait));
 			Assert.Equal(portrait, ui.PortraitScrollView.CurrentSlug.Art);
 			ui.OKButton.Instance.onClick.Invoke();
 			TestHost.Run(() => client.Portrait == portrait);
 			// the card info panel's favourite button
 			TestHost.Ask(client, token => new SetOptionMessage(token, "favcard", (long)favourite.value));
 			Assert.Equal(favourite, client.FavoriteCard);
+
+			// the deck editor saves a second deck, which the deck manager equips; the first is deleted
+			DBID first = client.PlayerData.DeckList.Equipped;
+			bool saved = false;
+			client.SaveDeck(client.PlayerData.DeckList.EquippedDeck.Clone(DBID.Invalid), () => saved = true);
+			Run(() => saved && client.PlayerData.DeckList.Decks.Count == 2);
+			second = client.PlayerData.DeckList.Decks.Single(deck => deck.Dbid != first).Dbid;
+			client.SetEquippedDeck(second);
+			client.DeleteDeck(first);
+			// the options' difficulty, the profile's name
+			client.SetDifficulty(GameDifficulty.Hard);
+			NetMessage renamed = null;
+			client.ChangePlayerName("x", answer => renamed = answer);
+			Run(() => renamed != null);
+			Assert.IsType<ErrorMessage>(renamed);
+			renamed = null;
+			client.ChangePlayerName("Renamed", answer => renamed = answer);
+			Run(() => renamed != null);
+			Assert.IsType<SuccessMessage>(renamed);
 		}));
 		EngineLoop.Reset();
 		var again = TestHost.SignInAgain("PortraitOnline", server);
 		Assert.Equal(portrait, again.Portrait);
 		Assert.Equal(favourite, again.FavoriteCard);
+		Assert.Equal(new[] { second }, again.PlayerData.DeckList.Decks.Select(deck => deck.Dbid));
+		Assert.Equal(second, again.PlayerData.DeckList.Equipped);
+		Assert.Equal(GameDifficulty.Hard, again.Difficulty);
+		Assert.Equal("Renamed", again.PlayerName);
+	}
+
+	// A new guest's own profile, opened before any game, shows the account's match history: an empty one (the profile
+	// asks the server for it when the client has none).
+	[Fact]
+	public void NewGuestsProfileOpensBeforeAnyGameWithAnEmptyMatchHistory()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("NewProfile", server);
+			bool answered = false;
+			client.MessageHandler.Register(EMessage.GetMatchHistory, message => answered = true);
+			ProfileDetailsPrefab(Add<RectTransform>(null, "Prefabs"));
+			MainMenu2.Instance.ProfileClick();
+			Run(() => answered || client.MatchHistory != null);
+			BoardTests.Step(10, () => false);
+			Assert.True(PlayerProfileDetailsPanel.Instance.IsMe);
+			Assert.Equal(0, client.MatchHistory.Count);
+		}));
 	}
 
 	// Jobs 5 and 8: the games that the game server's stand-in runs, started from the main menu's panels as the player does
@@ -855,13 +906,24 @@ public class MenusTests : IDisposable
 		Run(() => MainMenu2.IsInstantiated && ClientController.Instance.PanelStack.Contains(EPanel.PlayMenu));
 	}
 
+	// An account has one game in progress: a practice game left ends as a concession, a brawl left waits to be resumed.
 	[Fact]
-	public void BrawlStartedFromItsPanelIsLeftInProgressResumedAndConcededForTheServersResult()
+	public void PracticeLeftEndsAsAConcessionAndTheBrawlLeftAfterItIsResumedFromItsPanelAndConcededForTheServersResult()
 	{
 		server = new ServerHost();
 		Assert.Empty(Faults(() =>
 		{
 			var client = SignInNewGuest("Brawl", server);
+			// a practice game left with the escape menu's suspend is over for the server, its result in the match history
+			GameController practice = OnTheBoard(() => client.BeginSinglePlayerPractice(client.PlayerData.DeckList.Equipped));
+			DBID practiced = practice.SynchedSGame.GameId;
+			Run(() => GameController.CanPerformNormalTurnActions(0) && GamePerformer.Instance.PresentationQueueEmpty);
+			EscapeMenuClick(practice, menu => menu.Suspend);
+			Run(() => MainMenu2.IsInstantiated && client.PanelStack.Contains(EPanel.PlayMenu));
+			client.Send(new GetMatchHistoryMessage_ClFe(client.AccountId));
+			Run(() => client.MatchHistory.Matches.Exists(match => match.GameId == practiced && !match.IsLive));
+			Assert.False(client.MatchHistory.Matches.Single(match => match.GameId == practiced).IsLive);
+
 			MainMenu2.Instance.MenuClick(EPanel.Brawl, true, null);
 			GameController board = OnTheBoard(() => Click(MainMenu2.Instance.GetComponentInChildren<BrawlPanel>().OkButton));
 			DBID game = board.SynchedSGame.GameId;

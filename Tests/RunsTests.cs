@@ -223,7 +223,8 @@ public class RunsTests : IDisposable
 	}
 
 	// A bout of the run: the run's panel (the main menu's) is opened and its button starts the bout, a game on the board;
-	// a side concedes it; the win/lose screen's main menu button goes back to the main menu.
+	// a side concedes it; the win/lose screen's main menu button goes back to the main menu. With no side to concede, the
+	// bout is left as the escape menu's suspend leaves a game.
 	private void PlayBout(Func<ProxyButton> next, EPanel panel, Action concede)
 	{
 		board = null;
@@ -231,6 +232,12 @@ public class RunsTests : IDisposable
 		TestHost.Run(() => next().Instance.Interactable);
 		TestHost.Click(next());
 		TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+		if (concede == null)
+		{
+			board.ExitGameAfterFade();
+			WaitForTheMainMenu();
+			return;
+		}
 		concede();
 		var winLose = board.WinLoseController;
 		Func<ProxyButton> mainMenu = () => new[] { winLose.ButtonLeft, winLose.ButtonCenter }.FirstOrDefault(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
@@ -254,8 +261,9 @@ public class RunsTests : IDisposable
 		Assert.Null(GamePerformer.Instance.Perform(player, GameAction.BuildConcede(player, 0)));
 	}
 
-	// The run's panel's collect (or abandon) button, and each reward shown clicked on until the run is over.
-	private static void CollectRewards(ProxyButton collect, Func<bool> over)
+	// The run's panel's collect (or abandon) button, what the test checks once it is answered, and each reward shown
+	// clicked on until the run is over.
+	private static void CollectRewards(ProxyButton collect, Func<bool> over, Action answered = null)
 	{
 		TestHost.Click(collect);
 		GameDialog dialog = UnityEngine.Object.FindObjectOfType<GameDialog>();
@@ -263,10 +271,17 @@ public class RunsTests : IDisposable
 		{
 			TestHost.Click(dialog.Buttons[0]);
 		}
+		answered?.Invoke();
 		for (int click = 0; click < 20 && !over(); ++click)
 		{
-			TestHost.Run(() => over() || (RewardsController.Instance != null && ModalStates.Instance.IsActive(ModalState.DisplayReward)));
-			FullScreenOverlay.Instance.Click();
+			// as a pointer clicks: once the reward shown takes clicks
+			TestHost.Run(() => over() || (RewardsController.Instance != null && ModalStates.Instance.IsActive(ModalState.DisplayReward) && FullScreenOverlay.Instance.IsClickEnabled));
+			if (over())
+			{
+				break;
+			}
+			FullScreenOverlay.Instance.OnPointerClick(null);
+			EngineLoop.Step(1f / 60f);
 		}
 		TestHost.Run(over);
 	}
@@ -290,13 +305,22 @@ public class RunsTests : IDisposable
 			Assert.Equal((2, 1, 1), (client.ArenaState.Stage, client.ArenaState.Wins, client.ArenaState.Losses));
 			Assert.Equal(new[] { ArenaState.ArenaStage.EState.Lost, ArenaState.ArenaStage.EState.Won }, client.ArenaState.Stages.Take(2).Select(stage => stage.State));
 
-			// the run is abandoned (asked first) for its rewards: the gold won in its bouts and the loot of one win
+			// the run is abandoned (asked first) for its rewards: the gold won in its bouts and the loot of one win; the
+			// client's run is over once the server has answered, while its rewards are still shown (the panel resets it as
+			// they end), and the panel then offers a new run
 			MainMenu2.Instance.MenuClick(EPanel.Arena, false, null);
 			var arena = ArenaPanel.Instance;
 			TestHost.Run(() => arena.RewardsButton.gameObject.activeSelf && arena.RewardsButton.Instance.Interactable);
 			int gold = client.Gold;
-			CollectRewards(arena.RewardsButton, () => client.ArenaState.State == ArenaState.EState.None && !client.ArenaInProgress);
+			CollectRewards(arena.RewardsButton, () => client.ArenaState.State == ArenaState.EState.None && !client.ArenaInProgress, () =>
+			{
+				TestHost.Run(() => client.ArenaState.State == ArenaState.EState.None);
+				Assert.Equal(ArenaState.EState.None, client.ArenaState.State);
+				Assert.True(ModalStates.Instance.IsActive(ModalState.DisplayReward));
+			});
 			Assert.True(client.Gold >= gold + 50, client.Gold + " gold");
+			TestHost.Run(() => arena.ButtonA.Text.StartsWith(Localization.Get("Enter Arena")));
+			Assert.StartsWith(Localization.Get("Enter Arena"), arena.ButtonA.Text);
 		});
 	}
 
@@ -306,10 +330,14 @@ public class RunsTests : IDisposable
 		DraftedRun(EPanel.Gauntlet, () => GauntletPanel.Instance.ButtonA, 100, client =>
 		{
 			Assert.Equal(GauntletState.EState.OnDeck, client.GauntletState.State);
-			// the first stage's bout is conceded by the player (a life lost), then each stage's mob (an AI that the client
-			// plays) concedes
+			// the first stage's bout is conceded by the player (a life lost); the next is left on the board, which the server
+			// ends as a concession, and the client's run follows (another life lost); then each stage's mob (an AI that the
+			// client plays) concedes
 			PlayBout(() => GauntletPanel.Instance.ButtonA, EPanel.Gauntlet, () => Concede(0));
 			Assert.Equal((0, 2), (client.GauntletState.Stage, client.GauntletState.Lives));
+			PlayBout(() => GauntletPanel.Instance.ButtonA, EPanel.Gauntlet, null);
+			TestHost.Run(() => client.GauntletState.Lives == 1);
+			Assert.Equal((0, 1, GauntletState.EState.OnDeck), (client.GauntletState.Stage, client.GauntletState.Lives, client.GauntletState.State));
 			for (int stage = 0; stage < 3; ++stage)
 			{
 				PlayBout(() => GauntletPanel.Instance.ButtonA, EPanel.Gauntlet, () => Concede(1));

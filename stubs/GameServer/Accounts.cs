@@ -2,7 +2,8 @@
 // memory, made from the default player (DefaultPlayer.json) through the game's own PlayerSaveData and PlayerData; the
 // answers are read from it. Guest accounts only: registering an email and OAuth are outside services, so an account has
 // no email to check and a link code is never completed here; an account is linked to Twitch only by a test's own call
-// (LinkTwitch), as the browser's OAuth step would. The server's game settings go to the player at sign-in.
+// (LinkTwitch), as the browser's OAuth step would. The server's game settings go to the player at sign-in. The
+// player's changes to the account (name, difficulty, hints, settings, survey, notifications seen) are kept in its data.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,6 +50,48 @@ namespace BrisaTec.Ccg.ServerStandIn
 				session.Account.LinkCode = newSecret().Substring(0, 8);
 				session.Reply(request, new LinkOAuthProviderBrowserResponse_FeCl { LinkCode = session.Account.LinkCode });
 			});
+			registerAccountChanges();
+		}
+
+		// The player's changes to the account, kept in its data as the client keeps them in its own (the profile's name,
+		// the options' and the welcome's difficulty, the hints shown, the tooltips' settings, the welcome's survey, a
+		// login notification seen); only the name's change is answered, as the client waits for it.
+		private void registerAccountChanges()
+		{
+			On<ChangePlayerNameMessage>(changePlayerName);
+			On<SetDifficultyMessage>((session, request) => session.Account.Data.Difficulty = request.Difficulty);
+			On<SetHintMessage>((session, request) =>
+			{
+				SHints hints = session.Account.Data.Hints ?? (session.Account.Data.Hints = new SHints());
+				if (request.Hint == null)
+				{
+					hints.Clear();
+				}
+				else
+				{
+					hints.Add(request.Hint.Value, out _);
+				}
+			});
+			On<SetUserSettingsMessage>((session, request) => session.Account.Data.UserSettings = request.UserSettings);
+			On<PlayerSurveyMessage>((session, request) => session.Account.Data.PlayerSurvey = request.PlayerSurvey);
+			// each answer of the welcome's survey, which no player data holds (the whole survey follows at its end)
+			On<PlayerSurveyIncrementalMessage>((session, request) => XDebug.Log("GameServer: {0} answers the survey's {1}: {2}", session.Account.Data.AccountId, request.Stage, request.ResponseKey));
+			On<LoginNotificationAcknowledged_ClFe>((session, request) => SLoginNotificationController.AcknowledgeNotification(XDebug.LogInstance, request.LoginNotificationGuid, session.Account.Data));
+		}
+
+		// The name, checked as the profile checks it (AccountDataShared, with the game settings' banned words).
+		private void changePlayerName(Session session, ChangePlayerNameMessage request)
+		{
+			var filter = new ChatFilter(new GameSettingsHandleSimple(XDebug.LogInstance) { GameSettings = serverSettings.GameSettings });
+			List<string> errors = AccountDataShared.ValidatePlayerName(filter, request.Name);
+			if (errors.Count > 0)
+			{
+				session.Reply(request, new ErrorMessage(0, errors[0]));
+				return;
+			}
+			session.Account.Data.Name = request.Name;
+			XDebug.Log("GameServer: {0} is now [{1}]", session.Account.Data.AccountId, session.Account.Data.Name);
+			session.Reply(request, new SuccessMessage());
 		}
 
 		private static string newSecret()
@@ -65,6 +108,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			data.AccountId = DBID.Generate(DBID.Class.Player);
 			data.Name = "Guest" + (accounts.Count + 1);
 			data.SetFlag(PlayerDataStatusFlags.IsGuestAccount);
+			matchHistoryOf(data);
 			foreach (Deck deck in data.DeckList.Decks)
 			{
 				deck.Validate(data.Collection, data.PlayerModifiers, false, serverSettings.GameSettings);

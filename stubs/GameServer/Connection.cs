@@ -3,7 +3,8 @@
 // settings) and speaks ClientServerConnection's frames: one JSON frame a line, the reliable messages numbered in order
 // each way (one sent again is dropped; each is acknowledged with a SeqAckMessage), a reply with its request's token.
 // A signed-in player's session outlives a dropped connection: logged in again with its reconnect token, the client gets
-// the messages it missed. The messages are handled one at a time, on the server's own thread.
+// the messages it missed. The messages are handled one at a time, on the server's own thread. Its files (the game data
+// backups that the game's code writes) are kept in a folder of its own.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -36,6 +37,9 @@ namespace BrisaTec.Ccg.ServerStandIn
 		/// <summary>Starts listening at the address, "host:port".</summary>
 		public static GameServer Start(string address)
 		{
+			// the files that the game's code writes (game data backups under Backup/, ...) go to a folder of the stand-in's
+			// own: a client on this machine writes its own under the default one
+			FileSystem.PersistentDataPath = UnityEngine.Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgGameServer");
 			var server = new GameServer(address);
 			server.listener.Start();
 			new Thread(server.handleWork) { IsBackground = true, Name = "GameServer" }.Start();

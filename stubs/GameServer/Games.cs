@@ -48,7 +48,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			On<ExitGameMessage_ClFe>(exitGame);
 			On<ResumeGameMessage_ClFe>(resumeGame);
 			On<GetMatchHistoryMessage_ClFe>((session, request) => session.Reply(request, new GetMatchHistoryMessage_FeCl { Account = request.Account,
-				MatchHistory = accounts.TryGetValue(request.Account, out Account account) ? account.Data.MatchHistory : null }));
+				MatchHistory = accounts.TryGetValue(request.Account, out Account account) ? matchHistoryOf(account.Data) : null }));
 			On<Replay_ClFe>(replay);
 		}
 
@@ -67,6 +67,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 					return;
 				}
 				sgame.IsSimulation = true;
+				endGamesReplaced(session.Account, true);
 				startGame(sgame, session.Account);
 				session.Reply(request, new StartSinglePlayerGameMessage_FeCl { AccountId = data.AccountId, Game = sgame.Clone(false) });
 				return;
@@ -96,6 +97,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			}
 			// the game's generator is set here, so that the client's game and the server's draw alike
 			setup.rngSeed = 1 + rng.GenerateUint(uint.MaxValue - 1);
+			endGamesReplaced(session.Account, true);
 			Game game = startGame(setup, session.Account);
 			session.Reply(request, new StartSinglePlayerGameMessage_FeCl { AccountId = data.AccountId, GameSetup = game.SGame.GameSetup });
 		}
@@ -109,6 +111,10 @@ namespace BrisaTec.Ccg.ServerStandIn
 		private Game startGame(SGame sgame, params Account[] players)
 		{
 			GameSetup setup = sgame.GameSetup;
+			foreach (Account account in players)
+			{
+				endGamesReplaced(account, false);
+			}
 			var game = new Game { SGame = sgame };
 			game.Players.AddRange(players);
 			GameSimulator.SetupGame(game.SGame, DBID.Invalid, true);
@@ -119,11 +125,17 @@ namespace BrisaTec.Ccg.ServerStandIn
 			foreach (Account account in players)
 			{
 				PlayerData data = account.Data;
-				(data.MatchHistory ?? (data.MatchHistory = new MatchHistory(data.AccountId) { Matches = new List<MatchEntry>() })).EnterGame(setup, data.AccountId);
-				data.SetFlag(PlayerDataStatusFlags.BrawlGameInProgress, setup.MatchType == MatchType.Brawl);
+				matchHistoryOf(data).EnterGame(setup, data.AccountId);
+				data.SetFlag(PlayerDataStatusFlags.BrawlGameInProgress, setup.MatchType == MatchType.Brawl || data.GetFlag(PlayerDataStatusFlags.BrawlGameInProgress));
 			}
 			XDebug.Log("GameServer: game {0} ({1}) begins", setup.id, setup.MatchType);
 			return game;
+		}
+
+		// The account's match history: an empty one until its first game.
+		private static MatchHistory matchHistoryOf(PlayerData data)
+		{
+			return data.MatchHistory ?? (data.MatchHistory = new MatchHistory(data.AccountId) { Matches = new List<MatchEntry>() });
 		}
 
 		private void gameAction(Session session, GameActionMessage request)
@@ -208,6 +220,8 @@ namespace BrisaTec.Ccg.ServerStandIn
 		{
 			SGame sgame = game.SGame;
 			GameResult result = GameResult.Build(sgame);
+			// what the client is told after the result, from which it applies its rewards itself
+			var later = game.Players.ToDictionary(account => account, account => new List<NetMessage>());
 			foreach (Account account in game.Players)
 			{
 				GameResultPlayer player = result.GetPlayerResult(account.Data.AccountId);
@@ -216,33 +230,70 @@ namespace BrisaTec.Ccg.ServerStandIn
 				{
 					player.Rewards = Rewards.Merge(player.Rewards, rankedRewards(account, sgame));
 				}
-				giveRewards(account, player.Rewards, player.MatchType, sgame.MatchType + " game");
+				giveRewards(account, player.Rewards, player.MatchType, sgame.MatchType + " game", later[account]);
 				account.Data.MatchHistory.RecordResult(result, player);
-				account.Data.SetFlag(PlayerDataStatusFlags.BrawlGameInProgress, false);
+				account.Data.SetFlag(PlayerDataStatusFlags.BrawlGameInProgress, account.Data.GetFlag(PlayerDataStatusFlags.BrawlGameInProgress) && sgame.MatchType != MatchType.Brawl);
 				if (sgame.MatchType == MatchType.Brawl || sgame.MatchType == MatchType.Story || sgame.MatchType == MatchType.Puzzle)
 				{
 					// the single player game that the client kept in progress is over (a reset of any other also ends the runs)
 					account.Session?.Send(new ResetSaveStateMessage(0, sgame.MatchType));
 				}
-				runBoutOver(account, sgame.GameSetup, player);
+				runBoutOver(account, sgame.GameSetup, player, later[account]);
 			}
 			XDebug.Log("GameServer: game {0} is over, won by {1}", sgame.GameId, string.Join(", ", result.Players.Where(p => p.IsWinner).Select(p => p.Name)));
 			foreach (Account account in game.Players)
 			{
 				account.Session?.Send(new GameResultMessage_FeCl { GameResult = result });
+				send(account.Session, later[account]);
 			}
 		}
 
-		// The player leaves the game: one in progress waits to be resumed; one over is kept for its replays.
+		// The player leaves the game: one in progress that the client can resume waits for it, another ends as the player's
+		// concession; one over is kept for its replays.
 		private void exitGame(Session session, ExitGameMessage_ClFe request)
 		{
+			Game game;
+			if (games.TryGetValue(request.GameId, out game) && !resumable(game.SGame.MatchType))
+			{
+				concede(game, session.Account);
+			}
 			session.Reply(request, new ExitGameMessage_FeCl { AccountId = session.Account.Data.AccountId });
+		}
+
+		// The games that the client resumes, left with the escape menu's suspend: the brawl's and the story's (the brawl
+		// panel's Continue and the story's ask for any with MatchType.None), a puzzle's. One waits until resumed or
+		// replaced.
+		private static bool resumable(MatchType matchType)
+		{
+			return matchType == MatchType.Brawl || matchType == MatchType.Story || matchType == MatchType.Puzzle;
+		}
+
+		// A new game begins for the player: the player's games in progress that the client cannot resume end as the
+		// player's concession; with savedToo, the one that it could too (a single player game's start makes the client
+		// forget its saved game: handleStartSinglePlayerGameMessage's resetSaveState).
+		private void endGamesReplaced(Account account, bool savedToo)
+		{
+			foreach (Game game in games.Values.Where(g => g.Players.Contains(account) && !g.SGame.IsGameOver && (savedToo || !resumable(g.SGame.MatchType))).ToList())
+			{
+				concede(game, account);
+			}
+		}
+
+		// The player's seat concedes the game in progress, as the escape menu's Concede does: the game ends with its result.
+		private void concede(Game game, Account account)
+		{
+			int seat = game.SGame.GameSetup.players.FindIndex(player => player.id == account.Data.AccountId);
+			if (seat >= 0 && !game.SGame.IsGameOver && game.Players.Contains(account))
+			{
+				XDebug.Log("GameServer: {0} concedes game {1} ({2}), left or replaced", account.Data.AccountId, game.SGame.GameId, game.SGame.MatchType);
+				play(game, seat, new GameAction(GameAction.Type.Concede, game.SGame.players[seat].BuildActionTarget(), null, 0), 0);
+			}
 		}
 
 		// The player's game in progress (of the match type, or any) goes on where it stood.
 		private void resumeGame(Session session, ResumeGameMessage_ClFe request)
 		{
-			Game game = games.Values.FirstOrDefault(g => g.Players.Contains(session.Account) && !g.SGame.IsGameOver
+			Game game = games.Values.FirstOrDefault(g => g.Players.Contains(session.Account) && !g.SGame.IsGameOver && resumable(g.SGame.MatchType)
 				&& (request.MatchType == MatchType.None || g.SGame.MatchType == request.MatchType));
 			if (game == null)
 			{

@@ -1,6 +1,7 @@
 // The game server's stand-in (not the real server rebuilt): the player's own things. Crafting, the daily missions, the
 // level and Ma'at rewards, the store (with gold or mythril: real money is never granted), booster packs, the weekly chest,
-// redemption codes (RedemptionCodeDb.json), saving a deck, the portrait and the options. Each answer comes from the
+// redemption codes (RedemptionCodeDb.json), saving, deleting and equipping a deck and clearing its record, the new cards
+// seen, the portrait and the options. Each answer comes from the
 // account's data changed with the project's own shared code (SStore, SDailyMissionCollection, LootTableDatabase,
 // SStoreWeeklyChest, SRewardsController, PlayerSaveData.SaveDeck, Deck.Validate); what changed that the client leaves to
 // the server (its currencies, experience and Ma'at, its inventory) is pushed to it before the reply that reads it.
@@ -37,6 +38,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			On<WeeklyChestOpen_ClFe>(openWeeklyChest);
 			On<RedeemCodeMessage_ClFe>(redeemCode);
 			On<SaveDeckMessage_ClFe>(saveDeck);
+			registerDeckChanges();
 			On<SetPlayerProfileDataMessage>(setPortrait);
 			On<SetOptionMessage>(setOption);
 		}
@@ -46,11 +48,27 @@ namespace BrisaTec.Ccg.ServerStandIn
 		/// rewards go into the account, and each daily mission progresses by what the game's script counted for it; the
 		/// player is told what changed.
 		/// </summary>
-		private void giveRewards(Account account, Rewards rewards, MatchType matchType, string reason)
+		private void giveRewards(Account account, Rewards rewards, MatchType matchType, string reason, List<NetMessage> later = null)
 		{
 			List<NetMessage> messages = null;
 			new SRewardsController(account.Data).Apply(rewards, ref messages, matchType, reason);
-			send(account.Session, messages);
+			send(account.Session, holdBackPlayerData(messages, later));
+		}
+
+		/// <summary>
+		/// The messages that tell the client of rewards, less the player's data (what only it carries: cards, portraits,
+		/// card backs, ...), which goes in later when given: for the caller to send after its answer that carries the
+		/// rewards, when the client applies them itself from that answer (a card back that it already holds it takes as
+		/// none won, a Gauntlet level won as one of another run).
+		/// </summary>
+		private static List<NetMessage> holdBackPlayerData(List<NetMessage> messages, List<NetMessage> later)
+		{
+			if (later != null && messages != null)
+			{
+				later.AddRange(messages.FindAll(message => message is PlayerDataMessage));
+				messages.RemoveAll(message => message is PlayerDataMessage);
+			}
+			return messages;
 		}
 
 		private void progressDailyMission(Account account, GUID dailyMissionGuid, long amount)
@@ -249,10 +267,11 @@ namespace BrisaTec.Ccg.ServerStandIn
 				data.ClaimedLevelRewards = claimed;
 			}
 			rewards = rewards.Clone();
-			List<NetMessage> messages = null;
+			List<NetMessage> messages = null, later = new List<NetMessage>();
 			new SRewardsController(data).Apply(rewards, ref messages, MatchType.None, (maat ? "MaatReward_" : "LevelUpReward_") + level);
-			send(session, messages);
+			send(session, holdBackPlayerData(messages, later));
 			session.Reply(request, maat ? new MaatRewardClaim_FeCl { Rewards = rewards } : (NetMessage)new LevelUpRewardClaim_FeCl { Rewards = rewards });
+			send(session, later);
 		}
 
 		private void buy(Session session, NetMessage request, Purchase purchase, GUID storeItemGuid, int count)
@@ -369,6 +388,45 @@ namespace BrisaTec.Ccg.ServerStandIn
 			data.RetrievedDecks.Add(deck.Dbid);
 			session.Send(new DeckListDataMessage { DeckList = data.DeckList });
 			session.Reply(request, new SaveDeckMessage_FeCl { DeckId = deck.Dbid });
+		}
+
+		// A deck deleted or equipped, or its record cleared, as the client changes its own deck list (DeckList's); the
+		// equipped deck and a cleared record are answered, as the client waits for them (the profile shows the equipped
+		// deck, the deck statistics the record). The collection's new cards seen, as the collection shows them.
+		private void registerDeckChanges()
+		{
+			On<DeleteDeckMessage>((session, request) =>
+			{
+				session.Account.Data.DeckList.Remove(request.DeckId);
+				session.Account.Data.RetrievedDecks.Remove(request.DeckId);
+			});
+			On<SetEquippedDeckMessage>((session, request) =>
+			{
+				DeckList decks = session.Account.Data.DeckList;
+				if (decks.HasDeck(request.DeckId))
+				{
+					decks.Equipped = request.DeckId;
+				}
+				session.Reply(request, new SetEquippedDeckMessage(0, decks.Equipped));
+			});
+			On<ClearDeckRecordMessage>((session, request) =>
+			{
+				Deck deck = session.Account.Data.DeckList.Get(request.DeckId);
+				if (deck != null)
+				{
+					deck.Record = null;
+				}
+				session.Reply(request, deck != null ? new ClearDeckRecordMessage(0, deck.Dbid) : (NetMessage)new ErrorMessage(0, "ErrorNoDeck"));
+			});
+			On<ClearNewCardsMessage>((session, request) =>
+			{
+				PlayerData data = session.Account.Data;
+				data.SetFlag(PlayerDataStatusFlags.HasNewCards, false);
+				foreach (var card in data.Collection)
+				{
+					card.Value.ClearNewFlag();
+				}
+			});
 		}
 
 		private void setPortrait(Session session, SetPlayerProfileDataMessage request)

@@ -80,11 +80,14 @@ namespace BrisaTec.Ccg.ServerStandIn
 		}
 
 		// A run is over: its rewards go into the account and the player is no longer in it (the state is made anew by the
-		// caller: the state's Reset would save a stand-alone client's player).
-		private void endRun(Session session, Rewards rewards, MatchType matchType, PlayerDataStatusFlags inRun)
+		// caller: the state's Reset would save a stand-alone client's player). What the client is told after the answer
+		// that carries the rewards is returned (the caller adds the new state).
+		private List<NetMessage> endRun(Session session, Rewards rewards, MatchType matchType, PlayerDataStatusFlags inRun)
 		{
-			giveRewards(session.Account, rewards, matchType, matchType + "Rewards");
+			var later = new List<NetMessage>();
+			giveRewards(session.Account, rewards, matchType, matchType + "Rewards", later);
 			session.Account.Data.SetFlag(inRun, false);
+			return later;
 		}
 
 		private void arenaAction(Session session, ArenaAction_ClFe request)
@@ -93,6 +96,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			ArenaState arena = arenaOf(session.Account);
 			GameSettings settings = serverSettings.GameSettings;
 			NetMessage reply = null;
+			List<NetMessage> later = null;
 			string error = "ErrorInvalidAction";
 			switch (request.Action)
 			{
@@ -107,12 +111,16 @@ namespace BrisaTec.Ccg.ServerStandIn
 					return;
 				case ArenaState.EAction.CollectReward when arena.InProgress:
 					Rewards rewards = (arena.State >= ArenaState.EState.BonusDraft ? arena.GetFinalRewards(serverSettings, data, rng) : null) ?? new Rewards();
-					endRun(session, rewards, MatchType.Arena, PlayerDataStatusFlags.ArenaInProgress);
+					later = endRun(session, rewards, MatchType.Arena, PlayerDataStatusFlags.ArenaInProgress);
 					data.ArenaState = new ArenaState();
 					reply = new ArenaActionRewards_FeCl { Action = request.Action, Rewards = rewards };
+					// after the rewards, the client is told that the run is over (its panel resets its run only once it has
+					// shown them)
+					later.Add(new GetArenaState_FeCl { ArenaState = data.ArenaState });
 					break;
 			}
 			session.Reply(request, reply ?? new ErrorMessage(0, error));
+			send(session, later);
 		}
 
 		/// <summary>An arena match starts (matchmaking's): the run's next bout is that game; the player plays the run's deck.</summary>
@@ -128,6 +136,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			PlayerData data = session.Account.Data;
 			GauntletState gauntlet = gauntletOf(session.Account);
 			NetMessage reply = null;
+			List<NetMessage> later = null;
 			string error = "ErrorInvalidAction";
 			switch (request.Action)
 			{
@@ -159,13 +168,16 @@ namespace BrisaTec.Ccg.ServerStandIn
 					{
 						gauntlet.CompleteLevel(level.value.iValue, new DBID(level.value.ulValue));
 					}
-					endRun(session, rewards, MatchType.Gauntlet, PlayerDataStatusFlags.GauntletInProgress);
+					later = endRun(session, rewards, MatchType.Gauntlet, PlayerDataStatusFlags.GauntletInProgress);
 					// the level is kept for the next run
 					data.GauntletState = new GauntletState { Level = gauntlet.Level };
 					reply = new GauntletActionRewards_FeCl { Action = request.Action, Rewards = rewards };
+					// after the rewards (from which the client completes its level), the run's end
+					later.Add(new GetGauntletState_FeCl { GauntletState = data.GauntletState });
 					break;
 			}
 			session.Reply(request, reply ?? new ErrorMessage(0, error));
+			send(session, later);
 		}
 
 		// A Gauntlet bout, set up as a practice game is: the run's deck against a mob of the run's level (GauntletMobDb.json)
@@ -191,9 +203,11 @@ namespace BrisaTec.Ccg.ServerStandIn
 		/// A game is over (the games' concern calls this for each of its players, once the rewards are given): an arena
 		/// bout's result goes into the run and is told to the player; a Gauntlet bout completes its stage, as the client
 		/// completes it from the rewards (a last life lost on the first stage ends the run here: GauntletState.Complete
-		/// would save a stand-alone client's player).
+		/// would save a stand-alone client's player), and the run's state is told after the game's result (later): the
+		/// client applies the result only while on that game's board, and a bout left or whose result came once the player
+		/// had left the board would keep its lives and stage as they were.
 		/// </summary>
-		private static void runBoutOver(Account account, GameSetup setup, GameResultPlayer player)
+		private static void runBoutOver(Account account, GameSetup setup, GameResultPlayer player, List<NetMessage> later)
 		{
 			PlayerData data = account.Data;
 			ArenaState arena = data.ArenaState;
@@ -225,6 +239,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 				{
 					gauntlet.Complete(gauntlet.Stage, setup.id, player.IsWinner, player.IsLoser);
 				}
+				later.Add(new GetGauntletState_FeCl { GauntletState = data.GauntletState });
 			}
 		}
 

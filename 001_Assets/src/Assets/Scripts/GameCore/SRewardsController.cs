@@ -43,13 +43,17 @@ namespace BrisaTec.Ccg
 		}
 
 		/// <summary>
-		/// The account's data takes the rewards. The client applies a server's rewards itself, but for its currencies,
-		/// experience and Ma'at, which are told to it (PropertyChange_FeCl), and its inventory (InventoryGetResponse_FeCl);
-		/// a card reward carries the counts that it was added to (kValue: the collection's, the equipped deck's by 8 bits).
+		/// The account's data takes the rewards, and the client is told of each kind: its currencies, experience and Ma'at
+		/// (PropertyChange_FeCl), its inventory (InventoryGetResponse_FeCl), its daily missions unlocked
+		/// (DailyMissionsReset_FeCl), and what only the player's data carries (cards, portraits, card backs, relics:
+		/// PlayerDataMessage, last); a puzzle solved comes only from its game, whose result the client applies. A card
+		/// reward carries the counts that it was added to (kValue: the collection's, the equipped deck's by 8 bits), so that
+		/// a client that applies the rewards itself adds it once.
 		/// </summary>
 		private PersistenceTableAsFlags applyToAccount(Rewards rewards, ref List<NetMessage> updateMessages)
 		{
 			bool inventoryChanged = false;
+			bool playerDataChanged = false;
 			for (int i = 0; rewards != null && i < rewards.Count; ++i)
 			{
 				Rewards.Reward reward = rewards[i];
@@ -96,6 +100,7 @@ namespace BrisaTec.Ccg
 							deck.AddCard(guid, (uint)reward.value.jValue, true);
 						}
 						account.UpdateCardCompletion();
+						playerDataChanged = true;
 						break;
 					case Rewards.Type.Item:
 						account.Inventory.Add(new Item(guid, amount));
@@ -103,12 +108,15 @@ namespace BrisaTec.Ccg
 						break;
 					case Rewards.Type.Portrait:
 						account.UnlockedPlayerPortraits.Add(guid);
+						playerDataChanged = true;
 						break;
 					case Rewards.Type.Cardback:
 						account.UnlockedCardbacks.Add(guid);
+						playerDataChanged = true;
 						break;
 					case Rewards.Type.PlayerModifier:
 						account.PlayerModifiers.Add(guid);
+						playerDataChanged = true;
 						break;
 					case Rewards.Type.PuzzleGuid:
 						if (amount != 0)
@@ -129,6 +137,10 @@ namespace BrisaTec.Ccg
 			if (inventoryChanged)
 			{
 				XList.GetAndCreateIfNull(ref updateMessages).Add(new InventoryGetResponse_FeCl(0, account.Inventory));
+			}
+			if (playerDataChanged)
+			{
+				XList.GetAndCreateIfNull(ref updateMessages).Add(new PlayerDataMessage(0, account));
 			}
 			return PersistenceTableAsFlags.Player;
 		}
