@@ -150,8 +150,8 @@ public static partial class Program
 
 	// The combat scene's roots: the camera, and GameController with a Player object per seat, the two Teams (their lanes'
 	// hit rects), the battle mat, zoom targets, portrait canvases, the game's panels (intro, story, hints, history, replay,
-	// gallery, ...), the targeting controller, the creature prefab, the win/lose screen and the performance tracker; its
-	// overlays (deck tracker, tooltips), the escape menu and the match id panel.
+	// gallery, ...), the targeting controller, the creature and decline panel prefabs, the win/lose screen and the
+	// performance tracker; its overlays (deck tracker, tooltips), the escape menu and the match id panel.
 	private static GameController BuildCombatScene()
 	{
 		Part("Main Camera", null).AddComponent<Camera>().tag = "MainCamera";
@@ -257,6 +257,12 @@ public static partial class Program
 		modifier.TargetableObject.modalSelectionCanvas = HitRect(modifier.transform).gameObject.AddComponent<Canvas>();
 		Part("CombatPreviewTarget", modifier.transform);
 		GameDatabase.Instance.prefabs.PlayerModifier = modifier;
+		// the decline panel (GameDatabase's) with its key-labelled button, shown on its 1v1 or 2v2 target when the local
+		// player may skip a choice
+		GameDatabase.Instance.prefabs.DeclineActionPanel = Filled<DeclineActionPanel>(creature.transform.parent);
+		KeyLabelled(GameDatabase.Instance.prefabs.DeclineActionPanel.Button);
+		controller.DeclineActionPanelTarget1v1 = Part<RectTransform>(board.transform, "DeclineActionPanelTarget1v1");
+		controller.DeclineActionPanelTarget2v2 = Part<RectTransform>(board.transform, "DeclineActionPanelTarget2v2");
 		var gallery = Part<GalleryController>(board.transform);
 		gallery.GalleryArt = Part<MeshRenderer>(gallery.transform, "GalleryArt");
 		gallery.GalleryArt.gameObject.AddComponent<LerpToggle>();

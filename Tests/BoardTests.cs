@@ -237,4 +237,47 @@ public class BoardTests
 		});
 		Assert.Empty(faults);
 	}
+
+	[Fact]
+	public void QuickCallsChoiceShowsTheDeclinePanelsSkipButtonWhichGoesOnWithTheGame()
+	{
+		TestHost.FreshData("BoardDecline");
+		SGame game = null;
+		var faults = TestHost.Faults(() =>
+		{
+			// the local player's library holds only Quick Call (ability 112, PlayCardOutOfTurn); the AI only burns
+			var board = BeginStoryOnTheBoard(built =>
+			{
+				var players = CombatSceneParameters.Instance.GameSetup.players;
+				foreach (var (seat, card) in new[] { (0, 2006ul), (1, 4003ul) })
+				{
+					var deck = new Deck();
+					deck.SetCardCount(new GUID(card), 20);
+					players[seat].ConfigureDeck(deck);
+					players[seat].deckOrdered = null;
+				}
+			});
+			Player local = GameController.GetPlayer(0);
+			// the local player burns a Quick Call, then casts one on itself: it may play a card now, or skip
+			Step(20000, () =>
+			{
+				game = board.SynchedSGame;
+				if (LocalPlayerMayAct(game))
+				{
+					SCard card = game.GetPlayer(0).hand.First();
+					GameAction cast = GameAction.BuildCastSpell(card, game.GetPlayer(0).BuildActionTarget());
+					Assert.Null(GamePerformer.Instance.Perform(local, GameSimulator.ValidateAction(game, 0, cast, out _, out _) == null ? cast : GameAction.BuildBurn(card)));
+				}
+				return game.GamePhase == GamePhaseT.PlayCardOutOfTurn && GamePerformer.Instance.PresentationQueueEmpty;
+			});
+			var decline = board.DeclineActionPanelTarget.GetComponentInChildren<DeclineActionPanel>();
+			Assert.True(decline.IsActive());
+			Assert.Equal("Skip", decline.Button.Instance.GetComponentInChildren<UnityEngine.UI.Text>(true).text);
+			TestHost.Click(decline.Button);
+			Step(600, () => board.SynchedSGame.GamePhase == GamePhaseT.Play && GamePerformer.Instance.PresentationQueueEmpty);
+			Assert.Equal(GamePhaseT.Play, board.SynchedSGame.GamePhase);
+			Assert.False(decline.IsActive());
+		});
+		Assert.Empty(faults);
+	}
 }
