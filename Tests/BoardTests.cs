@@ -448,6 +448,57 @@ public class BoardTests
 		Assert.Empty(faults);
 	}
 
+	// The board that the client loads anew from a game under way (the combat scene's roots built again), until it is shown.
+	private static GameController ReloadedOnTheBoard(Action reload)
+	{
+		GameController board = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? BuildCombatScene() : board;
+		SceneManager.sceneLoaded += onLoaded;
+		reload();
+		Step(600, () => board != null && board.SynchedSGame != null && GamePerformer.Instance.PresentationQueueEmpty);
+		SceneManager.sceneLoaded -= onLoaded;
+		return board;
+	}
+
+	[Fact]
+	public void AGameReloadedUnderWayShowsTheArtifactsInTheirSlotsAndPlaysOn()
+	{
+		TestHost.FreshData("BoardReload");
+		var faults = TestHost.Faults(() =>
+		{
+			// the local player's library holds Iron Idols, which it casts as soon as it may
+			var board = BeginStoryOnTheBoard(built =>
+			{
+				var deck = new Deck();
+				deck.SetCardCount(new GUID(3001), 20);
+				CombatSceneParameters.Instance.GameSetup.players[0].ConfigureDeck(deck);
+				CombatSceneParameters.Instance.GameSetup.players[0].deckOrdered = null;
+			});
+			Func<SPlayerModifier> artifact = () => board.SynchedSGame.GetPlayer(0).PlayerModifiers.FirstOrDefault(modifier => modifier != null);
+			Step(20000, () =>
+			{
+				if (artifact() == null && LocalPlayerMayAct(board.SynchedSGame))
+				{
+					Assert.Null(GamePerformer.Instance.Perform(GameController.GetPlayer(0), LocalPlayersChoice(board.SynchedSGame)));
+				}
+				return artifact() != null && LocalPlayerMayAct(board.SynchedSGame);
+			});
+			SPlayerModifier idol = artifact();
+
+			// the client reloads the game as it stands, as it brings back a game under way (continued, or resynced after
+			// a refused move): the artifact is in its slot on the board, and the game plays on to the local player's next turn
+			board = ReloadedOnTheBoard(() => ClientController.Instance.ReloadCombatScene(ReplayType.Live, board.SynchedSGame.Clone(false), board.History.Clone(), board.SynchedSGame.GameSetup.players[0].controller));
+			Player local = GameController.GetPlayer(0);
+			Assert.Equal(idol.CardGuid, local.PlayerModifiers[idol.SlotIndex]?.CardGuid);
+			Assert.Same(board.GetObject<PlayerModifier>(idol.Iid), local.PlayerModifiers[idol.SlotIndex]);
+			int turn = board.SynchedSGame.Turn;
+			Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+			Step(20000, () => board.SynchedSGame.IsGameOver || board.SynchedSGame.Turn > turn + 1 && LocalPlayerMayAct(board.SynchedSGame));
+			Assert.True(board.SynchedSGame.Turn > turn + 1);
+		});
+		Assert.Empty(faults);
+	}
+
 	[Fact]
 	public void StandAloneStoryGameIsPlayedToAWinnerOnTheBoardAndBackToTheMainMenuWithoutAFault()
 	{

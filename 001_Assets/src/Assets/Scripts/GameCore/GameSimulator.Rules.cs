@@ -132,6 +132,26 @@ namespace BrisaTec.Ccg
 							}
 						}
 					}
+					// and its artifacts in their slots, as a cast shows one (one stacked on another shown after the one under it)
+					foreach ( var splayer in sgame.players )
+					{
+						for ( int slot = 0; slot < splayer.PlayerModifiers.Length; slot++ )
+						{
+							int at = inPlay.Count, slotIndex = slot;
+							for ( var sartifact = splayer.PlayerModifiers[slot]; sartifact != null; sartifact = sartifact.SubEntity as SPlayerModifier )
+							{
+								IID iid = sartifact.Iid;
+								int durability = sartifact.Durability, maxDurability = sartifact.MaxDurability;
+								bool hasAction = sartifact.HasAction;
+								inPlay.Insert( at, presentInPlay( splayer.Index, sartifact.SCard, -1, ( player, card, noLane ) =>
+								{
+									PlayerModifier artifact = player.SetPlayerModifier( iid, card.Iid, slotIndex );
+									artifact.UpdateDurability( durability, maxDurability );
+									artifact.UpdateHasAction( hasAction );
+								} ) );
+							}
+						}
+					}
 					presentation.Sequence( IID.Invalid, 0f, () =>
 					{
 						foreach ( var init in inits )
@@ -177,7 +197,7 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		/// <summary>A card in play on a lane (its values taken now), put there on the board: its card made, then its entity.</summary>
+		/// <summary>A card in play on a lane (none for an artifact; its values taken now), put there on the board: its card made, then its entity.</summary>
 		static Action presentInPlay( int playerIndex, SCard scard, int lane, Action<Player, Card, Lane> put )
 		{
 			IID cardIid = scard.Iid;
@@ -188,7 +208,7 @@ namespace BrisaTec.Ccg
 			return () =>
 			{
 				Player player = GameController.GetPlayer( playerIndex );
-				put( player, player.Library.InstantiateCardAtTop( cardIid, guid, burnState, revealed, revealedStealth, flags, CardTracker.TrackedZone.InPlay ), player.GetLaneByIndex( lane ) );
+				put( player, player.Library.InstantiateCardAtTop( cardIid, guid, burnState, revealed, revealedStealth, flags, CardTracker.TrackedZone.InPlay ), lane >= 0 ? player.GetLaneByIndex( lane ) : null );
 			};
 		}
 
