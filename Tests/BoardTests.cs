@@ -500,6 +500,55 @@ public class BoardTests
 	}
 
 	[Fact]
+	public void AnAshenPhoenixKilledInTheOpponentsTurnComesBackForItsOwnerOnTheBoard()
+	{
+		TestHost.FreshData("BoardPhoenix");
+		SCard phoenix = null;
+		var faults = TestHost.Faults(() =>
+		{
+			// the local player holds Fire Bolts, the AI Ashen Phoenixes (Reanimate once its card is in the graveyard)
+			var board = BeginStoryOnTheBoard(built =>
+			{
+				var players = CombatSceneParameters.Instance.GameSetup.players;
+				foreach (var (seat, card) in new[] { (0, 2001ul), (1, 1091ul) })
+				{
+					var deck = new Deck();
+					deck.SetCardCount(new GUID(card), 20);
+					players[seat].ConfigureDeck(deck);
+					players[seat].deckOrdered = null;
+				}
+			});
+			Player local = GameController.GetPlayer(0);
+			// in its turn the local player bolts the AI's phoenix once it may, burns a card otherwise, and ends its turn
+			Step(20000, () =>
+			{
+				SGame game = board.SynchedSGame;
+				SPlayer me = game.GetPlayer(0);
+				if (phoenix == null && LocalPlayerMayAct(game))
+				{
+					SCreature target = Enumerable.Range(0, game.LanesPerSide).Select(lane => game.GetPlayer(1).Team.GetCreatureFromLane(lane)).FirstOrDefault(creature => creature != null);
+					GameAction bolt = target != null ? GameAction.BuildCastSpell(me.hand[0], target.BuildActionTarget()) : GameAction.Invalid;
+					if (bolt != GameAction.Invalid && GameSimulator.ValidateAction(game, 0, bolt, out _, out _) == null)
+					{
+						phoenix = target.SCard;
+					}
+					Assert.Null(GamePerformer.Instance.Perform(local, phoenix != null ? bolt : me.IsBurnActionAvailable ? GameAction.BuildBurn(me.hand[0]) : GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+				}
+				return phoenix != null && GamePerformer.Instance.PresentationQueueEmpty;
+			});
+			// its card is back in play on the AI's side, on the board as in the game
+			SGame played = board.SynchedSGame;
+			SCreature back = Enumerable.Range(0, played.LanesPerSide).Select(lane => played.GetPlayer(1).Team.GetCreatureFromLane(lane)).Single(creature => creature != null);
+			Assert.Equal(phoenix.Iid, back.SCard.Iid);
+			Assert.Empty(played.GetPlayer(1).graveyard.Cards);
+			Assert.Equal(phoenix.Iid, board.GetObject<Creature>(back.Iid).Card.Iid);
+			Step(600, () => false);
+		});
+		Assert.NotNull(phoenix);
+		Assert.Empty(faults);
+	}
+
+	[Fact]
 	public void StandAloneStoryGameIsPlayedToAWinnerOnTheBoardAndBackToTheMainMenuWithoutAFault()
 	{
 		TestHost.FreshData("Board");

@@ -320,7 +320,9 @@ public class SimulationTests
 		Assert.Same( card, back.SCard );
 		Assert.Equal( 1, back.CurHealth );
 		Assert.DoesNotContain( card, me.graveyard.Cards );
-		Assert.Null( foe.Team.GetCreatureFromLane( 0 ) ); // the foe's phoenix, killed in my turn, is not mine to bring back
+		var foes = foe.Team.GetCreatureFromLane( 0 ); // the foe's phoenix, killed in my turn, comes back for the foe
+		Assert.Equal( foe.Index, foes.SCard.owner );
+		Assert.Empty( foe.graveyard.Cards );
 	}
 
 	[Fact]

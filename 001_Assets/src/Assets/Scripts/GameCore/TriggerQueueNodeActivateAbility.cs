@@ -11,7 +11,7 @@ namespace BrisaTec.Ccg
 			Ability = ability;
 		}
 
-		/// <summary>Activates the ability (unless it died meanwhile) and removes it when it is used up; an error text, or null.</summary>
+		/// <summary>Activates the ability (unless it died meanwhile) with its controller acting, and removes it when it is used up; an error text, or null.</summary>
 		public string Activate()
 		{
 			if ( !Ability.IsAlive )
@@ -19,7 +19,11 @@ namespace BrisaTec.Ccg
 				return null;
 			}
 			bool consumed;
+			// the ability's controller acts (it chooses, its graveyard and lanes are meant), whoever's move set it off
+			int actingPlayer = context.sgame.ActingPlayer;
+			context.sgame.ActingPlayer = context.sactor.GetPlayerIdx( context.sgame );
 			var error = Ability.Activate( context, out consumed );
+			context.sgame.ActingPlayer = actingPlayer;
 			if ( error == null && consumed )
 			{
 				error = GameSimulator.RemoveAbility( ref context, Ability.Data, Ability.Source );
