@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
@@ -545,6 +546,43 @@ public class BoardTests
 			Step(600, () => false);
 		});
 		Assert.NotNull(phoenix);
+		Assert.Empty(faults);
+	}
+
+	[Fact]
+	public void APlayedOutGameIsReplayedOnTheBoardToItsEndEachAttackBegunByACreatureAtRest()
+	{
+		TestHost.FreshData("BoardReplay");
+		var busy = new List<string>();
+		var faults = TestHost.Faults(() =>
+		{
+			// a story game played out (the local player's moves the default AI's choice), whose seed has a creature attack
+			// soon after its attack of the turn before
+			var board = BeginStoryOnTheBoard(built => CombatSceneParameters.Instance.GameSetup.rngSeed = 4);
+			Step(60000, () =>
+			{
+				if (LocalPlayerMayAct(board.SynchedSGame))
+				{
+					Assert.Null(GamePerformer.Instance.Perform(GameController.GetPlayer(0), LocalPlayersChoice(board.SynchedSGame)));
+				}
+				return board.SynchedSGame.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty;
+			});
+			SGame played = board.SynchedSGame;
+			GameHistory history = board.History;
+
+			// watched again, as the match history's Watch loads a game played: replayed from its start to its end, each move
+			// once the board has shown the one before, so that no attack begins while its creature still shows its last
+			// (the board's warning)
+			Application.LogCallback onWarning = (text, stack, type) => { if (text.Contains("expected to be IdleInPlay")) busy.Add(text); };
+			Application.logMessageReceived += onWarning;
+			board = ReloadedOnTheBoard(() => ClientController.Instance.LoadCombatSceneReplay(null, null, played, history, played.GameSetup.players[0].controller, ReplayType.Replay));
+			Assert.True(board.IsReplay);
+			Step(60000, () => board.SynchedSGame.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty);
+			Application.logMessageReceived -= onWarning;
+			Assert.Equal(history.Count, board.History.Count);
+			Assert.Equal(played.Checksum(0), board.SynchedSGame.Checksum(0));
+		});
+		Assert.Empty(busy);
 		Assert.Empty(faults);
 	}
 

@@ -96,8 +96,8 @@ namespace BrisaTec.Ccg
 		}
 
 		/// <summary>
-		/// Performs the next recorded move when its time has come: the one after those the board has played (a replay
-		/// from the start plays them all, one resumed from a move goes on from there).
+		/// Performs the next recorded move when its time has come and the board has shown the one before: the one after those
+		/// the board has played (a replay from the start plays them all, one resumed from a move goes on from there).
 		/// </summary>
 		public void Update()
 		{
@@ -105,8 +105,9 @@ namespace BrisaTec.Ccg
 			{
 				return;
 			}
+			// the board has shown a move before the next is performed, as a player acts once it has
 			var gameController = SceneSingleton<GameController>.Instance;
-			if ( gameController == null || gameController.SGame == null || gameController.History == null || !gameController.IsGameStarted )
+			if ( gameController == null || gameController.SGame == null || gameController.History == null || !gameController.IsGameStarted || !GamePerformer.Instance.PresentationQueueEmpty )
 			{
 				return;
 			}
