@@ -845,12 +845,20 @@ public class MenusTests : IDisposable
 		Click(button(board.EscapeMenu));
 	}
 
-	// The win/lose screen, once the server's result has come, back to the main menu.
+	// The win/lose screen, once the server's result has come, back to the main menu: each reward it shows tapped on as the
+	// player does (a card, and the last reward, wait for the tap).
 	private static void WinLoseToTheMainMenu(GameController board)
 	{
 		var winLose = board.WinLoseController;
 		Func<ProxyButton> mainMenu = () => new[] { winLose.ButtonLeft, winLose.ButtonCenter }.SingleOrDefault(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
-		Run(() => board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn && mainMenu() != null);
+		Run(() =>
+		{
+			if (ModalStates.Instance.IsActive(ModalState.DisplayReward) && ModalStates.Instance.IsClickToClear)
+			{
+				FullScreenOverlay.Instance.Click();
+			}
+			return board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn && mainMenu() != null;
+		});
 		Click(mainMenu());
 		Run(() => MainMenu2.IsInstantiated && ClientController.Instance.PanelStack.Contains(EPanel.PlayMenu));
 	}
@@ -933,6 +941,25 @@ public class MenusTests : IDisposable
 			EscapeMenuClick(board, menu => menu.Concede);
 			WinLoseToTheMainMenu(board);
 			Assert.True(board.SynchedSGame.players[1].IsWinner);
+		}));
+	}
+
+	[Fact]
+	public void CasualGameWonAgainstTheServersAIShowsItsRewardsAndItsScreenLeadsBackToTheMainMenu()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("CasualWon", server);
+			int gold = client.Gold;
+			MainMenu2.Instance.MenuClick(EPanel.Casual1v1, true, null);
+			EngineLoop.Step(1f / 60f);
+			GameController board = OnTheBoard(() => Click(MainMenu2.Instance.GetComponentInChildren<Casual1v1Panel>().OkButton));
+			// the server's AI concedes (a test's own call): won, for its gold, experience and a card, each shown
+			server.Call("AiConcedes", client.AccountId);
+			WinLoseToTheMainMenu(board);
+			Assert.True(board.SynchedSGame.players[0].IsWinner);
+			Assert.Equal(gold + 15, client.Gold);
 		}));
 	}
 
