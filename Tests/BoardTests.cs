@@ -388,6 +388,28 @@ public class BoardTests
 	}
 
 	[Fact]
+	public void TheEndTurnButtonEndsTheLocalPlayersTurnOnANewBoardAndOnAReloadedOne()
+	{
+		TestHost.FreshData("BoardEndTurn");
+		var faults = TestHost.Faults(() =>
+		{
+			var board = BeginStoryOnTheBoard();
+			for (int reloaded = 0; reloaded < 2; reloaded++)
+			{
+				// once the local player may act, its End Turn button ends its turn (the AI's turn follows)
+				Step(20000, () => LocalPlayerMayAct(board.SynchedSGame));
+				int turn = board.SynchedSGame.Turn;
+				GameController.GetPlayer(0).GetComponentInChildren<EndTurnButton>().OnButtonClick();
+				Step(600, () => board.SynchedSGame.Turn > turn);
+				Assert.Equal(turn + 1, board.SynchedSGame.Turn);
+				// a board set up from the game under way takes each player's stage of ending the turn from the game
+				board = reloaded == 0 ? ReloadedOnTheBoard(() => ClientController.Instance.ReloadCombatScene(ReplayType.Live, board.SynchedSGame.Clone(false), board.History.Clone(), board.SynchedSGame.GameSetup.players[0].controller)) : board;
+			}
+		});
+		Assert.Empty(faults);
+	}
+
+	[Fact]
 	public void AFullHandsDrawGoesToTheGraveyardOnTheBoardAsInTheGame()
 	{
 		TestHost.FreshData("BoardFullHand");
