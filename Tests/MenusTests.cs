@@ -1105,6 +1105,36 @@ public class MenusTests : IDisposable
 	}
 
 	[Fact]
+	public void PuzzlesEndTurnButtonRetriesItThroughTheServerAndAnEndOfTurnSentAnywayIsRefused()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("PuzzleRetry", server);
+			MainMenu2.Instance.MenuClick(EPanel.Puzzle, true, null);
+			EngineLoop.Step(1f / 60f);
+			GameController board = OnTheBoard(() => Click(MainMenu2.Instance.GetComponentInChildren<PuzzlePanel>().OKButton));
+			DBID first = board.SynchedSGame.GameId;
+			Player local = GameController.GetPlayer(0);
+
+			// a puzzle is played in one turn: an end of turn is refused by the game's rules, and by the server's game when
+			// sent anyway (the client plays a puzzle itself: the refusal brings the server's game back, as it was)
+			Assert.NotNull(GamePerformer.Instance.Perform(local, GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+			GameController resynced = OnTheBoard(() => client.SendGameAction(0, 0, GameAction.BuildEndTurn(local, EndTurnStage.Ready), 0, 0, 0));
+			Assert.NotSame(board, resynced);
+			Assert.Equal(0, resynced.History.Count);
+			Assert.Equal(0, resynced.SynchedSGame.CurrentPlayerIdx);
+
+			// its End Turn button retries it: the server starts the puzzle anew
+			EndTurnButton endTurn = GameController.GetPlayer(0).GetComponentInChildren<EndTurnButton>();
+			GameController retried = OnTheBoard(() => endTurn.OnButtonClick());
+			Assert.NotEqual(first, retried.SynchedSGame.GameId);
+			Assert.Equal(new GUID(43001), retried.SynchedSGame.GameSetup.MissionGuid);
+			Assert.Equal(0, retried.History.Count);
+		}));
+	}
+
+	[Fact]
 	public void PracticeAgainstTheChosenDeckIsResyncedFromTheServersGameAfterAMoveItRefusesAndConcededForItsResult()
 	{
 		server = new ServerHost();

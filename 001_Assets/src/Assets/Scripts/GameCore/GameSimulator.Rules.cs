@@ -376,7 +376,8 @@ namespace BrisaTec.Ccg
 			switch ( action.type )
 			{
 				case GameAction.Type.EndTurn:
-					return applyEndTurnAction( sgame, action, presentation, isLocalUIAction );
+					// a puzzle is played in one turn: its rules refuse an end of turn (its End Turn button retries it)
+					return sgame.MatchType == MatchType.Puzzle ? Puzzle.ApplyEndTurnAction( sgame, action, presentation, isLocalUIAction ) : applyEndTurnAction( sgame, action, presentation, isLocalUIAction );
 				case GameAction.Type.Burn:
 					return applyBurnAction( sgame, action, presentation );
 				case GameAction.Type.Summon:
