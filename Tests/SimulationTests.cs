@@ -326,6 +326,29 @@ public class SimulationTests
 	}
 
 	[Fact]
+	public void APhoenixTakenByTheOpponentAndKilledStaysInItsOwnersGraveyard()
+	{
+		var sgame = setUpGame( 3, 1091, 2004, 2001 );
+		var me = sgame.GetPlayer( sgame.CurrentPlayerIdx );
+		var foe = sgame.GetPlayer( sgame.GetOppositePlayerIndex( me.Index ) );
+		System.Func<SPlayer, long, SCard> card = ( splayer, guid ) => splayer.hand.First( c => c.CardData.guid == new GUID( (ulong)guid ) );
+		act( sgame, GameAction.BuildBurn( card( me, 2004 ) ) );
+		act( sgame, GameAction.BuildSummon( card( me, 1091 ), me.TeamIndex, 0 ) );
+		foreach ( var splayer in new[] { foe, me, foe } ) // each burns a card; in its second turn the foe takes my phoenix (Mind Sway)
+		{
+			act( sgame, GameAction.BuildEndTurn( sgame.GetPlayer( sgame.CurrentPlayerIdx ), EndTurnStage.Hard ) );
+			act( sgame, GameAction.BuildBurn( card( splayer, 1091 ) ) );
+		}
+		var phoenix = me.Team.GetCreatureFromLane( 0 );
+		act( sgame, GameAction.BuildCastSpell( card( foe, 2004 ), phoenix.BuildActionTarget() ) );
+		act( sgame, GameAction.BuildEndTurn( foe, EndTurnStage.Hard ) );
+		act( sgame, GameAction.BuildCastSpell( card( me, 2001 ), phoenix.BuildActionTarget() ) ); // killed in my turn
+		Assert.False( phoenix.IsAlive );
+		Assert.Contains( phoenix.SCard, me.graveyard.Cards ); // not the foe's to bring back, nor mine while the foe controlled it
+		Assert.All( Enumerable.Range( 0, sgame.LanesPerSide ), lane => Assert.Null( foe.Team.GetCreatureFromLane( lane ) ) );
+	}
+
+	[Fact]
 	public void MoveTakesACreatureToAFreeNeighbouringLaneOnceATurn()
 	{
 		var sgame = setUpGame( 3, 1001 );

@@ -19,9 +19,12 @@ namespace BrisaTec.Ccg
 				return null;
 			}
 			bool consumed;
-			// the ability's controller acts (it chooses, its graveyard and lanes are meant), whoever's move set it off
+			// the ability's controller acts (it chooses, its graveyard and lanes are meant), whoever's move set it off; a card
+			// gone to the graveyard (a creature that died, taken or not) is its owner's
 			int actingPlayer = context.sgame.ActingPlayer;
-			context.sgame.ActingPlayer = context.sactor.GetPlayerIdx( context.sgame );
+			SCard card = context.sactor.SCard;
+			bool inGraveyard = card != null && context.sgame.IsValidPlayerIndex( card.owner ) && context.sgame.GetPlayer( card.owner ).graveyard.IndexOf( card ) >= 0;
+			context.sgame.ActingPlayer = inGraveyard ? card.owner : context.sactor.GetPlayerIdx( context.sgame );
 			var error = Ability.Activate( context, out consumed );
 			context.sgame.ActingPlayer = actingPlayer;
 			if ( error == null && consumed )
