@@ -571,6 +571,66 @@ public class BoardTests
 		Assert.Empty(faults);
 	}
 
+	// The story game with each seat's library of the cards (the first of them on top, in that order, when ordered).
+	private static GameController BeginWithLibraries(params (int seat, ulong card, uint count, bool ordered)[] libraries)
+	{
+		return BeginStoryOnTheBoard(built =>
+		{
+			var players = CombatSceneParameters.Instance.GameSetup.players;
+			foreach (int seat in libraries.Select(library => library.seat).Distinct())
+			{
+				var deck = new Deck();
+				foreach (var library in libraries.Where(library => library.seat == seat))
+				{
+					deck.SetCardCount(new GUID(library.card), library.count);
+				}
+				players[seat].ConfigureDeck(deck);
+				players[seat].deckOrdered = libraries.Where(library => library.seat == seat && library.ordered).SelectMany(library => Enumerable.Repeat(new GUID(library.card), (int)library.count)).ToList();
+			}
+		});
+	}
+
+	[Fact]
+	public void ASpellDrawnByAnEnterPlayAbilityAndCastAtOnceIsShownCastFromTheHand()
+	{
+		TestHost.FreshData("BoardDrawAndCast");
+		bool cast = false;
+		var faults = TestHost.Faults(() =>
+		{
+			// the local player's hand holds its Wayfinder Scouts (enter play: draw a card), its library Fire Bolts
+			var board = BeginWithLibraries((0, 1006, 3, true), (0, 2001, 17, false));
+			Player local = GameController.GetPlayer(0);
+			// it burns a bolt each turn; with four mana it summons a Scout and, as the AI plays, casts the bolt it draws at
+			// once, before the board has shown the draw
+			Step(20000, () =>
+			{
+				SGame game = board.SynchedSGame;
+				SPlayer me = game.GetPlayer(0);
+				if (!cast && LocalPlayerMayAct(game))
+				{
+					if (me.TotalMana >= 4)
+					{
+						var hand = me.hand.ToList();
+						Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildSummon(me.hand.First(card => card.CardData.guid == new GUID(1006)), me.TeamIndex, 0)));
+						SPlayer drew = board.SynchedSGame.GetPlayer(0);
+						SCard drawn = drew.hand.Single(card => !hand.Exists(held => held.Iid == card.Iid));
+						Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildCastSpell(drawn, board.SynchedSGame.GetPlayer(1).BuildActionTarget())));
+						cast = true;
+					}
+					else
+					{
+						Assert.Null(GamePerformer.Instance.Perform(local, me.IsBurnActionAvailable ? GameAction.BuildBurn(me.hand.First(card => card.CardData.guid == new GUID(2001))) : GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+					}
+				}
+				return cast && GamePerformer.Instance.PresentationQueueEmpty;
+			});
+			Step(120, () => false);
+			Assert.True(local.Validate(board.SynchedSGame.GetPlayer(0)));
+		});
+		Assert.True(cast);
+		Assert.Empty(faults);
+	}
+
 	[Fact]
 	public void APlayedOutGameIsReplayedOnTheBoardToItsEndEachAttackBegunByACreatureAtRest()
 	{

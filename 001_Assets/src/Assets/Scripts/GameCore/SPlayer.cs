@@ -318,7 +318,8 @@ namespace BrisaTec.Ccg
 				uint revealed = card.revealed;
 				uint revealedStealth = card.revealedStealth;
 				CardFlags flags = card.Flags;
-				presentation.Sequence( cardIid, PresentationChannel.Library, 0f, drawTime, () =>
+				// on each of the card's channels: what the card does next (cast at once, say) waits until it is in the hand
+				presentation.Sequence( cardIid, PresentationChannel.All, 0f, drawTime, () =>
 				{
 					Player player = GameController.GetPlayer( playerIndex );
 					if ( XDebug.Verify( player != null ) )
