@@ -632,6 +632,41 @@ public class BoardTests
 	}
 
 	[Fact]
+	public void ACreatureTakenWithMindSwayShowsOnTheBoardThatItHasNoActionsLeftThisTurn()
+	{
+		TestHost.FreshData("BoardMindSway");
+		IID taken = IID.Invalid;
+		var faults = TestHost.Faults(() =>
+		{
+			// the local player holds Mind Sways, the AI Ember Whelps
+			var board = BeginWithLibraries((0, 2004, 20, false), (1, 1001, 20, false));
+			Player local = GameController.GetPlayer(0);
+			// it burns a card each turn, and once it may sways the first of the AI's creatures that has its move left from
+			// the AI's turn (its lane across is free)
+			Step(20000, () =>
+			{
+				SGame game = board.SynchedSGame;
+				SPlayer me = game.GetPlayer(0);
+				if (!taken.IsValid && LocalPlayerMayAct(game))
+				{
+					SCreature whelp = Enumerable.Range(0, game.LanesPerSide).Select(lane => game.GetPlayer(1).Team.GetCreatureFromLane(lane)).FirstOrDefault(creature => creature != null && creature.MoveActions > 0);
+					GameAction sway = whelp != null ? GameAction.BuildCastSpell(me.hand[0], whelp.BuildActionTarget()) : GameAction.Invalid;
+					taken = sway != GameAction.Invalid && GameSimulator.ValidateAction(game, 0, sway, out _, out _) == null ? whelp.Iid : IID.Invalid;
+					Assert.Null(GamePerformer.Instance.Perform(local, taken.IsValid ? sway : me.IsBurnActionAvailable ? GameAction.BuildBurn(me.hand[0]) : GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+				}
+				return taken.IsValid && GamePerformer.Instance.PresentationQueueEmpty;
+			});
+			Step(120, () => false);
+			SCreature swayed = board.SynchedSGame.GetEntity<SCreature>(taken);
+			Creature shown = board.GetObject<Creature>(taken);
+			Assert.Equal(0, swayed.GetPlayerIdx(board.SynchedSGame));
+			Assert.Equal((swayed.StandardActions, swayed.MoveActions), (shown.StandardActions, shown.MoveActions));
+		});
+		Assert.True(taken.IsValid);
+		Assert.Empty(faults);
+	}
+
+	[Fact]
 	public void APlayedOutGameIsReplayedOnTheBoardToItsEndEachAttackBegunByACreatureAtRest()
 	{
 		TestHost.FreshData("BoardReplay");

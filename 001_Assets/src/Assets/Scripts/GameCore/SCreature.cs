@@ -648,8 +648,31 @@ namespace BrisaTec.Ccg
 			flags |= CreatureFlags.EnteringPlay;
 			StandardActions = (ushort)(Haste ? 1 : 0);
 			MoveActions = (ushort)(Haste ? 1 : 0);
+			presentActions();
 			SAbilities.TriggerAbilities( new SActivationContext( sgame, this, Trigger.ChangeController, this ) );
 			sgame.Schedule( TriggerQueueNode.Type.FinalizeEnterPlay, new SActivationContext( sgame, this, TriggerSet.None, NullSEntity.Instance ) );
+		}
+
+		/// <summary>The board's creature shows the actions it has now, as the turn's begin shows them.</summary>
+		void presentActions()
+		{
+			using ( var presentation = Presentation.Build( sgame, "SCreature.ChangeController" ) )
+			{
+				if ( presentation.IsActive )
+				{
+					IID creatureIid = iid;
+					ushort standardActions = StandardActions, moveActions = MoveActions;
+					presentation.Sequence( creatureIid, PresentationChannel.Property, 0f, 0f, () =>
+					{
+						Creature creature = SceneSingleton<GameController>.Instance.TryGetObject<Creature>( creatureIid );
+						if ( creature != null )
+						{
+							creature.StandardActions = standardActions;
+							creature.MoveActions = moveActions;
+						}
+					} );
+				}
+			}
 		}
 
 		/// <summary>The action that brought the creature into play (and fired its enter play abilities) is done: it is no longer entering play.</summary>
