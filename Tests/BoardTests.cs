@@ -591,43 +591,43 @@ public class BoardTests
 	}
 
 	[Fact]
-	public void ASpellDrawnByAnEnterPlayAbilityAndCastAtOnceIsShownCastFromTheHand()
+	public void ACardDrawnByAnEnterPlayAbilityAndBurntOrCastAtOnceIsShownUsedFromTheHand()
 	{
-		TestHost.FreshData("BoardDrawAndCast");
-		bool cast = false;
+		TestHost.FreshData("BoardDrawAndUse");
+		int used = 0;
 		var faults = TestHost.Faults(() =>
 		{
-			// the local player's hand holds its Wayfinder Scouts (enter play: draw a card), its library Fire Bolts
-			var board = BeginWithLibraries((0, 1006, 3, true), (0, 2001, 17, false));
+			// the local player's hand holds its Wayfinder Scouts (enter play: draw a card), its library Fire Bolts; the AI only
+			// burns its Smouldering Fields, so that the game goes the same way each time
+			var board = BeginWithLibraries((0, 1006, 3, true), (0, 2001, 17, false), (1, 4003, 20, false));
 			Player local = GameController.GetPlayer(0);
-			// it burns a bolt each turn; with four mana it summons a Scout and, as the AI plays, casts the bolt it draws at
-			// once, before the board has shown the draw
+			// as the AI plays, it summons a Scout and uses the card it draws at once, before the board has shown the draw:
+			// burns it (with two mana and its burn of the turn left), then casts it (with four); it burns a bolt otherwise
 			Step(20000, () =>
 			{
 				SGame game = board.SynchedSGame;
 				SPlayer me = game.GetPlayer(0);
-				if (!cast && LocalPlayerMayAct(game))
+				if (used < 2 && LocalPlayerMayAct(game))
 				{
-					if (me.TotalMana >= 4)
+					if (used == 0 ? me.TotalMana >= 2 && me.IsBurnActionAvailable : me.TotalMana >= 4)
 					{
 						var hand = me.hand.ToList();
-						Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildSummon(me.hand.First(card => card.CardData.guid == new GUID(1006)), me.TeamIndex, 0)));
-						SPlayer drew = board.SynchedSGame.GetPlayer(0);
-						SCard drawn = drew.hand.Single(card => !hand.Exists(held => held.Iid == card.Iid));
-						Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildCastSpell(drawn, board.SynchedSGame.GetPlayer(1).BuildActionTarget())));
-						cast = true;
+						int lane = Enumerable.Range(0, game.LanesPerSide).First(free => me.Team.GetCreatureFromLane(free) == null);
+						Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildSummon(me.hand.First(card => card.CardData.guid == new GUID(1006)), me.TeamIndex, lane)));
+						SCard drawn = board.SynchedSGame.GetPlayer(0).hand.Single(card => !hand.Exists(held => held.Iid == card.Iid));
+						Assert.Null(GamePerformer.Instance.Perform(local, used++ == 0 ? GameAction.BuildBurn(drawn) : GameAction.BuildCastSpell(drawn, board.SynchedSGame.GetPlayer(1).BuildActionTarget())));
 					}
 					else
 					{
 						Assert.Null(GamePerformer.Instance.Perform(local, me.IsBurnActionAvailable ? GameAction.BuildBurn(me.hand.First(card => card.CardData.guid == new GUID(2001))) : GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
 					}
 				}
-				return cast && GamePerformer.Instance.PresentationQueueEmpty;
+				return used == 2 && GamePerformer.Instance.PresentationQueueEmpty;
 			});
 			Step(120, () => false);
 			Assert.True(local.Validate(board.SynchedSGame.GetPlayer(0)));
 		});
-		Assert.True(cast);
+		Assert.Equal(2, used);
 		Assert.Empty(faults);
 	}
 

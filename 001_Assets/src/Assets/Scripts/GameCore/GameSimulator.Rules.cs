@@ -591,6 +591,8 @@ namespace BrisaTec.Ccg
 				int[] mana = (int[])splayer.mana.Clone();
 				int[] manaTemporary = splayer.ManaTemporary != null ? (int[])splayer.ManaTemporary.Clone() : null;
 				int[] manaGems = (int[])splayer.manaGems.Clone();
+				// the card too, as a cast holds it: a card burnt as soon as it is drawn is burnt once the board has drawn it
+				presentation.Block( cardIid, PresentationChannel.Position, 0f, 0.1f );
 				presentation.Sequence( splayer.Iid, PresentationChannel.ManaBar, 0f, 0.1f, () =>
 				{
 					Player player = GameController.GetPlayer( playerIndex );
