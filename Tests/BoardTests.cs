@@ -631,38 +631,56 @@ public class BoardTests
 		Assert.Empty(faults);
 	}
 
+	// The local player holds Mind Sways, the AI creatures of the card: the local player burns a card each turn, and once
+	// it may sways the first of the AI's creatures that the test chooses (its lane across is free); the board once shown.
+	private static (SCreature swayed, Creature shown) SwayedOnTheBoard(ulong aiCard, Func<SCreature, bool> chosen)
+	{
+		var board = BeginWithLibraries((0, 2004, 20, false), (1, aiCard, 20, false));
+		Player local = GameController.GetPlayer(0);
+		IID taken = IID.Invalid;
+		Step(20000, () =>
+		{
+			SGame game = board.SynchedSGame;
+			SPlayer me = game.GetPlayer(0);
+			if (!taken.IsValid && LocalPlayerMayAct(game))
+			{
+				SCreature target = Enumerable.Range(0, game.LanesPerSide).Select(lane => game.GetPlayer(1).Team.GetCreatureFromLane(lane)).FirstOrDefault(creature => creature != null && chosen(creature));
+				GameAction sway = target != null ? GameAction.BuildCastSpell(me.hand[0], target.BuildActionTarget()) : GameAction.Invalid;
+				taken = sway != GameAction.Invalid && GameSimulator.ValidateAction(game, 0, sway, out _, out _) == null ? target.Iid : IID.Invalid;
+				Assert.Null(GamePerformer.Instance.Perform(local, taken.IsValid ? sway : me.IsBurnActionAvailable ? GameAction.BuildBurn(me.hand[0]) : GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+			}
+			return taken.IsValid && GamePerformer.Instance.PresentationQueueEmpty;
+		});
+		Step(120, () => false);
+		Assert.True(taken.IsValid);
+		Assert.Equal(0, board.SynchedSGame.GetEntity<SCreature>(taken).GetPlayerIdx(board.SynchedSGame));
+		return (board.SynchedSGame.GetEntity<SCreature>(taken), board.GetObject<Creature>(taken));
+	}
+
 	[Fact]
 	public void ACreatureTakenWithMindSwayShowsOnTheBoardThatItHasNoActionsLeftThisTurn()
 	{
 		TestHost.FreshData("BoardMindSway");
-		IID taken = IID.Invalid;
 		var faults = TestHost.Faults(() =>
 		{
-			// the local player holds Mind Sways, the AI Ember Whelps
-			var board = BeginWithLibraries((0, 2004, 20, false), (1, 1001, 20, false));
-			Player local = GameController.GetPlayer(0);
-			// it burns a card each turn, and once it may sways the first of the AI's creatures that has its move left from
-			// the AI's turn (its lane across is free)
-			Step(20000, () =>
-			{
-				SGame game = board.SynchedSGame;
-				SPlayer me = game.GetPlayer(0);
-				if (!taken.IsValid && LocalPlayerMayAct(game))
-				{
-					SCreature whelp = Enumerable.Range(0, game.LanesPerSide).Select(lane => game.GetPlayer(1).Team.GetCreatureFromLane(lane)).FirstOrDefault(creature => creature != null && creature.MoveActions > 0);
-					GameAction sway = whelp != null ? GameAction.BuildCastSpell(me.hand[0], whelp.BuildActionTarget()) : GameAction.Invalid;
-					taken = sway != GameAction.Invalid && GameSimulator.ValidateAction(game, 0, sway, out _, out _) == null ? whelp.Iid : IID.Invalid;
-					Assert.Null(GamePerformer.Instance.Perform(local, taken.IsValid ? sway : me.IsBurnActionAvailable ? GameAction.BuildBurn(me.hand[0]) : GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
-				}
-				return taken.IsValid && GamePerformer.Instance.PresentationQueueEmpty;
-			});
-			Step(120, () => false);
-			SCreature swayed = board.SynchedSGame.GetEntity<SCreature>(taken);
-			Creature shown = board.GetObject<Creature>(taken);
-			Assert.Equal(0, swayed.GetPlayerIdx(board.SynchedSGame));
+			// an Ember Whelp with its move left from the AI's turn
+			var (swayed, shown) = SwayedOnTheBoard(1001, creature => creature.MoveActions > 0);
 			Assert.Equal((swayed.StandardActions, swayed.MoveActions), (shown.StandardActions, shown.MoveActions));
 		});
-		Assert.True(taken.IsValid);
+		Assert.Empty(faults);
+	}
+
+	[Fact]
+	public void AStealthedCreatureTakenWithMindSwayIsRevealedOnTheBoard()
+	{
+		TestHost.FreshData("BoardMindSwayStealth");
+		var faults = TestHost.Faults(() =>
+		{
+			// a Veiled Stalker still in stealth (its identity hidden from the local player)
+			var (swayed, shown) = SwayedOnTheBoard(1092, creature => creature.HasStealth);
+			Assert.True(swayed.HasBrokenStealth && shown.HasBrokenStealth);
+			Assert.Equal(swayed.Attack.ToString(), shown.PowerText.Text.Text);
+		});
 		Assert.Empty(faults);
 	}
 

@@ -244,13 +244,20 @@ namespace BrisaTec.Ccg
 		/// <summary>The energy of the creature: the values of its Energy abilities.</summary>
 		public int Energy => scard != null ? scard.Energy : 0;
 
-		/// <summary>Acting breaks the creature's stealth: every player sees it from now on.</summary>
+		/// <summary>Acting breaks the creature's stealth: every player sees it from now on, on the board too (as combat reveals it).</summary>
 		public void TryRevealStealthAndPresent( SGame sgame, Presentation presentation )
 		{
 			if ( HasStealth )
 			{
 				flags |= CreatureFlags.StealthBroken;
 				scard.revealedStealth = sgame.AllPlayersRevealedFlags;
+				using ( var owned = presentation == null ? Presentation.Build( sgame, "SCreature.TryRevealStealthAndPresent" ) : null )
+				{
+					if ( (presentation ?? owned).IsActive )
+					{
+						Creature.PresentStealthCreatureReveal( sgame, this, presentation ?? owned );
+					}
+				}
 			}
 		}
 
