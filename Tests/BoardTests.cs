@@ -685,6 +685,21 @@ public class BoardTests
 	}
 
 	[Fact]
+	public void ACreatureTakenWithMindSwayKeepsItsOwnersCardOnABoardReloadedUnderWay()
+	{
+		TestHost.FreshData("BoardMindSwayReload");
+		var faults = TestHost.Faults(() =>
+		{
+			// the AI's Ember Whelp, taken by the local player; the game reloaded as the client brings back a game under way
+			var (swayed, _) = SwayedOnTheBoard(1001, creature => true);
+			SGame game = GameController.Instance.SynchedSGame;
+			var board = ReloadedOnTheBoard(() => ClientController.Instance.ReloadCombatScene(ReplayType.Live, game.Clone(false), GameController.Instance.History.Clone(), game.GameSetup.players[0].controller));
+			Assert.Equal(swayed.SCard.owner, board.GetObject<Creature>(swayed.Iid).Card.OwnerIndex);
+		});
+		Assert.Empty(faults);
+	}
+
+	[Fact]
 	public void APlayedOutGameIsReplayedOnTheBoardToItsEndEachAttackBegunByACreatureAtRest()
 	{
 		TestHost.FreshData("BoardReplay");

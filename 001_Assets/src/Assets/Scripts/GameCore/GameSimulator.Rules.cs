@@ -197,9 +197,13 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		/// <summary>A card in play on a lane (none for an artifact; its values taken now), put there on the board: its card made, then its entity.</summary>
+		/// <summary>
+		/// A card in play on a lane (none for an artifact; its values taken now), put there on the board: its card made (its
+		/// owner's, as a creature taken by the other player stays), then its entity.
+		/// </summary>
 		static Action presentInPlay( int playerIndex, SCard scard, int lane, Action<Player, Card, Lane> put )
 		{
+			int owner = scard.owner;
 			IID cardIid = scard.Iid;
 			GUID guid = scard.Guid;
 			BurnState burnState = scard.BurnState;
@@ -208,7 +212,7 @@ namespace BrisaTec.Ccg
 			return () =>
 			{
 				Player player = GameController.GetPlayer( playerIndex );
-				put( player, player.Library.InstantiateCardAtTop( cardIid, guid, burnState, revealed, revealedStealth, flags, CardTracker.TrackedZone.InPlay ), lane >= 0 ? player.GetLaneByIndex( lane ) : null );
+				put( player, GameController.GetPlayer( owner ).Library.InstantiateCardAtTop( cardIid, guid, burnState, revealed, revealedStealth, flags, CardTracker.TrackedZone.InPlay ), lane >= 0 ? player.GetLaneByIndex( lane ) : null );
 			};
 		}
 
