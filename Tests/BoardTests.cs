@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
@@ -138,6 +139,28 @@ public class BoardTests
 	}
 
 	[Fact]
+	public void TheEndTurnButtonEndsTheLocalPlayersTurnOnANewBoardAndOnAReloadedOne()
+	{
+		TestHost.FreshData("BoardEndTurn");
+		var faults = TestHost.Faults(() =>
+		{
+			var board = BeginStoryOnTheBoard();
+			for (int reloaded = 0; reloaded < 2; reloaded++)
+			{
+				// once the local player may act, its End Turn button ends its turn (the AI's turn follows)
+				Step(20000, () => LocalPlayerMayAct(board.SynchedSGame));
+				int turn = board.SynchedSGame.Turn;
+				GameController.GetPlayer(0).GetComponentInChildren<EndTurnButton>().OnButtonClick();
+				Step(600, () => board.SynchedSGame.Turn > turn);
+				Assert.Equal(turn + 1, board.SynchedSGame.Turn);
+				// a board set up from the game under way takes each player's stage of ending the turn from the game
+				board = reloaded == 0 ? ReloadedOnTheBoard(() => ClientController.Instance.ReloadCombatScene(ReplayType.Live, board.SynchedSGame.Clone(false), board.History.Clone(), board.SynchedSGame.GameSetup.players[0].controller)) : board;
+			}
+		});
+		Assert.Empty(faults);
+	}
+
+	[Fact]
 	public void AFullHandsDrawGoesToTheGraveyardOnTheBoardAsInTheGame()
 	{
 		TestHost.FreshData("BoardFullHand");
@@ -196,6 +219,271 @@ public class BoardTests
 			Assert.True(game.GetPlayer(0).CurHealth < game.GameSetup.players[0].health);
 			Assert.True(local.Validate(game.GetPlayer(0)));
 		});
+		Assert.Empty(faults);
+	}
+
+	// The board that the client loads anew from a game under way (the combat scene's roots built again), until it is shown.
+	private static GameController ReloadedOnTheBoard(Action reload)
+	{
+		GameController board = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? GameController.Instance : board;
+		SceneManager.sceneLoaded += onLoaded;
+		reload();
+		Step(600, () => board != null && board.SynchedSGame != null && GamePerformer.Instance.PresentationQueueEmpty);
+		SceneManager.sceneLoaded -= onLoaded;
+		return board;
+	}
+
+	[Fact]
+	public void AGameReloadedUnderWayShowsTheArtifactsInTheirSlotsAndPlaysOn()
+	{
+		TestHost.FreshData("BoardReload");
+		var faults = TestHost.Faults(() =>
+		{
+			// the local player's library holds Iron Idols, which it casts as soon as it may
+			var board = BeginStoryOnTheBoard(built =>
+			{
+				var deck = new Deck();
+				deck.SetCardCount(new GUID(3001), 20);
+				CombatSceneParameters.Instance.GameSetup.players[0].ConfigureDeck(deck);
+				CombatSceneParameters.Instance.GameSetup.players[0].deckOrdered = null;
+			});
+			Func<SPlayerModifier> artifact = () => board.SynchedSGame.GetPlayer(0).PlayerModifiers.FirstOrDefault(modifier => modifier != null);
+			Step(20000, () =>
+			{
+				if (artifact() == null && LocalPlayerMayAct(board.SynchedSGame))
+				{
+					Assert.Null(GamePerformer.Instance.Perform(GameController.GetPlayer(0), LocalPlayersChoice(board.SynchedSGame)));
+				}
+				return artifact() != null && LocalPlayerMayAct(board.SynchedSGame);
+			});
+			SPlayerModifier idol = artifact();
+
+			// the client reloads the game as it stands, as it brings back a game under way (continued, or resynced after
+			// a refused move): the artifact is in its slot on the board, and the game plays on to the local player's next turn
+			board = ReloadedOnTheBoard(() => ClientController.Instance.ReloadCombatScene(ReplayType.Live, board.SynchedSGame.Clone(false), board.History.Clone(), board.SynchedSGame.GameSetup.players[0].controller));
+			Player local = GameController.GetPlayer(0);
+			Assert.Equal(idol.CardGuid, local.PlayerModifiers[idol.SlotIndex]?.CardGuid);
+			Assert.Same(board.GetObject<PlayerModifier>(idol.Iid), local.PlayerModifiers[idol.SlotIndex]);
+			int turn = board.SynchedSGame.Turn;
+			Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+			Step(20000, () => board.SynchedSGame.IsGameOver || board.SynchedSGame.Turn > turn + 1 && LocalPlayerMayAct(board.SynchedSGame));
+			Assert.True(board.SynchedSGame.Turn > turn + 1);
+		});
+		Assert.Empty(faults);
+	}
+
+	[Fact]
+	public void AnAshenPhoenixKilledInTheOpponentsTurnComesBackForItsOwnerOnTheBoard()
+	{
+		TestHost.FreshData("BoardPhoenix");
+		SCard phoenix = null;
+		var faults = TestHost.Faults(() =>
+		{
+			// the local player holds Fire Bolts, the AI Ashen Phoenixes (Reanimate once its card is in the graveyard)
+			var board = BeginStoryOnTheBoard(built =>
+			{
+				var players = CombatSceneParameters.Instance.GameSetup.players;
+				foreach (var (seat, card) in new[] { (0, 2001ul), (1, 1091ul) })
+				{
+					var deck = new Deck();
+					deck.SetCardCount(new GUID(card), 20);
+					players[seat].ConfigureDeck(deck);
+					players[seat].deckOrdered = null;
+				}
+			});
+			Player local = GameController.GetPlayer(0);
+			// in its turn the local player bolts the AI's phoenix once it may, burns a card otherwise, and ends its turn
+			Step(20000, () =>
+			{
+				SGame game = board.SynchedSGame;
+				SPlayer me = game.GetPlayer(0);
+				if (phoenix == null && LocalPlayerMayAct(game))
+				{
+					SCreature target = Enumerable.Range(0, game.LanesPerSide).Select(lane => game.GetPlayer(1).Team.GetCreatureFromLane(lane)).FirstOrDefault(creature => creature != null);
+					GameAction bolt = target != null ? GameAction.BuildCastSpell(me.hand[0], target.BuildActionTarget()) : GameAction.Invalid;
+					if (bolt != GameAction.Invalid && GameSimulator.ValidateAction(game, 0, bolt, out _, out _) == null)
+					{
+						phoenix = target.SCard;
+					}
+					Assert.Null(GamePerformer.Instance.Perform(local, phoenix != null ? bolt : me.IsBurnActionAvailable ? GameAction.BuildBurn(me.hand[0]) : GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+				}
+				return phoenix != null && GamePerformer.Instance.PresentationQueueEmpty;
+			});
+			// its card is back in play on the AI's side, on the board as in the game
+			SGame played = board.SynchedSGame;
+			SCreature back = Enumerable.Range(0, played.LanesPerSide).Select(lane => played.GetPlayer(1).Team.GetCreatureFromLane(lane)).Single(creature => creature != null);
+			Assert.Equal(phoenix.Iid, back.SCard.Iid);
+			Assert.Empty(played.GetPlayer(1).graveyard.Cards);
+			Assert.Equal(phoenix.Iid, board.GetObject<Creature>(back.Iid).Card.Iid);
+			Step(600, () => false);
+		});
+		Assert.NotNull(phoenix);
+		Assert.Empty(faults);
+	}
+
+	// The story game with each seat's library of the cards (the first of them on top, in that order, when ordered).
+	private static GameController BeginWithLibraries(params (int seat, ulong card, uint count, bool ordered)[] libraries)
+	{
+		return BeginStoryOnTheBoard(built =>
+		{
+			var players = CombatSceneParameters.Instance.GameSetup.players;
+			foreach (int seat in libraries.Select(library => library.seat).Distinct())
+			{
+				var deck = new Deck();
+				foreach (var library in libraries.Where(library => library.seat == seat))
+				{
+					deck.SetCardCount(new GUID(library.card), library.count);
+				}
+				players[seat].ConfigureDeck(deck);
+				players[seat].deckOrdered = libraries.Where(library => library.seat == seat && library.ordered).SelectMany(library => Enumerable.Repeat(new GUID(library.card), (int)library.count)).ToList();
+			}
+		});
+	}
+
+	[Fact]
+	public void ACardDrawnByAnEnterPlayAbilityAndBurntOrCastAtOnceIsShownUsedFromTheHand()
+	{
+		TestHost.FreshData("BoardDrawAndUse");
+		int used = 0;
+		var faults = TestHost.Faults(() =>
+		{
+			// the local player's hand holds its Wayfinder Scouts (enter play: draw a card), its library Fire Bolts; the AI only
+			// burns its Smouldering Fields, so that the game goes the same way each time
+			var board = BeginWithLibraries((0, 1006, 3, true), (0, 2001, 17, false), (1, 4003, 20, false));
+			Player local = GameController.GetPlayer(0);
+			// as the AI plays, it summons a Scout and uses the card it draws at once, before the board has shown the draw:
+			// burns it (with two mana and its burn of the turn left), then casts it (with four); it burns a bolt otherwise
+			Step(20000, () =>
+			{
+				SGame game = board.SynchedSGame;
+				SPlayer me = game.GetPlayer(0);
+				if (used < 2 && LocalPlayerMayAct(game))
+				{
+					if (used == 0 ? me.TotalMana >= 2 && me.IsBurnActionAvailable : me.TotalMana >= 4)
+					{
+						var hand = me.hand.ToList();
+						int lane = Enumerable.Range(0, game.LanesPerSide).First(free => me.Team.GetCreatureFromLane(free) == null);
+						Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildSummon(me.hand.First(card => card.CardData.guid == new GUID(1006)), me.TeamIndex, lane)));
+						SCard drawn = board.SynchedSGame.GetPlayer(0).hand.Single(card => !hand.Exists(held => held.Iid == card.Iid));
+						Assert.Null(GamePerformer.Instance.Perform(local, used++ == 0 ? GameAction.BuildBurn(drawn) : GameAction.BuildCastSpell(drawn, board.SynchedSGame.GetPlayer(1).BuildActionTarget())));
+					}
+					else
+					{
+						Assert.Null(GamePerformer.Instance.Perform(local, me.IsBurnActionAvailable ? GameAction.BuildBurn(me.hand.First(card => card.CardData.guid == new GUID(2001))) : GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+					}
+				}
+				return used == 2 && GamePerformer.Instance.PresentationQueueEmpty;
+			});
+			Step(120, () => false);
+			Assert.True(local.Validate(board.SynchedSGame.GetPlayer(0)));
+		});
+		Assert.Equal(2, used);
+		Assert.Empty(faults);
+	}
+
+	// The local player holds Mind Sways, the AI creatures of the card: the local player burns a card each turn, and once
+	// it may sways the first of the AI's creatures that the test chooses (its lane across is free); the board once shown.
+	private static (SCreature swayed, Creature shown) SwayedOnTheBoard(ulong aiCard, Func<SCreature, bool> chosen)
+	{
+		var board = BeginWithLibraries((0, 2004, 20, false), (1, aiCard, 20, false));
+		Player local = GameController.GetPlayer(0);
+		IID taken = IID.Invalid;
+		Step(20000, () =>
+		{
+			SGame game = board.SynchedSGame;
+			SPlayer me = game.GetPlayer(0);
+			if (!taken.IsValid && LocalPlayerMayAct(game))
+			{
+				SCreature target = Enumerable.Range(0, game.LanesPerSide).Select(lane => game.GetPlayer(1).Team.GetCreatureFromLane(lane)).FirstOrDefault(creature => creature != null && chosen(creature));
+				GameAction sway = target != null ? GameAction.BuildCastSpell(me.hand[0], target.BuildActionTarget()) : GameAction.Invalid;
+				taken = sway != GameAction.Invalid && GameSimulator.ValidateAction(game, 0, sway, out _, out _) == null ? target.Iid : IID.Invalid;
+				Assert.Null(GamePerformer.Instance.Perform(local, taken.IsValid ? sway : me.IsBurnActionAvailable ? GameAction.BuildBurn(me.hand[0]) : GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+			}
+			return taken.IsValid && GamePerformer.Instance.PresentationQueueEmpty;
+		});
+		Step(120, () => false);
+		Assert.True(taken.IsValid);
+		Assert.Equal(0, board.SynchedSGame.GetEntity<SCreature>(taken).GetPlayerIdx(board.SynchedSGame));
+		return (board.SynchedSGame.GetEntity<SCreature>(taken), board.GetObject<Creature>(taken));
+	}
+
+	[Fact]
+	public void ACreatureTakenWithMindSwayShowsOnTheBoardThatItHasNoActionsLeftThisTurn()
+	{
+		TestHost.FreshData("BoardMindSway");
+		var faults = TestHost.Faults(() =>
+		{
+			// an Ember Whelp with its move left from the AI's turn
+			var (swayed, shown) = SwayedOnTheBoard(1001, creature => creature.MoveActions > 0);
+			Assert.Equal((swayed.StandardActions, swayed.MoveActions), (shown.StandardActions, shown.MoveActions));
+		});
+		Assert.Empty(faults);
+	}
+
+	[Fact]
+	public void AStealthedCreatureTakenWithMindSwayIsRevealedOnTheBoard()
+	{
+		TestHost.FreshData("BoardMindSwayStealth");
+		var faults = TestHost.Faults(() =>
+		{
+			// a Veiled Stalker still in stealth (its identity hidden from the local player)
+			var (swayed, shown) = SwayedOnTheBoard(1092, creature => creature.HasStealth);
+			Assert.True(swayed.HasBrokenStealth && shown.HasBrokenStealth);
+			Assert.Equal(swayed.Attack.ToString(), shown.PowerText.Text.Text);
+		});
+		Assert.Empty(faults);
+	}
+
+	[Fact]
+	public void ACreatureTakenWithMindSwayKeepsItsOwnersCardOnABoardReloadedUnderWay()
+	{
+		TestHost.FreshData("BoardMindSwayReload");
+		var faults = TestHost.Faults(() =>
+		{
+			// the AI's Ember Whelp, taken by the local player; the game reloaded as the client brings back a game under way
+			var (swayed, _) = SwayedOnTheBoard(1001, creature => true);
+			SGame game = GameController.Instance.SynchedSGame;
+			var board = ReloadedOnTheBoard(() => ClientController.Instance.ReloadCombatScene(ReplayType.Live, game.Clone(false), GameController.Instance.History.Clone(), game.GameSetup.players[0].controller));
+			Assert.Equal(swayed.SCard.owner, board.GetObject<Creature>(swayed.Iid).Card.OwnerIndex);
+		});
+		Assert.Empty(faults);
+	}
+
+	[Fact]
+	public void APlayedOutGameIsReplayedOnTheBoardToItsEndEachAttackBegunByACreatureAtRest()
+	{
+		TestHost.FreshData("BoardReplay");
+		var busy = new List<string>();
+		var faults = TestHost.Faults(() =>
+		{
+			// a story game played out (the local player's moves the default AI's choice), whose seed has a creature attack
+			// soon after its attack of the turn before
+			var board = BeginStoryOnTheBoard(built => CombatSceneParameters.Instance.GameSetup.rngSeed = 4);
+			Step(60000, () =>
+			{
+				if (LocalPlayerMayAct(board.SynchedSGame))
+				{
+					Assert.Null(GamePerformer.Instance.Perform(GameController.GetPlayer(0), LocalPlayersChoice(board.SynchedSGame)));
+				}
+				return board.SynchedSGame.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty;
+			});
+			SGame played = board.SynchedSGame;
+			GameHistory history = board.History;
+
+			// watched again, as the match history's Watch loads a game played: replayed from its start to its end, each move
+			// once the board has shown the one before, so that no attack begins while its creature still shows its last
+			// (the board's warning)
+			Application.LogCallback onWarning = (text, stack, type) => { if (text.Contains("expected to be IdleInPlay")) busy.Add(text); };
+			Application.logMessageReceived += onWarning;
+			board = ReloadedOnTheBoard(() => ClientController.Instance.LoadCombatSceneReplay(null, null, played, history, played.GameSetup.players[0].controller, ReplayType.Replay));
+			Assert.True(board.IsReplay);
+			Step(60000, () => board.SynchedSGame.IsGameOver && GamePerformer.Instance.PresentationQueueEmpty);
+			Application.logMessageReceived -= onWarning;
+			Assert.Equal(history.Count, board.History.Count);
+			Assert.Equal(played.Checksum(0), board.SynchedSGame.Checksum(0));
+		});
+		Assert.Empty(busy);
 		Assert.Empty(faults);
 	}
 

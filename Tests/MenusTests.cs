@@ -711,12 +711,20 @@ public class MenusTests : IDisposable
 		return button.Instance.GetComponentInChildren<Text>(true).text;
 	}
 
-	// The win/lose screen, once the server's result has come, back to the main menu.
+	// The win/lose screen, once the server's result has come, back to the main menu: each reward it shows tapped on as the
+	// player does (a card, and the last reward, wait for the tap).
 	private static void WinLoseToTheMainMenu(GameController board)
 	{
 		var winLose = board.WinLoseController;
 		Func<ProxyButton> mainMenu = () => new[] { winLose.ButtonLeft, winLose.ButtonCenter }.SingleOrDefault(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
-		Run(() => board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn && mainMenu() != null);
+		Run(() =>
+		{
+			if (ModalStates.Instance.IsActive(ModalState.DisplayReward) && ModalStates.Instance.IsClickToClear)
+			{
+				FullScreenOverlay.Instance.Click();
+			}
+			return board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn && mainMenu() != null;
+		});
 		Click(mainMenu());
 		Run(() => MainMenu2.IsInstantiated && ClientController.Instance.PanelStack.Contains(EPanel.PlayMenu));
 	}
@@ -811,6 +819,25 @@ public class MenusTests : IDisposable
 			EscapeMenuClick(board, menu => menu.Concede);
 			WinLoseToTheMainMenu(board);
 			Assert.True(board.SynchedSGame.players[1].IsWinner);
+		}));
+	}
+
+	[Fact]
+	public void CasualGameWonAgainstTheServersAIShowsItsRewardsAndItsScreenLeadsBackToTheMainMenu()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("CasualWon", server);
+			int gold = client.Gold;
+			MainMenu2.Instance.MenuClick(EPanel.Casual1v1, true, null);
+			EngineLoop.Step(1f / 60f);
+			GameController board = OnTheBoard(() => Click(MainMenu2.Instance.GetComponentInChildren<Casual1v1Panel>().OkButton));
+			// the server's AI concedes (a test's own call): won, for its gold, experience and a card, each shown
+			server.Call("AiConcedes", client.AccountId);
+			WinLoseToTheMainMenu(board);
+			Assert.True(board.SynchedSGame.players[0].IsWinner);
+			Assert.Equal(gold + 15, client.Gold);
 		}));
 	}
 
@@ -923,6 +950,36 @@ public class MenusTests : IDisposable
 			board = OnTheBoard(() => Click(winLose.ButtonRight));
 			Assert.Equal(new GUID(43002), board.SynchedSGame.GameSetup.MissionGuid);
 			Assert.Equal(5, board.SynchedSGame.GetPlayer(1).CurHealth);
+		}));
+	}
+
+	[Fact]
+	public void PuzzlesEndTurnButtonRetriesItThroughTheServerAndAnEndOfTurnSentAnywayIsRefused()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("PuzzleRetry", server);
+			MainMenu2.Instance.MenuClick(EPanel.Puzzle, true, null);
+			EngineLoop.Step(1f / 60f);
+			GameController board = OnTheBoard(() => Click(MainMenu2.Instance.GetComponentInChildren<PuzzlePanel>().OKButton));
+			DBID first = board.SynchedSGame.GameId;
+			Player local = GameController.GetPlayer(0);
+
+			// a puzzle is played in one turn: an end of turn is refused by the game's rules, and by the server's game when
+			// sent anyway (the client plays a puzzle itself: the refusal brings the server's game back, as it was)
+			Assert.NotNull(GamePerformer.Instance.Perform(local, GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+			GameController resynced = OnTheBoard(() => client.SendGameAction(0, 0, GameAction.BuildEndTurn(local, EndTurnStage.Ready), 0, 0, 0));
+			Assert.NotSame(board, resynced);
+			Assert.Equal(0, resynced.History.Count);
+			Assert.Equal(0, resynced.SynchedSGame.CurrentPlayerIdx);
+
+			// its End Turn button retries it: the server starts the puzzle anew
+			EndTurnButton endTurn = GameController.GetPlayer(0).GetComponentInChildren<EndTurnButton>();
+			GameController retried = OnTheBoard(() => endTurn.OnButtonClick());
+			Assert.NotEqual(first, retried.SynchedSGame.GameId);
+			Assert.Equal(new GUID(43001), retried.SynchedSGame.GameSetup.MissionGuid);
+			Assert.Equal(0, retried.History.Count);
 		}));
 	}
 

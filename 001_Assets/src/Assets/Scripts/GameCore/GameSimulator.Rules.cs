@@ -132,6 +132,26 @@ namespace BrisaTec.Ccg
 							}
 						}
 					}
+					// and its artifacts in their slots, as a cast shows one (one stacked on another shown after the one under it)
+					foreach ( var splayer in sgame.players )
+					{
+						for ( int slot = 0; slot < splayer.PlayerModifiers.Length; slot++ )
+						{
+							int at = inPlay.Count, slotIndex = slot;
+							for ( var sartifact = splayer.PlayerModifiers[slot]; sartifact != null; sartifact = sartifact.SubEntity as SPlayerModifier )
+							{
+								IID iid = sartifact.Iid;
+								int durability = sartifact.Durability, maxDurability = sartifact.MaxDurability;
+								bool hasAction = sartifact.HasAction;
+								inPlay.Insert( at, presentInPlay( splayer.Index, sartifact.SCard, -1, ( player, card, noLane ) =>
+								{
+									PlayerModifier artifact = player.SetPlayerModifier( iid, card.Iid, slotIndex );
+									artifact.UpdateDurability( durability, maxDurability );
+									artifact.UpdateHasAction( hasAction );
+								} ) );
+							}
+						}
+					}
 					presentation.Sequence( IID.Invalid, 0f, () =>
 					{
 						foreach ( var init in inits )
@@ -177,9 +197,13 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		/// <summary>A card in play on a lane (its values taken now), put there on the board: its card made, then its entity.</summary>
+		/// <summary>
+		/// A card in play on a lane (none for an artifact; its values taken now), put there on the board: its card made (its
+		/// owner's, as a creature taken by the other player stays), then its entity.
+		/// </summary>
 		static Action presentInPlay( int playerIndex, SCard scard, int lane, Action<Player, Card, Lane> put )
 		{
+			int owner = scard.owner;
 			IID cardIid = scard.Iid;
 			GUID guid = scard.Guid;
 			BurnState burnState = scard.BurnState;
@@ -188,7 +212,7 @@ namespace BrisaTec.Ccg
 			return () =>
 			{
 				Player player = GameController.GetPlayer( playerIndex );
-				put( player, player.Library.InstantiateCardAtTop( cardIid, guid, burnState, revealed, revealedStealth, flags, CardTracker.TrackedZone.InPlay ), player.GetLaneByIndex( lane ) );
+				put( player, GameController.GetPlayer( owner ).Library.InstantiateCardAtTop( cardIid, guid, burnState, revealed, revealedStealth, flags, CardTracker.TrackedZone.InPlay ), lane >= 0 ? player.GetLaneByIndex( lane ) : null );
 			};
 		}
 
@@ -356,7 +380,8 @@ namespace BrisaTec.Ccg
 			switch ( action.type )
 			{
 				case GameAction.Type.EndTurn:
-					return applyEndTurnAction( sgame, action, presentation, isLocalUIAction );
+					// a puzzle is played in one turn: its rules refuse an end of turn (its End Turn button retries it)
+					return sgame.MatchType == MatchType.Puzzle ? Puzzle.ApplyEndTurnAction( sgame, action, presentation, isLocalUIAction ) : applyEndTurnAction( sgame, action, presentation, isLocalUIAction );
 				case GameAction.Type.Burn:
 					return applyBurnAction( sgame, action, presentation );
 				case GameAction.Type.Summon:
@@ -570,6 +595,8 @@ namespace BrisaTec.Ccg
 				int[] mana = (int[])splayer.mana.Clone();
 				int[] manaTemporary = splayer.ManaTemporary != null ? (int[])splayer.ManaTemporary.Clone() : null;
 				int[] manaGems = (int[])splayer.manaGems.Clone();
+				// the card too, as a cast holds it: a card burnt as soon as it is drawn is burnt once the board has drawn it
+				presentation.Block( cardIid, PresentationChannel.Position, 0f, 0.1f );
 				presentation.Sequence( splayer.Iid, PresentationChannel.ManaBar, 0f, 0.1f, () =>
 				{
 					Player player = GameController.GetPlayer( playerIndex );
