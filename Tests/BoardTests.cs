@@ -194,17 +194,7 @@ public class BoardTests
 		{
 			// the local player's library holds eight cards (its opening hand and one draw); the AI only burns its
 			// Smouldering Fields (it sees no worth in enchanting a lane with one) and never harms the local player
-			var board = BeginStoryOnTheBoard(built =>
-			{
-				var players = CombatSceneParameters.Instance.GameSetup.players;
-				foreach (var (seat, card, count) in new[] { (0, 1002ul, 8u), (1, 4003ul, 20u) })
-				{
-					var deck = new Deck();
-					deck.SetCardCount(new GUID(card), count);
-					players[seat].ConfigureDeck(deck);
-					players[seat].deckOrdered = null;
-				}
-			});
+			var board = BeginWithLibraries((0, 1002, 8, false), (1, 4003, 20, false));
 			Player local = GameController.GetPlayer(0);
 			// the local player only ends its turns until a draw from its empty library has dealt its damage
 			Step(20000, () =>
@@ -241,13 +231,7 @@ public class BoardTests
 		var faults = TestHost.Faults(() =>
 		{
 			// the local player's library holds Iron Idols, which it casts as soon as it may
-			var board = BeginStoryOnTheBoard(built =>
-			{
-				var deck = new Deck();
-				deck.SetCardCount(new GUID(3001), 20);
-				CombatSceneParameters.Instance.GameSetup.players[0].ConfigureDeck(deck);
-				CombatSceneParameters.Instance.GameSetup.players[0].deckOrdered = null;
-			});
+			var board = BeginWithLibraries((0, 3001, 20, false));
 			Func<SPlayerModifier> artifact = () => board.SynchedSGame.GetPlayer(0).PlayerModifiers.FirstOrDefault(modifier => modifier != null);
 			Step(20000, () =>
 			{
@@ -281,17 +265,7 @@ public class BoardTests
 		var faults = TestHost.Faults(() =>
 		{
 			// the local player holds Fire Bolts, the AI Ashen Phoenixes (Reanimate once its card is in the graveyard)
-			var board = BeginStoryOnTheBoard(built =>
-			{
-				var players = CombatSceneParameters.Instance.GameSetup.players;
-				foreach (var (seat, card) in new[] { (0, 2001ul), (1, 1091ul) })
-				{
-					var deck = new Deck();
-					deck.SetCardCount(new GUID(card), 20);
-					players[seat].ConfigureDeck(deck);
-					players[seat].deckOrdered = null;
-				}
-			});
+			var board = BeginWithLibraries((0, 2001, 20, false), (1, 1091, 20, false));
 			Player local = GameController.GetPlayer(0);
 			// in its turn the local player bolts the AI's phoenix once it may, burns a card otherwise, and ends its turn
 			Step(20000, () =>
@@ -353,14 +327,15 @@ public class BoardTests
 			var board = BeginWithLibraries((0, 1006, 3, true), (0, 2001, 17, false), (1, 4003, 20, false));
 			Player local = GameController.GetPlayer(0);
 			// as the AI plays, it summons a Scout and uses the card it draws at once, before the board has shown the draw:
-			// burns it (with two mana and its burn of the turn left), then casts it (with four); it burns a bolt otherwise
+			// burns it (with two mana and its burn of the turn left, once the card on top of its library was never burnt: a
+			// burnt card is shuffled back and can't be burnt again), then casts it (with four); it burns a bolt otherwise
 			Step(20000, () =>
 			{
 				SGame game = board.SynchedSGame;
 				SPlayer me = game.GetPlayer(0);
 				if (used < 2 && LocalPlayerMayAct(game))
 				{
-					if (used == 0 ? me.TotalMana >= 2 && me.IsBurnActionAvailable : me.TotalMana >= 4)
+					if (used == 0 ? me.TotalMana >= 2 && me.IsBurnActionAvailable && me.library[0].BurnState == BurnState.Available : me.TotalMana >= 4)
 					{
 						var hand = me.hand.ToList();
 						int lane = Enumerable.Range(0, game.LanesPerSide).First(free => me.Team.GetCreatureFromLane(free) == null);
@@ -534,17 +509,7 @@ public class BoardTests
 		var faults = TestHost.Faults(() =>
 		{
 			// the local player's library holds only Quick Call (ability 112, PlayCardOutOfTurn); the AI only burns
-			var board = BeginStoryOnTheBoard(built =>
-			{
-				var players = CombatSceneParameters.Instance.GameSetup.players;
-				foreach (var (seat, card) in new[] { (0, 2006ul), (1, 4003ul) })
-				{
-					var deck = new Deck();
-					deck.SetCardCount(new GUID(card), 20);
-					players[seat].ConfigureDeck(deck);
-					players[seat].deckOrdered = null;
-				}
-			});
+			var board = BeginWithLibraries((0, 2006, 20, false), (1, 4003, 20, false));
 			Player local = GameController.GetPlayer(0);
 			// the local player burns a Quick Call, then casts one on itself: it may play a card now, or skip
 			Step(20000, () =>
