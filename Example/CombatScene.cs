@@ -150,8 +150,9 @@ public static partial class Program
 
 	// The combat scene's roots: the camera, and GameController with a Player object per seat, the two Teams (their lanes'
 	// hit rects), the battle mat, zoom targets, portrait canvases, the game's panels (intro, story, hints, history, replay,
-	// gallery, ...), the targeting controller, the creature and decline panel prefabs, the win/lose screen and the
-	// performance tracker; its overlays (deck tracker, tooltips), the escape menu and the match id panel.
+	// gallery, ...), the targeting controller, the creature and decline panel prefabs and the win/lose screen; its
+	// overlays (deck tracker, tooltips), the escape menu and the match id panel (the performance tracker is the first
+	// scene's).
 	private static GameController BuildCombatScene()
 	{
 		Part("Main Camera", null).AddComponent<Camera>().tag = "MainCamera";
@@ -290,7 +291,6 @@ public static partial class Program
 		winLose.SocialNotification = Part<SocialNotification>(winLose.transform);
 		// the rewards panel prefab (GameDatabase's) that the win/lose screen shows
 		GameDatabase.Instance.prefabs.RewardsController = RewardsPrefab(creature.transform.parent);
-		Part<PerformanceTracker>(null);
 		BuildOverlays(controller, overlayPrefabs.transform);
 		controller.EscapeMenu = BuildEscapeMenu(board.transform);
 		controller.MatchIdText = Filled<Text>(board.transform);
@@ -326,15 +326,19 @@ public static partial class Program
 	}
 
 	// The escape menu as a scene holds it, waiting inactive on its canvas; GameDatabase's options panel prefab with its
-	// pages (audio with a music slider, graphics with its resolution list, game, dev) and the guide panel prefab.
+	// pages (audio with a labelled slider and a mute toggle for each channel, graphics with its resolution list, game,
+	// dev) and the guide panel prefab.
 	private static EscapeMenu BuildEscapeMenu(Transform parent)
 	{
 		var prefabs = Filled<RectTransform>(null, "Prefabs");
 		var options = Filled<OptionsPanel>(prefabs);
 		var audio = Filled<OptionsAudioPanel>(options.transform);
-		var music = Filled<Slider>(audio.transform, "Music");
-		Filled<Text>(music.transform);
-		audio.Settings.Add(new OptionsAudioPanel.AudioSetting { SliderObject = music.gameObject, Toggle = Filled<ProxyToggle>(music.transform), AudioEnum = SettingsController.EAudio.Music });
+		foreach (SettingsController.EAudio channel in System.Enum.GetValues(typeof(SettingsController.EAudio)))
+		{
+			var slider = Filled<Slider>(audio.transform, channel.ToString());
+			Filled<Text>(slider.transform);
+			audio.Settings.Add(new OptionsAudioPanel.AudioSetting { SliderObject = slider.gameObject, Toggle = Filled<ProxyToggle>(slider.transform), AudioEnum = channel });
+		}
 		Filled<OptionsGraphicsPanel>(options.transform).ResolutionDropdown.template = Filled<Canvas>(options.transform).GetComponent<RectTransform>();
 		Filled<OptionsGamePanel>(options.transform);
 		Filled<OptionsDevPanel>(options.transform);

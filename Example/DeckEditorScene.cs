@@ -1,5 +1,6 @@
 // The host's part for the DeckEditor scene (what Unity reads from its scene file): the editor, its collection, deck,
-// histogram, top bar and naming screen; the top bar and the histogram that the Draft scene holds too.
+// histogram, top bar and naming screen; the top bar and the histogram that the Draft scene holds too; the CardCollection
+// scene.
 using System.Collections.Generic;
 using BrisaTec;
 using BrisaTec.Ccg;
@@ -198,5 +199,26 @@ public static partial class Program
 		tooltips.AboveOverlayCanvasContent = Ui<RectTransform>(tooltips.AboveOverlayCanvas.transform, "Content");
 		root.SetActive(true);
 		return editor;
+	}
+
+	// The CardCollection scene's roots: on its canvas (its canvas group made interactable once the collection is shown),
+	// CardCollectionUi with its scroll (viewport and content), filters, counts, page buttons with their fades, its
+	// auto-unmake button and the auto-unmake panel that it opens, hidden until shown; the top bar with its currencies; the
+	// gallery.
+	private static CardCollectionUi BuildCardCollectionScene()
+	{
+		var root = new GameObject("CardCollection", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));
+		root.SetActive(false);
+		var topBar = Filled<TopBar>(root.transform);
+		topBar.BatteryIndicator = Node("BatteryIndicator", topBar.transform);
+		Filled<GalleryController>(root.transform).GalleryArt.gameObject.AddComponent<LerpToggle>();
+		var collection = Filled<CardCollectionUi>(root.transform);
+		collection.scrollrect.viewport = Ui<RectTransform>(collection.scrollrect.transform, "Viewport");
+		collection.scrollrect.content = Ui<RectTransform>(collection.scrollrect.viewport, "Content");
+		var unmake = collection.AutoUnmakePanel = Filled<AutoUnmakePanel>(root.transform);
+		unmake.gameObject.AddComponent<CanvasGroup>();
+		unmake.gameObject.SetActive(false);
+		root.SetActive(true);
+		return collection;
 	}
 }

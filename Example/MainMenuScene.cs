@@ -1,5 +1,5 @@
 // The host's part for the main menu's panels and prefabs beyond its play, sign-in and game panels (what Unity reads from
-// the main menu's scene and its prefab files).
+// the main menu's scene and its prefab files), and for the tutorial menu's scene.
 using System.Linq;
 using BrisaTec;
 using BrisaTec.Ccg;
@@ -184,5 +184,20 @@ public static partial class Program
 		panel.PlayerSlots = Enumerable.Range(0, 4).Select(i => Filled<MatchPlayerSlot>(panel.transform)).ToArray();
 		System.Array.ForEach(panel.PlayerSlots, slot => slot.FindPlayerDialogPrefab = dialog);
 		panel.gameObject.SetActive(false);
+	}
+
+	// The TutorialMenu scene's roots: TutorialMenuController with each lesson's carousel (its slide fading in turn) and
+	// completion mark (shown for the lessons done), and its Play button (wired as the scene wires it).
+	private static TutorialMenuController BuildTutorialMenuScene()
+	{
+		var menu = Node("TutorialMenu", null).AddComponent<TutorialMenuController>();
+		menu.CarouselSeconds = 4f;
+		menu.LessonCarousels = Enumerable.Range(1, 4).Select(lesson => Node("Lesson" + lesson, menu.transform)).ToList();
+		menu.LessonCarousels.ForEach(carousel => Filled<LerpToggle>(carousel.transform, "Slide"));
+		menu.CompletionMarks = Enumerable.Range(1, 4).Select(lesson => Filled<Image>(menu.transform, "Done" + lesson).gameObject).ToList();
+		menu.CompletionMarks.ForEach(mark => mark.SetActive(false));
+		Filled<Button>(menu.transform, "PlayButton").onClick.AddListener(menu.OnPlayClicked);
+		menu.gameObject.SetActive(true);
+		return menu;
 	}
 }

@@ -34,10 +34,11 @@ public static partial class Program
 	}
 
 	// The first scene: it holds the client with its payment handler (real money through Steam, whose stand-in answers
-	// unpaid), the graphics settings (applied from the player prefs as it starts), the main thread's dispatcher (worker
-	// threads hand it their work), the Twitch overlay (it posts only for a signed-in account linked to Twitch) and the
-	// game's dialog. The client starts as the player chose (the choice saved first, where the client reads it as it
-	// starts), then loads the main menu.
+	// unpaid, or the test payment form, each taken when the server's payment config names it), the graphics settings
+	// (applied from the player prefs as it starts), the main thread's dispatcher (worker threads hand it their work), the
+	// Twitch overlay (it posts only for a signed-in account linked to Twitch), the performance tracker, the game's dialog
+	// and the coin limit warning. The client starts as the player chose (the choice saved first, where the client reads
+	// it as it starts), then loads the main menu.
 	public static ClientController StartFirstScene(bool standAlone)
 	{
 		PlayerPrefs.SetInt("IsStandAlone", standAlone ? 1 : 0);
@@ -45,8 +46,21 @@ public static partial class Program
 		new GameObject("MainThreadDispatcher").AddComponent<MainThreadDispatcher>();
 		var client = new GameObject("ClientController").AddComponent<ClientController>();
 		Node("SteamPaymentHandler", Node("PaymentHandler", client.transform).AddComponent<PaymentHandler>().transform).AddComponent<SteamPaymentHandler>();
+		Filled<TestPaymentHandler>(client.GetComponentInChildren<PaymentHandler>().transform);
 		new GameObject("TwitchOverlayController").AddComponent<TwitchOverlayController>();
+		// the performance tracker (kept over scene loads): its panel, hidden until the options' "show FPS" or Ctrl+F1 shows
+		// it, with the frame rate graph and the labels
+		var tracker = Node("PerformanceTracker", null).AddComponent<PerformanceTracker>();
+		tracker.Panel = Node("Panel", tracker.transform);
+		foreach (FieldInfo label in typeof(PerformanceTracker).GetFields().Where(field => field.FieldType == typeof(Text)))
+		{
+			label.SetValue(tracker, Filled<Text>(tracker.Panel.transform, label.Name));
+		}
+		tracker.Graph = Filled<Graph>(tracker.Panel.transform);
+		tracker.gameObject.SetActive(true);
 		GameDatabase.Instance.prefabs.GameDialog = DialogPrefab();
+		// the warning that gold won would pass the cap (a prefab, kept with the dialog): its text, buttons and hide toggles
+		GameDatabase.Instance.prefabs.CoinLimitWarning = Filled<CoinLimitWarning>(GameDatabase.Instance.prefabs.GameDialog.transform.parent);
 		ClientController.ApplicationInitialize();
 		firstSceneClient = client;
 
@@ -57,7 +71,7 @@ public static partial class Program
 	}
 
 	// Each scene's roots, made when the scene manager loads it (Unity reads them from the scene file): the main menu, the
-	// combat scene, the deck editor, the Draft and the Crucible scenes.
+	// combat scene, the deck editor, the Draft and the Crucible scenes, the card collection and the tutorial menu.
 	private static void BuildScene(Scene scene, LoadSceneMode mode)
 	{
 		if (firstSceneClient == null)
@@ -80,6 +94,12 @@ public static partial class Program
 				break;
 			case "Crucible":
 				BuildCrucibleScene();
+				break;
+			case "CardCollection":
+				BuildCardCollectionScene();
+				break;
+			case "TutorialMenu":
+				BuildTutorialMenuScene();
 				break;
 		}
 	}

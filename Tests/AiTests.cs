@@ -5,6 +5,7 @@ using BrisaTec.Util;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 // A game against the AI (job 3, area ai) and the tutorials' scripted AIs (job 4): the AIs that the players' setups name,
@@ -100,8 +101,8 @@ public class AiTests
 		Assert.Equal( new[] { "Burn 1001", "Summon " + frekiScout + " lane 3", "EndTurn" }, aiTurn( board ) );
 	}
 
-	// a player at tutorial level lesson-1 presses the tutorial menu's Play: the lesson's game loads in the combat scene,
-	// whose roots the start builds, and begins
+	// a player at tutorial level lesson-1 presses the tutorial menu's Play: the lesson's game loads in the combat scene
+	// and begins (the start builds both scenes' roots)
 	static GameController startTutorial( int lesson )
 	{
 		EngineLoop.Reset();
@@ -113,9 +114,9 @@ public class AiTests
 		SceneManager.sceneLoaded += onLoaded;
 		try
 		{
-			var menu = new GameObject( "TutorialMenu" );
-			menu.SetActive( false );
-			menu.AddComponent<TutorialMenuController>().OnPlayClicked();
+			TutorialMenuController.LoadSceneAsync();
+			EngineLoop.Step( 1f / 60f );
+			Object.FindObjectOfType<TutorialMenuController>().GetComponentInChildren<Button>().onClick.Invoke();
 			BoardTests.Step( 600, () => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play );
 		}
 		finally

@@ -126,22 +126,15 @@ public class LoggingTests : IDisposable
 		}
 	}
 
-	// The tracker (a prefab of the client, shown from the options' "show FPS" toggle) samples the frame rate each
-	// second and shows the current, lowest and highest rate of its history and the memory in use.
+	// The tracker (the first scene's, shown from the options' "show FPS" toggle) samples the frame rate each second and
+	// shows the current, lowest and highest rate of its history and the memory in use.
 	[Fact]
 	public void ThePerformanceTrackerShowsTheFrameRateOfTheFramesPlayed()
 	{
 		EngineLoop.Reset();
-		var tracker = new GameObject("PerformanceTracker").AddComponent<PerformanceTracker>();
-		tracker.Panel = new GameObject("Panel");
-		tracker.Graph = tracker.Panel.AddComponent<Graph>();
-		UnityEngine.UI.Text Label(string name) => new GameObject(name).AddComponent<UnityEngine.UI.Text>();
-		tracker.CurFps = Label("CurFps");
-		tracker.MinFps = Label("MinFps");
-		tracker.MaxFps = Label("MaxFps");
-		tracker.CurMem = Label("CurMem");
-		tracker.MaxMem = Label("MaxMem");
-		tracker.Resolution = Label("Resolution");
+		TestHost.FreshData("PerformanceTracker");
+		TestHost.StartStandAloneClient();
+		var tracker = PerformanceTracker.Instance;
 		for (int frame = 0; frame < 190; ++frame)
 		{
 			EngineLoop.Step(frame < 60 ? 1f / 30f : 1f / 60f);

@@ -117,7 +117,7 @@ public class MenusTests : IDisposable
 			menu.Options.Instance.onClick.Invoke();
 			BoardTests.Step(10, () => false);
 			var options = OptionsPanel.Instance;
-			var music = options.GetComponentInChildren<OptionsAudioPanel>().Settings[0].Slider;
+			var music = options.GetComponentInChildren<OptionsAudioPanel>().Settings.Single(setting => setting.AudioEnum == SettingsController.EAudio.Music).Slider;
 			Assert.Equal("Music", music.GetComponentInChildren<Text>().text);
 			music.value = 0.25f;
 			var graphics = options.GetComponentInChildren<OptionsGraphicsPanel>();
@@ -194,16 +194,10 @@ public class MenusTests : IDisposable
 	[Fact]
 	public void AudioMuteSilencesItsChannelAndLocksItsSliderAndMasterMuteSilencesAllUntilDefaultsAreRestored()
 	{
-		TestHost.FreshData("AudioOptions");
-		var audio = Add<OptionsAudioPanel>(null);
-		foreach (var channel in new[] { SettingsController.EAudio.Master, SettingsController.EAudio.Music })
-		{
-			var slider = Add<Slider>(audio.transform, channel.ToString());
-			Add<Text>(slider.transform);
-			audio.Settings.Add(new OptionsAudioPanel.AudioSetting { SliderObject = slider.gameObject, Toggle = Add<ProxyToggle>(slider.transform), AudioEnum = channel });
-		}
-		audio.gameObject.SetActive(true);
-		BoardTests.Step(1, () => false);
+		// the audio page of the options that the main menu's escape menu opens
+		OpenMainMenuEscapeMenu(StartClient("AudioOptions")).Options.Instance.onClick.Invoke();
+		BoardTests.Step(10, () => false);
+		var audio = OptionsPanel.Instance.GetComponentInChildren<OptionsAudioPanel>();
 		var settings = SettingsController.Instance;
 		OptionsAudioPanel.AudioSetting master = audio.Settings[0], music = audio.Settings[1];
 
@@ -224,14 +218,10 @@ public class MenusTests : IDisposable
 	[Fact]
 	public void TurningShadowsOffTurnsOffAndLocksTheirQualityAndDisablesThemUntilTurnedOnAtLowQuality()
 	{
-		TestHost.FreshData("GraphicsOptions");
-		new GameObject("QualitySettingsManager").AddComponent<QualitySettingsManager>();
-		BoardTests.Step(1, () => false);
-		var canvas = Add<Canvas>(null);
-		var graphics = Add<OptionsGraphicsPanel>(canvas.transform);
-		graphics.ResolutionDropdown.template = Add<Canvas>(graphics.transform).GetComponent<RectTransform>();
-		canvas.gameObject.SetActive(true);
-		BoardTests.Step(1, () => false);
+		// the graphics page of the options that the main menu's escape menu opens (the first scene holds the graphics settings)
+		OpenMainMenuEscapeMenu(StartClient("GraphicsOptions")).Options.Instance.onClick.Invoke();
+		BoardTests.Step(10, () => false);
+		var graphics = OptionsPanel.Instance.GetComponentInChildren<OptionsGraphicsPanel>();
 		Assert.True(graphics.ShadowsEnabledToggle.isOn && graphics.ShadowQualityToggle.isOn);
 
 		graphics.ShadowsEnabledToggle.isOn = false;
@@ -338,13 +328,15 @@ public class MenusTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = StartClient("AutoUnmake");
-			// five more copies of a rare card the player owns once, as from opened packs
-			client.AddCardToCollection(new GUID(5001), 5);
-			// the collection scene's panel, opened by its auto-unmake button (the scene's collection view itself is not built)
-			CardCollectionUi.ShowCardCollection(client.Collection);
-			var panel = Add<AutoUnmakePanel>(null);
-			panel.gameObject.AddComponent<CanvasGroup>();
-			panel.Show(Add<RectTransform>(null).gameObject.AddComponent<CardCollectionUi>());
+			// three more copies of a rare creature the player owns three of, as from opened packs
+			client.AddCardToCollection(new GUID(1004), 3);
+			// the collection (the main menu's Collection item) and its auto-unmake button, which opens its panel
+			client.ShowCardCollection();
+			BoardTests.Step(600, () => CardCollectionUi.IsInstantiated);
+			BoardTests.Step(2, () => false);
+			var panel = CardCollectionUi.Instance.AutoUnmakePanel;
+			Assert.True(CardCollectionUi.Instance.AutoUnmakeButton.Instance.Interactable);
+			Click(CardCollectionUi.Instance.AutoUnmakeButton);
 			BoardTests.Step(2, () => false);
 
 			Assert.Equal("2", panel.CardCount.text);

@@ -37,31 +37,11 @@ public class StoreTests : System.IDisposable
 		return client;
 	}
 
-	// A scene object under the parent, with a child for each UI field of the component; inactive when its parent is none.
-	static T Add<T>(Transform parent) where T : Component
-	{
-		var go = new GameObject(typeof(T).Name, typeof(RectTransform));
-		go.SetActive(false);
-		go.transform.SetParent(parent, false);
-		T component = go.GetComponent<T>() ?? go.AddComponent<T>();
-		foreach (var field in typeof(T).GetFields().Where(f => typeof(Component).IsAssignableFrom(f.FieldType)))
-		{
-			var child = new GameObject(field.Name, typeof(RectTransform));
-			child.transform.SetParent(go.transform, false);
-			field.SetValue(component, child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
-		}
-		go.SetActive(parent != null);
-		return component;
-	}
-
-	// The first scene's stand-alone client (the start's) on a data folder of the test's own, on the main menu; the test's
-	// payment handler beside Steam's under its payment handler.
+	// The first scene's stand-alone client (the start's) on a data folder of the test's own, on the main menu.
 	static ClientController StartClient(string folder, bool keep = false)
 	{
 		TestHost.FreshData(folder, keep);
-		var client = TestHost.StartStandAloneClient();
-		Add<TestPaymentHandler>(client.GetComponentInChildren<PaymentHandler>().transform);
-		return client;
+		return TestHost.StartStandAloneClient();
 	}
 
 	static PurchaseResult Buy(ClientController client, Currency currency)
@@ -138,8 +118,8 @@ public class StoreTests : System.IDisposable
 	public void CoinLimitWarningAsksBeforeGoldWouldPassItsCapAndHideForDaysStopsAsking()
 	{
 		var client = StartClient("StoreCoinLimit");
-		GameDatabase.Instance.prefabs.CoinLimitWarning = Add<CoinLimitWarning>(Add<RectTransform>(null).transform);
-		var parent = new GameObject("Panels").transform;
+		// the warning (the start's prefab) made where the main menu's panels show it
+		var parent = MainMenu2.Instance.LoadInPanelParent;
 		client.PlayerData.Gold = 49990;
 		var answers = new List<bool>();
 

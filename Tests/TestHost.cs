@@ -10,8 +10,8 @@ using BrisaTec.Ccg;
 using BrisaTec.Util;
 using UnityEngine;
 
-// The set-up the tests share: a data folder, the fault listener on the host's log, scene objects, the stand-alone client
-// and the online one signed in to the game server's stand-in.
+// The set-up the tests share: a data folder, the fault listener on the host's log, the stand-alone client and the online
+// one signed in to the game server's stand-in.
 internal static class TestHost
 {
 	// A fresh data folder of the test's own (kept over a restart when keep is set; the player prefs of a folder stay loaded).
@@ -39,24 +39,6 @@ internal static class TestHost
 			Application.logMessageReceived -= onLog;
 		}
 		return faults;
-	}
-
-	// A scene object under the parent, with each UI field of the component (buttons, toggles, texts, ...) on a child of its
-	// own; panel fields are prefabs, set apart. Made inactive when its parent is none.
-	internal static T Add<T>(Transform parent, string name = null) where T : Component
-	{
-		var go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
-		go.SetActive(false);
-		go.transform.SetParent(parent, false);
-		T component = go.GetComponent<T>() ?? go.AddComponent<T>();
-		foreach (var field in typeof(T).GetFields().Where(f => typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && !typeof(XPanel).IsAssignableFrom(f.FieldType)))
-		{
-			var child = new GameObject(field.Name, typeof(RectTransform));
-			child.transform.SetParent(go.transform, false);
-			field.SetValue(component, child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
-		}
-		go.SetActive(parent != null);
-		return component;
 	}
 
 	// The first scene as the program starts it, stand-alone, on the data folder: its client on the main menu's play panel.
