@@ -7,6 +7,7 @@ using BrisaTec.Ccg;
 using BrisaTec.Util;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -70,14 +71,16 @@ public static partial class Program
 		return client;
 	}
 
-	// Each scene's roots, made when the scene manager loads it (Unity reads them from the scene file): the main menu, the
-	// combat scene, the deck editor, the Draft and the Crucible scenes, the card collection and the tutorial menu.
+	// Each scene's roots, made when the scene manager loads it (Unity reads them from the scene file): the scene's event
+	// system (EventSystem.current) and the main menu, the combat scene, the deck editor, the Draft and the Crucible scenes,
+	// the card collection and the tutorial menu.
 	private static void BuildScene(Scene scene, LoadSceneMode mode)
 	{
 		if (firstSceneClient == null)
 		{
 			return;
 		}
+		new GameObject("EventSystem").AddComponent<EventSystem>();
 		switch (scene.name)
 		{
 			case "MainMenu2":
