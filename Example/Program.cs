@@ -73,7 +73,7 @@ public static partial class Program
 
 	// Each scene's roots, made when the scene manager loads it (Unity reads them from the scene file): the scene's event
 	// system (EventSystem.current) and the main menu, the combat scene, the deck editor, the Draft and the Crucible scenes,
-	// the card collection and the tutorial menu.
+	// the card collection, the tutorial menu and the pack opening.
 	private static void BuildScene(Scene scene, LoadSceneMode mode)
 	{
 		if (firstSceneClient == null)
@@ -103,6 +103,9 @@ public static partial class Program
 				break;
 			case "TutorialMenu":
 				BuildTutorialMenuScene();
+				break;
+			case "PackOpening":
+				BuildPackOpeningScene();
 				break;
 		}
 	}

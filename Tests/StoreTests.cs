@@ -3,6 +3,8 @@ using System.Linq;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 // The store (job 12): the main menu's store band opens the store; the stand-alone client buys the store's items with gold
@@ -15,6 +17,7 @@ public class StoreTests : System.IDisposable
 	private ServerHost server;
 
 	static readonly GUID CardSku = new GUID(51001);
+	static readonly GUID PackSku = new GUID(51002);
 	static readonly GUID Card1006 = new GUID(1006);
 
 	public StoreTests()
@@ -175,6 +178,50 @@ public class StoreTests : System.IDisposable
 			Assert.Equal(3, cards.Count);
 			Assert.Equal(before + 3, client.Collection.Count);
 			Assert.Equal(0, client.Inventory.CountOfTypeGuid(Item.CoreBoosterPack));
+		}));
+	}
+
+	// Signed in, with two packs bought in the store, the top bar's packs button loads the PackOpening scene: it opens each
+	// pack, its reveal names the cards that the collection gains by, and after the last it goes back to the main menu,
+	// whose packs button then leads to the store.
+	[Fact]
+	public void SignedInThePacksButtonOpensEachPackBoughtShowsItsCardsAndGoesBackToTheMainMenuThenToTheStore()
+	{
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var won = new Rewards();
+			won.AddGold(200);
+			var client = SignInOnline("PacksOnline", won);
+			for (int bought = 1; bought <= 2; ++bought)
+			{
+				PurchaseResult result = null;
+				client.BuyStoreItem(Currency.Gold, PackSku, 1, r => result = r);
+				TestHost.Run(() => result != null && client.Inventory.CountOfTypeGuid(Item.CoreBoosterPack) == bought);
+				Assert.Equal(PurchaseResult.ResolutionT.Succeeded, result.Resolution);
+			}
+			System.Func<Dictionary<string, long>> owned = () => CardDatabase.Instance.byguid.Values.GroupBy(card => card.name)
+				.ToDictionary(cards => cards.Key, cards => cards.Sum(card => (long)client.Collection.GetCardCount(card.guid)));
+			var before = owned();
+
+			TopBar.Instance.OnClickPacks();
+			TestHost.Run(() => SceneManager.GetActiveScene().name == "PackOpening" && Object.FindObjectOfType<PackOpening>() != null);
+			PackOpenRevealCards reveal = Object.FindObjectOfType<PackOpening>().RevealCards;
+			for (int pack = 1; pack <= 2; ++pack)
+			{
+				TestHost.Run(() => reveal.gameObject.activeSelf);
+				var now = owned();
+				var gained = now.Where(card => card.Value > before[card.Key]).ToDictionary(card => card.Key, card => card.Value - before[card.Key]);
+				var shown = reveal.CardNames.text.Split('\n').GroupBy(name => name).ToDictionary(names => names.Key, names => (long)names.Count());
+				Assert.Equal(3, shown.Values.Sum());
+				Assert.Equal(gained.OrderBy(card => card.Key), shown.OrderBy(card => card.Key));
+				before = now;
+				reveal.GetComponentInChildren<Button>().onClick.Invoke();
+			}
+			TestHost.Run(() => SceneManager.GetActiveScene().name == "MainMenu2" && MainMenu2.IsInstantiated && TopBar.IsInstantiated);
+			Assert.Equal(0, client.Inventory.Count);
+
+			TopBar.Instance.OnClickPacks();
+			Assert.True(client.PanelStack.Contains(EPanel.Store));
 		}));
 	}
 

@@ -221,7 +221,7 @@ namespace BrisaTec.Ccg
                 {
                     if (node.IsExit)
                     {
-                        ClientController.Instance.LoadScene("MainMenu");
+                        ClientController.Instance.LoadScene("MainMenu2");
                     }
 
                     node.SetIsComplete(OnPresentationComplete);
