@@ -218,7 +218,7 @@ public class StoreTests : System.IDisposable
 				reveal.GetComponentInChildren<Button>().onClick.Invoke();
 			}
 			TestHost.Run(() => SceneManager.GetActiveScene().name == "MainMenu2" && MainMenu2.IsInstantiated && TopBar.IsInstantiated);
-			Assert.Equal(0, client.Inventory.Count);
+			Assert.Equal(("MainMenu2", 0), (SceneManager.GetActiveScene().name, client.Inventory.Count));
 
 			TopBar.Instance.OnClickPacks();
 			Assert.True(client.PanelStack.Contains(EPanel.Store));
