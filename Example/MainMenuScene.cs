@@ -11,7 +11,7 @@ public static partial class Program
 {
 	// The main menu's other panels and prefabs: the ranked panel's layout, the player's bar and the portrait selection,
 	// the profile details prefab, the two-versus-two panel with the find-player dialog on the overlay camera's canvas, the
-	// rewards prefab, the escape menu, the top bar, the crafting panel and its effects' prefab, the store band with the
+	// rewards prefab, the escape menu, the top bar with its packs button, the crafting panel and its effects' prefab, the store band with the
 	// store's prefab.
 	private static void BuildMainMenuPanels(GameObject menu)
 	{
@@ -25,7 +25,10 @@ public static partial class Program
 		// the rewards panel that a run's end shows on the overlay camera's canvas
 		GameDatabase.Instance.prefabs.RewardsController = RewardsPrefab(prefabs);
 		BuildEscapeMenu(menu.transform);
-		Filled<TopBar>(menu.transform);
+		// the top bar: its packs panel's button opens the packs (or the store), as the prefab wires it
+		var topBar = Filled<TopBar>(menu.transform);
+		topBar.BoostersPanel = Node("BoostersPanel", topBar.transform);
+		Filled<ProxyButton>(topBar.BoostersPanel.transform).Instance.onClick.AddListener(topBar.OnClickPacks);
 		GameDatabase.Instance.prefabs.MakeFx = GameDatabase.Instance.prefabs.UnmakeFx = Filled<FxRoot>(prefabs);
 		var crafting = Filled<CraftingPanel>(menu.transform);
 		crafting.gameObject.AddComponent<CanvasGroup>();

@@ -203,7 +203,7 @@ public class StoreTests : System.IDisposable
 				.ToDictionary(cards => cards.Key, cards => cards.Sum(card => (long)client.Collection.GetCardCount(card.guid)));
 			var before = owned();
 
-			TopBar.Instance.OnClickPacks();
+			TestHost.Click(TopBar.Instance.BoostersPanel.GetComponentInChildren<ProxyButton>());
 			TestHost.Run(() => SceneManager.GetActiveScene().name == "PackOpening" && Object.FindObjectOfType<PackOpening>() != null);
 			PackOpenRevealCards reveal = Object.FindObjectOfType<PackOpening>().RevealCards;
 			for (int pack = 1; pack <= 2; ++pack)
@@ -217,10 +217,10 @@ public class StoreTests : System.IDisposable
 				before = now;
 				reveal.GetComponentInChildren<Button>().onClick.Invoke();
 			}
-			TestHost.Run(() => SceneManager.GetActiveScene().name == "MainMenu2" && MainMenu2.IsInstantiated && TopBar.IsInstantiated);
+			TestHost.Run(() => SceneManager.GetActiveScene().name == "MainMenu2" && MainMenu2.IsInstantiated && client.PanelStack.Contains(EPanel.PlayMenu));
 			Assert.Equal(("MainMenu2", 0), (SceneManager.GetActiveScene().name, client.Inventory.Count));
 
-			TopBar.Instance.OnClickPacks();
+			TestHost.Click(TopBar.Instance.BoostersPanel.GetComponentInChildren<ProxyButton>());
 			Assert.True(client.PanelStack.Contains(EPanel.Store));
 		}));
 	}
