@@ -2,9 +2,11 @@
 // histogram, top bar and naming screen; the top bar and the histogram that the Draft scene holds too; the CardCollection
 // scene.
 using System.Collections.Generic;
+using System.Linq;
 using BrisaTec;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -99,6 +101,68 @@ public static partial class Program
 		return histogram;
 	}
 
+	// The card info panel that a zoomed card shows beside it (its set and rarity, lore, illustrator and favourite button, on
+	// a canvas of its own with the canvas's camera) and the crafting panel under it (the make and unmake buttons on their
+	// panels, the essence and wild card toggles with their counters and icons, the tooltips button's panel with its
+	// key-labelled button), both hidden until a card is zoomed; the crafting effects' prefab (GameDatabase's MakeFx,
+	// MakeWildFx and UnmakeFx) under the scene's inactive prefabs holder.
+	private static CardInfoPanel CardInfoAndCraftingPanels(Transform root, out CraftingPanel crafting)
+	{
+		var canvas = Ui<Canvas>(root, "CardInfoCanvas");
+		canvas.worldCamera = Ui<Camera>(canvas.transform);
+		var group = Node("CardInfoPanel", canvas.transform).AddComponent<CanvasGroup>();
+		var info = group.gameObject.AddComponent<CardInfoPanel>();
+		info.CanvasGroup = group;
+		info.Canvas = canvas;
+		info.LerpToggle = info.gameObject.AddComponent<LerpToggleBase>();
+		info.SetAndRarityText = Ui<Text>(info.transform, "SetAndRarity");
+		info.SetAndRarityIcon = Ui<Image>(info.transform, "SetAndRarityIcon");
+		info.LoreText = Ui<Text>(info.transform, "Lore");
+		info.IllustratorText = Ui<Text>(info.transform, "Illustrator");
+		info.FavoriteButton = Ui<Button>(info.transform, "Favorite");
+		info.gameObject.SetActive(false);
+		group = Node("CraftingPanel", canvas.transform).AddComponent<CanvasGroup>();
+		crafting = group.gameObject.AddComponent<CraftingPanel>();
+		crafting.CanvasGroup = group;
+		crafting.gameObject.SetActive(false);
+		crafting.LerpToggle = crafting.gameObject.AddComponent<LerpToggleBase>();
+		crafting.MakeButton = Ui<ProxyButton>((crafting.MakeButtonPanel = Node("MakeButtonPanel", crafting.transform)).transform, "MakeButton");
+		crafting.UnmakeButton = Ui<ProxyButton>((crafting.UnmakeButtonPanel = Node("UnmakeButtonPanel", crafting.transform)).transform, "UnmakeButton");
+		crafting.EssenceButton = Ui<XToggle>(crafting.transform, "EssenceButton");
+		crafting.EssenceNumberCounter = Ui<AnimatedNumberCounter>(crafting.EssenceButton.transform);
+		crafting.EssenceIcon = Ui<Image>(crafting.EssenceButton.transform, "EssenceIcon");
+		crafting.WildButton = Ui<XToggle>(crafting.transform, "WildButton");
+		crafting.WildCounter = Ui<AnimatedNumberCounter>(crafting.WildButton.transform);
+		crafting.WildIcon = Ui<Image>(crafting.WildButton.transform, "WildIcon");
+		crafting.CraftingTooltipsButtonPanel = Ui<XPanel>(canvas.transform, "CraftingTooltipsButtonPanel");
+		crafting.CraftingTooltipsToggleButton = Ui<ProxyButton>(crafting.CraftingTooltipsButtonPanel.transform, "CraftingTooltipsToggleButton");
+		KeyLabelled(crafting.CraftingTooltipsToggleButton);
+		crafting.CraftingTooltipsButtonPanel.gameObject.SetActive(false);
+		Transform prefabs = Node("Prefabs", root).transform;
+		prefabs.gameObject.SetActive(false);
+		GameDatabase.Instance.prefabs.MakeFx = GameDatabase.Instance.prefabs.MakeWildFx = GameDatabase.Instance.prefabs.UnmakeFx = Ui<FxRoot>(prefabs);
+		return info;
+	}
+
+	// The editor's card (GameDatabase's EditorCard and EditorCardEx prefabs, kept over scene loads under the holder given):
+	// its art, collider and lock plate (shown on a card not owned), its count plate with the count text (shown on a zoomed
+	// or dragged card) and its pips and phantom pips, one for each copy that a deck may hold.
+	private static T EditorCardPrefab<T>(Transform prefabs) where T : EditorCard
+	{
+		var card = Ui<T>(prefabs);
+		card.artMesh = Ui<MeshRenderer>(card.transform, "Art");
+		card.Collider = card.gameObject.AddComponent<BoxCollider>();
+		card.LockPlate = Node("LockPlate", card.transform);
+		card.CountPlate = Node("CountPlate", card.transform);
+		card.CountText = Ui<TextMeshPro>(card.CountPlate.transform, "CountText");
+		card.CountPlate.SetActive(false);
+		uint copies = GameDatabase.Instance.gameData.MaxCountInDeckByRarity.Max();
+		card.Pips = Enumerable.Range(0, (int)copies).Select(pip => Node("Pip" + pip, card.transform)).ToArray();
+		card.PhantomPips = Enumerable.Range(0, (int)copies).Select(pip => Node("PhantomPip" + pip, card.transform)).ToArray();
+		System.Array.ForEach(card.Pips.Concat(card.PhantomPips).ToArray(), pip => pip.SetActive(false));
+		return card;
+	}
+
 	// The DeckEditor scene's roots: DeckEditorUi with its horizontal layout (collection with its filters, deck, histogram
 	// with its bars, toggle and tooltip, tutorials), the vertical layout, the top bar, the gallery, the editor's buttons,
 	// the naming screen (ArtSelectorUi, with the card back selection and its slug prefab) and the tooltip canvases (the
@@ -107,7 +171,8 @@ public static partial class Program
 	{
 		GameObject root = new GameObject("DeckEditor", typeof(RectTransform), typeof(Canvas));
 		root.SetActive(false);
-		BuildTopBar(root.transform);
+		var topBar = BuildTopBar(root.transform);
+		topBar.EssenceCounter = Ui<AnimatedNumberCounter>(topBar.transform, "EssenceCounter");
 		var gallery = Ui<GalleryController>(root.transform);
 		gallery.GalleryArt = Ui<MeshRenderer>(gallery.transform, "GalleryArt");
 		gallery.GalleryArt.gameObject.AddComponent<LerpToggle>();
@@ -126,6 +191,7 @@ public static partial class Program
 		collection.filters.SearchField = Ui<InputField>(collection.filters.transform, "Search");
 		collection.filters.FlagToggles = new[] { Ui<Toggle>(collection.filters.transform, "Creatures") };
 		collection.filters.filterUnownedCards = Ui<Toggle>(collection.filters.transform, "Unowned");
+		collection.filters.filterCrafting = Ui<Toggle>(collection.filters.transform, "Crafting");
 		collection.filters.FlagToggleFlags = new[] { EditorFilterFlags.ShowCreatures };
 
 		var deck = Ui<DeckEditorDeckUi>(layout.transform);
@@ -150,6 +216,9 @@ public static partial class Program
 			Ui<LerpToggleCanvasGroup>(editor.tutorialsH, tutorial);
 		}
 
+		editor.cardZoomTarget = Node("CardZoomTarget", root.transform).transform;
+		editor.cardZoomTargetPath = Node("CardZoomTargetPath", root.transform).transform;
+		editor.CardInfoPanel = CardInfoAndCraftingPanels(root.transform, out editor.CraftingPanel);
 		editor.TopBarOverlay = Node("TopBarOverlay", root.transform);
 		editor.BackPanel = Ui<Canvas>(root.transform, "BackPanel");
 		editor.BackPanel.gameObject.AddComponent<CanvasGroup>();
@@ -215,6 +284,9 @@ public static partial class Program
 		var collection = Filled<CardCollectionUi>(root.transform);
 		collection.scrollrect.viewport = Ui<RectTransform>(collection.scrollrect.transform, "Viewport");
 		collection.scrollrect.content = Ui<RectTransform>(collection.scrollrect.viewport, "Content");
+		collection.filters.filterCrafting = Ui<Toggle>(collection.filters.transform, "Crafting");
+		collection.filters.filterUnownedCards = Ui<Toggle>(collection.filters.transform, "Unowned");
+		collection.CardInfoPanel = CardInfoAndCraftingPanels(root.transform, out collection.CraftingPanel);
 		var unmake = collection.AutoUnmakePanel = Filled<AutoUnmakePanel>(root.transform);
 		unmake.gameObject.AddComponent<CanvasGroup>();
 		unmake.gameObject.SetActive(false);

@@ -11,8 +11,7 @@ public static partial class Program
 {
 	// The main menu's other panels and prefabs: the ranked panel's layout, the player's bar and the portrait selection,
 	// the profile details prefab, the two-versus-two panel with the find-player dialog on the overlay camera's canvas, the
-	// rewards prefab, the escape menu, the top bar, the crafting panel and its effects' prefab, the store band with the
-	// store's prefab.
+	// rewards prefab, the escape menu, the top bar, the store band with the store's prefab.
 	private static void BuildMainMenuPanels(GameObject menu)
 	{
 		Transform prefabs = Node("Prefabs", null).transform;
@@ -26,12 +25,6 @@ public static partial class Program
 		GameDatabase.Instance.prefabs.RewardsController = RewardsPrefab(prefabs);
 		BuildEscapeMenu(menu.transform);
 		Filled<TopBar>(menu.transform);
-		GameDatabase.Instance.prefabs.MakeFx = GameDatabase.Instance.prefabs.UnmakeFx = Filled<FxRoot>(prefabs);
-		var crafting = Filled<CraftingPanel>(menu.transform);
-		crafting.gameObject.AddComponent<CanvasGroup>();
-		crafting.MakeButtonPanel = crafting.MakeButton.gameObject;
-		KeyLabelled(crafting.CraftingTooltipsToggleButton);
-		crafting.gameObject.SetActive(false);
 		// the store band, and the store (a prefab) that it holds
 		Panel<StoreBandPanel>(menu);
 		GameDatabase.Instance.prefabs.StorePanel = Filled<StorePanel>(prefabs);

@@ -62,6 +62,9 @@ public static partial class Program
 		GameDatabase.Instance.prefabs.GameDialog = DialogPrefab();
 		// the warning that gold won would pass the cap (a prefab, kept with the dialog): its text, buttons and hide toggles
 		GameDatabase.Instance.prefabs.CoinLimitWarning = Filled<CoinLimitWarning>(GameDatabase.Instance.prefabs.GameDialog.transform.parent);
+		// the editor's card prefabs (kept with the dialog), which the collection, the deck editor and the draft show
+		GameDatabase.Instance.prefabs.EditorCard = EditorCardPrefab<EditorCard>(GameDatabase.Instance.prefabs.GameDialog.transform.parent);
+		GameDatabase.Instance.prefabs.EditorCardEx = EditorCardPrefab<EditorCardEx>(GameDatabase.Instance.prefabs.GameDialog.transform.parent);
 		ClientController.ApplicationInitialize();
 		firstSceneClient = client;
 

@@ -104,6 +104,18 @@ namespace BrisaTec.Ccg
 			ApplyFilterAsyncCancellingPrevious(getEditorCardInfo, filters.GetFilterInfo(), UpdateCardCount);
 		}
 
+		/// <summary>A card shown: its pips show how many copies the player owns, those in the deck lit.</summary>
+		protected override void onCardAdded(BaseEditorCard card)
+		{
+			base.onCardAdded(card);
+			var editorCard = card as EditorCard;
+			if (editorCard != null && DeckEditor.Deck != null)
+			{
+				uint inDeck = DeckEditor.Deck.GetCardCount(card.Guid);
+				editorCard.SetupPipCount(editorCard.Count, inDeck, (uint)Math.Max(0, (int)inDeck - (int)editorCard.Count));
+			}
+		}
+
 		/// <param name="results">The last filter results; null to show the counts again</param>
 		public void UpdateCardCount(CardFilterResult results)
 		{

@@ -85,14 +85,14 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		/// <summary>Sets the pips: <paramref name="count"/> shown, the first <paramref name="highlighted"/> lit, the last
-		/// <paramref name="phantomHighlighted"/> lit as phantoms.</summary>
+		/// <summary>Sets the pips: <paramref name="count"/> shown, the last <paramref name="phantomHighlighted"/> of the first
+		/// <paramref name="highlighted"/> shown as phantoms.</summary>
 		public void SetupPipCount(uint count, uint highlighted, uint phantomHighlighted)
 		{
 			CountHighlighted = Math.Min(highlighted, count);
 			CountPhantomHighlighted = Math.Min(phantomHighlighted, CountHighlighted);
 			uint real = CountHighlighted - CountPhantomHighlighted;
-			setPips(Pips, count, real);
+			setPips(Pips, count, count);
 			setPips(PhantomPips, count, CountHighlighted, real);
 		}
 
