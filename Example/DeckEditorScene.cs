@@ -1,6 +1,6 @@
 // The host's part for the DeckEditor scene (what Unity reads from its scene file): the editor, its collection, deck,
 // histogram, top bar and naming screen; the top bar and the histogram that the Draft scene holds too; the CardCollection
-// scene.
+// scene; the card info and crafting panels of both; the editor's card prefabs.
 using System.Collections.Generic;
 using System.Linq;
 using BrisaTec;
@@ -124,7 +124,6 @@ public static partial class Program
 		group = Node("CraftingPanel", canvas.transform).AddComponent<CanvasGroup>();
 		crafting = group.gameObject.AddComponent<CraftingPanel>();
 		crafting.CanvasGroup = group;
-		crafting.gameObject.SetActive(false);
 		crafting.LerpToggle = crafting.gameObject.AddComponent<LerpToggleBase>();
 		crafting.MakeButton = Ui<ProxyButton>((crafting.MakeButtonPanel = Node("MakeButtonPanel", crafting.transform)).transform, "MakeButton");
 		crafting.UnmakeButton = Ui<ProxyButton>((crafting.UnmakeButtonPanel = Node("UnmakeButtonPanel", crafting.transform)).transform, "UnmakeButton");
@@ -138,6 +137,7 @@ public static partial class Program
 		crafting.CraftingTooltipsToggleButton = Ui<ProxyButton>(crafting.CraftingTooltipsButtonPanel.transform, "CraftingTooltipsToggleButton");
 		KeyLabelled(crafting.CraftingTooltipsToggleButton);
 		crafting.CraftingTooltipsButtonPanel.gameObject.SetActive(false);
+		crafting.gameObject.SetActive(false);
 		Transform prefabs = Node("Prefabs", root).transform;
 		prefabs.gameObject.SetActive(false);
 		GameDatabase.Instance.prefabs.MakeFx = GameDatabase.Instance.prefabs.MakeWildFx = GameDatabase.Instance.prefabs.UnmakeFx = Ui<FxRoot>(prefabs);
@@ -156,17 +156,21 @@ public static partial class Program
 		card.CountPlate = Node("CountPlate", card.transform);
 		card.CountText = Ui<TextMeshPro>(card.CountPlate.transform, "CountText");
 		card.CountPlate.SetActive(false);
-		uint copies = GameDatabase.Instance.gameData.MaxCountInDeckByRarity.Max();
-		card.Pips = Enumerable.Range(0, (int)copies).Select(pip => Node("Pip" + pip, card.transform)).ToArray();
-		card.PhantomPips = Enumerable.Range(0, (int)copies).Select(pip => Node("PhantomPip" + pip, card.transform)).ToArray();
-		System.Array.ForEach(card.Pips.Concat(card.PhantomPips).ToArray(), pip => pip.SetActive(false));
+		int copies = (int)GameDatabase.Instance.gameData.MaxCountInDeckByRarity.Max();
+		card.Pips = Enumerable.Range(0, copies).Select(pip => Node("Pip" + pip, card.transform)).ToArray();
+		card.PhantomPips = Enumerable.Range(0, copies).Select(pip => Node("PhantomPip" + pip, card.transform)).ToArray();
+		foreach (GameObject pip in card.Pips.Concat(card.PhantomPips))
+		{
+			pip.SetActive(false);
+		}
 		return card;
 	}
 
 	// The DeckEditor scene's roots: DeckEditorUi with its horizontal layout (collection with its filters, deck, histogram
-	// with its bars, toggle and tooltip, tutorials), the vertical layout, the top bar, the gallery, the editor's buttons,
-	// the naming screen (ArtSelectorUi, with the card back selection and its slug prefab) and the tooltip canvases (the
-	// game's dialog is the first scene's).
+	// with its bars, toggle and tooltip, tutorials), the vertical layout, the top bar (with the essence counter that
+	// crafting reads), the gallery, the card zoom targets, the card info and crafting panels, the editor's buttons, the
+	// naming screen (ArtSelectorUi, with the card back selection and its slug prefab) and the tooltip canvases (the game's
+	// dialog is the first scene's).
 	private static DeckEditorUi BuildDeckEditorScene()
 	{
 		GameObject root = new GameObject("DeckEditor", typeof(RectTransform), typeof(Canvas));
@@ -271,9 +275,9 @@ public static partial class Program
 	}
 
 	// The CardCollection scene's roots: on its canvas (its canvas group made interactable once the collection is shown),
-	// CardCollectionUi with its scroll (viewport and content), filters, counts, page buttons with their fades, its
-	// auto-unmake button and the auto-unmake panel that it opens, hidden until shown; the top bar with its currencies; the
-	// gallery.
+	// CardCollectionUi with its scroll (viewport and content), filters (the unowned and crafting toggles), counts, page
+	// buttons with their fades, its zoom target, the card info and crafting panels, its auto-unmake button and the
+	// auto-unmake panel that it opens, hidden until shown; the top bar with its currencies; the gallery.
 	private static CardCollectionUi BuildCardCollectionScene()
 	{
 		var root = new GameObject("CardCollection", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));

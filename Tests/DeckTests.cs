@@ -11,7 +11,9 @@ using Xunit;
 
 // The deck editor (job 9, area deck): the stand-alone client opens the editor on a new deck as the deck manager does,
 // the start builds the DeckEditor scene's roots (Program.BuildDeckEditorScene), and the editor's own handlers build, name, save, export and import it.
-// Signed in to the game server's stand-in (started in-process), the server saves the deck and crafts the cards (job 10).
+// Signed in to the game server's stand-in (started in-process), the server saves the deck and crafts the cards that the
+// crafting panel of a zoomed card makes and unmakes, in the card collection (Program.BuildCardCollectionScene) and the
+// editor (job 10).
 public class DeckTests : System.IDisposable
 {
 	private ServerHost server;
@@ -162,45 +164,129 @@ public class DeckTests : System.IDisposable
 		}));
 	}
 
+	private static readonly PointerEventData LeftClick = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
+
+	// A double click on a card zooms it.
+	private static void DoubleClick(BaseEditorCard card)
+	{
+		card.OnPointerClick(LeftClick);
+		card.OnPointerClick(LeftClick);
+		TestHost.Run(() => card.Zoomed);
+	}
+
+	// A click on the screen beside a zoomed card unzooms it.
+	private static void Unzoom(BaseEditorCard card)
+	{
+		FullScreenOverlay.Instance.Click();
+		TestHost.Run(() => card.IsIdle);
+	}
+
+	private static int PipsShown(EditorCard card) => card.Pips.Count(pip => pip.activeSelf);
+
+	// Signed in, the card collection (the main menu's Collection item) shows how many copies of each card the player owns,
+	// and the cards not owned with its Unowned toggle; a double-clicked card shows its info and crafting panel with its
+	// costs, which unmakes it for the server's essence and makes another card with it; a card that the essence left does
+	// not pay for is refused, by the panel and by the server.
 	[Fact]
-	public void SignedInTheCraftingPanelUnmakesAndMakesACardWithTheServersEssenceAndOneIsRefusedForWantOfIt()
+	public void SignedInTheCollectionsZoomedCardIsUnmadeAndAnotherMadeWithTheServersEssenceAndOneIsRefusedForWantOfIt()
 	{
 		server = new ServerHost();
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = TestHost.SignInNewGuest("CraftOnline", server);
 			GUID epic = new GUID(1005), rare = new GUID(1091);
-			// the main menu's crafting panel (with its top bar and the crafting effects' prefab)
-			var panel = MainMenu2.Instance.GetComponentInChildren<CraftingPanel>(true);
-			panel.gameObject.SetActive(true);
-			EngineLoop.Step(1f / 60f);
-			void Show(GUID guid)
-			{
-				var card = new GameObject("Card").AddComponent<EditorCard>();
-				card.info = CardCollectionUi.getEditorCardInfo(client.Collection, guid);
-				panel.Init(null, card, null);
-			}
+			client.ShowCardCollection();
+			TestHost.Run(() => CardCollectionUi.IsInstantiated && CardCollectionUi.Instance.FindCard(epic) != null);
+			var ui = CardCollectionUi.Instance;
+			Assert.Equal(3, PipsShown((EditorCard)ui.FindCard(epic)));
+			Assert.Null(ui.FindCard(rare));
+			// (the filter shows the cards anew)
+			ui.filters.filterUnownedCards.isOn = true;
+			TestHost.Run(() => ui.FindCard(rare) != null);
+			var colossus = (EditorCard)ui.FindCard(epic);
+			var phoenix = (EditorCard)ui.FindCard(rare);
+			Assert.True(phoenix.LockPlate.activeSelf);
+			Assert.Equal(0, PipsShown(phoenix));
 
-			// the epic card's three copies are all in the starter deck: the panel asks first
-			Show(epic);
-			panel.UnmakeButton.Instance.onClick.Invoke();
+			// the epic card zoomed, with its count, set and rarity, and what making and unmaking it cost and give; too dear
+			DoubleClick(colossus);
+			var panel = ui.CraftingPanel;
+			Assert.True(ui.CardInfoPanel.gameObject.activeSelf && panel.gameObject.activeSelf);
+			Assert.Equal("Core - Epic", ui.CardInfoPanel.SetAndRarityText.text);
+			Assert.Equal("x3", colossus.CountText.text);
+			Assert.Matches("^Make\n.*>-1600<", panel.MakeButton.Text);
+			Assert.Matches("^Unmake\n.*>\\+400<", panel.UnmakeButton.Text);
+			Assert.False(panel.MakeButton.Instance.Interactable);
+			// its three copies are all in the starter deck: the panel asks first
+			TestHost.Click(panel.UnmakeButton);
 			TestHost.Run(() => Object.FindObjectOfType<GameDialog>() != null);
 			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
 			TestHost.Run(() => client.Essence == 400 && panel.Interactable);
 			Assert.Equal(2u, client.Collection.GetCardCount(epic));
-			Show(rare);
+			Assert.Equal("x2", colossus.CountText.text);
+			Unzoom(colossus);
+			Assert.Equal(2, PipsShown(colossus));
+
+			DoubleClick(phoenix);
 			Assert.Matches("^Make\n.*>-400<", panel.MakeButton.Text);
-			panel.MakeButton.Instance.onClick.Invoke();
+			TestHost.Click(panel.MakeButton);
 			TestHost.Run(() => client.Collection.GetCardCount(rare) == 1 && panel.Interactable);
 			Assert.Equal(0, client.Essence);
+			Assert.Equal("x1", phoenix.CountText.text);
+			Assert.False(phoenix.LockPlate.activeSelf);
 			Assert.False(panel.MakeButton.Instance.Interactable);
+			Unzoom(phoenix);
+			Assert.Equal(1, PipsShown(phoenix));
 
-			// the server refuses it too
+			// the server refuses it too, with its message
 			string error = null;
 			client.MakeCard(rare, false, e => error = e);
 			TestHost.Run(() => error != null);
-			Assert.Equal("NotEnoughEssence", error);
+			Assert.Equal("You don't have enough essence.", Localization.Get(error));
 			Assert.Equal(1u, client.Collection.GetCardCount(rare));
+		}));
+	}
+
+	// Signed in, the deck editor's cards show how many copies the player owns (the deck's cards how many it holds); a
+	// double-clicked card of the editor's collection shows its info and crafting panel, whose unmaking and making change
+	// the card's counts in the editor.
+	[Fact]
+	public void SignedInTheDeckEditorsZoomedCardIsUnmadeAndAnotherMadeAndTheirCountsFollow()
+	{
+		server = new ServerHost();
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			ClientController client = OpenEditorOnNewDeck(TestHost.SignInNewGuest("CraftEditor", server));
+			DeckEditorUi editor = DeckEditorUi.Instance;
+			GUID epic = new GUID(1005), common = new GUID(1001);
+			var colossus = (EditorCard)editor.CollectionUi.FindCard(epic);
+			Assert.Equal(3, PipsShown(colossus));
+			editor.OnPointerClick(RightClick, colossus);
+			TestHost.Run(() => editor.DeckUi.FindCard(epic) != null);
+			Assert.Equal(1, PipsShown((EditorCard)editor.DeckUi.FindCard(epic)));
+
+			DoubleClick(colossus);
+			var panel = editor.CraftingPanel;
+			Assert.True(editor.CardInfoPanel.gameObject.activeSelf && panel.gameObject.activeSelf);
+			Assert.Equal("x3", colossus.CountText.text);
+			TestHost.Click(panel.UnmakeButton);
+			TestHost.Run(() => Object.FindObjectOfType<GameDialog>() != null);
+			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
+			TestHost.Run(() => client.Essence == 400 && panel.Interactable);
+			Assert.Equal("x2", colossus.CountText.text);
+			Unzoom(colossus);
+			Assert.Equal(2, PipsShown(colossus));
+
+			var whelp = (EditorCard)editor.CollectionUi.FindCard(common);
+			DoubleClick(whelp);
+			Assert.Matches("^Make\n.*>-40<", panel.MakeButton.Text);
+			TestHost.Click(panel.MakeButton);
+			TestHost.Run(() => client.Collection.GetCardCount(common) == 4 && panel.Interactable);
+			Assert.Equal(360, client.Essence);
+			Assert.Equal("x4", whelp.CountText.text);
+			Assert.False(panel.MakeButton.Instance.Interactable);  // a deck holds no more
+			Unzoom(whelp);
+			Assert.Equal(4, PipsShown(whelp));
 		}));
 	}
 
