@@ -167,7 +167,7 @@ public class DeckTests : System.IDisposable
 	private static readonly PointerEventData LeftClick = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
 
 	// A double click on a card zooms it.
-	private static void DoubleClick(BaseEditorCard card)
+	internal static void DoubleClick(BaseEditorCard card)
 	{
 		card.OnPointerClick(LeftClick);
 		card.OnPointerClick(LeftClick);
@@ -175,7 +175,7 @@ public class DeckTests : System.IDisposable
 	}
 
 	// A click on the screen beside a zoomed card unzooms it.
-	private static void Unzoom(BaseEditorCard card)
+	internal static void Unzoom(BaseEditorCard card)
 	{
 		FullScreenOverlay.Instance.Click();
 		TestHost.Run(() => card.IsIdle);
@@ -258,9 +258,14 @@ public class DeckTests : System.IDisposable
 		{
 			ClientController client = OpenEditorOnNewDeck(TestHost.SignInNewGuest("CraftEditor", server));
 			DeckEditorUi editor = DeckEditorUi.Instance;
-			GUID epic = new GUID(1005), common = new GUID(1001);
+			GUID epic = new GUID(1005), common = new GUID(1001), rare = new GUID(1091);
+			// the cards not owned too (the filter shows the cards anew), locked
+			editor.CollectionUi.Filters.filterUnownedCards.isOn = true;
+			TestHost.Run(() => editor.CollectionUi.FindCard(rare) != null);
+			Assert.True(((EditorCard)editor.CollectionUi.FindCard(rare)).LockPlate.activeSelf);
 			var colossus = (EditorCard)editor.CollectionUi.FindCard(epic);
 			Assert.Equal(3, PipsShown(colossus));
+			Assert.False(colossus.LockPlate.activeSelf);
 			editor.OnPointerClick(RightClick, colossus);
 			TestHost.Run(() => editor.DeckUi.FindCard(epic) != null);
 			Assert.Equal(1, PipsShown((EditorCard)editor.DeckUi.FindCard(epic)));

@@ -273,28 +273,28 @@ public class MenusTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = StartClient("Crafting");
-			var rare = new GUID(5001);
-			var panel = MainMenu2.Instance.GetComponentInChildren<CraftingPanel>(true);
-			panel.gameObject.SetActive(true);
-			BoardTests.Step(1, () => false);
-			var card = new GameObject("Card").AddComponent<EditorCard>();
-			card.info = CardCollectionUi.getEditorCardInfo(client.Collection, rare);
-			// the collection's card info shows the card with its crafting panel
-			panel.Init(null, card, null);
+			var rare = new GUID(1004);
+			// the collection's card, zoomed, shows its info with its crafting panel
+			client.ShowCardCollection();
+			Run(() => CardCollectionUi.IsInstantiated && CardCollectionUi.Instance.FindCard(rare) != null);
+			var card = CardCollectionUi.Instance.FindCard(rare);
+			var panel = CardCollectionUi.Instance.CraftingPanel;
+			DeckTests.DoubleClick(card);
 			Assert.False(panel.MakeButton.Instance.Interactable);
 			Assert.Matches("^Unmake\n.*>\\+100<", panel.UnmakeButton.Text);
 
 			var rewards = new Rewards();
 			rewards.AddEssence(400);
 			client.ApplyRewards(rewards, BrisaTec.Ccg.MatchType.Story, false);
-			panel.Init(null, card, null);
+			DeckTests.Unzoom(card);
+			DeckTests.DoubleClick(card);
 			Assert.True(panel.MakeButton.Instance.Interactable);
 			Assert.Matches("^Make\n.*>-400<", panel.MakeButton.Text);
 			panel.MakeButton.Instance.onClick.Invoke();
 			BoardTests.Step(5, () => false);
 
 			Assert.Equal(400, client.Essence);
-			Assert.Equal(1u, client.Collection.GetCardCount(rare));
+			Assert.Equal(3u, client.Collection.GetCardCount(rare));
 			Assert.True(panel.MakeButton.Instance.Interactable && panel.Interactable);
 		}));
 	}
