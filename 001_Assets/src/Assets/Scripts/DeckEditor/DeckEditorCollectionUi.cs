@@ -104,7 +104,8 @@ namespace BrisaTec.Ccg
 			ApplyFilterAsyncCancellingPrevious(getEditorCardInfo, filters.GetFilterInfo(), UpdateCardCount);
 		}
 
-		/// <summary>A card shown: its pips show how many copies the player owns, those in the deck lit.</summary>
+		/// <summary>A card shown (a card object is reused for another card as the filter changes): its pips as the editor
+		/// sets them when the deck changes, one for each copy owned.</summary>
 		protected override void onCardAdded(BaseEditorCard card)
 		{
 			base.onCardAdded(card);
