@@ -325,9 +325,9 @@ public static partial class Program
 		tooltips.TooltipPrefab = Filled<UITooltip>(prefabs);
 	}
 
-	// The escape menu as a scene holds it, waiting inactive on its canvas; GameDatabase's options panel prefab with its
-	// pages (audio with a labelled slider and a mute toggle for each channel, graphics with its resolution list, game,
-	// dev) and the guide panel prefab.
+	// The escape menu as a scene holds it, waiting inactive on its canvas (its suspend button's label with its words);
+	// GameDatabase's options panel prefab with its pages (audio with a labelled slider and a mute toggle for each channel,
+	// graphics with its resolution list, game, dev) and the guide panel prefab.
 	private static EscapeMenu BuildEscapeMenu(Transform parent)
 	{
 		var prefabs = Filled<RectTransform>(null, "Prefabs");
@@ -345,13 +345,16 @@ public static partial class Program
 		GameDatabase.Instance.prefabs.OptionsPanel = options;
 		var menu = Filled<EscapeMenu>(null);
 		KeyLabelled(menu.Concede, menu.Suspend);
+		// the suspend button's label holds its words (a single player game's escape menu never sets them)
+		menu.Suspend.GetComponentInChildren<Text>(true).text = "Suspend";
 		menu.transform.SetParent(parent, false);
 		menu.gameObject.AddComponent<Canvas>();
 		menu.GuidePrefab = Filled<GuidePanel>(prefabs);
 		return menu;
 	}
 
-	// The rewards panel prefab: its fireworks, reward text on its panel, reveal animators and the card reward's spot.
+	// The rewards panel prefab: its fireworks, reward text on its panel, reveal animators, the card reward's spot and the
+	// daily mission progress, with the container of the mission's display.
 	private static RewardsController RewardsPrefab(Transform prefabs)
 	{
 		var rewards = Part<RewardsController>(prefabs, "RewardsController");
@@ -364,6 +367,8 @@ public static partial class Program
 		rewards.CardCount = Part<TypogenicText>(rewards.transform, "CardCount");
 		rewards.AddedToDeck = Part<TypogenicText>(rewards.transform, "AddedToDeck");
 		rewards.CardTarget = Part("CardTarget", rewards.transform).transform;
+		rewards.DailyProgressController = Part<RewardsControllerDailyProgress>(rewards.transform, "DailyProgress");
+		rewards.DailyProgressController.DailyMissionContainer = Part("DailyMissionContainer", rewards.DailyProgressController.transform).transform;
 		return rewards;
 	}
 }

@@ -12,7 +12,8 @@ public static partial class Program
 	// The main menu's other panels and prefabs: the ranked panel's layout, the player's bar and the portrait selection,
 	// the profile details prefab, the two-versus-two panel with the find-player dialog on the overlay camera's canvas, the
 	// rewards prefab, the escape menu, the top bar, the crafting panel and its effects' prefab, the store band with the
-	// store's prefab.
+	// store's prefab; the deck manager, the collection band (its Decks and Collection items), the daily missions panel and
+	// the cancel panel that waiting code shows, each hidden until shown.
 	private static void BuildMainMenuPanels(GameObject menu)
 	{
 		Transform prefabs = Node("Prefabs", null).transform;
@@ -35,6 +36,10 @@ public static partial class Program
 		// the store band, and the store (a prefab) that it holds
 		Panel<StoreBandPanel>(menu);
 		GameDatabase.Instance.prefabs.StorePanel = Filled<StorePanel>(prefabs);
+		DeckManagerPanel(menu.transform, prefabs);
+		Panel<CollectionBuffetPanel>(menu, panel => panel.ItemPrefab = MenuItemPrefab());
+		Panel<DailyMissionsPanel>(menu);
+		Panel<CancelModalPanel>(menu);
 	}
 
 	// The ranked panel's layout beyond its fields: its tabs' images and labels, its dropdowns' captions, its scrolls'
@@ -184,6 +189,46 @@ public static partial class Program
 		panel.PlayerSlots = Enumerable.Range(0, 4).Select(i => Filled<MatchPlayerSlot>(panel.transform)).ToArray();
 		System.Array.ForEach(panel.PlayerSlots, slot => slot.FindPlayerDialogPrefab = dialog);
 		panel.gameObject.SetActive(false);
+	}
+
+	// The deck manager (the player's bar's Deck button): its deck list (a slug scroll view), canvas group, buttons (Select,
+	// New, Copy, Edit and Sort labelled, as their code sets their text), deck stats text and button, the deck art
+	// materials, the deck slug prefab (name and art) and the deck stats dialog prefab (its panel, deck slug, record and
+	// date texts, clear and close buttons). It has no editor of its own: New, Copy and Edit load the DeckEditor scene.
+	private static void DeckManagerPanel(Transform menu, Transform prefabs)
+	{
+		var decks = Ui<DeckManager>(menu);
+		decks.DeckManagerScrollView = SlugScroll<DeckManagerScrollView>(decks.transform);
+		decks.CanvasGroup = decks.gameObject.AddComponent<CanvasGroup>();
+		decks.SelectButton = Ui<ProxyButton>(decks.transform, "Select");
+		decks.NewButton = Ui<ProxyButton>(decks.transform, "New");
+		decks.CopyButton = Ui<ProxyButton>(decks.transform, "Copy");
+		decks.EditButton = Ui<ProxyButton>(decks.transform, "Edit");
+		Ui<Text>(decks.EditButton.transform, "Label");
+		decks.DeleteButton = Ui<ProxyButton>(decks.transform, "Delete");
+		decks.PracticeButton = Ui<ProxyButton>(decks.transform, "Practice");
+		decks.SortButton = Ui<XButton>(decks.transform, "Sort");
+		Ui<Text>(decks.SortButton.transform, "Label");
+		decks.DeckStats = Ui<Text>(decks.transform, "DeckStats");
+		decks.DeckStatsButton = Ui<Button>(decks.transform, "DeckStatsButton");
+		decks.LegalDeckArtMaterial = decks.InvalidDeckArtMaterial = new Material((Shader)null);
+		decks.DeckSlugPrefab = decks.FeaturedDeckSlugPrefab = Filled<DeckSlug>(prefabs);
+		var stats = decks.DeckStatsDialogPrefab = Filled<DeckStatsDialog>(prefabs);
+		stats.Panel = stats.gameObject.AddComponent<XPanel>();
+		stats.DeckSlugContainer = Filled<DeckSlug>(stats.transform, "DeckSlugContainer").gameObject;
+		stats.LegalDeckArtMaterial = stats.InvalidDeckArtMaterial = decks.LegalDeckArtMaterial;
+		decks.gameObject.SetActive(false);
+	}
+
+	// A daily mission's display (GameDatabase's prefab, kept with the dialog: the missions panel and the rewards panel make
+	// theirs from it): its instructions, progress bar (fill and text), reward text, glow border, reroll and claim buttons
+	// and its lerp in and out.
+	private static DailyMission DailyMissionPrefab(Transform prefabs)
+	{
+		var mission = Filled<DailyMission>(prefabs);
+		Fill(mission.ProgressBar, 1);
+		mission.GlowBorder = Node("GlowBorder", mission.transform);
+		return mission;
 	}
 
 	// The TutorialMenu scene's roots: TutorialMenuController with each lesson's carousel (its slide fading in turn) and

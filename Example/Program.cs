@@ -37,8 +37,8 @@ public static partial class Program
 	// The first scene: it holds the client with its payment handler (real money through Steam, whose stand-in answers
 	// unpaid, or the test payment form, each taken when the server's payment config names it), the graphics settings
 	// (applied from the player prefs as it starts), the main thread's dispatcher (worker threads hand it their work), the
-	// Twitch overlay (it posts only for a signed-in account linked to Twitch), the performance tracker, the game's dialog
-	// and the coin limit warning. The client starts as the player chose (the choice saved first, where the client reads
+	// Twitch overlay (it posts only for a signed-in account linked to Twitch), the performance tracker, the game's dialog,
+	// the daily mission's display and the coin limit warning. The client starts as the player chose (the choice saved first, where the client reads
 	// it as it starts), then loads the main menu.
 	public static ClientController StartFirstScene(bool standAlone)
 	{
@@ -60,6 +60,7 @@ public static partial class Program
 		tracker.Graph = Filled<Graph>(tracker.Panel.transform);
 		tracker.gameObject.SetActive(true);
 		GameDatabase.Instance.prefabs.GameDialog = DialogPrefab();
+		GameDatabase.Instance.prefabs.DailyMission = DailyMissionPrefab(GameDatabase.Instance.prefabs.GameDialog.transform.parent);
 		// the warning that gold won would pass the cap (a prefab, kept with the dialog): its text, buttons and hide toggles
 		GameDatabase.Instance.prefabs.CoinLimitWarning = Filled<CoinLimitWarning>(GameDatabase.Instance.prefabs.GameDialog.transform.parent);
 		ClientController.ApplicationInitialize();

@@ -37,8 +37,8 @@ public static partial class Program
 	}
 
 	// The Crucible scene's roots: the camera on its target, CrucibleController with its node and connector parents, the
-	// zoom target and occlusion volume, the engage and back buttons (wired as the scene wires them), and the node,
-	// connector and gold reward prefabs (GameDatabase's).
+	// zoom target and occlusion volume, the engage and back buttons (wired as the scene wires them, hidden until a node is
+	// zoomed), and the node, connector and gold reward (with its text) prefabs (GameDatabase's).
 	private static CrucibleController BuildCrucibleScene()
 	{
 		var root = new GameObject("CrucibleController");
@@ -57,13 +57,16 @@ public static partial class Program
 		controller.EngageButton.onClick.AddListener(controller.OnEngageButtonClicked);
 		controller.BackButton = Part<Button>(root.transform, "BackButton");
 		controller.BackButton.onClick.AddListener(controller.OnBackeButtonClicked);
+		controller.EngageButton.gameObject.SetActive(false);
+		controller.BackButton.gameObject.SetActive(false);
 		var prefabs = Part<Transform>(root.transform, "Prefabs");
 		prefabs.gameObject.SetActive(false);
 		var node = Part<CrucibleNode>(prefabs, "CrucibleNode");
 		node.NodeDescriptionText = Part<TypogenicText>(node.transform, "NodeDescriptionText");
 		GameDatabase.Instance.prefabs.CrucibleNode = node;
 		GameDatabase.Instance.prefabs.CrucibleNodeConnector = Part<CrucibleNodeConnector>(prefabs, "CrucibleNodeConnector");
-		GameDatabase.Instance.prefabs.CrucibleRewardGoldPieces = Part<CrucibleRewardGoldPieces>(prefabs, "CrucibleRewardGoldPieces");
+		var gold = GameDatabase.Instance.prefabs.CrucibleRewardGoldPieces = Part<CrucibleRewardGoldPieces>(prefabs, "CrucibleRewardGoldPieces");
+		gold.Text = Part<TypogenicText>(gold.transform, "Text");
 		root.SetActive(true);
 		return controller;
 	}

@@ -1005,6 +1005,133 @@ public class MenusTests : IDisposable
 		}));
 	}
 
+	// The player's bar and its bands: the deck manager, the collection band and the daily missions panel that the main
+	// menu holds, each opened by its button.
+
+	// The deck manager's deck list: the decks of its slugs, in their order.
+	private static string[] DeckList()
+	{
+		return DeckManager.Instance.DeckManagerScrollView.Content.GetComponentsInChildren<DeckSlug>().Select(slug => slug.DeckName).ToArray();
+	}
+
+	// The deck editor that the deck manager's button opens (its tutorial clicked through), left with or without saving:
+	// back to the main menu's deck list.
+	private static DeckEditorUi InTheEditor(ProxyButton button)
+	{
+		Click(button);
+		Run(() => DeckEditorUi.IsInstantiated && DeckEditorUi.Instance.CollectionUi != null && DeckEditorUi.Instance.CollectionUi.Cards.Count > 0);
+		for (int click = 0; click < 10 && ModalStates.Instance.IsActive(ModalState.DeckEditorTutorial); ++click)
+		{
+			FullScreenOverlay.Instance.Click();
+		}
+		return DeckEditorUi.Instance;
+	}
+
+	private static void BackToTheDeckList(Action leave)
+	{
+		leave();
+		Run(() => MainMenu2.IsInstantiated && DeckManager.IsInstantiated && DeckManager.Instance.PanelShown && DeckList().Length > 0);
+	}
+
+	[Fact]
+	public void CollectionButtonsItemsOpenTheDeckListAndTheCardCollectionWhoseScrollRunsWithoutAFault()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			StartClient("CollectionBand");
+			var bar = MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>();
+			Func<MainMenuProxyButton[]> items = () =>
+			{
+				Click(bar.CollectionButton);
+				return CollectionBuffetPanel.Instance.ItemContainer.GetComponentsInChildren<MainMenuProxyButton>();
+			};
+			Assert.Equal(new[] { "Decks", "Collection" }, items().Select(item => item.Text));
+			Click(items()[0]);
+			Run(() => DeckManager.Instance.PanelShown && DeckList().Length == 1);
+			Assert.Equal(new[] { "Starter Deck" }, DeckList());
+
+			// the card collection's scene: its page button scrolls it, and once the scroll stops the card under the pointer
+			// (none) is looked up in the scene's event system
+			Click(items()[1]);
+			Run(() => CardCollectionUi.IsInstantiated && CardCollectionUi.Instance.Cards.Count > 0);
+			var collection = CardCollectionUi.Instance;
+			collection.ScrollDownButton.onClick.Invoke();
+			BoardTests.Step(2, () => false);
+			Assert.True(collection.HasVelocity);
+			collection.StopMovement();
+			BoardTests.Step(2, () => false);
+		}));
+	}
+
+	[Fact]
+	public void DeckButtonOpensTheDeckListWhoseButtonsCopyEditSelectShowStatsDeleteAndPracticeADeck()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("DeckManager", server);
+			Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().DeckButton);
+			Run(() => DeckManager.Instance.PanelShown && DeckList().Length == 1);
+			DeckManager decks = DeckManager.Instance;
+			Assert.Equal(new[] { "Starter Deck" }, DeckList());
+			Assert.True(client.PanelStack.Contains(EPanel.DeckSelect));
+
+			// Copy opens the editor on a copy, which it saves
+			BackToTheDeckList(() => InTheEditor(decks.CopyButton).OnSettingsSaveAndExitButtonClicked());
+			decks = DeckManager.Instance;
+			Run(() => DeckList().Length == 2);
+			Assert.Equal(new HashSet<string> { "Starter Deck", "Copy of Starter Deck" }, DeckList().ToHashSet());
+
+			// Sort orders the list by another key, which its label names
+			decks.SortButton.onClick.Invoke();
+			Assert.Equal("Last changed", decks.SortButton.GetComponentInChildren<Text>().text);
+
+			// Select equips the copy; Deck stats shows its record
+			DBID starter = client.PlayerData.DeckList.Equipped;
+			decks.DeckManagerScrollView.Select(Array.IndexOf(DeckList(), "Copy of Starter Deck"), true);
+			Click(decks.SelectButton);
+			Run(() => client.PlayerData.DeckList.EquippedDeck.Name == "Copy of Starter Deck");
+			DBID copy = client.PlayerData.DeckList.Equipped;
+			Assert.NotEqual(starter, copy);
+			decks.DeckStatsButton.onClick.Invoke();
+			Assert.True(DeckStatsDialog.Instance.gameObject.activeSelf);
+			Assert.Equal(copy, DeckStatsDialog.Instance.Deck.Dbid);
+			Click(DeckStatsDialog.Instance.CloseButton);
+			Assert.False(DeckStatsDialog.Instance.gameObject.activeSelf);
+
+			// Delete deletes the starter deck once the player confirms
+			decks.DeckManagerScrollView.Select(Array.IndexOf(DeckList(), "Starter Deck"), true);
+			Click(decks.DeleteButton);
+			Click(UnityEngine.Object.FindObjectOfType<GameDialog>().Buttons[0]);
+			Run(() => DeckList().Length == 1);
+			Assert.Equal(new[] { "Copy of Starter Deck" }, DeckList());
+			Run(() => client.PlayerData.DeckList.Decks.Count == 1);
+			Assert.Equal(copy, client.PlayerData.DeckList.Decks.Single().Dbid);
+
+			// Edit opens the editor on the deck, New on a new deck; each leaves it for the deck list
+			BackToTheDeckList(() =>
+			{
+				DeckEditorUi editor = InTheEditor(decks.EditButton);
+				Assert.Equal(copy, editor.Deck.Dbid);
+				editor.OnSettingsExitWithoutSavingButtonClicked();
+			});
+			BackToTheDeckList(() =>
+			{
+				DeckEditorUi editor = InTheEditor(DeckManager.Instance.NewButton);
+				Assert.Equal("New Deck", editor.Deck.Name);
+				editor.OnSettingsExitWithoutSavingButtonClicked();
+			});
+
+			// Practice plays the deck against the AI; conceded, the game's end leads back to the deck list
+			GameController board = OnTheBoard(() => Click(DeckManager.Instance.PracticeButton));
+			Assert.Equal(BrisaTec.Ccg.MatchType.Practice, board.SynchedSGame.MatchType);
+			EscapeMenuClick(board, menu => menu.Concede);
+			WinLoseToTheMainMenu(board);
+			Run(() => DeckManager.IsInstantiated && DeckManager.Instance.PanelShown);
+			Assert.True(client.PanelStack.Contains(EPanel.DeckSelect));
+		}));
+	}
+
 	// Signed in, a new guest has no gold: the arena's and the Gauntlet's entry buttons are locked, and a start sent anyway
 	// is refused by the server.
 	[Fact]

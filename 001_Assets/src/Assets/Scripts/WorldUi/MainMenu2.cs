@@ -77,6 +77,12 @@ namespace BrisaTec.Ccg
 			if (client.IsStandAlone || client.IsLoggedIn)
 			{
 				ShowPanel(EPanel.PlayMenu, true, null);
+				// back from another scene: the panel it was entered from (the scene stack's sub-scene), with its value
+				EPanel resumed;
+				if (client.CurrentScene != null && Enum.TryParse(client.CurrentScene.SubScene, out resumed) && resumed != EPanel.PlayMenu)
+				{
+					ShowPanel(resumed, true, client.CurrentScene.Value);
+				}
 			}
 			else
 			{
