@@ -1063,6 +1063,57 @@ public class MenusTests : IDisposable
 		}));
 	}
 
+	// The daily missions panel's missions shown (their displays), by the Missions button of the main menu's bar.
+	private static List<DailyMissionsPanel.MissionTile> MissionsShown()
+	{
+		Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().MissionsButton);
+		return DailyMissionsPanel.Instance.DailyAndBreadcrumbMissions.Where(tile => tile.Display.gameObject.activeSelf).ToList();
+	}
+
+	[Fact]
+	public void MissionsButtonShowsTheDailyMissionsThatAWonGameMovesOnAndTheirClaimAndRerollButtonsWork()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("Missions", server);
+			var unlocked = new Rewards();
+			unlocked.AddFlag(Rewards.Type.DailyMissionsUnlocked);
+			server.Call("GiveRewards", client.AccountId, unlocked, BrisaTec.Ccg.MatchType.Story, "won");
+			Run(() => client.HasDailyMissionCollection && MainMenu2.Instance.QuestsMenuValidateEnabled());
+			// shown, the panel asks the server for the missions due: none complete yet
+			MissionsShown();
+			Run(() => MissionsShown().Count == SDailyMissionCollection.MaxDailyMissions);
+			Assert.All(MissionsShown(), tile => Assert.False(tile.Display.ClaimButton.Interactable || tile.IsComplete));
+
+			// a brawl won (its AI seat, which the client plays, concedes) moves them on: its win screen shows their progress
+			// and leads back to the main menu
+			MainMenu2.Instance.MenuClick(EPanel.Brawl, true, null);
+			GameController board = OnTheBoard(() => Click(BrawlPanel.Instance.OkButton));
+			Player ai = GameController.GetPlayer(1);
+			Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));
+			WinLoseToTheMainMenu(board);
+			Assert.Contains(board.GetRewards().rewards, reward => reward.type == Rewards.Type.DailyMissionProgress);
+
+			// the complete mission's claim button gives its gold and empties its slot
+			DailyMissionsPanel.MissionTile done = MissionsShown().First(tile => tile.IsComplete);
+			Assert.True(done.Display.ClaimButton.Interactable);
+			int gold = client.Gold, reward = (int)done.Mission.Data.RewardGold;
+			Click(done.Display.ClaimButton);
+			Run(() => MissionsShown().Count == SDailyMissionCollection.MaxDailyMissions - 1);
+			Assert.Equal(gold + reward, client.Gold);
+
+			// another's reroll button puts a new mission in its slot; no other reroll is offered that day
+			DailyMissionsPanel.MissionTile other = MissionsShown().First(tile => !tile.IsComplete);
+			GUID rerolled = other.Guid;
+			Assert.True(other.Display.RerollButton.gameObject.activeSelf);
+			Click(other.Display.RerollButton);
+			Run(() => MissionsShown().All(tile => tile.Guid != rerolled));
+			Assert.Equal(SDailyMissionCollection.MaxDailyMissions - 1, MissionsShown().Count);
+			Assert.All(MissionsShown(), tile => Assert.False(tile.Display.RerollButton.gameObject.activeSelf));
+		}));
+	}
+
 	[Fact]
 	public void DeckButtonOpensTheDeckListWhoseButtonsCopyEditSelectShowStatsDeleteAndPracticeADeck()
 	{

@@ -44,11 +44,11 @@ namespace BrisaTec.Ccg
 
 		/// <summary>
 		/// The account's data takes the rewards, and the client is told of each kind: its currencies, experience and Ma'at
-		/// (PropertyChange_FeCl), its inventory (InventoryGetResponse_FeCl), its daily missions unlocked
-		/// (DailyMissionsReset_FeCl), and what only the player's data carries (cards, portraits, card backs, relics:
-		/// PlayerDataMessage, last); a puzzle solved comes only from its game, whose result the client applies. A card
-		/// reward carries the counts that it was added to (kValue: the collection's, the equipped deck's by 8 bits), so that
-		/// a client that applies the rewards itself adds it once.
+		/// (PropertyChange_FeCl), its inventory (InventoryGetResponse_FeCl), its daily missions unlocked (its flags,
+		/// SetPlayerFlagMessage, and DailyMissionsReset_FeCl), and what only the player's data carries (cards, portraits,
+		/// card backs, relics: PlayerDataMessage, last); a puzzle solved comes only from its game, whose result the client
+		/// applies. A card reward carries the counts that it was added to (kValue: the collection's, the equipped deck's by
+		/// 8 bits), so that a client that applies the rewards itself adds it once.
 		/// </summary>
 		private PersistenceTableAsFlags applyToAccount(Rewards rewards, ref List<NetMessage> updateMessages)
 		{
@@ -132,6 +132,7 @@ namespace BrisaTec.Ccg
 						break;
 					case Rewards.Type.DailyMissionsUnlocked:
 						account.SetFlag(PlayerDataStatusFlags.DailyMissionsUnlocked);
+						XList.GetAndCreateIfNull(ref updateMessages).Add(new SetPlayerFlagMessage { Flags = account.Flags });
 						if (account.DailyMissionStateCollection == null)
 						{
 							account.DailyMissionStateCollection = new SDailyMissionStateCollection();

@@ -6,38 +6,48 @@ namespace BrisaTec.Ccg
 {
 	/// <summary>
 	/// The player's daily and breadcrumb missions (and the weekly chest), shown by the main menu's Missions button and in
-	/// the escape menu's boxed submenu: one tile per mission of the client's daily mission collection, each with its
-	/// display (GameDatabase's DailyMission, made under MissionContainer) whose claim button claims a complete mission and
-	/// whose reroll button rerolls an incomplete one; updated as the server reports progress. Shown, it asks the server for
-	/// the missions due.
+	/// the escape menu's boxed submenu: one tile per mission slot of the client's daily mission collection (a daily slot
+	/// stays empty until the server gives it a mission), each with its display (GameDatabase's DailyMission, made under
+	/// MissionContainer) whose claim button claims the mission once complete and whose reroll button has the server put
+	/// another in its place; updated as the server reports progress. Shown, it asks the server for the missions due.
 	/// </summary>
 	public class DailyMissionsPanel : XPanel
 	{
-		/// <summary>The display of one mission: its progress as last shown.</summary>
+		/// <summary>The display of one mission slot: its mission's progress as last shown.</summary>
 		public class MissionTile
 		{
-			public GUID Guid;
+			/// <summary>The collection's mission in the slot (its guid changes as the server fills, rerolls or clears it).</summary>
+			public CDailyMission Mission;
 			public bool TileInteractable = true;
 			public long CurrentValue;
 			public bool IsComplete;
 			/// <summary>The mission's display in the panel; none for the weekly chest.</summary>
 			public DailyMission Display;
 
-			/// <summary>Shows the mission's progress from the client's collection again.</summary>
+			public GUID Guid
+			{
+				get { return Mission != null ? Mission.Guid : GUID.Invalid; }
+			}
+
+			/// <summary>Shows the slot's mission again: its progress, its claim and reroll; an empty slot shows nothing.</summary>
 			public void UpdateDisplay(bool animate)
 			{
-				var collection = GlobalSingleton<ClientController>.Instance.DailyMissionCollection;
-				CDailyMission mission = collection != null ? collection.Get(Guid) : null;
-				if (mission == null)
+				if (Mission == null)
 				{
 					return;
 				}
-				CurrentValue = mission.CurrentValue;
-				IsComplete = mission.IsComplete;
-				if (Display != null)
+				CurrentValue = Mission.CurrentValue;
+				IsComplete = Mission.IsComplete;
+				if (Display == null)
 				{
-					Display.Initialize(mission);
-					Display.RerollButtonAvailable = !IsComplete;
+					return;
+				}
+				Display.gameObject.SetActive(Guid.IsValid);
+				if (Guid.IsValid)
+				{
+					var client = GlobalSingleton<ClientController>.Instance;
+					Display.Initialize(Mission);
+					Display.RerollButtonAvailable = !IsComplete && client.DailyMissionCollection.IsRerollAvailable(client.GameSettings, client.ServerTimeUtc);
 				}
 			}
 		}
@@ -93,7 +103,7 @@ namespace BrisaTec.Ccg
 			SDailyMissionCollection.RefreshDailyMissions();
 		}
 
-		/// <summary>One tile per mission of the collection; the player has now seen these missions.</summary>
+		/// <summary>One tile per mission slot of the collection; the player has now seen these missions.</summary>
 		public void Reinitialize()
 		{
 			tiles.ForEach(destroyDisplay);
@@ -103,10 +113,8 @@ namespace BrisaTec.Ccg
 			{
 				return;
 			}
-			foreach (var mission in client.DailyMissionCollection.DailyAndBreadcrumbMissions)
-			{
-				AddBreadcrumbMission(mission.Guid);
-			}
+			client.DailyMissionCollection.DailyMissions.ForEach(addTile);
+			client.DailyMissionCollection.BreadcrumbMissions.ForEach(addTile);
 			client.LastViewedDailyMissions = client.CurrentDailyMissionsChecksum;
 		}
 
@@ -121,11 +129,29 @@ namespace BrisaTec.Ccg
 
 		public void AddBreadcrumbMission(GUID missionGuid)
 		{
-			if (tiles.Exists(t => t.Guid == missionGuid))
+			var collection = GlobalSingleton<ClientController>.Instance.DailyMissionCollection;
+			CDailyMission mission = collection != null ? collection.Get(missionGuid) : null;
+			if (mission != null && !tiles.Exists(t => t.Guid == missionGuid))
 			{
-				return;
+				addTile(mission);
 			}
-			var tile = new MissionTile { Guid = missionGuid };
+		}
+
+		/// <summary>Takes off the tiles of the breadcrumb missions that left the collection; a daily slot left empty shows nothing.</summary>
+		public void RemoveCompletedBreadCrumbMission()
+		{
+			var collection = GlobalSingleton<ClientController>.Instance.DailyMissionCollection;
+			foreach (MissionTile tile in tiles.FindAll(t => collection == null || !collection.DailyMissions.Contains(t.Mission) && !collection.BreadcrumbMissions.Contains(t.Mission)))
+			{
+				destroyDisplay(tile);
+				tiles.Remove(tile);
+			}
+			updateDisplays();
+		}
+
+		private void addTile(CDailyMission mission)
+		{
+			var tile = new MissionTile { Mission = mission };
 			if (XDebug.Verify(GameDatabase.Instance.prefabs.DailyMission != null, "DailyMissionsPanel: no DailyMission prefab"))
 			{
 				tile.Display = Instantiate(GameDatabase.Instance.prefabs.DailyMission, MissionContainer != null ? MissionContainer : transform, false);
@@ -137,26 +163,23 @@ namespace BrisaTec.Ccg
 			tiles.Add(tile);
 		}
 
-		/// <summary>Takes off the tiles of the missions that left the collection.</summary>
-		public void RemoveCompletedBreadCrumbMission()
-		{
-			var collection = GlobalSingleton<ClientController>.Instance.DailyMissionCollection;
-			tiles.FindAll(t => collection == null || collection.Get(t.Guid) == null).ForEach(destroyDisplay);
-			tiles.RemoveAll(t => collection == null || collection.Get(t.Guid) == null);
-		}
-
-		// The claim of a complete mission: the server gives its rewards and takes it out of the collection.
+		// The claim of a complete mission: the server gives its rewards and takes it out of its slot.
 		private void claim(MissionTile tile)
 		{
 			tile.Display.IsClaimEnabled = false;
-			GlobalSingleton<ClientController>.Instance.ClaimDailyMissionReward(tile.Guid, this, (message, context) => Reinitialize());
+			GlobalSingleton<ClientController>.Instance.ClaimDailyMissionReward(tile.Guid, this, (message, context) => updateDisplays());
 		}
 
-		// The reroll of a mission: the server puts another in its place (once a day).
+		// The reroll of a mission: the server puts another in its slot (and allows no other reroll for the day).
 		private void reroll(MissionTile tile)
 		{
 			tile.Display.RerollButtonAvailable = false;
-			GlobalSingleton<ClientController>.Instance.DailyMissionReroll(tile.Guid, (message, context) => Reinitialize());
+			GlobalSingleton<ClientController>.Instance.DailyMissionReroll(tile.Guid, (message, context) => updateDisplays());
+		}
+
+		private void updateDisplays()
+		{
+			tiles.ForEach(t => t.UpdateDisplay(true));
 		}
 
 		private static void destroyDisplay(MissionTile tile)
