@@ -181,6 +181,7 @@ public class MenusTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			GameController board = StartStoryGameWithEscapeMenu("Suspend");
+			Assert.Equal("Suspend", Label(board.EscapeMenu.Suspend));
 			board.EscapeMenu.Missions.Instance.onClick.Invoke();
 			Assert.True(DailyMissionsPanel.Instance.IsActive() && board.EscapeMenu.SubmenuParentBoxedCanvas.IsOn);
 			board.EscapeMenu.Suspend.Instance.onClick.Invoke();
@@ -1111,6 +1112,28 @@ public class MenusTests : IDisposable
 			Run(() => MissionsShown().All(tile => tile.Guid != rerolled));
 			Assert.Equal(SDailyMissionCollection.MaxDailyMissions - 1, MissionsShown().Count);
 			Assert.All(MissionsShown(), tile => Assert.False(tile.Display.RerollButton.gameObject.activeSelf));
+		}));
+	}
+
+	// The cancel panel that the main menu shows while code waits (the profile's account linking): its text; its cancel
+	// button closes it and tells the waiting code.
+	[Fact]
+	public void CancelPanelShowsItsTextAndItsCancelButtonClosesItForTheWaitingCode()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			var client = StartClient("CancelPanel");
+			MainMenu2.Instance.ShowCancelModalPanel("Linking your account", showSpinner: true);
+			var panel = CancelModalPanel.Instance;
+			bool closed = false;
+			panel.Closed += (sender, args) => closed = true;
+			Assert.True(panel.PanelShown && client.PanelStack.Contains(EPanel.CancelModalPanel));
+			Assert.Equal("Linking your account", panel.MessageText.text);
+
+			panel.CancelButton.onClick.Invoke();
+			Assert.True(closed);
+			Assert.False(client.PanelStack.Contains(EPanel.CancelModalPanel) || ModalStates.Instance.IsActive(ModalState.CancelModalPanel));
+			Assert.True(client.PanelStack.Contains(EPanel.PlayMenu));
 		}));
 	}
 

@@ -87,9 +87,34 @@ public class RunsTests : IDisposable
 		}
 	}
 
+	// The Crucible map shows its Engage and Back buttons only while it is zoomed onto a node: Back zooms out and hides them.
+	[Fact]
+	public void CrucibleMapShowsEngageAndBackOnlyForTheNodeItIsZoomedOnto()
+	{
+		TestHost.FreshData("CrucibleZoom");
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			ForgetTheMapsRun();
+			var client = TestHost.StartStandAloneClient();
+			client.StartCrucible(client.LocalPlayerSave.decks[0].Dbid, (state, error) => { });
+			client.LoadScene("Crucible");
+			BoardTests.Step(10, () => false);
+			var crucible = CrucibleController.Instance;
+			Func<bool> buttonsShown = () => crucible.EngageButton.gameObject.activeSelf || crucible.BackButton.gameObject.activeSelf;
+			Assert.False(buttonsShown());
+
+			crucible.NodeParent.GetComponentsInChildren<CrucibleNode>().Single(found => found.Id == 1).OnPointerClick(null);
+			BoardTests.Step(600, () => crucible.EngageButton.gameObject.activeSelf);
+			Assert.True(crucible.BackButton.gameObject.activeSelf && crucible.EngageButton.interactable);
+			crucible.BackButton.onClick.Invoke();
+			BoardTests.Step(600, () => !buttonsShown());
+			Assert.False(buttonsShown());
+		}));
+	}
+
 	// Signed in, a Crucible run is begun with the player's deck; on its map (the Crucible scene) the node next to the
 	// entrance is engaged, its game (the server's) won on the board (its AI seat, which the client plays, concedes); back on
-	// the map the node is complete, as it is in the account's run, and its gold is the player's.
+	// the map its gold is shown, the node is complete, as it is in the account's run, and its gold is the player's.
 	[Fact]
 	public void SignedInCrucibleNodeWonOnTheBoardIsCompleteOnTheMapAndInTheAccountsRunWithItsGold()
 	{
@@ -124,6 +149,10 @@ public class RunsTests : IDisposable
 				Func<ProxyButton> mainMenu = () => new[] { winLose.ButtonLeft, winLose.ButtonCenter }.FirstOrDefault(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
 				TestHost.Run(() => board.ReceivedGameResults && mainMenu() != null);
 				TestHost.Click(mainMenu());
+				// back on the map, the node's gold is shown, then the node complete
+				Func<CrucibleRewardGoldPieces> gold = () => UnityEngine.Object.FindObjectOfType<CrucibleRewardGoldPieces>();
+				TestHost.Run(() => SceneManager.GetActiveScene().name == "Crucible" && gold() != null && !string.IsNullOrEmpty(gold().Text.Text));
+				Assert.Equal("Gold×25", gold().Text.Text);
 				Func<CrucibleNode> shown = () => CrucibleController.Instance.NodeParent.GetComponentsInChildren<CrucibleNode>().FirstOrDefault(found => found.Id == 1);
 				TestHost.Run(() => SceneManager.GetActiveScene().name == "Crucible" && shown() != null && shown().IsComplete);
 				Assert.True(shown().IsComplete);

@@ -6,7 +6,8 @@ namespace BrisaTec.Ccg
 {
 	/// <summary>
 	/// The main menu's modal panel while the client waits (signing in, registering, linking an account): a text and a
-	/// cancel button. Closed is raised when it closes, canceled by the player or popped by the waiting code.
+	/// cancel button. Closed is raised when it closes, canceled by the player or popped by the waiting code; its modal
+	/// state ends with it.
 	/// </summary>
 	public class CancelModalPanel : XBandPanel<CancelModalPanel>
 	{
@@ -35,6 +36,8 @@ namespace BrisaTec.Ccg
 			base.Hide(immediate);
 			if (wasShown)
 			{
+				// the wait is over: its modal state (MainMenu2.ShowCancelModalPanel) ends with the panel
+				ModalStates.Instance.Clear(ModalState.CancelModalPanel);
 				Closed?.Invoke(this, new CancelModalPanelClosedEventArgs());
 			}
 		}
