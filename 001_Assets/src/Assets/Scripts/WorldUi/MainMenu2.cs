@@ -9,7 +9,8 @@ namespace BrisaTec.Ccg
 	/// <summary>
 	/// The main menu scene's root: its panels (the main menu's children, each known by the EPanel of its class's name,
 	/// "Story" for StoryPanel, or by the table of the others) open one over the other on the client's panel stack; its menu buttons open them when the
-	/// player may use them, with cues for what waits there; and it starts sign-in and stand-alone play.
+	/// player may use them, with cues for what waits there; back from another scene, it shows again the panel that the
+	/// scene was entered from; and it starts sign-in and stand-alone play.
 	/// </summary>
 	public class MainMenu2 : SceneSingleton<MainMenu2>
 	{
