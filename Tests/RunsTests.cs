@@ -233,13 +233,17 @@ public class RunsTests : IDisposable
 		WaitForTheMainMenu();
 	}
 
-	// A bout of the run: the run's panel (the main menu's) is opened and its button starts the bout, a game on the board;
-	// a side concedes it; the win/lose screen's main menu button goes back to the main menu. With no side to concede, the
-	// bout is left as the escape menu's suspend leaves a game.
+	// A bout of the run: the run's panel (the main menu's) is opened, unless the main menu shows it again on the way back
+	// from the run's last scene, and its button starts the bout, a game on the board; a side concedes it; the win/lose
+	// screen's main menu button goes back to the main menu. With no side to concede, the bout is left as the escape menu's
+	// suspend leaves a game.
 	private void PlayBout(Func<ProxyButton> next, EPanel panel, Action concede)
 	{
 		board = null;
-		MainMenu2.Instance.MenuClick(panel, false, null);
+		if (!GlobalSingleton<ClientController>.Instance.PanelStack.Contains(panel))
+		{
+			MainMenu2.Instance.MenuClick(panel, false, null);
+		}
 		TestHost.Run(() => next().Instance.Interactable);
 		TestHost.Click(next());
 		TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
