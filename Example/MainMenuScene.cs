@@ -192,9 +192,10 @@ public static partial class Program
 	}
 
 	// The deck manager (the player's bar's Deck button): its deck list (a slug scroll view), canvas group, buttons (Select,
-	// New, Copy, Edit and Sort labelled, as their code sets their text), deck stats text and button, the deck art
-	// materials, the deck slug prefab (name and art) and the deck stats dialog prefab (its panel, deck slug, record and
-	// date texts, clear and close buttons). It has no editor of its own: New, Copy and Edit load the DeckEditor scene.
+	// New, Copy, Edit, Delete, Practice and Sort; Edit and Sort labelled, as their code sets their text), deck stats text
+	// and button, the deck art materials, the deck slug prefab (name and art) and the deck stats dialog prefab (its panel,
+	// deck slug, record and date texts, clear and close buttons). It has no editor of its own: New, Copy and Edit load the
+	// DeckEditor scene.
 	private static void DeckManagerPanel(Transform menu, Transform prefabs)
 	{
 		var decks = Ui<DeckManager>(menu);

@@ -38,8 +38,8 @@ public static partial class Program
 	// unpaid, or the test payment form, each taken when the server's payment config names it), the graphics settings
 	// (applied from the player prefs as it starts), the main thread's dispatcher (worker threads hand it their work), the
 	// Twitch overlay (it posts only for a signed-in account linked to Twitch), the performance tracker, the game's dialog,
-	// the daily mission's display and the coin limit warning. The client starts as the player chose (the choice saved first, where the client reads
-	// it as it starts), then loads the main menu.
+	// the daily mission's display and the coin limit warning. The client starts as the player chose (the choice saved
+	// first, where the client reads it as it starts), then loads the main menu.
 	public static ClientController StartFirstScene(bool standAlone)
 	{
 		PlayerPrefs.SetInt("IsStandAlone", standAlone ? 1 : 0);
