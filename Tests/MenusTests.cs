@@ -1015,8 +1015,7 @@ public class MenusTests : IDisposable
 		return DeckManager.Instance.DeckManagerScrollView.Content.GetComponentsInChildren<DeckSlug>().Select(slug => slug.DeckName).ToArray();
 	}
 
-	// The deck editor that the deck manager's button opens (its tutorial clicked through), left with or without saving:
-	// back to the main menu's deck list.
+	// The deck editor that the deck manager's button opens (its tutorial clicked through).
 	private static DeckEditorUi InTheEditor(ProxyButton button)
 	{
 		Click(button);
@@ -1028,6 +1027,7 @@ public class MenusTests : IDisposable
 		return DeckEditorUi.Instance;
 	}
 
+	// The editor left (with or without saving): back on the main menu's deck list.
 	private static void BackToTheDeckList(Action leave)
 	{
 		leave();
@@ -1064,11 +1064,11 @@ public class MenusTests : IDisposable
 		}));
 	}
 
-	// The daily missions panel's missions shown (their displays), by the Missions button of the main menu's bar.
-	private static List<DailyMissionsPanel.MissionTile> MissionsShown()
+	// The Missions button of the main menu's bar: the daily missions panel's missions shown (their displays).
+	private static Func<List<DailyMissionsPanel.MissionTile>> ShowTheMissions()
 	{
 		Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().MissionsButton);
-		return DailyMissionsPanel.Instance.DailyAndBreadcrumbMissions.Where(tile => tile.Display.gameObject.activeSelf).ToList();
+		return () => DailyMissionsPanel.Instance.DailyAndBreadcrumbMissions.Where(tile => tile.Display.gameObject.activeSelf).ToList();
 	}
 
 	[Fact]
@@ -1083,9 +1083,9 @@ public class MenusTests : IDisposable
 			server.Call("GiveRewards", client.AccountId, unlocked, BrisaTec.Ccg.MatchType.Story, "won");
 			Run(() => client.HasDailyMissionCollection && MainMenu2.Instance.QuestsMenuValidateEnabled());
 			// shown, the panel asks the server for the missions due: none complete yet
-			MissionsShown();
-			Run(() => MissionsShown().Count == SDailyMissionCollection.MaxDailyMissions);
-			Assert.All(MissionsShown(), tile => Assert.False(tile.Display.ClaimButton.Interactable || tile.IsComplete));
+			var missions = ShowTheMissions();
+			Run(() => missions().Count == SDailyMissionCollection.MaxDailyMissions);
+			Assert.All(missions(), tile => Assert.False(tile.Display.ClaimButton.Interactable || tile.IsComplete));
 
 			// a brawl won (its AI seat, which the client plays, concedes) moves them on: its win screen shows their progress
 			// and leads back to the main menu
@@ -1097,21 +1097,22 @@ public class MenusTests : IDisposable
 			Assert.Contains(board.GetRewards().rewards, reward => reward.type == Rewards.Type.DailyMissionProgress);
 
 			// the complete mission's claim button gives its gold and empties its slot
-			DailyMissionsPanel.MissionTile done = MissionsShown().First(tile => tile.IsComplete);
+			missions = ShowTheMissions();
+			DailyMissionsPanel.MissionTile done = missions().First(tile => tile.IsComplete);
 			Assert.True(done.Display.ClaimButton.Interactable);
 			int gold = client.Gold, reward = (int)done.Mission.Data.RewardGold;
 			Click(done.Display.ClaimButton);
-			Run(() => MissionsShown().Count == SDailyMissionCollection.MaxDailyMissions - 1);
+			Run(() => missions().Count == SDailyMissionCollection.MaxDailyMissions - 1);
 			Assert.Equal(gold + reward, client.Gold);
 
 			// another's reroll button puts a new mission in its slot; no other reroll is offered that day
-			DailyMissionsPanel.MissionTile other = MissionsShown().First(tile => !tile.IsComplete);
+			DailyMissionsPanel.MissionTile other = missions().First(tile => !tile.IsComplete);
 			GUID rerolled = other.Guid;
 			Assert.True(other.Display.RerollButton.gameObject.activeSelf);
 			Click(other.Display.RerollButton);
-			Run(() => MissionsShown().All(tile => tile.Guid != rerolled));
-			Assert.Equal(SDailyMissionCollection.MaxDailyMissions - 1, MissionsShown().Count);
-			Assert.All(MissionsShown(), tile => Assert.False(tile.Display.RerollButton.gameObject.activeSelf));
+			Run(() => missions().All(tile => tile.Guid != rerolled));
+			Assert.Equal(SDailyMissionCollection.MaxDailyMissions - 1, missions().Count);
+			Assert.All(missions(), tile => Assert.False(tile.Display.RerollButton.gameObject.activeSelf));
 		}));
 	}
 
