@@ -181,6 +181,7 @@ public class MenusTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			GameController board = StartStoryGameWithEscapeMenu("Suspend");
+			Assert.Equal("Suspend", Label(board.EscapeMenu.Suspend));
 			board.EscapeMenu.Missions.Instance.onClick.Invoke();
 			Assert.True(DailyMissionsPanel.Instance.IsActive() && board.EscapeMenu.SubmenuParentBoxedCanvas.IsOn);
 			board.EscapeMenu.Suspend.Instance.onClick.Invoke();
@@ -1002,6 +1003,207 @@ public class MenusTests : IDisposable
 			EscapeMenuClick(resynced, menu => menu.Concede);
 			WinLoseToTheMainMenu(resynced);
 			Assert.True(resynced.SynchedSGame.players[1].IsWinner);
+		}));
+	}
+
+	// The player's bar and its bands: the deck manager, the collection band and the daily missions panel that the main
+	// menu holds, each opened by its button.
+
+	// The deck manager's deck list: the decks of its slugs, in their order.
+	private static string[] DeckList()
+	{
+		return DeckManager.Instance.DeckManagerScrollView.Content.GetComponentsInChildren<DeckSlug>().Select(slug => slug.DeckName).ToArray();
+	}
+
+	// The deck editor that the deck manager's button opens (its tutorial clicked through).
+	private static DeckEditorUi InTheEditor(ProxyButton button)
+	{
+		Click(button);
+		Run(() => DeckEditorUi.IsInstantiated && DeckEditorUi.Instance.CollectionUi != null && DeckEditorUi.Instance.CollectionUi.Cards.Count > 0);
+		for (int click = 0; click < 10 && ModalStates.Instance.IsActive(ModalState.DeckEditorTutorial); ++click)
+		{
+			FullScreenOverlay.Instance.Click();
+		}
+		return DeckEditorUi.Instance;
+	}
+
+	// The editor left (with or without saving): back on the main menu's deck list.
+	private static void BackToTheDeckList(Action leave)
+	{
+		leave();
+		Run(() => MainMenu2.IsInstantiated && DeckManager.IsInstantiated && DeckManager.Instance.PanelShown && DeckList().Length > 0);
+	}
+
+	[Fact]
+	public void CollectionButtonsItemsOpenTheDeckListAndTheCardCollectionWhoseScrollRunsWithoutAFault()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			StartClient("CollectionBand");
+			var bar = MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>();
+			Func<MainMenuProxyButton[]> items = () =>
+			{
+				Click(bar.CollectionButton);
+				return CollectionBuffetPanel.Instance.ItemContainer.GetComponentsInChildren<MainMenuProxyButton>();
+			};
+			Assert.Equal(new[] { "Decks", "Collection" }, items().Select(item => item.Text));
+			Click(items()[0]);
+			Run(() => DeckManager.Instance.PanelShown && DeckList().Length == 1);
+			Assert.Equal(new[] { "Starter Deck" }, DeckList());
+
+			// the card collection's scene: its page button scrolls it, and once the scroll stops the card under the pointer
+			// (none) is looked up in the scene's event system
+			Click(items()[1]);
+			Run(() => CardCollectionUi.IsInstantiated && CardCollectionUi.Instance.Cards.Count > 0);
+			var collection = CardCollectionUi.Instance;
+			collection.ScrollDownButton.onClick.Invoke();
+			BoardTests.Step(2, () => false);
+			Assert.True(collection.HasVelocity);
+			collection.StopMovement();
+			BoardTests.Step(2, () => false);
+		}));
+	}
+
+	// The Missions button of the main menu's bar: the daily missions panel's missions shown (their displays).
+	private static Func<List<DailyMissionsPanel.MissionTile>> ShowTheMissions()
+	{
+		Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().MissionsButton);
+		return () => DailyMissionsPanel.Instance.DailyAndBreadcrumbMissions.Where(tile => tile.Display.gameObject.activeSelf).ToList();
+	}
+
+	[Fact]
+	public void MissionsButtonShowsTheDailyMissionsThatAWonGameMovesOnAndTheirClaimAndRerollButtonsWork()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("Missions", server);
+			var unlocked = new Rewards();
+			unlocked.AddFlag(Rewards.Type.DailyMissionsUnlocked);
+			server.Call("GiveRewards", client.AccountId, unlocked, BrisaTec.Ccg.MatchType.Story, "won");
+			Run(() => client.HasDailyMissionCollection && MainMenu2.Instance.QuestsMenuValidateEnabled());
+			// shown, the panel asks the server for the missions due: none complete yet
+			var missions = ShowTheMissions();
+			Run(() => missions().Count == SDailyMissionCollection.MaxDailyMissions);
+			Assert.All(missions(), tile => Assert.False(tile.Display.ClaimButton.Interactable || tile.IsComplete));
+
+			// a brawl won (its AI seat, which the client plays, concedes) moves them on: its win screen shows their progress
+			// and leads back to the main menu
+			MainMenu2.Instance.MenuClick(EPanel.Brawl, true, null);
+			GameController board = OnTheBoard(() => Click(BrawlPanel.Instance.OkButton));
+			Player ai = GameController.GetPlayer(1);
+			Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));
+			WinLoseToTheMainMenu(board);
+			Assert.Contains(board.GetRewards().rewards, reward => reward.type == Rewards.Type.DailyMissionProgress);
+
+			// the complete mission's claim button gives its gold and empties its slot
+			missions = ShowTheMissions();
+			DailyMissionsPanel.MissionTile done = missions().First(tile => tile.IsComplete);
+			Assert.True(done.Display.ClaimButton.Interactable);
+			int gold = client.Gold, reward = (int)done.Mission.Data.RewardGold;
+			Click(done.Display.ClaimButton);
+			Run(() => missions().Count == SDailyMissionCollection.MaxDailyMissions - 1);
+			Assert.Equal(gold + reward, client.Gold);
+
+			// another's reroll button puts a new mission in its slot; no other reroll is offered that day
+			DailyMissionsPanel.MissionTile other = missions().First(tile => !tile.IsComplete);
+			GUID rerolled = other.Guid;
+			Assert.True(other.Display.RerollButton.gameObject.activeSelf);
+			Click(other.Display.RerollButton);
+			Run(() => missions().All(tile => tile.Guid != rerolled));
+			Assert.Equal(SDailyMissionCollection.MaxDailyMissions - 1, missions().Count);
+			Assert.All(missions(), tile => Assert.False(tile.Display.RerollButton.gameObject.activeSelf));
+		}));
+	}
+
+	// The cancel panel that the main menu shows while code waits (the profile's account linking): its text; its cancel
+	// button closes it and tells the waiting code.
+	[Fact]
+	public void CancelPanelShowsItsTextAndItsCancelButtonClosesItForTheWaitingCode()
+	{
+		Assert.Empty(Faults(() =>
+		{
+			var client = StartClient("CancelPanel");
+			MainMenu2.Instance.ShowCancelModalPanel("Linking your account", showSpinner: true);
+			var panel = CancelModalPanel.Instance;
+			bool closed = false;
+			panel.Closed += (sender, args) => closed = true;
+			Assert.True(panel.PanelShown && client.PanelStack.Contains(EPanel.CancelModalPanel));
+			Assert.Equal("Linking your account", panel.MessageText.text);
+
+			panel.CancelButton.onClick.Invoke();
+			Assert.True(closed);
+			Assert.False(client.PanelStack.Contains(EPanel.CancelModalPanel) || ModalStates.Instance.IsActive(ModalState.CancelModalPanel));
+			Assert.True(client.PanelStack.Contains(EPanel.PlayMenu));
+		}));
+	}
+
+	[Fact]
+	public void DeckButtonOpensTheDeckListWhoseButtonsCopyEditSelectShowStatsDeleteAndPracticeADeck()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("DeckManager", server);
+			Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().DeckButton);
+			Run(() => DeckManager.Instance.PanelShown && DeckList().Length == 1);
+			DeckManager decks = DeckManager.Instance;
+			Assert.Equal(new[] { "Starter Deck" }, DeckList());
+			Assert.True(client.PanelStack.Contains(EPanel.DeckSelect));
+
+			// Copy opens the editor on a copy, which it saves
+			BackToTheDeckList(() => InTheEditor(decks.CopyButton).OnSettingsSaveAndExitButtonClicked());
+			decks = DeckManager.Instance;
+			Run(() => DeckList().Length == 2);
+			Assert.Equal(new HashSet<string> { "Starter Deck", "Copy of Starter Deck" }, DeckList().ToHashSet());
+
+			// Sort orders the list by another key, which its label names
+			decks.SortButton.onClick.Invoke();
+			Assert.Equal("Last changed", decks.SortButton.GetComponentInChildren<Text>().text);
+
+			// Select equips the copy; Deck stats shows its record
+			DBID starter = client.PlayerData.DeckList.Equipped;
+			decks.DeckManagerScrollView.Select(Array.IndexOf(DeckList(), "Copy of Starter Deck"), true);
+			Click(decks.SelectButton);
+			Run(() => client.PlayerData.DeckList.EquippedDeck.Name == "Copy of Starter Deck");
+			DBID copy = client.PlayerData.DeckList.Equipped;
+			Assert.NotEqual(starter, copy);
+			decks.DeckStatsButton.onClick.Invoke();
+			Assert.True(DeckStatsDialog.Instance.gameObject.activeSelf);
+			Assert.Equal(copy, DeckStatsDialog.Instance.Deck.Dbid);
+			Click(DeckStatsDialog.Instance.CloseButton);
+			Assert.False(DeckStatsDialog.Instance.gameObject.activeSelf);
+
+			// Delete deletes the starter deck once the player confirms
+			decks.DeckManagerScrollView.Select(Array.IndexOf(DeckList(), "Starter Deck"), true);
+			Click(decks.DeleteButton);
+			Click(UnityEngine.Object.FindObjectOfType<GameDialog>().Buttons[0]);
+			Run(() => DeckList().Length == 1);
+			Assert.Equal(new[] { "Copy of Starter Deck" }, DeckList());
+			Run(() => client.PlayerData.DeckList.Decks.Count == 1);
+			Assert.Equal(copy, client.PlayerData.DeckList.Decks.Single().Dbid);
+
+			// Edit opens the editor on the deck, New on a new deck; each leaves it for the deck list
+			BackToTheDeckList(() =>
+			{
+				DeckEditorUi editor = InTheEditor(decks.EditButton);
+				Assert.Equal(copy, editor.Deck.Dbid);
+				editor.OnSettingsExitWithoutSavingButtonClicked();
+			});
+			BackToTheDeckList(() =>
+			{
+				DeckEditorUi editor = InTheEditor(DeckManager.Instance.NewButton);
+				Assert.Equal("New Deck", editor.Deck.Name);
+				editor.OnSettingsExitWithoutSavingButtonClicked();
+			});
+
+			// Practice plays the deck against the AI; conceded, the game's end leads back to the deck list
+			GameController board = OnTheBoard(() => Click(DeckManager.Instance.PracticeButton));
+			Assert.Equal(BrisaTec.Ccg.MatchType.Practice, board.SynchedSGame.MatchType);
+			EscapeMenuClick(board, menu => menu.Concede);
+			WinLoseToTheMainMenu(board);
+			Run(() => DeckManager.IsInstantiated && DeckManager.Instance.PanelShown);
+			Assert.True(client.PanelStack.Contains(EPanel.DeckSelect));
 		}));
 	}
 
