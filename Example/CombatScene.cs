@@ -145,7 +145,25 @@ public static partial class Program
 		endTurn.gameObject.AddComponent<Animator>();
 		endTurn.Text = Part<TextMeshProUGUI>(endTurn.transform);
 		Part<GameTimer>(endTurn.transform);
+		// the zones where a seat of a two-headed giant (2v2) shows the same parts, and its path card's tooltip target
+		player.portraitZone2v2 = Zone2v2(player.portraitZone);
+		player.battlematZone2v2 = Zone2v2(player.battlematZone);
+		player.handZone2v2 = Zone2v2(player.handZone);
+		player.manaBarZone2v2 = Zone2v2(player.manaBarZone);
+		player.pathZone2v2 = Zone2v2(player.pathZone);
+		player.powerZone2v2 = Zone2v2(player.powerZone);
+		player.cameraTargetZone2v2 = Zone2v2(player.cameraTargetZone1v1);
+		player.endTurnButtonZone2v2 = Zone2v2(player.endTurnButtonZone1v1);
+		player.PathCardTooltipTarget2v2 = Part("PathCardTooltipTarget2v2", player.transform).transform;
 		return player;
+	}
+
+	// A seat's 2v2 zone: a copy of its 1v1 zone, beside it.
+	private static GameObject Zone2v2(GameObject zone)
+	{
+		GameObject copy = Object.Instantiate(zone, zone.transform.parent);
+		copy.name = zone.name + "2v2";
+		return copy;
 	}
 
 	// The combat scene's roots: the camera, and GameController with a Player object per seat, the two Teams (their lanes'
@@ -160,19 +178,32 @@ public static partial class Program
 		board.SetActive(false);
 		var overlayPrefabs = new GameObject("Prefabs");
 		overlayPrefabs.SetActive(false);
-		BuildPlayer(board.transform, "Player0", overlayPrefabs.transform, true);
-		BuildPlayer(board.transform, "Player1", overlayPrefabs.transform, false).gameObject.AddComponent<AI>();
+		// the seats in the order the board maps them: the local side's first, the other side's first, then (in a 2v2) the
+		// local side's second and the other side's second
+		for (int seat = 0; seat < 4; seat++)
+		{
+			Player player = BuildPlayer(board.transform, "Player" + seat, overlayPrefabs.transform, seat % 2 == 0);
+			if (seat % 2 == 1)
+			{
+				player.gameObject.AddComponent<AI>();
+			}
+		}
+		// each team's lanes: 7 in a 1v1, 13 in a 2v2
 		for (int t = 0; t < 2; t++)
 		{
 			var team = Part("Team" + t, board.transform).AddComponent<Team>();
 			team.lanesZone1v1 = Part("Lanes", team.transform);
 			team.lanesZone1v1.AddComponent<Lanes>().Front = t == 0;
 			team.lanesZone2v2 = Part("Lanes2v2", team.transform);
-			for (int lane = 0; lane < 7; lane++)
+			team.lanesZone2v2.AddComponent<Lanes>().Front = t == 0;
+			foreach (GameObject zone in new[] { team.lanesZone1v1, team.lanesZone2v2 })
 			{
-				var laneObject = Part("Lane" + lane, team.lanesZone1v1.transform).AddComponent<Lane>();
-				laneObject.PlayerAttackTarget = Part("PlayerAttackTarget", laneObject.transform).transform;
-				laneObject.PointerHitRect = HitRect(laneObject.transform);
+				for (int lane = 0; lane < (zone == team.lanesZone1v1 ? 7 : 13); lane++)
+				{
+					var laneObject = Part("Lane" + lane, zone.transform).AddComponent<Lane>();
+					laneObject.PlayerAttackTarget = Part("PlayerAttackTarget", laneObject.transform).transform;
+					laneObject.PointerHitRect = HitRect(laneObject.transform);
+				}
 			}
 		}
 		var controller = board.AddComponent<GameController>();
@@ -183,6 +214,9 @@ public static partial class Program
 		controller.zoomTarget2v2 = Part<ZoomTarget>(board.transform);
 		controller.FrontPortraitCanvas = Part<Canvas>(board.transform);
 		controller.BackPortraitCanvas = Part<Canvas>(board.transform);
+		// what a 2v2 board sets on the portrait canvases: the front one's camera distance, the back one's safe area margin
+		Part<CameraDistanceScalar>(controller.FrontPortraitCanvas.transform);
+		Part<SafeAreaFitter>(controller.BackPortraitCanvas.transform);
 		controller.StoryController = Part<StorySequencePlayer>(board.transform);
 		controller.marquee = Part<Marquee>(board.transform);
 		controller.Hints = Part<Hints>(board.transform);
@@ -209,8 +243,9 @@ public static partial class Program
 		history.LerpText = Filled<LerpToggle>(history.transform, "LerpText");
 		controller.ReplayUi = Part<ReplayUi>(board.transform);
 		controller.SocialNotification1v1 = Part("SocialNotification1v1", board.transform);
-		Part<SocialNotification>(controller.SocialNotification1v1.transform);
+		Notification(controller.SocialNotification1v1.transform);
 		controller.SocialNotification2v2 = Part("SocialNotification2v2", board.transform);
+		Notification(controller.SocialNotification2v2.transform);
 		controller.Clock = Part("Clock", board.transform);
 		controller.BatteryIndicator = Part("BatteryIndicator", board.transform);
 		Part<TargetingController>(board.transform);
@@ -288,7 +323,7 @@ public static partial class Program
 		winLose.GoodGameButton = Part<ProxyButton>(Part("GoodGamePanel", winLose.transform).transform, "GoodGameButton");
 		winLose.Animator = winLose.gameObject.AddComponent<Animator>();
 		winLose.Animator.runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip { name = "ClickOff", length = 0.5f }, new AnimationClip { name = "ClickOffLose", length = 0.5f });
-		winLose.SocialNotification = Part<SocialNotification>(winLose.transform);
+		winLose.SocialNotification = Notification(winLose.transform);
 		// the rewards panel prefab (GameDatabase's) that the win/lose screen shows
 		GameDatabase.Instance.prefabs.RewardsController = RewardsPrefab(creature.transform.parent);
 		BuildOverlays(controller, overlayPrefabs.transform);
@@ -297,6 +332,16 @@ public static partial class Program
 		controller.MatchIdPanel = Filled<XPanel>(board.transform);
 		board.SetActive(true);
 		return controller;
+	}
+
+	// A social notification popup (the board's in a 1v1 and in a 2v2, the win/lose screen's): its text, icon, glow and
+	// button, faded by its canvas group.
+	private static SocialNotification Notification(Transform parent)
+	{
+		var notification = Filled<SocialNotification>(parent);
+		notification.Glow = Part("Glow", notification.transform);
+		notification.gameObject.AddComponent<CanvasGroup>();
+		return notification;
 	}
 
 	// The combat scene's overlays: the deck tracker with its slug and section header prefabs, the UI tooltip manager on

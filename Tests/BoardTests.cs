@@ -533,4 +533,139 @@ public class BoardTests
 		});
 		Assert.Empty(faults);
 	}
+
+	// Casual 2v2 (job 5), signed in: the 2v2 panel's Play, alone with the AI allowed (as the panel's toggle starts), queues
+	// for a Two-Headed Giant, which the server starts with the player's ally and both opponents its AI players; the board
+	// shows each team's 13 lanes and the four seats. A summon in the ally's half of the lanes is refused by the board and by
+	// the server's game; the local player summons a creature in its half and attacks with it (a game lost before that is
+	// followed by another, queued with the win/lose screen's Requeue); conceded, the team loses and the win/lose screen
+	// shows its 2v2 buttons.
+	[Fact]
+	public void TwoVersusTwoPanelsPlayStartsATwoHeadedGiantOfFourSeatsOnThirteenLanesASidePlayedToItsWinLoseScreen()
+	{
+		using var server = new ServerHost();
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = TestHost.SignInNewGuest("TwoHeadedGiant", server);
+			MainMenu2.Instance.MenuClick(EPanel.Casual2v2, true, null);
+			EngineLoop.Step(1f / 60f);
+			var panel = MainMenu2.Instance.GetComponentInChildren<Casual2v2Panel>();
+			Assert.True(panel.AllowAiMatchToggle.isOn);
+			GameController board = MenusTests.OnTheBoard(() => TestHost.Click(panel.OkButton));
+			SGame game = board.SynchedSGame;
+			Assert.Equal((MatchType.TwoHG, GameMode.TwoHeadedGiant, 4), (game.MatchType, game.GameMode, game.players.Count));
+			Assert.Equal(client.AccountId, game.GameSetup.players[0].id);
+			Assert.All(game.GameSetup.players.Skip(1), seat => Assert.True(seat.id.IsMob && seat.controller == seat.id && seat.MatchType == MatchType.TwoHG));
+			Assert.Equal((90, StandaloneSettingsHandle.Instance.ServerSettings.GameSettings.DefaultPlayerHealth2v2), (game.GameSetup.players[0].TurnTime, game.GetPlayer(0).InitialHealth));
+			Assert.Equal(new[] { 13, 13 }, new[] { 0, 1 }.Select(team => GameController.GetTeam(team).Lanes.Count));
+			Assert.Equal(4, board.Players.Count(player => player.gameObject.activeInHierarchy));
+			Assert.True(GameController.GetPlayer(0).IsLocal && !GameController.GetPlayer(1).IsLocal);
+
+			GameErrorMessage_FeCl refusal = null;
+			client.MessageHandler.Register(EMessage.GameError, message => refusal = (GameErrorMessage_FeCl)message);
+			GameAction outside = GameAction.Invalid;
+			bool summoned = false, attacked = false;
+			for (int played = 1; !attacked; played++)
+			{
+				int sent = -1;
+				summoned = false;
+				for (int runs = 0; runs < 9 && !attacked && !board.SynchedSGame.IsGameOver; runs++)
+				{
+					TestHost.Run(() =>
+					{
+						game = board.SynchedSGame;
+						if (game.IsGameOver || !GameController.CanPerformNormalTurnActions(0) || !GamePerformer.Instance.PresentationQueueEmpty || sent == board.History.Count
+							|| outside != GameAction.Invalid && refusal == null)
+						{
+							return attacked || game.IsGameOver;
+						}
+						SCard creature = game.GetPlayer(0).hand.FirstOrDefault(card => card.CardData.type == CardType.Creature);
+						if (outside == GameAction.Invalid && creature != null)
+						{
+							outside = GameAction.BuildSummon(creature, 0, 10);
+							Assert.NotNull(GamePerformer.Instance.Perform(GameController.GetPlayer(0), outside));
+							client.SendGameAction(board.History.Count, 0, outside, 0, 0, 0);
+							return false;
+						}
+						GameAction action = new[] { Attack(game), Summon(game), BurnForACreature(game) }.Where(move => move != GameAction.Invalid).DefaultIfEmpty(GameAction.Invalid).First();
+						if (action == GameAction.Invalid)
+						{
+							var sai = new SAIDefault(AIData.Default, game, 0, (ulong)game.turn);
+							sai.Think(1000, 0, CancellationToken.None);
+							action = sai.BestAction;
+						}
+						sent = board.History.Count;
+						Assert.Null(GamePerformer.Instance.Perform(GameController.GetPlayer(0), action));
+						summoned |= action.type == GameAction.Type.Summon;
+						attacked |= action.type == GameAction.Type.Attack;
+						return false;
+					});
+				}
+				if (!attacked)
+				{
+					// lost first: the Requeue button queues for another 2v2, whose match on deck the 2v2 panel accepts
+					Assert.True(board.SynchedSGame.IsGameOver && played < 5);
+					var lost = WinLoseButtonsShown(board);
+					TestHost.Click(lost.ButtonRight);
+					TestHost.Click(lost.ButtonLeft);
+					TestHost.Run(() => MainMenu2.IsInstantiated && client.PanelStack.Contains(EPanel.PlayMenu) && client.IsMatchOnDeck);
+					MainMenu2.Instance.MenuClick(EPanel.Casual2v2, true, null);
+					EngineLoop.Step(1f / 60f);
+					board = MenusTests.OnTheBoard(() => TestHost.Click(MainMenu2.Instance.GetComponentInChildren<Casual2v2Panel>().OkButton));
+				}
+			}
+			Assert.True(summoned && refusal != null && refusal.Error != null && refusal.Action == outside);
+
+			TestHost.Run(() => GamePerformer.Instance.PresentationQueueEmpty);
+			MenusTests.EscapeMenuClick(board, menu => menu.Concede);
+			var winLose = WinLoseButtonsShown(board);
+			Assert.True(board.SynchedSGame.players[2].IsWinner && board.SynchedSGame.players[3].IsWinner && !board.SynchedSGame.players[1].IsWinner);
+			Assert.Equal(("WinLose_MainMenu", "WinLose_Requeue"), (winLose.ButtonLeft.Text, winLose.ButtonRight.Text));
+			MenusTests.WinLoseToTheMainMenu(board);
+		}));
+	}
+
+	// The win/lose screen of a 2v2 once the server's result has come, each reward it shows tapped on as the player does,
+	// until its buttons show (Main Menu on the left).
+	private static WinLoseController WinLoseButtonsShown(GameController board)
+	{
+		var winLose = board.WinLoseController;
+		TestHost.Run(() =>
+		{
+			if (ModalStates.Instance.IsActive(ModalState.DisplayReward) && ModalStates.Instance.IsClickToClear)
+			{
+				FullScreenOverlay.Instance.Click();
+			}
+			return board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn && winLose.ButtonLeft.gameObject.activeSelf && winLose.ButtonLeft.Text == "WinLose_MainMenu";
+		});
+		return winLose;
+	}
+
+	// A summon of a creature of the local player's hand in a lane of its half (the first it may; the middle lane is its
+	// ally's too), or none.
+	private static GameAction Summon(SGame game)
+	{
+		SPlayer me = game.GetPlayer(0);
+		return me.hand.Where(card => card.CardData.type == CardType.Creature)
+			.SelectMany(card => Enumerable.Range(0, game.LanesPerSide / 2).Select(lane => GameAction.BuildSummon(card, 0, lane)))
+			.Where(summon => GameSimulator.ValidateAction(game, 0, summon, out _, out _) == null).DefaultIfEmpty(GameAction.Invalid).First();
+	}
+
+	// A burn of a card of the local player's hand for the mana that a creature of its hand costs, or none.
+	private static GameAction BurnForACreature(SGame game)
+	{
+		List<SCard> hand = game.GetPlayer(0).hand;
+		return hand.Where(card => hand.Any(creature => creature != card && creature.CardData.type == CardType.Creature && creature.CardData.burn == card.CardData.burn))
+			.Select(GameAction.BuildBurn).Where(burn => GameSimulator.ValidateAction(game, 0, burn, out _, out _) == null).DefaultIfEmpty(GameAction.Invalid).First();
+	}
+
+	// An attack of a creature in the local player's half of the lanes on what stands across its lane (a creature, or the
+	// opponent of that lane), or none.
+	private static GameAction Attack(SGame game)
+	{
+		SPlayer me = game.GetPlayer(0);
+		return Enumerable.Range(0, game.LanesPerSide / 2).Select(lane => (lane, creature: me.Team.GetCreatureFromLane(lane))).Where(pair => pair.creature != null)
+			.SelectMany(pair => new[] { 2, 3 }.Select(opponent => GameAction.BuildAttack(pair.creature, SGame.GetAttackTarget(game.GetPlayer(opponent), pair.lane))))
+			.Where(attack => GameSimulator.ValidateAction(game, 0, attack, out _, out _) == null).DefaultIfEmpty(GameAction.Invalid).First();
+	}
 }

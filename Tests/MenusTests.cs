@@ -673,7 +673,7 @@ public class MenusTests : IDisposable
 
 	// The board of the game that the client starts (the combat scene that the start builds as it loads), until its play
 	// begins.
-	private static GameController OnTheBoard(Action start)
+	internal static GameController OnTheBoard(Action start)
 	{
 		GameController board = null;
 		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
@@ -691,21 +691,21 @@ public class MenusTests : IDisposable
 	}
 
 	// The player's escape menu over the game: one of its buttons.
-	private static void EscapeMenuClick(GameController board, Func<EscapeMenu, ProxyButton> button)
+	internal static void EscapeMenuClick(GameController board, Func<EscapeMenu, ProxyButton> button)
 	{
 		board.EscapeMenu.ToggleEscapeMenu();
 		Click(button(board.EscapeMenu));
 	}
 
 	// The words that a button shows (its label's text).
-	private static string Label(ProxyButton button)
+	internal static string Label(ProxyButton button)
 	{
 		return button.Instance.GetComponentInChildren<Text>(true).text;
 	}
 
 	// The win/lose screen, once the server's result has come, back to the main menu: each reward it shows tapped on as the
 	// player does (a card, and the last reward, wait for the tap).
-	private static void WinLoseToTheMainMenu(GameController board)
+	internal static void WinLoseToTheMainMenu(GameController board)
 	{
 		var winLose = board.WinLoseController;
 		Func<ProxyButton> mainMenu = () => new[] { winLose.ButtonLeft, winLose.ButtonCenter }.SingleOrDefault(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");

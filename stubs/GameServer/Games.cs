@@ -163,13 +163,14 @@ namespace BrisaTec.Ccg.ServerStandIn
 			playServerSeats(game);
 		}
 
-		// The seats that no player in the game controls play their AI's moves while they may act.
+		// The seats that no player in the game controls play their AI's moves while they may act; one that has ended its
+		// part of a team's turn (2v2) waits for the other player of its turn.
 		private void playServerSeats(Game game)
 		{
 			SGame sgame = game.SGame;
 			for (int moves = 0; moves < 1000 && !sgame.IsGameOver; moves++)
 			{
-				int seat = sgame.players.FindIndex(player => sgame.CanPerformAnyAction(player.Index)
+				int seat = sgame.players.FindIndex(player => sgame.CanPerformAnyAction(player.Index) && !(player.EndTurnReady && sgame.CanPerformNormalTurnActions(player.Index))
 					&& !game.Players.Exists(account => account.Data.AccountId == sgame.GameSetup.players[player.Index].controller));
 				if (seat < 0)
 				{

@@ -1,8 +1,10 @@
 // The game server's stand-in (not the real server rebuilt): matchmaking for the multiplayer games (casual, ranked). A
 // player who enters a queue is matched with another player waiting in it for the same kind of game, or, with no other
-// player on this machine, with the AI when the player allows it; the match is put on deck, and once its players have
-// accepted it, its game starts, set up in the plainest way from the first commit's pieces: each player's seat with its
-// deck, and an AI opponent (BaseGameMode.PickMob/GetMobPlayerSetup) that the server plays (it controls itself).
+// player on this machine, with the AI when the player allows it; a two-headed giant (TwoHG) match takes the four players
+// waiting in its queue, or those waiting when each allows the AI. The match is put on deck, and once its players have
+// accepted it, its game starts, set up in the plainest way from the first commit's pieces (GameSetup's mode, seat count
+// and turn time for its match type): each player's seat with its deck in the player's place, and in each seat left an AI
+// player (BaseGameMode.PickMob/GetMobPlayerSetup) that the server plays (it controls itself).
 using System.Collections.Generic;
 using System.Linq;
 using BrisaTec.Util;
@@ -25,6 +27,8 @@ namespace BrisaTec.Ccg.ServerStandIn
 			public DBID DeckId;
 			public MatchFlags Flags;
 			public ulong Token;
+			/// <summary>The player's place in the game (the index of its seat).</summary>
+			public int Seat;
 		}
 
 		/// <summary>A match on deck: its game's id, its players and those of them who accepted it.</summary>
@@ -56,7 +60,17 @@ namespace BrisaTec.Ccg.ServerStandIn
 			}
 			QueueEntry other = queue.Find(waiting => waiting.MatchType == entry.MatchType);
 			queue.Add(entry);
-			if (other != null)
+			if (entry.MatchType == MatchType.TwoHG)
+			{
+				// the players waiting take the places in the order they came: the first two face each other, the next are
+				// their allies
+				List<QueueEntry> waiting = queue.FindAll(w => w.MatchType == MatchType.TwoHG);
+				if (waiting.Count == 4 || waiting.TrueForAll(w => (w.Flags & MatchFlags.AllowAi) != 0))
+				{
+					putOnDeck(DBID.Invalid, waiting.ToArray(), new[] { 0, 2, 1, 3 });
+				}
+			}
+			else if (other != null)
 			{
 				putOnDeck(other, entry);
 			}
@@ -66,26 +80,39 @@ namespace BrisaTec.Ccg.ServerStandIn
 			}
 		}
 
-		// A challenge's game: its two players, queued with no session of the queue's, each with their equipped deck.
-		private void putChallengeOnDeck(MatchType matchType, DBID matchGroupId, params Account[] players)
+		// A challenge's game: its two players, queued with no session of the queue's, each with their equipped deck, in
+		// the places given.
+		private void putChallengeOnDeck(MatchType matchType, DBID matchGroupId, Account[] players, int[] seats)
 		{
-			putOnDeck(matchGroupId, players.Select(player => new QueueEntry { Account = player, MatchType = matchType, DeckId = player.Data.EquippedDeckId }).ToArray());
+			putOnDeck(matchGroupId, players.Select(player => new QueueEntry { Account = player, MatchType = matchType, DeckId = player.Data.EquippedDeckId }).ToArray(), seats);
 		}
 
 		private void putOnDeck(params QueueEntry[] entries)
 		{
-			putOnDeck(DBID.Invalid, entries);
+			putOnDeck(DBID.Invalid, entries, Enumerable.Range(0, entries.Length).ToArray());
 		}
 
-		private void putOnDeck(DBID matchGroupId, QueueEntry[] entries)
+		private void putOnDeck(DBID matchGroupId, QueueEntry[] entries, int[] seats)
 		{
 			var match = new Match { GameId = DBID.Generate(DBID.Class.Game), MatchType = entries[0].MatchType, MatchGroupId = matchGroupId, Entries = entries.ToList() };
 			queue.RemoveAll(match.Entries.Contains);
 			onDeck[match.GameId] = match;
-			foreach (QueueEntry entry in entries)
+			for (int i = 0; i < entries.Length; i++)
 			{
-				entry.Account.Session?.Send(new MatchOnDeck_FeCl(entry.Token, entry.SessionId, match.GameId, match.MatchType, 2, OnDeckExpiration, true));
+				entries[i].Seat = seats[i];
+				entries[i].Account.Session?.Send(new MatchOnDeck_FeCl(entries[i].Token, entries[i].SessionId, match.GameId, match.MatchType, seatCount(match.MatchType), OnDeckExpiration, true));
 			}
+		}
+
+		// A ranked game is a versus game whose players play for rank points.
+		private static MatchType gameMatchType(MatchType matchType)
+		{
+			return matchType == MatchType.Ranked ? MatchType.Versus : matchType;
+		}
+
+		private static int seatCount(MatchType matchType)
+		{
+			return GameSetup.GetPlayerCountFromMatchType(gameMatchType(matchType));
 		}
 
 		// A player accepts the match on deck (its game starts when all have) or declines it (the others wait in the queue again).
@@ -109,7 +136,8 @@ namespace BrisaTec.Ccg.ServerStandIn
 			match.Ready.Add(session.Account);
 			foreach (QueueEntry entry in match.Entries)
 			{
-				entry.Account.Session?.Send(new MatchOnDeckUpdate_FeCl { GameId = match.GameId, PlayerTotal = 2, ReadyCount = match.Ready.Count + 2 - match.Entries.Count });
+				int seats = seatCount(match.MatchType);
+				entry.Account.Session?.Send(new MatchOnDeckUpdate_FeCl { GameId = match.GameId, PlayerTotal = seats, ReadyCount = match.Ready.Count + seats - match.Entries.Count });
 			}
 			if (match.Ready.Count == match.Entries.Count)
 			{
@@ -120,8 +148,9 @@ namespace BrisaTec.Ccg.ServerStandIn
 
 		private void startMatch(Match match)
 		{
-			// a ranked game is a versus game whose players play for rank points
-			var setup = new GameSetup(match.GameId, 1 + rng.GenerateUint(uint.MaxValue - 1), match.MatchType == MatchType.Ranked ? MatchType.Versus : match.MatchType, GameMode.FreeForAll);
+			MatchType matchType = gameMatchType(match.MatchType);
+			var setup = new GameSetup(match.GameId, 1 + rng.GenerateUint(uint.MaxValue - 1), matchType, GameSetup.GetGameModeFromMatchType(matchType));
+			var seats = new PlayerSetup[seatCount(match.MatchType)];
 			foreach (QueueEntry entry in match.Entries)
 			{
 				PlayerData data = entry.Account.Data;
@@ -131,17 +160,23 @@ namespace BrisaTec.Ccg.ServerStandIn
 					seat.RP = data.Ranking.Data[0].RP;
 					seat.MMR = data.Ranking.MMR;
 				}
-				setup.players.Add(seat);
+				seat.MatchGroupId = match.MatchGroupId;
+				seat.TurnTime = setup.GetPlayerTurnTimer(seat, match.MatchType == MatchType.Ranked, seats.Length > match.Entries.Count);
+				seats[entry.Seat] = seat;
 			}
-			if (match.Entries.Count == 1)
+			PlayerData first = match.Entries[0].Account.Data;
+			for (int index = 0; index < seats.Length; index++)
 			{
-				PlayerData data = match.Entries[0].Account.Data;
-				MobSelector.MobEntry mob = BaseGameMode.PickMob(rng, data.Level);
-				PlayerSetup opponent = BaseGameMode.GetMobPlayerSetup(data.AccountId, 1, data.Difficulty, mob.MobData, mob.Deck, Localization.Get(MTSingleton<Localization>.Instance.language, mob.MobData.NameKey));
-				opponent.controller = opponent.id;
-				opponent.MatchType = match.MatchType;
-				setup.players.Add(opponent);
+				if (seats[index] == null)
+				{
+					MobSelector.MobEntry mob = BaseGameMode.PickMob(rng, first.Level);
+					PlayerSetup ai = BaseGameMode.GetMobPlayerSetup(first.AccountId, index, first.Difficulty, mob.MobData, mob.Deck, Localization.Get(MTSingleton<Localization>.Instance.language, mob.MobData.NameKey));
+					ai.controller = ai.id;
+					ai.MatchType = match.MatchType;
+					seats[index] = ai;
+				}
 			}
+			setup.players.AddRange(seats);
 			if (match.MatchGroupId.IsValid)
 			{
 				endChallenge(match.MatchGroupId);

@@ -4,7 +4,8 @@
 // sent at sign-in); then the action is answered with the action done (SocialAction_FeCl) and the other is told
 // (SocialNotify_FeCl). The players one can find are the accounts the stand-in knows; another player's profile is built
 // from that account's data. An accepted challenge ends here: both players are told to queue for its game
-// (QueueChallengeGame_FeCl), whose match the matchmaking makes (a 1v1 challenge's; a 2v2 one would need an ally each).
+// (QueueChallengeGame_FeCl), whose match the matchmaking makes: a 1v1 challenge's, or a 2v2 one's with the two players
+// in their places (facing each other, or allies when the challenge asked for an ally), AI players in the others.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +16,8 @@ namespace BrisaTec.Ccg.ServerStandIn
 	public partial class GameServer
 	{
 		private readonly Dictionary<DBID, SocialState> socials = new Dictionary<DBID, SocialState>();
+		/// <summary>The match groups of the 2v2 challenges that ask the other player to be the player's ally.</summary>
+		private readonly HashSet<DBID> allyChallenges = new HashSet<DBID>();
 
 		/// <summary>An account's social state: the players it follows or blocks, the challenge it sent, its challengers by account.</summary>
 		private class SocialState
@@ -121,10 +124,15 @@ namespace BrisaTec.Ccg.ServerStandIn
 					break;
 				case SocialAction.Challenge1v1 when mine.CurrentChallenge == null && sent == null && other.Session != null:
 				case SocialAction.Challenge2v2 when mine.CurrentChallenge == null && sent == null && other.Session != null:
+				case SocialAction.Challenge2v2Ally when mine.CurrentChallenge == null && sent == null && other.Session != null:
 					bool versus = request.Action == SocialAction.Challenge1v1;
 					mine.CurrentChallenge = new Challenge { MatchGroupId = DBID.Generate(DBID.Class.Other), MatchType = versus ? MatchType.Versus : MatchType.TwoHG };
 					theirs.Challengers[myId] = new Challenger { Other = new NameIdPair(myId, me.Data.Name), MatchGroupId = mine.CurrentChallenge.MatchGroupId, MatchType = mine.CurrentChallenge.MatchType };
-					told = versus ? SocialNotify.Challenged1v1By : SocialNotify.Challenged2v2By;
+					told = versus ? SocialNotify.Challenged1v1By : request.Action == SocialAction.Challenge2v2 ? SocialNotify.Challenged2v2By : SocialNotify.Challenged2v2AllyBy;
+					if (request.Action == SocialAction.Challenge2v2Ally)
+					{
+						allyChallenges.Add(mine.CurrentChallenge.MatchGroupId);
+					}
 					break;
 				case SocialAction.CancelChallenge when mine.CurrentChallenge != null && mine.CurrentChallenge.MatchGroupId == request.MatchGroupId:
 					theirs.Challengers.Remove(myId);
@@ -162,10 +170,8 @@ namespace BrisaTec.Ccg.ServerStandIn
 				{
 					player.Session?.Send(new QueueChallengeGame_FeCl { MatchGroupId = received.MatchGroupId, DeckId = player.Data.EquippedDeckId, ChallengerId = otherId });
 				}
-				if (received.MatchType == MatchType.Versus)
-				{
-					putChallengeOnDeck(received.MatchType, received.MatchGroupId, other, me);
-				}
+				// the challenger in the first place; the player facing them, or beside them as the ally asked for
+				putChallengeOnDeck(received.MatchType, received.MatchGroupId, new[] { other, me }, new[] { 0, allyChallenges.Remove(received.MatchGroupId) ? 1 : seatCount(received.MatchType) / 2 });
 			}
 		}
 

@@ -1018,8 +1018,9 @@ namespace BrisaTec.Ccg
 		}
 
 		/// <summary>
-		/// The board begins the turn (its timer, the play phase of its objects): the player's mana bar shows its mana as
-		/// the turn refills it, and each creature its actions and flags as the turn begins them.
+		/// The board begins the turn (its timer, the play phase of its objects): the mana bar of each player whose turn it is
+		/// (both of a team in a 2v2) shows its mana as the turn refills it, and each creature its actions and flags as the
+		/// turn begins them.
 		/// </summary>
 		static void presentBeginTurn( SGame sgame, bool resumeGame )
 		{
@@ -1027,11 +1028,17 @@ namespace BrisaTec.Ccg
 			{
 				if ( presentation.IsActive )
 				{
-					SPlayer splayer = sgame.GetPlayer( sgame.CurrentPlayerIdx );
-					int playerIndex = splayer.Index;
-					int[] mana = (int[])splayer.mana.Clone(), manaGems = (int[])splayer.manaGems.Clone();
-					presentation.Sequence( splayer.Iid, PresentationChannel.ManaBar, 0f, 0f, () =>
-						GameController.GetPlayer( playerIndex )?.UpdateMana( ManaBarBase.RefreshCause.Refresh, mana, null, manaGems ) );
+					foreach ( var splayer in sgame.players )
+					{
+						if ( !splayer.IsCurrentTurn )
+						{
+							continue;
+						}
+						int playerIndex = splayer.Index;
+						int[] mana = (int[])splayer.mana.Clone(), manaGems = (int[])splayer.manaGems.Clone();
+						presentation.Sequence( splayer.Iid, PresentationChannel.ManaBar, 0f, 0f, () =>
+							GameController.GetPlayer( playerIndex )?.UpdateMana( ManaBarBase.RefreshCause.Refresh, mana, null, manaGems ) );
+					}
 					foreach ( var steam in sgame.teams )
 					{
 						foreach ( var screature in creaturesOf( sgame, steam ) )
@@ -1170,7 +1177,8 @@ namespace BrisaTec.Ccg
 			{
 				int damage = attacker.Attack + GetFocus( attacker, lane );
 				int dealt = defPlayer.TakeDamage( damage );
-				dealCombatDamageToPlayer( presentation, defPlayer, defPlayer.CurHealth, -dealt, null, 0f );
+				// shown on the defending team's primary player, whose health its players share (2v2), as an overrun's is
+				dealCombatDamageToPlayer( presentation, sgame.GetPlayer( defPlayer.Team.PrimaryPlayerIndex ), defPlayer.CurHealth, -dealt, null, 0f );
 				if ( dealt > 0 )
 				{
 					if ( attacker.HasEffectFlag( CardEffectFlag.LifeSteal ) || attacker.HasEffectFlag( CardEffectFlag.LifeLink ) )

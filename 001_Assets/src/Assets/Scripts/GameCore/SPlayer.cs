@@ -169,8 +169,10 @@ namespace BrisaTec.Ccg
 		public bool AllowEnchantmentClobber => HasEffectFlag( CardEffectFlag.AllowEnchantmentClobber );
 
 		// .. health ..
+		// the players of a team (2v2) share one health, the primary player's: the other's harm and healing are its
+		SPlayer primaryPlayer => IsPrimaryPlayer ? this : sgame.GetPlayer( sgame.GetPrimaryPlayerIndex( index ) );
 		public int InitialHealth => health;
-		public int CurHealth => health - damage;
+		public int CurHealth => IsPrimaryPlayer ? health - damage : primaryPlayer.CurHealth;
 		public bool IsAlive => CurHealth > 0 && !conceded;
 		public bool IsLoser => !IsAlive;
 
@@ -197,13 +199,13 @@ namespace BrisaTec.Ccg
 		public int TakeDamage( int amount )
 		{
 			amount = Math.Max( 0, amount );
-			damage += amount;
+			primaryPlayer.damage += amount;
 			return amount;
 		}
 
 		public void Heal( int amount )
 		{
-			damage = Math.Max( 0, damage - Math.Max( 0, amount ) );
+			primaryPlayer.damage = Math.Max( 0, primaryPlayer.damage - Math.Max( 0, amount ) );
 		}
 
 		// .. hand ..
@@ -288,7 +290,7 @@ namespace BrisaTec.Ccg
 			{
 				if ( presentation.IsActive && health != healthBefore )
 				{
-					presentation.Sequence( Iid, PresentationChannel.PlayerHealth, 0f, 0.5f, () =>
+					presentation.Sequence( primaryPlayer.Iid, PresentationChannel.PlayerHealth, 0f, 0.5f, () =>
 						GameController.GetPlayer( playerIndex )?.ModifyHealth( health, health - healthBefore ) );
 				}
 			}
@@ -523,7 +525,7 @@ namespace BrisaTec.Ccg
 			var cost = ability.Cost;
 			if ( cost != null )
 			{
-				damage += Math.Max( 0, cost.costPlayerLife );
+				primaryPlayer.damage += Math.Max( 0, cost.costPlayerLife );
 				if ( cost.costMana != null && (int)ManaType.Clear < cost.costMana.Length )
 				{
 					payFromPool( cost.costMana[(int)ManaType.Clear] );

@@ -36,10 +36,11 @@ namespace BrisaTec.Util
 			}
 		}
 
-		/// <summary>Calls the function on every handler of T under the object (itself included).</summary>
+		/// <summary>Calls the function on every active handler of T under the object (itself included), as Unity's event
+		/// system sends an event only to active components (an unused seat's parts on the board are inactive).</summary>
 		public static void ExecuteInChildren<T>(this GameObject gameObject, BaseEventData eventData, Action<T, BaseEventData> function) where T : IEventSystemHandler
 		{
-			foreach (T handler in gameObject.GetComponentsInChildren<T>(true))
+			foreach (T handler in gameObject.GetComponentsInChildren<T>(false))
 			{
 				function(handler, eventData);
 			}

@@ -106,8 +106,9 @@ namespace BrisaTec.Ccg
 				}
 				if ( player != null )
 				{
+					// the players of a team (2v2) share one health: its changes are shown in turn, on its primary player
 					int playerIndex = player.Index;
-					presentation.Sequence( player.Iid, PresentationChannel.PlayerHealth, 0f, 0.5f, () =>
+					presentation.Sequence( sgame.GetPlayer( sgame.GetPrimaryPlayerIndex( playerIndex ) ).Iid, PresentationChannel.PlayerHealth, 0f, 0.5f, () =>
 						GameController.GetPlayer( playerIndex )?.ModifyHealth( health, health - healthBefore ) );
 					return;
 				}
