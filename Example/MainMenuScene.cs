@@ -100,7 +100,7 @@ public static partial class Program
 	}
 
 	// GameDatabase's profile details prefab with its five middle pages, pip bar, scrolls and slug prefabs (the match
-	// history entry's panels and clickable name among them).
+	// history entry's panels and clickable names, one on the 1v1 row and three on the 2v2 row, among them).
 	private static void ProfileDetailsPrefab(Transform prefabs)
 	{
 		var details = Filled<PlayerProfileDetailsPanel>(prefabs);
@@ -124,6 +124,10 @@ public static partial class Program
 		details.MatchHistoryEntryPrefab.OnePanel = Filled<RectTransform>(details.MatchHistoryEntryPrefab.transform, "OnePanel").gameObject;
 		details.MatchHistoryEntryPrefab.TwoPanel = Filled<RectTransform>(details.MatchHistoryEntryPrefab.transform, "TwoPanel").gameObject;
 		details.MatchHistoryEntryPrefab.Player = Filled<NestedScrollText>(details.MatchHistoryEntryPrefab.OnePanel.transform, "Player");
+		// the two-a-side (2v2) row's clickable names: the ally's and the two opponents'
+		details.MatchHistoryEntryPrefab.PlayerP = Filled<NestedScrollText>(details.MatchHistoryEntryPrefab.TwoPanel.transform, "PlayerP");
+		details.MatchHistoryEntryPrefab.PlayerE1 = Filled<NestedScrollText>(details.MatchHistoryEntryPrefab.TwoPanel.transform, "PlayerE1");
+		details.MatchHistoryEntryPrefab.PlayerE2 = Filled<NestedScrollText>(details.MatchHistoryEntryPrefab.TwoPanel.transform, "PlayerE2");
 		details.PlayerLevelSlugPrefab = RewardSlug(Filled<PlayerLevelSlug>(prefabs));
 		details.MaatRewardSlugPrefab = RewardSlug(Filled<MaatRewardSlug>(prefabs));
 		GameDatabase.Instance.prefabs.PlayerProfileDetailsPanel = details;

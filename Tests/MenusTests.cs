@@ -536,6 +536,76 @@ public class MenusTests : IDisposable
 		}));
 	}
 
+	// A 2v2 challenge puts its two players in their places: the other, whose challenge the player accepts in the social
+	// log, faces the player (the first seat of each team); the server's AI players take the seats left.
+	[Fact]
+	public void TwoVersusTwoChallengeAcceptedInTheSocialLogSeatsItsTwoPlayersFacingEachOther()
+	{
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			OtherPlayer other = SignInTwoPlayers("TwoVersusTwoChallenge", out ClientController client);
+			MainMenu2.Instance.CommunityMenuClick();
+			other.Perform(SocialAction.Challenge2v2, client);
+			RunUntilTheLogShows(other.Name + " challenges you to a 2v2 game.");
+			SocialLogPanel.Instance.Content.GetComponentInChildren<SocialLogEntry>().Button.onClick.Invoke();
+			TestHost.Run(() => client.InMatchQueue && other.Last<QueueChallengeGame_FeCl>() != null);
+			MainMenu2.Instance.MenuClick(EPanel.Casual2v2, true, null);
+			GameController board = OnTheBoard(() =>
+			{
+				TestHost.Run(() => other.Last<MatchOnDeck_FeCl>() != null);
+				other.Send(new MatchOnDeck_ClFe(other.Last<MatchOnDeck_FeCl>().GameId, true));
+			});
+			List<PlayerSetup> seats = board.SynchedSGame.GameSetup.players;
+			Assert.Equal((other.AccountId, client.AccountId), (seats[0].id, seats[2].id));
+			Assert.True(seats[1].id.IsMob && seats[3].id.IsMob);
+			Assert.Equal(Relation.Opponent, board.GetRelation(0, 2));
+			Assert.Equal(seats.Select(seat => seat.id), other.Last<StartMultiplayerGame_FeCl>().GameSetup.players.Select(seat => seat.id));
+		}));
+	}
+
+	// The other, invited from the 2v2 panel's ally place, sits beside the player; the game over, the player's match history
+	// lists it on its two-a-side row: the ally, and the two opponents (the server's AI players).
+	[Fact]
+	public void TwoVersusTwoWithTheAllyInvitedFromThePanelIsListedInTheMatchHistoryOnItsTwoASideRow()
+	{
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			OtherPlayer other = SignInTwoPlayers("TwoVersusTwoAlly", out ClientController client);
+			other.Perform(SocialAction.Follow, client);
+			TestHost.Run(() => client.Social.Followers != null && client.Social.Followers.Count == 1);
+			MainMenu2.Instance.MenuClick(EPanel.Casual2v2, true, null);
+			var panel = MainMenu2.Instance.GetComponentInChildren<Casual2v2Panel>();
+			TestHost.Click(panel.PlayerSlots[1].Button0);
+			var found = OverlayCamera.Instance.Canvas.GetComponentInChildren<FindPlayerDialog>();
+			found.TabContainer.GetComponentsInChildren<Toggle>()[3].isOn = true;
+			found.SearchInputField.Text = other.Name;
+			found.SearchInputField.Instance.onEndEdit.Invoke(found.SearchInputField.Text);
+			TestHost.Run(() => found.PlayerScroll.content.GetComponentInChildren<FindPlayerEntry>() != null);
+			found.PlayerScroll.content.GetComponentInChildren<FindPlayerEntry>().OnPointerClick(null);
+			TestHost.Click(found.SelectButton);
+			TestHost.Run(() => other.Last<SocialNotify_FeCl>()?.Type == SocialNotify.Challenged2v2AllyBy);
+			other.Perform(SocialAction.AcceptChallenge, client);
+			GameController board = OnTheBoard(() =>
+			{
+				TestHost.Run(() => other.Last<MatchOnDeck_FeCl>() != null && client.IsMatchOnDeck);
+				other.Send(new MatchOnDeck_ClFe(other.Last<MatchOnDeck_FeCl>().GameId, true));
+			});
+			List<PlayerSetup> seats = board.SynchedSGame.GameSetup.players;
+			Assert.Equal((client.AccountId, other.AccountId), (seats[0].id, seats[1].id));
+			Assert.Equal(Relation.Ally, board.GetRelation(0, 1));
+			EscapeMenuClick(board, menu => menu.Concede);
+			WinLoseToTheMainMenu(board);
+
+			MainMenu2.Instance.ProfileClick();
+			var details = PlayerProfileDetailsPanel.Instance;
+			Run(() => details.MatchHistoryScroll.content.GetComponentsInChildren<MatchHistoryEntry>().Any());
+			var row = details.MatchHistoryScroll.content.GetComponentInChildren<MatchHistoryEntry>();
+			Assert.True(row.TwoPanel.activeSelf && !row.OnePanel.activeSelf);
+			Assert.Equal("2v2", row.MatchType.text);
+			Assert.Equal(new[] { other.Name, seats[2].name, seats[3].name }, new[] { row.PlayerP, row.PlayerE1, row.PlayerE2 }.Select(text => text.text));
+		}));
+	}
+
 	[Fact]
 	public void ChallengeOfTheOtherPlayerAcceptedInTheSocialLogQueuesBothForItsOneVersusOneGameWhichStarts()
 	{
