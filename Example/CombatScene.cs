@@ -57,7 +57,7 @@ public static partial class Program
 	// A seat's Player object with its zones: portrait (and the player modifier slots, emotes, the local player's emote menu
 	// with its item prefab), battlemat (library and graveyard, their hit rects and the spot where they show their cards),
 	// hand, mana bar (bubble and gems), path (its collider), power (its rect), the targets cards fly to, shield and end
-	// turn button; the AI's chat for its character.
+	// turn button, and the same zones for a 2v2 seat; the AI's chat for its character.
 	private static Player BuildPlayer(Transform board, string name, Transform prefabs, bool local)
 	{
 		var player = Part(name, board).AddComponent<Player>();
@@ -166,11 +166,11 @@ public static partial class Program
 		return copy;
 	}
 
-	// The combat scene's roots: the camera, and GameController with a Player object per seat, the two Teams (their lanes'
-	// hit rects), the battle mat, zoom targets, portrait canvases, the game's panels (intro, story, hints, history, replay,
-	// gallery, ...), the targeting controller, the creature and decline panel prefabs and the win/lose screen; its
-	// overlays (deck tracker, tooltips), the escape menu and the match id panel (the performance tracker is the first
-	// scene's).
+	// The combat scene's roots: the camera, and GameController with a Player object for each of four seats (a 1v1 uses
+	// two), the two Teams (their 1v1 and 2v2 lanes' hit rects), the battle mat, zoom targets, portrait canvases, the game's
+	// panels (intro, story, hints, history, replay, gallery, ...), the targeting controller, the creature and decline panel
+	// prefabs and the win/lose screen; its overlays (deck tracker, tooltips), the escape menu and the match id panel (the
+	// performance tracker is the first scene's).
 	private static GameController BuildCombatScene()
 	{
 		Part("Main Camera", null).AddComponent<Camera>().tag = "MainCamera";

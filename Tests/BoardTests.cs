@@ -615,6 +615,8 @@ public class BoardTests
 				}
 			}
 			Assert.True(summoned && refusal != null && refusal.Error != null && refusal.Action == outside);
+			// the players of a team share one health
+			Assert.Equal((game.GetPlayer(0).CurHealth, game.GetPlayer(2).CurHealth), (game.GetPlayer(1).CurHealth, game.GetPlayer(3).CurHealth));
 
 			TestHost.Run(() => GamePerformer.Instance.PresentationQueueEmpty);
 			MenusTests.EscapeMenuClick(board, menu => menu.Concede);

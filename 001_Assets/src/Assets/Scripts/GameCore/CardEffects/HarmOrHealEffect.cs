@@ -36,6 +36,8 @@ namespace BrisaTec.Ccg
 			}
 
 			int healthBefore = creature != null ? creature.CurHealth : player.CurHealth;
+			// the players of a team (2v2) share the health of its primary player
+			SPlayer healthOwner = player != null ? sgame.GetPlayer( sgame.GetPrimaryPlayerIndex( player.Index ) ) : null;
 			switch ( direction )
 			{
 				case -1:
@@ -72,7 +74,7 @@ namespace BrisaTec.Ccg
 					break;
 				}
 				case 0:
-					heal( sgame, context, creature != null ? creature.damage : player.damage );
+					heal( sgame, context, creature != null ? creature.damage : healthOwner.damage );
 					break;
 				case 2:
 					if ( creature != null )
@@ -81,7 +83,7 @@ namespace BrisaTec.Ccg
 					}
 					else
 					{
-						player.health += amount;
+						healthOwner.health += amount;
 					}
 					SAbilities.TriggerAbilities( new SActivationContext( sgame, context.STarget, Trigger.HealthGained, context.sactor ) );
 					break;
