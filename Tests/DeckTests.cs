@@ -124,7 +124,8 @@ public class DeckTests : System.IDisposable
 		Assert.True(owned < GameDatabase.GetMaxCountInDeckByRarity(creature.CardData.rarity));
 		for (uint click = 0; click <= owned; ++click)
 		{
-			editor.OnPointerClick(RightClick, creature);
+			// the card found anew: the editor's second filter as it opens shows its cards on other objects
+			editor.OnPointerClick(RightClick, editor.CollectionUi.FindCard(guid));
 			TestHost.Run(() => editor.Deck.GetCardCount(guid) > click || click == owned);
 		}
 		BoardTests.Step(60, () => false);  // a card wrongly let through would land by now
