@@ -129,11 +129,12 @@ public static partial class Program
 		GameDatabase.Instance.prefabs.PlayerProfileDetailsPanel = details;
 	}
 
-	// A reward slug prefab: its panels and a reward socket with its icon and count.
+	// A reward slug prefab: its panels (the claim button in its claim panel) and a reward socket with its icon and count.
 	private static T RewardSlug<T>(T slug) where T : BaseRewardSlug
 	{
 		slug.RewardsPanel = Filled<RectTransform>(slug.transform, "RewardsPanel").gameObject;
 		slug.ClaimPanel = Filled<RectTransform>(slug.transform, "ClaimPanel").gameObject;
+		slug.ClaimButton.transform.SetParent(slug.ClaimPanel.transform, false);
 		slug.CompletePanel = Filled<RectTransform>(slug.transform, "CompletePanel").gameObject;
 		slug.Rewards = new[] { Filled<PlayerLevelSlugReward>(slug.RewardsPanel.transform) };
 		slug.Rewards[0].gameObject.AddComponent<LayoutElement>();

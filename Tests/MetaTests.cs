@@ -227,4 +227,47 @@ public class MetaTests : IDisposable
 			Assert.Equal("ErrorAlreadyClaimed", Assert.IsType<ErrorMessage>(TestHost.Ask(client, token => new LevelUpRewardClaim_ClFe(token, 2))).Error);
 		}));
 	}
+
+	// Signed in, one's own profile (the player's bar's portrait) shows each level that has a reward with its number; once
+	// the experience of level 2 is won (a reward given stands for a game's end), its slug offers its claim and the claim
+	// gives its gold once; level 3, not reached, offers none.
+	[Fact]
+	public void SignedInOwnProfileShowsEachRewardLevelsNumberAndAReachedLevelsSlugClaimsItsGoldOnce()
+	{
+		server = new ServerHost();
+		var faults = TestHost.Faults(() =>
+		{
+			var client = TestHost.SignInNewGuest("LevelSlugs", server);
+			var won = new Rewards();
+			won.AddExperience(100);
+			server.Call("GiveRewards", client.AccountId, won, BrisaTec.Ccg.MatchType.Story, "won");
+			TestHost.Run(() => client.PlayerLevel == 2);
+			TestHost.Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().PortraitButton);
+			TestHost.Run(() => PlayerProfileDetailsPanel.Instance != null && PlayerProfileDetailsPanel.Instance.PlayerLevelScroll.content.GetComponentsInChildren<PlayerLevelSlug>().Length == 2);
+			var details = PlayerProfileDetailsPanel.Instance;
+			PlayerLevelSlug Slug(int level) => details.PlayerLevelScroll.content.GetComponentsInChildren<PlayerLevelSlug>().Single(slug => slug.RewardLevel == level);
+			Assert.Equal(new[] { "2", "3" }, details.PlayerLevelScroll.content.GetComponentsInChildren<PlayerLevelSlug>().Select(slug => slug.Title.text).OrderBy(title => title));
+			Assert.True(Slug(2).ClaimButton.gameObject.activeInHierarchy);
+			Assert.False(Slug(3).ClaimButton.gameObject.activeInHierarchy);
+
+			TestHost.Click(Slug(2).ClaimButton);
+			TestHost.Run(() => client.Gold == 100 && ModalStates.Instance.IsActive(ModalState.DisplayReward));
+			// each reward shown clicked on, as a pointer clicks once it takes clicks, until the panel is back
+			for (int click = 0; click < 20 && !details.Interactable; ++click)
+			{
+				TestHost.Run(() => details.Interactable || (ModalStates.Instance.IsActive(ModalState.DisplayReward) && FullScreenOverlay.Instance.IsClickEnabled));
+				if (!details.Interactable)
+				{
+					FullScreenOverlay.Instance.OnPointerClick(null);
+					EngineLoop.Step(1f / 60f);
+				}
+			}
+			// claimed: its slug offers no claim any more, and a claim sent again is refused
+			Assert.False(Slug(2).ClaimButton.gameObject.activeInHierarchy);
+			Assert.True(Slug(2).CompletePanel.activeInHierarchy);
+			Assert.Equal("ErrorAlreadyClaimed", Assert.IsType<ErrorMessage>(TestHost.Ask(client, token => new LevelUpRewardClaim_ClFe(token, 2))).Error);
+			Assert.Equal(100, client.Gold);
+		});
+		Assert.True(faults.Count == 0, string.Join("\n", faults));
+	}
 }

@@ -16,9 +16,10 @@ namespace BrisaTec.Ccg
 
 		void PostSerialize()
 		{
-			for (int i = 1; i < data.Count; i++)
+			for (int i = 0; i < data.Count; i++)
 			{
-				XDebug.Verify(data[i].Experience >= data[i - 1].Experience, "PlayerLevelDb: experience goes down at level {0}", i + 1);
+				data[i].Level = i + 1;
+				XDebug.Verify(i == 0 || data[i].Experience >= data[i - 1].Experience, "PlayerLevelDb: experience goes down at level {0}", i + 1);
 			}
 			checksum = CRC32.AddObject(this);
 			XDebug.Log("PlayerLevelDb levels: {0}   crc: {1:x}", data.Count, checksum);
