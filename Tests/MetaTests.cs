@@ -270,4 +270,57 @@ public class MetaTests : IDisposable
 		});
 		Assert.True(faults.Count == 0, string.Join("\n", faults));
 	}
+
+	// Story001, begun from the story panel and won (its AI seat, which the client plays, concedes), makes Story002 the
+	// player's current mission, and the win screen's "Next mission" starts it on the board; stand-alone and signed in.
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void WonStory001MakesStory002CurrentAndTheWinScreensNextMissionStartsIt(bool signedIn)
+	{
+		var story001 = new GUID(913967330543814102);
+		GameController board = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? GameController.Instance : board;
+		try
+		{
+			var faults = TestHost.Faults(() =>
+			{
+				ClientController client;
+				if (signedIn)
+				{
+					server = new ServerHost();
+					client = TestHost.SignInNewGuest("NextMissionOnline", server);
+				}
+				else
+				{
+					TestHost.FreshData("NextMission");
+					client = TestHost.StartStandAloneClient();
+				}
+				SceneManager.sceneLoaded += onLoaded;
+				MainMenu2.Instance.MenuClick(EPanel.Story, false, null);
+				var story = StoryPanel.Instance;
+				TestHost.Run(() => story.OKButton.Instance.Interactable);
+				Assert.Equal(story001, story.StorySlugScrollView.CurrentSlug.MissionData.Guid);
+				TestHost.Click(story.OKButton);
+				TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+				Player ai = GameController.GetPlayer(1);
+				Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));
+				var winLose = board.WinLoseController;
+				TestHost.Run(() => board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn && winLose.ButtonCenter.gameObject.activeSelf);
+				Assert.True(client.MissionState.IsComplete(story001));
+				Assert.True(client.MissionState.IsInProgress(Story002));
+				Assert.Equal("WinLose_NextMission", winLose.ButtonCenter.Text);
+
+				GameController won = board;
+				TestHost.Click(winLose.ButtonCenter);
+				TestHost.Run(() => board != won && board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+				Assert.Equal(Story002, board.SynchedSGame.GameSetup.MissionGuid);
+			});
+			Assert.True(faults.Count == 0, string.Join("\n", faults));
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
+		}
+	}
 }
