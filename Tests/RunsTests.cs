@@ -209,11 +209,7 @@ public class RunsTests : IDisposable
 	// bout is left as the escape menu's suspend leaves a game.
 	private void PlayBout(Func<ProxyButton> next, EPanel panel, Action concede)
 	{
-		board = null;
-		MainMenu2.Instance.MenuClick(panel, false, null);
-		TestHost.Run(() => next().Instance.Interactable);
-		TestHost.Click(next());
-		TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+		BeginBout(next, panel);
 		if (concede == null)
 		{
 			board.ExitGameAfterFade();
@@ -234,6 +230,26 @@ public class RunsTests : IDisposable
 		});
 		TestHost.Click(mainMenu());
 		WaitForTheMainMenu();
+	}
+
+	// The run's panel (the main menu's) is opened and its button begins the bout (or goes on with it): its game on the board.
+	private void BeginBout(Func<ProxyButton> next, EPanel panel)
+	{
+		board = null;
+		MainMenu2.Instance.MenuClick(panel, false, null);
+		TestHost.Run(() => next().Instance.Interactable);
+		TestHost.Click(next());
+		TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+	}
+
+	// The program stops during the bout on the board, and the player signs in again on its kept data folder (the start
+	// builds the combat scene again as it loads).
+	private ClientController CloseTheProgramAndSignInAgain(EPanel panel)
+	{
+		EngineLoop.Reset();
+		ClientController client = TestHost.SignInAgain(panel.ToString(), server);
+		SceneManager.sceneLoaded += OnCombatScene;
+		return client;
 	}
 
 	// A seat on the board that its client plays concedes: the player's own, or an AI that the client plays.
@@ -336,6 +352,29 @@ public class RunsTests : IDisposable
 			Assert.Equal(2, client.GauntletState.Level);
 			var state = (GetGauntletState_FeCl)TestHost.Ask(client, token => new GetGauntletState_ClFe(token));
 			Assert.Equal((GauntletState.EState.None, 2), (state.GauntletState.State, state.GauntletState.Level));
+		});
+	}
+
+	// A Gauntlet bout left by closing the program: the next sign-in's Gauntlet panel offers "Continue battle", which goes on
+	// with the bout's own game where it stood; its mob concedes, and the stage is won and counted.
+	[Fact]
+	public void GauntletBoutLeftByClosingTheProgramIsContinuedThroughContinueBattleToItsEndAndCounted()
+	{
+		DraftedRun(EPanel.Gauntlet, () => GauntletPanel.Instance.ButtonA, 100, client =>
+		{
+			BeginBout(() => GauntletPanel.Instance.ButtonA, EPanel.Gauntlet);
+			DBID bout = board.SynchedSGame.GameId;
+			client = CloseTheProgramAndSignInAgain(EPanel.Gauntlet);
+			MainMenu2.Instance.MenuClick(EPanel.Gauntlet, false, null);
+			TestHost.Run(() => client.GauntletState != null && GauntletPanel.Instance.ButtonA.Instance.Interactable);
+			Assert.Equal((GauntletState.EState.InCombat, Localization.Get("Continue Battle")), (client.GauntletState.State, GauntletPanel.Instance.ButtonA.Text));
+			PlayBout(() => GauntletPanel.Instance.ButtonA, EPanel.Gauntlet, () =>
+			{
+				Assert.Equal(bout, board.SynchedSGame.GameId);
+				Concede(1);
+			});
+			Assert.Equal((1, 3, GauntletState.EState.OnDeck), (client.GauntletState.Stage, client.GauntletState.Lives, client.GauntletState.State));
+			Assert.Equal(GauntletState.GauntletStage.EState.Won, client.GauntletState.Stages[0].State);
 		});
 	}
 }

@@ -307,8 +307,14 @@ namespace BrisaTec.Ccg.ServerStandIn
 				session.Reply(request, new ErrorMessage(0, "ErrorNoGameInProgress"));
 				return;
 			}
-			session.Reply(request, new ResumeGameMessage_FeCl { GameRecord = game.Record, GameAuxInfo = new GameAuxInfo { Turn = game.SGame.turn }, PlayerGameAuxInfo = new PlayerGameAuxInfo(),
-				TurnTimeOffset = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - game.History.BeginTime });
+			session.Reply(request, resumed(game));
+		}
+
+		// The game to go on with where it stands: its record and its turn's time.
+		private static ResumeGameMessage_FeCl resumed(Game game)
+		{
+			return new ResumeGameMessage_FeCl { GameRecord = game.Record, GameAuxInfo = new GameAuxInfo { Turn = game.SGame.turn }, PlayerGameAuxInfo = new PlayerGameAuxInfo(),
+				TurnTimeOffset = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - game.History.BeginTime };
 		}
 
 		// A game played, to watch: the game as it began, and the moves played since (checked by the client as it replays them).

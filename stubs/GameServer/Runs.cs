@@ -161,6 +161,11 @@ namespace BrisaTec.Ccg.ServerStandIn
 						reply = new GauntletActionNextBout_FeCl { Action = request.Action, Value = gauntlet.Stage, GameSetup = game.SGame.GameSetup, Stage = stage };
 					}
 					break;
+				case GauntletState.EAction.Continue when gauntlet.InCombat:
+					// the bout left under way (the program closed during it) goes on where it stands: its own game resumed
+					error = "ErrorNoBout";
+					reply = boutUnderWay(session.Account, gauntlet.Stages[gauntlet.Stage].Id) is Game bout ? resumed(bout) : null;
+					break;
 				case GauntletState.EAction.CollectReward when gauntlet.State == GauntletState.EState.Complete || gauntlet.State == GauntletState.EState.OnDeck:
 					Rewards rewards = gauntlet.GetFinalRewards(serverSettings, data, rng) ?? new Rewards();
 					Rewards.Reward level = rewards.rewards.Find(reward => reward.type == Rewards.Type.GauntletLevel);
@@ -178,6 +183,13 @@ namespace BrisaTec.Ccg.ServerStandIn
 			}
 			session.Reply(request, reply ?? new ErrorMessage(0, error));
 			send(session, later);
+		}
+
+		// The account's game of a run's bout while it is under way; null once it is over or if there is none.
+		private Game boutUnderWay(Account account, DBID gameId)
+		{
+			Game game;
+			return games.TryGetValue(gameId, out game) && !game.SGame.IsGameOver && game.Players.Contains(account) ? game : null;
 		}
 
 		// A Gauntlet bout, set up as a practice game is: the run's deck against a mob of the run's level (GauntletMobDb.json)
