@@ -150,16 +150,17 @@ public class RunsTests : IDisposable
 		board = scene.name == "combat" ? GameController.Instance : board;
 	}
 
-	// A signed-in new guest who has won the gold of a run's fee pays it on the run's panel (the main menu's) and drafts
-	// the run's deck; the start builds the scenes of the run as they load; no fault logged.
-	private void DraftedRun(EPanel panel, Func<ProxyButton> enter, int fee, Action<ClientController> run)
+	// A signed-in new guest (on a data folder of its own, named after the panel unless named) who has won the gold of a
+	// run's fee pays it on the run's panel (the main menu's) and drafts the run's deck; the start builds the scenes of the
+	// run as they load; no fault logged.
+	private void DraftedRun(EPanel panel, Func<ProxyButton> enter, int fee, Action<ClientController> run, string folder = null)
 	{
 		try
 		{
 			var faults = TestHost.Faults(() =>
 			{
 				server = new ServerHost();
-				var client = TestHost.SignInNewGuest(panel.ToString(), server);
+				var client = TestHost.SignInNewGuest(folder ?? panel.ToString(), server);
 				SceneManager.sceneLoaded += OnCombatScene;
 				var won = new Rewards();
 				won.AddGold(fee);
@@ -244,10 +245,10 @@ public class RunsTests : IDisposable
 
 	// The program stops during the bout on the board, and the player signs in again on its kept data folder (the start
 	// builds the combat scene again as it loads).
-	private ClientController CloseTheProgramAndSignInAgain(EPanel panel)
+	private ClientController CloseTheProgramAndSignInAgain(string folder)
 	{
 		EngineLoop.Reset();
-		ClientController client = TestHost.SignInAgain(panel.ToString(), server);
+		ClientController client = TestHost.SignInAgain(folder, server);
 		SceneManager.sceneLoaded += OnCombatScene;
 		return client;
 	}
@@ -364,7 +365,7 @@ public class RunsTests : IDisposable
 		{
 			BeginBout(() => GauntletPanel.Instance.ButtonA, EPanel.Gauntlet);
 			DBID bout = board.SynchedSGame.GameId;
-			client = CloseTheProgramAndSignInAgain(EPanel.Gauntlet);
+			client = CloseTheProgramAndSignInAgain("GauntletLeft");
 			MainMenu2.Instance.MenuClick(EPanel.Gauntlet, false, null);
 			TestHost.Run(() => client.GauntletState != null && GauntletPanel.Instance.ButtonA.Instance.Interactable);
 			Assert.Equal((GauntletState.EState.InCombat, Localization.Get("Continue Battle")), (client.GauntletState.State, GauntletPanel.Instance.ButtonA.Text));
@@ -375,6 +376,27 @@ public class RunsTests : IDisposable
 			});
 			Assert.Equal((1, 3, GauntletState.EState.OnDeck), (client.GauntletState.Stage, client.GauntletState.Lives, client.GauntletState.State));
 			Assert.Equal(GauntletState.GauntletStage.EState.Won, client.GauntletState.Stages[0].State);
-		});
+		}, "GauntletLeft");
+	}
+
+	// An Arena bout left by closing the program: the next sign-in's Arena panel shows the run at that bout's stage, still to
+	// be played, without a fault; its "Next: Battle" goes on with the bout's own game where it stood, the stand-in's AI
+	// concedes it, and the bout is won and counted.
+	[Fact]
+	public void ArenaBoutLeftByClosingTheProgramIsGoneOnWithThroughNextBattleWithoutAFaultAndCounted()
+	{
+		DraftedRun(EPanel.Arena, () => ArenaPanel.Instance.ButtonA, 150, client =>
+		{
+			BeginBout(() => ArenaPanel.Instance.ButtonA, EPanel.Arena);
+			DBID bout = board.SynchedSGame.GameId;
+			client = CloseTheProgramAndSignInAgain("ArenaLeft");
+			PlayBout(() => ArenaPanel.Instance.ButtonA, EPanel.Arena, () =>
+			{
+				Assert.Equal(bout, board.SynchedSGame.GameId);
+				server.Call("AiConcedes", client.AccountId);
+			});
+			Assert.Equal((1, 1, 0, ArenaState.EState.OnDeck), (client.ArenaState.Stage, client.ArenaState.Wins, client.ArenaState.Losses, client.ArenaState.State));
+			Assert.Equal(ArenaState.ArenaStage.EState.Won, client.ArenaState.Stages[0].State);
+		}, "ArenaLeft");
 	}
 }

@@ -4,7 +4,8 @@
 // shared code does is done here in the plainest way with the first commit's pieces: a draft's options are drawn from the
 // draft parameters' card pool of the round (CardPool.GenerateOptions) and a pick goes into the run through
 // SDraft.HandlePickResponse; an arena bout is a match of the queue (against the AI when no other arena player waits); a
-// Gauntlet bout is set up as a practice game is, against a mob of GauntletMobDb.json whose AI the client plays.
+// Gauntlet bout is set up as a practice game is, against a mob of GauntletMobDb.json whose AI the client plays. A bout
+// left under way (the program closed during it) is resumed where it stands by the Gauntlet's Continue and the Arena's Next.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -106,7 +107,13 @@ namespace BrisaTec.Ccg.ServerStandIn
 					reply = error == null ? new GetArenaState_FeCl { ArenaState = arena } : null;
 					break;
 				case ArenaState.EAction.Next when arena.IsReady && arena.Stage < 9:
-					// the bout is a match of the arena's queue, with the AI when no other arena player waits
+					// a bout left under way (the program closed during it) goes on where it stands: its own game resumed
+					if (boutUnderWay(session.Account, arena.Stages?[arena.Stage]?.Id ?? DBID.Invalid) is Game bout)
+					{
+						reply = resumed(bout);
+						break;
+					}
+					// else the bout is a match of the arena's queue, with the AI when no other arena player waits
 					enterQueue(session, new EnterMatchmakingQueue_ClFe(request.Token, MatchType.Arena, DBID.Invalid, MatchFlags.AllowAi));
 					return;
 				case ArenaState.EAction.CollectReward when arena.InProgress:
@@ -123,11 +130,14 @@ namespace BrisaTec.Ccg.ServerStandIn
 			send(session, later);
 		}
 
-		/// <summary>An arena match starts (matchmaking's): the run's next bout is that game; the player plays the run's deck.</summary>
+		/// <summary>
+		/// An arena match starts (matchmaking's): the run's next bout is that game, its stage still to be played until its
+		/// result (the client's ArenaPanel knows no stage in progress); the player plays the run's deck.
+		/// </summary>
 		private static Deck beginArenaBout(PlayerData data, DBID gameId)
 		{
 			ArenaState arena = data.ArenaState;
-			arena.HandleNextBout(new ArenaState.ArenaStage(arena.Stage, gameId) { State = ArenaState.ArenaStage.EState.InProgress });
+			arena.HandleNextBout(new ArenaState.ArenaStage(arena.Stage, gameId));
 			return arena.Deck;
 		}
 
