@@ -489,10 +489,16 @@ public class BoardTests
 			Assert.True(board.SynchedSGame.IsGameOver);
 			Assert.Single(board.SynchedSGame.Winners);
 			// the win/lose screen waits for the stand-alone client's results, shows the rewards panel (Story001's gold when
-			// the local player won), then its buttons; its main menu button leaves the combat scene for the main menu
+			// the local player won), then its buttons: a won Story001 offers only its next mission (MetaTests follow it), a
+			// lost one its main menu button, which leaves the combat scene for the main menu
 			var winLose = board.WinLoseController;
 			Step(3000, () => winLose.LerpToggleButtonPanel.IsOn);
 			Assert.True(board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn);
+			if (board.SynchedSGame.GetPlayer(0).IsWinner)
+			{
+				Assert.Equal("WinLose_NextMission", winLose.ButtonCenter.Text);
+				return;
+			}
 			var mainMenu = new[] { winLose.ButtonLeft, winLose.ButtonCenter }.Single(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
 			mainMenu.Instance.onClick.Invoke();
 			Step(600, () => SceneManager.GetActiveScene().name != "combat");

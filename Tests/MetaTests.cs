@@ -227,4 +227,100 @@ public class MetaTests : IDisposable
 			Assert.Equal("ErrorAlreadyClaimed", Assert.IsType<ErrorMessage>(TestHost.Ask(client, token => new LevelUpRewardClaim_ClFe(token, 2))).Error);
 		}));
 	}
+
+	// Signed in, one's own profile (the player's bar's portrait) shows each level that has a reward with its number; once
+	// the experience of level 2 is won (a reward given stands for a game's end), its slug offers its claim and the claim
+	// gives its gold once; level 3, not reached, offers none.
+	[Fact]
+	public void SignedInOwnProfileShowsEachRewardLevelsNumberAndAReachedLevelsSlugClaimsItsGoldOnce()
+	{
+		server = new ServerHost();
+		var faults = TestHost.Faults(() =>
+		{
+			var client = TestHost.SignInNewGuest("LevelSlugs", server);
+			var won = new Rewards();
+			won.AddExperience(100);
+			server.Call("GiveRewards", client.AccountId, won, BrisaTec.Ccg.MatchType.Story, "won");
+			TestHost.Run(() => client.PlayerLevel == 2);
+			TestHost.Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().PortraitButton);
+			TestHost.Run(() => PlayerProfileDetailsPanel.Instance != null && PlayerProfileDetailsPanel.Instance.PlayerLevelScroll.content.GetComponentsInChildren<PlayerLevelSlug>().Length == 2);
+			var details = PlayerProfileDetailsPanel.Instance;
+			PlayerLevelSlug Slug(int level) => details.PlayerLevelScroll.content.GetComponentsInChildren<PlayerLevelSlug>().Single(slug => slug.RewardLevel == level);
+			Assert.Equal(new[] { "2", "3" }, details.PlayerLevelScroll.content.GetComponentsInChildren<PlayerLevelSlug>().Select(slug => slug.Title.text).OrderBy(title => title));
+			Assert.True(Slug(2).ClaimButton.gameObject.activeInHierarchy);
+			Assert.False(Slug(3).ClaimButton.gameObject.activeInHierarchy);
+
+			TestHost.Click(Slug(2).ClaimButton);
+			TestHost.Run(() => client.Gold == 100 && ModalStates.Instance.IsActive(ModalState.DisplayReward));
+			// each reward shown clicked on, as a pointer clicks once it takes clicks, until the panel is back
+			for (int click = 0; click < 20 && !details.Interactable; ++click)
+			{
+				TestHost.Run(() => details.Interactable || (ModalStates.Instance.IsActive(ModalState.DisplayReward) && FullScreenOverlay.Instance.IsClickEnabled));
+				if (!details.Interactable)
+				{
+					FullScreenOverlay.Instance.OnPointerClick(null);
+					EngineLoop.Step(1f / 60f);
+				}
+			}
+			// claimed: its slug offers no claim any more, and a claim sent again is refused
+			Assert.False(Slug(2).ClaimButton.gameObject.activeInHierarchy);
+			Assert.True(Slug(2).CompletePanel.activeInHierarchy);
+			Assert.Equal("ErrorAlreadyClaimed", Assert.IsType<ErrorMessage>(TestHost.Ask(client, token => new LevelUpRewardClaim_ClFe(token, 2))).Error);
+			Assert.Equal(100, client.Gold);
+		});
+		Assert.True(faults.Count == 0, string.Join("\n", faults));
+	}
+
+	// Story001, begun from the story panel and won (its AI seat, which the client plays, concedes), makes Story002 the
+	// player's current mission, and the win screen's "Next mission" starts it on the board; stand-alone and signed in.
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void WonStory001MakesStory002CurrentAndTheWinScreensNextMissionStartsIt(bool signedIn)
+	{
+		var story001 = new GUID(913967330543814102);
+		GameController board = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? GameController.Instance : board;
+		try
+		{
+			var faults = TestHost.Faults(() =>
+			{
+				ClientController client;
+				if (signedIn)
+				{
+					server = new ServerHost();
+					client = TestHost.SignInNewGuest("NextMissionOnline", server);
+				}
+				else
+				{
+					TestHost.FreshData("NextMission");
+					client = TestHost.StartStandAloneClient();
+				}
+				SceneManager.sceneLoaded += onLoaded;
+				MainMenu2.Instance.MenuClick(EPanel.Story, false, null);
+				var story = StoryPanel.Instance;
+				TestHost.Run(() => story.OKButton.Instance.Interactable);
+				Assert.Equal(story001, story.StorySlugScrollView.CurrentSlug.MissionData.Guid);
+				TestHost.Click(story.OKButton);
+				TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+				Player ai = GameController.GetPlayer(1);
+				Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));
+				var winLose = board.WinLoseController;
+				TestHost.Run(() => board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn && winLose.ButtonCenter.gameObject.activeSelf);
+				Assert.True(client.MissionState.IsComplete(story001));
+				Assert.True(client.MissionState.IsInProgress(Story002));
+				Assert.Equal("WinLose_NextMission", winLose.ButtonCenter.Text);
+
+				GameController won = board;
+				TestHost.Click(winLose.ButtonCenter);
+				TestHost.Run(() => board != won && board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+				Assert.Equal(Story002, board.SynchedSGame.GameSetup.MissionGuid);
+			});
+			Assert.True(faults.Count == 0, string.Join("\n", faults));
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
+		}
+	}
 }
