@@ -114,9 +114,10 @@ public class RunsTests : IDisposable
 
 	// Signed in, a Crucible run is begun with the player's deck; on its map (the Crucible scene) the node next to the
 	// entrance is engaged, its game (the server's) won on the board (its AI seat, which the client plays, concedes); back on
-	// the map its gold is shown, the node is complete, as it is in the account's run, and its gold is the player's.
+	// the map its gold is shown, the node is complete, as it is in the account's run, and its gold is the player's. The exit
+	// node beyond it, engaged and won the same way, goes back to the main menu, and the account's run is over.
 	[Fact]
-	public void SignedInCrucibleNodeWonOnTheBoardIsCompleteOnTheMapAndInTheAccountsRunWithItsGold()
+	public void SignedInCrucibleNodeWonOnTheBoardIsCompleteOnTheMapWithItsGoldAndTheExitNodeWonGoesBackToTheMainMenu()
 	{
 		server = new ServerHost();
 		GameController board = null;
@@ -161,62 +162,28 @@ public class RunsTests : IDisposable
 				var state = Assert.IsType<CrucibleGetStateResponse_FeCl>(TestHost.Ask(client, token => new CrucibleGetState_ClFe(token))).CrucibleState;
 				Assert.Equal(run.Id, state.Id);
 				Assert.Equal(new[] { true, true, false, false }, state.Nodes.Select(found => found.IsComplete));
+
+				CrucibleNode exit = CrucibleController.Instance.NodeParent.GetComponentsInChildren<CrucibleNode>().Single(found => found.Id == 3);
+				Assert.True(exit.IsExit && exit.IsReachable);
+				board = null;
+				exit.OnPointerClick(null);
+				TestHost.Run(() => CrucibleController.Instance.EngageButton.gameObject.activeSelf);
+				CrucibleController.Instance.EngageButton.onClick.Invoke();
+				TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
+				Concede(1);
+				winLose = board.WinLoseController;
+				TestHost.Run(() => board.ReceivedGameResults && mainMenu() != null);
+				TestHost.Click(mainMenu());
+				WaitForTheMainMenu();
+				Assert.Equal(("MainMenu2", true), (SceneManager.GetActiveScene().name, client.PanelStack.Contains(EPanel.PlayMenu)));
+				Assert.Equal(50, client.Gold);
+				Assert.Null(Assert.IsType<CrucibleGetStateResponse_FeCl>(TestHost.Ask(client, token => new CrucibleGetState_ClFe(token))).CrucibleState);
 			});
 			Assert.True(faults.Count == 0, string.Join("\n", faults));
 		}
 		finally
 		{
 			SceneManager.sceneLoaded -= onLoaded;
-		}
-	}
-
-	// Signed in, a Crucible run's exit node reached as a player reaches it (on the map, the node next to the entrance is
-	// clicked, engaged and its game won, then the exit node beyond it): once its game is won, the map goes back to the
-	// main menu, and the account's run is over.
-	[Fact]
-	public void SignedInCrucibleExitNodeWonOnTheBoardGoesBackToTheMainMenuAndEndsTheRun()
-	{
-		server = new ServerHost();
-		try
-		{
-			var faults = TestHost.Faults(() =>
-			{
-				ForgetTheMapsRun();
-				var client = TestHost.SignInNewGuest("CrucibleExit", server);
-				SceneManager.sceneLoaded += OnCombatScene;
-				CrucibleState run = null;
-				client.StartCrucible(client.PlayerData.DeckList.Equipped, (state, error) => run = state);
-				TestHost.Run(() => run != null);
-				client.LoadScene("Crucible");
-				foreach (int id in new[] { 1, 3 })
-				{
-					Func<CrucibleNode> shown = () => SceneManager.GetActiveScene().name == "Crucible" && CrucibleController.IsInstantiated
-						? CrucibleController.Instance.NodeParent.GetComponentsInChildren<CrucibleNode>().FirstOrDefault(found => found.Id == id) : null;
-					TestHost.Run(() => shown() != null && shown().IsReachable);
-					var crucible = CrucibleController.Instance;
-					Assert.Equal(id == 3, shown().IsExit);
-					board = null;
-					shown().OnPointerClick(null);
-					TestHost.Run(() => crucible.EngageButton.gameObject.activeSelf && crucible.EngageButton.interactable);
-					crucible.EngageButton.onClick.Invoke();
-					TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
-					Concede(1);
-					var winLose = board.WinLoseController;
-					Func<ProxyButton> mainMenu = () => new[] { winLose.ButtonLeft, winLose.ButtonCenter }.FirstOrDefault(button => button.gameObject.activeSelf && button.Text == "WinLose_MainMenu");
-					TestHost.Run(() => board.ReceivedGameResults && mainMenu() != null);
-					TestHost.Click(mainMenu());
-				}
-				WaitForTheMainMenu();
-				Assert.Equal(("MainMenu2", true), (SceneManager.GetActiveScene().name, client.PanelStack.Contains(EPanel.PlayMenu)));
-				Assert.Equal(50, client.Gold);
-				var over = Assert.IsType<CrucibleGetStateResponse_FeCl>(TestHost.Ask(client, token => new CrucibleGetState_ClFe(token)));
-				Assert.Null(over.CrucibleState);
-			});
-			Assert.True(faults.Count == 0, string.Join("\n", faults));
-		}
-		finally
-		{
-			SceneManager.sceneLoaded -= OnCombatScene;
 		}
 	}
 
