@@ -110,9 +110,10 @@ public class MetaTests : IDisposable
 
 	// Signed in (the server's stand-in started in-process), the story panel of the main menu begins the player's current
 	// mission, Story001 for a new guest; it is played on the board, its AI seat (the client plays it) concedes, and the
-	// server's result completes the mission and gives its gold and experience, which the account keeps over a new sign-in.
+	// server's result completes the mission and gives its gold and experience, which the account keeps over a new sign-in;
+	// Story002 is current, and the win screen's "Next mission" starts it on the board.
 	[Fact]
-	public void SignedInStoryMissionBegunFromTheStoryPanelAndWonIsCompleteWithItsGoldAndExperienceOverANewSignIn()
+	public void SignedInStoryMissionBegunFromTheStoryPanelAndWonIsCompleteWithItsGoldAndExperienceAndItsNextMissionStartsOverANewSignIn()
 	{
 		server = new ServerHost();
 		var story001 = new GUID(913967330543814102);
@@ -135,6 +136,7 @@ public class MetaTests : IDisposable
 				Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));
 				TestHost.Run(() => board.ReceivedGameResults && client.Gold == 50);
 				Assert.True(client.MissionState.IsComplete(story001));
+				WinScreensNextMissionStartsStory002(board, client);
 
 				EngineLoop.Reset();
 				client = TestHost.SignInAgain("StoryOnline", server);
@@ -271,12 +273,10 @@ public class MetaTests : IDisposable
 		Assert.True(faults.Count == 0, string.Join("\n", faults));
 	}
 
-	// Story001, begun from the story panel and won (its AI seat, which the client plays, concedes), makes Story002 the
-	// player's current mission, and the win screen's "Next mission" starts it on the board; stand-alone and signed in.
-	[Theory]
-	[InlineData(false)]
-	[InlineData(true)]
-	public void WonStory001MakesStory002CurrentAndTheWinScreensNextMissionStartsIt(bool signedIn)
+	// Stand-alone, Story001, begun from the story panel and won (its AI seat, which the client plays, concedes), makes
+	// Story002 the player's current mission, and the win screen's "Next mission" starts it on the board.
+	[Fact]
+	public void StandAloneWonStory001MakesStory002CurrentAndTheWinScreensNextMissionStartsIt()
 	{
 		var story001 = new GUID(913967330543814102);
 		GameController board = null;
@@ -285,17 +285,8 @@ public class MetaTests : IDisposable
 		{
 			var faults = TestHost.Faults(() =>
 			{
-				ClientController client;
-				if (signedIn)
-				{
-					server = new ServerHost();
-					client = TestHost.SignInNewGuest("NextMissionOnline", server);
-				}
-				else
-				{
-					TestHost.FreshData("NextMission");
-					client = TestHost.StartStandAloneClient();
-				}
+				TestHost.FreshData("NextMission");
+				ClientController client = TestHost.StartStandAloneClient();
 				SceneManager.sceneLoaded += onLoaded;
 				MainMenu2.Instance.MenuClick(EPanel.Story, false, null);
 				var story = StoryPanel.Instance;
@@ -305,16 +296,8 @@ public class MetaTests : IDisposable
 				TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
 				Player ai = GameController.GetPlayer(1);
 				Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));
-				var winLose = board.WinLoseController;
-				TestHost.Run(() => board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn && winLose.ButtonCenter.gameObject.activeSelf);
+				WinScreensNextMissionStartsStory002(board, client);
 				Assert.True(client.MissionState.IsComplete(story001));
-				Assert.True(client.MissionState.IsInProgress(Story002));
-				Assert.Equal("WinLose_NextMission", winLose.ButtonCenter.Text);
-
-				GameController won = board;
-				TestHost.Click(winLose.ButtonCenter);
-				TestHost.Run(() => board != won && board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
-				Assert.Equal(Story002, board.SynchedSGame.GameSetup.MissionGuid);
 			});
 			Assert.True(faults.Count == 0, string.Join("\n", faults));
 		}
@@ -322,5 +305,29 @@ public class MetaTests : IDisposable
 		{
 			SceneManager.sceneLoaded -= onLoaded;
 		}
+	}
+
+	// The win screen of a won Story001, once its result has come: Story002 is current, and its only button, "Next mission",
+	// starts Story002 on a new board.
+	private static void WinScreensNextMissionStartsStory002(GameController board, ClientController client)
+	{
+		var winLose = board.WinLoseController;
+		TestHost.Run(() => board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn && winLose.ButtonCenter.gameObject.activeSelf);
+		Assert.True(client.MissionState.IsInProgress(Story002));
+		Assert.Equal("WinLose_NextMission", winLose.ButtonCenter.Text);
+		Assert.False(winLose.ButtonLeft.gameObject.activeSelf || winLose.ButtonRight.gameObject.activeSelf);
+		GameController next = null;
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => next = scene.name == "combat" ? GameController.Instance : next;
+		SceneManager.sceneLoaded += onLoaded;
+		try
+		{
+			TestHost.Click(winLose.ButtonCenter);
+			TestHost.Run(() => next != null && next.SynchedSGame != null && next.SynchedSGame.GamePhase == GamePhaseT.Play);
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
+		}
+		Assert.Equal(Story002, next.SynchedSGame.GameSetup.MissionGuid);
 	}
 }
