@@ -1178,7 +1178,7 @@ namespace BrisaTec.Ccg
 				int damage = attacker.Attack + GetFocus( attacker, lane );
 				int dealt = defPlayer.TakeDamage( damage );
 				// shown on the defending team's primary player, whose health its players share (2v2), as an overrun's is
-				dealCombatDamageToPlayer( presentation, sgame.GetPlayer( defPlayer.Team.PrimaryPlayerIndex ), defPlayer.CurHealth, -dealt, null, 0f );
+				dealCombatDamageToPlayer( presentation, defPlayer.PrimaryPlayer, defPlayer.CurHealth, -dealt, null, 0f );
 				if ( dealt > 0 )
 				{
 					if ( attacker.HasEffectFlag( CardEffectFlag.LifeSteal ) || attacker.HasEffectFlag( CardEffectFlag.LifeLink ) )

@@ -170,9 +170,9 @@ namespace BrisaTec.Ccg
 
 		// .. health ..
 		// the players of a team (2v2) share one health, the primary player's: the other's harm and healing are its
-		SPlayer primaryPlayer => IsPrimaryPlayer ? this : sgame.GetPlayer( sgame.GetPrimaryPlayerIndex( index ) );
+		public SPlayer PrimaryPlayer => IsPrimaryPlayer ? this : sgame.GetPlayer( sgame.GetPrimaryPlayerIndex( index ) );
 		public int InitialHealth => health;
-		public int CurHealth => IsPrimaryPlayer ? health - damage : primaryPlayer.CurHealth;
+		public int CurHealth => IsPrimaryPlayer ? health - damage : PrimaryPlayer.CurHealth;
 		public bool IsAlive => CurHealth > 0 && !conceded;
 		public bool IsLoser => !IsAlive;
 
@@ -199,13 +199,13 @@ namespace BrisaTec.Ccg
 		public int TakeDamage( int amount )
 		{
 			amount = Math.Max( 0, amount );
-			primaryPlayer.damage += amount;
+			PrimaryPlayer.damage += amount;
 			return amount;
 		}
 
 		public void Heal( int amount )
 		{
-			primaryPlayer.damage = Math.Max( 0, primaryPlayer.damage - Math.Max( 0, amount ) );
+			PrimaryPlayer.damage = Math.Max( 0, PrimaryPlayer.damage - Math.Max( 0, amount ) );
 		}
 
 		// .. hand ..
@@ -290,7 +290,7 @@ namespace BrisaTec.Ccg
 			{
 				if ( presentation.IsActive && health != healthBefore )
 				{
-					presentation.Sequence( primaryPlayer.Iid, PresentationChannel.PlayerHealth, 0f, 0.5f, () =>
+					presentation.Sequence( PrimaryPlayer.Iid, PresentationChannel.PlayerHealth, 0f, 0.5f, () =>
 						GameController.GetPlayer( playerIndex )?.ModifyHealth( health, health - healthBefore ) );
 				}
 			}
@@ -525,7 +525,7 @@ namespace BrisaTec.Ccg
 			var cost = ability.Cost;
 			if ( cost != null )
 			{
-				primaryPlayer.damage += Math.Max( 0, cost.costPlayerLife );
+				PrimaryPlayer.damage += Math.Max( 0, cost.costPlayerLife );
 				if ( cost.costMana != null && (int)ManaType.Clear < cost.costMana.Length )
 				{
 					payFromPool( cost.costMana[(int)ManaType.Clear] );

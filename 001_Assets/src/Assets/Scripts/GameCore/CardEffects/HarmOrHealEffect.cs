@@ -37,7 +37,7 @@ namespace BrisaTec.Ccg
 
 			int healthBefore = creature != null ? creature.CurHealth : player.CurHealth;
 			// the players of a team (2v2) share the health of its primary player
-			SPlayer healthOwner = player != null ? sgame.GetPlayer( sgame.GetPrimaryPlayerIndex( player.Index ) ) : null;
+			SPlayer healthOwner = player?.PrimaryPlayer;
 			switch ( direction )
 			{
 				case -1:
@@ -110,7 +110,7 @@ namespace BrisaTec.Ccg
 				{
 					// the players of a team (2v2) share one health: its changes are shown in turn, on its primary player
 					int playerIndex = player.Index;
-					presentation.Sequence( sgame.GetPlayer( sgame.GetPrimaryPlayerIndex( playerIndex ) ).Iid, PresentationChannel.PlayerHealth, 0f, 0.5f, () =>
+					presentation.Sequence( player.PrimaryPlayer.Iid, PresentationChannel.PlayerHealth, 0f, 0.5f, () =>
 						GameController.GetPlayer( playerIndex )?.ModifyHealth( health, health - healthBefore ) );
 					return;
 				}
