@@ -60,12 +60,14 @@ public static partial class Program
 		tracker.Graph = Filled<Graph>(tracker.Panel.transform);
 		tracker.gameObject.SetActive(true);
 		GameDatabase.Instance.prefabs.GameDialog = DialogPrefab();
-		GameDatabase.Instance.prefabs.DailyMission = DailyMissionPrefab(GameDatabase.Instance.prefabs.GameDialog.transform.parent);
-		// the warning that gold won would pass the cap (a prefab, kept with the dialog): its text, buttons and hide toggles
-		GameDatabase.Instance.prefabs.CoinLimitWarning = Filled<CoinLimitWarning>(GameDatabase.Instance.prefabs.GameDialog.transform.parent);
-		// the editor's card prefabs (kept with the dialog), which the collection, the deck editor and the draft show
-		GameDatabase.Instance.prefabs.EditorCard = EditorCardPrefab<EditorCard>(GameDatabase.Instance.prefabs.GameDialog.transform.parent);
-		GameDatabase.Instance.prefabs.EditorCardEx = EditorCardPrefab<EditorCardEx>(GameDatabase.Instance.prefabs.GameDialog.transform.parent);
+		// the prefabs kept with the dialog over scene loads
+		Transform kept = GameDatabase.Instance.prefabs.GameDialog.transform.parent;
+		GameDatabase.Instance.prefabs.DailyMission = DailyMissionPrefab(kept);
+		// the warning that gold won would pass the cap: its text, buttons and hide toggles
+		GameDatabase.Instance.prefabs.CoinLimitWarning = Filled<CoinLimitWarning>(kept);
+		// the editor's card prefabs, which the collection, the deck editor and the draft show
+		GameDatabase.Instance.prefabs.EditorCard = EditorCardPrefab<EditorCard>(kept);
+		GameDatabase.Instance.prefabs.EditorCardEx = EditorCardPrefab<EditorCardEx>(kept);
 		ClientController.ApplicationInitialize();
 		firstSceneClient = client;
 
