@@ -16,7 +16,7 @@ using Xunit;
 // end of a game not played here.
 public class MetaTests : IDisposable
 {
-	static readonly GUID Story002 = new GUID(913967330543814103);
+	static readonly GUID Story001 = new GUID(913967330543814102), Story002 = new GUID(913967330543814103);
 	private ServerHost server;
 
 	public MetaTests()
@@ -116,39 +116,21 @@ public class MetaTests : IDisposable
 	public void SignedInStoryMissionBegunFromTheStoryPanelAndWonIsCompleteWithItsGoldAndExperienceAndItsNextMissionStartsOverANewSignIn()
 	{
 		server = new ServerHost();
-		var story001 = new GUID(913967330543814102);
-		GameController board = null;
-		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? GameController.Instance : board;
-		try
+		var faults = TestHost.Faults(() =>
 		{
-			var faults = TestHost.Faults(() =>
-			{
-				var client = TestHost.SignInNewGuest("StoryOnline", server);
-				SceneManager.sceneLoaded += onLoaded;
-				MainMenu2.Instance.MenuClick(EPanel.Story, false, null);
-				var story = StoryPanel.Instance;
-				TestHost.Run(() => story.OKButton.Instance.Interactable);
-				Assert.Equal(story001, story.StorySlugScrollView.CurrentSlug.MissionData.Guid);
-				TestHost.Click(story.OKButton);
-				TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
-				Assert.Equal(BrisaTec.Ccg.MatchType.Story, board.SynchedSGame.GameSetup.MatchType);
-				Player ai = GameController.GetPlayer(1);
-				Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));
-				TestHost.Run(() => board.ReceivedGameResults && client.Gold == 50);
-				Assert.True(client.MissionState.IsComplete(story001));
-				WinScreensNextMissionStartsStory002(board, client);
+			var client = TestHost.SignInNewGuest("StoryOnline", server);
+			GameController board = WinStory001FromTheStoryPanel();
+			Assert.Equal(BrisaTec.Ccg.MatchType.Story, board.SynchedSGame.GameSetup.MatchType);
+			TestHost.Run(() => board.ReceivedGameResults && client.Gold == 50);
+			Assert.True(client.MissionState.IsComplete(Story001));
+			WinScreensNextMissionStartsStory002(board, client);
 
-				EngineLoop.Reset();
-				client = TestHost.SignInAgain("StoryOnline", server);
-				Assert.True(client.MissionState.IsComplete(story001));
-				Assert.Equal((50, 50), (client.Gold, client.Experience));
-			});
-			Assert.True(faults.Count == 0, string.Join("\n", faults));
-		}
-		finally
-		{
-			SceneManager.sceneLoaded -= onLoaded;
-		}
+			EngineLoop.Reset();
+			client = TestHost.SignInAgain("StoryOnline", server);
+			Assert.True(client.MissionState.IsComplete(Story001));
+			Assert.Equal((50, 50), (client.Gold, client.Experience));
+		});
+		Assert.True(faults.Count == 0, string.Join("\n", faults));
 	}
 
 	// Signed in, the daily missions that the server gives progress by the games played: a brawl begun from its panel and
@@ -278,33 +260,28 @@ public class MetaTests : IDisposable
 	[Fact]
 	public void StandAloneWonStory001MakesStory002CurrentAndTheWinScreensNextMissionStartsIt()
 	{
-		var story001 = new GUID(913967330543814102);
-		GameController board = null;
-		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => board = scene.name == "combat" ? GameController.Instance : board;
-		try
+		var faults = TestHost.Faults(() =>
 		{
-			var faults = TestHost.Faults(() =>
-			{
-				TestHost.FreshData("NextMission");
-				ClientController client = TestHost.StartStandAloneClient();
-				SceneManager.sceneLoaded += onLoaded;
-				MainMenu2.Instance.MenuClick(EPanel.Story, false, null);
-				var story = StoryPanel.Instance;
-				TestHost.Run(() => story.OKButton.Instance.Interactable);
-				Assert.Equal(story001, story.StorySlugScrollView.CurrentSlug.MissionData.Guid);
-				TestHost.Click(story.OKButton);
-				TestHost.Run(() => board != null && board.SynchedSGame != null && board.SynchedSGame.GamePhase == GamePhaseT.Play);
-				Player ai = GameController.GetPlayer(1);
-				Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));
-				WinScreensNextMissionStartsStory002(board, client);
-				Assert.True(client.MissionState.IsComplete(story001));
-			});
-			Assert.True(faults.Count == 0, string.Join("\n", faults));
-		}
-		finally
-		{
-			SceneManager.sceneLoaded -= onLoaded;
-		}
+			TestHost.FreshData("NextMission");
+			ClientController client = TestHost.StartStandAloneClient();
+			WinScreensNextMissionStartsStory002(WinStory001FromTheStoryPanel(), client);
+			Assert.True(client.MissionState.IsComplete(Story001));
+		});
+		Assert.True(faults.Count == 0, string.Join("\n", faults));
+	}
+
+	// The main menu's story panel begins the player's current mission, Story001; it is played on the board (returned),
+	// where its AI seat (the client plays it) concedes.
+	private static GameController WinStory001FromTheStoryPanel()
+	{
+		MainMenu2.Instance.MenuClick(EPanel.Story, false, null);
+		var story = StoryPanel.Instance;
+		TestHost.Run(() => story.OKButton.Instance.Interactable);
+		Assert.Equal(Story001, story.StorySlugScrollView.CurrentSlug.MissionData.Guid);
+		GameController board = MenusTests.OnTheBoard(() => TestHost.Click(story.OKButton));
+		Player ai = GameController.GetPlayer(1);
+		Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));
+		return board;
 	}
 
 	// The win screen of a won Story001, once its result has come: Story002 is current, and its only button, "Next mission",
@@ -316,18 +293,6 @@ public class MetaTests : IDisposable
 		Assert.True(client.MissionState.IsInProgress(Story002));
 		Assert.Equal("WinLose_NextMission", winLose.ButtonCenter.Text);
 		Assert.False(winLose.ButtonLeft.gameObject.activeSelf || winLose.ButtonRight.gameObject.activeSelf);
-		GameController next = null;
-		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => next = scene.name == "combat" ? GameController.Instance : next;
-		SceneManager.sceneLoaded += onLoaded;
-		try
-		{
-			TestHost.Click(winLose.ButtonCenter);
-			TestHost.Run(() => next != null && next.SynchedSGame != null && next.SynchedSGame.GamePhase == GamePhaseT.Play);
-		}
-		finally
-		{
-			SceneManager.sceneLoaded -= onLoaded;
-		}
-		Assert.Equal(Story002, next.SynchedSGame.GameSetup.MissionGuid);
+		Assert.Equal(Story002, MenusTests.OnTheBoard(() => TestHost.Click(winLose.ButtonCenter)).SynchedSGame.GameSetup.MissionGuid);
 	}
 }
