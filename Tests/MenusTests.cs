@@ -1142,15 +1142,17 @@ public class MenusTests : IDisposable
 	}
 
 	[Fact]
-	public void MissionsButtonShowsTheDailyMissionsThatAWonGameMovesOnAndTheirClaimAndRerollButtonsWork()
+	public void FirstStoryMissionWonUnlocksTheMissionsButtonWhoseDailyMissionsAWonGameMovesOnAndTheirClaimAndRerollButtonsWork()
 	{
 		server = new ServerHost();
 		Assert.Empty(Faults(() =>
 		{
 			var client = SignInNewGuest("Missions", server);
-			var unlocked = new Rewards();
-			unlocked.AddFlag(Rewards.Type.DailyMissionsUnlocked);
-			server.Call("GiveRewards", client.AccountId, unlocked, BrisaTec.Ccg.MatchType.Story, "won");
+			// a new guest's first story mission won unlocks them (its win screen says so); its next mission won leads back
+			GameController story = MetaTests.WinScreensNextMissionStartsStory002(MetaTests.WinStory001FromTheStoryPanel(), client);
+			Player storyAi = GameController.GetPlayer(1);
+			Assert.Null(GamePerformer.Instance.Perform(storyAi, GameAction.BuildConcede(storyAi, 0)));
+			WinLoseToTheMainMenu(story);
 			Run(() => client.HasDailyMissionCollection && MainMenu2.Instance.QuestsMenuValidateEnabled());
 			// shown, the panel asks the server for the missions due: none complete yet
 			var missions = ShowTheMissions();

@@ -272,7 +272,7 @@ public class MetaTests : IDisposable
 
 	// The main menu's story panel begins the player's current mission, Story001; it is played on the board (returned),
 	// where its AI seat (the client plays it) concedes.
-	private static GameController WinStory001FromTheStoryPanel()
+	internal static GameController WinStory001FromTheStoryPanel()
 	{
 		MainMenu2.Instance.MenuClick(EPanel.Story, false, null);
 		var story = StoryPanel.Instance;
@@ -284,15 +284,28 @@ public class MetaTests : IDisposable
 		return board;
 	}
 
-	// The win screen of a won Story001, once its result has come: Story002 is current, and its only button, "Next mission",
-	// starts Story002 on a new board.
-	private static void WinScreensNextMissionStartsStory002(GameController board, ClientController client)
+	// The win screen of a won Story001, once its result has come, each reward that it shows tapped on: it says that daily
+	// missions are unlocked, Story002 is current, and its only button, "Next mission", starts Story002 on a new board
+	// (returned).
+	internal static GameController WinScreensNextMissionStartsStory002(GameController board, ClientController client)
 	{
 		var winLose = board.WinLoseController;
-		TestHost.Run(() => board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn && winLose.ButtonCenter.gameObject.activeSelf);
-		Assert.True(client.MissionState.IsInProgress(Story002));
+		var shown = new List<string>();
+		TestHost.Run(() =>
+		{
+			if (ModalStates.Instance.IsActive(ModalState.DisplayReward) && ModalStates.Instance.IsClickToClear)
+			{
+				shown.Add(RewardsController.Instance.RewardText.Text);
+				FullScreenOverlay.Instance.Click();
+			}
+			return board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn && winLose.ButtonCenter.gameObject.activeSelf;
+		});
+		Assert.Contains("Daily missions unlocked!", shown);
+		Assert.True(client.MissionState.IsInProgress(Story002) && client.GetPlayerFlag(PlayerDataStatusFlags.DailyMissionsUnlocked));
 		Assert.Equal("WinLose_NextMission", winLose.ButtonCenter.Text);
 		Assert.False(winLose.ButtonLeft.gameObject.activeSelf || winLose.ButtonRight.gameObject.activeSelf);
-		Assert.Equal(Story002, MenusTests.OnTheBoard(() => TestHost.Click(winLose.ButtonCenter)).SynchedSGame.GameSetup.MissionGuid);
+		GameController next = MenusTests.OnTheBoard(() => TestHost.Click(winLose.ButtonCenter));
+		Assert.Equal(Story002, next.SynchedSGame.GameSetup.MissionGuid);
+		return next;
 	}
 }
