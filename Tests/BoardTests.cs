@@ -488,11 +488,19 @@ public class BoardTests
 
 			Assert.True(board.SynchedSGame.IsGameOver);
 			Assert.Single(board.SynchedSGame.Winners);
-			// the win/lose screen waits for the stand-alone client's results, shows the rewards panel (Story001's gold when
-			// the local player won), then its buttons: a won Story001 offers only its next mission (MetaTests follow it), a
-			// lost one its main menu button, which leaves the combat scene for the main menu
+			// the win/lose screen waits for the stand-alone client's results, shows the rewards panel (Story001's gold and
+			// daily missions unlocked when the local player won, the latter tapped on), then its buttons: a won Story001
+			// offers only its next mission (MetaTests follow it), a lost one its main menu button, which leaves the combat
+			// scene for the main menu
 			var winLose = board.WinLoseController;
-			Step(3000, () => winLose.LerpToggleButtonPanel.IsOn);
+			Step(3000, () =>
+			{
+				if (ModalStates.Instance.IsActive(ModalState.DisplayReward) && ModalStates.Instance.IsClickToClear)
+				{
+					FullScreenOverlay.Instance.Click();
+				}
+				return winLose.LerpToggleButtonPanel.IsOn;
+			});
 			Assert.True(board.ReceivedGameResults && winLose.LerpToggleButtonPanel.IsOn);
 			if (board.SynchedSGame.GetPlayer(0).IsWinner)
 			{
