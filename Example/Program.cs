@@ -137,6 +137,7 @@ public static partial class Program
 		KeyLabelled(match.Button0, match.Button1);
 		StoryPanel story = Panel<StoryPanel>(menu, panel => panel.StorySlugPrefab = StorySlugPrefab());
 		ScrollParts(story.StorySlugScrollView);
+		KeyLabelled(story.OKButton);
 		XScrollList puzzles = Panel<PuzzlePanel>(menu).ScrollList;
 		puzzles.Content = Node("Content", puzzles.transform).GetComponent<RectTransform>();
 		puzzles.ListItemPrefab = Node("PuzzleSlug", Node("Prefabs", null).transform).AddComponent<PuzzleSlug>();

@@ -133,6 +133,65 @@ public class MetaTests : IDisposable
 		Assert.True(faults.Count == 0, string.Join("\n", faults));
 	}
 
+	// Signed in, a story game left at turn 4 with the escape menu's Suspend is kept by the server: the story panel's OK,
+	// which read OK, reads Continue and resumes it where it stood (its turn and checksum), again over a new sign-in; won
+	// (its AI seat, which the client plays, concedes), the game is in progress no more, and the panel's OK reads OK over a
+	// new sign-in.
+	[Fact]
+	public void SignedInStoryGameSuspendedIsContinuedFromTheStoryPanelWhereItStoodAlsoOverANewSignInAndOnceWonReadsOkAgain()
+	{
+		server = new ServerHost();
+		var faults = TestHost.Faults(() =>
+		{
+			var client = TestHost.SignInNewGuest("StorySuspended", server);
+			ProxyButton StoryOk()
+			{
+				MainMenu2.Instance.MenuClick(EPanel.Story, false, null);
+				TestHost.Run(() => StoryPanel.Instance.OKButton.Instance.Interactable);
+				return StoryPanel.Instance.OKButton;
+			}
+			ProxyButton ok = StoryOk();
+			Assert.Equal("OK", MenusTests.Label(ok));
+			GameController board = MenusTests.OnTheBoard(() => TestHost.Click(ok));
+			Player local = GameController.GetPlayer(0);
+			int sent = -1;
+			TestHost.Run(() =>
+			{
+				bool myMove = GameController.CanPerformNormalTurnActions(0) && GamePerformer.Instance.PresentationQueueEmpty && sent != board.History.Count;
+				if (myMove && board.SynchedSGame.turn < 4)
+				{
+					sent = board.History.Count;
+					Assert.Null(GamePerformer.Instance.Perform(local, GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+				}
+				return myMove && board.SynchedSGame.turn == 4;
+			});
+			uint checksum = board.SynchedSGame.Checksum(0);
+			foreach (bool signInAgain in new[] { false, true })
+			{
+				MenusTests.EscapeMenuClick(board, menu => menu.Suspend);
+				TestHost.Run(() => MainMenu2.IsInstantiated && client.PanelStack.Contains(EPanel.PlayMenu));
+				if (signInAgain)
+				{
+					EngineLoop.Reset();
+					client = TestHost.SignInAgain("StorySuspended", server);
+				}
+				ok = StoryOk();
+				Assert.Equal("Continue", MenusTests.Label(ok));
+				board = MenusTests.OnTheBoard(() => TestHost.Click(ok));
+				Assert.Equal((Story001, 4, checksum), (board.SynchedSGame.GameSetup.MissionGuid, board.SynchedSGame.turn, board.SynchedSGame.Checksum(0)));
+			}
+
+			Player ai = GameController.GetPlayer(1);
+			Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));
+			TestHost.Run(() => board.ReceivedGameResults && !client.StoryGameInProgress);
+			Assert.True(client.MissionState.IsComplete(Story001));
+			EngineLoop.Reset();
+			client = TestHost.SignInAgain("StorySuspended", server);
+			Assert.Equal("OK", MenusTests.Label(StoryOk()));
+		});
+		Assert.True(faults.Count == 0, string.Join("\n", faults));
+	}
+
 	// Signed in, the daily missions that the server gives progress by the games played: a brawl begun from its panel and
 	// won (its AI seat, which the client plays, concedes) counts for each mission of any match type (a game played, a
 	// game won), each told to the client before the result and shown with it; the mission done is claimed once.

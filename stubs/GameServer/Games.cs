@@ -132,6 +132,8 @@ namespace BrisaTec.Ccg.ServerStandIn
 				PlayerData data = account.Data;
 				matchHistoryOf(data).EnterGame(setup, data.AccountId);
 				data.SetFlag(PlayerDataStatusFlags.BrawlGameInProgress, setup.MatchType == MatchType.Brawl || data.GetFlag(PlayerDataStatusFlags.BrawlGameInProgress));
+				data.SetFlag(PlayerDataStatusFlags.StoryGameInProgress, setup.MatchType == MatchType.Story || data.GetFlag(PlayerDataStatusFlags.StoryGameInProgress));
+				data.InProgressGuid = setup.MatchType == MatchType.Story ? setup.MissionGuid : data.InProgressGuid;
 			}
 			XDebug.Log("GameServer: game {0} ({1}) begins", setup.id, setup.MatchType);
 			return game;
@@ -241,6 +243,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 				crucibleGameOver(account, sgame);
 				account.Data.MatchHistory.RecordResult(result, player);
 				account.Data.SetFlag(PlayerDataStatusFlags.BrawlGameInProgress, account.Data.GetFlag(PlayerDataStatusFlags.BrawlGameInProgress) && sgame.MatchType != MatchType.Brawl);
+				account.Data.SetFlag(PlayerDataStatusFlags.StoryGameInProgress, account.Data.GetFlag(PlayerDataStatusFlags.StoryGameInProgress) && sgame.MatchType != MatchType.Story);
 				if (sgame.MatchType == MatchType.Brawl || sgame.MatchType == MatchType.Story || sgame.MatchType == MatchType.Puzzle)
 				{
 					// the single player game that the client kept in progress is over (a reset of any other also ends the runs)

@@ -8,7 +8,7 @@ namespace BrisaTec.Ccg
 	/// <summary>
 	/// The main menu's panel of the story missions: a slug for each mission of the story (complete, in progress, or not
 	/// yet available), the player's current one first shown; its OK button begins the mission of the current slug, once it
-	/// is available.
+	/// is available, or reads Continue and resumes the story game left in progress of that mission.
 	/// </summary>
 	public class StoryPanel : XBandPanel<StoryPanel>
 	{
@@ -77,7 +77,16 @@ namespace BrisaTec.Ccg
 			if (XDebug.Verify(OKButton != null))
 			{
 				OKButton.Instance.Interactable = slug != null && slug.Available;
+				OKButton.Text = continues(slug) ? "Continue" : "OK";
 			}
+		}
+
+		// Whether the slug's mission is that of the story game left in progress, which the server keeps to be resumed
+		// (stand-alone play has no way back to one).
+		private static bool continues(StorySlug slug)
+		{
+			var client = GlobalSingleton<ClientController>.Instance;
+			return slug != null && !client.IsStandAlone && slug.MissionData == client.GetStoryGameInProgress();
 		}
 
 		private void ClickOk()
@@ -88,12 +97,20 @@ namespace BrisaTec.Ccg
 				return;
 			}
 			MissionData missionData = slug.MissionData;
+			bool resume = continues(slug);
 			ShowCoinLimitWarningIfNeeded(missionData.Guid, SceneSingleton<MainMenu2>.Instance.LoadInPanelParent, continueAnyway =>
 			{
 				if (continueAnyway)
 				{
 					Interactable = false;
-					GlobalSingleton<ClientController>.Instance.BeginStoryMission(missionData);
+					if (resume)
+					{
+						GlobalSingleton<ClientController>.Instance.ContinueSavedGame(() => Show());
+					}
+					else
+					{
+						GlobalSingleton<ClientController>.Instance.BeginStoryMission(missionData);
+					}
 				}
 			});
 		}
