@@ -13,7 +13,7 @@ public static partial class Program
 	// the profile details prefab, the two-versus-two panel with the find-player dialog on the overlay camera's canvas, the
 	// rewards prefab, the escape menu, the top bar with its packs button, the store band with the store's prefab; the deck
 	// manager, the collection band (its Decks and Collection items), the daily missions panel and the cancel panel that
-	// waiting code shows, each hidden until shown.
+	// waiting code shows, each hidden until shown; the website's accounts' panels.
 	private static void BuildMainMenuPanels(GameObject menu)
 	{
 		Transform prefabs = Node("Prefabs", null).transform;
@@ -37,6 +37,21 @@ public static partial class Program
 		Panel<CollectionBuffetPanel>(menu, panel => panel.ItemPrefab = MenuItemPrefab());
 		Panel<DailyMissionsPanel>(menu);
 		Panel<CancelModalPanel>(menu);
+		AccountPanels(menu, prefabs);
+	}
+
+	// The accounts of the website: the sign-in panel's buttons labelled (Log in, Register), the register panel (GameDatabase's
+	// prefab: its fields, each field's error text and its Register button) and the panel that the profile's ObvaBex button
+	// opens (email, password, Link).
+	private static void AccountPanels(GameObject menu, Transform prefabs)
+	{
+		var signIn = menu.GetComponentInChildren<LoginOrContinueAsGuest>(true);
+		var register = GameDatabase.Instance.prefabs.RegisterInGamePanel = Filled<RegisterInGamePanel>(prefabs);
+		var link = Panel<LinkRegisterRhinoAccountPanel>(menu);
+		foreach (var (button, word) in new[] { (signIn.LoginButton, "Log in"), (signIn.RegisterButton, "Register"), (register.RegisterButton, "Register"), (link.LinkButton, "Link") })
+		{
+			Node("Label", button.transform).AddComponent<Text>().text = word;
+		}
 	}
 
 	// The ranked panel's layout beyond its fields: its tabs' images and labels, its dropdowns' captions, its scrolls'

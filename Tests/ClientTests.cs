@@ -161,4 +161,128 @@ public class ClientTests : IDisposable
 			Assert.Equal("The account or its password is wrong.", UnityEngine.Object.FindObjectOfType<GameDialog>().Text.text);
 		}));
 	}
+
+	// The sign-in panel's Register opens the register panel, whose fields are filled and its Register clicked.
+	private static RegisterInGamePanel Register(string email, string name, string password, string confirmation, bool agreed)
+	{
+		TestHost.Click(Panel<LoginOrContinueAsGuest>().RegisterButton);
+		var register = Panel<RegisterInGamePanel>();
+		register.EmailInputField.Text = email;
+		register.PlayerNameInputField.Text = name;
+		register.PasswordInputField.Text = password;
+		register.PasswordConfirmInputField.Text = confirmation;
+		register.TermsOfServicePrivacyPolicyToggle.isOn = agreed;
+		TestHost.Click(register.RegisterButton);
+		return register;
+	}
+
+	// Logs in on the sign-in panel with the email and password.
+	private static void LogIn(string email, string password)
+	{
+		var signIn = Panel<LoginOrContinueAsGuest>();
+		signIn.EmailInputField.Text = email;
+		signIn.PasswordInputField.Text = password;
+		TestHost.Click(signIn.LoginButton);
+	}
+
+	private static void RunUntilSignedIn(ClientController client)
+	{
+		TestHost.Run(() => client.HasPlayerData && client.PanelStack.Contains(EPanel.PlayMenu));
+	}
+
+	[Fact]
+	public void RegisterRefusesTheFieldsInErrorWithTheirErrorsThenSignsInTheNewAccountWhoseNameTheProfileShows()
+	{
+		server = new ServerHost();
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = TestHost.StartOnlineClient("Register", server);
+			RegisterInGamePanel register = Register("ada@example.com", "Ada", "secret1", "secret2", false);
+			TestHost.Run(() => register.PasswordConfirmErrors.text != string.Empty);
+
+			Assert.True(client.PanelStack.Contains(EPanel.RegisterInGamePanel));
+			Assert.Equal("The password and its confirmation differ.", register.PasswordConfirmErrors.text);
+			Assert.Equal("Agree to the terms of service and privacy policy to register.", register.TermsOfServicePrivacyPolicyErrors.text);
+			Assert.False(register.EmailErrors.gameObject.activeSelf || register.PasswordErrors.gameObject.activeSelf);
+			Assert.False(client.HasPlayerData);
+
+			register.PasswordConfirmInputField.Text = "secret1";
+			register.TermsOfServicePrivacyPolicyToggle.isOn = true;
+			TestHost.Click(register.RegisterButton);
+			RunUntilSignedIn(client);
+			MainMenu2.Instance.ProfileClick();
+			TestHost.Run(() => PlayerProfileDetailsPanel.Instance.NameField.text != string.Empty);
+
+			Assert.Equal("Ada", PlayerProfileDetailsPanel.Instance.NameField.text);
+			Assert.False(client.PlayerData.IsGuestAccount);
+			Assert.False(client.PanelStack.Contains(EPanel.RegisterInGamePanel));
+		}));
+	}
+
+	// On a new start of the program on another data folder: a wrong password is refused, the right one signs in to the
+	// account; on another, registering the email again is refused.
+	[Fact]
+	public void RegisteredAccountIsReachedFromAnotherDataFolderWithItsEmailAndPasswordButNotWithAWrongOneNorRegisteredAgain()
+	{
+		server = new ServerHost();
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = TestHost.StartOnlineClient("RegisterFirst", server);
+			Register("bea@example.com", "Bea", "secret", "secret", true);
+			RunUntilSignedIn(client);
+			DBID account = client.AccountId;
+
+			EngineLoop.Reset();
+			client = TestHost.StartOnlineClient("LogInElsewhere", server);
+			LogIn("bea@example.com", "wrong");
+			TestHost.Run(() => client.ConnectionState == ConnectionState.ConnectFailed);
+			Assert.False(client.HasPlayerData);
+			Assert.True(client.PanelStack.Contains(EPanel.LoginOrContinueAsGuest));
+			Assert.Equal("The account or its password is wrong.", UnityEngine.Object.FindObjectOfType<GameDialog>().Text.text);
+
+			LogIn("bea@example.com", "secret");
+			RunUntilSignedIn(client);
+			Assert.Equal(account, client.AccountId);
+			Assert.Equal("Bea", client.PlayerName);
+
+			EngineLoop.Reset();
+			client = TestHost.StartOnlineClient("RegisterAgain", server);
+			RegisterInGamePanel register = Register("BEA@example.com", "Bea2", "other", "other", true);
+			TestHost.Run(() => register.EmailErrors.text != string.Empty);
+			Assert.Equal("This email is already registered.", register.EmailErrors.text);
+			Assert.False(client.HasPlayerData);
+		}));
+	}
+
+	[Fact]
+	public void GuestLinksItsAccountFromTheProfilesObvaBexButtonAndLaterSignsInToItWithThatEmailAndPassword()
+	{
+		server = new ServerHost();
+		Assert.Empty(TestHost.Faults(() =>
+		{
+			var client = TestHost.SignInNewGuest("Link", server);
+			DBID account = client.AccountId;
+			MainMenu2.Instance.ProfileClick();
+			var details = PlayerProfileDetailsPanel.Instance;
+			// shown, the profile's link buttons work once it has a link code
+			TestHost.Run(() => details.NameField.text != string.Empty && details.LinkToObvaBexButton.Interactable);
+			TestHost.Click(details.LinkToObvaBexButton);
+			var link = Panel<LinkRegisterRhinoAccountPanel>();
+			Assert.True(link.gameObject.activeSelf && client.PanelStack.Contains(EPanel.LinkRegisterRhinoAccountPanel));
+			link.EmailInputField.Text = "cid@example.com";
+			link.PasswordInputField.Text = "secret";
+			TestHost.Click(link.LinkButton);
+			TestHost.Run(() => !client.PanelStack.Contains(EPanel.LinkRegisterRhinoAccountPanel));
+
+			Assert.Equal("Your account is linked.", UnityEngine.Object.FindObjectOfType<GameDialog>().Text.text);
+			Assert.Equal("Linked to ObvaBex", details.LinkToObvaBexButton.GetComponentInChildren<UnityEngine.UI.Text>(true).text);
+			Assert.False(details.LinkToObvaBexButton.Interactable);
+
+			TestHost.Click(details.LogoutButton);
+			LogIn("cid@example.com", "secret");
+			RunUntilSignedIn(client);
+			Assert.Equal(account, client.AccountId);
+			Assert.False(client.PlayerData.IsGuestAccount);
+		}));
+	}
 }

@@ -51,10 +51,13 @@ internal static class TestHost
 	}
 
 	// The first scene as the program starts it, online: its client signs in to the game server stand-in (on a free port,
-	// which the client's server address names), on the data folder; the main menu loaded.
+	// which the client's server address names), on the data folder; the main menu loaded. The site config, which the
+	// program has not fetched yet as it starts, is the one of the stand-in's website (the client's settings name it).
 	internal static ClientController StartOnlineClient(string folder, ServerHost server, bool keep = false)
 	{
 		FreshData(folder, keep);
+		SiteConfig.ServerInstance = null;
+		MTSingleton<ClientSettings>.Instance.SiteConfigUrl = server.WebsiteUrl + "/SiteConfig";
 		ClientController client = Program.StartFirstScene(false);
 		client.SetServerAddress("localhost:" + server.Port);
 		Run(() => MainMenu2.IsInstantiated && client.PanelStack.Contains(EPanel.LoginOrContinueAsGuest));
@@ -138,10 +141,12 @@ internal sealed class ServerHost : IDisposable
 	internal ServerHost()
 	{
 		Type type = context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "GameServer.dll")).GetType("BrisaTec.Ccg.ServerStandIn.GameServer");
-		server = type.GetMethod("Start").Invoke(null, new object[] { "localhost:0" });
+		server = type.GetMethod("Start").Invoke(null, new object[] { "localhost:0", "http://localhost:0" });
 	}
 
 	internal int Port => (int)Call("get_Port");
+
+	internal string WebsiteUrl => (string)Call("get_WebsiteUrl");
 
 	// A test's own call on the stand-in: each argument is written in the game's JSON here and read as the server's own type.
 	internal object Call(string method, params object[] args)

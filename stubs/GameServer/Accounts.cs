@@ -1,13 +1,16 @@
 // The game server's stand-in (not the real server rebuilt): the accounts and signing in. Each account's data is kept in
 // memory, made from the default player (DefaultPlayer.json) through the game's own PlayerSaveData and PlayerData; the
-// answers are read from it. Guest accounts only: registering an email and OAuth are outside services, so an account has
-// no email to check and a link code is never completed here; an account is linked to Twitch only by a test's own call
-// (LinkTwitch), as the browser's OAuth step would. The server's game settings go to the player at sign-in. The
+// answers are read from it. A guest signs in with its password; an account of the website (Website.cs: its email,
+// name and password, registered there or linked to a guest's account from the profile) signs in with its email and
+// password, or with the token that the website gave. OAuth is an outside service: a link code is never completed here;
+// an account is linked to Twitch only by a test's own call (LinkTwitch), as the browser's OAuth step would. No email is
+// sent and there is no two-factor step. The server's game settings go to the player at sign-in. The
 // player's changes to the account (name, difficulty, hints, settings, survey, notifications seen) are kept in its data.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Text;
 using BrisaTec.Util;
 
 namespace BrisaTec.Ccg.ServerStandIn
@@ -16,11 +19,14 @@ namespace BrisaTec.Ccg.ServerStandIn
 	{
 		private readonly Dictionary<DBID, Account> accounts = new Dictionary<DBID, Account>();
 
-		/// <summary>An account: the player's data, the guest's password, and the session signed in to it.</summary>
+		/// <summary>An account: the player's data, the guest's password, the website's password (of Data.Email) and game
+		/// login token, and the session signed in to it.</summary>
 		private class Account
 		{
 			public PlayerData Data;
 			public string GuestPassword;
+			public string Password;
+			public string LoginToken;
 			public string LinkCode;
 			public Session Session;
 			public string TwitchId;
@@ -33,6 +39,9 @@ namespace BrisaTec.Ccg.ServerStandIn
 			On<ClientHelloMessage>((session, hello) => session.Reply(hello, new GreetingsMessage { ServerTimeUtc = DateTime.UtcNow }), false);
 			On<CreateGuestAccountMessage_ClFe>(createGuestAccount, false);
 			On<LoginAsGuestMessage_ClFe>(loginAsGuest, false);
+			On<LoginWithTokenMessage>(loginWithToken, false);
+			On<LoginWithPasswordMessage>(loginWithPassword, false);
+			On<LinkRegisterRhinoAccount_ClFe>(linkRegisterRhinoAccount);
 			On<LoginWithReconnectTokenMessage>(loginWithReconnectToken, false);
 			On<PingMessage_ClFe>((session, ping) => session.SendUnreliable(new PingMessage_FeCl { Time = ping.Time, Pl = accounts.Values.Count(a => a.Session != null) }), false);
 			On<LogMessage>((session, log) => XDebug.Log("GameServer: {0} logs: {1}", session.Account.Data.AccountId, log.Message));
@@ -99,22 +108,31 @@ namespace BrisaTec.Ccg.ServerStandIn
 			return Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
 		}
 
-		private void createGuestAccount(Session session, CreateGuestAccountMessage_ClFe request)
+		// A new account of the name, made from the default player.
+		private Account newAccount(string name)
 		{
 			var data = new PlayerData();
 			PlayerSaveData save = PlayerSaveData.LoadDefaultPlayer();
 			save.fixDeckDbids();
 			data.ReadFromPlayerSave(save);
 			data.AccountId = DBID.Generate(DBID.Class.Player);
-			data.Name = "Guest" + (accounts.Count + 1);
-			data.SetFlag(PlayerDataStatusFlags.IsGuestAccount);
+			data.Name = name;
 			matchHistoryOf(data);
 			foreach (Deck deck in data.DeckList.Decks)
 			{
 				deck.Validate(data.Collection, data.PlayerModifiers, false, serverSettings.GameSettings);
 			}
-			var account = new Account { Data = data, GuestPassword = newSecret() };
+			var account = new Account { Data = data };
 			accounts[data.AccountId] = account;
+			return account;
+		}
+
+		private void createGuestAccount(Session session, CreateGuestAccountMessage_ClFe request)
+		{
+			Account account = newAccount("Guest" + (accounts.Count + 1));
+			PlayerData data = account.Data;
+			data.SetFlag(PlayerDataStatusFlags.IsGuestAccount);
+			account.GuestPassword = newSecret();
 			XDebug.Log("GameServer: new guest account {0} [{1}]", data.AccountId, data.Name);
 			session.Reply(request, new CreateGuestAccountResponseMessage_FeCl { AccountId = data.AccountId, Password = account.GuestPassword });
 		}
@@ -127,6 +145,52 @@ namespace BrisaTec.Ccg.ServerStandIn
 				session.Reply(request, new ErrorMessage(0, "ErrorInvalidPassword"));
 				return;
 			}
+			signIn(session, request, account, null);
+		}
+
+		// The website's account, with the game login token that registering (or a remembered sign-in) gave.
+		private void loginWithToken(Session session, LoginWithTokenMessage request)
+		{
+			Account account;
+			if (!accounts.TryGetValue(request.AccountId, out account) || account.LoginToken == null || account.LoginToken != request.LoginToken)
+			{
+				session.Reply(request, new LoginResponseMessage { Result = "Login InvalidToken" });
+				return;
+			}
+			signIn(session, request, account, null);
+		}
+
+		// The website's account of the email, with its password (the password's UTF-8 bytes); remembered, the player gets
+		// its game login token to sign in with next time.
+		private void loginWithPassword(Session session, LoginWithPasswordMessage request)
+		{
+			Account account = accountOfEmail(request.Email);
+			if (account == null || account.Password != Encoding.UTF8.GetString(request.Password))
+			{
+				session.Reply(request, new ErrorMessage(0, "ErrorInvalidPassword"));
+				return;
+			}
+			signIn(session, request, account, request.RememberMe ? account.LoginToken : null);
+		}
+
+		// The guest's account registered on the website with the email and password and linked to it (the provider Rhino,
+		// the profile's ObvaBex): it is a guest's no more. A used email is refused.
+		private void linkRegisterRhinoAccount(Session session, LinkRegisterRhinoAccount_ClFe request)
+		{
+			if (accountOfEmail(request.Email) != null)
+			{
+				session.Reply(request, new ErrorMessage(0, "ErrorEmailInUse"));
+				return;
+			}
+			Account account = session.Account;
+			registerOnWebsite(account, request.Email, request.Password);
+			XHashSet.GetOrCreate(ref account.Data.LinkedOAuthProviders).Add(OAuthProvider.Rhino);
+			account.Data.SetFlag(PlayerDataStatusFlags.IsGuestAccount, false);
+			session.Reply(request, new SuccessMessage());
+		}
+
+		private void signIn(Session session, NetMessage request, Account account, string validationToken)
+		{
 			if (account.Session != null && account.Session != session)
 			{
 				// signed in elsewhere: that session ends
@@ -138,7 +202,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 			session.ReconnectToken = BitConverter.ToUInt64(RandomNumberGenerator.GetBytes(8)) | 1;
 			PlayerData data = account.Data;
 			XDebug.Log("GameServer: {0} [{1}] signed in", data.AccountId, data.Name);
-			session.Reply(request, new LoginResponseMessage { Result = "Login OK", Id = data.AccountId, Name = data.Name, Portrait = data.Portrait, ReconnectToken = session.ReconnectToken });
+			session.Reply(request, new LoginResponseMessage { Result = "Login OK", Id = data.AccountId, Name = data.Name, Portrait = data.Portrait, ReconnectToken = session.ReconnectToken, ValidationToken = validationToken });
 			session.Send(new GameSettingsMessage(0, serverSettings.GameSettings));
 			sendSocial(account);
 		}

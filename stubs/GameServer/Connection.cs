@@ -34,14 +34,15 @@ namespace BrisaTec.Ccg.ServerStandIn
 		/// <summary>The port listened on (a free one when the address names port 0).</summary>
 		public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
-		/// <summary>Starts listening at the address, "host:port".</summary>
-		public static GameServer Start(string address)
+		/// <summary>Starts listening at the address, "host:port", and the website's stand-in at its URL.</summary>
+		public static GameServer Start(string address, string websiteUrl)
 		{
 			// the files that the game's code writes (game data backups under Backup/, ...) go to a folder of the stand-in's
 			// own: a client on this machine writes its own under the default one
 			FileSystem.PersistentDataPath = UnityEngine.Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "BrisaTecCcgGameServer");
 			var server = new GameServer(address);
 			server.listener.Start();
+			server.startWebsite(websiteUrl, address.Substring(0, address.LastIndexOf(':')));
 			new Thread(server.handleWork) { IsBackground = true, Name = "GameServer" }.Start();
 			Task.Run(server.accept);
 			XDebug.Log("GameServer: listening on {0}:{1}", ((IPEndPoint)server.listener.LocalEndpoint).Address, server.Port);
@@ -69,6 +70,7 @@ namespace BrisaTec.Ccg.ServerStandIn
 		public void Stop()
 		{
 			listener.Stop();
+			website.Close();
 			work.Add(() =>
 			{
 				foreach (var connection in connections.ToList())

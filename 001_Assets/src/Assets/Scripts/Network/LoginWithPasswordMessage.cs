@@ -2,7 +2,7 @@ using System;
 
 namespace BrisaTec.Ccg
 {
-	/// <summary>Logs in with an email and password (the password as its hash), asking for a token to log in with next time when RememberMe.</summary>
+	/// <summary>Logs in with an email and password (the password's UTF-8 bytes), asking for a token to log in with next time when RememberMe.</summary>
 	[Serializable]
 	public class LoginWithPasswordMessage : NetMessage
 	{

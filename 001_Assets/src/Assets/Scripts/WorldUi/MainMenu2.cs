@@ -67,6 +67,17 @@ namespace BrisaTec.Ccg
 				}
 			};
 			behaviors[EPanel.Community] = community;
+			// the register panel, made from GameDatabase's prefab in LoadInPanelParent the first time it is shown
+			var register = new PanelBehavior(EPanel.RegisterInGamePanel);
+			register.Show = (pushed, immediate, param) => RegisterInGamePanel.InstantiateAndShow(LoadInPanelParent, pushed, immediate);
+			register.Hide = (popped, immediate) =>
+			{
+				if (RegisterInGamePanel.IsInstantiated)
+				{
+					RegisterInGamePanel.Instance.HideIfVisible(popped);
+				}
+			};
+			behaviors[EPanel.RegisterInGamePanel] = register;
 			return true;
 		}
 
@@ -411,6 +422,12 @@ namespace BrisaTec.Ccg
 		public void CreateAndLoginToGuestAccount()
 		{
 			client.ConnectAndLogin(ClientController.LoginParameters.CreateGuestAccount(null, onLoggedIn, onLoginFailed));
+		}
+
+		/// <summary>Signs in to the website's account of the email with its password.</summary>
+		public void LoginWithPassword(string email, byte[] password)
+		{
+			client.ConnectAndLogin(ClientController.LoginParameters.LoginWithPassword(email, password, null, onLoggedIn, onLoginFailed, null));
 		}
 
 		/// <summary>Signs in again to the guest account saved on this machine.</summary>
