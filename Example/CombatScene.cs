@@ -29,7 +29,7 @@ public static partial class Program
 		go.SetActive(false);
 		go.transform.SetParent(parent, false);
 		T component = go.GetComponent<T>() ?? go.AddComponent<T>();
-		foreach (var field in typeof(T).GetFields().Where(f => typeof(Component).IsAssignableFrom(f.FieldType) && f.GetValue(component) == null && !f.FieldType.IsAbstract
+		foreach (var field in typeof(T).GetFields().Where(f => !f.IsStatic && typeof(Component).IsAssignableFrom(f.FieldType) && f.GetValue(component) == null && !f.FieldType.IsAbstract
 			&& !typeof(XPanel).IsAssignableFrom(f.FieldType) && !f.Name.EndsWith("Prefab")))
 		{
 			var child = new GameObject(field.Name, typeof(RectTransform));

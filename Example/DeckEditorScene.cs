@@ -103,9 +103,9 @@ public static partial class Program
 
 	// The card info panel that a zoomed card shows beside it (its set and rarity, lore, illustrator and favourite button, on
 	// a canvas of its own with the canvas's camera) and the crafting panel under it (the make and unmake buttons on their
-	// panels, the essence and wild card toggles with their counters and icons, the tooltips button's panel with its
-	// key-labelled button), both hidden until a card is zoomed; the crafting effects' prefab (GameDatabase's MakeFx,
-	// MakeWildFx and UnmakeFx) under the scene's inactive prefabs holder.
+	// panels, labelled with their costs, the essence and wild card toggles with their counters (each with its text) and
+	// icons, the tooltips button's panel with its key-labelled button), both hidden until a card is zoomed; the crafting
+	// effects' prefab (GameDatabase's MakeFx, MakeWildFx and UnmakeFx) under the scene's inactive prefabs holder.
 	private static CardInfoPanel CardInfoAndCraftingPanels(Transform root, out CraftingPanel crafting)
 	{
 		var canvas = Ui<Canvas>(root, "CardInfoCanvas");
@@ -126,12 +126,16 @@ public static partial class Program
 		crafting.CanvasGroup = group;
 		crafting.LerpToggle = crafting.gameObject.AddComponent<LerpToggleBase>();
 		crafting.MakeButton = Ui<ProxyButton>((crafting.MakeButtonPanel = Node("MakeButtonPanel", crafting.transform)).transform, "MakeButton");
+		Ui<Text>(crafting.MakeButton.transform, "Label");
 		crafting.UnmakeButton = Ui<ProxyButton>((crafting.UnmakeButtonPanel = Node("UnmakeButtonPanel", crafting.transform)).transform, "UnmakeButton");
+		Ui<Text>(crafting.UnmakeButton.transform, "Label");
 		crafting.EssenceButton = Ui<XToggle>(crafting.transform, "EssenceButton");
 		crafting.EssenceNumberCounter = Ui<AnimatedNumberCounter>(crafting.EssenceButton.transform);
+		Ui<Text>(crafting.EssenceNumberCounter.transform);
 		crafting.EssenceIcon = Ui<Image>(crafting.EssenceButton.transform, "EssenceIcon");
 		crafting.WildButton = Ui<XToggle>(crafting.transform, "WildButton");
 		crafting.WildCounter = Ui<AnimatedNumberCounter>(crafting.WildButton.transform);
+		Ui<Text>(crafting.WildCounter.transform);
 		crafting.WildIcon = Ui<Image>(crafting.WildButton.transform, "WildIcon");
 		crafting.CraftingTooltipsButtonPanel = Ui<XPanel>(canvas.transform, "CraftingTooltipsButtonPanel");
 		crafting.CraftingTooltipsToggleButton = Ui<ProxyButton>(crafting.CraftingTooltipsButtonPanel.transform, "CraftingTooltipsToggleButton");
@@ -166,10 +170,11 @@ public static partial class Program
 		return card;
 	}
 
-	// The DeckEditor scene's roots: DeckEditorUi with its horizontal layout (collection with its filters, deck, histogram
-	// with its bars, toggle and tooltip, tutorials), the vertical layout, the top bar (with the essence counter that
-	// crafting reads), the gallery, the card zoom targets, the card info and crafting panels, the editor's buttons, the
-	// naming screen (ArtSelectorUi, with the card back selection and its slug prefab) and the tooltip canvases (the game's
+	// The DeckEditor scene's roots: DeckEditorUi with its horizontal layout (collection with its filters and completion
+	// text, deck, histogram with its bars, toggle and tooltip, tutorials), the vertical layout, the top bar (with the
+	// essence counter that crafting reads), the gallery, the card zoom targets, the card info and crafting panels, the
+	// editor's buttons (Name, Export and Import with their words), its marquee's text, the naming screen (ArtSelectorUi,
+	// with its deck slug prefab's name, the card back selection and its slug prefab) and the tooltip canvases (the game's
 	// dialog is the first scene's).
 	private static DeckEditorUi BuildDeckEditorScene()
 	{
@@ -197,6 +202,7 @@ public static partial class Program
 		collection.filters.filterUnownedCards = Ui<Toggle>(collection.filters.transform, "Unowned");
 		collection.filters.filterCrafting = Ui<Toggle>(collection.filters.transform, "Crafting");
 		collection.filters.FlagToggleFlags = new[] { EditorFilterFlags.ShowCreatures };
+		collection.filters.CompletionText = Ui<Text>(collection.filters.transform, "Completion");
 
 		var deck = Ui<DeckEditorDeckUi>(layout.transform);
 		deck.DeckEditor = editor;
@@ -228,12 +234,16 @@ public static partial class Program
 		editor.BackPanel.gameObject.AddComponent<CanvasGroup>();
 		editor.NameButton = Ui<XButton>(root.transform, "NameButton");
 		editor.EditNameButton = Ui<ProxyButton>((editor.EditNameButtonObject = Node("EditName", root.transform)).transform);
+		Ui<Text>(editor.EditNameButton.transform, "Label").text = "Name";
 		editor.ExportButton = Ui<ProxyButton>((editor.ExportButtonObject = Node("Export", root.transform)).transform);
+		Ui<Text>(editor.ExportButton.transform, "Label").text = "Export";
 		editor.ImportButton = Ui<ProxyButton>((editor.ImportButtonObject = Node("Import", root.transform)).transform);
+		Ui<Text>(editor.ImportButton.transform, "Label").text = "Import";
 		editor.SnapshotButton = Ui<ProxyButton>((editor.SnapshotButtonObject = Node("Snapshot", root.transform)).transform);
 		editor.PurchaseEssenceButton = Ui<ProxyButton>((editor.PurchaseEssenceObject = Node("PurchaseEssence", root.transform)).transform);
 		editor.HelpButton = Ui<XButton>(root.transform, "Help");
 		editor.Marquee = Ui<Marquee>(root.transform);
+		editor.Marquee.Text = Ui<Text>(editor.Marquee.transform);
 		var names = editor.ArtSelectorUi = Ui<ArtSelectorUi>(root.transform);
 		names.DeckEditorUi = editor;
 		names.NamePanel = Node("NamePanel", names.transform);
@@ -241,6 +251,7 @@ public static partial class Program
 		names.TopBarOverlay = Node("TopBarOverlay", names.transform);
 		names.ScrollView = SlugScroll<DeckManagerScrollView>(names.transform);
 		names.DeckSlugPrefab = Ui<DeckSlug>(Node("Prefabs", names.transform).transform);
+		names.DeckSlugPrefab.NameText = Ui<TextMeshProUGUI>(names.DeckSlugPrefab.transform, "Name");
 		names.DeckSlugPrefab.transform.parent.gameObject.SetActive(false);
 		names.OKButton = Ui<ProxyButton>(names.transform, "OK");
 		names.CancelButton = Ui<ProxyButton>(names.transform, "Cancel");
@@ -275,9 +286,10 @@ public static partial class Program
 	}
 
 	// The CardCollection scene's roots: on its canvas (its canvas group made interactable once the collection is shown),
-	// CardCollectionUi with its scroll (viewport and content), filters (the unowned and crafting toggles), counts, page
-	// buttons with their fades, its zoom target, the card info and crafting panels, its auto-unmake button and the
-	// auto-unmake panel that it opens, hidden until shown; the top bar with its currencies; the gallery.
+	// CardCollectionUi with its scroll (viewport and content), filters (the unowned and crafting toggles, the completion
+	// text), counts, page buttons with their fades, its zoom target, the card info and crafting panels, its auto-unmake
+	// button (with its words) and the auto-unmake panel that it opens, hidden until shown; the top bar with its currencies;
+	// the gallery.
 	private static CardCollectionUi BuildCardCollectionScene()
 	{
 		var root = new GameObject("CardCollection", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));
@@ -290,6 +302,8 @@ public static partial class Program
 		collection.scrollrect.content = Ui<RectTransform>(collection.scrollrect.viewport, "Content");
 		collection.filters.filterCrafting = Ui<Toggle>(collection.filters.transform, "Crafting");
 		collection.filters.filterUnownedCards = Ui<Toggle>(collection.filters.transform, "Unowned");
+		collection.filters.CompletionText = Ui<Text>(collection.filters.transform, "Completion");
+		Ui<Text>(collection.AutoUnmakeButton.transform, "Label").text = "Auto Unmake";
 		collection.CardInfoPanel = CardInfoAndCraftingPanels(root.transform, out collection.CraftingPanel);
 		var unmake = collection.AutoUnmakePanel = Filled<AutoUnmakePanel>(root.transform);
 		unmake.gameObject.AddComponent<CanvasGroup>();

@@ -4,6 +4,7 @@ using System.Linq;
 using BrisaTec;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -95,6 +96,8 @@ public static partial class Program
 		bar.RankPointsPanel = Filled<XPanel>(bar.transform);
 		bar.RankPointsBar = Filled<XPanel>(bar.transform);
 		bar.LegalDeckArtMaterial = bar.InvalidDeckArtMaterial = new Material((Shader)null);
+		// the Deck button's label: the equipped deck's name
+		Ui<Text>(bar.DeckButton.transform, "Label");
 		var portraits = Filled<PortraitSelectionUi>(menu);
 		ScrollParts(portraits.PortraitScrollView);
 		portraits.PortraitSlugPrefab = Filled<PortraitSlug>(prefabs);
@@ -194,31 +197,40 @@ public static partial class Program
 	}
 
 	// The deck manager (the player's bar's Deck button): its deck list (a slug scroll view), canvas group, buttons (Select,
-	// New, Copy, Edit, Delete, Practice and Sort; Edit and Sort labelled, as their code sets their text), deck stats text
-	// and button, the deck art materials, the deck slug prefab (name and art) and the deck stats dialog prefab (its panel,
-	// deck slug, record and date texts, clear and close buttons). It has no editor of its own: New, Copy and Edit load the
-	// DeckEditor scene.
+	// New, Copy, Edit, Delete, Practice and Sort, each labelled: Edit's and Sort's text set by their code, the others' words
+	// their prefab's), deck stats text and button, the deck art materials, the deck slug prefab (name and art) and the deck
+	// stats dialog prefab (its panel, deck slug, record and date texts, clear and close buttons with their words). It has no
+	// editor of its own: New, Copy and Edit load the DeckEditor scene.
 	private static void DeckManagerPanel(Transform menu, Transform prefabs)
 	{
 		var decks = Ui<DeckManager>(menu);
 		decks.DeckManagerScrollView = SlugScroll<DeckManagerScrollView>(decks.transform);
 		decks.CanvasGroup = decks.gameObject.AddComponent<CanvasGroup>();
 		decks.SelectButton = Ui<ProxyButton>(decks.transform, "Select");
+		Ui<Text>(decks.SelectButton.transform, "Label").text = "Select";
 		decks.NewButton = Ui<ProxyButton>(decks.transform, "New");
+		Ui<Text>(decks.NewButton.transform, "Label").text = "New";
 		decks.CopyButton = Ui<ProxyButton>(decks.transform, "Copy");
+		Ui<Text>(decks.CopyButton.transform, "Label").text = "Copy";
 		decks.EditButton = Ui<ProxyButton>(decks.transform, "Edit");
 		Ui<Text>(decks.EditButton.transform, "Label");
 		decks.DeleteButton = Ui<ProxyButton>(decks.transform, "Delete");
+		Ui<Text>(decks.DeleteButton.transform, "Label").text = "Delete";
 		decks.PracticeButton = Ui<ProxyButton>(decks.transform, "Practice");
+		Ui<Text>(decks.PracticeButton.transform, "Label").text = "Practice";
 		decks.SortButton = Ui<XButton>(decks.transform, "Sort");
 		Ui<Text>(decks.SortButton.transform, "Label");
 		decks.DeckStats = Ui<Text>(decks.transform, "DeckStats");
 		decks.DeckStatsButton = Ui<Button>(decks.transform, "DeckStatsButton");
 		decks.LegalDeckArtMaterial = decks.InvalidDeckArtMaterial = new Material((Shader)null);
 		decks.DeckSlugPrefab = decks.FeaturedDeckSlugPrefab = Filled<DeckSlug>(prefabs);
+		decks.DeckSlugPrefab.NameText = Ui<TextMeshProUGUI>(decks.DeckSlugPrefab.transform, "Name");
 		var stats = decks.DeckStatsDialogPrefab = Filled<DeckStatsDialog>(prefabs);
 		stats.Panel = stats.gameObject.AddComponent<XPanel>();
 		stats.DeckSlugContainer = Filled<DeckSlug>(stats.transform, "DeckSlugContainer").gameObject;
+		stats.DeckSlugContainer.GetComponent<DeckSlug>().NameText = Ui<TextMeshProUGUI>(stats.DeckSlugContainer.transform, "Name");
+		Ui<Text>(stats.ClearButton.transform, "Label").text = "Clear";
+		Ui<Text>(stats.CloseButton.transform, "Label").text = "Close";
 		stats.LegalDeckArtMaterial = stats.InvalidDeckArtMaterial = decks.LegalDeckArtMaterial;
 		decks.gameObject.SetActive(false);
 	}

@@ -262,7 +262,7 @@ public static partial class Program
 	}
 
 	// The game's dialog (a prefab, kept over scene loads as the game database's prefabs are): its panel, its text and its
-	// buttons.
+	// buttons, each with its label (the words the dialog's caller gives).
 	private static GameDialog DialogPrefab()
 	{
 		GameObject prefabs = Node("Prefabs", null);
@@ -271,6 +271,7 @@ public static partial class Program
 		dialog.Panel = dialog.gameObject.AddComponent<XPanel>();
 		dialog.Text = Node("Text", dialog.transform).AddComponent<Text>();
 		dialog.Buttons = new[] { Node("Button0", dialog.transform).AddComponent<ProxyButton>(), Node("Button1", dialog.transform).AddComponent<ProxyButton>(), Node("Button2", dialog.transform).AddComponent<ProxyButton>() };
+		System.Array.ForEach(dialog.Buttons, button => Node("Label", button.transform).AddComponent<Text>());
 		return dialog;
 	}
 }

@@ -130,6 +130,7 @@ public class DeckTests : System.IDisposable
 		}
 		BoardTests.Step(60, () => false);  // a card wrongly let through would land by now
 		Assert.Equal(owned, editor.Deck.GetCardCount(guid));
+		Assert.Equal("All your copies of this card are in the deck.", editor.Marquee.Text.text);
 
 		// the deck holds cards, so the editor asks before it imports; OK
 		GUIUtility.systemCopyBuffer = "name: Ghosts\r\n2 No Such Card\r\n";
@@ -214,14 +215,17 @@ public class DeckTests : System.IDisposable
 			var panel = ui.CraftingPanel;
 			Assert.True(ui.CardInfoPanel.gameObject.activeSelf && panel.gameObject.activeSelf);
 			Assert.Equal("Core - Epic", ui.CardInfoPanel.SetAndRarityText.text);
+			Assert.Equal("", ui.CardInfoPanel.IllustratorText.text);  // its blank art has no artist
 			Assert.Equal("x3", colossus.CountText.text);
-			Assert.Matches("^Make\n.*>-1600<", panel.MakeButton.Text);
-			Assert.Matches("^Unmake\n.*>\\+400<", panel.UnmakeButton.Text);
+			Assert.Matches("^Make\n.*>-1600<", MenusTests.Label(panel.MakeButton));
+			Assert.Matches("^Unmake\n.*>\\+400<", MenusTests.Label(panel.UnmakeButton));
 			Assert.False(panel.MakeButton.Instance.Interactable);
 			// its three copies are all in the starter deck: the panel asks first
 			TestHost.Click(panel.UnmakeButton);
 			TestHost.Run(() => Object.FindObjectOfType<GameDialog>() != null);
-			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
+			var dialog = Object.FindObjectOfType<GameDialog>();
+			Assert.Equal(new[] { "Unmake", "Keep" }, dialog.Buttons.Where(button => button.gameObject.activeSelf).Select(MenusTests.Label));
+			dialog.Buttons[0].Instance.onClick.Invoke();
 			TestHost.Run(() => client.Essence == 400 && panel.Interactable);
 			Assert.Equal(2u, client.Collection.GetCardCount(epic));
 			Assert.Equal("x2", colossus.CountText.text);
@@ -229,7 +233,7 @@ public class DeckTests : System.IDisposable
 			Assert.Equal(2, PipsShown(colossus));
 
 			DoubleClick(phoenix);
-			Assert.Matches("^Make\n.*>-400<", panel.MakeButton.Text);
+			Assert.Matches("^Make\n.*>-400<", MenusTests.Label(panel.MakeButton));
 			TestHost.Click(panel.MakeButton);
 			TestHost.Run(() => client.Collection.GetCardCount(rare) == 1 && panel.Interactable);
 			Assert.Equal(0, client.Essence);

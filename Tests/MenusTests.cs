@@ -1079,10 +1079,10 @@ public class MenusTests : IDisposable
 	// The player's bar and its bands: the deck manager, the collection band and the daily missions panel that the main
 	// menu holds, each opened by its button.
 
-	// The deck manager's deck list: the decks of its slugs, in their order.
+	// The deck manager's deck list: the names that its slugs show, in their order.
 	private static string[] DeckList()
 	{
-		return DeckManager.Instance.DeckManagerScrollView.Content.GetComponentsInChildren<DeckSlug>().Select(slug => slug.DeckName).ToArray();
+		return DeckManager.Instance.DeckManagerScrollView.Content.GetComponentsInChildren<DeckSlug>().Select(slug => slug.NameText.text).ToArray();
 	}
 
 	// The deck editor that the deck manager's button opens (its tutorial clicked through).
@@ -1120,6 +1120,10 @@ public class MenusTests : IDisposable
 			Click(items()[0]);
 			Run(() => DeckManager.Instance.PanelShown && DeckList().Length == 1);
 			Assert.Equal(new[] { "Starter Deck" }, DeckList());
+			// its deck stats dialog (the prefab's own, not one that the start made) shows the deck's record
+			DeckManager.Instance.DeckStatsButton.onClick.Invoke();
+			Assert.Equal("0 W / 0 L / 0 T", DeckStatsDialog.Instance.CasualVsAiWLT.text);
+			Click(DeckStatsDialog.Instance.CloseButton);
 
 			// the card collection's scene: its page button scrolls it, and once the scroll stops the card under the pointer
 			// (none) is looked up in the scene's event system
@@ -1215,10 +1219,14 @@ public class MenusTests : IDisposable
 		Assert.Empty(Faults(() =>
 		{
 			var client = SignInNewGuest("DeckManager", server);
-			Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().DeckButton);
+			var bar = MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>();
+			Assert.Equal("Starter Deck", Label(bar.DeckButton));
+			Click(bar.DeckButton);
 			Run(() => DeckManager.Instance.PanelShown && DeckList().Length == 1);
 			DeckManager decks = DeckManager.Instance;
 			Assert.Equal(new[] { "Starter Deck" }, DeckList());
+			Assert.Equal(new[] { "Select", "New", "Copy", "Edit", "Delete", "Practice" },
+				new[] { decks.SelectButton, decks.NewButton, decks.CopyButton, decks.EditButton, decks.DeleteButton, decks.PracticeButton }.Select(Label));
 			Assert.True(client.PanelStack.Contains(EPanel.DeckSelect));
 
 			// Copy opens the editor on a copy, which it saves
@@ -1238,16 +1246,21 @@ public class MenusTests : IDisposable
 			Run(() => client.PlayerData.DeckList.EquippedDeck.Name == "Copy of Starter Deck");
 			DBID copy = client.PlayerData.DeckList.Equipped;
 			Assert.NotEqual(starter, copy);
+			Assert.Equal("Copy of Starter Deck", Label(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().DeckButton));
 			decks.DeckStatsButton.onClick.Invoke();
 			Assert.True(DeckStatsDialog.Instance.gameObject.activeSelf);
 			Assert.Equal(copy, DeckStatsDialog.Instance.Deck.Dbid);
+			Assert.Equal("Copy of Starter Deck", DeckStatsDialog.Instance.DeckSlugContainer.GetComponent<DeckSlug>().NameText.text);
+			Assert.Equal(("Clear", "Close"), (Label(DeckStatsDialog.Instance.ClearButton), Label(DeckStatsDialog.Instance.CloseButton)));
 			Click(DeckStatsDialog.Instance.CloseButton);
 			Assert.False(DeckStatsDialog.Instance.gameObject.activeSelf);
 
 			// Delete deletes the starter deck once the player confirms
 			decks.DeckManagerScrollView.Select(Array.IndexOf(DeckList(), "Starter Deck"), true);
 			Click(decks.DeleteButton);
-			Click(UnityEngine.Object.FindObjectOfType<GameDialog>().Buttons[0]);
+			var dialog = UnityEngine.Object.FindObjectOfType<GameDialog>();
+			Assert.Equal(new[] { "OK", "Cancel" }, dialog.Buttons.Where(button => button.gameObject.activeSelf).Select(Label));
+			Click(dialog.Buttons[0]);
 			Run(() => DeckList().Length == 1);
 			Assert.Equal(new[] { "Copy of Starter Deck" }, DeckList());
 			Run(() => client.PlayerData.DeckList.Decks.Count == 1);

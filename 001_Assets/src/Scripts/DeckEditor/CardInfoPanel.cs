@@ -156,7 +156,7 @@ namespace BrisaTec.Ccg
 				string illustratedBy = Localization.Get("IllustratedBy");
 				if ( XDebug.Verify( IllustratorText != null && artData != null && !string.IsNullOrEmpty(illustratedBy), ParamGuard.Standard ) )
 				{
-					string artist = Localization.Get( artData.artist );
+					string artist = !string.IsNullOrEmpty( artData.artist ) ? Localization.Get( artData.artist ) : string.Empty;
 					if ( !string.IsNullOrEmpty( artist ) )
 						IllustratorText.text = string.Format( illustratedBy, artist );
 				}
