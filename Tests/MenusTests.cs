@@ -655,7 +655,7 @@ public class MenusTests : IDisposable
 			Assert.Equal(client.PlayerName, other.Last<ClientSocial_FeCl>().Social.Challengers[client.AccountId].Other.Name);
 
 			other.Perform(SocialAction.DeclineChallenge, client);
-			TestHost.Run(() => ClientSocialManager.Instance.Notifications.Any(n => n.Data.Type == SocialNotify.DeclineChallengeBy));
+			TestHost.Run(() => ClientSocialManager.Instance.Notifications.Any(n => n.Data.Type == SocialNotify.DeclineChallengeBy) && other.Last<ClientSocial_FeCl>().Social.Challengers.Count == 0);
 			Assert.Equal(other.Name, ClientSocialManager.Instance.Notifications.Last().Data.Other.Name);
 			Assert.Null(client.Social.CurrentChallenge);
 			Assert.Empty(other.Last<ClientSocial_FeCl>().Social.Challengers);
