@@ -32,11 +32,22 @@ public static partial class Program
 		Filled<ProxyButton>(topBar.BoostersPanel.transform).Instance.onClick.AddListener(topBar.OnClickPacks);
 		// the store band, and the store (a prefab) that it holds
 		Panel<StoreBandPanel>(menu);
-		GameDatabase.Instance.prefabs.StorePanel = Filled<StorePanel>(prefabs);
+		GameDatabase.Instance.prefabs.StorePanel = StorePrefab(prefabs);
 		DeckManagerPanel(menu.transform, prefabs);
 		Panel<CollectionBuffetPanel>(menu, panel => panel.ItemPrefab = MenuItemPrefab());
 		Panel<DailyMissionsPanel>(menu);
 		Panel<CancelModalPanel>(menu);
+	}
+
+	// The store (a prefab): its Redeem code button, labelled, and its tile (a prefab) with the description and the labels
+	// of its price and open buttons.
+	private static StorePanel StorePrefab(Transform prefabs)
+	{
+		var store = Filled<StorePanel>(prefabs);
+		Filled<Text>(store.RedeemCodeButton.transform, "Label").text = "Redeem code";
+		StoreTile tile = store.TilePrefab = Filled<StoreTile>(prefabs);
+		System.Array.ForEach(new[] { tile.GoldButton, tile.MythrilButton, tile.UsdButton, tile.OpenButton }, button => Filled<Text>(button.transform, "Label"));
+		return store;
 	}
 
 	// The ranked panel's layout beyond its fields: its tabs' images and labels, its dropdowns' captions, its scrolls'

@@ -7,17 +7,17 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// The store (job 12): the main menu's store band opens the store; the stand-alone client buys the store's items with gold
-// itself (ClientController.BuyStoreItem, SStore) and keeps them in its local save. Real money goes through the payment
-// handler (under the client) of the provider that the server names, or stays unpaid stand-alone. Signed in to the game
-// server's stand-in (started in-process), the server buys, opens the packs and redeems the codes; the client's caller
-// applies the rewards that it answers with, as the level and Ma'at claims do.
+// The store (job 12): the main menu's store band opens the store, a tile for each item of the store and one for the weekly
+// chest, and its Redeem code button; a buy is confirmed in the game's dialog, which then shows what it gave or why it was
+// refused. The stand-alone client buys the store's items with gold itself (ClientController.BuyStoreItem, SStore), opens
+// its packs and weekly chest and keeps them in its local save. Real money goes through the payment handler (under the
+// client) of the provider that the server names, or stays unpaid stand-alone. Signed in to the game server's stand-in
+// (started in-process), the server buys, opens the packs and the chest and redeems the codes.
 public class StoreTests : System.IDisposable
 {
 	private ServerHost server;
 
 	static readonly GUID CardSku = new GUID(51001);
-	static readonly GUID PackSku = new GUID(51002);
 	static readonly GUID Card1006 = new GUID(1006);
 
 	public StoreTests()
@@ -30,14 +30,33 @@ public class StoreTests : System.IDisposable
 		server?.Dispose();
 	}
 
-	// A new guest signed in to the stand-in, which gives it the rewards as a game's end would.
-	ClientController SignInOnline(string folder, Rewards won)
+	// The first scene's client on a data folder of the test's own, on the main menu: stand-alone, or a new guest signed in
+	// to the stand-in.
+	ClientController Start(string folder, bool standAlone)
 	{
+		if (standAlone)
+		{
+			return StartClient(folder);
+		}
 		server = new ServerHost();
-		var client = TestHost.SignInNewGuest(folder, server);
-		server.Call("GiveRewards", client.AccountId, won, BrisaTec.Ccg.MatchType.Story, "won");
-		TestHost.Run(() => client.Inventory.Count == won.Count(reward => reward.type == Rewards.Type.Item) && client.PlayerData.Gold == won.Where(reward => reward.type == Rewards.Type.Gold).Sum(reward => reward.value.iValue));
-		return client;
+		return TestHost.SignInNewGuest(folder, server);
+	}
+
+	// The player is given the rewards: stand-alone by its client, signed in by the stand-in as a game's end would.
+	void Give(ClientController client, Rewards won)
+	{
+		System.Func<Rewards.Type, int> sum = type => won.Where(reward => reward.type == type).Sum(reward => reward.value.iValue);
+		int gold = client.PlayerData.Gold + sum(Rewards.Type.Gold), emblems = client.PlayerData.Emblems + sum(Rewards.Type.Emblem);
+		int items = client.Inventory.Count + won.Count(reward => reward.type == Rewards.Type.Item);
+		if (client.IsStandAlone)
+		{
+			client.ApplyRewards(won, BrisaTec.Ccg.MatchType.None, false);
+		}
+		else
+		{
+			server.Call("GiveRewards", client.AccountId, won, BrisaTec.Ccg.MatchType.Story, "won");
+		}
+		TestHost.Run(() => client.Inventory.Count == items && client.PlayerData.Gold == gold && client.PlayerData.Emblems == emblems);
 	}
 
 	// The first scene's stand-alone client (the start's) on a data folder of the test's own, on the main menu.
@@ -47,47 +66,86 @@ public class StoreTests : System.IDisposable
 		return TestHost.StartStandAloneClient();
 	}
 
-	static PurchaseResult Buy(ClientController client, Currency currency)
+	// The store opened by the main menu bar's Store button: its tiles, the items' then the weekly chest's.
+	static StoreTile[] OpenStore()
 	{
-		PurchaseResult result = null;
-		client.BuyStoreItem(currency, CardSku, 1, r => result = r);
-		TestHost.Run(() => result != null);
-		return result;
+		TestHost.Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>(true).StoreButton);
+		return StorePanel.Instance.GetComponentsInChildren<StoreTile>();
 	}
 
-	[Fact]
-	public void StoreOpensFromTheMainMenuAndAGoldPurchaseSavesTheItemsCardAndTheGoldLeft()
+	// The store's answer in the game's dialog, closed by its OK.
+	static string Answer()
 	{
+		TestHost.Run(() => ModalStates.Instance.IsActive(ModalState.GameDialog));
+		var dialog = Object.FindObjectOfType<GameDialog>();
+		string text = dialog.Text.text;
+		TestHost.Click(dialog.Buttons[0]);
+		return text;
+	}
+
+	// A tile's price button clicked and the buy confirmed (OK) in the game's dialog: the confirmation's question and the
+	// store's answer.
+	static (string, string) Buy(ProxyButton price)
+	{
+		TestHost.Click(price);
+		Assert.True(ModalStates.Instance.IsActive(ModalState.StoreConfirmation));
+		var dialog = Object.FindObjectOfType<GameDialog>();
+		string question = dialog.Text.text;
+		TestHost.Click(dialog.Buttons[0]);
+		return (question, Answer());
+	}
+
+	// The store's Redeem code button, the code typed in the text input dialog and its OK: the store's answer.
+	static string Redeem(string code)
+	{
+		TestHost.Click(StorePanel.Instance.RedeemCodeButton);
+		Assert.Equal("Enter your code:", TextInputDialog.Instance.Text.text);
+		TextInputDialog.Instance.Input.Instance.text = code;
+		TestHost.Click(TextInputDialog.Instance.Buttons[0]);
+		return Answer();
+	}
+
+	// The store shows each item's description and a button for each price it has, and the weekly chest; the card's gold
+	// price, confirmed, adds the card and takes the gold (kept in the local save stand-alone); without enough gold the buy
+	// is refused and the dollar price stays unpaid, each with its message. The bar's Play closes the store band, and the
+	// tiles hear the store close.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void TheStoreShowsEachItemsPricesAndSellsTheCardForItsGoldOnlyWhileTheGoldLastsAndNeverForDollars(bool standAlone)
+	{
+		string folder = "StoreGold" + standAlone;
 		Assert.Empty(TestHost.Faults(() =>
 		{
-			var client = StartClient("StoreGold");
-			var band = MainMenu2.Instance.GetComponentInChildren<StoreBandPanel>(true);
-			MainMenu2.Instance.StoreMenuClick();
+			var client = Start(folder, standAlone);
+			var won = new Rewards();
+			won.AddGold(150);
+			Give(client, won);
+			StoreTile[] tiles = OpenStore();
 			Assert.True(client.PanelStack.Contains(EPanel.Store));
-			Assert.True(StorePanel.Instance.IsActive() && StorePanel.Instance.transform.parent == band.Container);
-			client.PlayerData.Gold = 150;
-			Assert.Equal(PurchaseResult.ResolutionT.Succeeded, Buy(client, Currency.Gold).Resolution);
+			System.Func<ProxyButton, string> shown = button => button.gameObject.activeSelf ? button.GetComponentInChildren<Text>().text : null;
+			Assert.Equal(new (string, string, string, string, string)[] { ("One card: Wayfinder Scout", "100 gold", null, "$0.99", null), ("One core booster pack", "100 gold", null, "$0.99", null),
+					("The weekly chest: open it once a week for 5 emblems.", null, null, null, "Open") },
+				tiles.Select(tile => (tile.Description.text, shown(tile.GoldButton), shown(tile.MythrilButton), shown(tile.UsdButton), shown(tile.OpenButton))));
+
+			Assert.Equal(("Buy One card: Wayfinder Scout for 100 gold?", "You got: 1 x Wayfinder Scout"), Buy(tiles[0].GoldButton));
+			Assert.Equal((50, 1u), (client.PlayerData.Gold, client.Collection.GetCardCount(Card1006)));
+			Assert.Equal("You don't have enough gold.", Buy(tiles[0].GoldButton).Item2);
+			Assert.Equal(standAlone ? "The payment was not completed." : Localization.Get("PaymentGenericError"), Buy(tiles[0].UsdButton).Item2);
+			Assert.Equal((50, 1u), (client.PlayerData.Gold, client.Collection.GetCardCount(Card1006)));
+			Assert.Equal(ModalState.MainMenuLoadInPanel, ModalStates.Instance.Mode);
+
+			TestHost.Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>(true).PlayButton);
+			Assert.False(client.PanelStack.Contains(EPanel.Store));
+			Assert.All(tiles, tile => Assert.False(tile.IsActiveSelf));
 		}));
-		// the local save, loaded again by a restarted client
-		EngineLoop.Reset();
-		var again = StartClient("StoreGold", keep: true);
-		Assert.Equal(50, again.PlayerData.Gold);
-		Assert.Equal(1u, again.Collection.GetCardCount(Card1006));
-	}
-
-	[Fact]
-	public void StandAlonePurchaseWithoutEnoughGoldOrWithRealMoneyGivesNothing()
-	{
-		var client = StartClient("StoreRefused");
-		client.PlayerData.Gold = 99;
-		PurchaseResult gold = Buy(client, Currency.Gold), money = Buy(client, Currency.RealMoney);
-
-		Assert.Equal(PurchaseResult.ResolutionT.Failed, gold.Resolution);
-		Assert.Equal("NotEnoughGold", gold.Error);
-		Assert.Equal(PurchaseResult.ResolutionT.Failed, money.Resolution);
-		Assert.Equal("PaymentNotCompleted", money.Error);
-		Assert.Equal(99, client.PlayerData.Gold);
-		Assert.Equal(0u, client.Collection.GetCardCount(Card1006));
+		if (standAlone)
+		{
+			// the local save, loaded again by a restarted client
+			EngineLoop.Reset();
+			var again = StartClient(folder, keep: true);
+			Assert.Equal((50, 1u), (again.PlayerData.Gold, again.Collection.GetCardCount(Card1006)));
+		}
 	}
 
 	[Fact]
@@ -140,65 +198,27 @@ public class StoreTests : System.IDisposable
 		Assert.Single(parent.GetComponentsInChildren<CoinLimitWarning>(true));
 	}
 
-	[Fact]
-	public void SignedInAGoldPurchaseIsPaidByTheServerItsCardComesAndOneWithoutEnoughGoldIsRefused()
+	// With two packs bought in the store, the top bar's packs button loads the PackOpening scene: it opens each pack, its
+	// reveal names the cards that the collection gains by, and after the last it goes back to the main menu, whose packs
+	// button then leads to the store.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void ThePacksButtonOpensEachPackBoughtShowsItsCardsAndGoesBackToTheMainMenuThenToTheStore(bool standAlone)
 	{
 		Assert.Empty(TestHost.Faults(() =>
 		{
-			var won = new Rewards();
-			won.AddGold(150);
-			var client = SignInOnline("StoreOnline", won);
-			PurchaseResult bought = Buy(client, Currency.Gold);
-			Assert.Equal(PurchaseResult.ResolutionT.Succeeded, bought.Resolution);
-			Assert.Equal(50, client.PlayerData.Gold);
-			client.ApplyRewards(bought.Rewards, BrisaTec.Ccg.MatchType.None, true);
-			Assert.Equal(1u, client.Collection.GetCardCount(Card1006));
-
-			PurchaseResult refused = Buy(client, Currency.Gold);
-			Assert.Equal("NotEnoughGold", refused.Error);
-			Assert.Equal(50, client.PlayerData.Gold);
-			Assert.Equal(1u, client.Collection.GetCardCount(Card1006));
-		}));
-	}
-
-	[Fact]
-	public void SignedInAPackOfTheInventoryIsOpenedIntoTheCollectionAndUsedUp()
-	{
-		Assert.Empty(TestHost.Faults(() =>
-		{
-			var won = new Rewards();
-			won.AddItems(Item.CoreBoosterPack, 1);
-			var client = SignInOnline("PackOnline", won);
-			Assert.Equal(1, client.Inventory.CountOfTypeGuid(Item.CoreBoosterPack));
-			uint before = client.Collection.Count;
-			List<GUID> cards = null;
-			client.OpenPack(Item.CoreBoosterPack, (opened, error) => cards = opened, 0f);
-			TestHost.Run(() => cards != null && client.Inventory.Count == 0);
-
-			Assert.Equal(3, cards.Count);
-			Assert.Equal(before + 3, client.Collection.Count);
-			Assert.Equal(0, client.Inventory.CountOfTypeGuid(Item.CoreBoosterPack));
-		}));
-	}
-
-	// Signed in, with two packs bought in the store, the top bar's packs button loads the PackOpening scene: it opens each
-	// pack, its reveal names the cards that the collection gains by, and after the last it goes back to the main menu,
-	// whose packs button then leads to the store.
-	[Fact]
-	public void SignedInThePacksButtonOpensEachPackBoughtShowsItsCardsAndGoesBackToTheMainMenuThenToTheStore()
-	{
-		Assert.Empty(TestHost.Faults(() =>
-		{
+			var client = Start("Packs" + standAlone, standAlone);
 			var won = new Rewards();
 			won.AddGold(200);
-			var client = SignInOnline("PacksOnline", won);
+			Give(client, won);
+			StoreTile pack = OpenStore()[1];
 			for (int bought = 1; bought <= 2; ++bought)
 			{
-				PurchaseResult result = null;
-				client.BuyStoreItem(Currency.Gold, PackSku, 1, r => result = r);
-				TestHost.Run(() => result != null && client.Inventory.CountOfTypeGuid(Item.CoreBoosterPack) == bought);
-				Assert.Equal(PurchaseResult.ResolutionT.Succeeded, result.Resolution);
+				Assert.Equal("You got: 1 core booster pack(s)", Buy(pack.GoldButton).Item2);
+				TestHost.Run(() => client.Inventory.CountOfTypeGuid(Item.CoreBoosterPack) == bought);
 			}
+			Assert.Equal((0, 2), (client.PlayerData.Gold, client.Inventory.CountOfTypeGuid(Item.CoreBoosterPack)));
 			System.Func<Dictionary<string, long>> owned = () => CardDatabase.Instance.byguid.Values.GroupBy(card => card.name)
 				.ToDictionary(cards => cards.Key, cards => cards.Sum(card => (long)client.Collection.GetCardCount(card.guid)));
 			var before = owned();
@@ -206,7 +226,7 @@ public class StoreTests : System.IDisposable
 			TestHost.Click(TopBar.Instance.BoostersPanel.GetComponentInChildren<ProxyButton>());
 			TestHost.Run(() => SceneManager.GetActiveScene().name == "PackOpening" && Object.FindObjectOfType<PackOpening>() != null);
 			PackOpenRevealCards reveal = Object.FindObjectOfType<PackOpening>().RevealCards;
-			for (int pack = 1; pack <= 2; ++pack)
+			for (int opened = 1; opened <= 2; ++opened)
 			{
 				TestHost.Run(() => reveal.gameObject.activeSelf);
 				var now = owned();
@@ -225,47 +245,54 @@ public class StoreTests : System.IDisposable
 		}));
 	}
 
-	[Fact]
-	public void SignedInACodeGivesItsLootOnceThenIsRefusedAsUsedAndAnUnknownOneAsInvalid()
+	// Signed in, the store's Redeem code gives a code's loot once, then refuses it as used, and an unknown code as invalid;
+	// stand-alone play has no codes.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void ACodeRedeemedInTheStoreGivesItsLootOnceThenIsRefusedAsUsedAndAnUnknownOneAsInvalid(bool standAlone)
 	{
 		Assert.Empty(TestHost.Faults(() =>
 		{
-			var client = SignInOnline("CodeOnline", new Rewards());
-			var answers = new List<(string, Rewards)>();
-			foreach (string code in new[] { "welcome", "WELCOME", "NOSUCHCODE" })
-			{
-				int asked = answers.Count;
-				client.RedeemCode(code, (error, rewards) => answers.Add((error, rewards)));
-				TestHost.Run(() => answers.Count > asked);
-			}
+			var client = Start("Code" + standAlone, standAlone);
+			OpenStore();
+			string[] answers = new[] { "welcome", "WELCOME", "NOSUCHCODE" }.Select(Redeem).ToArray();
 
-			Assert.Equal(new[] { null, SRedemptionCode.KeyAlreadyRedeemed, SRedemptionCode.KeyCodeInvalid }, answers.Select(answer => answer.Item1));
-			Assert.Equal(new[] { Rewards.Type.Gold, Rewards.Type.Item }, answers[0].Item2.Select(reward => reward.type));
-			Assert.Equal(100, client.PlayerData.Gold);
-			Assert.Equal(1, client.Inventory.CountOfTypeGuid(Item.CoreBoosterPack));
+			Assert.Equal(standAlone ? new[] { "That code is not valid.", "That code is not valid.", "That code is not valid." }
+				: new[] { "You got: 100 gold, 1 core booster pack(s)", "You have already used that code.", "That code is not valid." }, answers);
+			TestHost.Run(() => client.Inventory.Count == (standAlone ? 0 : 1));
+			Assert.Equal(standAlone ? (0, 0) : (100, 1), (client.PlayerData.Gold, client.Inventory.CountOfTypeGuid(Item.CoreBoosterPack)));
 		}));
 	}
 
-	[Fact]
-	public void SignedInTheWeeklyChestOpensForItsEmblemsOnceAWeek()
+	// The weekly chest's tile: with too few emblems it is refused; with enough it opens for them and gives its loot, then is
+	// not ready until a week has passed.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void TheWeeklyChestIsRefusedWithoutItsEmblemsOpensOnceWithThemThenIsNotReady(bool standAlone)
 	{
 		Assert.Empty(TestHost.Faults(() =>
 		{
-			var won = new Rewards();
-			won.AddEmblems(5);
-			var client = SignInOnline("ChestOnline", won);
-			TestHost.Run(() => client.PlayerData.Emblems == 5);
-			var answers = new List<(Rewards, string)>();
-			for (int open = 1; open <= 2; ++open)
+			var client = Start("Chest" + standAlone, standAlone);
+			var emblems = new Rewards();
+			emblems.AddEmblems(4);
+			Give(client, emblems);
+			StoreTile chest = OpenStore()[2];
+			System.Func<string> open = () =>
 			{
-				client.OpenWeeklyChest((rewards, error) => answers.Add((rewards, error)));
-				TestHost.Run(() => answers.Count == open);
-			}
+				TestHost.Click(chest.OpenButton);
+				return Answer();
+			};
 
-			Assert.Null(answers[0].Item2);
-			Assert.Equal(Rewards.Type.Gold, answers[0].Item1[0].type);
-			Assert.Equal(100, client.PlayerData.Gold);
-			Assert.Equal("ErrorWeeklyChestNotReady", answers[1].Item2);
+			Assert.Equal("You don't have enough emblems.", open());
+			Assert.Equal((0, 4), (client.PlayerData.Gold, client.PlayerData.Emblems));
+			emblems = new Rewards();
+			emblems.AddEmblems(1);
+			Give(client, emblems);
+			Assert.StartsWith("You got: 100 gold, ", open());
+			Assert.Equal("The weekly chest is not ready yet.", open());
+			Assert.Equal((100, 0), (client.PlayerData.Gold, client.PlayerData.Emblems));
 		}));
 	}
 }

@@ -481,6 +481,13 @@ namespace BrisaTec.Ccg {
 							rewardsApplied |= applyCardRewards(reward, fromServer);
 						}
 						break;
+					case Rewards.Type.Item: {
+							if (!fromServer) {
+								playerData.Inventory.Add(new Item(new GUID(reward.value.ulValue), reward.value.iValue));
+								rewardsApplied = true;
+							}
+						}
+						break;
 					case Rewards.Type.DailyMissionsUnlocked: {
 							PlayerData.SetFlag(PlayerDataStatusFlags.DailyMissionsUnlocked, true);
 							rewardsApplied = true;

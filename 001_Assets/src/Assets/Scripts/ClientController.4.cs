@@ -299,6 +299,20 @@ namespace BrisaTec.Ccg
 
 		public void OpenPack(GUID packType, Action<List<GUID>, string> callback, float debugDelay)
 		{
+			if (IsStandAlone)
+			{
+				// the server's side: the pack taken from the inventory, its cards rolled from its loot table
+				int index = Inventory.IndexOfTypeGuid(packType);
+				List<GUID> cards = index < 0 ? null : LootTableDatabase.OpenPack(MTSingleton<StandaloneSettingsHandle>.Instance.ServerSettings, PlayerData, DBID.Generate(DBID.Class.Other), packType, out _);
+				if (cards != null && --Inventory.Items[index].Quantity <= 0)
+				{
+					Inventory.Items.RemoveAt(index);
+				}
+				cards?.ForEach(card => AddCardToCollection(card, 1));
+				SaveLocal(false, true);
+				MonoBehaviourUtil.DoNextFrame(this, () => callback(cards, cards == null ? "ErrorNoPack" : null));
+				return;
+			}
 			ulong tok = RegisterMessageHandler(this, delegate (NetMessage untypedResponse, ResponseTable.CallbackContext callbackContext)
 			{
 				OpenPackResponse_FeCl response = untypedResponse as OpenPackResponse_FeCl;
@@ -327,6 +341,7 @@ namespace BrisaTec.Ccg
 			if (IsStandAlone)
 			{
 				WeeklyChestOpenResponse_FeCl result = SStoreWeeklyChest.OpenChest(MTSingleton<StandaloneSettingsHandle>.Instance.ServerSettings, PlayerData);
+				ApplyRewards(result.Rewards, MatchType.None, false);
 				SaveLocal(false, true);
 				callback(result.Rewards, result.Error);
 				return;
@@ -339,7 +354,7 @@ namespace BrisaTec.Ccg
 				{
 					playerData.WeeklyChestLastOpen = response.LastOpen;
 					playerData.WeeklyChestEnergyTimestamp = response.EnergyTimestamp;
-					playerData.Emblems -= GameSettings.WeeklyChestEmblemCost;
+					playerData.Emblems -= response.Error == null ? GameSettings.WeeklyChestEmblemCost : 0;
 					callback?.Invoke(response.Rewards, response.Error);
 					return;
 				}

@@ -6,5 +6,8 @@ namespace BrisaTec.Ccg
 	[Serializable]
 	public class StoreDisplayData
 	{
+		/// <summary>The item of the store database that the tile sells (none for the weekly chest).</summary>
+		public GUID StoreItemGuid;
+		public bool IsWeeklyChest;
 	}
 }
