@@ -54,16 +54,21 @@ public static partial class Program
 		return model;
 	}
 
-	// A seat's Player object with its zones: portrait (and the player modifier slots, emotes, the local player's emote menu
-	// with its item prefab), battlemat (library and graveyard, their hit rects and the spot where they show their cards),
-	// hand, mana bar (bubble and gems), path (its collider), power (its rect), the targets cards fly to, shield and end
-	// turn button, and the same zones for a 2v2 seat; the AI's chat for its character.
+	// A seat's Player object with its zones: portrait (its health and last change, a disconnected player's seconds, the
+	// player modifier slots, emotes, the local player's emote menu with its item prefab), battlemat (library and graveyard,
+	// their hit rects and the spot where they show their cards), hand, mana bar (bubble and gems), path (its collider),
+	// power (its rect), the targets cards fly to, shield and end turn button, and the same zones for a 2v2 seat; the AI's
+	// chat for its character.
 	private static Player BuildPlayer(Transform board, string name, Transform prefabs, bool local)
 	{
 		var player = Part(name, board).AddComponent<Player>();
 		player.gameObject.AddComponent<AIConverser>();
 		player.portraitZone = Part("PortraitZone", player.transform);
-		Part<Portrait>(player.portraitZone.transform);
+		var portrait = Part<Portrait>(player.portraitZone.transform);
+		portrait.HealthText = Part<Text>(portrait.transform, "HealthText");
+		portrait.HealthDeltaText = Part<Text>(portrait.transform, "HealthDeltaText");
+		portrait.DisconnectedEffect = Part("DisconnectedEffect", portrait.transform);
+		portrait.DisconnectedTimeText = Part<Text>(portrait.DisconnectedEffect.transform, "DisconnectedTimeText");
 		Part("CombatPreviewTarget", player.portraitZone.transform);
 		for (int slot = 0; slot < 4; slot++)
 		{
@@ -218,7 +223,11 @@ public static partial class Program
 		Part<CameraDistanceScalar>(controller.FrontPortraitCanvas.transform);
 		Part<SafeAreaFitter>(controller.BackPortraitCanvas.transform);
 		controller.StoryController = Part<StorySequencePlayer>(board.transform);
+		// the marquees of its instructions and hints and of its errors, each with its text
 		controller.marquee = Part<Marquee>(board.transform);
+		controller.marquee.Text = Part<Text>(controller.marquee.transform);
+		controller.ErrorMessage = Part<Marquee>(board.transform, "ErrorMessage");
+		controller.ErrorMessage.Text = Part<Text>(controller.ErrorMessage.transform);
 		controller.Hints = Part<Hints>(board.transform);
 		var safeArea = new GameObject("SafeArea", typeof(RectTransform), typeof(SafeAreaFitter));
 		safeArea.transform.SetParent(board.transform, false);
@@ -239,8 +248,9 @@ public static partial class Program
 		tile.Icon = Part<Image>(tile.transform, "Icon");
 		tile.Art = Part<RawImage>(tile.transform);
 		tile.Lerp = tile.gameObject.AddComponent<LerpToggle>();
-		// the history's text hides while the card tooltip shows a card
+		// the history's text (the hovered tile's) hides while the card tooltip shows a card
 		history.LerpText = Filled<LerpToggle>(history.transform, "LerpText");
+		history.Label = Part<Text>(history.LerpText.transform, "Label");
 		controller.ReplayUi = Part<ReplayUi>(board.transform);
 		controller.SocialNotification1v1 = Part("SocialNotification1v1", board.transform);
 		Notification(controller.SocialNotification1v1.transform);
@@ -363,16 +373,22 @@ public static partial class Program
 		slug.StatusPips = Enumerable.Range(0, 6).Select(i => (Graphic)Filled<Image>(slug.transform, "Pip")).ToList();
 		tracker.SectionHeaderPrefab = Filled<CardTrackerSectionHeader>(prefabs);
 		Filled<CardTooltipController>(controller.transform);
-		var tooltips = Filled<UITooltipManager>(controller.transform);
-		tooltips.DefaultCanvas.worldCamera = tooltips.AboveOverlayCanvas.worldCamera = Camera.main;
+		Tooltips(controller.transform, prefabs, Camera.main);
+	}
+
+	// The UI tooltip manager on its canvases (seen by the camera) with its tooltip prefab.
+	private static void Tooltips(Transform parent, Transform prefabs, Camera camera)
+	{
+		var tooltips = Filled<UITooltipManager>(parent);
+		tooltips.DefaultCanvas.worldCamera = tooltips.AboveOverlayCanvas.worldCamera = camera;
 		tooltips.DefaultCanvasContent = tooltips.DefaultCanvas.GetComponent<RectTransform>();
 		tooltips.AboveOverlayCanvasContent = tooltips.AboveOverlayCanvas.GetComponent<RectTransform>();
 		tooltips.TooltipPrefab = Filled<UITooltip>(prefabs);
 	}
 
-	// The escape menu as a scene holds it, waiting inactive on its canvas (its suspend button's label with its words);
-	// GameDatabase's options panel prefab with its pages (audio with a labelled slider and a mute toggle for each channel,
-	// graphics with its resolution list, game, dev) and the guide panel prefab.
+	// The escape menu as a scene holds it, waiting inactive on its canvas (its buttons' labels, with their words where the
+	// menu never sets them); GameDatabase's options panel prefab with its pages (audio with a labelled slider and a mute
+	// toggle for each channel, graphics with its resolution list, game, dev) and the guide panel prefab.
 	private static EscapeMenu BuildEscapeMenu(Transform parent)
 	{
 		var prefabs = Filled<RectTransform>(null, "Prefabs");
@@ -392,26 +408,38 @@ public static partial class Program
 		KeyLabelled(menu.Concede, menu.Suspend);
 		// the suspend button's label holds its words (a single player game's escape menu never sets them)
 		menu.Suspend.GetComponentInChildren<Text>(true).text = "Suspend";
+		// so do the buttons whose text the menu never sets; the submenu button's label shows the text that it is given
+		foreach (var (button, word) in new[] { (menu.Resume, "Resume"), (menu.Options, "Options"), (menu.Missions, "Missions"), (menu.Guide, "Guide") })
+		{
+			Node("Label", button.transform).AddComponent<Text>().text = word;
+		}
+		Node("Label", menu.SubmenuButton.transform).AddComponent<Text>();
 		menu.transform.SetParent(parent, false);
 		menu.gameObject.AddComponent<Canvas>();
 		menu.GuidePrefab = Filled<GuidePanel>(prefabs);
 		return menu;
 	}
 
-	// The rewards panel prefab: its fireworks, reward text on its panel, reveal animators, the card reward's spot and the
-	// daily mission progress, with the container of the mission's display.
+	// The rewards panel prefab: its fireworks, reward text on its panel (which fades the text in and out), reveal animators,
+	// the card reward's spot, the pack reward's text and the daily mission progress, with the container of the mission's
+	// display; the gold and essence rewards' prefabs.
 	private static RewardsController RewardsPrefab(Transform prefabs)
 	{
 		var rewards = Part<RewardsController>(prefabs, "RewardsController");
 		rewards.Fireworks = Part("Fireworks", rewards.transform);
-		rewards.RewardPanel = Part<LerpToggle>(rewards.transform, "RewardPanel");
-		rewards.RewardText = Part<TypogenicText>(rewards.RewardPanel.transform, "RewardText");
+		var rewardPanel = Part<LerpToggleTypogenic>(rewards.transform, "RewardPanel");
+		rewards.RewardPanel = rewardPanel;
+		rewards.RewardText = rewardPanel.Text = Part<TypogenicText>(rewardPanel.transform, "RewardText");
 		rewards.EmblemAnimator = Part<Animator>(rewards.transform, "Emblem");
 		rewards.PortraitAnimator = Part<Animator>(rewards.transform, "Portrait");
 		rewards.CardbackAnimator = Part<Animator>(rewards.transform, "Cardback");
 		rewards.CardCount = Part<TypogenicText>(rewards.transform, "CardCount");
 		rewards.AddedToDeck = Part<TypogenicText>(rewards.transform, "AddedToDeck");
 		rewards.CardTarget = Part("CardTarget", rewards.transform).transform;
+		rewards.CardPackText = Part<TypogenicText>(rewards.transform, "CardPackText");
+		// the gold and essence rewards (GameDatabase's prefabs) with their amounts' texts
+		GameDatabase.Instance.prefabs.RewardGoldFx = Filled<RewardGold>(prefabs, "RewardGoldFx");
+		GameDatabase.Instance.prefabs.RewardEssenceFx = Filled<RewardEssence>(prefabs, "RewardEssenceFx");
 		rewards.DailyProgressController = Part<RewardsControllerDailyProgress>(rewards.transform, "DailyProgress");
 		rewards.DailyProgressController.DailyMissionContainer = Part("DailyMissionContainer", rewards.DailyProgressController.transform).transform;
 		return rewards;

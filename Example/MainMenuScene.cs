@@ -22,6 +22,8 @@ public static partial class Program
 		ProfileDetailsPrefab(prefabs);
 		var overlay = new GameObject("OverlayCamera");
 		overlay.AddComponent<OverlayCamera>().Canvas = Filled<Canvas>(overlay.transform);
+		// the UI tooltips (the profile's reward tooltips, made from its own prefabs) seen by the overlay camera
+		Tooltips(menu.transform, prefabs, overlay.AddComponent<Camera>());
 		TwoVersusTwoPanel(menu.transform, prefabs);
 		// the rewards panel that a run's end shows on the overlay camera's canvas
 		GameDatabase.Instance.prefabs.RewardsController = RewardsPrefab(prefabs);
@@ -120,9 +122,30 @@ public static partial class Program
 		details.ContextMenu.ParentPanel = details;
 		details.gameObject.AddComponent<CanvasGroup>();
 		KeyLabelled(details.LinkToGoogleButton, details.LinkToFacebookButton, details.LinkToObvaBexButton);
+		// the link buttons' labels hold their words until an account is linked; the buttons whose text the panel never sets
+		// hold theirs; the experience bar's and collection progress's texts, and the reward tooltips' texts and fades
+		foreach (var (button, word) in new[] { (details.LinkToGoogleButton, "Link to Google"), (details.LinkToFacebookButton, "Link to Facebook"), (details.LinkToObvaBexButton, "Link to ObvaBex") })
+		{
+			button.GetComponentInChildren<Text>(true).text = word;
+		}
+		foreach (var (button, word) in new[] { (details.BackButton, "Back"), (details.LanguageButton, "Language"), (details.LogoutButton, "Log out") })
+		{
+			Filled<Text>(button.transform, "Label").text = word;
+		}
+		foreach (Component part in new Component[] { details.ExperienceBar, details.CollectionProgressCommon, details.CollectionProgressUncommon, details.CollectionProgressRare, details.CollectionProgressMythic })
+		{
+			Fill(part, 1);
+		}
+		foreach (UITooltip tooltip in new UITooltip[] { details.prefabRewardCoinTooltip, details.prefabRewardEssenceTooltip, details.prefabRewardPackTooltip,
+			details.prefabRewardWildTooltip, details.prefabRewardRelicTooltip, details.prefabRewardPortraitTooltip, details.prefabRewardCardbackTooltip })
+		{
+			Fill(tooltip, 1);
+			tooltip.gameObject.SetActive(false);
+		}
 		details._Portrait.portraitImage = Filled<RawImage>(details._Portrait.transform);
 		details.RewardCoin = Resources.Load<Sprite>("Art/Coin");
 		details.MatchHistoryEntryPrefab = Filled<MatchHistoryEntry>(prefabs);
+		Filled<Text>(details.MatchHistoryEntryPrefab.Watch.transform, "Label").text = "Watch";
 		details.MatchHistoryEntryPrefab.OnePanel = Filled<RectTransform>(details.MatchHistoryEntryPrefab.transform, "OnePanel").gameObject;
 		details.MatchHistoryEntryPrefab.TwoPanel = Filled<RectTransform>(details.MatchHistoryEntryPrefab.transform, "TwoPanel").gameObject;
 		details.MatchHistoryEntryPrefab.Player = Filled<NestedScrollText>(details.MatchHistoryEntryPrefab.OnePanel.transform, "Player");
@@ -141,7 +164,11 @@ public static partial class Program
 		slug.RewardsPanel = Filled<RectTransform>(slug.transform, "RewardsPanel").gameObject;
 		slug.ClaimPanel = Filled<RectTransform>(slug.transform, "ClaimPanel").gameObject;
 		slug.ClaimButton.transform.SetParent(slug.ClaimPanel.transform, false);
+		Filled<Text>(slug.ClaimButton.transform, "Label").text = "Claim";
 		slug.CompletePanel = Filled<RectTransform>(slug.transform, "CompletePanel").gameObject;
+		slug.ClaimedText.transform.SetParent(slug.CompletePanel.transform, false);
+		slug.ClaimedText.text = "Claimed";
+		Fill(slug.ProgressBar, 1);
 		slug.Rewards = new[] { Filled<PlayerLevelSlugReward>(slug.RewardsPanel.transform) };
 		slug.Rewards[0].gameObject.AddComponent<LayoutElement>();
 		return slug;
