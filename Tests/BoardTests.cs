@@ -296,6 +296,49 @@ public class BoardTests
 		Assert.Empty(faults);
 	}
 
+	[Fact]
+	public void BothPlayersHealthIsShownOnTheirPortraitsFromTheStartAndAfterAHitWhoseTileTellsItOnHover()
+	{
+		TestHost.FreshData("BoardHealth");
+		var faults = TestHost.Faults(() =>
+		{
+			// the local player holds Fire Bolts; the AI only burns its Smouldering Fields and never harms the local player
+			var board = BeginWithLibraries((0, 2001, 20, false), (1, 4003, 20, false));
+			Func<int, string[]> shown = seat => new[] { GameController.GetPlayer(seat).Portrait.HealthText, GameController.GetPlayer(seat).Portrait.HealthDeltaText }
+				.Select(text => text.gameObject.activeSelf ? text.text : null).ToArray();
+			int health = board.SynchedSGame.GetPlayer(1).CurHealth;
+			Assert.Equal(new[] { health.ToString(), "" }, shown(0));
+			Assert.Equal(new[] { health.ToString(), "" }, shown(1));
+
+			// once it may, the local player bolts the AI (it burns a card or ends its turn before)
+			Player local = GameController.GetPlayer(0);
+			bool bolted = false;
+			Step(20000, () =>
+			{
+				SGame game = board.SynchedSGame;
+				SPlayer me = game.GetPlayer(0);
+				if (!bolted && LocalPlayerMayAct(game))
+				{
+					GameAction bolt = GameAction.BuildCastSpell(me.hand[0], game.GetPlayer(1).BuildActionTarget());
+					bolted = GameSimulator.ValidateAction(game, 0, bolt, out _, out _) == null;
+					Assert.Null(GamePerformer.Instance.Perform(local, bolted ? bolt : me.IsBurnActionAvailable ? GameAction.BuildBurn(me.hand[0]) : GameAction.BuildEndTurn(local, EndTurnStage.Ready)));
+				}
+				return bolted && GamePerformer.Instance.PresentationQueueEmpty;
+			});
+			int hit = board.SynchedSGame.GetPlayer(1).CurHealth;
+			Assert.True(hit < health);
+			Assert.Equal(new[] { hit.ToString(), (hit - health).ToString() }, shown(1));
+			Assert.Equal(health.ToString(), shown(0)[0]);
+
+			// the visual history's tile of the bolt, hovered, shows its text
+			VisualHistoryTile tile = board.VisualHistory.GetComponentsInChildren<VisualHistoryTile>().Last();
+			tile.OnPointerEnter(null);
+			Assert.NotEmpty(tile.Text);
+			Assert.Equal(tile.Text, board.VisualHistory.Label.text);
+		});
+		Assert.Empty(faults);
+	}
+
 	// The story game with each seat's library of the cards (the first of them on top, in that order, when ordered).
 	private static GameController BeginWithLibraries(params (int seat, ulong card, uint count, bool ordered)[] libraries)
 	{

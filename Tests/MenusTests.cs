@@ -181,9 +181,11 @@ public class MenusTests : IDisposable
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			GameController board = StartStoryGameWithEscapeMenu("Suspend");
-			Assert.Equal("Suspend", Label(board.EscapeMenu.Suspend));
+			EscapeMenu menu = board.EscapeMenu;
+			Assert.Equal(new[] { "Resume", "Options", "Missions", "Guide", "Suspend" }, new[] { menu.Resume, menu.Options, menu.Missions, menu.Guide, menu.Suspend }.Select(Label));
 			board.EscapeMenu.Missions.Instance.onClick.Invoke();
 			Assert.True(DailyMissionsPanel.Instance.IsActive() && board.EscapeMenu.SubmenuParentBoxedCanvas.IsOn);
+			Assert.Equal("Show achievements", Label(menu.SubmenuButton));
 			board.EscapeMenu.Suspend.Instance.onClick.Invoke();
 			BoardTests.Step(600, () => SceneManager.GetActiveScene().name != "combat");
 
@@ -408,6 +410,40 @@ public class MenusTests : IDisposable
 		Assert.Equal(percents, PlayerProfileData.GetCollectionCompletionPercent(CardSet.Core, PlayerProfileData.GetCollectionCompletionCount(more)));
 		Assert.True(percents[0] > 0f && percents[0] < 1f);
 		Assert.Equal(new[] { 0f, 0f, 0f }, percents.Skip(1));
+	}
+
+	// Signed in, one's own profile (the player's bar's portrait) shows what its code writes: the experience bar's and the
+	// collection progress's texts, the link and account buttons' words, the next level's progress, the reward slugs' Claim
+	// and a reward's tooltip on hover.
+	[Fact]
+	public void SignedInOwnProfileShowsItsProgressTextsButtonWordsAndARewardsTooltip()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("ProfileTexts", server);
+			var won = new Rewards();
+			won.AddExperience(100);
+			server.Call("GiveRewards", client.AccountId, won, BrisaTec.Ccg.MatchType.Story, "won");
+			Run(() => client.PlayerLevel == 2);
+			Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().PortraitButton);
+			Run(() => PlayerProfileDetailsPanel.Instance != null && PlayerProfileDetailsPanel.Instance.PlayerLevelScroll.content.GetComponentsInChildren<PlayerLevelSlug>().Length == 2);
+			var details = PlayerProfileDetailsPanel.Instance;
+			Assert.Equal("0 / 150", details.ExperienceBar.Text.text);
+			Assert.Equal(new[] { "25%", "62%", "25%", "75%" }, new[] { details.CollectionProgressCommon, details.CollectionProgressUncommon, details.CollectionProgressRare,
+				details.CollectionProgressMythic }.Select(progress => progress.PercentText.text));
+			Assert.Equal(new[] { "Link to Google", "Link to Facebook", "Link to ObvaBex", "Language", "Log out" }, new[] { details.LinkToGoogleButton,
+				details.LinkToFacebookButton, details.LinkToObvaBexButton, details.LanguageButton, details.LogoutButton }.Select(Label));
+
+			// level 2 reached offers its claim, level 3 shows the experience toward it; the Ma'at rewards offer their claim
+			PlayerLevelSlug Slug(int level) => details.PlayerLevelScroll.content.GetComponentsInChildren<PlayerLevelSlug>().Single(slug => slug.RewardLevel == level);
+			Assert.Equal("Claim", Label(Slug(2).ClaimButton));
+			Assert.Equal("0 / 150", Slug(3).ProgressBar.Text.text);
+			Assert.Equal("Claim", Label(details.MaatRewardsScroll.content.GetComponentInChildren<MaatRewardSlug>().ClaimButton));
+			Slug(2).Rewards[0].OnPointerEnter(null);
+			Run(() => details.TooltipParent.GetComponentInChildren<UITooltip>() != null);
+			Assert.Equal("100 gold", details.TooltipParent.GetComponentInChildren<UITooltip>().Text.text);
+		}));
 	}
 
 	// Job 13: friends, finding players, the community band with its social log, challenges and another player's profile,
@@ -1158,11 +1194,26 @@ public class MenusTests : IDisposable
 			Assert.All(missions(), tile => Assert.False(tile.Display.ClaimButton.Interactable || tile.IsComplete));
 
 			// a brawl won (its AI seat, which the client plays, concedes) moves them on: its win screen shows their progress
-			// and leads back to the main menu
+			// (with no other reward's text: the experience's, shown before it, faded out) and leads back to the main menu
 			MainMenu2.Instance.MenuClick(EPanel.Brawl, true, null);
 			GameController board = OnTheBoard(() => Click(BrawlPanel.Instance.OkButton));
 			Player ai = GameController.GetPlayer(1);
 			Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));
+			Run(() =>
+			{
+				if (RewardsController.IsInstantiated && RewardsController.Instance.DailyProgressController.DailyMissionContainer.childCount > 0)
+				{
+					return true;
+				}
+				if (ModalStates.Instance.IsActive(ModalState.DisplayReward) && ModalStates.Instance.IsClickToClear)
+				{
+					FullScreenOverlay.Instance.Click();
+				}
+				return false;
+			});
+			BoardTests.Step(30, () => false);
+			TypogenicText rewardText = RewardsController.Instance.RewardText;
+			Assert.Equal(("+50 XP", 0f), (rewardText.Text, rewardText.ColorTopLeft.a));
 			WinLoseToTheMainMenu(board);
 			Assert.Contains(board.GetRewards().rewards, reward => reward.type == Rewards.Type.DailyMissionProgress);
 

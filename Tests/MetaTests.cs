@@ -248,7 +248,8 @@ public class MetaTests : IDisposable
 			}
 			// claimed: its slug offers no claim any more, and a claim sent again is refused
 			Assert.False(Slug(2).ClaimButton.gameObject.activeInHierarchy);
-			Assert.True(Slug(2).CompletePanel.activeInHierarchy);
+			Assert.True(Slug(2).CompletePanel.activeInHierarchy && Slug(2).ClaimedText.gameObject.activeInHierarchy);
+			Assert.Equal("Claimed", Slug(2).ClaimedText.text);
 			Assert.Equal("ErrorAlreadyClaimed", Assert.IsType<ErrorMessage>(TestHost.Ask(client, token => new LevelUpRewardClaim_ClFe(token, 2))).Error);
 			Assert.Equal(100, client.Gold);
 		});
