@@ -103,8 +103,9 @@ public static partial class Program
 		portraits.gameObject.SetActive(false);
 	}
 
-	// GameDatabase's profile details prefab with its five middle pages, pip bar, scrolls and slug prefabs (the match
-	// history entry's panels and clickable names, one on the 1v1 row and three on the 2v2 row, among them).
+	// GameDatabase's profile details prefab with its five middle pages, pip bar, scrolls, texts, buttons' words, reward
+	// tooltip prefabs and slug prefabs (the match history entry's panels, Watch label and clickable names, one on the 1v1
+	// row and three on the 2v2 row, among them).
 	private static void ProfileDetailsPrefab(Transform prefabs)
 	{
 		var details = Filled<PlayerProfileDetailsPanel>(prefabs);
@@ -122,8 +123,8 @@ public static partial class Program
 		details.ContextMenu.ParentPanel = details;
 		details.gameObject.AddComponent<CanvasGroup>();
 		KeyLabelled(details.LinkToGoogleButton, details.LinkToFacebookButton, details.LinkToObvaBexButton);
-		// the link buttons' labels hold their words until an account is linked; the buttons whose text the panel never sets
-		// hold theirs; the experience bar's and collection progress's texts, and the reward tooltips' texts and fades
+		// the link buttons' labels hold their words until an account is linked, as do those of the buttons whose text the
+		// panel never sets; the experience bar's and collection progress's texts; the reward tooltips' (hidden) texts and fades
 		foreach (var (button, word) in new[] { (details.LinkToGoogleButton, "Link to Google"), (details.LinkToFacebookButton, "Link to Facebook"), (details.LinkToObvaBexButton, "Link to ObvaBex") })
 		{
 			button.GetComponentInChildren<Text>(true).text = word;
@@ -158,7 +159,8 @@ public static partial class Program
 		GameDatabase.Instance.prefabs.PlayerProfileDetailsPanel = details;
 	}
 
-	// A reward slug prefab: its panels (the claim button in its claim panel) and a reward socket with its icon and count.
+	// A reward slug prefab: its panels (the labelled claim button in its claim panel, the claimed text in its complete
+	// panel), its progress bar's text and a reward socket with its icon and count.
 	private static T RewardSlug<T>(T slug) where T : BaseRewardSlug
 	{
 		slug.RewardsPanel = Filled<RectTransform>(slug.transform, "RewardsPanel").gameObject;

@@ -638,7 +638,7 @@ public class MenusTests : IDisposable
 			Run(() => details.MatchHistoryScroll.content.GetComponentsInChildren<MatchHistoryEntry>().Any());
 			var row = details.MatchHistoryScroll.content.GetComponentInChildren<MatchHistoryEntry>();
 			Assert.True(row.TwoPanel.activeSelf && !row.OnePanel.activeSelf);
-			Assert.Equal("2v2", row.MatchType.text);
+			Assert.Equal(("2v2", "Watch"), (row.MatchType.text, row.Watch.GetComponentInChildren<Text>().text));
 			Assert.Equal(new[] { other.Name, seats[2].name, seats[3].name }, new[] { row.PlayerP, row.PlayerE1, row.PlayerE2 }.Select(text => text.text));
 		}));
 	}
