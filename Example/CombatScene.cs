@@ -388,7 +388,8 @@ public static partial class Program
 
 	// The escape menu as a scene holds it, waiting inactive on its canvas (its buttons' labels, with their words where the
 	// menu never sets them); GameDatabase's options panel prefab with its pages (audio with a labelled slider and a mute
-	// toggle for each channel, graphics with its resolution list, game, dev) and the guide panel prefab.
+	// toggle for each channel, graphics with its resolution list, game, dev; their buttons' words) and the guide panel
+	// prefab.
 	private static EscapeMenu BuildEscapeMenu(Transform parent)
 	{
 		var prefabs = Filled<RectTransform>(null, "Prefabs");
@@ -400,16 +401,18 @@ public static partial class Program
 			Filled<Text>(slider.transform);
 			audio.Settings.Add(new OptionsAudioPanel.AudioSetting { SliderObject = slider.gameObject, Toggle = Filled<ProxyToggle>(slider.transform), AudioEnum = channel });
 		}
-		Filled<OptionsGraphicsPanel>(options.transform).ResolutionDropdown.template = Filled<Canvas>(options.transform).GetComponent<RectTransform>();
-		Filled<OptionsGamePanel>(options.transform);
+		var graphics = Filled<OptionsGraphicsPanel>(options.transform);
+		graphics.ResolutionDropdown.template = Filled<Canvas>(options.transform).GetComponent<RectTransform>();
+		var game = Filled<OptionsGamePanel>(options.transform);
 		Filled<OptionsDevPanel>(options.transform);
 		GameDatabase.Instance.prefabs.OptionsPanel = options;
 		var menu = Filled<EscapeMenu>(null);
 		KeyLabelled(menu.Concede, menu.Suspend);
 		// the suspend button's label holds its words (a single player game's escape menu never sets them)
 		menu.Suspend.GetComponentInChildren<Text>(true).text = "Suspend";
-		// so do the buttons whose text the menu never sets; the submenu button's label shows the text that it is given
-		foreach (var (button, word) in new[] { (menu.Resume, "Resume"), (menu.Options, "Options"), (menu.Missions, "Missions"), (menu.Guide, "Guide") })
+		// so do the buttons whose text the menu and the options never set; the submenu button's label shows the text it is given
+		foreach (var (button, word) in new[] { (menu.Resume, "Resume"), (menu.Options, "Options"), (menu.Missions, "Missions"), (menu.Guide, "Guide"),
+			(audio.RestoreDefaultsButton, "Restore defaults"), (graphics.ResolutionApplyButton, "Apply"), (game.ResetGamesButton, "Reset games"), (game.ResetWarningsButton, "Reset warnings") })
 		{
 			Node("Label", button.transform).AddComponent<Text>().text = word;
 		}

@@ -212,6 +212,7 @@ public class MenusTests : IDisposable
 		Assert.True(music.Slider.interactable);
 		Assert.Equal(0f, settings.GetVolume(SettingsController.EAudio.Music, true));
 
+		Assert.Equal("Restore defaults", Label(audio.RestoreDefaultsButton));
 		audio.RestoreDefaultsButton.Instance.Select();
 		Assert.False(master.Toggle.isOn);
 		Assert.True(master.Slider.interactable);
