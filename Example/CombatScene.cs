@@ -424,8 +424,8 @@ public static partial class Program
 	}
 
 	// The rewards panel prefab: its fireworks, reward text on its panel (which fades the text in and out), reveal animators,
-	// the card reward's spot, the pack reward's text and the daily mission progress, with the container of the mission's
-	// display; the gold and essence rewards' prefabs.
+	// the card reward's spot, the pack reward's text, the rank up's spot and prefab (the ranks' texts) and the daily mission
+	// progress, with the container of the mission's display; the gold and essence rewards' prefabs.
 	private static RewardsController RewardsPrefab(Transform prefabs)
 	{
 		var rewards = Part<RewardsController>(prefabs, "RewardsController");
@@ -440,6 +440,8 @@ public static partial class Program
 		rewards.AddedToDeck = Part<TypogenicText>(rewards.transform, "AddedToDeck");
 		rewards.CardTarget = Part("CardTarget", rewards.transform).transform;
 		rewards.CardPackText = Part<TypogenicText>(rewards.transform, "CardPackText");
+		rewards.RewardTarget = Part<RectTransform>(rewards.transform, "RewardTarget");
+		rewards.RankLevelControllerPrefab = Filled<RewardsControllerRankLevel>(prefabs);
 		// the gold and essence rewards (GameDatabase's prefabs) with their amounts' texts
 		GameDatabase.Instance.prefabs.RewardGoldFx = Filled<RewardGold>(prefabs, "RewardGoldFx");
 		GameDatabase.Instance.prefabs.RewardEssenceFx = Filled<RewardEssence>(prefabs, "RewardEssenceFx");
