@@ -410,7 +410,8 @@ public static partial class Program
 		KeyLabelled(menu.Concede, menu.Suspend);
 		// the suspend button's label holds its words (a single player game's escape menu never sets them)
 		menu.Suspend.GetComponentInChildren<Text>(true).text = "Suspend";
-		// so do the buttons whose text the menu and the options never set; the submenu button's label shows the text it is given
+		// so do the buttons whose text the menu and the options never set; the submenu button's label shows the text that
+		// it is given
 		foreach (var (button, word) in new[] { (menu.Resume, "Resume"), (menu.Options, "Options"), (menu.Missions, "Missions"), (menu.Guide, "Guide"),
 			(audio.RestoreDefaultsButton, "Restore defaults"), (graphics.ResolutionApplyButton, "Apply"), (game.ResetGamesButton, "Reset games"), (game.ResetWarningsButton, "Reset warnings") })
 		{
@@ -423,9 +424,9 @@ public static partial class Program
 		return menu;
 	}
 
-	// The rewards panel prefab: its fireworks, reward text on its panel (which fades the text in and out), reveal animators,
-	// the card reward's spot, the pack reward's text, the rank up's spot and prefab (the ranks' texts) and the daily mission
-	// progress, with the container of the mission's display; the gold and essence rewards' prefabs.
+	// The rewards panel prefab: its fireworks, reward text on its panel (which fades the text in and out), reveal
+	// animators, the card reward's spot, the pack reward's text, the rank up's spot and prefab (the ranks' texts) and the
+	// daily mission progress, with the container of the mission's display; the gold and essence rewards' prefabs.
 	private static RewardsController RewardsPrefab(Transform prefabs)
 	{
 		var rewards = Part<RewardsController>(prefabs, "RewardsController");

@@ -123,8 +123,9 @@ public static partial class Program
 		details.ContextMenu.ParentPanel = details;
 		details.gameObject.AddComponent<CanvasGroup>();
 		KeyLabelled(details.LinkToGoogleButton, details.LinkToFacebookButton, details.LinkToObvaBexButton);
-		// the link buttons' labels hold their words until an account is linked, as do those of the buttons whose text the
-		// panel never sets; the experience bar's and collection progress's texts; the reward tooltips' (hidden) texts and fades
+		// the link buttons' labels hold their words until an account is linked, as do those of the buttons whose text
+		// the panel never sets; the experience bar's and collection progress's texts; the reward tooltips' (hidden) texts
+		// and fades
 		foreach (var (button, word) in new[] { (details.LinkToGoogleButton, "Link to Google"), (details.LinkToFacebookButton, "Link to Facebook"), (details.LinkToObvaBexButton, "Link to ObvaBex") })
 		{
 			button.GetComponentInChildren<Text>(true).text = word;
