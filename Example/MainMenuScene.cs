@@ -23,6 +23,8 @@ public static partial class Program
 		ProfileDetailsPrefab(prefabs);
 		var overlay = new GameObject("OverlayCamera");
 		overlay.AddComponent<OverlayCamera>().Canvas = Filled<Canvas>(overlay.transform);
+		// the UI tooltips (the profile's reward tooltips, made from its own prefabs) seen by the overlay camera
+		Tooltips(menu.transform, prefabs, overlay.AddComponent<Camera>());
 		TwoVersusTwoPanel(menu.transform, prefabs);
 		// the rewards panel that a run's end shows on the overlay camera's canvas
 		GameDatabase.Instance.prefabs.RewardsController = RewardsPrefab(prefabs);
@@ -130,8 +132,9 @@ public static partial class Program
 		portraits.gameObject.SetActive(false);
 	}
 
-	// GameDatabase's profile details prefab with its five middle pages, pip bar, scrolls and slug prefabs (the match
-	// history entry's panels and clickable names, one on the 1v1 row and three on the 2v2 row, among them).
+	// GameDatabase's profile details prefab with its five middle pages, pip bar, scrolls, texts, buttons' words, reward
+	// tooltip prefabs and slug prefabs (the match history entry's panels, Watch label and clickable names, one on the 1v1
+	// row and three on the 2v2 row, among them).
 	private static void ProfileDetailsPrefab(Transform prefabs)
 	{
 		var details = Filled<PlayerProfileDetailsPanel>(prefabs);
@@ -149,9 +152,31 @@ public static partial class Program
 		details.ContextMenu.ParentPanel = details;
 		details.gameObject.AddComponent<CanvasGroup>();
 		KeyLabelled(details.LinkToGoogleButton, details.LinkToFacebookButton, details.LinkToObvaBexButton);
+		// the link buttons' labels hold their words until an account is linked, as do those of the buttons whose text
+		// the panel never sets; the experience bar's and collection progress's texts; the reward tooltips' (hidden) texts
+		// and fades
+		foreach (var (button, word) in new[] { (details.LinkToGoogleButton, "Link to Google"), (details.LinkToFacebookButton, "Link to Facebook"), (details.LinkToObvaBexButton, "Link to ObvaBex") })
+		{
+			button.GetComponentInChildren<Text>(true).text = word;
+		}
+		foreach (var (button, word) in new[] { (details.BackButton, "Back"), (details.LanguageButton, "Language"), (details.LogoutButton, "Log out") })
+		{
+			Filled<Text>(button.transform, "Label").text = word;
+		}
+		foreach (Component part in new Component[] { details.ExperienceBar, details.CollectionProgressCommon, details.CollectionProgressUncommon, details.CollectionProgressRare, details.CollectionProgressMythic })
+		{
+			Fill(part, 1);
+		}
+		foreach (UITooltip tooltip in new UITooltip[] { details.prefabRewardCoinTooltip, details.prefabRewardEssenceTooltip, details.prefabRewardPackTooltip,
+			details.prefabRewardWildTooltip, details.prefabRewardRelicTooltip, details.prefabRewardPortraitTooltip, details.prefabRewardCardbackTooltip })
+		{
+			Fill(tooltip, 1);
+			tooltip.gameObject.SetActive(false);
+		}
 		details._Portrait.portraitImage = Filled<RawImage>(details._Portrait.transform);
 		details.RewardCoin = Resources.Load<Sprite>("Art/Coin");
 		details.MatchHistoryEntryPrefab = Filled<MatchHistoryEntry>(prefabs);
+		Filled<Text>(details.MatchHistoryEntryPrefab.Watch.transform, "Label").text = "Watch";
 		details.MatchHistoryEntryPrefab.OnePanel = Filled<RectTransform>(details.MatchHistoryEntryPrefab.transform, "OnePanel").gameObject;
 		details.MatchHistoryEntryPrefab.TwoPanel = Filled<RectTransform>(details.MatchHistoryEntryPrefab.transform, "TwoPanel").gameObject;
 		details.MatchHistoryEntryPrefab.Player = Filled<NestedScrollText>(details.MatchHistoryEntryPrefab.OnePanel.transform, "Player");
@@ -164,13 +189,18 @@ public static partial class Program
 		GameDatabase.Instance.prefabs.PlayerProfileDetailsPanel = details;
 	}
 
-	// A reward slug prefab: its panels (the claim button in its claim panel) and a reward socket with its icon and count.
+	// A reward slug prefab: its panels (the labelled claim button in its claim panel, the claimed text in its complete
+	// panel), its progress bar's text and a reward socket with its icon and count.
 	private static T RewardSlug<T>(T slug) where T : BaseRewardSlug
 	{
 		slug.RewardsPanel = Filled<RectTransform>(slug.transform, "RewardsPanel").gameObject;
 		slug.ClaimPanel = Filled<RectTransform>(slug.transform, "ClaimPanel").gameObject;
 		slug.ClaimButton.transform.SetParent(slug.ClaimPanel.transform, false);
+		Filled<Text>(slug.ClaimButton.transform, "Label").text = "Claim";
 		slug.CompletePanel = Filled<RectTransform>(slug.transform, "CompletePanel").gameObject;
+		slug.ClaimedText.transform.SetParent(slug.CompletePanel.transform, false);
+		slug.ClaimedText.text = "Claimed";
+		Fill(slug.ProgressBar, 1);
 		slug.Rewards = new[] { Filled<PlayerLevelSlugReward>(slug.RewardsPanel.transform) };
 		slug.Rewards[0].gameObject.AddComponent<LayoutElement>();
 		return slug;
