@@ -38,8 +38,8 @@ public static partial class Program
 	// unpaid, or the test payment form, each taken when the server's payment config names it), the graphics settings
 	// (applied from the player prefs as it starts), the main thread's dispatcher (worker threads hand it their work), the
 	// Twitch overlay (it posts only for a signed-in account linked to Twitch), the performance tracker, the game's dialog,
-	// the daily mission's display, the coin limit warning and the editor's card prefabs. The client starts as the player
-	// chose (the choice saved first, where the client reads it as it starts), then loads the main menu.
+	// the daily mission's display, the coin limit warning, the editor's card prefabs and the text input dialog. The client
+	// starts as the player chose (the choice saved first, where the client reads it as it starts), then loads the main menu.
 	public static ClientController StartFirstScene(bool standAlone)
 	{
 		PlayerPrefs.SetInt("IsStandAlone", standAlone ? 1 : 0);
@@ -68,6 +68,7 @@ public static partial class Program
 		// the editor's card prefabs, which the collection, the deck editor and the draft show
 		GameDatabase.Instance.prefabs.EditorCard = EditorCardPrefab<EditorCard>(kept);
 		GameDatabase.Instance.prefabs.EditorCardEx = EditorCardPrefab<EditorCardEx>(kept);
+		GameDatabase.Instance.prefabs.TextInputDialog = TextInputDialogPrefab(kept);
 		ClientController.ApplicationInitialize();
 		firstSceneClient = client;
 
@@ -271,6 +272,17 @@ public static partial class Program
 		dialog.Panel = dialog.gameObject.AddComponent<XPanel>();
 		dialog.Text = Node("Text", dialog.transform).AddComponent<Text>();
 		dialog.Buttons = new[] { Node("Button0", dialog.transform).AddComponent<ProxyButton>(), Node("Button1", dialog.transform).AddComponent<ProxyButton>(), Node("Button2", dialog.transform).AddComponent<ProxyButton>() };
+		return dialog;
+	}
+
+	// The text input dialog (a prefab): its panel, prompt text, input field and the buttons of its config, each with the
+	// label that the config's words go on.
+	private static TextInputDialog TextInputDialogPrefab(Transform prefabs)
+	{
+		var dialog = Filled<TextInputDialog>(prefabs);
+		dialog.Panel = dialog.gameObject.AddComponent<XPanel>();
+		dialog.Buttons = new[] { Node("Button0", dialog.transform).AddComponent<ProxyButton>(), Node("Button1", dialog.transform).AddComponent<ProxyButton>() };
+		System.Array.ForEach(dialog.Buttons, button => Node("Label", button.transform).AddComponent<Text>());
 		return dialog;
 	}
 }
