@@ -1300,4 +1300,35 @@ public class MenusTests : IDisposable
 			Assert.Equal(GauntletState.EState.None, ((GetGauntletState_FeCl)TestHost.Ask(client, token => new GetGauntletState_ClFe(token))).GauntletState.State);
 		}));
 	}
+
+	// The profile's Edit name asks for the name in the text input dialog (its prompt, the name, its OK and Cancel): a name
+	// that the account's rules refuse is refused with each of their messages; a good one is the player's name, kept by
+	// the server over a new sign-in.
+	[Fact]
+	public void ProfilesEditNameRefusesABadNameWithItsMessagesAndTheServerKeepsAGoodOne()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("EditName", server);
+			MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().PortraitButton.Instance.onClick.Invoke();
+			Run(() => PlayerProfileDetailsPanel.Instance != null && PlayerProfileDetailsPanel.Instance.NameField.text != string.Empty);
+			Click(PlayerProfileDetailsPanel.Instance.EditNameButton);
+			var dialog = TextInputDialog.Instance;
+			Assert.Equal(("Your new name:", client.PlayerName), (dialog.Text.text, dialog.Input.Text));
+			Assert.Equal(new[] { "OK", "Cancel" }, dialog.Buttons.Select(button => button.GetComponentInChildren<Text>().text));
+			dialog.Input.Text = "-x";
+			Click(dialog.Buttons[0]);
+			var refused = UnityEngine.Object.FindObjectOfType<GameDialog>();
+			Assert.Equal("The name is too short.\nThe name can't start with that character.", refused.Text.text);
+			Click(refused.Buttons[0]);
+			dialog.Input.Text = "Renamed";
+			Click(dialog.Buttons[0]);
+			Run(() => client.PlayerName == "Renamed");
+			Assert.Equal("Renamed", PlayerProfileDetailsPanel.Instance.NameField.text);
+			Assert.False(dialog.gameObject.activeSelf);
+		}));
+		EngineLoop.Reset();
+		Assert.Equal("Renamed", SignInAgain("EditName", server).PlayerName);
+	}
 }
