@@ -40,7 +40,7 @@ public static partial class Program
 		return view;
 	}
 
-	// A scene's top bar: its back and settings buttons, title, canvas group and battery indicator.
+	// A scene's top bar: its back and settings buttons, title, canvas group, battery indicator and clock.
 	private static TopBar BuildTopBar(Transform parent)
 	{
 		var topBar = Ui<TopBar>(parent);
@@ -49,7 +49,17 @@ public static partial class Program
 		topBar.Title = Ui<TypogenicText>(topBar.transform, "Title");
 		topBar.CanvasGroup = topBar.gameObject.AddComponent<CanvasGroup>();
 		topBar.BatteryIndicator = Node("BatteryIndicator", topBar.transform);
+		topBar.ClockText = Ui<Text>(topBar.transform, "ClockText");
 		return topBar;
+	}
+
+	// A button of the deck editor's back panel: its label shows the words of its key; it calls the handler.
+	private static void BackPanelButton(DeckEditorUi editor, string key, UnityEngine.Events.UnityAction onClick)
+	{
+		var button = Ui<ProxyButton>(editor.BackPanel.transform, key);
+		KeyLabelled(button);
+		button.Text = key;
+		button.Instance.onClick.AddListener(onClick);
 	}
 
 	// A card histogram: its bars (mana costs, kinds, totals), the kind bars' tooltip and its toggles.
@@ -168,9 +178,9 @@ public static partial class Program
 
 	// The DeckEditor scene's roots: DeckEditorUi with its horizontal layout (collection with its filters, deck, histogram
 	// with its bars, toggle and tooltip, tutorials), the vertical layout, the top bar (with the essence counter that
-	// crafting reads), the gallery, the card zoom targets, the card info and crafting panels, the editor's buttons, the
-	// naming screen (ArtSelectorUi, with the card back selection and its slug prefab) and the tooltip canvases (the game's
-	// dialog is the first scene's).
+	// crafting reads), the gallery, the card zoom targets, the card info and crafting panels, the back panel (save and
+	// exit, exit without saving, cancel), the editor's buttons, the naming screen (ArtSelectorUi, with the card back
+	// selection and its slug prefab) and the tooltip canvases (the game's dialog is the first scene's).
 	private static DeckEditorUi BuildDeckEditorScene()
 	{
 		GameObject root = new GameObject("DeckEditor", typeof(RectTransform), typeof(Canvas));
@@ -226,6 +236,11 @@ public static partial class Program
 		editor.TopBarOverlay = Node("TopBarOverlay", root.transform);
 		editor.BackPanel = Ui<Canvas>(root.transform, "BackPanel");
 		editor.BackPanel.gameObject.AddComponent<CanvasGroup>();
+		// the back panel, hidden until a changed deck's Back shows it: its buttons, labelled, wired as the prefab wires them
+		BackPanelButton(editor, "DeckEditor_SaveAndExit", editor.OnSettingsSaveAndExitButtonClicked);
+		BackPanelButton(editor, "DeckEditor_ExitWithoutSaving", editor.OnSettingsExitWithoutSavingButtonClicked);
+		BackPanelButton(editor, "Cancel", editor.OnSettingsCancelButtonClicked);
+		editor.BackPanel.gameObject.SetActive(false);
 		editor.NameButton = Ui<XButton>(root.transform, "NameButton");
 		editor.EditNameButton = Ui<ProxyButton>((editor.EditNameButtonObject = Node("EditName", root.transform)).transform);
 		editor.ExportButton = Ui<ProxyButton>((editor.ExportButtonObject = Node("Export", root.transform)).transform);
@@ -283,6 +298,7 @@ public static partial class Program
 		var root = new GameObject("CardCollection", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));
 		root.SetActive(false);
 		var topBar = Filled<TopBar>(root.transform);
+		TopBarCurrencies(topBar);
 		topBar.BatteryIndicator = Node("BatteryIndicator", topBar.transform);
 		Filled<GalleryController>(root.transform).GalleryArt.gameObject.AddComponent<LerpToggle>();
 		var collection = Filled<CardCollectionUi>(root.transform);

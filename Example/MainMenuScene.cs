@@ -11,7 +11,7 @@ public static partial class Program
 {
 	// The main menu's other panels and prefabs: the ranked panel's layout, the player's bar and the portrait selection,
 	// the profile details prefab, the two-versus-two panel with the find-player dialog on the overlay camera's canvas, the
-	// rewards prefab, the escape menu, the top bar with its packs button, the store band with the store's prefab; the deck
+	// rewards prefab, the escape menu, the top bar with its currencies, the store band with the store's prefab; the deck
 	// manager, the collection band (its Decks and Collection items), the daily missions panel and the cancel panel that
 	// waiting code shows, each hidden until shown.
 	private static void BuildMainMenuPanels(GameObject menu)
@@ -26,10 +26,11 @@ public static partial class Program
 		// the rewards panel that a run's end shows on the overlay camera's canvas
 		GameDatabase.Instance.prefabs.RewardsController = RewardsPrefab(prefabs);
 		BuildEscapeMenu(menu.transform);
-		// the top bar: its packs panel's button opens the packs (or the store), as the prefab wires it
+		// the top bar: its currency panels, its title panel (hidden: the main menu has no title) and battery indicator
 		var topBar = Filled<TopBar>(menu.transform);
-		topBar.BoostersPanel = Node("BoostersPanel", topBar.transform);
-		Filled<ProxyButton>(topBar.BoostersPanel.transform).Instance.onClick.AddListener(topBar.OnClickPacks);
+		TopBarCurrencies(topBar);
+		topBar.TitlePanel = Node("TitlePanel", topBar.transform);
+		topBar.BatteryIndicator = Node("BatteryIndicator", topBar.transform);
 		// the store band, and the store (a prefab) that it holds
 		Panel<StoreBandPanel>(menu);
 		GameDatabase.Instance.prefabs.StorePanel = Filled<StorePanel>(prefabs);
@@ -37,6 +38,26 @@ public static partial class Program
 		Panel<CollectionBuffetPanel>(menu, panel => panel.ItemPrefab = MenuItemPrefab());
 		Panel<DailyMissionsPanel>(menu);
 		Panel<CancelModalPanel>(menu);
+	}
+
+	// The top bar's currency panels, each a button (wired as the prefab wires it: the packs open the packs or the store,
+	// gold and mythril the store, essence the card collection) with its counter and the counter's text; the bonus pool's
+	// panel is not built (the bar keeps it hidden).
+	private static void TopBarCurrencies(TopBar topBar)
+	{
+		topBar.BoostersPanel = CurrencyPanel(topBar, "BoostersPanel", topBar.BoosterCounter, topBar.OnClickPacks);
+		topBar.GoldPanel = CurrencyPanel(topBar, "GoldPanel", topBar.GoldCounter, topBar.OnClickGold);
+		topBar.EssencePanel = CurrencyPanel(topBar, "EssencePanel", topBar.EssenceCounter, topBar.OnClickEssence);
+		topBar.PremiumPanel = CurrencyPanel(topBar, "PremiumPanel", topBar.PremiumCounter, topBar.OnClickMythril);
+	}
+
+	private static GameObject CurrencyPanel(TopBar topBar, string name, AnimatedNumberCounter counter, UnityEngine.Events.UnityAction onClick)
+	{
+		GameObject panel = Node(name, topBar.transform);
+		Filled<ProxyButton>(panel.transform).Instance.onClick.AddListener(onClick);
+		counter.transform.SetParent(panel.transform, false);
+		Filled<Text>(counter.transform);
+		return panel;
 	}
 
 	// The ranked panel's layout beyond its fields: its tabs' images and labels, its dropdowns' captions, its scrolls'

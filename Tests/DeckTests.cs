@@ -52,7 +52,14 @@ public class DeckTests : System.IDisposable
 		return client;
 	}
 
-	private static readonly PointerEventData RightClick = new PointerEventData(null) { button = PointerEventData.InputButton.Right };
+	internal static readonly PointerEventData RightClick = new PointerEventData(null) { button = PointerEventData.InputButton.Right };
+
+	// The top bar's Back of the editor on a changed deck, then the button of the back panel that reads these words.
+	internal static void BackPanelClick(string words)
+	{
+		TopBar.Instance.BackButton.onClick.Invoke();
+		TestHost.Click(DeckEditorUi.Instance.BackPanel.GetComponentsInChildren<ProxyButton>().Single(button => button.GetComponentInChildren<UnityEngine.UI.Text>().text == words));
+	}
 
 	[Fact]
 	public void NewDeckIsFilteredFromTheCollectionBuiltNamedExportedImportedAndSavedInTheDeckEditorWithoutAFault()
@@ -98,9 +105,9 @@ public class DeckTests : System.IDisposable
 			var curve = Object.FindObjectOfType<CardHistogramCostCurve>();
 			Assert.Equal(1, curve.Bars[Mathf.Clamp(whelp.ConvertedManaCost, 1, curve.Bars.Length) - 1].Count);
 			editor.Histogram.CreatureBar.OnPointerExit(new PointerEventData(null));
-			// saved through the game's save path to the stand-alone player's data; a deck under the minimum size is asked
-			// about first, and Yes saves it
-			editor.OnSettingsSaveAndExitButtonClicked();
+			// saved through the back panel's Save and exit to the stand-alone player's data; a deck under the minimum size is
+			// asked about first, and Yes saves it
+			BackPanelClick("Save and exit");
 			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
 			Deck saved = PlayerSaveData.Load(client.PlayerName).decks.Single(deck => deck.Name == "Embers");
 			Assert.Equal(1u, saved.GetCardCount(whelp.guid));
@@ -153,8 +160,8 @@ public class DeckTests : System.IDisposable
 			GUID guid = creature.Guid;
 			editor.OnPointerClick(RightClick, creature);
 			TestHost.Run(() => editor.Deck.Count > 0);
-			// saved under the minimum size: Yes
-			editor.OnSettingsSaveAndExitButtonClicked();
+			// saved (the back panel's Save and exit) under the minimum size: Yes
+			BackPanelClick("Save and exit");
 			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
 			TestHost.Run(() => SceneManager.GetActiveScene().name == "MainMenu2");
 

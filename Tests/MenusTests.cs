@@ -1221,11 +1221,18 @@ public class MenusTests : IDisposable
 			Assert.Equal(new[] { "Starter Deck" }, DeckList());
 			Assert.True(client.PanelStack.Contains(EPanel.DeckSelect));
 
-			// Copy opens the editor on a copy, which it saves
-			BackToTheDeckList(() => InTheEditor(decks.CopyButton).OnSettingsSaveAndExitButtonClicked());
+			// Copy opens the editor on a copy, which it saves once changed (named on its naming screen)
+			BackToTheDeckList(() =>
+			{
+				DeckEditorUi editor = InTheEditor(decks.CopyButton);
+				Click(editor.EditNameButton);
+				editor.ArtSelectorUi.NameField.Instance.text = "Embers";
+				Click(editor.ArtSelectorUi.OKButton);
+				DeckTests.BackPanelClick("Save and exit");
+			});
 			decks = DeckManager.Instance;
 			Run(() => DeckList().Length == 2);
-			Assert.Equal(new HashSet<string> { "Starter Deck", "Copy of Starter Deck" }, DeckList().ToHashSet());
+			Assert.Equal(new HashSet<string> { "Starter Deck", "Embers" }, DeckList().ToHashSet());
 
 			// Sort orders the list by another key, which its label names
 			decks.SortButton.onClick.Invoke();
@@ -1233,9 +1240,9 @@ public class MenusTests : IDisposable
 
 			// Select equips the copy; Deck stats shows its record
 			DBID starter = client.PlayerData.DeckList.Equipped;
-			decks.DeckManagerScrollView.Select(Array.IndexOf(DeckList(), "Copy of Starter Deck"), true);
+			decks.DeckManagerScrollView.Select(Array.IndexOf(DeckList(), "Embers"), true);
 			Click(decks.SelectButton);
-			Run(() => client.PlayerData.DeckList.EquippedDeck.Name == "Copy of Starter Deck");
+			Run(() => client.PlayerData.DeckList.EquippedDeck.Name == "Embers");
 			DBID copy = client.PlayerData.DeckList.Equipped;
 			Assert.NotEqual(starter, copy);
 			decks.DeckStatsButton.onClick.Invoke();
@@ -1249,22 +1256,26 @@ public class MenusTests : IDisposable
 			Click(decks.DeleteButton);
 			Click(UnityEngine.Object.FindObjectOfType<GameDialog>().Buttons[0]);
 			Run(() => DeckList().Length == 1);
-			Assert.Equal(new[] { "Copy of Starter Deck" }, DeckList());
+			Assert.Equal(new[] { "Embers" }, DeckList());
 			Run(() => client.PlayerData.DeckList.Decks.Count == 1);
 			Assert.Equal(copy, client.PlayerData.DeckList.Decks.Single().Dbid);
 
-			// Edit opens the editor on the deck, New on a new deck; each leaves it for the deck list
+			// Edit opens the editor on the deck, New on a new deck; unchanged, the top bar's Back leaves each at once for the
+			// deck list (once the editor has shown the deck a moment: a filter's result that lands after the editor is gone
+			// fails a Verify of the first commit's DeckEditorDeckUi)
 			BackToTheDeckList(() =>
 			{
 				DeckEditorUi editor = InTheEditor(decks.EditButton);
 				Assert.Equal(copy, editor.Deck.Dbid);
-				editor.OnSettingsExitWithoutSavingButtonClicked();
+				BoardTests.Step(30, () => false);
+				TopBar.Instance.BackButton.onClick.Invoke();
 			});
 			BackToTheDeckList(() =>
 			{
 				DeckEditorUi editor = InTheEditor(DeckManager.Instance.NewButton);
 				Assert.Equal("New Deck", editor.Deck.Name);
-				editor.OnSettingsExitWithoutSavingButtonClicked();
+				BoardTests.Step(30, () => false);
+				TopBar.Instance.BackButton.onClick.Invoke();
 			});
 
 			// Practice plays the deck against the AI; conceded, the game's end leads back to the deck list
@@ -1330,5 +1341,102 @@ public class MenusTests : IDisposable
 		}));
 		EngineLoop.Reset();
 		Assert.Equal("Renamed", SignInAgain("EditName", server).PlayerName);
+	}
+
+	// The deck editor's back panel: a changed deck's Back (a card added to a new deck) shows its three buttons with their
+	// words; Cancel keeps the change in the editor, Exit without saving leaves it unsaved, Save and exit saves it: the deck
+	// list shows it, kept over a restart.
+	[Fact]
+	public void ChangedDecksBackPanelCancelsExitsWithoutSavingOrSavesTheDeckKeptOverARestart()
+	{
+		Func<DeckEditorUi> newDeckChanged = () =>
+		{
+			DeckEditorUi editor = InTheEditor(DeckManager.Instance.NewButton);
+			editor.OnPointerClick(DeckTests.RightClick, editor.CollectionUi.Cards.OfType<EditorCard>().First(card => card.CardData.type == CardType.Creature));
+			Run(() => editor.Deck.Count == 1);
+			return editor;
+		};
+		Func<ClientController, string[]> deckList = client =>
+		{
+			Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().DeckButton);
+			Run(() => DeckManager.Instance.PanelShown && DeckList().Length == client.DeckDigests.Count);
+			return DeckList();
+		};
+		Assert.Empty(Faults(() =>
+		{
+			Assert.Equal(new[] { "Starter Deck" }, deckList(StartClient("BackPanel")));
+			DeckEditorUi editor = newDeckChanged();
+			TopBar.Instance.BackButton.onClick.Invoke();
+			ProxyButton[] buttons = editor.BackPanel.GetComponentsInChildren<ProxyButton>();
+			Assert.Equal(new[] { "Save and exit", "Exit without saving", "Cancel" }, buttons.Select(button => button.GetComponentInChildren<Text>().text));
+			Click(buttons[2]);
+			Assert.False(editor.BackPanel.gameObject.activeSelf);
+			Assert.Equal(1u, editor.Deck.Count);
+			BackToTheDeckList(() => DeckTests.BackPanelClick("Exit without saving"));
+			Assert.Equal(new[] { "Starter Deck" }, DeckList());
+
+			newDeckChanged();
+			BackToTheDeckList(() =>
+			{
+				DeckTests.BackPanelClick("Save and exit");
+				// under the minimum size: saved anyway
+				Click(UnityEngine.Object.FindObjectOfType<GameDialog>().Buttons[0]);
+			});
+			Run(() => DeckList().Length == 2);
+			Assert.Equal(new[] { "New Deck", "Starter Deck" }, DeckList().Order());
+		}));
+		EngineLoop.Reset();
+		Assert.Equal(new[] { "New Deck", "Starter Deck" }, deckList(StartClient("BackPanel", keep: true)).Order());
+	}
+
+	// Signed in, the main menu's top bar: its gold, mythril, essence and packs counters read the player's as the main menu
+	// opens and follow a game's rewards and a pack bought for gold; they read them in the card collection (which its
+	// essence button opens) and again on the main menu after a game; its gold button opens the store.
+	[Fact]
+	public void TopBarsCountersReadThePlayersValuesInEachSceneAndFollowRewardsAndAPurchaseItsGoldAndEssenceButtonsOpenTheStoreAndTheCollection()
+	{
+		server = new ServerHost();
+		Assert.Empty(Faults(() =>
+		{
+			var client = SignInNewGuest("TopBar", server);
+			Func<string[]> shown = () => new[] { TopBar.Instance.GoldCounter, TopBar.Instance.PremiumCounter, TopBar.Instance.EssenceCounter, TopBar.Instance.BoosterCounter }
+				.Select(counter => counter.GetComponentInChildren<Text>().text).ToArray();
+			Func<string[]> players = () => new[] { client.Gold, client.Mythril, client.Essence, client.Inventory.CountOfTypeGuid(Item.CoreBoosterPack) }
+				.Select(value => value.ToString()).ToArray();
+			Run(() => shown().SequenceEqual(players()));
+			Assert.Equal(players(), shown());
+
+			// a game's rewards (the games' concern gives them so), then a pack bought for gold
+			var won = new Rewards();
+			won.AddGold(300);
+			won.AddPremium(7);
+			won.AddEssence(120);
+			server.Call("GiveRewards", client.AccountId, won, BrisaTec.Ccg.MatchType.Story, "won");
+			Run(() => client.Gold == 300 && shown().SequenceEqual(players()));
+			Assert.Equal(new[] { "300", "7", (client.Essence).ToString(), "0" }, shown());
+			PurchaseResult bought = null;
+			client.BuyStoreItem(Currency.Gold, new GUID(51002), 1, result => bought = result);
+			Run(() => bought != null && client.Gold < 300 && shown().SequenceEqual(players()));
+			Assert.Equal(PurchaseResult.ResolutionT.Succeeded, bought.Resolution);
+			Assert.Equal(new[] { client.Gold.ToString(), "7", client.Essence.ToString(), "1" }, shown());
+
+			Click(TopBar.Instance.GoldPanel.GetComponentInChildren<ProxyButton>());
+			Assert.True(client.PanelStack.Contains(EPanel.Store));
+			Click(TopBar.Instance.EssencePanel.GetComponentInChildren<ProxyButton>());
+			Run(() => CardCollectionUi.IsInstantiated && TopBar.IsInstantiated && shown().SequenceEqual(players()));
+			Assert.Equal("CardCollection", SceneManager.GetActiveScene().name);
+			Assert.Equal(players(), shown());
+
+			// the collection's Back, then a practice game conceded: on the main menu again
+			TopBar.Instance.BackButton.onClick.Invoke();
+			Run(() => MainMenu2.IsInstantiated && client.PanelStack.Contains(EPanel.PlayMenu));
+			Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().DeckButton);
+			Run(() => DeckManager.IsInstantiated && DeckManager.Instance.PanelShown);
+			GameController board = OnTheBoard(() => Click(DeckManager.Instance.PracticeButton));
+			EscapeMenuClick(board, menu => menu.Concede);
+			WinLoseToTheMainMenu(board);
+			Run(() => MainMenu2.IsInstantiated && TopBar.IsInstantiated && shown().SequenceEqual(players()));
+			Assert.Equal(new[] { client.Gold.ToString(), "7", client.Essence.ToString(), "1" }, shown());
+		}));
 	}
 }

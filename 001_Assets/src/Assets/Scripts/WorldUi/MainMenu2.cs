@@ -78,6 +78,7 @@ namespace BrisaTec.Ccg
 			if (client.IsStandAlone || client.IsLoggedIn)
 			{
 				ShowPanel(EPanel.PlayMenu, true, null);
+				TopBar.Init(null, true, NavButtonType.None, null, null);
 				// back from another scene: the panel it was entered from (the scene stack's sub-scene), with its value
 				EPanel resumed;
 				if (client.CurrentScene != null && Enum.TryParse(client.CurrentScene.SubScene, out resumed) && resumed != EPanel.PlayMenu)
@@ -428,6 +429,7 @@ namespace BrisaTec.Ccg
 				client.MessageHandler.Unregister(EMessage.GetPlayerData, onPlayerData);
 				hideFrom(0, true);
 				ShowPanel(EPanel.PlayMenu, true, null);
+				TopBar.Init(null, true, NavButtonType.None, null, null);
 			};
 			client.MessageHandler.Register(EMessage.GetPlayerData, onPlayerData);
 			client.RetrievePlayerData(true);
