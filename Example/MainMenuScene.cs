@@ -51,6 +51,7 @@ public static partial class Program
 		topBar.PremiumPanel = CurrencyPanel(topBar, "PremiumPanel", topBar.PremiumCounter, topBar.OnClickMythril);
 	}
 
+	// One currency panel: its button calls the click handler; the counter (the top bar's, filled) is moved under it.
 	private static GameObject CurrencyPanel(TopBar topBar, string name, AnimatedNumberCounter counter, UnityEngine.Events.UnityAction onClick)
 	{
 		GameObject panel = Node(name, topBar.transform);

@@ -170,6 +170,9 @@ public class DeckTests : System.IDisposable
 			Assert.Equal("New Deck", saved.Name);
 			Assert.Equal(1u, saved.GetCardCount(guid));
 		}));
+		// and kept over a new sign-in
+		EngineLoop.Reset();
+		Assert.Contains(TestHost.SignInAgain("DeckOnline", server).DeckDigests, digest => digest.Name == "New Deck");
 	}
 
 	private static readonly PointerEventData LeftClick = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
