@@ -172,7 +172,9 @@ public class DeckTests : System.IDisposable
 		}));
 		// and kept over a new sign-in
 		EngineLoop.Reset();
-		Assert.Contains(TestHost.SignInAgain("DeckOnline", server).DeckDigests, digest => digest.Name == "New Deck");
+		ClientController again = TestHost.SignInAgain("DeckOnline", server);
+		TestHost.Run(() => again.DeckDigests.Any(digest => digest.Name == "New Deck"));
+		Assert.Contains(again.DeckDigests, digest => digest.Name == "New Deck");
 	}
 
 	private static readonly PointerEventData LeftClick = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
