@@ -287,15 +287,4 @@ public static partial class Program
 		System.Array.ForEach(dialog.Buttons, button => Node("Label", button.transform).AddComponent<Text>());
 		return dialog;
 	}
-
-	// The text input dialog (a prefab): its panel, prompt text, input field and the buttons of its config, each with the
-	// label that the config's words go on.
-	private static TextInputDialog TextInputDialogPrefab(Transform prefabs)
-	{
-		var dialog = Filled<TextInputDialog>(prefabs);
-		dialog.Panel = dialog.gameObject.AddComponent<XPanel>();
-		dialog.Buttons = new[] { Node("Button0", dialog.transform).AddComponent<ProxyButton>(), Node("Button1", dialog.transform).AddComponent<ProxyButton>() };
-		System.Array.ForEach(dialog.Buttons, button => Node("Label", button.transform).AddComponent<Text>());
-		return dialog;
-	}
 }
