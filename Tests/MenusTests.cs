@@ -1307,11 +1307,11 @@ public class MenusTests : IDisposable
 			Run(() => client.PlayerData.DeckList.EquippedDeck.Name == "Embers");
 			DBID copy = client.PlayerData.DeckList.Equipped;
 			Assert.NotEqual(starter, copy);
-			Assert.Equal("Copy of Starter Deck", Label(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().DeckButton));
+			Assert.Equal("Embers", Label(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().DeckButton));
 			decks.DeckStatsButton.onClick.Invoke();
 			Assert.True(DeckStatsDialog.Instance.gameObject.activeSelf);
 			Assert.Equal(copy, DeckStatsDialog.Instance.Deck.Dbid);
-			Assert.Equal("Copy of Starter Deck", DeckStatsDialog.Instance.DeckSlugContainer.GetComponent<DeckSlug>().NameText.text);
+			Assert.Equal("Embers", DeckStatsDialog.Instance.DeckSlugContainer.GetComponent<DeckSlug>().NameText.text);
 			Assert.Equal(("Clear", "Close"), (Label(DeckStatsDialog.Instance.ClearButton), Label(DeckStatsDialog.Instance.CloseButton)));
 			Click(DeckStatsDialog.Instance.CloseButton);
 			Assert.False(DeckStatsDialog.Instance.gameObject.activeSelf);
