@@ -671,7 +671,8 @@ public class BoardTests
 					board = MenusTests.OnTheBoard(() => TestHost.Click(MainMenu2.Instance.GetComponentInChildren<Casual2v2Panel>().OkButton));
 				}
 			}
-			Assert.True(summoned && refusal != null && refusal.Error != null && refusal.Action == outside);
+			Assert.True(summoned, "no creature summoned in the game played");
+			Assert.True(refusal != null && refusal.Error != null && refusal.Action == outside, "the summon outside the player's lanes not refused");
 			// the players of a team share one health
 			Assert.Equal((game.GetPlayer(0).CurHealth, game.GetPlayer(2).CurHealth), (game.GetPlayer(1).CurHealth, game.GetPlayer(3).CurHealth));
 

@@ -1381,7 +1381,8 @@ public class MenusTests : IDisposable
 
 	// The profile's Edit name asks for the name in the text input dialog (its prompt, the name, its OK and Cancel): a name
 	// that the account's rules refuse is refused with each of their messages; a good one is the player's name, kept by
-	// the server over a new sign-in.
+	// the server over a new sign-in. (The first commit's profile hides and disables the button as it shows a profile, so
+	// the test clicks it as its handler is wired.)
 	[Fact]
 	public void ProfilesEditNameRefusesABadNameWithItsMessagesAndTheServerKeepsAGoodOne()
 	{
