@@ -415,9 +415,9 @@ public static partial class Program
 		foreach (var (button, word) in new[] { (menu.Resume, "Resume"), (menu.Options, "Options"), (menu.Missions, "Missions"), (menu.Guide, "Guide"),
 			(audio.RestoreDefaultsButton, "Restore defaults"), (graphics.ResolutionApplyButton, "Apply"), (game.ResetGamesButton, "Reset games"), (game.ResetWarningsButton, "Reset warnings") })
 		{
-			Node("Label", button.transform).AddComponent<Text>().text = word;
+			Labelled(button, word);
 		}
-		Node("Label", menu.SubmenuButton.transform).AddComponent<Text>();
+		Labelled(menu.SubmenuButton);
 		menu.transform.SetParent(parent, false);
 		menu.gameObject.AddComponent<Canvas>();
 		menu.GuidePrefab = Filled<GuidePanel>(prefabs);

@@ -136,9 +136,9 @@ public static partial class Program
 		crafting.CanvasGroup = group;
 		crafting.LerpToggle = crafting.gameObject.AddComponent<LerpToggleBase>();
 		crafting.MakeButton = Ui<ProxyButton>((crafting.MakeButtonPanel = Node("MakeButtonPanel", crafting.transform)).transform, "MakeButton");
-		Ui<Text>(crafting.MakeButton.transform, "Label");
+		Labelled(crafting.MakeButton);
 		crafting.UnmakeButton = Ui<ProxyButton>((crafting.UnmakeButtonPanel = Node("UnmakeButtonPanel", crafting.transform)).transform, "UnmakeButton");
-		Ui<Text>(crafting.UnmakeButton.transform, "Label");
+		Labelled(crafting.UnmakeButton);
 		crafting.EssenceButton = Ui<XToggle>(crafting.transform, "EssenceButton");
 		crafting.EssenceNumberCounter = Ui<AnimatedNumberCounter>(crafting.EssenceButton.transform);
 		Ui<Text>(crafting.EssenceNumberCounter.transform);
@@ -249,11 +249,11 @@ public static partial class Program
 		editor.BackPanel.gameObject.SetActive(false);
 		editor.NameButton = Ui<XButton>(root.transform, "NameButton");
 		editor.EditNameButton = Ui<ProxyButton>((editor.EditNameButtonObject = Node("EditName", root.transform)).transform);
-		Ui<Text>(editor.EditNameButton.transform, "Label").text = "Name";
+		Labelled(editor.EditNameButton, "Name");
 		editor.ExportButton = Ui<ProxyButton>((editor.ExportButtonObject = Node("Export", root.transform)).transform);
-		Ui<Text>(editor.ExportButton.transform, "Label").text = "Export";
+		Labelled(editor.ExportButton, "Export");
 		editor.ImportButton = Ui<ProxyButton>((editor.ImportButtonObject = Node("Import", root.transform)).transform);
-		Ui<Text>(editor.ImportButton.transform, "Label").text = "Import";
+		Labelled(editor.ImportButton, "Import");
 		editor.SnapshotButton = Ui<ProxyButton>((editor.SnapshotButtonObject = Node("Snapshot", root.transform)).transform);
 		editor.PurchaseEssenceButton = Ui<ProxyButton>((editor.PurchaseEssenceObject = Node("PurchaseEssence", root.transform)).transform);
 		editor.HelpButton = Ui<XButton>(root.transform, "Help");
@@ -319,7 +319,7 @@ public static partial class Program
 		collection.filters.filterCrafting = Ui<Toggle>(collection.filters.transform, "Crafting");
 		collection.filters.filterUnownedCards = Ui<Toggle>(collection.filters.transform, "Unowned");
 		collection.filters.CompletionText = Ui<Text>(collection.filters.transform, "Completion");
-		Ui<Text>(collection.AutoUnmakeButton.transform, "Label").text = "Auto Unmake";
+		Labelled(collection.AutoUnmakeButton, "Auto Unmake");
 		collection.CardInfoPanel = CardInfoAndCraftingPanels(root.transform, out collection.CraftingPanel);
 		var unmake = collection.AutoUnmakePanel = Filled<AutoUnmakePanel>(root.transform);
 		unmake.gameObject.AddComponent<CanvasGroup>();

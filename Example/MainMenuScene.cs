@@ -54,7 +54,7 @@ public static partial class Program
 		var link = Panel<LinkRegisterRhinoAccountPanel>(menu);
 		foreach (var (button, word) in new[] { (signIn.LoginButton, "Log in"), (signIn.RegisterButton, "Register"), (register.RegisterButton, "Register"), (link.LinkButton, "Link") })
 		{
-			Node("Label", button.transform).AddComponent<Text>().text = word;
+			Labelled(button, word);
 		}
 	}
 
@@ -63,9 +63,9 @@ public static partial class Program
 	private static StorePanel StorePrefab(Transform prefabs)
 	{
 		var store = Filled<StorePanel>(prefabs);
-		Filled<Text>(store.RedeemCodeButton.transform, "Label").text = "Redeem code";
+		Labelled(store.RedeemCodeButton, "Redeem code");
 		StoreTile tile = store.TilePrefab = Filled<StoreTile>(prefabs);
-		System.Array.ForEach(new[] { tile.GoldButton, tile.MythrilButton, tile.UsdButton, tile.OpenButton }, button => Filled<Text>(button.transform, "Label"));
+		System.Array.ForEach(new[] { tile.GoldButton, tile.MythrilButton, tile.UsdButton, tile.OpenButton }, button => Labelled(button));
 		return store;
 	}
 
@@ -147,7 +147,7 @@ public static partial class Program
 		bar.RankPointsBar = Filled<XPanel>(bar.transform);
 		bar.LegalDeckArtMaterial = bar.InvalidDeckArtMaterial = new Material((Shader)null);
 		// the Deck button's label: the equipped deck's name
-		Ui<Text>(bar.DeckButton.transform, "Label");
+		Labelled(bar.DeckButton);
 		var portraits = Filled<PortraitSelectionUi>(menu);
 		ScrollParts(portraits.PortraitScrollView);
 		portraits.PortraitSlugPrefab = Filled<PortraitSlug>(prefabs);
@@ -183,7 +183,7 @@ public static partial class Program
 		}
 		foreach (var (button, word) in new[] { (details.BackButton, "Back"), (details.LanguageButton, "Language"), (details.LogoutButton, "Log out") })
 		{
-			Filled<Text>(button.transform, "Label").text = word;
+			Labelled(button, word);
 		}
 		foreach (Component part in new Component[] { details.ExperienceBar, details.CollectionProgressCommon, details.CollectionProgressUncommon, details.CollectionProgressRare, details.CollectionProgressMythic })
 		{
@@ -198,7 +198,7 @@ public static partial class Program
 		details._Portrait.portraitImage = Filled<RawImage>(details._Portrait.transform);
 		details.RewardCoin = Resources.Load<Sprite>("Art/Coin");
 		details.MatchHistoryEntryPrefab = Filled<MatchHistoryEntry>(prefabs);
-		Filled<Text>(details.MatchHistoryEntryPrefab.Watch.transform, "Label").text = "Watch";
+		Labelled(details.MatchHistoryEntryPrefab.Watch, "Watch");
 		details.MatchHistoryEntryPrefab.OnePanel = Filled<RectTransform>(details.MatchHistoryEntryPrefab.transform, "OnePanel").gameObject;
 		details.MatchHistoryEntryPrefab.TwoPanel = Filled<RectTransform>(details.MatchHistoryEntryPrefab.transform, "TwoPanel").gameObject;
 		details.MatchHistoryEntryPrefab.Player = Filled<NestedScrollText>(details.MatchHistoryEntryPrefab.OnePanel.transform, "Player");
@@ -218,7 +218,7 @@ public static partial class Program
 		slug.RewardsPanel = Filled<RectTransform>(slug.transform, "RewardsPanel").gameObject;
 		slug.ClaimPanel = Filled<RectTransform>(slug.transform, "ClaimPanel").gameObject;
 		slug.ClaimButton.transform.SetParent(slug.ClaimPanel.transform, false);
-		Filled<Text>(slug.ClaimButton.transform, "Label").text = "Claim";
+		Labelled(slug.ClaimButton, "Claim");
 		slug.CompletePanel = Filled<RectTransform>(slug.transform, "CompletePanel").gameObject;
 		slug.ClaimedText.transform.SetParent(slug.CompletePanel.transform, false);
 		slug.ClaimedText.text = "Claimed";
@@ -285,19 +285,19 @@ public static partial class Program
 		decks.DeckManagerScrollView = SlugScroll<DeckManagerScrollView>(decks.transform);
 		decks.CanvasGroup = decks.gameObject.AddComponent<CanvasGroup>();
 		decks.SelectButton = Ui<ProxyButton>(decks.transform, "Select");
-		Ui<Text>(decks.SelectButton.transform, "Label").text = "Select";
+		Labelled(decks.SelectButton, "Select");
 		decks.NewButton = Ui<ProxyButton>(decks.transform, "New");
-		Ui<Text>(decks.NewButton.transform, "Label").text = "New";
+		Labelled(decks.NewButton, "New");
 		decks.CopyButton = Ui<ProxyButton>(decks.transform, "Copy");
-		Ui<Text>(decks.CopyButton.transform, "Label").text = "Copy";
+		Labelled(decks.CopyButton, "Copy");
 		decks.EditButton = Ui<ProxyButton>(decks.transform, "Edit");
-		Ui<Text>(decks.EditButton.transform, "Label");
+		Labelled(decks.EditButton);
 		decks.DeleteButton = Ui<ProxyButton>(decks.transform, "Delete");
-		Ui<Text>(decks.DeleteButton.transform, "Label").text = "Delete";
+		Labelled(decks.DeleteButton, "Delete");
 		decks.PracticeButton = Ui<ProxyButton>(decks.transform, "Practice");
-		Ui<Text>(decks.PracticeButton.transform, "Label").text = "Practice";
+		Labelled(decks.PracticeButton, "Practice");
 		decks.SortButton = Ui<XButton>(decks.transform, "Sort");
-		Ui<Text>(decks.SortButton.transform, "Label");
+		Labelled(decks.SortButton);
 		decks.DeckStats = Ui<Text>(decks.transform, "DeckStats");
 		decks.DeckStatsButton = Ui<Button>(decks.transform, "DeckStatsButton");
 		decks.LegalDeckArtMaterial = decks.InvalidDeckArtMaterial = new Material((Shader)null);
@@ -307,8 +307,8 @@ public static partial class Program
 		stats.Panel = stats.gameObject.AddComponent<XPanel>();
 		stats.DeckSlugContainer = Filled<DeckSlug>(stats.transform, "DeckSlugContainer").gameObject;
 		stats.DeckSlugContainer.GetComponent<DeckSlug>().NameText = Ui<TextMeshProUGUI>(stats.DeckSlugContainer.transform, "Name");
-		Ui<Text>(stats.ClearButton.transform, "Label").text = "Clear";
-		Ui<Text>(stats.CloseButton.transform, "Label").text = "Close";
+		Labelled(stats.ClearButton, "Clear");
+		Labelled(stats.CloseButton, "Close");
 		stats.LegalDeckArtMaterial = stats.InvalidDeckArtMaterial = decks.LegalDeckArtMaterial;
 		decks.gameObject.SetActive(false);
 	}

@@ -199,8 +199,16 @@ public static partial class Program
 		foreach (ProxyButton button in buttons)
 		{
 			button.LocalizeText = true;
-			Node("Label", button.transform).AddComponent<Text>();
+			Labelled(button);
 		}
+	}
+
+	// A button's label, holding the words of its prefab (none where its code sets them).
+	private static Text Labelled(Component button, string words = null)
+	{
+		Text label = Node("Label", button.transform).AddComponent<Text>();
+		label.text = words;
+		return label;
 	}
 
 	// The arena's and the Gauntlet's list of stages: its nodes under its content.
@@ -273,7 +281,7 @@ public static partial class Program
 		dialog.Panel = dialog.gameObject.AddComponent<XPanel>();
 		dialog.Text = Node("Text", dialog.transform).AddComponent<Text>();
 		dialog.Buttons = new[] { Node("Button0", dialog.transform).AddComponent<ProxyButton>(), Node("Button1", dialog.transform).AddComponent<ProxyButton>(), Node("Button2", dialog.transform).AddComponent<ProxyButton>() };
-		System.Array.ForEach(dialog.Buttons, button => Node("Label", button.transform).AddComponent<Text>());
+		System.Array.ForEach(dialog.Buttons, button => Labelled(button));
 		return dialog;
 	}
 
@@ -284,7 +292,7 @@ public static partial class Program
 		var dialog = Filled<TextInputDialog>(prefabs);
 		dialog.Panel = dialog.gameObject.AddComponent<XPanel>();
 		dialog.Buttons = new[] { Node("Button0", dialog.transform).AddComponent<ProxyButton>(), Node("Button1", dialog.transform).AddComponent<ProxyButton>() };
-		System.Array.ForEach(dialog.Buttons, button => Node("Label", button.transform).AddComponent<Text>());
+		System.Array.ForEach(dialog.Buttons, button => Labelled(button));
 		return dialog;
 	}
 }
