@@ -1176,7 +1176,7 @@ public class MenusTests : IDisposable
 	}
 
 	// The Missions button of the main menu's bar: the daily missions panel's missions shown (their displays).
-	private static Func<List<DailyMissionsPanel.MissionTile>> ShowTheMissions()
+	internal static Func<List<DailyMissionsPanel.MissionTile>> ShowTheMissions()
 	{
 		Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().MissionsButton);
 		return () => DailyMissionsPanel.Instance.DailyAndBreadcrumbMissions.Where(tile => tile.Display.gameObject.activeSelf).ToList();

@@ -40,7 +40,7 @@ public class MetaTests : IDisposable
 		{
 			if (dailyMissions != null)
 			{
-				// the local player's save holds the daily missions it was given (by the server: stand-alone play gives none)
+				// the local player's save holds the daily missions it was given
 				var save = PlayerSaveData.LoadLast();
 				save.DailyMissionCollection = dailyMissions;
 				save.Save(false);
@@ -330,14 +330,65 @@ public class MetaTests : IDisposable
 		Assert.True(faults.Count == 0, string.Join("\n", faults));
 	}
 
-	// The main menu's story panel begins the player's current mission, Story001; it is played on the board (returned),
-	// where its AI seat (the client plays it) concedes.
-	internal static GameController WinStory001FromTheStoryPanel()
+	// Stand-alone, the daily missions come from the local save by the server's own rules: the Missions button is locked
+	// until Story001 is won; then the panel shows three missions, the same over a restart; Story002 won from the story
+	// panel moves them on; a complete one's Claim gives its gold once (the top bar follows), an incomplete one's is not
+	// offered; one reroll replaces a mission, and no other is offered.
+	[Fact]
+	public void StandAloneDailyMissionsUnlockedByStory001AreKeptOverARestartMovedOnByAWonGameClaimedOnceAndRerolledOnce()
+	{
+		var faults = TestHost.Faults(() =>
+		{
+			TestHost.FreshData("DailyStandAlone");
+			ClientController client = TestHost.StartStandAloneClient();
+			BoardTests.Step(30, () => false);
+			Assert.False(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().MissionsButton.Interactable);
+			// Story001 won unlocks them; Story002, begun by its win screen, is conceded back to the main menu
+			GameController board = WinScreensNextMissionStartsStory002(WinStory001FromTheStoryPanel(), client);
+			MenusTests.EscapeMenuClick(board, menu => menu.Concede);
+			MenusTests.WinLoseToTheMainMenu(board);
+			var missions = MenusTests.ShowTheMissions();
+			Assert.Equal(SDailyMissionCollection.MaxDailyMissions, missions().Count);
+			Assert.All(missions(), tile => Assert.Equal(Localization.Get(tile.Mission.Data.Instructions), tile.Display.InstructionsText.text));
+			var given = missions().Select(tile => tile.Guid).ToList();
+
+			EngineLoop.Reset();
+			TestHost.FreshData("DailyStandAlone", keep: true);
+			client = TestHost.StartStandAloneClient();
+			Assert.Equal(given, MenusTests.ShowTheMissions()().Select(tile => tile.Guid));
+
+			board = WinTheStoryPanelsMission(Story002);
+			MenusTests.WinLoseToTheMainMenu(board);
+			missions = MenusTests.ShowTheMissions();
+			Assert.Equal(missions().Select(tile => tile.Mission.Data.ConditionContext != "Practice" ? 1L : 0L), missions().Select(tile => tile.CurrentValue));
+			DailyMissionsPanel.MissionTile done = missions().First(tile => tile.IsComplete), other = missions().First(tile => !tile.IsComplete);
+			Assert.False(other.Display.ClaimButton.Interactable);
+			int gold = client.Gold;
+			TestHost.Click(done.Display.ClaimButton);
+			Assert.Equal(SDailyMissionCollection.MaxDailyMissions - 1, missions().Count);
+			Func<string> goldShown = () => TopBar.Instance.GoldCounter.GetComponentInChildren<UnityEngine.UI.Text>().text;
+			string claimed = (gold + (int)done.Mission.Data.RewardGold).ToString();
+			TestHost.Run(() => goldShown() == claimed);
+			Assert.Equal(claimed, goldShown());
+
+			TestHost.Click(other.Display.RerollButton);
+			Assert.DoesNotContain(other.Guid, given);
+			Assert.All(missions(), tile => Assert.False(tile.Display.RerollButton.gameObject.activeSelf));
+			Assert.Equal(SDailyMissionCollection.MaxDailyMissions - 1, PlayerSaveData.LoadLast().DailyMissionCollection.DailyMissions.Count);
+		});
+		Assert.True(faults.Count == 0, string.Join("\n", faults));
+	}
+
+	// The main menu's story panel begins the player's current mission, Story001 (or the one given); it is played on the
+	// board (returned), where its AI seat (the client plays it) concedes.
+	internal static GameController WinStory001FromTheStoryPanel() => WinTheStoryPanelsMission(Story001);
+
+	private static GameController WinTheStoryPanelsMission(GUID current)
 	{
 		MainMenu2.Instance.MenuClick(EPanel.Story, false, null);
 		var story = StoryPanel.Instance;
 		TestHost.Run(() => story.OKButton.Instance.Interactable);
-		Assert.Equal(Story001, story.StorySlugScrollView.CurrentSlug.MissionData.Guid);
+		Assert.Equal(current, story.StorySlugScrollView.CurrentSlug.MissionData.Guid);
 		GameController board = MenusTests.OnTheBoard(() => TestHost.Click(story.OKButton));
 		Player ai = GameController.GetPlayer(1);
 		Assert.Null(GamePerformer.Instance.Perform(ai, GameAction.BuildConcede(ai, 0)));

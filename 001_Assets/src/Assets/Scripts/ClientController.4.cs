@@ -368,13 +368,59 @@ namespace BrisaTec.Ccg
 		public void DailyMissionReroll(GUID guid, Action<NetMessage, ResponseTable.CallbackContext> callback)
 		{
 			ulong tok = RegisterMessageHandler(this, callback);
+			if (IsStandAlone)
+			{
+				SDailyMissionCollection missions = ((IPlayerData)playerData).DailyMissionCollection;
+				XResult<SDailyMission> result = missions != null ? missions.Reroll(MTSingleton<StandaloneSettingsHandle>.Instance.ServerSettings.GameSettings, playerData, guid) : XResult<SDailyMission>.FromError("DailyMissionNotFound");
+				handleStandaloneDailyMissionMessages(new List<NetMessage> { result.Success
+					? new DailyMissionRerollResponse_FeCl(tok) { Guid = guid, Mission = result.Result.SerializeForClient(), LastReroll = missions.LastReroll }
+					: (NetMessage)new ErrorMessage(tok, result.Error.ErrorMsg) });
+				return;
+			}
 			Send(new DailyMissionReroll_ClFe(tok, guid));
 		}
 
 		public void ClaimDailyMissionReward(GUID dailyMissionGuid, MonoBehaviour behaviour, Action<NetMessage, ResponseTable.CallbackContext> callback)
 		{
 			ulong tok = RegisterMessageHandler(behaviour, callback);
+			if (IsStandAlone)
+			{
+				SDailyMissionCollection missions = ((IPlayerData)playerData).DailyMissionCollection;
+				var changedTables = PersistenceTableAsFlags.None;
+				XResult<List<NetMessage>> result = missions != null ? missions.TryClaim(tok, dailyMissionGuid, playerData, StandAloneRewardsController, ref changedTables) : XResult<List<NetMessage>>.FromError("DailyMissionNotFound");
+				handleStandaloneDailyMissionMessages(result.Success ? result.Result : new List<NetMessage> { new ErrorMessage(tok, result.Error.ErrorMsg) });
+				return;
+			}
 			Send(new DailyMissionClaim_ClFe(tok, dailyMissionGuid));
+		}
+
+		/// <summary>
+		/// Stand-alone, the daily missions due are given on the local save as the server gives them: the collection made
+		/// once they are unlocked, then SDailyMissionCollection's refresh.
+		/// </summary>
+		public void RefreshStandaloneDailyMissions()
+		{
+			var messages = new List<NetMessage>();
+			if (playerData.DailyMissionStateCollection == null && GetPlayerFlag(PlayerDataStatusFlags.DailyMissionsUnlocked))
+			{
+				playerData.DailyMissionStateCollection = new SDailyMissionStateCollection();
+				messages.Add(new DailyMissionsReset_FeCl { DailyMissionStateCollection = SDailyMissionCollection.SerializeForClient(playerData.DailyMissionStateCollection) });
+			}
+			SDailyMissionCollection missions = ((IPlayerData)playerData).DailyMissionCollection;
+			List<SDailyMissionState> added = missions != null ? missions.RefreshDailyMissions(playerData, MTSingleton<StandaloneSettingsHandle>.Instance.ServerSettings, out _) : null;
+			if (added != null)
+			{
+				messages.Add(new DailyMissionsAdded_FeCl(added, missions.LastDailyMissionRefresh));
+			}
+			handleStandaloneDailyMissionMessages(messages);
+		}
+
+		// Stand-alone, the answers of the server's rules go to the client's own handlers as the server's messages would;
+		// the local save keeps what they changed.
+		private void handleStandaloneDailyMissionMessages(List<NetMessage> messages)
+		{
+			messages.ForEach(handleMessageLoggedIn);
+			SaveLocal(false, false);
 		}
 
 		public void HandleStandaloneDailyMissionProgressIncrement(GUID dailyMissionGuid, long incrementAmount)

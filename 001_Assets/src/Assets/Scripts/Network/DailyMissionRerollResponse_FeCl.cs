@@ -14,5 +14,10 @@ namespace BrisaTec.Ccg
 		{
 			EMessage = EMessage.DailyMissionReroll;
 		}
+
+		public DailyMissionRerollResponse_FeCl(ulong token) : this()
+		{
+			Token = token;
+		}
 	}
 }

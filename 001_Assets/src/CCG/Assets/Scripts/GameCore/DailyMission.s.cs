@@ -606,6 +606,11 @@ namespace BrisaTec.Ccg
 				return;
 			}
 
+			if (ClientController.Instance.IsStandAlone)
+			{
+				ClientController.Instance.RefreshStandaloneDailyMissions();
+				return;
+			}
 			ClientController.Instance.Send(new DailyMissionGenerateNext_ClFe());
 		}
 	}
