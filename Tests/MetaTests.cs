@@ -333,7 +333,7 @@ public class MetaTests : IDisposable
 	// Stand-alone, the daily missions come from the local save by the server's own rules: the Missions button is locked
 	// until Story001 is won; then the panel shows three missions, the same over a restart; Story002 won from the story
 	// panel moves them on; a complete one's Claim gives its gold once (the top bar follows), an incomplete one's is not
-	// offered; one reroll replaces a mission, and no other is offered.
+	// offered; one reroll replaces a mission, and no other is offered until the next day, which fills the emptied slot.
 	[Fact]
 	public void StandAloneDailyMissionsUnlockedByStory001AreKeptOverARestartMovedOnByAWonGameClaimedOnceAndRerolledOnce()
 	{
@@ -375,6 +375,17 @@ public class MetaTests : IDisposable
 			Assert.DoesNotContain(other.Guid, given);
 			Assert.All(missions(), tile => Assert.False(tile.Display.RerollButton.gameObject.activeSelf));
 			Assert.Equal(SDailyMissionCollection.MaxDailyMissions - 1, PlayerSaveData.LoadLast().DailyMissionCollection.DailyMissions.Count);
+
+			// a day later, the emptied slot is given a new mission, and a reroll is offered again
+			EngineLoop.Reset();
+			var save = PlayerSaveData.LoadLast();
+			save.DailyMissionCollection.LastDailyMissionRefresh -= TimeSpan.FromDays(1);
+			save.DailyMissionCollection.LastReroll -= TimeSpan.FromDays(1);
+			save.Save(false);
+			TestHost.StartStandAloneClient();
+			missions = MenusTests.ShowTheMissions();
+			Assert.Equal(SDailyMissionCollection.MaxDailyMissions, missions().Count);
+			Assert.Contains(missions(), tile => tile.Display.RerollButton.gameObject.activeSelf);
 		});
 		Assert.True(faults.Count == 0, string.Join("\n", faults));
 	}

@@ -385,7 +385,8 @@ namespace BrisaTec.Ccg
 			playerData.MatchHistory = save.MatchHistory ?? new MatchHistory(LocalAccountId) { Matches = new List<MatchEntry>() };
 			if (save.DailyMissionCollection != null)
 			{
-				setDailyMissionCollection(save.DailyMissionCollection);
+				// the client's form of them, as the server sends it (a daily slot left empty is kept for the next one)
+				setDailyMissionCollection(SDailyMissionCollection.SerializeForClient(save.DailyMissionCollection));
 			}
 			if (save.AchievementStateCollection != null)
 			{
