@@ -44,15 +44,15 @@ public static partial class Program
 		AccountPanels(menu, prefabs);
 	}
 
-	// The accounts of the website: the sign-in panel's buttons labelled (Log in, Register), the register panel (GameDatabase's
-	// prefab: its fields, each field's error text and its Register button) and the panel that the profile's ObvaBex button
-	// opens (email, password, Link).
+	// The accounts of the website: the sign-in panel's buttons labelled (Log in, Register, Continue as guest), the register
+	// panel (GameDatabase's prefab: its fields, each field's error text and its Register button) and the panel that the
+	// profile's ObvaBex button opens (email, password, Link).
 	private static void AccountPanels(GameObject menu, Transform prefabs)
 	{
 		var signIn = menu.GetComponentInChildren<LoginOrContinueAsGuest>(true);
 		var register = GameDatabase.Instance.prefabs.RegisterInGamePanel = Filled<RegisterInGamePanel>(prefabs);
 		var link = Panel<LinkRegisterRhinoAccountPanel>(menu);
-		foreach (var (button, word) in new[] { (signIn.LoginButton, "Log in"), (signIn.RegisterButton, "Register"), (register.RegisterButton, "Register"), (link.LinkButton, "Link") })
+		foreach (var (button, word) in new[] { (signIn.LoginButton, "Log in"), (signIn.RegisterButton, "Register"), (signIn.ContinueAsGuestButton, "Continue as guest"), (register.RegisterButton, "Register"), (link.LinkButton, "Link") })
 		{
 			Labelled(button, word);
 		}

@@ -47,7 +47,13 @@ public static partial class Program
 		new GameObject("MainThreadDispatcher").AddComponent<MainThreadDispatcher>();
 		var client = new GameObject("ClientController").AddComponent<ClientController>();
 		Node("SteamPaymentHandler", Node("PaymentHandler", client.transform).AddComponent<PaymentHandler>().transform).AddComponent<SteamPaymentHandler>();
-		Filled<TestPaymentHandler>(client.GetComponentInChildren<PaymentHandler>().transform);
+		// the test payment form: its texts, buttons and fields in its canvas (as the prefab holds them), hidden with it while
+		// no test payment is under way
+		var form = Filled<TestPaymentHandler>(client.GetComponentInChildren<PaymentHandler>().transform);
+		foreach (Transform part in form.transform.Cast<Transform>().Where(part => part != form.PaymentCanvas.transform).ToArray())
+		{
+			part.SetParent(form.PaymentCanvas.transform, false);
+		}
 		new GameObject("TwitchOverlayController").AddComponent<TwitchOverlayController>();
 		// the performance tracker (kept over scene loads): its panel, hidden until the options' "show FPS" or Ctrl+F1 shows
 		// it, with the frame rate graph and the labels

@@ -514,6 +514,8 @@ public class BoardTests
 		{
 			var board = BeginStoryOnTheBoard();
 			Assert.NotNull(board);
+			// no part of the test payment form shows on the board
+			Assert.Empty(TestHost.PaymentFormShown());
 			Assert.Equal(BrisaTec.Ccg.MatchType.Story, board.SynchedSGame.GameSetup.MatchType);
 			Player local = GameController.GetPlayer(0), ai = GameController.GetPlayer(1);
 			Assert.True(local.IsLocal && !local.IsAi && ai.IsAi);

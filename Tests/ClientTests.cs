@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using BrisaTec.Ccg;
 using BrisaTec.Util;
 using UnityEngine;
@@ -58,6 +59,8 @@ public class ClientTests : IDisposable
 			var client = TestHost.StartOnlineClient("SignInNewGuest", server);
 			Assert.False(client.IsStandAlone);
 			Assert.False(client.HasPlayerData);
+			var signIn = Panel<LoginOrContinueAsGuest>();
+			Assert.Equal(new[] { "Log in", "Register", "Continue as guest" }, new[] { signIn.LoginButton, signIn.RegisterButton, signIn.ContinueAsGuestButton }.Select(button => button.GetComponentInChildren<UnityEngine.UI.Text>().text));
 			TestHost.SignInAsNewGuest(client);
 
 			Assert.True(client.IsLoggedIn);
@@ -210,7 +213,7 @@ public class ClientTests : IDisposable
 			register.TermsOfServicePrivacyPolicyToggle.isOn = true;
 			TestHost.Click(register.RegisterButton);
 			RunUntilSignedIn(client);
-			MainMenu2.Instance.ProfileClick();
+			TestHost.Click(Panel<PlayerProfilePanel>().PortraitButton);
 			TestHost.Run(() => PlayerProfileDetailsPanel.Instance.NameField.text != string.Empty);
 
 			Assert.Equal("Ada", PlayerProfileDetailsPanel.Instance.NameField.text);
@@ -220,9 +223,9 @@ public class ClientTests : IDisposable
 	}
 
 	// On a new start of the program on another data folder: a wrong password is refused, the right one signs in to the
-	// account; on another, registering the email again is refused.
+	// account; on another, registering the email again is refused, and so is registering with empty fields.
 	[Fact]
-	public void RegisteredAccountIsReachedFromAnotherDataFolderWithItsEmailAndPasswordButNotWithAWrongOneNorRegisteredAgain()
+	public void RegisteredAccountIsReachedFromAnotherDataFolderWithItsEmailAndPasswordButNotWithAWrongOneNorRegisteredAgainNorWithEmptyFields()
 	{
 		server = new ServerHost();
 		Assert.Empty(TestHost.Faults(() =>
@@ -251,18 +254,24 @@ public class ClientTests : IDisposable
 			TestHost.Run(() => register.EmailErrors.text != string.Empty);
 			Assert.Equal("This email is already registered.", register.EmailErrors.text);
 			Assert.False(client.HasPlayerData);
+			// every field emptied, the terms still agreed: each empty field's error, and nobody signed in
+			Array.ForEach(new[] { register.EmailInputField, register.PlayerNameInputField, register.PasswordInputField, register.PasswordConfirmInputField }, field => field.Text = string.Empty);
+			TestHost.Click(register.RegisterButton);
+			TestHost.Run(() => register.PasswordErrors.text != string.Empty);
+			Assert.Equal(new[] { "Enter an email.", "Enter a player name.", "Enter a password." }, new[] { register.EmailErrors.text, register.PlayerNameErrors.text, register.PasswordErrors.text });
+			Assert.False(client.HasPlayerData);
 		}));
 	}
 
 	[Fact]
-	public void GuestLinksItsAccountFromTheProfilesObvaBexButtonAndLaterSignsInToItWithThatEmailAndPassword()
+	public void GuestLinksItsAccountFromTheProfilesObvaBexButtonOnceItGivesAPasswordAndLaterSignsInToItWithThatEmailAndPassword()
 	{
 		server = new ServerHost();
 		Assert.Empty(TestHost.Faults(() =>
 		{
 			var client = TestHost.SignInNewGuest("Link", server);
 			DBID account = client.AccountId;
-			MainMenu2.Instance.ProfileClick();
+			TestHost.Click(Panel<PlayerProfilePanel>().PortraitButton);
 			var details = PlayerProfileDetailsPanel.Instance;
 			// shown, the profile's link buttons work once it has a link code
 			TestHost.Run(() => details.NameField.text != string.Empty && details.LinkToObvaBexButton.Interactable);
@@ -270,6 +279,12 @@ public class ClientTests : IDisposable
 			var link = Panel<LinkRegisterRhinoAccountPanel>();
 			Assert.True(link.gameObject.activeSelf && client.PanelStack.Contains(EPanel.LinkRegisterRhinoAccountPanel));
 			link.EmailInputField.Text = "cid@example.com";
+			// with no password, refused: the panel stays
+			TestHost.Click(link.LinkButton);
+			TestHost.Run(() => ModalStates.Instance.IsActive(ModalState.GameDialog));
+			Assert.Equal("Enter an email and a password.", UnityEngine.Object.FindObjectOfType<GameDialog>().Text.text);
+			Assert.True(client.PanelStack.Contains(EPanel.LinkRegisterRhinoAccountPanel));
+			TestHost.Click(UnityEngine.Object.FindObjectOfType<GameDialog>().Buttons[0]);
 			link.PasswordInputField.Text = "secret";
 			TestHost.Click(link.LinkButton);
 			TestHost.Run(() => !client.PanelStack.Contains(EPanel.LinkRegisterRhinoAccountPanel));

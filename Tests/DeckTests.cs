@@ -83,7 +83,7 @@ public class DeckTests : System.IDisposable
 			Assert.Equal(1, editor.Histogram.CreatureBar.Count);
 			Assert.Equal(1, editor.Histogram.ManaBars[Mathf.Clamp(whelp.ConvertedManaCost, 1, 5) - 1].Count);
 			// named on its naming screen (with the deck's art and card back): the name field, then OK
-			editor.OnSettingsNameButtonClicked();
+			TestHost.Click(editor.EditNameButton);
 			editor.ArtSelectorUi.NameField.Instance.text = "Embers";
 			editor.ArtSelectorUi.OKButton.Instance.onClick.Invoke();
 			Assert.Equal("Embers", editor.Deck.Name);

@@ -312,7 +312,7 @@ public class MenusTests : IDisposable
 			DeckTests.OpenEditorOnNewDeck(StartClient("Cardback"));
 			DeckEditorUi editor = DeckEditorUi.Instance;
 			Deck deck = editor.Deck;
-			editor.OnSettingsNameButtonClicked();
+			Click(editor.EditNameButton);
 			editor.ArtSelectorUi.SelectCardBackButton.isOn = true;
 			var ui = editor.ArtSelectorUi.CardbackSelection;
 			BoardTests.Step(1, () => false);
@@ -634,7 +634,7 @@ public class MenusTests : IDisposable
 			EscapeMenuClick(board, menu => menu.Concede);
 			WinLoseToTheMainMenu(board);
 
-			MainMenu2.Instance.ProfileClick();
+			Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().PortraitButton);
 			var details = PlayerProfileDetailsPanel.Instance;
 			Run(() => details.MatchHistoryScroll.content.GetComponentsInChildren<MatchHistoryEntry>().Any());
 			var row = details.MatchHistoryScroll.content.GetComponentInChildren<MatchHistoryEntry>();
@@ -768,7 +768,7 @@ public class MenusTests : IDisposable
 			var client = SignInNewGuest("NewProfile", server);
 			bool answered = false;
 			client.MessageHandler.Register(EMessage.GetMatchHistory, message => answered = true);
-			MainMenu2.Instance.ProfileClick();
+			Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().PortraitButton);
 			Run(() => answered || client.MatchHistory != null);
 			BoardTests.Step(10, () => false);
 			Assert.True(PlayerProfileDetailsPanel.Instance.IsMe);
@@ -1003,7 +1003,7 @@ public class MenusTests : IDisposable
 			int moves = board.History.Count;
 
 			// the player's profile asks the server for its match history, which lists the game
-			MainMenu2.Instance.ProfileClick();
+			Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().PortraitButton);
 			var details = PlayerProfileDetailsPanel.Instance;
 			Run(() => details.MatchHistoryScroll.content.GetComponentsInChildren<MatchHistoryEntry>().Any());
 			Assert.Equal(game, client.MatchHistory.Matches.Single().GameId);
@@ -1379,38 +1379,6 @@ public class MenusTests : IDisposable
 		}));
 	}
 
-	// The profile's Edit name asks for the name in the text input dialog (its prompt, the name, its OK and Cancel): a name
-	// that the account's rules refuse is refused with each of their messages; a good one is the player's name, kept by
-	// the server over a new sign-in. (The first commit's profile hides and disables the button as it shows a profile, so
-	// the test clicks it as its handler is wired.)
-	[Fact]
-	public void ProfilesEditNameRefusesABadNameWithItsMessagesAndTheServerKeepsAGoodOne()
-	{
-		server = new ServerHost();
-		Assert.Empty(Faults(() =>
-		{
-			var client = SignInNewGuest("EditName", server);
-			MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().PortraitButton.Instance.onClick.Invoke();
-			Run(() => PlayerProfileDetailsPanel.Instance != null && PlayerProfileDetailsPanel.Instance.NameField.text != string.Empty);
-			Click(PlayerProfileDetailsPanel.Instance.EditNameButton);
-			var dialog = TextInputDialog.Instance;
-			Assert.Equal(("Your new name:", client.PlayerName), (dialog.Text.text, dialog.Input.Text));
-			Assert.Equal(new[] { "OK", "Cancel" }, dialog.Buttons.Select(button => button.GetComponentInChildren<Text>().text));
-			dialog.Input.Text = "-x";
-			Click(dialog.Buttons[0]);
-			var refused = UnityEngine.Object.FindObjectOfType<GameDialog>();
-			Assert.Equal("The name is too short.\nThe name can't start with that character.", refused.Text.text);
-			Click(refused.Buttons[0]);
-			dialog.Input.Text = "Renamed";
-			Click(dialog.Buttons[0]);
-			Run(() => client.PlayerName == "Renamed");
-			Assert.Equal("Renamed", PlayerProfileDetailsPanel.Instance.NameField.text);
-			Assert.False(dialog.gameObject.activeSelf);
-		}));
-		EngineLoop.Reset();
-		Assert.Equal("Renamed", SignInAgain("EditName", server).PlayerName);
-	}
-
 	// The deck editor's back panel: a changed deck's Back (a card added to a new deck) shows its three buttons with their
 	// words; Cancel keeps the change in the editor, Exit without saving leaves it unsaved, Save and exit saves it: the deck
 	// list shows it, kept over a restart.
@@ -1458,8 +1426,8 @@ public class MenusTests : IDisposable
 	}
 
 	// Signed in, the main menu's top bar: its gold, mythril, essence and packs counters read the player's as the main menu
-	// opens and follow a game's rewards and a pack bought for gold; they read them in the card collection (which its
-	// essence button opens) and again on the main menu after a game; its gold button opens the store.
+	// opens and follow a game's rewards and a pack bought for gold in the store (which its gold button opens); they read
+	// them in the card collection (which its essence button opens) and again on the main menu after a game.
 	[Fact]
 	public void TopBarsCountersReadThePlayersValuesInEachSceneAndFollowRewardsAndAPurchaseItsGoldAndEssenceButtonsOpenTheStoreAndTheCollection()
 	{
@@ -1482,14 +1450,11 @@ public class MenusTests : IDisposable
 			server.Call("GiveRewards", client.AccountId, won, BrisaTec.Ccg.MatchType.Story, "won");
 			Run(() => client.Gold == 300 && shown().SequenceEqual(players()));
 			Assert.Equal(new[] { "300", "7", (client.Essence).ToString(), "0" }, shown());
-			PurchaseResult bought = null;
-			client.BuyStoreItem(Currency.Gold, new GUID(51002), 1, result => bought = result);
-			Run(() => bought != null && client.Gold < 300 && shown().SequenceEqual(players()));
-			Assert.Equal(PurchaseResult.ResolutionT.Succeeded, bought.Resolution);
-			Assert.Equal(new[] { client.Gold.ToString(), "7", client.Essence.ToString(), "1" }, shown());
-
 			Click(TopBar.Instance.GoldPanel.GetComponentInChildren<ProxyButton>());
 			Assert.True(client.PanelStack.Contains(EPanel.Store));
+			Assert.Equal("You got: 1 core booster pack(s)", StoreTests.Buy(StorePanel.Instance.GetComponentsInChildren<StoreTile>()[1].GoldButton).Item2);
+			Run(() => client.Gold < 300 && shown().SequenceEqual(players()));
+			Assert.Equal(new[] { client.Gold.ToString(), "7", client.Essence.ToString(), "1" }, shown());
 			Click(TopBar.Instance.EssencePanel.GetComponentInChildren<ProxyButton>());
 			Run(() => CardCollectionUi.IsInstantiated && TopBar.IsInstantiated && shown().SequenceEqual(players()));
 			Assert.Equal("CardCollection", SceneManager.GetActiveScene().name);

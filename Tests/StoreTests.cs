@@ -85,7 +85,7 @@ public class StoreTests : System.IDisposable
 
 	// A tile's price button clicked and the buy confirmed (OK) in the game's dialog: the confirmation's question and the
 	// store's answer.
-	static (string, string) Buy(ProxyButton price)
+	internal static (string, string) Buy(ProxyButton price)
 	{
 		TestHost.Click(price);
 		Assert.True(ModalStates.Instance.IsActive(ModalState.StoreConfirmation));
@@ -200,7 +200,7 @@ public class StoreTests : System.IDisposable
 
 	// With two packs bought in the store, the top bar's packs button loads the PackOpening scene: it opens each pack, its
 	// reveal names the cards that the collection gains by, and after the last it goes back to the main menu, whose packs
-	// button then leads to the store.
+	// button then leads to the store. No part of the test payment form shows on either screen.
 	[Theory]
 	[InlineData(true)]
 	[InlineData(false)]
@@ -226,6 +226,7 @@ public class StoreTests : System.IDisposable
 			TestHost.Click(TopBar.Instance.BoostersPanel.GetComponentInChildren<ProxyButton>());
 			TestHost.Run(() => SceneManager.GetActiveScene().name == "PackOpening" && Object.FindObjectOfType<PackOpening>() != null);
 			PackOpenRevealCards reveal = Object.FindObjectOfType<PackOpening>().RevealCards;
+			Assert.Empty(TestHost.PaymentFormShown());
 			for (int opened = 1; opened <= 2; ++opened)
 			{
 				TestHost.Run(() => reveal.gameObject.activeSelf);
@@ -239,6 +240,7 @@ public class StoreTests : System.IDisposable
 			}
 			TestHost.Run(() => SceneManager.GetActiveScene().name == "MainMenu2" && MainMenu2.IsInstantiated && client.PanelStack.Contains(EPanel.PlayMenu));
 			Assert.Equal(("MainMenu2", 0), (SceneManager.GetActiveScene().name, client.Inventory.Count));
+			Assert.Empty(TestHost.PaymentFormShown());
 
 			TestHost.Click(TopBar.Instance.BoostersPanel.GetComponentInChildren<ProxyButton>());
 			Assert.True(client.PanelStack.Contains(EPanel.Store));

@@ -128,6 +128,12 @@ internal static class TestHost
 			Thread.Sleep(2);
 		}
 	}
+
+	// The test payment form's parts (texts, buttons, fields) that are active: none while no test payment is under way.
+	internal static UnityEngine.EventSystems.UIBehaviour[] PaymentFormShown()
+	{
+		return ClientController.Instance.GetComponentInChildren<TestPaymentHandler>(true).GetComponentsInChildren<UnityEngine.EventSystems.UIBehaviour>();
+	}
 }
 
 // The game server's stand-in, started in this process on a free port, in a load context of its own: it runs its own copy

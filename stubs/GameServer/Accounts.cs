@@ -174,12 +174,13 @@ namespace BrisaTec.Ccg.ServerStandIn
 		}
 
 		// The guest's account registered on the website with the email and password and linked to it (the provider Rhino,
-		// the profile's ObvaBex): it is a guest's no more. A used email is refused.
+		// the profile's ObvaBex): it is a guest's no more. An empty email or password, or a used email, is refused.
 		private void linkRegisterRhinoAccount(Session session, LinkRegisterRhinoAccount_ClFe request)
 		{
-			if (accountOfEmail(request.Email) != null)
+			string error = string.IsNullOrEmpty(request.Email) || string.IsNullOrEmpty(request.Password) ? "ErrorEmailOrPasswordEmpty" : accountOfEmail(request.Email) != null ? "ErrorEmailInUse" : null;
+			if (error != null)
 			{
-				session.Reply(request, new ErrorMessage(0, "ErrorEmailInUse"));
+				session.Reply(request, new ErrorMessage(0, error));
 				return;
 			}
 			Account account = session.Account;

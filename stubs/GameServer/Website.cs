@@ -85,7 +85,8 @@ namespace BrisaTec.Ccg.ServerStandIn
 			context.Response.Close();
 		}
 
-		// The register panel's fields: a new account signed in with its token, or each field's errors (400).
+		// The register panel's fields: a new account signed in with its token, or each field's errors (400): an empty email,
+		// player name or password, a used email, a confirmation that differs, the terms not agreed.
 		private string register(string request, out int status)
 		{
 			Json.Parse(request, out Dictionary<string, object> fields, out string error);
@@ -95,6 +96,13 @@ namespace BrisaTec.Ccg.ServerStandIn
 			Json.TryGetValue(fields, "passwordConfirm", out string passwordConfirm, out error);
 			Json.TryGetValue(fields, "agreeTosEula", out bool agreed, out error);
 			var errors = new Dictionary<string, object>();
+			foreach (var (field, value, missing) in new[] { ("email", email, "Enter an email."), ("userName", name, "Enter a player name."), ("password", password, "Enter a password.") })
+			{
+				if (string.IsNullOrEmpty(value))
+				{
+					errors[field] = new List<object> { missing };
+				}
+			}
 			if (accountOfEmail(email) != null)
 			{
 				errors["email"] = new List<object> { "This email is already registered." };
@@ -126,10 +134,10 @@ namespace BrisaTec.Ccg.ServerStandIn
 			account.LoginToken = newSecret();
 		}
 
-		// The account registered on the website with the email.
+		// The account registered on the website with the email (none with an empty one).
 		private Account accountOfEmail(string email)
 		{
-			return email == null ? null : accounts.Values.FirstOrDefault(account => string.Equals(account.Data.Email, email, StringComparison.OrdinalIgnoreCase));
+			return string.IsNullOrEmpty(email) ? null : accounts.Values.FirstOrDefault(account => string.Equals(account.Data.Email, email, StringComparison.OrdinalIgnoreCase));
 		}
 	}
 }
