@@ -104,7 +104,10 @@ public class ClientTests : IDisposable
 		{
 			var client = TestHost.SignInNewGuest("SignInAgain", server);
 			DBID account = client.AccountId;
-			MainMenu2.Instance.OnClickLogoutButton();
+			// the Log out button of one's own profile (the player's bar's portrait)
+			TestHost.Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().PortraitButton);
+			TestHost.Run(() => PlayerProfileDetailsPanel.Instance != null && PlayerProfileDetailsPanel.Instance.LogoutButton.gameObject.activeInHierarchy);
+			TestHost.Click(PlayerProfileDetailsPanel.Instance.LogoutButton);
 			Assert.NotEqual(ConnectionState.StandAlone, client.ConnectionState);
 			Assert.False(client.HasPlayerData);
 			Assert.True(client.PanelStack.Contains(EPanel.LoginOrContinueAsGuest));

@@ -88,7 +88,7 @@ public class DeckTests : System.IDisposable
 			editor.ArtSelectorUi.OKButton.Instance.onClick.Invoke();
 			Assert.Equal("Embers", editor.Deck.Name);
 			// exported as text; taken out of the deck, then imported back from the text
-			editor.OnExportButtonClicked();
+			TestHost.Click(editor.ExportButton);
 			string text = GUIUtility.systemCopyBuffer;
 			Assert.Contains("name: Embers", text);
 			Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
@@ -96,7 +96,7 @@ public class DeckTests : System.IDisposable
 			editor.OnPointerClick(RightClick, inDeck);
 			TestHost.Run(() => editor.Deck.Count == 0);
 			Assert.Equal(0, editor.Histogram.CreatureBar.Count);
-			editor.OnImportButtonClicked();
+			TestHost.Click(editor.ImportButton);
 			Assert.Equal(1u, editor.Deck.GetCardCount(whelp.guid));
 			Assert.Equal(1, editor.Histogram.CreatureBar.Count);
 			// the creature bar's tooltip shows its cost curve
@@ -141,7 +141,7 @@ public class DeckTests : System.IDisposable
 
 		// the deck holds cards, so the editor asks before it imports; OK
 		GUIUtility.systemCopyBuffer = "name: Ghosts\r\n2 No Such Card\r\n";
-		editor.OnImportButtonClicked();
+		TestHost.Click(editor.ImportButton);
 		Object.FindObjectOfType<GameDialog>().Buttons[0].Instance.onClick.Invoke();
 		Assert.Equal("The clipboard does not hold a deck.", Object.FindObjectOfType<GameDialog>().Text.text);
 		Assert.Equal("New Deck", editor.Deck.Name);
