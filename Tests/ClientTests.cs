@@ -60,7 +60,7 @@ public class ClientTests : IDisposable
 			Assert.False(client.IsStandAlone);
 			Assert.False(client.HasPlayerData);
 			var signIn = Panel<LoginOrContinueAsGuest>();
-			Assert.Equal(new[] { "Log in", "Register", "Continue as guest" }, new[] { signIn.LoginButton, signIn.RegisterButton, signIn.ContinueAsGuestButton }.Select(button => button.GetComponentInChildren<UnityEngine.UI.Text>().text));
+			Assert.Equal(new[] { "Log in", "Register", "Continue as guest" }, new[] { signIn.LoginButton, signIn.RegisterButton, signIn.ContinueAsGuestButton }.Select(MenusTests.Label));
 			TestHost.SignInAsNewGuest(client);
 
 			Assert.True(client.IsLoggedIn);
@@ -105,7 +105,7 @@ public class ClientTests : IDisposable
 			var client = TestHost.SignInNewGuest("SignInAgain", server);
 			DBID account = client.AccountId;
 			// the Log out button of one's own profile (the player's bar's portrait)
-			TestHost.Click(MainMenu2.Instance.GetComponentInChildren<PlayerProfilePanel>().PortraitButton);
+			TestHost.Click(Panel<PlayerProfilePanel>().PortraitButton);
 			TestHost.Run(() => PlayerProfileDetailsPanel.Instance != null && PlayerProfileDetailsPanel.Instance.LogoutButton.gameObject.activeInHierarchy);
 			TestHost.Click(PlayerProfileDetailsPanel.Instance.LogoutButton);
 			Assert.NotEqual(ConnectionState.StandAlone, client.ConnectionState);
