@@ -486,9 +486,15 @@ namespace BrisaTec.Ccg
 				XDebug.LogWarning("Unable to load art for card: {0}", debugSource);
 			}
 
+			Material previousMaterial = mesh.sharedMaterial;
 			mesh.material = GetMeshArtMaterial(grayedOut, transparent);
+			Material materialInstance = mesh.material;
+			if (previousMaterial != null && previousMaterial != materialInstance && previousMaterial.name.EndsWith(" (Instance)"))
+			{
+				UnityEngine.Object.Destroy(previousMaterial);
+			}
 
-			ArtDatabase.Instance.SetMaterialTextureOffsetScale(mesh.material, art, GUID.Invalid, inverseAspectRatio);
+			ArtDatabase.Instance.SetMaterialTextureOffsetScale(materialInstance, art, GUID.Invalid, inverseAspectRatio);
 		}
 
 		/// <summary>
