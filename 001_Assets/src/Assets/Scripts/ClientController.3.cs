@@ -115,7 +115,9 @@ namespace BrisaTec.Ccg {
 					var startResponse = sCrucible.StartMatch(0ul, nodeId);
 					SaveLocal(false, true);
 
-					startResponse.GameSetup.players[0].name = LocalPlayerSave.name;
+					if (startResponse.GameSetup != null) {
+						startResponse.GameSetup.players[0].name = LocalPlayerSave.name;
+					}
 					PushScene("Crucible");
 					callback(startResponse.GameSetup, startResponse.Error);
 				}
