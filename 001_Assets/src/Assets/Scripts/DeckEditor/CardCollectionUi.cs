@@ -765,7 +765,7 @@ public class CardCollectionUi : CardScrollUi, IEditorCardContainer, IBeginDragHa
 			{
 				var cardInfo = kv.Value;
 				var cardData = MTSingleton<CardDatabase>.Instance.GetCardData(cardInfo.CardGuid, "");
-				if (cardData.IsValidInDeck(GlobalSingleton<ClientController>.Instance.GameSettings))
+				if (cardData != null && cardData.IsValidInDeck(GlobalSingleton<ClientController>.Instance.GameSettings))
 				{
 					if (XDebug.Verify(cardData != null, default(ParamGuard)) && cardInfo.Count > GameDatabase.GetMaxCountInDeckByRarity(cardData.rarity))
 						return true;
