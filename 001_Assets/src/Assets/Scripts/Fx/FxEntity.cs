@@ -47,6 +47,11 @@ namespace BrisaTec.Ccg
 		{
 			this.gameObject = gameObject;
 			entity = gameObject != null ? gameObject.GetComponent<Entity>() : null;
+			if (entity != null && entity.IEntity != null)
+			{
+				iid = entity.IEntity.Iid;
+				playerIdx = entity.IEntity.PlayerIdx;
+			}
 		}
 
 		public FxEntity(int playerIdx, Transform transform)
