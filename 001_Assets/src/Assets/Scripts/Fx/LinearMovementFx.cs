@@ -108,7 +108,7 @@ namespace BrisaTec.Ccg
 			{
 				float yDistance = destination.y - origin.y;
 				float scaledArcHeight = (this.ArcHeight + Mathf.Max(0, yDistance));
-				float arcVal = 2 * Mathf.Sqrt(scaledArcHeight * scaledArcHeight - yDistance);
+				float arcVal = 2 * Mathf.Sqrt(scaledArcHeight * scaledArcHeight - scaledArcHeight * yDistance);
 				float leftSide = 2 * scaledArcHeight + arcVal;
 				float quadraticEquationRight = yDistance - leftSide;
 
