@@ -288,7 +288,7 @@ public abstract class SAIBase {
         return;
       case GamePhaseT.PlayCardOutOfTurn:
         while (evaluator.GetNextDecisionType() != AIDecisionType.None)
-          listPlayActions(gs, player, evaluator);
+          listPlayCardOutOfTurnActions(gs, player, evaluator);
         evaluator.AddAction(gs, player, GameAction.BuildNoActionOutOfTurn(player), DefaultEvalWeight, 1f);
         return;
       case GamePhaseT.GameOver:
@@ -369,9 +369,9 @@ public abstract class SAIBase {
         Algorithm.Shuffle(indexList, evaluator.Rng);
         for (int i = 0; i < count; i++) {
           list.Add(targetPlayer.hand[indexList[i]]);
-          GameAction action = GameAction.BuildShuffleHandCardsIntoLibrary(targetPlayer, list);
-          evaluator.AddAction(gs, targetPlayer, action, DefaultEvalWeight, 0);
         }
+        GameAction action = GameAction.BuildShuffleHandCardsIntoLibrary(targetPlayer, new List<SCard>(list));
+        evaluator.AddAction(gs, targetPlayer, action, DefaultEvalWeight, 0);
       }
     }
   }
