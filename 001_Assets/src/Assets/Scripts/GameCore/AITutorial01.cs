@@ -55,7 +55,7 @@ namespace BrisaTec.Ccg
                         {
                             var creature = steam.GetCreatureFromLane(0);
                             sgame.ActingPlayer = PlayerIndex;
-                            if (creature.CanAttack(sgame))
+                            if (creature != null && creature.CanAttack(sgame))
                             {
                                 var oppCreature = oteam.GetCreatureFromLane(0);
                                 if (oppCreature == null)
