@@ -81,6 +81,13 @@ namespace UnityEngine
 			return asset;
 		}
 
+		// The asset at path with the assets it holds; a file here holds no others.
+		public static Object[] LoadAll(string path)
+		{
+			Object asset = Load(path);
+			return asset != null ? new[] { asset } : new Object[0];
+		}
+
 		private static string FindFile(string pathWithoutExtension)
 		{
 			string dir = Path.GetDirectoryName(pathWithoutExtension);

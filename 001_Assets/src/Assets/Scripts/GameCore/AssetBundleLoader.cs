@@ -23,8 +23,7 @@ namespace BrisaTec.Ccg
 		/// <summary>The asset at path and the assets it holds (a sprite sheet's sprites); empty if there is none.</summary>
 		public Object[] LoadAssetWithSubAssets(string path)
 		{
-			Object asset = Resources.Load(path);
-			return asset != null ? new[] { asset } : new Object[0];
+			return Resources.LoadAll(path);
 		}
 
 		/// <summary>What to give the scene manager to load the scene: its name, since scenes are in the build.</summary>
