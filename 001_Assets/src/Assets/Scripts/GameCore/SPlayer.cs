@@ -285,7 +285,7 @@ namespace BrisaTec.Ccg
 		/// <summary>The board shows the player's health after a loss (a draw from its empty library), as a harm's is shown.</summary>
 		void presentHealthLoss( int healthBefore )
 		{
-			int health = CurHealth, playerIndex = index;
+			int health = CurHealth, playerIndex = PrimaryPlayer.Index;
 			using ( var presentation = Presentation.Build( sgame, "SPlayer.DrawCard" ) )
 			{
 				if ( presentation.IsActive && health != healthBefore )

@@ -109,7 +109,7 @@ namespace BrisaTec.Ccg
 				if ( player != null )
 				{
 					// the players of a team (2v2) share one health: its changes are shown in turn, on its primary player
-					int playerIndex = player.Index;
+					int playerIndex = player.PrimaryPlayer.Index;
 					presentation.Sequence( player.PrimaryPlayer.Iid, PresentationChannel.PlayerHealth, 0f, 0.5f, () =>
 						GameController.GetPlayer( playerIndex )?.ModifyHealth( health, health - healthBefore ) );
 					return;
