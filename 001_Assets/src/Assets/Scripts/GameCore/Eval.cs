@@ -973,7 +973,7 @@ namespace BrisaTec.Ccg
 				return splayer;
 			}
 
-			return context.sgame.GetPlayer(entity.GetPlayerIdx(context.sgame));
+			return entity != null ? context.sgame.GetPlayer(entity.GetPlayerIdx(context.sgame)) : null;
 		}
 	}
 }
