@@ -301,7 +301,7 @@ namespace BrisaTec.Ccg
 					}
 					else if ( at < text.Length && (char.IsDigit( text[at] ) || text[at] == '-') )
 					{
-						int start = at++;
+						int start = text[at] == '-' ? at++ : at;
 						number();
 						args.Add( text.Substring( start, at - start ) );
 					}
