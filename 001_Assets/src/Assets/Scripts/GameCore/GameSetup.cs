@@ -278,6 +278,8 @@ namespace BrisaTec.Ccg
                 clone.Scenario = this.Scenario.Clone();
 
             clone.ScenarioScript = this.ScenarioScript;
+            clone.CanGiveRewards = this.CanGiveRewards;
+            clone.CheatSettings = this.CheatSettings;
 
             return clone;
         }
