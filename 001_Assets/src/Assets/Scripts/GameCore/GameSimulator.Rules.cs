@@ -444,8 +444,8 @@ namespace BrisaTec.Ccg
 				}
 				case GameAction.Type.Concede:
 				{
-					// the actor concedes (the escape menu's Concede sends it for the local player), and with it its team
-					int loserTeam = sgame.GetTeamIndex( action.actor.PlayerIdx );
+					// the sending player concedes (the escape menu's Concede sends it for the local player), and with it its team
+					int loserTeam = sgame.GetTeamIndex( playerIdx );
 					foreach ( var splayer in sgame.players )
 					{
 						if ( splayer.TeamIndex == loserTeam )
