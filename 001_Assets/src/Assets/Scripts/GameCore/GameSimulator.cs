@@ -467,7 +467,7 @@ namespace BrisaTec.Ccg
                 else
                 {
                     PhaseState currentPhaseState = sgame.CurrentPhaseState;
-                    if (currentPhaseState != null && currentPhaseState.Pending)
+                    if (activatePendingPhaseStates && currentPhaseState != null && currentPhaseState.Pending)
                     {
                         currentPhaseState.Activate(sgame);
                         if (sgame.TriggerQueue.Count > 0)
