@@ -226,7 +226,7 @@ namespace BrisaTec.Ccg
                     if (controller != null && actionTarget.index >= 0 && actionTarget.index < controller.PlayerModifiers.Length)
                     {
                         var slottedArtifact = controller.GetPlayerModifier(actionTarget.index);
-                        if (slottedArtifact != null && slottedArtifact.CardData.type == CardType.Artifact)
+                        if (slottedArtifact != null && slottedArtifact.Iid == actionTarget.iid && slottedArtifact.CardData.type == CardType.Artifact)
                         {
                             return slottedArtifact;
                         }
@@ -248,7 +248,7 @@ namespace BrisaTec.Ccg
                     if (controller != null && actionTarget.index >= 0 && actionTarget.index < controller.PlayerModifiers.Length)
                     {
                         var slottedBrand = controller.GetPlayerModifier(actionTarget.index);
-                        if (slottedBrand != null && slottedBrand.CardData.type == CardType.Brand)
+                        if (slottedBrand != null && slottedBrand.Iid == actionTarget.iid && slottedBrand.CardData.type == CardType.Brand)
                         {
                             return slottedBrand;
                         }
