@@ -363,7 +363,7 @@ namespace BrisaTec.Ccg
 	            {
 		            if (ch2 == 'o' || ch2 == 'e')
 		            {
-		                if (ch3 == 'v')
+		                if (ch1 == 'v')
 		                    return name + "a";
 					}
 				}
@@ -379,7 +379,7 @@ namespace BrisaTec.Ccg
 		            if (female)
 		                return name.Substring(0, name.Length - 1) + "a";
 
-		            return name.Substring(0, name.Length - 1) + "j";
+		            return name + "j";
 		        }
 
 				if (female && ch1 == 'y')
