@@ -270,7 +270,16 @@ namespace BrisaTec.Ccg
 				return false;
 			}
 			bool anySource = source == null || source == NullSEntity.Instance;
-			int removed = abilitiesOverride.RemoveAll( a => (a.flags & mask) != 0 && (anySource || a.Source == source.Iid) );
+			var removedEval = getOrCreate( ref context.RemovedConditionEvalAbilities );
+			int removed = abilitiesOverride.RemoveAll( a =>
+			{
+				bool match = (a.flags & mask) != 0 && (anySource || a.Source == source.Iid);
+				if ( match && a.Data != null && a.Data.conditionEval != null )
+				{
+					removedEval.Add( a.Guid );
+				}
+				return match;
+			} );
 			return removed > 0;
 		}
 
