@@ -297,9 +297,12 @@ namespace BrisaTec.Ccg
 				clone.cardData = CardData.Invalid;
 			}
 			clone.ValueStore = new SValueStore();
-			foreach ( var pair in ValueStore )
+			if ( !hidden )
 			{
-				clone.ValueStore[pair.Key] = pair.Value;
+				foreach ( var pair in ValueStore )
+				{
+					clone.ValueStore[pair.Key] = pair.Value;
+				}
 			}
 			if ( sgame != null && iid.IsValid && !sgame.Entities.ContainsKey( iid ) )
 			{
