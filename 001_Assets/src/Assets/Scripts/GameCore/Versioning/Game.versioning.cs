@@ -358,6 +358,9 @@ namespace BrisaTec.Ccg {
                      List<Dictionary<string, object>> phaseStates = new List<Dictionary<string, object>>();
                      phaseStates.Add(objPhaseState);
                      XDebug.Verify(data.TryAdd("PhaseStates", phaseStates));
+                  } else {
+                     XDebug.Verify(false);
+                     return false;
                   }
                }
 
