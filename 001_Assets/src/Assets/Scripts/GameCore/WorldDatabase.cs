@@ -113,6 +113,7 @@ namespace BrisaTec.Ccg
 				db.precondb = PreconDecksDatabase.LoadFromResource(db);
 				db.puzzledb = BrisaTec.Ccg.PuzzleDatabase.LoadFromResource(db);
 				db.PostSerialize();
+				isLoadingFromResource = false;
 			}
 			return db;
 		}
