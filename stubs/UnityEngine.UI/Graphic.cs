@@ -25,6 +25,8 @@ namespace UnityEngine.UI
 
 		public Rect GetPixelAdjustedRect() { return rectTransform.rect; }
 		protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
+		// Headless: there is no mesh to rebuild for the next frame.
+		public virtual void SetVerticesDirty() { }
 		public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { m_Color = targetColor; }
 	}
 

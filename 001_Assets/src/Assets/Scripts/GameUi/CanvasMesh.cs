@@ -11,6 +11,7 @@ namespace BrisaTec.Ccg
 		public void Reset()
 		{
 			OnPopulateMesh(vertices);
+			SetVerticesDirty();
 		}
 	}
 }
