@@ -404,10 +404,13 @@ namespace BrisaTec.Ccg
             node.Text = text;
             node.OnClick = onClick;
 
-            if ( idx == 0 && nodes.Count == 1 )
+            if ( idx == 0 )
             {
-                // If we are updating the only notification then reset time and update the notification on screen.
-                curTime = Time.time;
+                // If we are updating the onscreen notification then update it on screen, and reset time if it is the only one.
+                if ( nodes.Count == 1 )
+                {
+                    curTime = Time.time;
+                }
                 updateNode( node );
             }
 
@@ -450,6 +453,7 @@ namespace BrisaTec.Ccg
 
             var node = new Node();
             node.Ticket = ticket;
+            node.Icon = icon;
             node.MinTime = minTime;
             node.MaxTime = maxTime;
             node.Text = Localization.GetFormatted( formatStr, new object[] { csr.Name } );
