@@ -1287,7 +1287,7 @@ namespace BrisaTec.Ccg
             // Single clicks do nothing if we're still in targeting mode (selecting a target for, e.g. Black Waltz).
             if (!wasTargeting)
             {
-                if (pointerDownTime < GlobalSingleton<GameDatabase>.Instance.uiData.DoubleTapTimeSensitivity)
+                if (Time.time - pointerDownTime < GlobalSingleton<GameDatabase>.Instance.uiData.DoubleTapTimeSensitivity)
                 {
                     Zoom();
                 }
