@@ -127,7 +127,7 @@ siteConfigError = error;
 getSiteConfigYieldInstruction.keepWaiting = false;
 });
 yield return new AnyYieldInstruction(getSiteConfigYieldInstruction, cancelYieldInstruction);
-if (SiteConfig.ServerInstance == null)
+if (SiteConfig.ServerInstance == null || cancelYieldInstruction.keepWaiting == false)
 {
 ModalStates.Instance.Clear(ModalState.CancelModalPanel);
 if (cancelYieldInstruction.keepWaiting == true)
