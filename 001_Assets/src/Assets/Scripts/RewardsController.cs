@@ -534,11 +534,11 @@ namespace BrisaTec.Ccg
 							if (missionData == null)
 							{
 								XDebug.LogWarning("Failed to find daily mission: {0}", id);
-								return;
+								break;
 							}
 							if (!XDebug.Verify(DailyProgressController != null))
 							{
-								return;
+								break;
 							}
 							var progressionTop = this.instanceDailyMission(id);
 							if (XDebug.Verify(progressionTop != null))
