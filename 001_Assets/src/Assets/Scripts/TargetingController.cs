@@ -843,6 +843,10 @@ namespace BrisaTec.Ccg {
 
                         return true;
                     }
+
+                    foreach (var card in validCandidates) {
+                        targetPlayer.Library.AnimateAddCardTop(card, GlobalSingleton<GameDatabase>.Instance.uiData.UnzoomTime);
+                    }
                 }
 
                 return false;
