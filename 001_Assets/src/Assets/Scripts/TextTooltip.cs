@@ -56,8 +56,8 @@ namespace BrisaTec.Ccg
 			float textWidth;
 			float textHeight;
 			TypogenicExt.ComputeTypogenicTextSize(this.TypogenicText, out textWidth, out textHeight);
-			this.updateTextPosition(textHeight, textWidth);
-			this.updateBackgroundSize(textHeight, textWidth);
+			this.updateTextPosition(textWidth, textHeight);
+			this.updateBackgroundSize(textWidth, textHeight);
 		}
 
 		public string LocalizedText
@@ -110,7 +110,7 @@ namespace BrisaTec.Ccg
 			float textWidth;
 			float textHeight;
 			TypogenicExt.ComputeTypogenicTextSize(this.TypogenicText, out textWidth, out textHeight);
-			this.updateBackgroundPosition(textHeight, textWidth);
+			this.updateBackgroundPosition(textWidth, textHeight);
 		}
 
 		private void updateBackgroundPosition(float textWidth, float textHeight)
@@ -143,8 +143,8 @@ namespace BrisaTec.Ccg
 			this.TypogenicText.Alignment = this.alignment;
 			float textWidth, textHeight;
 			TypogenicExt.ComputeTypogenicTextSize(this.TypogenicText, out textWidth, out textHeight);
-			this.updateTextPosition(textHeight, textWidth);
-			this.updateBackgroundPosition(textHeight, textWidth);
+			this.updateTextPosition(textWidth, textHeight);
+			this.updateBackgroundPosition(textWidth, textHeight);
 		}
 	}
 }
