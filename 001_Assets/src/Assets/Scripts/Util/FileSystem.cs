@@ -14,7 +14,7 @@ namespace BrisaTec.Util
             PathCombine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BrisaTec", "Ccg");
 
         /// <summary>Where the game data's JSON is written back for the build (the Resources folder of the project).</summary>
-        public static string WriteableGameDataJsonPath => PathCombine(AppContext.BaseDirectory, "Resources", GameDataResourcePath);
+        public static string WriteableGameDataJsonPath => PathCombine(ResourcesPath ?? PathCombine(AppContext.BaseDirectory, "Resources"), GameDataResourcePath);
 
         private static string resourcesPath;
 
