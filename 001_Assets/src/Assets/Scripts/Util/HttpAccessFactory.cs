@@ -33,7 +33,10 @@ namespace BrisaTec.Util
                 {
                     foreach (var header in headers)
                     {
-                        request.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                        if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value) && request.Content != null)
+                        {
+                            request.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                        }
                     }
                 }
                 Task.Run(async () =>
