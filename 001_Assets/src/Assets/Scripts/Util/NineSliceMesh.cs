@@ -32,6 +32,19 @@ namespace BrisaTec.Util
 				Mesh = new Mesh();
 			}
 			Mesh.vertices = vertices;
+			var triangles = new int[54];
+			for (int quad = 0; quad < 9; ++quad)
+			{
+				int corner = (quad / 3) * 4 + quad % 3;
+				int t = quad * 6;
+				triangles[t] = corner;
+				triangles[t + 1] = corner + 4;
+				triangles[t + 2] = corner + 5;
+				triangles[t + 3] = corner;
+				triangles[t + 4] = corner + 5;
+				triangles[t + 5] = corner + 1;
+			}
+			Mesh.triangles = triangles;
 		}
 	}
 }
