@@ -141,6 +141,7 @@ namespace BrisaTec.Util
 
 		public override void OnPointerEnter(PointerEventData eventData)
 		{
+			base.OnPointerEnter(eventData);
 			pointerInside = true;
 			if (pointerEnterAction != null)
 			{
@@ -150,6 +151,7 @@ namespace BrisaTec.Util
 
 		public override void OnPointerExit(PointerEventData eventData)
 		{
+			base.OnPointerExit(eventData);
 			pointerInside = false;
 			pointerDown = false;
 			if (pointerExitAction != null)
