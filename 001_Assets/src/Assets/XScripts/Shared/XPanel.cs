@@ -73,7 +73,7 @@ namespace BrisaTec.Util
             XPanelFade fade = GetComponent<XPanelFade>();
             if (fade != null)
             {
-                fade.FadeTo (1f, 0f, fade.FadeTime);
+                fade.FadeTo (1f, 0f, immediate ? 0f : fade.FadeTime);
             }
         }
 
@@ -108,7 +108,11 @@ namespace BrisaTec.Util
             {
                 fade.FadeTo(0f, 1f, fadeTime, onEndAction);
             }
-            if (XMath.Approximately(fadeTime, 0f))
+            else if (onEndAction != null)
+            {
+                onEndAction();
+            }
+            if (fade == null || XMath.Approximately(fadeTime, 0f))
             {
                 MonoBehaviourUtil.SafeStopCoroutine(this, ref delayedHideCoroutine);
                 gameObject.SetActive (false);
@@ -132,6 +136,10 @@ namespace BrisaTec.Util
             if (fade != null)
             {
                 fade.FadeTo(alphaEnd, alphaBegin, fadeTime >= 0f ? fadeTime : fade.FadeTime, endAction);
+            }
+            else if (endAction != null)
+            {
+                endAction();
             }
         }
 
