@@ -97,8 +97,9 @@ namespace BrisaTec.Util
             if (animationTime <= 0f)
             {
                 panel.OnFadeBegin();
+                endTime = -1f;
                 this.enabled = false;
-                Alpha = target;
+                Alpha = TargetAlpha = target;
                 doEndAction();
                 panel.OnFadeEnd();
                 return true;
