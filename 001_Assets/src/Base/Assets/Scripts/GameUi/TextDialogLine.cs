@@ -71,6 +71,7 @@ namespace BrisaTec.Ccg
 							childGradient.color = new Color(Color.r, Color.g, Color.b, childGradient.color.a);
 							childGradient.colorMin = new Color(Color.r, Color.g, Color.b, childGradient.colorMin.a);
 							childGradient.colorMax = new Color(ColorGlow.r, ColorGlow.g, ColorGlow.b, childGradient.colorMax.a);
+							childController.color = childGradient;
 						}
 					}
 				}
