@@ -500,7 +500,7 @@ namespace BrisaTec.Ccg {
         }
 
         protected static void MergeStealthActivationResult(ref ActivationResultType result, ActivationResultType stealthActivationResult) {
-            result &= (stealthActivationResult & ActivationResultType.HasStealth);
+            result &= (stealthActivationResult & ActivationResultType.HasStealth) | ~ActivationResultType.HasStealth;
             result |= stealthActivationResult & ActivationResultType.IsAbilityRevealedToLocalPlayer;
         }
         protected static void MergeStealthActivationResult(ref ActivationResult result, ActivationResultType stealthActivationResult) {
