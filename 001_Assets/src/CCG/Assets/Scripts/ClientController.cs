@@ -40,7 +40,7 @@ namespace BrisaTec.Ccg
 		{
 			if (!XDebug.Verify(IsLoggedIn)) { if (onRetrieveDecks != null) { onRetrieveDecks(false); } }
 
-            if (HasAllDecks) { if (onRetrieveDecks != null) { onRetrieveDecks(true); } }
+            if (HasAllDecks) { if (onRetrieveDecks != null) { onRetrieveDecks(true); } return; }
 
             var getAllDecksMessage = new GetAllDecksMessage(RegisterMessageHandler(this, (NetMessage msg, ResponseTable.CallbackContext issuetime) =>
             {
@@ -242,6 +242,7 @@ namespace BrisaTec.Ccg
                                 XDebug.Log("SetEquippedDeckIndex(): Send GetDeckMessage({0}).", deckId);
                                 Send(new GetDeckMessage(deckId));
                             }
+                            return true;
                         }
                     }
                 }
