@@ -27,7 +27,7 @@ namespace BrisaTec.Ccg
             {
                 var pointerIntercept = GetPointerIntercept();
                 var oldAtan2Y = Mathf.Atan2(lastPointerIntercept.z, lastPointerIntercept.x);
-                var sign = Mathf.Sign(Mathf.Atan2(pointerIntercept.z, pointerIntercept.x) - oldAtan2Y);
+                var sign = Mathf.Sign(Mathf.DeltaAngle(oldAtan2Y * Mathf.Rad2Deg, Mathf.Atan2(pointerIntercept.z, pointerIntercept.x) * Mathf.Rad2Deg));
                 var deltaYaw = -Vector3.Angle(lastPointerIntercept, pointerIntercept) * sign;
 
                 var targetYaw = (pointerIntercept.magnitude - NoPointerTrackDistanceMin) / NoPointerTrackDistanceMax;
