@@ -318,6 +318,7 @@ namespace BrisaTec.Ccg
                 if (!sowner.graveyard.Contains(scard))
                 {
                     result.SetError("simulate BounceEffect: card not in graveyard");
+                    return;
                 }
                 removeFromGraveyard(ref context, ref ability, scard, sowner, perform, ref result);
             }
