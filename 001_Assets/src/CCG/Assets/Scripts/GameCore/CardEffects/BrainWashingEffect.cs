@@ -35,7 +35,7 @@ namespace BrisaTec.Ccg
                 {
                     return new ActivationResult(ActivationResultType.Error, "simulate BrainWashingEffect: invalid creature");
                 }
-                STeam spawnTeam = activatingSPlayer.Team;
+                STeam spawnTeam = context.sgame.GetPlayer(spawn.GetPlayerIdx(context.sgame))?.Team;
                 if (spawnTeam == null)
                 {
                     return new ActivationResult(ActivationResultType.Error, "simulate BrainWashingEffect: null team");
