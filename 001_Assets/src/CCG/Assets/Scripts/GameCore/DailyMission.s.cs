@@ -359,6 +359,10 @@ namespace BrisaTec.Ccg
 			for (int i = 0; i < toAdd; ++i)
 			{
 				var newDailyMission = AddDailyMission(playerData.Level);
+				if (newDailyMission == null)
+				{
+					break;
+				}
 				newMissionStateList.Add(newDailyMission.SerializeForClient());
 
 				SMetrics.Instance.BeginWrite(new SMetricsDailyMissionAdd(playerData.AccountId, newDailyMission.Guid));
@@ -676,7 +680,7 @@ namespace BrisaTec.Ccg
 			CurrentValue = value;
 
 			// does this complete it?
-			if (CurrentValue >= Data.Threshold)
+			if (CurrentValue >= Data.Threshold && !oldComplete)
 			{
 				IsComplete = true;
 				Collection.GameEventDispatcher.Fire(ref updateMessages, GameScriptEvent.CompleteDailyMission);
