@@ -288,7 +288,7 @@ namespace BrisaTec.Ccg
 
         private static bool setTooltipValues(Node node)
         {
-            bool result = false;
+            bool result = true;
 
             if (node.SetValues != null)
                 result = node.SetValues(node.Tooltip);
