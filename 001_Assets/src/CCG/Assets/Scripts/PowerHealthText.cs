@@ -153,6 +153,7 @@ namespace BrisaTec.Ccg
             yield return TempObject.WaitForFixedUpdate;
 
             pendingRebuild = false;
+            Rebuild();
         }
     }
 }
