@@ -130,6 +130,13 @@ namespace BrisaTec.Ccg
 
             softParticles = PlayerPrefs.GetInt("SoftParticles", defaultSoftParticles ? 1 : 0) != 0;
 
+            dpiLevel = GetDefaultDpiLevel();
+            int dpiLevelInt = PlayerPrefs.GetInt("DpiLevel", (int)dpiLevel);
+            if (System.Enum.IsDefined(typeof(DpiLevelT), dpiLevelInt))
+            {
+                dpiLevel = (DpiLevelT)dpiLevelInt;
+            }
+
             defaultVSyncCount = QualitySettings.vSyncCount;
 
             applyQualitySettings();
