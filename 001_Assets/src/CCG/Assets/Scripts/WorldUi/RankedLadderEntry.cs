@@ -141,7 +141,7 @@ namespace BrisaTec.Ccg
                 }
                 else if (data.S < 0)
                 {
-                    Streak.text = "";
+                    Streak.text = data.S.ToString();
                     Streak.color = Color.red;
                 }
                 else
