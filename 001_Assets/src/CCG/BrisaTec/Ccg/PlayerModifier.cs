@@ -1518,6 +1518,7 @@ namespace BrisaTec.Ccg
 			if (stealthCreatureExists)
 			{
 				showCombatPreviewText(Localization.Get("CombatPreviewUnknown"));
+				return;
 			}
 			else if (after.HasCard)
 			{
