@@ -13,6 +13,7 @@ namespace BrisaTec.Ccg
 		public CommunityPanel CommunityPanelPrefab;
 		public SocialLogPanel SocialLogPrefab;
 		CommunityPanelParams panelParams;
+		static CommunityPanelParams pendingPanelParams;
 		
 		public static bool InstantiateAndShow(CommunityBandPanel prefab, Transform parent, object panelParams, bool pushed, bool immediate = false)
 		{
@@ -23,9 +24,11 @@ namespace BrisaTec.Ccg
 			}
 			else
 			{
-				if (InstantiateAndShow(EPanel.Community, prefab, parent, pushed, immediate))
+				pendingPanelParams = panelParams as CommunityPanelParams;
+				bool shown = InstantiateAndShow(EPanel.Community, prefab, parent, pushed, immediate);
+				pendingPanelParams = null;
+				if (shown)
 				{
-					instance.panelParams = panelParams as CommunityPanelParams;
 					return true;
 				}
 				return false;
@@ -37,7 +40,7 @@ namespace BrisaTec.Ccg
 			base.Show(immediate, param);
 			if (XDebug.Verify(Container != null && CommunityPanelPrefab != null))
 			{
-				CommunityPanel.Show(CommunityPanelPrefab, Container, panelParams);
+				CommunityPanel.Show(CommunityPanelPrefab, Container, panelParams ?? pendingPanelParams);
 				panelParams = null;
 			}
 			if (XDebug.Verify(SocialLogContainer != null && SocialLogPrefab != null))
