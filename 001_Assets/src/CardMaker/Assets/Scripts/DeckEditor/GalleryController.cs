@@ -563,7 +563,7 @@ namespace BrisaTec.Ccg
                 }
 
                 yield return null;
-            } while (textureOffset != targetOffset && textureScale != targetScale);
+            } while (textureOffset != targetOffset || textureScale != targetScale);
         }
 
         private static string GetArtFilename(GUID framingGuid)
