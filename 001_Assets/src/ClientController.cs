@@ -179,6 +179,10 @@ namespace BrisaTec.Ccg
 			XDebug.Log("ClearLoginInfo");
 			this.LoginInfo = new PersistedLoginInfo();
 			PlayerPrefs.DeleteKey(ClientController.LoginInfoKey);
+			if (this.LoginOnDisk)
+			{
+				this.SaveLoginInfo();
+			}
 		}
 
 		public void ClearLoginInfoExceptEmail()
