@@ -603,6 +603,10 @@ namespace BrisaTec.Ccg
                             GlobalSingleton<ClientController>.Instance.Send(new ArenaAction_ClFe(collectRewardToken, ArenaState.EAction.CollectReward, 0));
                         }
                     }
+                    else
+                    {
+                        Interactable = true;
+                    }
                 });
         }
 
