@@ -148,7 +148,7 @@ namespace BrisaTec.Ccg
                         }
 
                         PathIcon pathIcon = t?.Portrait?.pathIcon;
-                        if (pathIcon != null)
+                        if (pathIcon != null && pathObject != null && pathObject.HasCard)
                         {
                             if (XDebug.Verify(pathIcon.PointerHitRect != null))
                             {
