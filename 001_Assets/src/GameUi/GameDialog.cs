@@ -228,7 +228,8 @@ namespace BrisaTec.Ccg
 			yield return new WaitForSeconds(delay);
 
 			bool clicked = false;
-			for (int i = Buttons.Length - 1; i >= 0; i--)
+			bool isTop = stack.Count > 0 && stack[stack.Count - 1].Token == tok;
+			for (int i = Buttons.Length - 1; isTop && i >= 0; i--)
 			{
 				if (Buttons[i].gameObject.activeSelf)
 				{
@@ -240,7 +241,17 @@ namespace BrisaTec.Ccg
 
 			if (!clicked)
 			{
-				Hide(tok);
+				// under a newer dialog: its own last button is pressed, as the top one's would be
+				Node node = stack.Find(delegate (Node n) { return n.Token == tok; });
+				ButtonDesc last = node != null && node.Buttons != null && node.Buttons.Length > 0 ? node.Buttons[node.Buttons.Length - 1] : null;
+				if (last != null && last.Action != null)
+				{
+					last.Action(tok);
+				}
+				else
+				{
+					Hide(tok);
+				}
 			}
 		}
 
