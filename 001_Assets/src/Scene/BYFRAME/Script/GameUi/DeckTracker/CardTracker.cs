@@ -118,7 +118,7 @@ namespace BrisaTec.Ccg
 			foreach (SLibCard card in library)
 			{
 				if (!shouldTrackCard(playerIndex, card.iid, card.Guid, 0, TrackedZone.Library))
-					return;
+					continue;
 
 				CardStatus status;
 				if (XDebug.Verify(!data.TryGetValue(card.iid, out status)))
