@@ -3185,7 +3185,7 @@ namespace BrisaTec.Ccg
 
         private void BeginPlayerModifierSummonTargeting(SCardAbility ability, int abilityIndex, Player targetPlayer)
         {
-            if (!CanActivateAbility(targetPlayer, ability, abilityIndex, false))
+            if (!CanActivateAbility(Controller, ability, abilityIndex, false))
             {
                 return;
             }
