@@ -143,7 +143,7 @@ namespace BrisaTec.Ccg
             for (int i = 0; i < (int)ManaType.Count; ++i)
             {
                 ColorSegment segment;
-                if (manaTypeToSegment.TryGetValue((ManaType)i, out segment))
+                if ((ManaType)i != ManaType.Clear && manaTypeToSegment.TryGetValue((ManaType)i, out segment))
                 {
                     segment.Segment.anchoredPosition = new Vector2(0f, height);
                     segment.Segment.sizeDelta = new Vector2(divisor - Curve.BarPadding, XMath.Clamp(segment.Count / Curve.MaxValue, 0, 1) * multiplier);
