@@ -367,7 +367,9 @@ namespace BrisaTec.Ccg
                             {
                                 Append(stringTable, table);
 
-                                DateTime lastModified = default(DateTime);
+                                // a not-modified answer keeps the cached table's time unless it names one
+                                DateTime lastModified = useCached ? tryLoadLanguageMeta(filename)?.LastModified ?? default(DateTime) : default(DateTime);
+                                lastModifiedLast = XTime.Max(lastModifiedLast, lastModified);
                                 if (xresult.Result.Headers.TryGetValue("last-modified", out var lastModifiedHeaderValues))
                                 {
                                     foreach (var lastModifiedHeaderValue in lastModifiedHeaderValues)
@@ -387,7 +389,8 @@ namespace BrisaTec.Ccg
 
                                     using (var file = new System.IO.FileStream(FileSystem.PathCombine(FileSystem.PersistentDataPath, filename + ".json"), System.IO.FileMode.Create, System.IO.FileAccess.Write))
                                     {
-                                        file.Write(xresult.Result.Content, 0, xresult.Result.Content.Length);
+                                        var bytes = useCached ? Encoding.UTF8.GetBytes(content) : xresult.Result.Content;
+                                        file.Write(bytes, 0, bytes.Length);
                                     }
 
                                     using (var file = new System.IO.FileStream(FileSystem.PathCombine(FileSystem.PersistentDataPath, filename + ".meta"), System.IO.FileMode.Create, System.IO.FileAccess.Write))
@@ -477,6 +480,7 @@ namespace BrisaTec.Ccg
                                 if (data != null && data.Length > 0)
                                 {
                                     resultFromCache = true;
+                                    lastModifiedLast = XTime.Max(lastModifiedLast, meta.LastModified);
                                     var response = new HttpResponseMessageBasic(System.Net.HttpStatusCode.OK, new Dictionary<string, IEnumerable<string>>(), data);
                                     onResponse(filename, hash, resultFromCache, meta.ETag, XResult.FromResult<IHttpResponse>(response));
                                 }
