@@ -611,6 +611,7 @@ namespace BrisaTec.Ccg {
       if (!stillShow()) {
         if (cur.temp) {
           hiding.Add(card);
+          cur = null;
         }
         yield break;
       }
@@ -631,6 +632,7 @@ namespace BrisaTec.Ccg {
       if (cur.target == null) {
         if (cur.temp) {
           hiding.Add(card);
+          cur = null;
         }
         return;
       }
@@ -638,6 +640,7 @@ namespace BrisaTec.Ccg {
       if (Camera.main == null) {
         if (cur.temp) {
           hiding.Add(card);
+          cur = null;
         }
         return;
       }
