@@ -308,6 +308,7 @@ namespace BrisaTec.Ccg {
 
     private void doRefreshData(string filterText) {
       lastFilterText = filterText;
+      int requestSerial = findPlayerRequestSerial;
       var social = GlobalSingleton<ClientController>.Instance.Social;
       if (social != null) {
         switch (currentSource) {
@@ -316,7 +317,9 @@ namespace BrisaTec.Ccg {
           if (!string.IsNullOrEmpty(filterText)) {
             setStatusText(Localization.Get("FindPlayerStatusPending"));
             var requestId = GlobalSingleton<ClientController>.Instance.RegisterMessageHandler(this, (NetMessage untypedResponse, ResponseTable.CallbackContext callbackContext) => {
-              onFindPlayerResponse(untypedResponse);
+              if (requestSerial == findPlayerRequestSerial) {
+                onFindPlayerResponse(untypedResponse);
+              }
             });
             GlobalSingleton<ClientController>.Instance.Send(new SocialFindPlayer_ClFe(requestId, filterText, maxResults, false));
           } else {
@@ -328,7 +331,9 @@ namespace BrisaTec.Ccg {
           if (!string.IsNullOrEmpty(filterText)) {
             setStatusText(Localization.Get("FindPlayerStatusPending"));
             var requestId = GlobalSingleton<ClientController>.Instance.RegisterMessageHandler(this, (NetMessage untypedResponse, ResponseTable.CallbackContext callbackContext) => {
-              onFindPlayerResponse(untypedResponse);
+              if (requestSerial == findPlayerRequestSerial) {
+                onFindPlayerResponse(untypedResponse);
+              }
             });
             GlobalSingleton<ClientController>.Instance.Send(new SocialFindPlayer_ClFe(requestId, filterText, maxResults, true));
           } else {
@@ -396,6 +401,8 @@ namespace BrisaTec.Ccg {
 
     private const int maxResults = 20;
 
+    private int findPlayerRequestSerial;
+
     private IEnumerator delayedRefreshData(string filterText) {
       // let the search run a bit before actually issuing the request, so users don't end up spamming server with requests.
       yield return new WaitForSeconds(1.0f);
@@ -413,6 +420,7 @@ namespace BrisaTec.Ccg {
       }
       // stop any pending request.
       MonoBehaviourUtil.SafeStopCoroutine(this, ref delayedRequestResults);
+      findPlayerRequestSerial++;
       // don't defer search results requests for the non-search tabs.
       if (!immediate && (currentSource == FindPlayerSource.All || currentSource == FindPlayerSource.Online)) {
         // clear all entries immediately to give some user feedback.
