@@ -67,15 +67,16 @@ namespace BrisaTec.Ccg
             long now = XTime.Milliseconds;
             lastReceived = now;
 
-            if (sent.Count <= 0 || message.Time != sent[0])
+            int index = sent.IndexOf(message.Time);
+            if (index < 0)
             {
                 XDebug.LogWarning("Received unmatched ping message with time delta:{0}ms", now-message.Time);
                 return false;
             }
 
-            int delta = (int)(now - sent[0]);
+            int delta = (int)(now - sent[index]);
 
-            sent.RemoveAt(0);
+            sent.RemoveRange(0, index + 1);
 
             while (movingAverage.Count >= PingHistory)
             {
