@@ -223,6 +223,8 @@ namespace BrisaTec.Ccg
         /// </summary>
         public bool PostReceiveFixup()
         {
+            XHashSet.GetOrCreate(ref Relics);
+
             if (State == EState.Drafting)
             {
                 if (!XDebug.Verify(Collection != null) ||

@@ -180,6 +180,8 @@ namespace BrisaTec.Ccg
                     return false;
                 }
 
+                XHashSet.GetOrCreate(ref Relics);
+
                 SDraftParameters draftParameters = getDraftParameters(Purple);
                 if (XDebug.Verify(draftParameters != null))
                 {
