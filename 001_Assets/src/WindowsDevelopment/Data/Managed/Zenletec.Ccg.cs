@@ -633,7 +633,7 @@ namespace BrisaTec.Ccg
                         {
                             uint cardInCollectionLimit = (uint)( pick.type < CardType.Count ? GameDatabase.GetMaxCountInDeckByRarity( pick.rarity ) : 1 );
 
-                            if ( cardCount >= cardInCollectionLimit )
+                            if ( cardCount >= cardInCollectionLimit && attempts <= MaxAttempts )
                             {
                                 attempts++;
                                 continue;
@@ -759,6 +759,7 @@ namespace BrisaTec.Ccg
                 ConcurrentRelicOptions = ConcurrentRelicOptions,
                 ConcurrentRelicPicks = ConcurrentRelicPicks,
                 CardPools = CardPools,
+                CullParameters = CullParameters,
                 cardPools = cardPools
             };
 
