@@ -774,7 +774,7 @@ namespace BrisaTec.Ccg
             }
 
             if (XDebug.Verify(LaddersScroll != null)) {
-                LaddersScroll.verticalNormalizedPosition = (float)myRank / (float)league.Ladder.Count;
+                LaddersScroll.verticalNormalizedPosition = 1.0f - (float)myRank / (float)league.Ladder.Count;
             }
         }
 
