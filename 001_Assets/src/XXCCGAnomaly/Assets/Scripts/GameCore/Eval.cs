@@ -697,7 +697,8 @@ namespace BrisaTec.Ccg
                 {
                     int idx = player.Graveyard.IndexOf(card);
 
-                    return InternalEvaluate(player.Graveyard, idx);
+                    if (idx >= 0)
+                        return InternalEvaluate(player.Graveyard, idx);
                 }
             }
 
