@@ -68,6 +68,10 @@ namespace BrisaTec.Ccg {
           }
           return data[i];
         }
+        if(now < data[i].Start) {
+          current = i;
+          return null;
+        }
       }
 
       if(current != data.Count) {
