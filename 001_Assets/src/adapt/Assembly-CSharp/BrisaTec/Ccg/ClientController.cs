@@ -309,7 +309,7 @@ namespace BrisaTec.Ccg
 
                 resetSaveState();
                 GlobalSingleton<ClientController>.Instance.SetPlayerDataFlag(PlayerDataStatusFlags.StoryGameInProgress, true);
-                playerData.InProgressGuid = mission;
+                playerData.InProgressGuid = mission != GUID.Invalid ? mission : playerData.Missions.GetFirstInProgress(true).Guid;
 
                 gameSetup.SaveFunc = standAloneSaveGameStateAdapter;
                 loadCombatScene(gameSetup, "Story", sceneval, getPlayerIndex(gameSetup, AccountId));
