@@ -1114,6 +1114,8 @@ public class TriggeredTargetedAbilityEffect : CardEffect
 		}
 		else
 		{
+			if ((args.SelectionControlFlags & CardWheelControlFlags.HardClose) == 0)
+				performActivateAbilityMulti(phaseState, actor, new ActionTarget[0], abilityIndex);
 			cancelLibraryTargeting(actor, targetPlayer);
 		}
 	}
