@@ -85,7 +85,7 @@ public static partial class Program
 		histogram.TotalsBar = bars[9];
 		// the kind bars' tooltip: the gem pie and the cost curve of the bar's cards
 		var tooltip = Ui<CardHistogramTooltipType>(Node("Prefabs", histogram.transform).transform);
-		histogram.CreatureBar.TooltipPrefab = tooltip;
+		histogram.CreatureBar.TooltipPrefab = histogram.SpellBar.TooltipPrefab = histogram.EnchantmentBar.TooltipPrefab = histogram.ArtifactBar.TooltipPrefab = tooltip;
 		tooltip.transform.parent.gameObject.SetActive(false);
 		tooltip.Text = Ui<Text>(tooltip.transform);
 		tooltip.LerpToggle = tooltip.gameObject.AddComponent<LerpToggleCanvasGroup>();

@@ -105,6 +105,11 @@ public class DeckTests : System.IDisposable
 			var curve = Object.FindObjectOfType<CardHistogramCostCurve>();
 			Assert.Equal(1, curve.Bars[Mathf.Clamp(whelp.ConvertedManaCost, 1, curve.Bars.Length) - 1].Count);
 			editor.Histogram.CreatureBar.OnPointerExit(new PointerEventData(null));
+			// the spell bar's tooltip is named after its kind
+			editor.Histogram.SpellBar.OnPointerEnter(new PointerEventData(null));
+			BoardTests.Step(60, () => false);
+			Assert.Contains(Object.FindObjectsOfType<CardHistogramTooltipType>(), tooltip => tooltip.Text.text == editor.Histogram.SpellBar.TooltipLabel);
+			editor.Histogram.SpellBar.OnPointerExit(new PointerEventData(null));
 			// saved through the back panel's Save and exit to the stand-alone player's data; a deck under the minimum size is
 			// asked about first, and Yes saves it
 			BackPanelClick("Save and exit");
