@@ -494,7 +494,7 @@ namespace BrisaTec.Ccg
 			}
 		}
 
-		/// <summary>The card is burned for mana: it goes to the graveyard, or out of the game when ephemeral.</summary>
+		/// <summary>The card is burned for mana: it is shuffled back into its library, or goes out of the game when ephemeral.</summary>
 		public void Burn(bool isCardEphemeral)
 		{
 			BurnState = BurnState.Burned;
