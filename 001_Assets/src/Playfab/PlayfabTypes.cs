@@ -1,3 +1,0 @@
-namespace BrisaTec.Ccg {
-	using Newtonsoft.Json;
-}
