@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// A game against the AI (job 3, area ai) and the tutorials' scripted AIs (job 4): the AIs that the players' setups name,
+// A game against the AI and the tutorials' scripted AIs: the AIs that the players' setups name,
 // made by AI.Create, play whole games through GameSimulator.
 public class AiTests
 {

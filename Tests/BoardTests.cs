@@ -8,7 +8,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// A game against the AI on the board (job 3, area board): the client starts a stand-alone game, the start builds the
+// A game against the AI on the board: the client starts a stand-alone game, the start builds the
 // combat scene's roots (Program.BuildCombatScene), GameController sets the game up and the AI component plays its
 // player's turns.
 public class BoardTests
@@ -593,7 +593,7 @@ public class BoardTests
 		Assert.Empty(faults);
 	}
 
-	// Casual 2v2 (job 5), signed in: the 2v2 panel's Play, alone with the AI allowed (as the panel's toggle starts), queues
+	// Casual 2v2, signed in: the 2v2 panel's Play, alone with the AI allowed (as the panel's toggle starts), queues
 	// for a Two-Headed Giant, which the server starts with the player's ally and both opponents its AI players; the board
 	// shows each team's 13 lanes and the four seats. A summon in the ally's half of the lanes is refused by the board and by
 	// the server's game; the local player summons a creature in its half and attacks with it (a game lost before that is

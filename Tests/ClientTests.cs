@@ -5,7 +5,7 @@ using BrisaTec.Util;
 using UnityEngine;
 using Xunit;
 
-// The client's start (job 1) and signing in (job 2), as the program starts them: stand-alone, or online against the game
+// The client's start and signing in, as the program starts them: stand-alone, or online against the game
 // server's stand-in started in-process.
 public class ClientTests : IDisposable
 {

@@ -9,11 +9,11 @@ using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 using Xunit;
 
-// The deck editor (job 9, area deck): the stand-alone client opens the editor on a new deck as the deck manager does,
+// The deck editor: the stand-alone client opens the editor on a new deck as the deck manager does,
 // the start builds the DeckEditor scene's roots (Program.BuildDeckEditorScene), and the editor's own handlers build, name, save, export and import it.
 // Signed in to the game server's stand-in (started in-process), the server saves the deck and crafts the cards that the
 // crafting panel of a zoomed card makes and unmakes, in the card collection (Program.BuildCardCollectionScene) and the
-// editor (job 10).
+// editor.
 public class DeckTests : System.IDisposable
 {
 	private ServerHost server;

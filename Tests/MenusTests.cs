@@ -240,7 +240,7 @@ public class MenusTests : IDisposable
 		Assert.Equal(ShadowQuality.HardOnly, QualitySettings.shadows);
 	}
 
-	// Job 10: crafting, card back and portrait selection.
+	// Crafting, card back and portrait selection.
 
 	[Fact]
 	public void PortraitChosenFromTheMainMenuIsTheStandAlonePlayersOverARestartAndLockedOnesCannotBeChosen()
@@ -447,7 +447,7 @@ public class MenusTests : IDisposable
 		}));
 	}
 
-	// Job 13: friends, finding players, the community band with its social log, challenges and another player's profile,
+	// Friends, finding players, the community band with its social log, challenges and another player's profile,
 	// online: the client's player and another player of the stand-in.
 
 	// The other player (an earlier guest's account, signed in again by the test's own connection) and the client's
@@ -776,7 +776,7 @@ public class MenusTests : IDisposable
 		}));
 	}
 
-	// Jobs 5 and 8: the games that the game server's stand-in runs, started from the main menu's panels as the player does
+	// The games that the game server's stand-in runs, started from the main menu's panels as the player does
 	// and played on the board (the combat scene's roots built as it loads, with the escape menu).
 
 	// The board of the game that the client starts (the combat scene that the start builds as it loads), until its play

@@ -8,7 +8,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Missions, rewards and player levels (job 11, area meta): the stand-alone client plays Story002 (gold and experience) on
+// Missions, rewards and player levels: the stand-alone client plays Story002 (gold and experience) on
 // the board; one seat concedes and the game's end runs the client's own results and rewards (GameController.OnEndGame,
 // ClientController.OnGameEnd).
 // Signed in to the game server's stand-in (started in-process), the server keeps the story missions, the daily missions

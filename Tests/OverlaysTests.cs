@@ -8,7 +8,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// In-game overlays (job 16, area overlays) over a stand-alone story game on the board (the combat scene that the start
+// In-game overlays over a stand-alone story game on the board (the combat scene that the start
 // builds, Program.BuildCombatScene, holds them): the deck tracker, card and UI tooltips and emotes, each driven through
 // its own handlers, without a fault. (A replay needs a game server: its game record comes only from the server's answer,
 // Replay_FeCl.)

@@ -7,7 +7,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Arena runs (job 6), Crucible and Gauntlet runs (job 7). The Arena and the Gauntlet are played through the game
+// Arena runs, Crucible and Gauntlet runs. The Arena and the Gauntlet are played through the game
 // server's stand-in (in-process): their panels of the main menu start a run, its draft (the Draft scene) makes its deck
 // (the DeckEditor scene), its bouts are games on the board (the combat scene); the Crucible runs stand-alone
 // (ClientController.StartCrucible, StartCrucibleMatch and EndCombat play it on SCrucible) and signed in (the stand-in

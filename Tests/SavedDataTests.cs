@@ -7,7 +7,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Saved data (job 17): saves of older versions are upgraded through the versioners that GameVersioning registers.
+// Saved data: saves of older versions are upgraded through the versioners that GameVersioning registers.
 public class SavedDataTests
 {
 	public class Options

@@ -4,7 +4,7 @@ using BrisaTec.Ccg;
 using BrisaTec.Util;
 using Xunit;
 
-// The simulation (job 3): the card set it plays with, read the way the game reads it, and whole games played through GameSimulator.
+// The simulation: the card set it plays with, read the way the game reads it, and whole games played through GameSimulator.
 public class SimulationTests
 {
 	[Fact]

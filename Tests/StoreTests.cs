@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// The store (job 12): the main menu's store band opens the store, a tile for each item of the store and one for the weekly
+// The store: the main menu's store band opens the store, a tile for each item of the store and one for the weekly
 // chest, and its Redeem code button; a buy is confirmed in the game's dialog, which then shows what it gave or why it was
 // refused. The stand-alone client buys the store's items with gold itself (ClientController.BuyStoreItem, SStore), opens
 // its packs and weekly chest and keeps them in its local save. Real money goes through the payment handler (under the

@@ -15,7 +15,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// The Twitch overlay (job 18, area twitch): a first-scene object that, once a signed-in account has a linked Twitch
+// The Twitch overlay: a first-scene object that, once a signed-in account has a linked Twitch
 // account (a token from the game server), posts the board's cards to the Twitch extension each second. Signed in to the
 // game server's stand-in, the game on the board is an online practice game, and the extension's pub-sub is the test's.
 public class TwitchTests : IDisposable

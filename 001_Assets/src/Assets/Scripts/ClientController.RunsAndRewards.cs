@@ -49,7 +49,7 @@ namespace BrisaTec.Ccg {
 					this.LocalPlayerSave.CrucibleState = null;
 					SaveLocal(false, true);
 					// Hack Hack Hack: Use the list of decks to tell the UI we should be in the Viewing state.  This makes the lobby UI much more
-					// responsive to loading the most recent crucible state. [bug #5638]
+					// responsive to loading the most recent crucible state.
 					decks = new List<STuple<DBID, string>>();
 					foreach (var deck in this.LocalPlayerSave.decks) {
 						decks.Add(STuple.Create(deck.Dbid, deck.Name));
