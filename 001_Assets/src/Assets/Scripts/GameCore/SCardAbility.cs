@@ -425,8 +425,7 @@ namespace BrisaTec.Ccg
 
 		public SCardAbility Clone()
 		{
-			var clone = (SCardAbility)MemberwiseClone();
-			return clone;
+			return (SCardAbility)MemberwiseClone();
 		}
 
 		public uint Checksum( uint crc, ChecksumFlags checksumFlags )

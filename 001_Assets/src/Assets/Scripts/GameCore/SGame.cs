@@ -443,15 +443,15 @@ namespace BrisaTec.Ccg
             switch (type)
             {
                 case StaticIIDType.Lane:
-                    return new IID(staticIID_lanesBegin + ((uint)pot * (uint)staticIID_lanesSpace) + (uint)index);
+                    return new IID(staticIID_lanesBegin + ((uint)pot * staticIID_lanesSpace) + (uint)index);
                 case StaticIIDType.PlayerModifier:
-                    return new IID(staticIID_playerModifierBegin + ((uint)pot * (uint)staticIID_playerModifierSpace) + (uint)index);
+                    return new IID(staticIID_playerModifierBegin + ((uint)pot * staticIID_playerModifierSpace) + (uint)index);
                 case StaticIIDType.Library:
-                    return new IID(staticIID_libraryBegin + ((uint)pot * (uint)staticIID_librarySpace));
+                    return new IID(staticIID_libraryBegin + ((uint)pot * staticIID_librarySpace));
                 case StaticIIDType.Graveyard:
-                    return new IID(staticIID_graveyardBegin + ((uint)pot * (uint)staticIID_graveyardSpace));
+                    return new IID(staticIID_graveyardBegin + ((uint)pot * staticIID_graveyardSpace));
                 case StaticIIDType.Player:
-                    return new IID(staticIID_playerBegin + ((uint)pot * (uint)staticIID_playerSpace));
+                    return new IID(staticIID_playerBegin + ((uint)pot * staticIID_playerSpace));
                 default:
                     XDebug.LogError("Unknown static IID type");
                     return IID.Invalid;
@@ -571,8 +571,7 @@ namespace BrisaTec.Ccg
 			{
 				case GameMode.TwoHeadedGiant:
 				{
-					var allied = (int)player / 2 * 2 + ( 1 - ((int)player % 2));
-					return allied;
+					return player / 2 * 2 + ( 1 - (player % 2));
 				}
 			}
 

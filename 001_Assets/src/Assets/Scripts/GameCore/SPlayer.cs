@@ -555,11 +555,11 @@ namespace BrisaTec.Ccg
 			{
 				if ( IsPrimaryPlayer )
 				{
-					maxLane = 6;
+					maxLane = LaneConstants.PlayerLane;
 				}
 				else
 				{
-					minLane = 6;
+					minLane = LaneConstants.PlayerLane;
 				}
 			}
 		}

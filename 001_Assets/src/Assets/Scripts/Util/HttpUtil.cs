@@ -47,8 +47,7 @@ namespace BrisaTec.Util
         /// <summary>Reads a Last-Modified header (RFC 1123 date) as UTC.</summary>
         public static bool TryParseLastModified(string value, out DateTime lastModified)
         {
-            bool ok = DateTime.TryParseExact(value, "r", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out lastModified);
-            return ok;
+            return DateTime.TryParseExact(value, "r", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out lastModified);
         }
     }
 }
