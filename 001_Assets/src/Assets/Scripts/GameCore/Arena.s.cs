@@ -258,8 +258,6 @@ namespace BrisaTec.Ccg
                 }
             }
 
-            XHashSet.GetOrCreate(ref Relics);
-
             return true;
         }
 

@@ -5,12 +5,9 @@ namespace BrisaTec.Ccg
 	/// <summary>A mesh drawn in a UI canvas (a graph, a slug's text); <see cref="Reset"/> rebuilds it from its content.</summary>
 	public class CanvasMesh : MaskableGraphic
 	{
-		private readonly VertexHelper vertices = new VertexHelper();
-
 		/// <summary>Rebuilds the mesh, so that its extents match what it shows now.</summary>
 		public void Reset()
 		{
-			OnPopulateMesh(vertices);
 			SetVerticesDirty();
 		}
 	}
