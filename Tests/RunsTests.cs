@@ -379,6 +379,8 @@ public class RunsTests : IDisposable
 		DraftedRun(EPanel.Gauntlet, () => GauntletPanel.Instance.ButtonA, 100, client =>
 		{
 			Assert.Equal(GauntletState.EState.OnDeck, client.GauntletState.State);
+			// a run without purple drafts the five other colours
+			Assert.Equal(new[] { ManaType.Blue, ManaType.Yellow, ManaType.Red, ManaType.Green, ManaType.Orange }, client.GauntletState.AvailableDraftColors.OrderBy(color => color));
 			// the first stage's bout is conceded by the player (a life lost); the next is left on the board, which the server
 			// ends as a concession, and the client's run follows (another life lost); then each stage's mob (an AI that the
 			// client plays) concedes

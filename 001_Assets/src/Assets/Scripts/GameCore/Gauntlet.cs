@@ -331,7 +331,7 @@ namespace BrisaTec.Ccg
             // Draft colors.
             {
                 ManaType endRange = allowPurple || MTSingleton<CardDatabase>.Instance.PurpleIsCore ?
-                    ManaType.Purple : ManaType.Black;
+                    ManaType.Black : ManaType.Purple;
                 for (ManaType i = ManaType.Blue; i < endRange; ++i)
                 {
                     AvailableDraftColors.Add(i);
