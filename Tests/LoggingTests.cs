@@ -106,6 +106,11 @@ public class LoggingTests : IDisposable
 			var client = TestHost.StartStandAloneClient();
 			client.GameSettingsHandle.ApplyChanges(new List<SettingChanged> { new SettingChanged { Path = "CrashReportHost", Value = "\"" + host + "\"" } });
 
+			// errors that the reporter leaves out by their words use up none of its reports
+			for (int ignored = 0; ignored < 3; ++ignored)
+			{
+				XDebug.LogError("Something in FMOD hasn't been implemented when it should be! contact support!");
+			}
 			XDebug.LogError("deck {0} lost", 42);
 
 			string form = null;

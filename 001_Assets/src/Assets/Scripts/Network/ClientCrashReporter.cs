@@ -99,6 +99,14 @@ namespace BrisaTec.Ccg
                 {
                     return;
                 }
+                foreach (var messageBlack in MessageBlackList)
+                {
+                    if (message.Contains(messageBlack))
+                    {
+                        return;
+                    }
+                }
+
                 if (type == LogType.Error || type == LogType.Exception)
                 {
                     if (reportedErrorCount >= ReportErrorLimit)
@@ -118,14 +126,6 @@ namespace BrisaTec.Ccg
                 else
                 {
                     return;
-                }
-
-                foreach (var messageBlack in MessageBlackList)
-                {
-                    if (message.Contains(messageBlack))
-                    {
-                        return;
-                    }
                 }
 
                 string stackTraceArgs = string.Empty;
