@@ -421,10 +421,10 @@ namespace BrisaTec.Ccg
 			if(!CanPayAbilityCost(ability))
 				return false;
 
-			energy -= ability.Cost.costEnergy;
-
 			if(ability.Cost.costEnergy > Energy)
 				return false;
+
+			energy -= ability.Cost.costEnergy;
 
 			if(ability.Cost.costAction)
 				hasAction = false;
