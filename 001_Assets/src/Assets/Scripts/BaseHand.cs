@@ -229,12 +229,10 @@ public abstract class BaseHand : MonoBehaviour, IBeginPlayPhaseHandler, IEndPlay
             return;
         }
 
-        if (!IsInteractionAllowed)
+        if (IsInteractionAllowed)
         {
-            return;
+            UpdateTooltips();
         }
-
-        UpdateTooltips();
 
         if (lastIsInteractionAllowed != IsInteractionAllowed)
         {
