@@ -418,6 +418,12 @@ namespace BrisaTec.Ccg {
 						collectionPhantom = true;
 					}
 				}
+
+				if (pruneGuids != null) {
+					foreach (GUID cardguid in pruneGuids) {
+						this.PlayerModifiers.Remove(cardguid);
+					}
+				}
 			}
 
 			// Remove invalid cards and compute some deck data.
@@ -451,6 +457,7 @@ namespace BrisaTec.Ccg {
 					if (!isMob && (cardCount > maxCount)) {
 						XDebug.LogWarning("DeckList.Validate() - greater than rarity max guid:{0}", cardguid);
 						cardCount = maxCount;
+						addToPruneList(ref pruneCounts, cardguid, cardCount);
 					}
 
 					// Verify enough cards in collection to fill deck.
@@ -463,6 +470,12 @@ namespace BrisaTec.Ccg {
 
 					if (! isMob && ! MTSingleton<CardDatabase>.Instance.PurpleIsCore && card.set == CardSet.CorePurple) {
 						collectionPhantom = true;
+					}
+				}
+
+				if (pruneCounts != null) {
+					foreach (STuple<GUID, uint> prune in pruneCounts) {
+						this.Cards.SetCardCount(prune.Item1, prune.Item2);
 					}
 				}
 
