@@ -121,10 +121,10 @@ namespace BrisaTec.Ccg
 		/// <summary>The name of the kind of a path card (path or power) in the player's language.</summary>
 		public string LocalizedPathCardTypeString => Localization.Get(type == CardType.Power ? "Power" : "Path");
 
-		/// <summary>A deck may hold the card: a card of the set that players collect (not hidden, a token or a path), of a game mode the settings allow.</summary>
+		/// <summary>A deck may hold the card: a card of the set that players collect (not hidden, a token or a path), of a set in the settings' current rotation.</summary>
 		public bool IsValidInDeck(GameSettings gameSettings)
 		{
-			return !Hide && type < CardType.Count && type != CardType.Path && type != CardType.Power && guid.IsValid;
+			return !Hide && type < CardType.Count && type != CardType.Path && type != CardType.Power && guid.IsValid && CardSetData.IsInCurrentRotation(gameSettings, this);
 		}
 
 		/// <summary>The trigger that casting the card fires: CastSpell for a spell, CastItem for a card that stays in play; false for a creature.</summary>
